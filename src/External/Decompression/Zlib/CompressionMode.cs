@@ -1,0 +1,8 @@
+namespace External.Decompression.Zlib
+{
+    public enum CompressionMode
+    {
+        Compress,
+        Decompress
+    }
+}

@@ -1,0 +1,9 @@
+namespace External.Decompression.Zlib
+{
+	internal enum DeflateFlavor
+	{
+		Store,
+		Fast,
+		Slow
+	}
+}

@@ -1,0 +1,43 @@
+using Assets.Model.Base.Common.Collections;
+using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Json;
+
+namespace Assets.Model.Base.Gameplay.Gems.Data
+{
+    using System.Collections.Generic;
+    /// <summary>
+    /// The player's gem data as the server syncs it. CalcHash is used to see whether it matches.
+    /// </summary>
+    public class UserGemData : IUpdatable<UserGemData>
+    {
+        [Json("n")] public long NextObjectId = 1;
+        [Json("g")] public CachedList<SceneObject, long> Gems;
+        [Json("a")] public List<SceneObject> ActiveGems;
+        [Json("s")] public int? ActiveGemsCount;
+        [Json("l")] public List<int> ActivatedSlots;
+
+        public void Update(UserEditContext user, UserGemData other) {
+            UpdatableUtils.UpdateAll(user, ref Gems, other.Gems);
+            UpdatableUtils.UpdateAll(user, ref ActiveGems, other.ActiveGems, (t, o) => t.Id == o.Id);
+
+            // Scalar values and the slot list are replaced outright, while the gem lists are
+            // merged item by item.
+            NextObjectId = other.NextObjectId;
+            ActiveGemsCount = other.ActiveGemsCount;
+            ActivatedSlots = other.ActivatedSlots;
+            user.Gem.OnChanged.Enqueue();
+        }
+
+        public int CalcHash() {
+            int hash = NextObjectId.GetHashCode();
+            // The value 397 is used as a multiplier to mix the hash of each field.
+            hash = hash * 397 ^ UpdatableUtils.CalcHash(Gems, g => g.CalcHash());
+            hash = hash * 397 ^ UpdatableUtils.CalcHash(ActiveGems, g => g.CalcHash());
+            hash = hash * 397 ^ (ActiveGemsCount == null ? 0 : ActiveGemsCount.GetHashCode());
+            // The list's reference hash is used here, so two lists with equal contents can hash
+            // differently.
+            hash = hash * 397 ^ (ActivatedSlots == null ? 0 : ActivatedSlots.GetHashCode());
+            return hash;
+        }
+    }
+}

@@ -1,0 +1,44 @@
+namespace Assets.Model.Base.Gameplay.Login
+{
+    using Bundles;
+    using Common.Settings;
+    using Dependencies.Build;
+    using Json;
+    using Network.AuthServer;
+
+    public class GetManifestCmd
+        : AuthCmd<GetManifestCmd.Input, ManifestDto>
+    {
+        public GetManifestCmd(string knownHash)
+        {
+            var dtoRequest = new Input
+            {
+                AppId = BuildSettings.ApplicationId,
+                DeviceData = AppModel.Settings.Device,
+                KnownHash = knownHash
+            };
+
+            Init("GetBundlesManifest", dtoRequest);
+        }
+
+        protected override void OnOk()
+        {
+        }
+
+        protected override void OnError(Network.GameServer.Dto.FaultDto faultDto)
+        {
+        }
+
+        public class Input
+        {
+            [Json("a")]
+            public int AppId;
+
+            [Json("k")]
+            public string KnownHash;
+
+            [Json("d")]
+            public DeviceData DeviceData;
+        }
+    }
+}

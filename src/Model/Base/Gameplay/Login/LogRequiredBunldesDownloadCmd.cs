@@ -1,0 +1,53 @@
+namespace Assets.Model.Base.Gameplay.Login
+{
+    using Dependencies.Build;
+    using Dependencies.Helpers;
+    using Json;
+    using Network.AuthServer;
+    using Network.GameServer;
+
+    public class LogRequiredBunldesDownloadCmd 
+        : AuthCmd<LogRequiredBunldesDownloadCmd.Input, Void>
+    {
+        public LogRequiredBunldesDownloadCmd(long? userId)
+        {
+            var dtoRequest = new Input
+            {
+                UserId = userId,
+                AdvertiserId = GetAdvertiserId(),
+            };
+
+            Init("LogRequiredBunldesDownload", dtoRequest);
+        }
+
+        protected override void OnOk()
+        {
+        }
+
+        protected override void OnError(Network.GameServer.Dto.FaultDto faultDto)
+        {
+        }
+
+        string GetAdvertiserId()
+        {
+            string advId = null;
+
+            advId = DeviceManager.RequestGoogleAdvertisingId();
+            if (advId != null)
+            {
+                advId = advId.ToUpper();
+            }
+
+            return advId;
+        }
+
+        public class Input
+        {
+            [Json("u")]
+            public long? UserId;
+
+            [Json("i")]
+            public string AdvertiserId;
+        }
+    }
+}

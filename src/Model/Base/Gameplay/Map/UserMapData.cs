@@ -1,0 +1,17 @@
+using System;
+using Json;
+
+namespace Assets.Model.Base.Gameplay.Map
+{
+    /// <summary>
+    /// Null times mean that kind of teleport was never used, which skips its cooldown.
+    /// </summary>
+    public class UserMapData
+    {
+        [JsonAttribute("l")]
+        public DateTime? LastTeleportationTime;
+
+        [JsonAttribute("r")]
+        public DateTime? LastRandomTeleportationTime;
+    }
+}

@@ -1,0 +1,12 @@
+using JsonProperty = Json.JsonAttribute;
+
+namespace Assets.Model.Base.Gameplay.Quests.Completions
+{
+	/// <summary>
+	/// Server-side condition identified by its code.
+	/// </summary>
+	public class QuestCompletionByServer
+	{
+		[JsonProperty("c")] public QuestCompletionByServerCode Code;
+	}
+}

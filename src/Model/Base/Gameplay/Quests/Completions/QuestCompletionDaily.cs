@@ -1,0 +1,12 @@
+using JsonProperty = Json.JsonAttribute;
+
+namespace Assets.Model.Base.Gameplay.Quests.Completions
+{
+	/// <summary>
+	/// Daily condition: its duration in minutes.
+	/// </summary>
+	public class QuestCompletionDaily
+	{
+		[JsonProperty("d")] public double DurationMinutes;
+	}
+}

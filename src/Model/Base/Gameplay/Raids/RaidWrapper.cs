@@ -1,0 +1,14 @@
+using Assets.Model.Base.Gameplay.Users;
+using Assets.View.Base.UI.ControlWrappers;
+
+namespace Assets.Model.Base.Gameplay.Raids
+{
+  /// <summary>
+  /// Adds no members; all behaviour comes from RaidWrapperReadOnly.
+  /// </summary>
+  public class RaidWrapper : RaidWrapperReadOnly
+  {
+    public RaidWrapper(User user, UserWrapper userWrapper)
+    : base(user, userWrapper) { }
+  }
+}

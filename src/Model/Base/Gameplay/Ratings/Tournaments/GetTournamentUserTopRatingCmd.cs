@@ -1,0 +1,20 @@
+using Assets.Model.Base.Network.GameServer;
+
+namespace Assets.Model.Base.Gameplay.Ratings.Tournaments
+{
+	/// <summary>
+	/// The parameter is sent as a bare int prototype id.
+	/// </summary>
+	public class GetTournamentUserTopRatingCmd : GameCmd<int, RatingOutput>
+	{
+		public GetTournamentUserTopRatingCmd(int prototypeId)
+		{
+			Init("Rating.GetTournamentUserTopRating", prototypeId);
+		}
+
+		protected override void OnOk(RatingOutput result)
+		{
+			AppModel.Ratings.Update(RatingPeriod.AllTime, result);
+		}
+	}
+}

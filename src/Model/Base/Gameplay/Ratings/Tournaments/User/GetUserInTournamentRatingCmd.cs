@@ -1,0 +1,23 @@
+namespace Assets.Model.Base.Gameplay.Ratings.Tournaments.User
+{
+    using Assets.Model.Base.Network.GameServer;
+
+    /// <summary>
+    /// Requests the current user's own place in a tournament by prototype id; the reply is not
+    /// stored anywhere.
+    /// </summary>
+    public class GetUserInTournamentRatingCmd : GameCmd<int, RatingOutput>
+    {
+        public GetUserInTournamentRatingCmd(int prototypeId)
+        {
+            this.Init("Rating.GetUserInTournamentRating", prototypeId);
+        }
+
+        /// <summary>
+        /// Left empty so this reply does not overwrite the shared all-time ratings.
+        /// </summary>
+        protected override void OnOk(RatingOutput result)
+        {
+        }
+    }
+}

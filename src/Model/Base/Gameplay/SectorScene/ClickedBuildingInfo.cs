@@ -1,0 +1,25 @@
+namespace Assets.Model.Base.Gameplay.SectorScene
+{
+    using Assets.Model.Base.Gameplay.Common;
+    using Assets.Model.Base.Gameplay.Common.SceneObjects;
+
+    using Json;
+
+    /// <summary>
+    /// Reports a click on a building, with any resources collected from it.
+    /// </summary>
+    public class ClickedBuildingInfo
+    {
+        [JsonAttribute("c")]
+        public long? ClickId;
+        [JsonAttribute("i")]
+        public long BuildingId;
+        [JsonAttribute("r")]
+        public Resources CollectedResources;
+        /// <summary>
+        /// Runtime scene reference, skipped during JSON serialization.
+        /// </summary>
+        [JsonSkipAttribute]
+        public SceneObject Building;
+    }
+}

@@ -1,0 +1,75 @@
+using Assets.Model.Base.Common.Errors;
+using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Base.Gameplay.Quests;
+using Assets.Model.Base.Network.GameServer;
+using Json;
+
+namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
+{
+    /// <summary>
+    /// Buys the experience still needed for the next level, capped by the market setting, and rolls
+    /// it back if the server rejects the purchase.
+    /// </summary>
+    public class BuyExperienceCmd : UserEditCmd<int, BuyExperienceCmd.Output>
+    {
+        private Resources _price;
+        private long _experience;
+        private RewardUndoState _undoState;
+
+        public BuyExperienceCmd()
+        {
+            using (var u = AppModel.ReadUser())
+                Init("BlackMarket.BuyExperience", u.Experience.Level + 1);
+        }
+
+        protected override void Validate(UserReadContext user, int nextLevel)
+        {
+            var s = AppModel.Settings.Features.BlackMarket;
+
+            // calculate experience
+            _experience = user.Experience.GetNeededExperience();
+            // If the player needs 5000 points but the cap is 3000, only 3000 are sold and the
+            // level is not reached.
+            var isAmountReduced = (_experience > s.SaleableExperienceMaxCount);
+            if (isAmountReduced)
+                _experience = s.SaleableExperienceMaxCount;
+
+            // calculate price
+            _price = user.Shop.GetExperiencePrice();
+
+            // check it's allowed by level
+            if (s.SaleableExperienceMaxLevel > 0
+                && s.SaleableExperienceMaxLevel <= user.Experience.Level)
+            {
+                throw new ClientLogicException(ErrorCode.BlackMarket_SaleableExperienceMaxLevelReached,
+                    "Saleable experience max level reached");
+            }
+        }
+
+        /// <summary>
+        /// The undo state from AddPoints is kept so Undo can reverse any level-up this step caused.
+        /// </summary>
+        protected override void PreEdit(UserEditContext user, int input)
+        {
+            user.Resources.Substract(_price);
+            _undoState = user.Experience.AddPoints(_experience, false);
+        }
+        
+        protected override bool Undo(UserEditContext user, int input)
+        {
+            // Restores price and points in reverse of PreEdit, using the same cached values.
+            user.Resources.Add(_price);
+            user.Experience.RemovePoints(_undoState, _experience);
+            return false;
+        }
+
+        public class Output
+        {
+            [JsonAttribute("Item1")]
+            public double GoldMoney;
+
+            [JsonAttribute("Item2")]
+            public long Experience;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Json;
+
+namespace Assets.Model.Base.Gameplay.Static.Data
+{
+    /// <summary>
+    /// Daily cap on kit purchases for users up to the given level.
+    /// </summary>
+    public class ResourcesKitLimit
+    {
+        [JsonAttribute("l")] public int UpperUserLevel;
+        [JsonAttribute("d")] public int MaxKitsBoughtPerDay;
+    }
+}

@@ -1,0 +1,37 @@
+using Assets.Model.Base.Gameplay.Alliances.Notes;
+using Assets.Model.Base.Gameplay.Users.Data;
+using Assets.Model.Base.Gameplay.Users.Notes;
+using Assets.Model.Base.Network.GameServer;
+using Json;
+
+
+namespace Assets.Model.Base.Gameplay.Users.Commands
+{
+  /// <summary>
+  /// Requests a visited player's base, using the id and segment taken from the note.
+  /// </summary>
+  public class UserVisitCmd : GameCmd<long, UserVisitCmd.Output>
+  {
+    public UserVisitCmd(UserNote note)
+    {
+      Init("VisitUser2", note.Id)
+        .SetSegment(note.SegmentId);
+    }
+
+    /// <summary>
+    /// Only the alliance note is refreshed here; this reply carries no player note.
+    /// </summary>
+    protected override void OnOk(Output result)
+    {
+      AppModel.AllianceNotes.Update(result.AllianceNote);
+    }
+
+    public class Output
+    {
+      [Json("i")] public long UserId;
+      [Json("s")] public UserSocialData SocialData;
+      [Json("g")] public UserGameData GameData;
+      [Json("a")] public AllianceNote AllianceNote;
+    }
+  }
+}

@@ -1,0 +1,10 @@
+namespace Assets.Model.Base.Network.HttpServer {
+  public interface IHttpCmd {
+    /// <summary>
+    /// Abort is the counterpart to Execute for a command already started.
+    /// </summary>
+    void Execute();
+
+    void Abort();
+  }
+}

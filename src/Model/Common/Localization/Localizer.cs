@@ -1,0 +1,38 @@
+namespace Assets.Model.Common.Localization
+{
+    public static class Localizer
+    {
+        private static ILocalizator _localizator;
+
+        public static ILocalizator Instance
+        {
+            get
+            {
+                return _localizator;
+            }
+        }
+
+        public static void Init(ILocalizator implementation)
+        {
+            _localizator = implementation;
+        }
+
+        /// <summary>
+        /// Returns localized text or <paramref name="key"/> if Localizator is not initialized. 
+        /// </summary>
+        public static string SafeLocalize(string key)
+        {
+            // Before Init is called, the key itself is returned, so early text shows as raw keys.
+            if(_localizator != null) return _localizator.Localize(key);
+            
+            return key;
+        }
+
+        public static bool IsEnglish
+        {
+            // False until Init is called; the match is the exact string "en", so a regional code
+            // such as "en-US" does not count.
+            get { return _localizator != null && _localizator.Locale == "en"; }
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Skills;
+using System.Linq;
+
+namespace Assets.Model.Common.Misc
+{
+    internal static class SkillsHelper
+    {
+        public static bool IsAvailable(UserReadContext user, SkillType type, Skill skill)
+        {
+            // The skill is at max level when its level equals the number of level infos; a skill
+            // the user does not have counts as level 0.
+            var maxLevel = type.LevelInfos.Length;
+            var currLevel = (skill != null) ? skill.ConstructionInfo.Level : 0;
+            // Any one satisfied requirement is enough, since Any() is used rather than All(); a
+            // null requirement list means no requirements.
+            return maxLevel != currLevel && ((type.RequiredSkills == null) || type.RequiredSkills.Where(requiredSkill => CheckRequired(requiredSkill, user)).Any());
+        }
+
+        public static bool CheckRequired(RequiredSkill requiredSkill, UserReadContext user)
+        {
+            var skill = user.Skills[requiredSkill.SkillTypeId];
+            // Met when the owned skill level is at least the required level; a missing skill never
+            // meets it.
+            return skill != null && !(skill.ConstructionInfo.Level < requiredSkill.RequiredLevel);
+        }
+
+        public static bool IsInProgress(UserReadContext user, int typeId)
+        {
+            var targetSkill = user.Skills[typeId];
+            return targetSkill != null && targetSkill.ConstructionInfo.IsInProgress;
+        }
+    }
+}

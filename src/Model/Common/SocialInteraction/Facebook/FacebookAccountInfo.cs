@@ -1,0 +1,52 @@
+using Assets.Serialization;
+
+namespace Assets.Model.Common.SocialInteraction.Facebook
+{
+    /// <summary>
+    /// Facebook profile fields mapped from Graph response names; last_name is stored as SecondName.
+    /// </summary>
+    public class FacebookAccountInfo
+    {
+        [Json("id")]
+        public long Id;
+
+        [Json("name")]
+        public string Name;
+
+        [Json("first_name")]
+        public string FirstName;
+
+        [Json("last_name")]
+        public string SecondName;
+
+        [Json("locale")]
+        public string Locale;
+
+        [Json("link")]
+        public string LinkToProfile;
+
+        [Json("timezone")]
+        public int TimeZone;
+
+        [Json("gender")]
+        public string Gender;
+
+        [Json("permissions")]
+        public FacebookPermissions Permissions;
+
+        [Json("apprequests")]
+        public FacebookRequests Requests;
+
+        /// <summary>
+        /// An empty or missing gender counts as male; only the exact lowercase "female" counts as
+        /// not male.
+        /// </summary>
+        public bool IsMale
+        {
+            get
+            {
+                return string.IsNullOrEmpty(Gender) || !Gender.Equals("female");
+            }
+        }
+    }
+}

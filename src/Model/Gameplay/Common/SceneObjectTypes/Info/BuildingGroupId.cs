@@ -1,0 +1,20 @@
+namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info
+{
+    public enum BuildingGroupId
+    {
+        /// <summary>
+        /// Groups are numbered 0..8 implicitly, so inserting one shifts every later value. Hidden
+        /// is fixed at 100.
+        /// </summary>
+        Administrative,
+        Military,
+        Defensive,
+        Resource,
+        DecorForSector,
+        DecorForWalls,
+        DecorForSectorAndWalls,
+        DecorForLand,
+        BlackMarket,
+        Hidden = 100
+    }
+}

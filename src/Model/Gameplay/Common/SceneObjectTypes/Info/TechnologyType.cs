@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using Assets.Model.Common.Localization;
+using Assets.Model.Gameplay.Common.Components;
+using Assets.Serialization;
+
+namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info
+{
+    /// <summary>
+    /// IsBlockedForeTrade is the JSON "b" value as sent, and null means not set.
+    /// </summary>
+    [Serializable]
+    public class TechnologyTypeInfo : ILeveledTypeInfo<TechnologyLevelInfo>
+    {
+        [Json("de")]
+        public LocalizedText BonusDescription;
+
+        [Json("ud")]
+        public LocalizedText UpgradeDescription;
+
+        [Json("b")]
+        public bool? IsBlockedForeTrade;
+
+        [Json("lc")]
+        public TechnologyLevelInfo[] LevelInfos { get; set; }
+    }
+
+    /// <summary>
+    /// Caravan fields here add large caravans on top of the small ones granted elsewhere, as the
+    /// existing comment says.
+    /// </summary>
+    [Serializable]
+    public class TechnologyLevelInfo
+    {
+        [Json("b")]
+        public Dictionary<int, int> TroopsBonus;
+        
+        // Бонус к грузоподъемности транспортной линии
+        // Технология "Транспортные корпорации"
+       
+        // CaravanQuantity - количество 'больших' караванов, которые можно запустить одновременно, помимо 'малых',
+        // создаваемых по технологии BaseCaravanQuantity
+        [Json("f")]
+        public int? CaravanQuantity;
+
+        // CaravanCapacityPercent - в процентах (At least 100% */
+        [Json("g")]
+        public int? CaravanCapacityPercent;
+
+        // CaravanSpeed - в процентах (At most 100% */
+        [Json("h")]
+        public int? CaravanSpeed;
+        [Json("u")]
+        public MovingUnitCount UnitCountLimitBonus;
+        [Json("a")]
+        public ArmySize ArmySizeLimitBonus;
+    }
+
+    public class MovingUnitCount
+    {
+        [Json("a")] public int AttackCount;
+
+        [Json("c")] public int CaravansCount;
+
+        [Json("r")] public int ReconCount;
+    }
+
+    public class ArmySize
+    {
+        [Json("s")]
+        public int SingleLimit;
+
+        [Json("c")]
+        public int CooperativeMineLimit;
+
+        [Json("e")]
+        public int[] EmitterLimits;
+    }
+}

@@ -1,0 +1,6 @@
+namespace Assets.Model.Gameplay.Common.SceneObjects.Info
+{
+    public class TechnologyObjInfo
+    {
+    }
+}

@@ -1,0 +1,277 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Assets.Model.Common.Events;
+using Assets.Model.Common.Logging;
+using Assets.Model.Gameplay.Map;
+using Assets.Model.Gameplay.Misc;
+using Assets.Model.Gameplay.Static;
+using Assets.Serialization;
+
+namespace Assets.Model.Gameplay.Locations.Notes
+{
+	/// <summary>
+	/// Holds location notes (mines and towers) keyed by id; every read or write of Notes is done
+	/// under a lock on Notes.
+	/// </summary>
+	public class LocationNoteManager : NoteManager<LocationNote>
+	{
+		public EventNoExcept OnChanged = new EventNoExcept("LocationsNotes.OnChanged");
+		public EventNoExcept<long> OnNoteChanged = new EventNoExcept<long>("LocationNotes.OnNoteChanged");
+
+		private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+		/// <summary>
+		/// Ids with no note are logged and skipped, so a partial list still updates the rest; each
+		/// changed note raises its own OnNoteChanged event.
+		/// </summary>
+		public void UpdateAllianceOwner(IEnumerable<long> ids, long allianceId)
+		{
+			lock (Notes)
+			{
+				foreach (var id in ids)
+				{
+					var note = this[id];
+					if (note == null)
+					{
+						Log.WarnFormat("Tower note does not finded [id: {0}]", id);
+						continue;
+					}
+
+					note.OccupantAllianceId = allianceId;
+					OnNoteChanged.Enqueue(id);
+				}
+			}
+		}
+
+		protected override void PostUpdate()
+		{
+			OnChanged.Enqueue();
+		}
+
+		/// <summary>
+		/// A mine stops at TimeFound plus TimeToLiveDays, e.g. found at 10:00 with 1.5 days runs
+		/// until 22:00 the next day. Throws if the note has no mine data.
+		/// </summary>
+		private static DateTime GetMineStopTime(LocationNote location)
+		{
+			if (location.MineInfo == null)
+				throw new ArgumentException("location is not Mine");
+
+			return location.MineInfo.TimeFound + TimeSpan.FromDays(location.MineInfo.TimeToLiveDays);
+		}
+
+		/// <summary>
+		/// Groups ids by SegmentId. Unknown ids still land in a group, because GetMineById never
+		/// returns null.
+		/// </summary>
+		public Dictionary<int, List<long>> GetLocationIdsBySegment(IEnumerable<long> ids)
+		{
+			var idsBySegmentId = new Dictionary<int, List<long>>();
+			foreach (var id in ids)
+			{
+				var segmentId = GetMineById(id).SegmentId;
+
+				List<long> segmentLocationIds;
+				if (!idsBySegmentId.TryGetValue(segmentId, out segmentLocationIds))
+					idsBySegmentId.Add(segmentId, segmentLocationIds = new List<long>());
+
+				segmentLocationIds.Add(id);
+			}
+			return idsBySegmentId;
+		}
+
+		/// <summary>
+		/// Never returns null. An unknown id gets a blank note, and a note with neither tower nor
+		/// mine data is given mine data with TypeId -1, so callers can read MineInfo. This change
+		/// is written onto the stored note as well.
+		/// </summary>
+		public LocationNote GetMineById(long locationId)
+		{
+			LocationNote locationNote;
+			lock (Notes)
+			{
+				Notes.TryGetValue(locationId, out locationNote);
+			}
+
+			if (locationNote == null)
+			{
+				locationNote = new LocationNote
+				{
+					Id = locationId,
+					Name = string.Empty
+				};
+			}
+			if (locationNote.TowerInfo == null && locationNote.MineInfo == null)
+			{
+				locationNote.MineInfo = new LocationNoteMineData
+				{
+					TypeId = -1
+				};
+			}
+			return locationNote;
+		}
+
+		/// <summary>
+		/// A null input gives null, not an empty list. Ids with no note are left out, and result
+		/// order follows Notes, not the input.
+		/// </summary>
+		public List<LocationNote> GetByIds(IEnumerable<long> locationIds)
+		{
+			if (locationIds == null)
+				return null;
+
+			lock (Notes)
+			{
+				return Notes.Values.Where(note => locationIds.Any(locationId => note.Id == locationId)).ToList();
+			}
+		}
+
+		/// <summary>
+		/// Returns notes inside rect, edges included. Expired mines are dropped, and so are mines
+		/// whose type level equals this value: 1 for players at level 25 or above, 4 below that.
+		/// </summary>
+		public List<LocationNote> GetByMapRect(MapRect rect)
+		{
+			var residenceLocations = new List<LocationNote>();
+			DateTime serverTime;
+			int level;
+
+			using (var context = AppModel.ReadUserOrUseCurrent())
+			{
+				// Level is read from the user context before Notes is locked, so the user context
+				// is not held open during the loop.
+				level = context.Experience.Level >= 25 ? 1 : 4;
+				serverTime = context.Normalization.Time;
+			}
+
+			lock (Notes)
+			{
+				foreach (var note in Notes.Values)
+				{
+					if (note.IsMine)
+					{
+						var mineEndTime = GetMineStopTime(note);
+						if (serverTime >= mineEndTime)
+							continue;
+
+						var type = StaticData.Current.MineData.GetMineType(note.MineInfo.TypeId);
+						if (type.Level == level)
+							continue;
+					}
+
+					var pos = note.MapPos;
+					if (pos == null || rect.X1 > pos.X || pos.X > rect.X2 || rect.Y1 > pos.Y || pos.Y > rect.Y2)
+						continue;
+
+					residenceLocations.Add(note);
+				}
+			}
+			return residenceLocations;
+		}
+
+		/// <summary>
+		/// Towers inside rect, edges included; notes with no map position are skipped.
+		/// </summary>
+		public List<LocationNote> GetTowersByMapRect(MapRect rect)
+		{
+			var towers = new List<LocationNote>();
+			lock (Notes)
+			{
+				foreach (var note in Notes.Values)
+				{
+					if (note.TowerInfo == null)
+						continue;
+
+					var pos = note.MapPos;
+					if (pos == null || rect.X1 > pos.X || pos.X > rect.X2 || rect.Y1 > pos.Y || pos.Y > rect.Y2)
+						continue;
+
+					towers.Add(note);
+				}
+			}
+			return towers;
+		}
+
+		/// <summary>
+		/// True when the note is null, when the user occupies it, or when it has no mine level
+		/// bounds.
+		/// </summary>
+		public bool AllowAttackRaidByLevel(UserReadContext user, LocationNote note)
+		{
+			if (note == null)
+				return true;
+
+			var userId = user.Id;
+			var result = true;
+
+			var mineInfo = note.MineInfo;
+			var userLevel = user.Experience.Level;
+
+			int? maximumLevelForAttackers = null;
+			int? minimalLevelForAttackers = null;
+
+			var occupant = note.OccupantUserId;
+			if ((occupant != null && occupant == userId) == false && mineInfo != null)
+			{
+				maximumLevelForAttackers = mineInfo.AttackersMaximalLevel;
+				minimalLevelForAttackers = mineInfo.AttackersMinimalLevel;
+				if (maximumLevelForAttackers != null || minimalLevelForAttackers != null)
+				{
+					// When both bounds are set and equal, there is no restriction. When only one
+					// bound is set, the missing bound makes the result false.
+					if (maximumLevelForAttackers != minimalLevelForAttackers || maximumLevelForAttackers == null !=
+					    (minimalLevelForAttackers == null))
+					{
+						// A minimum above the maximum raises the maximum to 200, so only the
+						// minimum applies.
+						if (minimalLevelForAttackers != null && maximumLevelForAttackers != null &&
+						    minimalLevelForAttackers.Value > maximumLevelForAttackers.Value
+						)
+							maximumLevelForAttackers = 200;
+
+						result = maximumLevelForAttackers != null && userLevel <= maximumLevelForAttackers.Value &&
+						         minimalLevelForAttackers != null && userLevel >= minimalLevelForAttackers.Value;
+					}
+				}
+			}
+			return result;
+		}
+
+		// in hours
+		public double GetMineResourcePerHour(LocationNote locationNote)
+		{
+			return locationNote.MineInfo.ResourceTotal
+				/ locationNote.MineInfo.TimeToLiveDays
+				/ 24.0;
+		}
+
+		/// <summary>
+		/// Negative once the mine has stopped.
+		/// </summary>
+		public TimeSpan? GetLeftMineStopTime(LocationNote locationNote)
+		{
+			return GetMineStopTime(locationNote) - AppModel.ServerTime.UtcNow;
+		}
+
+		/// <summary>
+		/// Remaining output is the hours left times the hourly rate, e.g. 12 h left at 100/h gives
+		/// 1200. Returns 0 once the mine has stopped.
+		/// </summary>
+		public double GetMineRemainingResources(LocationNote location)
+		{
+			var currentTime = AppModel.ServerTime.UtcNow;
+			var stopTime = GetMineStopTime(location);
+			if (stopTime <= currentTime)
+			{
+				return 0;
+			}
+
+			var leftTimeHours = (stopTime - currentTime).TotalHours;
+			var maxResourceHour = GetMineResourcePerHour(location);
+			var result = leftTimeHours * maxResourceHour;
+			return result;
+		}
+	}
+}

@@ -1,0 +1,19 @@
+using Assets.Serialization;
+
+namespace Assets.Model.Gameplay.Quests.Completions
+{
+    /// <summary>
+    /// Goal of raiding a location of a given level. The story and step are optional.
+    /// </summary>
+    public class QuestCompletionRaidLocation
+    {
+        [Json("y")]
+        public int? StoryId;
+
+        [Json("p")]
+        public int? StepId;
+
+        [Json("l")]
+        public int RaidLocationLevel;
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Model.Gameplay.Stats
+{
+    public enum ThirdPartyPaymentFlag
+    {
+        Unknown,
+        FbTrialPay,
+        FacebookNppPayment
+    }
+}

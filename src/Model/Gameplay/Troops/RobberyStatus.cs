@@ -1,0 +1,7 @@
+namespace Assets.Model.Gameplay.Troops
+{
+    public enum RobberyStatus
+    {
+        Success = 0
+    }
+}

@@ -1,0 +1,15 @@
+namespace Assets.Model.Gameplay.Troops
+{
+    public enum TroopsFilterCategories
+    {
+        AllFriendly,
+        ThisUserAll,
+        AllyUnitsAll,
+        AllyUnit,
+        ThisUserInBunker,
+        ThisUserInOtherSector,
+        Moving,
+        AllUnitsInEmitter,
+        AllyUnitInEmitter,
+    }
+}

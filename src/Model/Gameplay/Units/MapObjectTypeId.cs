@@ -1,0 +1,8 @@
+namespace Assets.Model.Gameplay.Units
+{
+    public enum MapObjectTypeId
+    {
+        UserOrLocation,
+        RaidLocation
+    }
+}

@@ -1,0 +1,15 @@
+namespace Assets.Model.Gameplay.Users
+{
+    public enum BuyableStatus
+    {
+        CanBeBought,
+        CannotBeBought,
+        NotEnoughResources,
+        RequiredObjectsMissing,
+        ObjectsOfSameGroupInProgress,
+        ObjectsLimitReached,
+        MaximumLevelReached,
+        ExistingObjectsOfSameTypeShouldHaveMaxLevel,
+        LowUserLevel,
+    }
+}

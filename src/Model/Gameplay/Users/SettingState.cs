@@ -1,0 +1,9 @@
+namespace Assets.Model.Gameplay.Users
+{
+    public enum SettingState
+    {
+        Undefined,
+        Disabled,
+        Enabled
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Model.Gameplay.Users
+{
+    public enum WorkerState
+    {
+        Disabled,
+        Ready,
+        Busy,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Model.Network.GameServer.Utils
+{
+    public enum CmdState
+    {
+        Inactive,
+        Active,
+        Finishing
+    }
+}

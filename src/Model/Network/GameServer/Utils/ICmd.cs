@@ -1,0 +1,7 @@
+namespace Assets.Model.Network.GameServer.Utils
+{
+    public interface ICmd
+    {
+        string Tag { get; }
+    }
+}

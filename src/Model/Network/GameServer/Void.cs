@@ -1,0 +1,9 @@
+namespace Assets.Model.Network.GameServer
+{
+   public sealed class Void
+   {
+      private Void ()
+      {
+      }
+   }
+}

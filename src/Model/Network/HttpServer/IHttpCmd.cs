@@ -1,0 +1,8 @@
+namespace Assets.Model.Network.HttpServer
+{
+    public interface IHttpCmd
+    {
+        void Execute();
+        void Abort();
+    }
+}

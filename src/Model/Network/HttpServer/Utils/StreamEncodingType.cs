@@ -1,0 +1,8 @@
+namespace Assets.Model.Network.HttpServer.Utils
+{
+    public enum StreamEncodingType
+    {
+        NoEncoding = 0,
+        GZip = 1,
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using System.Text;
+using Base.Common.Buffers;
+
+namespace Assets.Serialization.Json2.Contracts
+{
+    public static class EnumContract
+    {
+        public static object CreateEnum(Type pt, String v)
+        {
+            return Enum.Parse(pt, v);
+        }
+
+        /// <summary>
+        /// Writes the enum's underlying number, not its name; the (int) unboxing throws for enums
+        /// whose underlying type is not int.
+        /// </summary>
+        public static void Write(TextBuffer json, object e)
+        {
+            json.Append(((int)e).ToString(), 0, 0);
+        }
+        public static void WriteEnum(TextBuffer json, int e)
+        {
+            json.Append(e.ToString(), 0, 0);
+        }
+        /// <summary>
+        /// Output is numeric, while CreateEnum parses with Enum.Parse, which accepts both names and
+        /// numeric strings.
+        /// </summary>
+        public static void WriteEnumStr(StringBuilder json, object eObj)
+        {
+            var e = (int)eObj;
+            json.Append(e.ToString());
+        }
+    }
+
+}

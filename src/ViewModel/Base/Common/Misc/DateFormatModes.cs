@@ -1,0 +1,11 @@
+namespace Assets.ViewModel.Base.Common.Misc {
+  public enum DateFormatModes {
+    /// <summary>
+    /// Modes are numbered from 3, so zero is not a valid mode.
+    /// </summary>
+    Short = 3,
+    ThreeValues = 4,
+    WithoutSeconds = 5,
+    Full = 6
+  }
+}

@@ -1,0 +1,71 @@
+using Assets.Model.Base.Common.Localization;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Base.Gameplay.Quests.Data;
+
+namespace Assets.ViewModel.Base.Common.Misc {
+	/// <summary>
+	/// Maps item tier, rarity and effect kind to localized display texts.
+	/// </summary>
+	public static class InventoryHelper {
+		/// <summary>
+		/// A null tier yields an empty string; a tier outside Tier1 to Tier4 also yields empty,
+		/// since no key is chosen.
+		/// </summary>
+		public static string GetTierTypeText(int? tierType) {
+			if(tierType == null) {
+				return string.Empty;
+			}
+
+			string description = string.Empty;
+
+			switch((InventoryItemTier)tierType.Value) {
+			case InventoryItemTier.Tier1:
+				description = "forms-currentUser-inventoryItem-tier1";
+				break;
+			case InventoryItemTier.Tier2:
+				description = "forms-currentUser-inventoryItem-tier2";
+				break;
+			case InventoryItemTier.Tier3:
+				description = "forms-currentUser-inventoryItem-tier3";
+				break;
+			case InventoryItemTier.Tier4:
+				description = "forms-currentUser-inventoryItem-tier4";
+				break;
+			}
+
+			return !string.IsNullOrEmpty(description) ? Localizer.Instance.Localize(description) : string.Empty;
+		}
+
+		/// <summary>
+		/// Rarities other than Common, Uncommon, Rare and Epic leave the key empty, so no lookup is
+		/// made and an empty string comes back.
+		/// </summary>
+		public static string GetRarenessText(InventoryItemRareness rarenessType) {
+			string description = string.Empty;
+
+			switch(rarenessType) {
+			case InventoryItemRareness.Common:
+				description = "forms-formHero_inventoryControlDescription_Common";
+				break;
+			case InventoryItemRareness.Uncommon:
+				description = "forms-formHero_inventoryControlDescription_Uncommon";
+				break;
+			case InventoryItemRareness.Rare:
+				description = "forms-formHero_inventoryControlDescription_Rare";
+				break;
+			case InventoryItemRareness.Epic:
+				description = "forms-formHero_inventoryControlDescription_Epic";
+				break;
+			}
+
+			return !string.IsNullOrEmpty(description) ? Localizer.Instance.Localize(description) : string.Empty;
+		}
+
+		/// <summary>
+		/// True picks the attack title, false the defensive one.
+		/// </summary>
+		public static string GetEffectTitle(bool attackBonusExistance) {
+			return Localizer.Instance.Localize(attackBonusExistance ? "forms-troopsInfo-filterAttack" : "forms-unitInfo-troopsKindDefensice");
+		}
+	}
+}

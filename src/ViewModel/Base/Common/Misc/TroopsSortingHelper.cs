@@ -1,0 +1,206 @@
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Base.Gameplay.Troops;
+using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
+using Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Assets.ViewModel.Base.Common.Misc
+{
+  /// <summary>
+  /// Sorts army units into interface groupings (category, kind) and applies or clears chosen
+  /// amounts on unit items.
+  /// </summary>
+  public static class TroopsSortingHelper
+  {
+    /// <summary>
+    /// Always assigns five fresh dictionaries, so callers get empty groups rather than null when
+    /// troops is null. Units in groups not listed below are dropped.
+    /// </summary>
+    public static void FillTroopsGroops(Dictionary<SceneObjectType, TroopsCount> troops, out Dictionary<SceneObjectType, TroopsCount> infantryList, out Dictionary<SceneObjectType, TroopsCount> armouredList, out Dictionary<SceneObjectType, TroopsCount> artilleryList, out Dictionary<SceneObjectType, TroopsCount> aerospaceList, out Dictionary<SceneObjectType, TroopsCount> robotsList)
+    {
+      infantryList = new Dictionary<SceneObjectType, TroopsCount>();
+      armouredList = new Dictionary<SceneObjectType, TroopsCount>();
+      artilleryList = new Dictionary<SceneObjectType, TroopsCount>();
+      aerospaceList = new Dictionary<SceneObjectType, TroopsCount>();
+      robotsList = new Dictionary<SceneObjectType, TroopsCount>();
+      if (troops == null)
+        return;
+      foreach (KeyValuePair<SceneObjectType, TroopsCount> keyValuePair in troops)
+      {
+        // Each category takes both its base group id and its "2" variant; Robots has only one id.
+        switch (keyValuePair.Key.TroopsInfo.GroupId)
+        {
+          case TroopsGroupId.Infantry:
+          case TroopsGroupId.Infantry2:
+            // Keys come from a dictionary, so they are unique here and the summing branch only
+            // runs if SceneObjectType equality merges distinct keys.
+            if (!infantryList.ContainsKey(keyValuePair.Key))
+            {
+              infantryList.Add(keyValuePair.Key, keyValuePair.Value);
+              continue;
+            }
+            infantryList[keyValuePair.Key] = infantryList[keyValuePair.Key] + keyValuePair.Value;
+            continue;
+          case TroopsGroupId.Armoured:
+          case TroopsGroupId.Armoured2:
+            if (!armouredList.ContainsKey(keyValuePair.Key))
+            {
+              armouredList.Add(keyValuePair.Key, keyValuePair.Value);
+              continue;
+            }
+            armouredList[keyValuePair.Key] = armouredList[keyValuePair.Key] + keyValuePair.Value;
+            continue;
+          case TroopsGroupId.Artillery:
+          case TroopsGroupId.Artillery2:
+            if (!artilleryList.ContainsKey(keyValuePair.Key))
+            {
+              artilleryList.Add(keyValuePair.Key, keyValuePair.Value);
+              continue;
+            }
+            artilleryList[keyValuePair.Key] = artilleryList[keyValuePair.Key] + keyValuePair.Value;
+            continue;
+          case TroopsGroupId.Aerospace:
+          case TroopsGroupId.Aerospace2:
+            if (!aerospaceList.ContainsKey(keyValuePair.Key))
+            {
+              aerospaceList.Add(keyValuePair.Key, keyValuePair.Value);
+              continue;
+            }
+            aerospaceList[keyValuePair.Key] = aerospaceList[keyValuePair.Key] + keyValuePair.Value;
+            continue;
+          case TroopsGroupId.Robots:
+            if (!robotsList.ContainsKey(keyValuePair.Key))
+            {
+              robotsList.Add(keyValuePair.Key, keyValuePair.Value);
+              continue;
+            }
+            robotsList[keyValuePair.Key] = robotsList[keyValuePair.Key] + keyValuePair.Value;
+            continue;
+          default:
+            continue;
+        }
+      }
+    }
+
+    public static Dictionary<SceneObjectType, TroopsCount> FilterTroopsByType(
+      Dictionary<SceneObjectType, TroopsCount> troops,
+      TroopType troopType)
+    {
+      // Strategy keeps every unit; any other type keeps only units without SupportParameters.
+      // Throws if troops is null.
+      return troops.Where(troop => troopType == TroopType.Strategy || troop.Key.TroopsInfo.SupportParameters == null).ToDictionary(troop => troop.Key, troop => troop.Value);
+    }
+
+    /// <summary>
+    /// Collects the group ids each support unit supports, in iteration order; duplicates are kept,
+    /// and units without SupportParameters add nothing.
+    /// </summary>
+    public static List<int> GetStrategySupportGroupTroops(
+      Dictionary<SceneObjectType, TroopsCount> strategyTroops)
+    {
+      List<int> intList = new List<int>();
+      foreach (KeyValuePair<SceneObjectType, TroopsCount> strategyTroop in strategyTroops)
+      {
+        SupportParameters supportParameters = strategyTroop.Key.TroopsInfo.SupportParameters;
+        if (supportParameters != null)
+          intList.AddRange(supportParameters.GetSupportedGroup(strategyTroop.Key.TroopsInfo.KindId));
+      }
+      return intList;
+    }
+
+    public static void SelectKindIdTroops(
+      IEnumerable<TroopItemContext> troopsCollection,
+      Troops troopsLimit)
+    {
+      foreach (TroopItemContext troopItem in troopsCollection)
+      {
+        int id = troopItem.Id;
+        // Stops at the first item with no limit entry, so later items are left untouched even if
+        // they do have one. Order of troopsCollection matters.
+        if (!troopsLimit.CountByType.ContainsKey(id))
+          break;
+        // The limit count is truncated to int by the cast.
+        troopItem.SendTroop.SelectCustomTroopsAmount((int) troopsLimit.CountByType[id]);
+      }
+    }
+
+    public static void UnSelectKindIdTroops(IEnumerable<TroopItemContext> troopsCollection)
+    {
+      foreach (TroopItemContext troops in troopsCollection)
+        troops.SendTroop.UnselectMaxTroopsAmount();
+    }
+
+    public static IEnumerable<TroopItemContext> GetKindIdTroops(
+      TroopsKindId kindId,
+      TroopsKindIdContext attackingTroops,
+      TroopsKindIdContext defensiveTroops,
+      TroopsKindIdContext reconTroops)
+    {
+      TroopsKindId troopsKindId = kindId;
+      switch (troopsKindId)
+      {
+        case TroopsKindId.Attacking:
+          return attackingTroops.KindIdTroops;
+        case TroopsKindId.Defensive:
+          return defensiveTroops.KindIdTroops;
+        case TroopsKindId.Recon:
+          return reconTroops.KindIdTroops;
+        default:
+          // Any kind other than the three (such as All) returns every item, attacking first, then
+          // defensive, then recon, as a new list.
+          return attackingTroops.KindIdTroops.Concat(defensiveTroops.KindIdTroops).Concat(reconTroops.KindIdTroops).ToList();
+      }
+    }
+
+    /// <summary>
+    /// Splits units by kind, keeping only kinds that pass filterKindId; with All, every attacking,
+    /// defensive and recon unit is kept.
+    /// </summary>
+    public static void SortTroopsByKindId(
+      Dictionary<SceneObjectType, TroopsCount> troops,
+      TroopsKindId filterKindId,
+      out Dictionary<SceneObjectType, TroopsCount> attacking,
+      out Dictionary<SceneObjectType, TroopsCount> defensive,
+      out Dictionary<SceneObjectType, TroopsCount> recon)
+    {
+      attacking = new Dictionary<SceneObjectType, TroopsCount>();
+      defensive = new Dictionary<SceneObjectType, TroopsCount>();
+      recon = new Dictionary<SceneObjectType, TroopsCount>();
+      foreach (KeyValuePair<SceneObjectType, TroopsCount> keyValuePair in troops)
+        TroopsSortingHelper.DefineTroopKind(keyValuePair.Key, keyValuePair.Value, filterKindId, attacking, defensive, recon);
+    }
+
+    private static void DefineTroopKind(
+      SceneObjectType troop,
+      TroopsCount count,
+      TroopsKindId filterKindId,
+      Dictionary<SceneObjectType, TroopsCount> attacking,
+      Dictionary<SceneObjectType, TroopsCount> defensive,
+      Dictionary<SceneObjectType, TroopsCount> recon)
+    {
+      // Units of any other kind go into no dictionary. Add would throw on a repeated key, which
+      // cannot happen when fed from a single dictionary.
+      switch (troop.TroopsInfo.KindId)
+      {
+        case TroopsKindId.Attacking:
+          if (filterKindId != TroopsKindId.All && filterKindId != TroopsKindId.Attacking)
+            break;
+          attacking.Add(troop, count);
+          break;
+        case TroopsKindId.Defensive:
+          if (filterKindId != TroopsKindId.All && filterKindId != TroopsKindId.Defensive)
+            break;
+          defensive.Add(troop, count);
+          break;
+        case TroopsKindId.Recon:
+          if (filterKindId != TroopsKindId.All && filterKindId != TroopsKindId.Recon)
+            break;
+          recon.Add(troop, count);
+          break;
+      }
+    }
+  }
+}

@@ -1,0 +1,74 @@
+using Assets.Model.Base;
+using Assets.Model.Base.Gameplay;
+using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Base.Popups;
+
+namespace Assets.ViewModel.Base.Controls
+{
+    /// <summary>
+    /// Mirrors the game-service sign-in state for the settings screen, re-reading it whenever the
+    /// login status event fires.
+    /// </summary>
+    public class GooglePlayGamesContext : RefreshableContext
+    {
+		public readonly BoolProperty GooglePlayIsAvailable = new BoolProperty();
+		public readonly BoolProperty GooglePlayIsAuthenticated = new BoolProperty();
+
+		protected override void Subscribe(UserReadContext user)
+		{
+			Subscriber.Enable(AppModel.Social.GooglePlay.OnLoginStatusChaged);
+		}
+
+		protected override void Refresh(UserReadContext user)
+		{
+			GooglePlayIsAvailable.Set(AppModel.Social.GooglePlay.IsSupported);
+			GooglePlayIsAuthenticated.Set(AppModel.Social.GooglePlay.IsAuthenticated);
+		}
+
+		public void OnLogin()
+		{
+			AppModel.Social.GooglePlay.ForceLogin(delegate(bool success, bool granted)
+			{
+				GooglePlayIsAuthenticated.Set(success);
+
+				// On failure the message depends on whether permission was granted: granted means
+				// a login error, otherwise a not-granted notice.
+				if (!success)
+				{
+					AppViewModel.Dialogs.OpenMessageBox(
+						granted ? Model.Base.Common.Localization.Localizer.Instance.Localize("forms-settings-profile-googlePlayServiceLoginError") : Model.Base.Common.Localization.Localizer.Instance.Localize("forms-settings-profile-googlePlayServiceNotGranted"), 
+						DialogResult.Ok, 
+						true, 
+						null, 
+						null, 
+						null, 
+						false, 
+						ButtonColor.Red
+					);
+
+					return;
+				}
+
+				// Achievements are only processed after a successful login, inside a disposed read
+				// scope.
+				using (var userReadContext = AppModel.ReadUser())
+				{
+					userReadContext.Stats.ProcessSocialAchievements();
+				}
+			});
+		}
+
+		public void OnGooglePlusLogout()
+		{
+			AppModel.Social.GooglePlay.Logout();
+			// Cleared here without waiting for the status event so the button updates at once.
+			GooglePlayIsAuthenticated.Set(false);
+		}
+
+		public void OnGooglePlayAchievementsClick()
+		{
+			AppModel.Social.GooglePlay.ShowAchievements();
+		}
+	}
+}

@@ -1,0 +1,102 @@
+using System.Collections.Generic;
+using Assets.Model.Base;
+using Assets.Model.Base.Gameplay;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Base.Gameplay.Users;
+using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Base.Common.Localization;
+using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Base.Common.Strings;
+using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
+using Assets.ViewModel.Base.Forms.Building;
+using UnityEngine;
+
+namespace Assets.ViewModel.Base.Controls.MainScene.Sector
+{
+	/// <summary>
+	/// Immutable grid coordinate of a slot on the sector map.
+	/// </summary>
+	public struct SectorSlotPos
+	{
+		public readonly int X;
+		public readonly int Y;
+
+		public SectorSlotPos(Model.Base.Gameplay.Static.Data.SlotInfo info)
+		{
+			X = info.X;
+			Y = info.Y;
+		}
+
+		public SectorSlotPos(int x, int y)
+		{
+			X = x;
+			Y = y;
+		}
+
+		public override string ToString()
+		{
+			return string.Format("[X = {0}, Y = {1}]", X, Y);
+		}
+	}
+
+	/// <summary>
+	/// Static description of one building slot: its id, kind, grid position and size.
+	/// </summary>
+	public class SectorSlotInfo
+	{
+		public enum SlotKinds
+		{
+			Default,
+			Decor,
+			Robots,
+			Turrets,
+			Uranium,
+			Titanite,
+		    Credits
+		}
+
+		public int SlotId;
+		public string Name;
+		public SlotKinds SlotKind;
+		public SectorSlotPos PositionOnSector;
+		public Model.Base.Gameplay.Static.Data.SlotSize SlotSize;
+	}
+
+	/// <summary>
+	/// Base for the sector view; subclasses provide building lookup and camera movement, and this
+	/// class owns the sound and clicker child contexts.
+	/// </summary>
+	public abstract class SectorContext : RefreshableContext
+	{
+	    public readonly SectorSoundContext SectorSound = new SectorSoundContext();
+	    public readonly SectorClickersContext Clickers = new SectorClickersContext();
+
+		public readonly BoolProperty AnimationEnabled = new BoolProperty();
+
+		protected abstract SectorBuildingContext GetTargetBuildingBySceneObject(long soId);
+		protected abstract SectorBuildingContext GetTargetBuildingBySlot(int slotId);
+
+		protected abstract IEnumerable<SectorBuildingContext> GetBuildings();
+
+		public abstract void MoveToBuilding(long soId);
+		public abstract void MoveToSlot(int slotId);
+		public abstract void OnSectorMoveFinished();
+		public abstract void OnSectorMoveStarted();
+		public abstract void HideAllSelectors();
+
+		protected override void Initialize(UserReadContext user)
+		{
+			AnimationEnabled.Set(GetAnimationState());
+		}
+
+		/// <summary>
+		/// Animation stays on unless the setting is explicitly Disabled, so any other setting state
+		/// counts as enabled.
+		/// </summary>
+		protected bool GetAnimationState()
+		{
+			return AppModel.Settings.AnimationEnabled != SettingState.Disabled;
+		}
+	}
+}

@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using Assets.Model.Base.Common;
+using Assets.Model.Base.Gameplay;
+using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Static.Data;
+using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Base.Common.Contextes.Tabs;
+using Assets.ViewModel.Base.Forms.BlackMarket.ForArmy;
+using Assets.ViewModel.Base.Forms.BlackMarket.MiscItems;
+
+namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
+{
+    public partial class BlackCrystalsContext : ConstantTabContext<Categories>, BlackMarketBaseContext.IBMTabContext
+    {
+        public readonly ContextList<BlackMarketCaravansBoostContext> CaravansBoosts = new ContextList<BlackMarketCaravansBoostContext>();
+        public readonly ContextList<ExtraFavouriteUsersItemContext> ExtraFavouriteUsers = new ContextList<ExtraFavouriteUsersItemContext>();
+        public readonly ContextList<BlackMarketSkillPointsContext> SkillPoints = new ContextList<BlackMarketSkillPointsContext>();
+        public readonly ContextList<BlackMarketResetDailyItemContext> ResetDaily = new ContextList<BlackMarketResetDailyItemContext>();
+        public readonly ContextList<BlackMarketAutoHideItemContext> AutoHideItems = new ContextList<BlackMarketAutoHideItemContext>();
+        public readonly ContextList<BlackMarketIncreasePowerItemContext> IncreasePowerItems = new ContextList<BlackMarketIncreasePowerItemContext>();
+        public readonly ContextList<BlackMarketDrawingContext> Drawings = new ContextList<BlackMarketDrawingContext>();
+        public readonly BoolProperty ShowHelp = new BoolProperty();
+        
+        public event Action<string> OnCategoryChange;
+
+        /// <summary>
+        /// This tab always reports the proto-crystals category regardless of what was last passed
+        /// to TrySetData.
+        /// </summary>
+        public override Categories Data
+        {
+            get { return Categories.ProtoCrystals; }
+        }
+
+        public override bool TrySetData(Categories cat)
+        {
+            bool result = base.TrySetData(cat);
+            // Listeners hear only about accepted category changes; a rejected one leaves the help
+            // key unannounced.
+            if (result && OnCategoryChange != null)
+            {
+                OnCategoryChange("forms-blackMarket-protoCrystals-help");
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Help starts hidden each time the tab is enabled, so a toggle from an earlier visit does
+        /// not carry over.
+        /// </summary>
+        protected override void OnEnabled()
+        {
+            ShowHelp.Set(false);
+        }
+
+        /// <summary>
+        /// New drawings and black-market item changes are the triggers for rebuilding these lists.
+        /// </summary>
+        protected override void Subscribe(UserReadContext user)
+        {
+            Subscriber.Enable<SceneObject>(user.Drawings.OnAdded);
+            Subscriber.Enable(user.BlackMarket.ItemsChanged);
+        }
+        
+        /// <summary>
+        /// Every list is replaced from the same user snapshot; the drawings list also needs the
+        /// user because each entry reads its own collected parts.
+        /// </summary>
+        protected override void Refresh(UserReadContext user)
+        {
+            SkillPoints.Set(GetSkillPoints());
+            ResetDaily.Set(GetResetDailyItems(user));
+            AutoHideItems.Set(GetAutoHideItems(user));
+            CaravansBoosts.Set(GetCaravansBoosts(user));
+            IncreasePowerItems.Set(GetIncreasePowerItems(user));
+            ExtraFavouriteUsers.Set(GetExtraFavouriteUserItems(user));
+            Drawings.Set(user, GetDrawings(user));
+        }
+
+        protected virtual IEnumerable<BlackMarketCaravansBoostContext.State> GetCaravansBoosts(UserReadContext user)
+        {
+            foreach (CaravansCapacityBoostType type in user.Shops.BlackMarketData.Caravans.Types)
+            {
+                yield return new BlackMarketCaravansBoostContext.State { Type = type, Callback = OnAddCaravansResetBoost };
+            }
+        }
+
+        protected virtual IEnumerable<ExtraFavouriteUsersItemContext.State> GetExtraFavouriteUserItems(UserReadContext user)
+        {
+            foreach (var boostType in user.KnownUsers.BlackMarketData.ExtraFavoriteUsers.Types)
+            {
+                yield return new ExtraFavouriteUsersItemContext.State { BoostType = boostType, Callback = OnAddExtraFavoriteUsers };
+            }
+        }
+
+        /// <summary>
+        /// Skill points are offered as a single one-point item only.
+        /// </summary>
+        protected virtual IEnumerable<Int32> GetSkillPoints()
+        {
+            yield return 1;
+        }
+
+        protected virtual IEnumerable<BlackMarketItemBaseContext.Parameters> GetResetDailyItems(UserReadContext user)
+        {
+            return BlackMarketItemsProvider.GetResetDailyItems(user, BlackMarketItemsProvider.State.BuyableItems, ResourceTypeId.BlackCrystals);
+        }
+
+        protected virtual IEnumerable<BlackMarketItemBaseContext.Parameters> GetAutoHideItems(UserReadContext user)
+        {
+            return BlackMarketItemsProvider.GetAutoHideItems(user, BlackMarketItemsProvider.State.BuyableItems, ResourceTypeId.BlackCrystals);
+        }
+
+        protected virtual IEnumerable<BlackMarketItemBaseContext.Parameters> GetIncreasePowerItems(UserReadContext user)
+        {
+            return BlackMarketItemsProvider.GetEffectItems(user, BlackMarketItemsProvider.State.BuyableItems, ResourceTypeId.BlackCrystals, BlackMarketItemsProvider.GetIncreasePowerIds());
+        }
+
+        /// <summary>
+        /// Yields one entry per drawing info, using its TypeId; the drawing context treats this
+        /// value as a technology id.
+        /// </summary>
+        protected virtual IEnumerable<Int32> GetDrawings(UserReadContext user)
+        {
+            foreach(var d in user.CreateDrawings.Infos)
+            {
+                yield return d.TypeId;
+            }
+        }
+
+        /// <summary>
+        /// Flips help visibility; calling it twice restores the original state.
+        /// </summary>
+        public void OnShowHelp()
+        {
+            ShowHelp.Set(!ShowHelp.Read());
+        }
+    }
+}

@@ -1,0 +1,28 @@
+#region
+
+using Assets.Model.Base.Gameplay;
+using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Base.Controls;
+
+#endregion
+
+namespace Assets.ViewModel.Base.Forms.BuildingInfo
+{
+    public class RequiredObjectsContext : SimpleContext
+    {
+        public readonly Collection<RelatedObjItemContext> RequiredObjectsList = new Collection<RelatedObjItemContext>();
+        public readonly StringProperty RequiredObjectsTitle = new StringProperty();
+
+        /// <summary>
+        /// Lists the object's missing prerequisite buildings and sets the heading text to match.
+        /// </summary>
+        public void Set(SceneObject so)
+        {
+            RequiredObjectsList.Set(BuildingInfoHelper.GetRequiredObjList(so.Buyable.MissingObjects, so.TypeId));
+            RequiredObjectsTitle.SetLocalizedValue(BuildingInfoHelper.GetRequiredObjectsTitle(so));
+        }
+    }
+}

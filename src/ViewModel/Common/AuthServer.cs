@@ -1,0 +1,10 @@
+namespace Assets.ViewModel.Common
+{
+    public enum AuthServer
+    {
+        SuperTestFantasyUnity = 0,
+        MeldetecServer = 1,
+        RenrivoServer = 2,
+        ProductionServer = 3,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Assets.ViewModel.Common.Contextes.Core
+{
+    public interface IDynamicContext
+    {
+        void AddBindingDependency(IBinding binding);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Assets.ViewModel.Common.Contextes.Core
+{
+    public interface IKeyAdapter
+    {
+        long Key { get; }
+    }
+}

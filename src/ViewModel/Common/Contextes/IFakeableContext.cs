@@ -1,0 +1,7 @@
+namespace Assets.ViewModel.Common.Contextes
+{
+    public interface IFakeableContext
+    {
+        void SetFake();
+    }
+}

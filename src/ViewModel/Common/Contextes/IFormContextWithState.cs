@@ -1,0 +1,7 @@
+namespace Assets.ViewModel.Common.Contextes
+{
+    public interface IFormContextWithState
+    {
+        object RawState { get; set; }
+    }
+}

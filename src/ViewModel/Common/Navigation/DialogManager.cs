@@ -1,0 +1,58 @@
+using Assets.ViewModel.Popups;
+using Assets.Views.Popups;
+
+namespace Assets.ViewModel.Common.Navigation
+{
+	using System;
+	using Assets.Model;
+
+	/// <summary>
+	/// Opens message boxes through the alerts popup manager, or through the platform's native
+	/// dialogs on mobile.
+	/// </summary>
+	public class DialogManager
+	{
+		public void OpenMessageBox(string message, DialogResult buttons = DialogResult.Ok, bool isCancelable = true, Action<DialogResult> callback = null, string secondButtonText = null, int timeoutMs = 0, string firstButtonText = null)
+		{
+			AppViewModel.Alerts.Open(PopupType.AlertPopup,
+				new AlertPopupContext.State
+				{
+					Message = message,
+					Buttons = buttons,
+					IsCancellable = isCancelable,
+					OnDialogResult = callback,
+					SecondButtonText = secondButtonText,
+					TimeoutMs = timeoutMs,
+					FirstButtonText = firstButtonText
+				});
+		}
+
+		public void OpenNativeMessageBox(string caption, string message, DialogResult buttons = DialogResult.Ok, Action<DialogResult> onCloseCallback = null)
+		{
+			if (NativeDialogs.Instance == null)
+			{
+				UnityEngine.Debug.LogError("Instance of NativeDialogs is nil");
+				return;
+			}
+
+			// Off mobile the box falls back to the alert popup, which is then never cancelable,
+			// matching the native path.
+			if (!NativeDialogs.Instance.IsMobileRuntime)
+			{
+				this.OpenMessageBox(message, buttons, false, onCloseCallback);
+				return;
+			}
+
+			var buttonsName = AlertPopupContext.FetchButtonsName(buttons);
+			// The native dialog reports only the pressed button's text, so it is mapped back to a
+			// DialogResult before the callback runs.
+			NativeDialogs.Instance.ShowMessageBox(caption, message, buttonsName, false, delegate(string buttonText)
+			{
+				if (onCloseCallback != null)
+				{
+					onCloseCallback(AlertPopupContext.FetchResultByButtonText(buttonText));
+				}
+			});
+		}
+	}
+}

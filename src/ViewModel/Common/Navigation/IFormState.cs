@@ -1,0 +1,13 @@
+namespace Assets.ViewModel.Common.Navigation
+{
+    public interface IFormState
+    {
+        FormType Type { get; }
+
+        bool IsPage { get; }
+
+        bool IsOpened { get; }
+
+        object GetRootContextState();
+    }
+}

@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using Assets.Model;
+using Assets.Model.Common.Localization;
+using Assets.Model.Gameplay.Locations;
+using Assets.Model.Gameplay.Map;
+using Assets.ViewModel.Controls.MainScene;
+using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.ViewModel.Forms.Chat;
+using Assets.ViewModel.Popups;
+
+namespace Assets.ViewModel.Common.Navigation
+{
+	/// <summary>
+	/// Entry points for the main scene: waiting overlay, world map and sector views.
+	/// </summary>
+	public class MainSceneManager
+	{
+		public MainSceneContext Context = new MainSceneContext();
+		public ChatTab CurrentChatTab;
+
+		public void ShowWaitingView()
+		{
+			Context.WaitingViewActive.Set(true);
+		}
+
+		public void HideWaitingView()
+		{
+			Context.WaitingViewActive.Set(false);
+		}
+
+		public void OpenSector()
+		{
+			Context.OpenSector();
+		}
+
+		public void OpenMap()
+		{
+			MapPos currentMapPos = null;
+			// Without an active model the map opens with a null position.
+			if (AppModel.IsActive)
+				currentMapPos = AppModel.UserNotes[AppModel.UserId].MapPos;
+
+			OpenMap (currentMapPos, GlobalMapContext.GlobalMapStates.Normal);
+		}
+
+		public void OpenMap (MapPos pos, GlobalMapContext.GlobalMapStates mapMode = GlobalMapContext.GlobalMapStates.Normal)
+		{
+			bool isTownHallExist;
+			// A user without a map position has no town hall yet, so the map is refused with a
+			// message instead.
+			using (var uContext = AppModel.ReadUserOrUseCurrent())
+				isTownHallExist = uContext.MapPos != null;
+
+			if (!isTownHallExist)
+			{
+				AppViewModel.Dialogs.OpenMessageBox(
+					Model.Common.Localization.Localizer.Instance.Localize("controls-messageBox-youCantGoToMapNow"),
+					DialogResult.Ok);
+				return;
+			}
+
+			OpenMap(new MapPosStruct(pos), mapMode);
+		}
+		
+		public void OpenMap(MapPosStruct pos, GlobalMapContext.GlobalMapStates mapMode = GlobalMapContext.GlobalMapStates.Normal)
+		{
+			// Requests the user's own locations before switching to the map; skipped when the
+			// model is inactive.
+			CallLocationCmd();
+			Context.GlobalMap.GlobalMapMode.Set(mapMode);
+			Context.GlobalMap.SetPosition(pos);
+			Context.OpenMap();
+		}
+
+		private void CallLocationCmd()
+		{
+			if (!AppModel.IsActive) return;
+
+			List<long> ids;
+			using (var uContext = AppModel.ReadUser())
+				ids = uContext.Units.FindOccupatedLocationIds();
+
+			new GetOwnLocationsCmd(ids).Execute();
+		}
+
+		/// <summary>
+		/// The wizard manager is reset before its context is discarded.
+		/// </summary>
+		public void Reset()
+		{
+			Context.Wizard.ResetWizardManager();
+			Context = new MainSceneContext();
+		}
+	}
+}

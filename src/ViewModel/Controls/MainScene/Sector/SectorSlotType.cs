@@ -1,0 +1,9 @@
+namespace Assets.ViewModel.Controls.MainScene.Sector
+{
+    public enum SectorSlotType
+    {
+        Undefined,
+        EmptySlot,
+        Building
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.ViewModel.Controls
+{
+    public enum TroopMutationType
+    {
+        None,
+        Allowed,
+        Forbidden
+    }
+}

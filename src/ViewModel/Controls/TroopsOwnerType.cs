@@ -1,0 +1,8 @@
+namespace Assets.ViewModel.Controls
+{
+    public enum TroopsOwnerType
+    {
+        Own,
+        Foreigh
+    }
+}

@@ -1,0 +1,8 @@
+namespace Assets.ViewModel.Forms.Chat
+{
+    public enum ChatTab
+    {
+        Global,
+        Alliance
+    }
+}

@@ -1,0 +1,14 @@
+using Assets.Model;
+using Assets.ViewModel.Common.Contextes;
+using Assets.Views.Common;
+
+namespace Assets.ViewModel.Forms.DailyQuests
+{
+	/// <summary>
+	/// Page that shows the daily quests context.
+	/// </summary>
+	public class DailyQuestsForm : Page<DailyQuestsContext>
+	{
+		public override FormType Type { get { return FormType.DailyQuestsForm; } }
+	}
+}

@@ -1,0 +1,8 @@
+namespace Assets.ViewModel.Forms.HospitalForm
+{
+    public enum Tab
+    {
+        BuildingInfo,
+        Hospital
+    }
+}

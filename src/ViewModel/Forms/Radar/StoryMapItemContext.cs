@@ -1,0 +1,279 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Model;
+using Assets.Model.Common.Localization;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Raids.Data;
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Typed;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Popups;
+using Assets.ViewModel.Popups.Data;
+using Assets.ViewModel.Forms.SideMissions;
+
+namespace Assets.ViewModel.Forms.Radar
+{
+	/// <summary>
+	/// One node on the story map: a plain level-up level, or a story step when built with story and
+	/// step ids.
+	/// </summary>
+	public class StoryMapItemContext : RefreshableContext
+	{
+		public readonly IntProperty State = new IntProperty();
+
+		public readonly IntProperty Level = new IntProperty();
+
+		public readonly BoolProperty IsStory = new BoolProperty();
+
+		public readonly IntProperty Index = new IntProperty();
+
+		public readonly BoolProperty AttckingClosed = new BoolProperty();
+
+		public readonly BoolProperty DefensiveClosed = new BoolProperty();
+
+		private UserRef<RaidLocation> _storyAttackingLocationRef;
+
+		private UserRef<RaidLocation> _storyDefensiveLocationRef;
+
+		/// <summary>
+		/// Level-up node; IsStory stays false and Index equals the level.
+		/// </summary>
+		public StoryMapItemContext(int level)
+		{
+			this.Level.Set(level);
+			this.Index.Set(level);
+		}
+
+		public StoryMapItemContext(UserReadContext user, int level, int storyId, int stepId)
+		{
+			this.Level.Set(level);
+			this.StoryId = storyId;
+			this.StepId = stepId;
+			this.IsStory.Set(true);
+			List<RaidLocation> list = (from l in user.Raids.Locations
+			where l.StoryInfo != null && l.StoryInfo.StoryId == storyId && l.StoryInfo.StepId == stepId
+			select l).ToList<RaidLocation>();
+			// Keeps only the first attacking and the first defensive location for this step;
+			// either may be missing.
+			this._storyAttackingLocationRef = new UserRef<RaidLocation>(user, list.FirstOrDefault((RaidLocation l) => l.KindId == RaidLocationKindId.Attacking));
+			this._storyDefensiveLocationRef = new UserRef<RaidLocation>(user, list.FirstOrDefault((RaidLocation l) => l.KindId == RaidLocationKindId.Defensive));
+		}
+
+		public int StoryId { get; private set; }
+
+		public int StepId { get; private set; }
+
+		protected override void Subscribe(UserReadContext user)
+		{
+			// Refreshes only on changes to this step's locations or to quests that complete it.
+			base.Subscriber.Enable<RaidLocation>(user.Raids.LocationChanged, (RaidLocation location) => location.StoryInfo != null && location.StoryInfo.StoryId == this.StoryId && location.StoryInfo.StepId == this.StepId);
+			base.Subscriber.Enable<QuestState>(user.Quests.QuestStateChanged, (QuestState state) => state.Completions.FirstOrDefault((QuestCompletion completion) => completion.RaidLocation != null && completion.RaidLocation.StoryId == this.StoryId && completion.RaidLocation.StepId == this.StepId) != null);
+		}
+
+		/// <summary>
+		/// State values follow MapItemState: 0 Closed, 1 Opened, 2 Unavailable.
+		/// </summary>
+		protected override void Refresh(UserReadContext user)
+		{
+			int maxWonLevel = user.Raids.MaxWonLevel;
+			bool isStory = this.IsStory;
+			if (isStory)
+			{
+				int num;
+				int num2;
+				bool flag = false;
+				UserStoryInfo userStoryInfo;
+				bool flag2 = SideMissionContext.GetCurrentStory(out num, out num2) && user.Raids.StoryData.StoryInfoById.TryGetValue(num, out userStoryInfo);
+				if (flag2)
+				{
+					// Compares the completed step with the current story id, not the step id.
+					flag = (userStoryInfo.CompletedStep == num);
+				}
+				// Steps before the current one are Closed; the current one is Opened unless the
+				// check above holds; later steps are Unavailable.
+				bool flag3 = this.StepId < num2;
+				if (flag3)
+				{
+					this.State.Set(0);
+				}
+				else
+				{
+					bool flag4 = this.StepId == num2;
+					if (flag4)
+					{
+						this.State.Set(flag ? 0 : 1);
+					}
+					else
+					{
+						this.State.Set(2);
+					}
+				}
+				// Both flags start open only for Unavailable steps; any non-closed location of a
+				// kind reopens that kind.
+				bool isAttackClosed = this.State != 2;
+				bool isDefensiveClosed = this.State != 2;
+				foreach (RaidLocation raidLocation in from location in user.Raids.Locations
+				where location.StoryInfo != null && location.StoryInfo.StoryId == this.StoryId && location.StoryInfo.StepId == this.StepId
+				select location)
+				{
+					bool closed = raidLocation.Closed;
+					if (!closed)
+					{
+						bool flag5 = raidLocation.KindId == RaidLocationKindId.Attacking;
+						if (flag5)
+						{
+							isAttackClosed = false;
+						}
+						else
+						{
+							isDefensiveClosed = false;
+						}
+					}
+				}
+				this.AttckingClosed.Set(isAttackClosed);
+				this.DefensiveClosed.Set(isDefensiveClosed);
+			}
+			else
+			{
+				// Levels up to MaxWonLevel are Closed, the next one is Opened, higher ones
+				// Unavailable; e.g. MaxWonLevel 3 gives level 4 Opened.
+				bool flag6 = this.Level <= maxWonLevel;
+				if (flag6)
+				{
+					this.State.Set(0);
+				}
+				else
+				{
+					bool flag7 = this.Level == maxWonLevel + 1;
+					if (flag7)
+					{
+						this.State.Set(1);
+					}
+					else
+					{
+						this.State.Set(2);
+					}
+				}
+			}
+		}
+
+		public void OnClick()
+		{
+			StoryMapItemContext.MapItemState itemState = (StoryMapItemContext.MapItemState)this.State.Value;
+			switch (itemState)
+			{
+			case StoryMapItemContext.MapItemState.Closed:
+			{
+				bool isStory = this.IsStory;
+				if (isStory)
+				{
+					bool flag;
+					bool flag2;
+					bool flag3;
+					using (UserReadContext userReadContext = AppModel.ReadUser())
+					{
+						QuestState questState = userReadContext.Quests.OpenedStates.FirstOrDefault((QuestState state) => state.Completions != null && AotFixes.AotAny<QuestCompletion>(state.Completions.Where((QuestCompletion completion) => completion.RaidLocation != null && completion.RaidLocation.StoryId == this.StoryId && completion.RaidLocation.StepId == this.StepId)));
+						flag = (questState != null && questState.Bonuses != null);
+						RaidLocation raidLocation = this._storyAttackingLocationRef.Get(userReadContext);
+						RaidLocation raidLocation2 = this._storyDefensiveLocationRef.Get(userReadContext);
+						// A location counts only with strength 1..5, the same range
+						// RaidLocationContext accepts.
+						flag2 = (raidLocation != null && raidLocation.Strength <= 5 && raidLocation.Strength >= 1);
+						flag3 = (raidLocation2 != null && raidLocation2.Strength <= 5 && raidLocation2.Strength >= 1);
+					}
+					// A closed story node still opens its form if a matching quest has bonuses or
+					// either location is valid; otherwise the closed-location message is shown.
+					bool flag4 = !flag && !flag2 && !flag3;
+					if (flag4)
+					{
+						AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popup-closedLocation-description"), DialogResult.Ok, true, null, null, DialogArg.ResultCloseTimer, null);
+					}
+					else
+					{
+						AppViewModel.Forms.Open(FormType.SideMissionForm, new SideMissionContext.State
+						{
+							StoryId = this.StoryId,
+							StepId = this.StepId
+						});
+					}
+				}
+				else
+				{
+					AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popup-closedLocation-description"), DialogResult.Ok, true, null, null, DialogArg.ResultCloseTimer, null);
+				}
+				break;
+			}
+			case StoryMapItemContext.MapItemState.Opened:
+			{
+				bool isStory2 = this.IsStory;
+				if (isStory2)
+				{
+					AppViewModel.Forms.Open(FormType.SideMissionForm, new SideMissionContext.State
+					{
+						StoryId = this.StoryId,
+						StepId = this.StepId
+					});
+				}
+				else
+				{
+					AppViewModel.Alerts.Open(PopupType.LevelUpMissionPopup, new LevelUpMissionContext.State
+					{
+						Level = this.Level.Value,
+						ItemState = itemState
+					});
+				}
+				break;
+			}
+			case StoryMapItemContext.MapItemState.Unavailable:
+			{
+				bool isStory3 = this.IsStory;
+				if (isStory3)
+				{
+					// Stays empty when the story type or step is not found in static data.
+					string localizationCode = string.Empty;
+					RaidLocationStoryType raidLocationStoryType = StaticData.Current.RaidLocationStoryTypes.Find((RaidLocationStoryType st) => st.StoryId == this.StoryId);
+					bool flag5 = raidLocationStoryType != null;
+					if (flag5)
+					{
+						RaidLocationStoryTypeStep raidLocationStoryTypeStep = raidLocationStoryType.Steps.Find((RaidLocationStoryTypeStep stp) => stp.StepId == this.StepId);
+						bool flag6 = raidLocationStoryTypeStep != null;
+						if (flag6)
+						{
+							localizationCode = raidLocationStoryTypeStep.Name;
+						}
+					}
+					AppViewModel.Alerts.Open(PopupType.LevelUpMissionPopup, new LevelUpMissionContext.State
+					{
+						Level = this.Level.Value,
+						ItemState = itemState,
+						StoryRaidLocationName = localizationCode
+					});
+				}
+				else
+				{
+					AppViewModel.Alerts.Open(PopupType.LevelUpMissionPopup, new LevelUpMissionContext.State
+					{
+						Level = this.Level.Value,
+						ItemState = itemState
+					});
+				}
+				break;
+			}
+			}
+		}
+
+		/// <summary>
+		/// The numeric order must match the State values written in Refresh.
+		/// </summary>
+		public enum MapItemState
+		{
+			Closed,
+			Opened,
+			Unavailable
+		}
+	}
+}

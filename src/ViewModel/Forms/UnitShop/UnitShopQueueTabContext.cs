@@ -1,0 +1,58 @@
+using Assets.Model.Common.Localization;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.MainScene.Contextes;
+
+namespace Assets.ViewModel.Forms.UnitShop
+{
+	/// <summary>
+	/// Queue tab holding one queue block per branch and an empty flag over all four branches.
+	/// </summary>
+	public class UnitShopQueueTabContext : RefreshableContext
+	{
+		public readonly UnitShopQueueItemContext InfantryQueue = new UnitShopQueueItemContext();
+
+		public readonly UnitShopQueueItemContext ArmouredQueue = new UnitShopQueueItemContext();
+
+		public readonly UnitShopQueueItemContext ArtilleryQueue = new UnitShopQueueItemContext();
+
+		public readonly UnitShopQueueItemContext AerospaceQueue = new UnitShopQueueItemContext();
+
+		public readonly BoolProperty IsEmptyQueue = new BoolProperty();
+
+		/// <summary>
+		/// Each block is bound to its branch once here; the blocks read their orders by that group
+		/// id.
+		/// </summary>
+		protected override void Initialize(UserReadContext user)
+		{
+			InfantryQueue.Name.SetLocalizedValue("forms-unitShop-queueTab-infantryBlock");
+			ArmouredQueue.Name.SetLocalizedValue("forms-unitShop-queueTab-armouredBlock");
+			ArtilleryQueue.Name.SetLocalizedValue("forms-unitShop-queueTab-artilleryBlock");
+			AerospaceQueue.Name.SetLocalizedValue("forms-unitShop-queueTab-aerospaceBlock");
+			InfantryQueue.Set(TroopsGroupId.Infantry);
+			ArmouredQueue.Set(TroopsGroupId.Armoured);
+			ArtilleryQueue.Set(TroopsGroupId.Artillery);
+			AerospaceQueue.Set(TroopsGroupId.Aerospace);
+		}
+
+		/// <summary>
+		/// Only troop changes trigger a recheck of the empty flag; order changes alone do not.
+		/// </summary>
+		protected override void Subscribe(UserReadContext user)
+		{
+			Subscriber.Enable<Assets.Model.Gameplay.Troops.Troops>(user.Troops.OnTroopsChanged);
+		}
+
+		protected override void Refresh(UserReadContext user)
+		{
+			// Empty only when none of the four branches has a first order.
+			IsEmptyQueue.Set(!((user.Troops.Factory.GetFirstOrder(TroopsGroupId.Infantry) != null) ||
+			                   (user.Troops.Factory.GetFirstOrder(TroopsGroupId.Armoured) != null) ||
+			                   (user.Troops.Factory.GetFirstOrder(TroopsGroupId.Artillery) != null) ||
+			                   (user.Troops.Factory.GetFirstOrder(TroopsGroupId.Aerospace) != null)));
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Assets.ViewModel.Forms.Virality
+{
+    public enum Tab
+    {
+        BuildingInfo,
+        ViralityInfo,
+        InvitedFriends,
+        Gifts
+    }
+}

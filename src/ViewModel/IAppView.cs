@@ -1,0 +1,19 @@
+using System;
+using Assets.Views.Common;
+
+namespace Assets.ViewModel
+{
+    public interface IAppView
+    {
+        bool IsHdModeSupported { get; }
+
+        bool IsHdModeSwitchable { get; }
+
+        bool IsHdModeEnabled { get; }
+
+        /// <summary>
+        /// Loads the scene after the given delay, then invokes onLoaded.
+        /// </summary>
+        void SwitchToScene(int delaySeconds, SceneId sceneId, Action onLoaded);
+    }
+}

@@ -1,0 +1,66 @@
+using System;
+
+using Assets.Model.Common.Localization;
+using Assets.Model.Common.Misc;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Common.Misc;
+using Assets.ViewModel.Common;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Controls;
+
+namespace Assets.ViewModel.Popups
+{
+    /// <summary>
+    /// Asks to confirm a purchase. The default texts come from the State constructor and are
+    /// replaced only when the caller sets them.
+    /// </summary>
+    public class PurchaseConfirmationContext : PopupContext<PurchaseConfirmationContext.State>
+    {
+        public class State
+        {
+            public Resources Resources;
+
+            public string Text;
+            public string ButtonText;
+
+            public Action OnOkClick;
+
+            public State()
+            {
+                ButtonText = Localizer.Instance.Localize("popups-purchaseConformationPopup-button-confirm");
+                Text = Localizer.Instance.Localize("popup-purchaseConformation-generalDescription");
+            }
+        }
+
+        public readonly ResourcesContext MissingResources = new ResourcesContext();
+        public readonly StringProperty Text = new StringProperty();
+        public readonly StringProperty ButtonText = new StringProperty();
+
+        protected override void Set()
+        {
+            MissingResources.Set(CurrentState.Resources, string.Empty);
+
+            Text.Set(CurrentState.Text);
+            ButtonText.Set(CurrentState.ButtonText);
+        }
+
+        public void ClosePopup()
+        {
+            Close();
+        }
+
+        public void OnClick()
+        {
+            if (CurrentState.OnOkClick != null)
+            {
+                // The confirm action runs only when MiniBankHelper's check returns true. The popup
+                // closes in every case.
+                if (MiniBankHelper.CheckAndOpen(CurrentState.Resources))
+                    CurrentState.OnOkClick();
+            }
+
+            ClosePopup();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Assets.ViewModel
+{
+    public enum SceneId
+    {
+        None,
+
+        Loading,
+        IntroLoading,
+
+        Main
+    }
+}

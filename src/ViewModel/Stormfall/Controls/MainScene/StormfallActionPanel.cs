@@ -1,0 +1,12 @@
+using Assets.ViewModel.Base.Controls.ActionPanel;
+using Assets.Views.NGUI.Controls;
+
+namespace Assets.ViewModel.Stormfall.Controls.MainScene
+{
+    /// <summary>
+    /// Binds the shared action panel to the Stormfall context.
+    /// </summary>
+    public class StormfallActionPanel : ActionPanel<StormfallActionPanelContext>
+    {
+    }
+}

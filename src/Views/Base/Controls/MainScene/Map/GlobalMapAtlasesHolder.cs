@@ -1,0 +1,15 @@
+using Assets.Views.Base.Common.Misc;
+
+namespace Assets.Views.Base.Controls.MainScene.Map
+{
+/// <summary>
+/// Selects the global map atlas set for this holder.
+/// </summary>
+public class GlobalMapAtlasesHolder : AtlasHolderBehavior
+{
+	public override AtlasTypes AtlasesType
+	{
+		get { return AtlasTypes.GlobalMap; }
+	}
+}
+}

@@ -1,0 +1,18 @@
+using Assets.Model.Serialized.Gameplay.TimedObjects;
+using Assets.Scripts.Helpers.Utils;
+using Assets.ViewModel.Base.Common.Constants;
+using Assets.ViewModel.Base.Common.Constants.Animation;
+using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Base.Common.Contextes.CompositionCollections;
+using Assets.ViewModel.Base.Controls.MainScene;
+using Assets.Views.Base.Common;
+
+namespace Assets.Views.Base.Controls.MainScene.Navigation
+{
+    /// <summary>
+    /// Navigation view bound to a MainNavigationContext. It adds nothing to the base view.
+    /// </summary>
+    public class MainNavigationView : BaseView<MainNavigationContext>
+    {
+    }
+}

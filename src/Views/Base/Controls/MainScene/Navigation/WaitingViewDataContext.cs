@@ -1,0 +1,15 @@
+using Assets.ViewModel.Base;
+using Assets.Views.Base.Common;
+
+namespace Assets.Views.Base.Controls.MainScene.Navigation
+{
+    public class WaitingViewDataContext : BaseView
+    {
+        protected override void Awake()
+        {
+            base.Awake();
+            // Binds to the shared waiting context after base setup.
+            Context = AppViewModel.WaitingView;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Assets.ViewModel.Base.Controls;
+using Assets.Views.Base.Common;
+
+namespace Assets.Views.Base.Controls
+{
+	/// <summary>
+	/// Binds ViberActiveUserContext; all behaviour lives in BaseView.
+	/// </summary>
+	public class ViberActiveUserView : BaseView< ViberActiveUserContext >
+	{
+	}
+}

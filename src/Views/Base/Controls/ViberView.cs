@@ -1,0 +1,12 @@
+using Assets.ViewModel.Base.Controls;
+using Assets.Views.Base.Common;
+
+namespace Assets.Views.Base.Controls
+{
+	/// <summary>
+	/// Binds ViberContext; internal, so only this assembly refers to it.
+	/// </summary>
+	internal class ViberView : BaseView< ViberContext >
+	{
+	}
+}

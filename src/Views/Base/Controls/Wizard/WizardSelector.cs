@@ -1,0 +1,32 @@
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Controls.Sector.Builds;
+using Assets.ViewModel.Base.Controls.Sector.Building;
+using Assets.ViewModel.Base.Controls.Sector.HostBuilds;
+using Assets.ViewModel.Base.Controls.Wizard;
+using Assets.ViewModel.Base.Forms.BlackMarket;
+using Assets.ViewModel.Base.Forms.Hospital;
+using Assets.ViewModel.Base.Forms.ObeliskTree;
+using Assets.Views.Base.Common.Binding.Commands;
+using Assets.Views.Base.Controls.MainScene;
+using Assets.ViewModel.Base.Controls.MainScene;
+using Assets.ViewModel.Base.Controls.Sector.Building.BuildQueue;
+using Assets.ViewModel.Base.Forms.UnitShop;
+using Assets.ViewModel.Base.ListHelpers;
+using Assets.Views.Base.Common.Binding.Core;
+using Assets.Views.Base.Forms;
+using Assets.Views.Base.Forms.Sector.HostBuildingActionsPanel;
+using Assets.Views.Base.Forms.Sector.HostBuildPreviewPanel;
+using UnityEngine;
+using AppView = Assets.Views.Base.AppView;
+
+
+namespace Assets.Views.Base.Controls.Wizard
+{
+	/// <summary>
+	/// Has no members; adding it to a GameObject changes nothing.
+	/// </summary>
+	public class WizardSelector: MonoBehaviour
+	{
+
+	}
+}

@@ -1,0 +1,11 @@
+using Assets.ViewModel.Base.Forms.Questinfo;
+
+namespace Assets.Views.Base.Forms
+{
+	/// <summary>
+	/// Quest info form bound to StormfallQuestInfoContext; all behaviour comes from QuestInfoForm.
+	/// </summary>
+	public class StormfallQuestInfoForm : QuestInfoForm<StormfallQuestInfoContext>
+	{
+	}
+}

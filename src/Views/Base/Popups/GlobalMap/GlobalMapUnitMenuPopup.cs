@@ -1,0 +1,14 @@
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Base.Popups.GlobalMap;
+
+namespace Assets.Views.Base.Popups.GlobalMap {
+	/// <summary>
+	/// Unit menu on the global map, identified only by its popup type.
+	/// </summary>
+	public class GlobalMapUnitMenuPopup : Common.Popup<GlobalMapUnitMenuContext> {
+		public override PopupType Type {
+			get { return PopupType.GlobalMapUnitMenuPopup; }
+		}
+	}
+}

@@ -1,0 +1,17 @@
+using Assets.Views.Base.Common.BindingListeners;
+using Assets.Views.Base.Common.Layouts;
+
+namespace Assets.Views.Common.BindingListeners
+{
+    /// <summary>
+    /// Re-runs the target layout on each change, if the target still exists.
+    /// </summary>
+    public class LayoutResetListener : BaseBindingListener<BaseLayout>
+    {
+        protected override void OnChange()
+        {
+            if (TargetObject)
+                TargetObject.Execute();
+        }
+    }
+}

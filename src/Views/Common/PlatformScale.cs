@@ -1,0 +1,9 @@
+namespace Assets.Views.Common
+{
+    public enum PlatformScale
+    {
+        Auto,
+        Sd,
+        Hd
+    }
+}

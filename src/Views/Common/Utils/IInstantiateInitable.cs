@@ -1,0 +1,7 @@
+namespace Assets.Views.Common.Utils
+{
+    public interface IInstantiateInitable
+    {
+        void InstantiateInit();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Assets.Views.Common.Utils
+{
+    public enum ScaleAlgorithmType
+    {
+        Point,
+        Bilinear
+    }
+}

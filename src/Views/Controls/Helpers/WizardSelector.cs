@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Assets.Views.Controls.Helpers
+{
+    /// <summary>
+    /// A marker component with no behaviour of its own.
+    /// </summary>
+    public class WizardSelector : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Assets.Views.Controls
+{
+    public interface ICameraZoomListener
+    {
+        void OnCameraZoomed(CameraZoom source);
+    }
+}

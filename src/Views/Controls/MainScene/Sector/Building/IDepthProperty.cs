@@ -1,0 +1,7 @@
+namespace Assets.Views.Controls.MainScene.Sector.Building
+{
+    public interface IDepthProperty
+    {
+        int Depth { get; set; }
+    }
+}

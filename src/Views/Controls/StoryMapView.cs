@@ -1,0 +1,13 @@
+using Assets.ViewModel.Base.Forms.Radar;
+
+namespace Assets.Views.Controls
+{
+    using Assets.Views.Base.Common;
+
+    /// <summary>
+    /// The view bound to StoryMapContext. The map helpers query it for the unlocked level.
+    /// </summary>
+    public class StoryMapView : BaseView<StoryMapContext>
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.AllianceSettings;
+
+namespace Assets.Views.Forms
+{
+    using Assets.Views.Base.Common;
+
+    /// <summary>
+    /// The form for alliance settings, bound to AllianceSettingsContext.
+    /// </summary>
+    public class AllianceSettingsForm : Form<AllianceSettingsContext>
+    {
+        public override FormType Type
+        {
+            get { return FormType.AllianceSettingsForm; }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.MailForm;
+
+namespace Assets.Views.Forms
+{
+    using Assets.Views.Base.Common;
+
+    using Common.Initialization.ResourceLoaders;
+
+    /// <summary>
+    /// The form for battle results, bound to BattleResultContext.
+    /// </summary>
+    public class BattleResultForm : Form<BattleResultContext>
+    {
+        public override FormType Type { get { return FormType.BattleResultForm; } }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Bioreactor;
+
+namespace Assets.Views.Forms
+{
+    using Assets.Views.Base.Common;
+    using Assets.Views.Common.Extensions;
+
+    using Common.Initialization.ResourceLoaders;
+
+    /// <summary>
+    /// The bioreactor form, bound to BioreactorContext.
+    /// </summary>
+    public class BioreactorForm : Form<BioreactorContext>
+    {
+        public override FormType Type { get { return FormType.BioreactorForm; } }
+    }
+}

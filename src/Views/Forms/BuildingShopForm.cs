@@ -1,0 +1,19 @@
+using NGUI.Meters;
+using Assets.Views.Common;
+using Assets.ViewModel;
+using Assets.ViewModel.Forms.BuildingShop;
+
+namespace Assets.Views.Forms
+{
+    /// <summary>
+    /// Form view bound to BuildingShopContext; Container and CloseButton are assigned in the Unity
+    /// inspector.
+    /// </summary>
+    public class BuildingShopForm : Form<BuildingShopContext>
+    {
+        public UIWidget Container;
+        public UIWidget CloseButton;
+
+        public override FormType Type { get { return FormType.BuildingShopForm; } }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Bunker;
+
+namespace Assets.Views.Forms
+{
+    using Assets.Views.Base.Common;
+
+    using Common.Initialization.ResourceLoaders;
+
+    /// <summary>
+    /// The bunker form, bound to BunkerContext.
+    /// </summary>
+    public class BunkerForm : Form<BunkerContext>
+    {
+        public override FormType Type { get { return FormType.BunkerForm; } }
+    }
+}

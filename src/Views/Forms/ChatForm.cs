@@ -1,0 +1,15 @@
+using UnityEngine;
+using Assets.ViewModel;
+using Assets.Views.Common;
+using Assets.ViewModel.Forms.Chat;
+
+namespace Assets.Views.Forms
+{
+    /// <summary>
+    /// Form view for ChatContext that only reports its FormType.
+    /// </summary>
+    public class ChatForm : Form<ChatContext>
+    {
+        public override FormType Type { get { return FormType.ChatForm; } }
+    }
+}

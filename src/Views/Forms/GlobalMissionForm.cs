@@ -1,0 +1,18 @@
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.GlobalMission;
+
+namespace Assets.Views.Forms
+{
+    using Assets.Views.Base.Common;
+
+    /// <summary>
+    /// The form for the global mission, bound to GlobalMissionContext.
+    /// </summary>
+    public class GlobalMissionForm : Form<GlobalMissionContext>
+    {
+        public override FormType Type
+        {
+            get { return FormType.GlobalMissionForm; }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.HospitalForm;
+
+namespace Assets.Views.Forms
+{
+    using Assets.Views.Base.Common;
+    using UnitIdentifier = System.Int32;
+    using UnitCount = System.Int32;
+
+    /// <summary>
+    /// The hospital form, bound to HospitalFormContext.
+    /// </summary>
+    public class HospitalForm : Form<HospitalFormContext>
+    {
+        public override FormType Type { get { return FormType.HospitalForm; } }
+    }
+}

@@ -1,0 +1,23 @@
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.MailForm;
+
+namespace Assets.Views.Forms
+{
+    using Assets.Views.Base.Common;
+    using Assets.Views.Common.Enums;
+    using Assets.Views.Common.Helpers;
+
+    /// <summary>
+    /// The main mail form, bound to MailContext.
+    /// </summary>
+    public class MailForm : Form<MailContext>
+    {
+        public override FormType Type
+        {
+            get
+            {
+                return FormType.MailForm;
+            }
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Obelisk;
+
+namespace Assets.Views.Forms
+{
+    using Assets.Views.Base.Common;
+
+    /// <summary>
+    /// The obelisk form. It is internal, unlike the other forms.
+    /// </summary>
+    class ObeliskForm : Form<ObeliskContext>
+    {
+        public override FormType Type
+        {
+            get { return FormType.ObeliskForm; }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Assets.ViewModel;
+using Assets.Views.Common;
+using Assets.ViewModel.Forms.Radar;
+
+namespace Assets.Views.Forms
+{
+    /// <summary>
+    /// Page view for RadarContext, identified by FormType.RadarForm.
+    /// </summary>
+    public class RadarForm : Page<RadarContext>
+    {
+        public override FormType Type { get { return FormType.RadarForm; } }
+    }
+}

@@ -1,0 +1,16 @@
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.SideMissions;
+
+namespace Assets.Views.Forms
+{
+    /// <summary>
+    /// Form bound to SideMissionContext, which comes from the SideMissions view models.
+    /// </summary>
+    public class SideMissionForm : Base.Common.Form<SideMissionContext>
+    {
+        public override FormType Type
+        {
+            get { return FormType.SideMissionForm; }
+        }
+    }
+}

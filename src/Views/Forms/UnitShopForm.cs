@@ -1,0 +1,19 @@
+using System;
+using Assets.Model.Gameplay.Armies;
+using Assets.Model.Gameplay.Users;
+using Assets.Model.Utils;
+using NGUI.Meters;
+using Assets.ViewModel;
+using Assets.Views.Common;
+using Assets.ViewModel.Forms.UnitShop;
+
+namespace Assets.Views.Forms
+{
+    /// <summary>
+    /// Page view for UnitShopContext; the only member is the FormType it reports.
+    /// </summary>
+    public class UnitShopForm : Page<UnitShopContext>
+    {
+        public override FormType Type { get { return FormType.UnitShopForm; } }
+    }
+}

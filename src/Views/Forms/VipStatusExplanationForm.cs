@@ -1,0 +1,16 @@
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.VipStatus;
+
+namespace Assets.Views.Forms
+{
+    /// <summary>
+    /// Form bound to VipStatusExplanationContext, which comes from the VipStatus view models.
+    /// </summary>
+    public class VipStatusExplanationForm : Base.Common.Form<VipStatusExplanationContext>
+    {
+        public override FormType Type
+        {
+            get { return FormType.VipStatusExplanationForm; }
+        }
+    }
+}

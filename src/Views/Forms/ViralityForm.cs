@@ -1,0 +1,16 @@
+using UnityEngine;
+using Assets.Model.Gameplay.Users;
+using Assets.ViewModel;
+using Assets.Views.Common;
+using Assets.ViewModel.Forms.Virality;
+
+namespace Assets.Views.Forms
+{
+    /// <summary>
+    /// Page view for ViralityContext, identified by FormType.ViralityForm.
+    /// </summary>
+    public class ViralityForm : Page<ViralityContext>
+    {
+        public override FormType Type { get { return FormType.ViralityForm; } }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Collections.ObjectModel;
+using Assets.ViewModel.Base.Forms.Radar;
+
+namespace Assets.Views.NGUI.Controls.Bindings
+{
+	public class StoryMapStoryItemDataContext : StoryMapItemDataContext
+	{
+		protected override ReadOnlyCollection<StoryMapItemContext> GetContext(StoryMapContext parentContext)
+		{
+			// Story items bind to the side missions list of the parent context.
+			return parentContext.SideMissions;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+using Assets.Views.Base.Common.Animations;
+using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
+
+namespace Assets.Views.NGUI.Controls
+{
+	[Serializable]
+	public class BuildingStateKey : StateKey<SectorBuildingInfoContext.BuildingState>
+	{
+	}
+}

@@ -1,0 +1,14 @@
+using Assets.Views.Base.Common.Animations;
+using Assets.Views.NGUI.Controls.MainScene.Sector.Building;
+using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
+
+namespace Assets.Views.NGUI.Controls
+{
+	/// <summary>
+	/// Plays building animations keyed by the sector building state.
+	/// </summary>
+	public class BuildingStateSetter : AnimationStateSetter<SectorBuildingInfoContext.BuildingState, BuildingStateKey>,
+		IBuildingAnimationStateSetter
+	{
+	}
+}

@@ -1,0 +1,20 @@
+using Assets.Model;
+using Assets.Model.Server.Auth;
+using Assets.Model.Server.Client;
+using Assets.ViewModel;
+using Assets.ViewModel.Popups;
+using Assets.Views.Common;
+using FacebookConnect;
+using NGUI.System;
+using NGUI.TextAmenities;
+
+namespace Assets.Views.Popups
+{
+    /// <summary>
+    /// Popup view for AuthorizationContext, identified by PopupType.AuthorizationPopup.
+    /// </summary>
+    public class AuthorizationPopup : Popup<AuthorizationContext>
+    {
+        public override PopupType Type { get { return PopupType.AuthorizationPopup; } }
+    }
+}

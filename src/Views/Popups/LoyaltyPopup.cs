@@ -1,0 +1,16 @@
+using UnityEngine;
+using Assets.Model;
+using Assets.ViewModel;
+using Assets.ViewModel.Popups;
+using Assets.Views.Common;
+
+namespace Assets.Views.Popups
+{
+    /// <summary>
+    /// Modal popup view for LoyaltyPopupContext, identified by its PopupType.
+    /// </summary>
+    public class LoyaltyPopup : ModalPopup<LoyaltyPopupContext>
+    {        
+        public override PopupType Type { get { return PopupType.LoyaltyPopup; } }
+    }
+}

@@ -1,0 +1,16 @@
+using Assets.ViewModel;
+using System;
+
+namespace Assets.Views.Popups
+{
+    /// <summary>
+    /// Popup view for RequestReturnNothingPopupContext, identified by its PopupType.
+    /// </summary>
+    public class RequestReturnNothingPopup : Common.Popup<ViewModel.Popups.RequestReturnNothingPopupContext>
+    {
+        public override PopupType Type
+        {
+            get { return PopupType.RequestReturnNothingPopup; }
+        }
+    }
+}

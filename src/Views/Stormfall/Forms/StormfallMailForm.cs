@@ -1,0 +1,17 @@
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Stormfall.Forms.MailForm;
+using Assets.Views.Base.Common;
+
+namespace Assets.Views.Stormfall.Forms
+{
+    /// <summary>
+    /// Mail screen, identified to the form system as FormType.MailForm.
+    /// </summary>
+    public class StormfallMailForm : Form<StormfallMailContext>
+    {
+        public override FormType Type
+        {
+            get { return FormType.MailForm; }
+        }
+    }
+}

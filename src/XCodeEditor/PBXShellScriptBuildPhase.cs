@@ -1,0 +1,12 @@
+namespace Assets.XCodeEditor
+{
+    /// <summary>
+    /// Holds no state of its own. The class alone marks the kind of build phase.
+    /// </summary>
+    public class PBXShellScriptBuildPhase : PBXBuildPhase
+    {
+        public PBXShellScriptBuildPhase( string guid, PBXDictionary dictionary ) : base( guid, dictionary )
+        {
+        }
+    }
+}
