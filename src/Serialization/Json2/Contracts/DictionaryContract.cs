@@ -2,14 +2,12 @@ using System;
 using System.Linq;
 using System.Text;
 using Assets.Model.Common.Logging;
-using Assets.Serialization.Json2.Reflection;
 using Assets.Serialization.Json2.Writers;
 using Base.Common.Buffers;
 using Assets.Serialization.Json2.Utils;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Collections;
-using Assets.Serialization.Json2.Parsers;
 
 namespace Assets.Serialization.Json2.Contracts
 {

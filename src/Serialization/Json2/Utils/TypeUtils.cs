@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Assets.Serialization.Json2.Contracts;
-using Utils;
 namespace Assets.Serialization.Json2.Utils
 {
     /// <summary>
