@@ -1,8 +1,11 @@
 using System;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Gameplay.Login;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Gameplay;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Login;
 
 namespace Assets.Model.Base.Gameplay
 {

@@ -11,5 +11,8 @@ namespace Assets.Model.Gameplay.Troops
         Moving,
         AllUnitsInEmitter,
         AllyUnitInEmitter,
+        AlienTroops = 9,
+        AllUnitsInAllianceCity = 10,
+        AllyUnitInAllianceCity = 11,
     }
 }

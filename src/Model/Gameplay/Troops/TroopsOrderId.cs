@@ -8,6 +8,7 @@ namespace Assets.Model.Gameplay.Troops
         All = -1,
         None = -1,
 
+        Attack = 1,
         Robbery = 2,
         Occupation = 3,
         Intelligence = 4,

@@ -11,5 +11,6 @@ namespace Assets.Model.Gameplay.Users
         MaximumLevelReached,
         ExistingObjectsOfSameTypeShouldHaveMaxLevel,
         LowUserLevel,
+        AllianceRankIsTooLow
     }
 }

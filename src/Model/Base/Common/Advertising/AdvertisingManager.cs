@@ -5,7 +5,7 @@ using Assets.Dependencies.Advertising.AppSee;
 using Assets.Dependencies.Advertising.Crittercism;
 using Assets.Dependencies.Advertising.GoogleAnalyticsV3;
 using Assets.Dependencies.Advertising.MAT;
-using Assets.Dependencies.Build;
+using Assets.Build;
 using Assets.Dependencies.Kayako;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Common.Settings;

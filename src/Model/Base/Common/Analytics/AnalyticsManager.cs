@@ -9,10 +9,9 @@ using Assets.Dependencies.Notifications;
 using Assets.Model.Base.Common.Analytics.Commands;
 using Assets.Model.Base.Common.Analytics.Data;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Battle;
 using Assets.Model.Base.Gameplay.Tracking;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
 
 #pragma warning disable 161
 

@@ -1,5 +1,5 @@
 using Assets.Model.Base.Gameplay.Quests;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Common.Analytics
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay.Alliances.Data;
 
 namespace Assets.Model.Base.Common.Misc
 {

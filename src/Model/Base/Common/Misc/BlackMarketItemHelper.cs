@@ -1,13 +1,14 @@
 using System;
 using System.Linq;
-using Assets.Model.Base.Common.GlobalEvents.Events;
-using Assets.Model.Base.Common.GlobalEvents.States;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Common;
+using Assets.ViewModel.Base.Common.Misc;
 
 namespace Assets.Model.Base.Common.Misc
 {

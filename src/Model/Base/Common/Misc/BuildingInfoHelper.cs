@@ -2,18 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Assets.Model.Base.Common.Extensions;
-using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Common.RequirementService;
-using Assets.Model.Base.Common.Utilities;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.BuildingInfo;
-using Assets.ViewModel.Base.Forms.HangarForm;
 
 namespace Assets.Model.Base.Common.Misc
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 
 namespace Assets.Model.Base.Common.Misc
 {

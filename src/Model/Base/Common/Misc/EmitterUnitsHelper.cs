@@ -1,17 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Common.Npc;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.Blueprints;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Locations;
-using Assets.Model.Base.Gameplay.PvpBoard;
-using Assets.Model.Base.Gameplay.Squads.Misc;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Units;
+using Assets.Model.Gameplay.Units;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
-using Assets.ViewModel.Base.Forms.SquadForm;
+using Assets.ViewModel.Forms.CommandCenter.TroopsInSector;
 using Assets.Model.Base.Gameplay.Troops;
 
 namespace Assets.Model.Base.Common.Misc

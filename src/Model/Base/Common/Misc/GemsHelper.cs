@@ -6,14 +6,9 @@ namespace Assets.Model.Base.Common.Misc
     using Assets.Dependencies.Unity.Managers;
     using Assets.Dependencies.Utility;
     using Assets.Model.Base.Gameplay;
-    using Assets.Model.Base.Gameplay.Common.Quests;
-    using Assets.Model.Base.Gameplay.Common.SceneObjects;
-    using Assets.Model.Base.Gameplay.Defines;
-    using Assets.Model.Base.Gameplay.NewbieQuests.PushingData;
+    using Assets.Model.Gameplay.Common.SceneObjects;
     using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-    using Assets.Model.Base.Gameplay.Shop.Data;
     using Assets.Model.Base.Gameplay.Static;
-    using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 
     public static class GemsHelper
     {

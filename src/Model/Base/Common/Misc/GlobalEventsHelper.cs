@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Assets.Dependencies.Utility;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Gameplay.Quests;
@@ -14,9 +14,12 @@ using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.GlobalMission;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.ViewModel.Base.Forms.Ratings;
 using Assets.ViewModel.Base.Popups;
+using Assets.Model.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.ViewModel.Forms.Ratings;
+using Assets.Model.Gameplay.Ratings;
 
 namespace Assets.Model.Base.Common.Misc
 {

@@ -1,5 +1,5 @@
 using System.Linq;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Gameplay.Messages.Data;
+using Assets.Model.Common.Localization;
+using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Base.Gameplay;
 using Assets.ViewModel.Base.Controls.Wizard;
 using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;

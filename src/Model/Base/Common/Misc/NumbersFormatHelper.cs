@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 
 namespace Assets.Model.Base.Common.Misc
 {

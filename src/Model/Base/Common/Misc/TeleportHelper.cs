@@ -1,10 +1,10 @@
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Map.Commands;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Base.Gameplay.Users.Notes;
+using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Popups;
 using System;

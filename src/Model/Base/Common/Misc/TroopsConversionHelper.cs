@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Common.Meta;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Troops;

@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Common.Localization;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 
 namespace Assets.Model.Base.Common.Misc
 {

@@ -1,6 +1,6 @@
 using System;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Base.Gameplay.Units;
+using Assets.Model.Gameplay.Units;
 
 namespace Assets.Model.Base.Common.Misc
 {

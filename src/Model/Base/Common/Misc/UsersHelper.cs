@@ -1,4 +1,4 @@
-using Assets.Model.Base.Gameplay.Misc;
+using Assets.Model.Gameplay.Misc;
 
 namespace Assets.Model.Base.Common.Misc
 {

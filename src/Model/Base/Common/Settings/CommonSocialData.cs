@@ -1,8 +1,7 @@
 namespace Assets.Model.Base.Common.Settings
 {
     using System.Collections.Generic;
-    using Assets.Model.Base.Gameplay.Logging;
-    using Assets.Model.Base.Gameplay.Users.Data;
+    using Assets.Model.Gameplay.Users.Data;
 
     public class CommonSocialData
     {

@@ -1,3 +1,5 @@
+using Assets.Model.Common.Settings;
+using Assets.Model.Gameplay.Login;
 namespace Assets.Model.Base.Common.Settings
 {
     using System;

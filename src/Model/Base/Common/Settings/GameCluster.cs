@@ -1,8 +1,9 @@
+using Json = Assets.Serialization;
 namespace Assets.Model.Base.Common.Settings
 {
     using System;
     using System.Collections.Generic;
-    using Assets.Model.Base.Common.Localization;
+    using Assets.Model.Common.Localization;
 
     public class GameCluster
     {

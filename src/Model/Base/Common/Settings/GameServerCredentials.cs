@@ -1,8 +1,8 @@
+using Assets.Model.Gameplay.Login;
 namespace Assets.Model.Base.Common.Settings
 {
     using System;
     using Assets.Model.Base.Gameplay.Login;
-    using Assets.Model.Base.Gameplay.Login.Commands;
 
     public class GameServerCredentials
     {

@@ -3,7 +3,6 @@ namespace Assets.Model.Base.Common.Settings
     using System;
     using System.Linq;
     using Assets.Model.Base.Gameplay.Login;
-    using Assets.Model.Base.Gameplay.Login.Commands;
     using Assets.Model.Base.Network.HttpServer.Failover;
 
     public class GameServerSettings

@@ -1,3 +1,6 @@
+using Json = Assets.Serialization;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Login;
 namespace Assets.Model.Base.Common.Settings
 {
     using System.Collections.Generic;
@@ -47,7 +50,7 @@ namespace Assets.Model.Base.Common.Settings
 
             int index = parameter.IndexOf(':');
             var str = parameter.Substring(index + 1);
-            return Json.JsonMain.FromJsonStr<T>(str);
+            return Json.JsonC.FromJsonStr<T>(str);
         }
 
         private bool Contains(List<int> platforms, PlatformId platform)

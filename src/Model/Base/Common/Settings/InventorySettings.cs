@@ -1,3 +1,4 @@
+using Assets.Model.Gameplay.Login;
 namespace Assets.Model.Base.Common.Settings
 {
     using System;

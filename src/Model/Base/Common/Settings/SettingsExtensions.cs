@@ -3,7 +3,7 @@ namespace Assets.Model.Base.Common.Settings
     using System;
     using System.Reflection;
     using Assets.Dependencies.Logging;
-    using Json;
+    using Assets.Serialization;
 
     public static class SettingsExtensions
     {

@@ -1,10 +1,10 @@
-using Assets.Dependencies.Build;
+using Assets.Build;
 using Assets.Model.Base.Common.Analytics;
-using Assets.Model.Base.Gameplay.Alliances.Data;
-using Assets.Model.Base.Network.AuthServer;
-using Assets.Model.Base.Network.GameServer;
-using Assets.Model.Base.Network.GameServer.Dto;
-using Json;
+using Assets.Model.Gameplay.Alliances.Data;
+using Assets.Model.Network.AuthServer;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer.Dto;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.ABTesting
 {

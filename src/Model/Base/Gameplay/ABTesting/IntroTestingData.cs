@@ -1,4 +1,4 @@
-using Json;
+using Assets.Serialization;
 using UnityEngine;
 
 namespace Assets.Model.Base.Gameplay.ABTesting

@@ -1,4 +1,4 @@
-using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay.Alliances.Data;
 
 namespace Assets.Model.Base.Gameplay.Alliances
 {

@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Gameplay.Alliances.Commands;
-using Assets.Model.Base.Gameplay.Alliances.Data;
-using Assets.Model.Base.Gameplay.Alliances.Notes;
+using Assets.Model.Gameplay.Alliances.Commands;
+using Assets.Model.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Network.GameServer;
-using Assets.Model.Base.Network.GameServer.Dto;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer.Dto;
 
 namespace Assets.Model.Base.Gameplay.Alliances
 {

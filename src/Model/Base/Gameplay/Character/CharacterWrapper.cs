@@ -1,5 +1,6 @@
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Base.Gameplay.Character.Data;
+using Assets.Model.Gameplay.Users;
 
 namespace Assets.Model.Base.Gameplay.Character
 {

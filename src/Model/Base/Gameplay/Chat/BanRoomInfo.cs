@@ -1,5 +1,6 @@
 using System;
-using Json;
+using Assets.Serialization;
+using Json = Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Chat
 {

@@ -1,7 +1,8 @@
-using Assets.Model.Base.Common.Events;
+using Assets.Model.Common.Events;
 using Assets.Model.Base.Common.Misc;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer;
+using Json = Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Chat
 {

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Common.Collections;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
-using Assets.Model.Base.Gameplay.Artifacts.Data.Dto;
 using Assets.Model.Base.Gameplay.Dragon;
-using Assets.Model.Base.Gameplay.OverworldSectors;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Technologies;
 using Assets.Model.Base.Gameplay.Troops;
-using Json;
+using Assets.Serialization;
+using Assets.Model.Gameplay.Technologies;
+using Assets.Model.Gameplay.Common;
 
 namespace Assets.Model.Base.Gameplay.Common
 {

@@ -1,6 +1,5 @@
 using Assets.Dependencies.Helpers;
 using Assets.Dependencies.Logging;
-using Assets.ViewModels.Forms;
 
 namespace Assets.Model.Base.Gameplay.DeepLinking
 {

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Assets.Dependencies.Build;
+using Assets.Build;
 using Assets.Dependencies.Logging;
 using Assets.Dependencies.Social.Viber;
-using Json;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.DeepLinking
 {

@@ -1,5 +1,5 @@
 using System;
-using Json;
+using Assets.Serialization;
 
 // ReSharper disable NonReadonlyMemberInGetHashCode
 

@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Gameplay.Activities.Monster;
-using Assets.Model.Base.Gameplay.Constants;
 using Assets.Model.Base.Gameplay.Dragon.Data;
-using Assets.Model.Base.Gameplay.Effects;
-using Assets.Model.Base.Gameplay.Normalization;
+using Assets.Model.Gameplay.Normalization;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
+using Assets.Model.Gameplay.Quests;
+using Assets.Model.Gameplay.Users;
 
 namespace Assets.Model.Base.Gameplay.Dragon
 {

@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Assets.Dependencies.Logging;
-using Assets.Model.Base.Common.Events;
-using Assets.Model.Base.Gameplay.Clans;
+using Assets.Model.Common.Events;
 using Assets.Model.Base.Gameplay.Dragon.Data;
-using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Gameplay.Users.Data;
+using Assets.Model.Gameplay.Users.Data;
+using Assets.Model.Gameplay.Quests;
+using Assets.Model.Gameplay.Users;
 
 namespace Assets.Model.Base.Gameplay.Dragon
 {

@@ -3,10 +3,10 @@ using System.Linq;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.SectorScene;
-using Assets.Model.Base.Gameplay.Units;
+using Assets.Model.Gameplay.Units;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Gameplay.Users.Data;
-using Assets.Model.Base.Gameplay.Misc;
+using Assets.Model.Gameplay.Users.Data;
+using Assets.Model.Gameplay.Misc;
 
 
 namespace Assets.Model.Base.Gameplay.Locations

@@ -1,17 +1,23 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Common.Errors;
-using Assets.Model.Base.Common.Events;
+using Assets.Model.Common.Errors;
+using Assets.Model.Common.Events;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Locations.Mines;
+using Assets.Model.Gameplay.Locations.Mines;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.SectorScene;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Units;
+using Assets.Model.Gameplay.Units;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Gameplay.Users.Data;
+using Assets.Model.Gameplay.Users.Data;
+using Assets.Model.Gameplay.Locations;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.SectorScene;
+using Assets.Model.Gameplay.Units;
+using Assets.Model.Gameplay.Users;
+using Assets.Model.Gameplay.Locations.Notes;
 
 
 namespace Assets.Model.Base.Gameplay.Locations

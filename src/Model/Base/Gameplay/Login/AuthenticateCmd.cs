@@ -6,12 +6,12 @@ namespace Assets.Model.Base.Gameplay.Login
 	using Common;
 	using Common.Logging;
 	using Common.Settings;
-	using Dependencies.Build;
+	using Assets.Build;
 	using Gameplay.Static;
-	using Json;
+	using Assets.Serialization;
 	using Network.AuthServer;
 	using Network.GameServer.Dto;
-	using Users.Data;
+	using Assets.Model.Gameplay.Users.Data;
 	using ViewModel.Base;
 
 	public class AuthenticateCmd

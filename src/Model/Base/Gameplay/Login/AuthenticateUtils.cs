@@ -6,7 +6,7 @@ namespace Assets.Model.Base.Gameplay.Login
     using Common.Events;
     using Common.Logging;
     using Common.Settings;
-    using Json;
+    using Assets.Serialization;
 
     public static class AuthenticateUtils
     {

@@ -1,10 +1,12 @@
+using Assets.Dependencies.Logging;
+using Assets.Model.Network.GameServer;
 namespace Assets.Model.Base.Gameplay.Login
 {
     using System;
     using System.Reflection;
-    using Common.Logging;
+    using Assets.Model.Common.Logging;
     using Network.GameServer;
-    using Network.GameServer.Dto;
+    using Assets.Model.Network.GameServer.Dto;
     using ViewModel.Base;
 
     public class ComplexCmd : WrapperCmd

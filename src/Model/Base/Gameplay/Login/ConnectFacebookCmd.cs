@@ -1,8 +1,8 @@
 namespace Assets.Model.Base.Gameplay.Login
 {
     using Common.Settings;
-    using Dependencies.Build;
-    using Json;
+    using Assets.Build;
+    using Assets.Serialization;
     using Network.AuthServer;
 
     public class ConnectFacebookCmd

@@ -2,7 +2,7 @@ namespace Assets.Model.Base.Gameplay.Login
 {
     using System.Reflection;
     using Common.Logging;
-    using Json;
+    using Assets.Serialization;
     using Network.AuthServer;
     using Network.GameServer;
     using Network.GameServer.Utils;

@@ -1,6 +1,6 @@
 namespace Assets.Model.Base.Gameplay.Login
 {
-    using Json;
+    using Assets.Serialization;
 
     public class FacebookAccountReconnectData
     {

@@ -2,8 +2,8 @@ namespace Assets.Model.Base.Gameplay.Login
 {
     using System.Reflection;
     using Common.Logging;
-    using Dependencies.Build;
-    using Json;
+    using Assets.Build;
+    using Assets.Serialization;
     using Network.AuthServer;
     using Network.GameServer;
 

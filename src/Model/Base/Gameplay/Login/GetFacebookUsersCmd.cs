@@ -3,12 +3,12 @@ namespace Assets.Model.Base.Gameplay.Login
     using System.Collections.Generic;
     using System.Linq;
     using Common.SocialInteraction.Facebook;
-    using Dependencies.Build;
-    using Json;
+    using Assets.Build;
+    using Assets.Serialization;
     using Network.AuthServer;
     using Network.GameServer;
     using Network.GameServer.Dto;
-    using Users.Notes;
+    using Assets.Model.Gameplay.Users.Notes;
 
     public class GetFacebookUsersCmd
         : WrapperCmd<GetFacebookUsersCmd.Output>

@@ -1,10 +1,10 @@
+using Assets.Model.Network.AuthServer;
+using Assets.Model.Common.Settings;
 namespace Assets.Model.Base.Gameplay.Login
 {
     using Bundles;
-    using Common.Settings;
-    using Dependencies.Build;
-    using Json;
-    using Network.AuthServer;
+    using Assets.Build;
+    using Assets.Serialization;
 
     public class GetManifestCmd
         : AuthCmd<GetManifestCmd.Input, ManifestDto>
@@ -25,7 +25,7 @@ namespace Assets.Model.Base.Gameplay.Login
         {
         }
 
-        protected override void OnError(Network.GameServer.Dto.FaultDto faultDto)
+        protected override void OnError(Assets.Model.Network.GameServer.Dto.FaultDto faultDto)
         {
         }
 

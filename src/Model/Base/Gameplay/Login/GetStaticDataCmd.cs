@@ -1,6 +1,6 @@
 namespace Assets.Model.Base.Gameplay.Login
 {
-    using Json;
+    using Assets.Serialization;
     using Network.GameServer;
     using Network.GameServer.Dto;
     using Static;

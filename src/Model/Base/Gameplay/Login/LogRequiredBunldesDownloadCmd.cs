@@ -1,9 +1,10 @@
+using Assets.Model.Network.AuthServer;
+using Assets.Model.Network.GameServer;
 namespace Assets.Model.Base.Gameplay.Login
 {
-    using Dependencies.Build;
+    using Assets.Build;
     using Dependencies.Helpers;
-    using Json;
-    using Network.AuthServer;
+    using Assets.Serialization;
     using Network.GameServer;
 
     public class LogRequiredBunldesDownloadCmd 
@@ -24,7 +25,7 @@ namespace Assets.Model.Base.Gameplay.Login
         {
         }
 
-        protected override void OnError(Network.GameServer.Dto.FaultDto faultDto)
+        protected override void OnError(Assets.Model.Network.GameServer.Dto.FaultDto faultDto)
         {
         }
 

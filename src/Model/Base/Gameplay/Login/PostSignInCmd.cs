@@ -1,13 +1,12 @@
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Ratings;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
 using System.Collections.Generic;
 using System.Reflection;
-using Assets.ExcludeFromStubGeneration;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
-using Assets.Model.Base.Network.GameServer.Dto;
-using Json;
+using Assets.Model.Network.GameServer.Dto;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Login {
     /// <summary>

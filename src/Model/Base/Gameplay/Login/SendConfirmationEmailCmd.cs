@@ -1,10 +1,9 @@
 using System.Reflection;
-using Assets.ExcludeFromStubGeneration;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Model.Base.Common.Settings;
-using Assets.Model.Base.Network.AuthServer;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.AuthServer;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Login {
     /// <summary>
@@ -22,7 +21,7 @@ namespace Assets.Model.Base.Gameplay.Login {
             // before the first login.
             var locale = credentials != null ? credentials.Locale : AppModel.Settings.Device.DeviceLocale;
             var dto = new Input {
-                AppId = Dependencies.Build.BuildSettings.ApplicationId,
+                AppId = Build.BuildSettings.ApplicationId,
                 Credentials = AppModel.Settings.AuthServer.Credentials,
                 Locale = locale
             };

@@ -1,11 +1,10 @@
 using System.Reflection;
-using Assets.ExcludeFromStubGeneration;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Model.Base.Common.Settings;
-using Assets.Model.Base.Network.AuthServer;
-using Assets.Model.Base.Network.GameServer;
-using Assets.Model.Base.Network.GameServer.Dto;
-using Json;
+using Assets.Model.Network.AuthServer;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer.Dto;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Login {
     /// <summary>
@@ -21,7 +20,7 @@ namespace Assets.Model.Base.Gameplay.Login {
         public SetDeviceTokenAuthCmd(string token)
             : base() {
             var dto = new Input {
-                AppId = Dependencies.Build.BuildSettings.ApplicationId,
+                AppId = Build.BuildSettings.ApplicationId,
                 DeviceType = AppModel.Settings.Device.DeviceType,
                 DeviceToken = token,
                 UserCredentials = AppModel.Settings.AuthServer.Credentials

@@ -1,14 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Model.Base.Gameplay.Static;
-using Json;
 using UnityEngine;
 using Zlib;
 using LsE = System.Text;
 using LsG = System.Collections.Generic;
-using LsJson = Json.JsonAttribute;
+using LsJson = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Login
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
-using LsJson = Json.JsonAttribute;
+using Assets.Model.Gameplay.Login;
+using LsJson = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Login
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Dependencies.Helpers;
 using Assets.Model.Base.Gameplay.Static;
-using LsJson = Json.JsonAttribute;
+using LsJson = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Login
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Model.Gameplay.Map;
 
 namespace Assets.Model.Base.Gameplay.Map
 {

@@ -1,8 +1,9 @@
 using System.Collections.Generic;
-using Assets.Model.Base.Gameplay.Alliances.Notes;
+using Assets.Model.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Gameplay.Locations.Notes;
-using Assets.Model.Base.Gameplay.Users.Notes;
-using Json;
+using Assets.Model.Gameplay.Users.Notes;
+using Assets.Serialization;
+using Assets.Model.Gameplay.Locations.Notes;
 
 namespace Assets.Model.Base.Gameplay.Map
 {

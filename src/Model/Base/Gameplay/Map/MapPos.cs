@@ -1,6 +1,6 @@
 using System;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
-using Json;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Map
 {

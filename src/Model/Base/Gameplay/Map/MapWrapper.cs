@@ -1,7 +1,8 @@
 using System;
-using Assets.Model.Base.Common.Events;
+using Assets.Model.Common.Events;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Gameplay.Users.Data;
+using Assets.Model.Gameplay.Users.Data;
+using Assets.Model.Gameplay.Users;
 
 namespace Assets.Model.Base.Gameplay.Map
 {

@@ -1,5 +1,5 @@
 using System;
-using Json;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Map
 {

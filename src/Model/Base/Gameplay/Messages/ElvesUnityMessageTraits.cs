@@ -1,7 +1,7 @@
-using Assets.Model.Base.Gameplay.Messages.Data;
+using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Gameplay.Users.Data;
+using Assets.Model.Gameplay.Users.Data;
 
 namespace Assets.Model.Base.Gameplay.Messages
 {

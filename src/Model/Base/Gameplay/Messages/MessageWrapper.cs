@@ -2,9 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Common.Events;
-using Assets.Model.Base.Common.ProfanityFilter;
-using Assets.Model.Base.Gameplay.Messages.Data;
+using Assets.Model.Common.Events;
+using Assets.Model.Common.ProfanityFilter;
+using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Base.Gameplay.Users;
 
 namespace Assets.Model.Base.Gameplay.Messages

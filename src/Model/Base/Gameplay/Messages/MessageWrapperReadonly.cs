@@ -2,19 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Common.AbTests;
-using Assets.Model.Base.Common.AssetContainers;
-using Assets.Model.Base.Common.Events;
-using Assets.Model.Base.Common.ProfanityFilter;
-using Assets.Model.Base.Common.Reviews;
+using Assets.Model.Common.Events;
+using Assets.Model.Common.ProfanityFilter;
 using Assets.Model.Base.Common.Settings;
-using Assets.Model.Base.Common.Time;
 using Assets.Model.Base.Gameplay.Alliances.Cities;
-using Assets.Model.Base.Gameplay.Messages.Data;
+using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Gameplay.Users.Data;
-using Assets.Model.Base.Gameplay.Users.Incomings.Units;
-using Assets.Support.Utils;
+using Assets.Model.Gameplay.Users.Data;
+using Assets.Model.Gameplay.Users;
+using Assets.Model.Gameplay.Messages;
 
 namespace Assets.Model.Base.Gameplay.Messages
 {

@@ -1,4 +1,5 @@
 using System;
+using Assets.Model.Gameplay.Messages;
 
 namespace Assets.Model.Base.Gameplay.Messages
 {

@@ -1,20 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Assets.Base.Common.DataProviders;
 using Assets.Model.Base.Common.Analytics;
-using Assets.Model.Base.Common.Errors;
-using Assets.Model.Base.Common.Events;
+using Assets.Model.Common.Errors;
+using Assets.Model.Common.Events;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Triggers.Data;
-using Assets.Model.Base.Gameplay.Users.Data;
-using Assets.Model.Base.Network.GameServer;
-using Assets.Model.Base.Network.GameServer.Dto;
-using Assets.Model.Base.Network.GameServer.Utils;
+using Assets.Model.Gameplay.Users.Data;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer.Dto;
+using Assets.Model.Network.GameServer.Utils;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Login;
 using Assets.ViewModel.Base.Popups;
-using Json;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Payments
 {

@@ -1,4 +1,5 @@
-using Json;
+using Assets.Serialization;
+using Assets.Model.Gameplay.Payments;
 
 namespace Assets.Model.Base.Gameplay.Payments
 {

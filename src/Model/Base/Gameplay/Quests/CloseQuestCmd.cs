@@ -2,9 +2,12 @@ using System.Collections.Generic;
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Common.Collections;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
 using JetBrains.Annotations;
-using JsonProperty = Json.JsonAttribute;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
+using JsonProperty = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests
 {

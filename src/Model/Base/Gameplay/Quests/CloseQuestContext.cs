@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
 
 namespace Assets.Model.Base.Gameplay.Quests
 {

@@ -3,11 +3,14 @@ using System.Reflection;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
 using JetBrains.Annotations;
 using Assets.Model.Base.Common.Collections;
 using System.Linq;
-using JsonProperty = Json.JsonAttribute;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
+using JsonProperty = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests
 {
@@ -132,7 +135,7 @@ namespace Assets.Model.Base.Gameplay.Quests
 		/// Undoes in the reverse of the order the quests were added: each state is restored first,
 		/// then its reward is taken back if one was given.
 		/// </summary>
-		protected override bool Undo(UserEditContext user, Input input)
+		protected override void Undo(UserEditContext user, Input input)
 		{
 			foreach (var quest in input.Quests.AsEnumerable().Reverse())
 			{
@@ -149,7 +152,7 @@ namespace Assets.Model.Base.Gameplay.Quests
 					user.Quests.RemoveReward(rewardState, questData, state, quest.SelectableBonusesIds);
 				}
 			}
-			return false;
+			return;
 		}
 		
 		#region Nested classes

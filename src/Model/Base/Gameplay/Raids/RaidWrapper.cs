@@ -1,5 +1,4 @@
 using Assets.Model.Base.Gameplay.Users;
-using Assets.View.Base.UI.ControlWrappers;
 
 namespace Assets.Model.Base.Gameplay.Raids
 {

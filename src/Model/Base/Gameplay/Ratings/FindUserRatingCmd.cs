@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Assets.Model.Base.Gameplay.Users.Notes;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Gameplay.Users.Notes;
+using Assets.Model.Network.GameServer;
 using LsG = System.Collections.Generic;
-using LsJson = Json.JsonAttribute;
+using LsJson = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Ratings
 {

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Gameplay.Misc;
-using Assets.Model.Base.Gameplay.Users.Notes;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Gameplay.Misc;
+using Assets.Model.Gameplay.Users.Notes;
+using Assets.Model.Network.GameServer;
 using LsG = System.Collections.Generic;
-using LsJson = Json.JsonAttribute;
+using LsJson = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Ratings
 {

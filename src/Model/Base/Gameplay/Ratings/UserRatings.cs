@@ -1,4 +1,5 @@
 using System;
+using Assets.Model.Gameplay.Ratings;
 
 
 namespace Assets.Model.Base.Gameplay.Ratings

@@ -1,6 +1,6 @@
 namespace Assets.Model.Base.Gameplay.Ratings
 {
-    using Json;
+    using Assets.Serialization;
 
     /// <summary>
     /// Server reply with one rating record per category; each record carries last-week, this-week

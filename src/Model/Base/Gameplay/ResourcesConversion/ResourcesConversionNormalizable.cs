@@ -1,6 +1,6 @@
 namespace Assets.Model.Base.Gameplay.ResourcesConversion
 {
-    using Assets.Model.Base.Gameplay.Normalization;
+    using Assets.Model.Gameplay.Normalization;
     using Assets.Model.Base.Gameplay.ResourcesConversion.Data;
 
     using System;

@@ -1,8 +1,6 @@
-using Assets.Model.Base.Framework.Abstract;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Effects;
-using Assets.Model.Base.Gameplay.Misc;
-using Assets.Model.Base.Gameplay.Normalization;
+using Assets.Model.Gameplay.Misc;
+using Assets.Model.Gameplay.Normalization;
 using Assets.Model.Base.Gameplay.ResourcesConversion.Data;
 using Assets.Model.Base.Gameplay.Users;
 using System;

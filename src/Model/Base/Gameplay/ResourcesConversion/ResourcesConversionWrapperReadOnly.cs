@@ -1,13 +1,14 @@
+using Assets.Model.Gameplay.Users;
+using Assets.Model.Gameplay.Static.Data;
 namespace Assets.Model.Base.Gameplay.ResourcesConversion
 {
-    using Assets.Model.Base.Common.Events;
-    using Assets.Model.Base.Gameplay.Effects;
-    using Assets.Model.Base.Gameplay.Misc;
+    using Assets.Model.Common.Events;
+    using Assets.Model.Gameplay.Misc;
     using Assets.Model.Base.Gameplay.ResourcesConversion.Data;
     using Assets.Model.Base.Gameplay.Static;
     using Assets.Model.Base.Gameplay.Static.Data;
     using Assets.Model.Base.Gameplay.Users;
-    using Assets.Model.Base.Gameplay.Users.Data;
+    using Assets.Model.Gameplay.Users.Data;
 
     using System;
     using System.Collections.Generic;

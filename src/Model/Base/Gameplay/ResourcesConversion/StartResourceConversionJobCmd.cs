@@ -1,16 +1,15 @@
 namespace Assets.Model.Base.Gameplay.ResourcesConversion
 {
-    using Assets.Model.Base.Common.Errors;
+    using Assets.Model.Common.Errors;
     using Assets.Model.Base.Gameplay.Common;
-    using Assets.Model.Base.Gameplay.Effects;
-    using Assets.Model.Base.Gameplay.Normalization;
+    using Assets.Model.Gameplay.Normalization;
     using Assets.Model.Base.Gameplay.ResourcesConversion.Data;
     using Assets.Model.Base.Gameplay.Static;
     using Assets.Model.Base.Gameplay.Static.Data;
-    using Assets.Model.Base.Gameplay.Users.Data;
-    using Assets.Model.Base.Network.GameServer;
+    using Assets.Model.Gameplay.Users.Data;
+    using Assets.Model.Network.GameServer;
 
-    using Json;
+    using Assets.Serialization;
 
     using System;
     using System.Linq;

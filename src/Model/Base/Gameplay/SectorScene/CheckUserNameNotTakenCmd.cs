@@ -1,9 +1,10 @@
+using Assets.Model.Network.GameServer;
 namespace Assets.Model.Base.Gameplay.SectorScene
 {
-    using Assets.Model.Base.Common.Errors;
-    using Assets.Model.Base.Network.GameServer;
+    using Assets.Model.Common.Errors;
+    using Assets.Model.Network.GameServer;
 
-    using Json;
+    using Assets.Serialization;
 
     /// <summary>
     /// Asks the server whether a name can be used; the reply is not stored here.

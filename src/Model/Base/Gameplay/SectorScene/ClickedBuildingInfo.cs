@@ -1,9 +1,10 @@
+using Assets.Model.Gameplay.Common;
 namespace Assets.Model.Base.Gameplay.SectorScene
 {
     using Assets.Model.Base.Gameplay.Common;
-    using Assets.Model.Base.Gameplay.Common.SceneObjects;
+    using Assets.Model.Gameplay.Common.SceneObjects;
 
-    using Json;
+    using Assets.Serialization;
 
     /// <summary>
     /// Reports a click on a building, with any resources collected from it.

@@ -6,19 +6,18 @@ using Assets.Dependencies.Logging;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Common.SceneObjects.Info;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Base.Gameplay.Effects;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjects.Info;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Base.Gameplay.Skills;
+using Assets.Model.Gameplay.Skills;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Base.Gameplay.Units;
-using Assets.Model.Base.Gameplay.Users.Data;
+using Assets.Model.Gameplay.Units;
+using Assets.Model.Gameplay.Users.Data;
 
 namespace Assets.Model.Base.Gameplay.Shop {
     public class ShopWrapperReadOnly {

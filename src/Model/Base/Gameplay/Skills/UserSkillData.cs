@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Users;
-using Json;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Skills
 {

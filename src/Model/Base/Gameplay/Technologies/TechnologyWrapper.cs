@@ -1,5 +1,6 @@
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Users;
+using Assets.Model.Gameplay.Users;
 
 namespace Assets.Model.Base.Gameplay.Technologies
 {

@@ -1,21 +1,7 @@
 using System;
-using Assets.Model.Base.Gameplay.Common.Buff;
-using Assets.Model.Base.Gameplay.Common.Buildings.ScenarioRuntime;
-using Assets.Model.Base.Gameplay.Common.Requirements;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Features.Common.Data;
-using Assets.Model.Base.Gameplay.Locations.Common;
-using Assets.Model.Base.Gameplay.Partners.Users;
-using Assets.Model.Base.Gameplay.Popups;
-using Assets.Model.Base.Gameplay.ReputationObjects;
-using Assets.Model.Base.Gameplay.Resources;
-using Assets.Model.Base.Gameplay.Showcases;
-using Assets.Model.Base.Gameplay.Statistics;
-using Assets.Model.Base.Gameplay.Tasks;
-using Assets.Model.Base.Gameplay.Tasks.NotificationTasks.Data.User;
+using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Technologies;
-using Assets.Model.Base.Gameplay.Worlds.External.Commands.DTO;
-using Json;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Tracking
 {

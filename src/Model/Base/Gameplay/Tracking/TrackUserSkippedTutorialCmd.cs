@@ -1,4 +1,5 @@
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Tracking
 {

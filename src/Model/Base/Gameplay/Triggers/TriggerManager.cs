@@ -4,7 +4,7 @@ using System.Linq;
 using Assets.Model.Base.Gameplay.Triggers.Commands;
 using Assets.Model.Base.Gameplay.Triggers.Data;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Triggers
 {

@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Common.Events;
+using Assets.Model.Common.Events;
 using Assets.Model.Base.Gameplay.Triggers.Commands;
 using Assets.Model.Base.Gameplay.Triggers.Data;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Gameplay.Users.Data;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Gameplay.Users.Data;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Users;
 
 namespace Assets.Model.Base.Gameplay.Triggers
 {

@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
-using Json;
-using Assets.Model.Base.Common.Debugging;
-using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Serialization;
+using Assets.Model.Common.Debugging;
+using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Alliances.Cities;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Gameplay.Units;
-using Assets.Model.Base.Gameplay.Users.Data.Root;
-using Assets.Model.Base.Settings.Gameplay.Root;
-using Assets.Model.Base.Gameplay.Expedition;
+using Assets.Model.Gameplay.Units;
+using Assets.Model.Gameplay.Units;
+using Assets.Model.Gameplay.Troops;
 
 namespace Assets.Model.Base.Gameplay.Troops
 {

@@ -1,14 +1,13 @@
 using System;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Alliances;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Base.Gameplay.Deposits;
-using Assets.Model.Base.Gameplay.Groups.Sectors.Emitters;
-using Assets.Model.Base.Gameplay.Raids;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Raids;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Units;
+using Assets.Model.Gameplay.Units;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.Model.Gameplay.Units;
 
 namespace Assets.Model.Base.Gameplay.Troops
 {

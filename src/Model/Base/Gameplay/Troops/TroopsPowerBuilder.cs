@@ -1,10 +1,10 @@
 using System;
-using Assets.Model.Base.Gameplay.Alliances.Data;
-using Assets.Model.Base.Gameplay.Alliances.Info;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static;
-using TroopsStatsByGroupDictionary = System.Collections.Generic.Dictionary<int, Assets.Model.Base.Gameplay.Alliances.Data.TroopsStats>;
+using Assets.Model.Gameplay.Troops;
+using TroopsStatsByGroupDictionary = System.Collections.Generic.Dictionary<int, Assets.Model.Gameplay.Alliances.Data.TroopsStats>;
 
 namespace Assets.Model.Base.Gameplay.Troops
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
-using Assets.Model.Base.Common.Events;
+using Assets.Model.Common.Events;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
+using Assets.Model.Gameplay.Users;
 
 
 namespace Assets.Model.Base.Gameplay.Users

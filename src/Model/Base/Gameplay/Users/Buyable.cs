@@ -1,7 +1,9 @@
 using System.Collections.Generic;
-using Assets.Model.Base.Common.Events;
+using Assets.Model.Common.Events;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Users;
 
 
 namespace Assets.Model.Base.Gameplay.Users

@@ -1,4 +1,4 @@
-using Assets.Model.Base.Common.Events;
+using Assets.Model.Common.Events;
 
 
 namespace Assets.Model.Base.Gameplay.Users

@@ -1,6 +1,5 @@
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Users.Messages;
-using Assets.Model.Base.Network.GameServer.Utils;
+using Assets.Model.Network.GameServer.Utils;
 
 namespace Assets.Model.Base.Network.AuthServer {
   /// <summary>

@@ -1,7 +1,5 @@
 using Assets.Dependencies.Network;
-using Assets.Model.Base.Gameplay.Api;
 using Assets.Model.Base.Gameplay.Login;
-using Assets.Model.Base.Network.Security;
 
 namespace Assets.Model.Base.Network.GameServer
 {

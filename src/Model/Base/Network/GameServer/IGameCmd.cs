@@ -1,8 +1,9 @@
 using Assets.Model.Base.Common.Analytics;
-using Assets.Model.Base.Gameplay.Triggers.Data.Messages;
-using Assets.Model.Base.Gameplay.Users.Messages;
-using Assets.Model.Base.Network.GameServer.Utils;
+using Assets.Model.Network.GameServer.Utils;
 using Assets.Model.Base.Network.HttpServer;
+using Assets.Model.Common.Analytics;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.HttpServer;
 
 namespace Assets.Model.Base.Network.GameServer {
   /// <summary>

@@ -16,5 +16,7 @@ namespace Assets.Model.Gameplay.Static.Data
 
 		[Json("d")]
 		public double? DurationHours;
+
+		[Json("t")] public ResourceTypeId OutResourceTypeId;
 	}
 }

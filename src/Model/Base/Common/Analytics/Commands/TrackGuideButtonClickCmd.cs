@@ -1,5 +1,6 @@
 using Assets.Model.Base.Common.Analytics.Data;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Common.Analytics.Commands
 {

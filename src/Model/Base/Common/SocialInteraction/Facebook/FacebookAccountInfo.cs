@@ -1,4 +1,5 @@
 using JetBrains.Annotations;
+using Json = Assets.Serialization;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook
 {

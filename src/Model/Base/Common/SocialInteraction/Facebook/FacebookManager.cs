@@ -3,24 +3,25 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using Assets.Dependencies.Build;
+using Assets.Build;
 using Assets.Dependencies.Logging;
-using Assets.Model.Base.Common.Events;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Events;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Common.SocialInteraction.Facebook.Commands;
-using Assets.Model.Base.Common.SocialInteraction.Facebook.Sharing;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Quests.Completions;
-using Assets.Model.Base.Gameplay.Stats;
-using Assets.Model.Base.Gameplay.Stats.Commands;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Gameplay.Stats;
+using Assets.Model.Gameplay.Stats.Commands;
+using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Popups;
 using Facebook.Unity;
-using Json;
+using Assets.Serialization;
+using Assets.Model.Common.SocialInteraction.Facebook;
+using Assets.Model.Gameplay.Login;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
-using Assets.Model.Base.Gameplay.Normalization;
+using Assets.Model.Gameplay.Normalization;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities
 {

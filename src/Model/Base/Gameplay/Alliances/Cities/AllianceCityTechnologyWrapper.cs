@@ -1,3 +1,4 @@
+using Assets.Model.Gameplay.Users;
 namespace Assets.Model.Base.Gameplay.Alliances.Cities
 {
     using System;
@@ -5,7 +6,7 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities
 
     using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
     using Assets.Model.Base.Gameplay.Users;
-    using Assets.Model.Base.Gameplay.Users.Data;
+    using Assets.Model.Gameplay.Users.Data;
 
     public class AllianceCityTechnologyWrapper : AllianceCityTechnologyWrapperReadonly
     {

@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Common.Events;
+using Assets.Model.Common.Events;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
-using Assets.Model.Base.Gameplay.Alliances.Data;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
+using Assets.Model.Gameplay.Alliances;
+using Assets.Model.Gameplay.Locations;
+using Assets.Model.Gameplay.Users;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities {
     /// <summary>

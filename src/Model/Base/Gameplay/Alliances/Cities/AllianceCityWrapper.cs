@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Commands;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
-using Assets.Model.Base.Gameplay.Alliances.Data;
-using Assets.Model.Base.Gameplay.Common.Extensions;
+using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Users;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities
 {

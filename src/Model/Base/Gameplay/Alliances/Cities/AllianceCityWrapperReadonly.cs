@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Generic;
-using Assets.Model.Base.Common.Events;
+using Assets.Model.Common.Events;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
-using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Units;
+using Assets.Model.Gameplay.Units;
 using Assets.Model.Base.Gameplay.Users;
+using Assets.Model.Gameplay.Alliances;
+using Assets.Model.Gameplay.Locations;
+using Assets.Model.Gameplay.Units;
+using Assets.Model.Gameplay.Users;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities {
     /// <summary>

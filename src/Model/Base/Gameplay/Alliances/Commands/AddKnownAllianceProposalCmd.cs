@@ -1,7 +1,7 @@
-using Json;
+using Assets.Serialization;
 using Assets.Model.Base.Common.Analytics;
-using Assets.Model.Base.Gameplay.Alliances.Data;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Gameplay.Alliances.Data;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Commands
 {

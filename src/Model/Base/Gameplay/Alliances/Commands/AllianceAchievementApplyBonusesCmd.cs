@@ -1,6 +1,6 @@
 using Assets.Model.Base.Common.Analytics;
-using Assets.Model.Base.Gameplay.Achievements;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Gameplay.Achievements;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Commands
 {

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using Assets.Model.Base.Common.Misc;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Json;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay;
+using Json = Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Bluelight.Data
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
-using Json;
+using Assets.Model.Gameplay;
+using Json = Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Bluelight.Data
 {

@@ -1,10 +1,12 @@
 using System.Security.Cryptography;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Common.Misc;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Character.Commands
 {
@@ -71,14 +73,14 @@ namespace Assets.Model.Base.Gameplay.Character.Commands
 		/// Refunds the price and the item, points the note back to the previous id and signals a
 		/// change.
 		/// </summary>
-		protected override bool Undo(UserEditContext user, int input)
+		protected override void Undo(UserEditContext user, int input)
 		{
 			if (_characterInfo.Price != null)
 				user.Resources.Add(_characterInfo.Price);
 			user.BlackMarket.AddItem(_removedItem);
 			UpdateNote(user, _previousCharacterId);
 			user.Character.OnCharacterChanged.Enqueue();
-			return false;
+			return;
 		}
 
 		static void UpdateNote(UserReadContext user, int characterTypeId)

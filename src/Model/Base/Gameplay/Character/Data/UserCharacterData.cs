@@ -1,4 +1,5 @@
-using Json;
+using Json = Assets.Serialization;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Character.Data
 {

@@ -1,14 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Dragon.Data;
-using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Units;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Gameplay.Units;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Dragon.Commands
 {
@@ -160,7 +162,7 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
         /// Restores every value saved in PreEdit and puts the expiry notification back to its
         /// previous state.
         /// </summary>
-        protected override bool Undo(UserEditContext user)
+        protected override void Undo(UserEditContext user)
         {
             user.Dragon.TodayActivationCount = this._prevActivationCount;
             user.Dragon.ActivationFinishTime = this._prevFinishTime;
@@ -175,7 +177,7 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
                 AppModel.LocalNotifications.CancelDragonExpired();
             }
             user.Dragon.OnChanged.Enqueue();
-            return false;
+            return;
         }
 
         private static bool IsVipAbility(int abilityId)

@@ -1,10 +1,12 @@
 using System;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Dragon.Commands
 {
@@ -89,7 +91,7 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
             user.Dragon.OnChanged.Enqueue();
         }
 
-        protected override bool Undo(UserEditContext user, Input input)
+        protected override void Undo(UserEditContext user, Input input)
         {
             if (this._ability.ConstructionInfo.Level == 0)
             {
@@ -101,7 +103,7 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
                 this._ability.ConstructionInfo.ConstructionFinishTime = new DateTime?(this._prevFinishTime);
             }
             user.Dragon.OnChanged.Enqueue();
-            return false;
+            return;
         }
 
         public class Input

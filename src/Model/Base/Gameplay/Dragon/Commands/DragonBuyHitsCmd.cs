@@ -1,8 +1,11 @@
 using System;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Network.GameServer;
-using Void = Assets.Model.Base.Network.GameServer.Void;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
+using Void = Assets.Model.Network.GameServer.Void;
 
 namespace Assets.Model.Base.Gameplay.Dragon.Commands
 {
@@ -47,13 +50,13 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
             user.Dragon.OnChanged.Enqueue();
         }
 
-        protected override bool Undo(UserEditContext user)
+        protected override void Undo(UserEditContext user)
         {
             user.Resources.Add(this._price);
             user.Dragon.HitsCount = this._prevHits;
             user.Dragon.HitsRefreshTime = this._prevHitsRefreshTime;
             user.Dragon.OnChanged.Enqueue();
-            return false;
+            return;
         }
     }
 }

@@ -2,10 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay.Dragon.Data;
-using Assets.Model.Base.Gameplay.Effects;
-using Assets.Model.Base.Gameplay.Users.Data;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Gameplay.Users.Data;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Dragon.Commands
 {
@@ -80,7 +81,7 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
             user.Dragon.OnChanged.Enqueue();
         }
 
-        protected override bool Undo(UserEditContext user)
+        protected override void Undo(UserEditContext user)
         {
             user.Dragon.MonsterId = this._prevMonsterId;
             user.Dragon.HitsCount = this._prevHitsCount;
@@ -90,7 +91,7 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
             user.Dragon.HitsRefreshTime = this._prevHotRefreshTime;
             user.Dragon.LastRefreshTime = this._prevLastRefreshTime;
             user.Dragon.OnChanged.Enqueue();
-            return false;
+            return;
         }
 
         private void BuildMonster(UserEditContext user)

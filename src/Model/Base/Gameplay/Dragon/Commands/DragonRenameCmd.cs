@@ -1,7 +1,10 @@
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Dragon.Commands
 {
@@ -51,7 +54,7 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
             user.Dragon.OnChanged.Enqueue();
         }
 
-        protected override bool Undo(UserEditContext user, Input input)
+        protected override void Undo(UserEditContext user, Input input)
         {
             user.Dragon.Name = this._oldName;
             user.Dragon.RenameCount--;
@@ -60,7 +63,7 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
                 user.Resources.Add(this._price);
             }
             user.Dragon.OnChanged.Enqueue();
-            return false;
+            return;
         }
 
         public class Input

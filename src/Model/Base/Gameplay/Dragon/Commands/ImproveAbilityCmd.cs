@@ -1,11 +1,13 @@
 using System.Linq;
-using Assets.Model.Base.Common.Errors;
-using Assets.Model.Base.Gameplay.Common.SceneObjects.Info;
+using Assets.Model.Common.Errors;
+using Assets.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Base.Gameplay.Dragon.Data;
-using Assets.Model.Base.Gameplay.Normalization;
+using Assets.Model.Gameplay.Normalization;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Dragon.Commands
 {
@@ -147,7 +149,7 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
         /// <param name="user"> The user making the command. </param>
         /// <param name="input"> The input. </param>
         /// <returns> True if the command is successfully undid. False if command cannot be undid. </returns>
-        protected override bool Undo(UserEditContext user, Input input)
+        protected override void Undo(UserEditContext user, Input input)
         {
             if (_created)
             {
@@ -165,7 +167,7 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
             user.Dragon.OnChanged.Enqueue();
 
             // Returns false even after reverting all changes.
-            return false;
+            return;
         }
 
         public class Input

@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Dragon.Commands
 {
@@ -68,11 +70,11 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
         /// <param name="user"> The user making the command. </param>
         /// <param name="input"> The input. </param>
         /// <returns> True if the command is successfully undid. False if command cannot be undid. </returns>
-        protected override bool Undo(UserEditContext user, Input input)
+        protected override void Undo(UserEditContext user, Input input)
         {
             // Puts back the exact dictionary that was replaced in PreEdit.
             user.Dragon.SelectedAbilitiesLevelById = _oldAbilities;
-            return false;
+            return;
         }
 
         private static bool IsVipAbility(int abilityId)

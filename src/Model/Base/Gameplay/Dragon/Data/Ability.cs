@@ -1,6 +1,7 @@
-using Assets.Model.Base.Gameplay.Common.SceneObjects.Info;
+using Assets.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Base.Gameplay.Static;
-using Json;
+using Assets.Serialization;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Dragon.Data
 {

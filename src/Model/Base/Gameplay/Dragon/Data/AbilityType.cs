@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using Assets.Model.Base.Common.Localization;
-using Json;
+using Assets.Model.Common.Localization;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Dragon.Data
 {

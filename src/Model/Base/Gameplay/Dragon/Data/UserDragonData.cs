@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Assets.Model.Base.Gameplay.Dragon.Expeditions.Data;
-using Json;
+using Assets.Serialization;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Dragon.Data
 {

@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
 using Assets.Model.Base.Common.Analytics;
-using Assets.Model.Base.Common.Errors;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Common.SceneObjects.Info;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Common.Errors;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjects.Info;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Gems.Commands
 {

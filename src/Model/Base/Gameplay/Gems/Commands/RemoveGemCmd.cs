@@ -1,12 +1,11 @@
 using Assets.Model.Base.Common.Analytics;
-using Assets.Model.Base.Common.Errors;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Common.Errors;
+using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.UserData.Commands;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Gems.Commands
 {

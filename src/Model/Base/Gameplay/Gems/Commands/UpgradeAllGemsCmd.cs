@@ -1,16 +1,19 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Common.Collections;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Common.SceneObjects.Info;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Base.Gameplay.Gems.Data;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjects.Info;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Gems.Data;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
 using System.Linq;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Gems.Commands
 {
@@ -94,9 +97,9 @@ namespace Assets.Model.Base.Gameplay.Gems.Commands
                 user.Resources.Substract(output.Price);
         }
 
-        protected override bool Undo(UserEditContext user) {
+        protected override void Undo(UserEditContext user) {
             user.Gem.UpdateGems(_oldGems);
-            return false;
+            return;
         }
     }
 }

@@ -1,15 +1,15 @@
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Common.Collections;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Common.SceneObjects.Info;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Base.Gameplay.Gems.Data;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjects.Info;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Gems.Data;
+using Assets.Model.Network.GameServer;
 using Assets.Model.Base.Gameplay.Static;
-using Json;
+using Assets.Serialization;
 using System.Linq;
 
 namespace Assets.Model.Base.Gameplay.Gems.Commands

@@ -1,6 +1,6 @@
 using Assets.Model.Base.Common.Collections;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Json;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Gems.Data
 {

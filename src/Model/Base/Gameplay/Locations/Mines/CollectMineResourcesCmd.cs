@@ -1,6 +1,7 @@
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Gameplay.Locations.Notes;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
+using Json = Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Locations.Mines
 {

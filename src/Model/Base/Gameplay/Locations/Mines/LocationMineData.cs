@@ -1,6 +1,7 @@
 using System;
 using Assets.Model.Base.Gameplay.Common;
-using Json;
+using Assets.Model.Gameplay.Common;
+using Json = Assets.Serialization;
 
 
 namespace Assets.Model.Base.Gameplay.Locations.Mines

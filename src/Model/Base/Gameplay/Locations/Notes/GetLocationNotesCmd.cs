@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using Json;
-using Assets.Model.Base.Network.GameServer;
+using Json = Assets.Serialization;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Locations.Notes
 {

@@ -1,15 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
-using Assets.Model.Base.Gameplay.Effects;
-using Assets.Model.Base.Gameplay.Locations.Mines;
+using Assets.Model.Gameplay.Locations.Mines;
 using Assets.Model.Base.Gameplay.Locations.Towers;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Static;
-using Json;
-using Assets.Model.Base.Gameplay.Misc;
+using Json = Assets.Serialization;
+using Assets.Model.Gameplay.Misc;
+using Assets.Model.Gameplay.Locations;
+using Assets.Model.Gameplay.Locations.Notes;
 
 
 namespace Assets.Model.Base.Gameplay.Locations.Notes

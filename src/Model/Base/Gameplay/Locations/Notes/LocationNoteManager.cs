@@ -4,7 +4,7 @@ using System.Linq;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay.Alliances;
 using Assets.Model.Base.Gameplay.Map;
-using Assets.Model.Base.Gameplay.Misc;
+using Assets.Model.Gameplay.Misc;
 using Assets.Model.Base.Gameplay.Static;
 
 namespace Assets.Model.Base.Gameplay.Locations.Notes {

@@ -1,6 +1,7 @@
 using System;
 using Assets.Model.Base.Gameplay.Common;
-using Json;
+using Assets.Serialization;
+using Assets.Model.Gameplay.Common;
 
 namespace Assets.Model.Base.Gameplay.Locations.Notes {
     /// <summary>

@@ -1,13 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Common.Data;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Static;
-using Json;
-using Assets.Model.Base.Common.Errors;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Common.Errors;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.LoyalityProgram.Commands
 {

@@ -1,7 +1,6 @@
-using Assets.Model.Base.Common.Data;
-using Assets.Model.Base.Gameplay.LoyalityProgram.Commands;
-using Assets.Model.Base.Network.MobileClient;
-using Json;
+using Assets.Model.Gameplay.LoyalityProgram.Commands;
+using Assets.Serialization;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.LoyalityProgram.Data
 {

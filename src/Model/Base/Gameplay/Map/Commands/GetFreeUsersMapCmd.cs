@@ -1,8 +1,9 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Users.Notes;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Gameplay.Users.Notes;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Map.Commands
 {

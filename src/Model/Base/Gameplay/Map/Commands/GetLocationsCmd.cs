@@ -1,12 +1,15 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Assets.Model.Base.Gameplay.Alliances.Notes;
+using Assets.Model.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Locations.Notes;
-using Assets.Model.Base.Gameplay.Users.Notes;
-using Assets.Model.Base.Network.GameServer;
-using Assets.Model.Base.Network.GameServer.Dto;
+using Assets.Model.Gameplay.Users.Notes;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer.Dto;
+using Assets.Model.Gameplay.Locations;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Locations.Notes;
 
 namespace Assets.Model.Base.Gameplay.Map.Commands
 {

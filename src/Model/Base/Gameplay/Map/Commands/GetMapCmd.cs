@@ -4,11 +4,13 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Assets.Dependencies.Logging;
-using Assets.Model.Base.Gameplay.Alliances.Notes;
+using Assets.Model.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Gameplay.Locations.Notes;
-using Assets.Model.Base.Gameplay.Users.Notes;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Gameplay.Users.Notes;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Map;
 
 namespace Assets.Model.Base.Gameplay.Map.Commands
 {

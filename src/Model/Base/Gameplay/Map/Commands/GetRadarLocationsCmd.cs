@@ -1,6 +1,7 @@
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Locations.Notes;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Map.Commands
 {

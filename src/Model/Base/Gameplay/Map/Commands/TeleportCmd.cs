@@ -1,9 +1,11 @@
 using System;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Map.Commands
 {
@@ -107,11 +109,11 @@ namespace Assets.Model.Base.Gameplay.Map.Commands
         /// Restores the state PreEdit changed; the item was not removed yet, so nothing else needs
         /// rolling back.
         /// </summary>
-        protected override bool Undo(UserEditContext user, Input input)
+        protected override void Undo(UserEditContext user, Input input)
         {
             user.Map.StateId = MapStateId.Active;
             user.Map.ChangingToMapPos = null;
-            return false;
+            return;
         }
 
         public class Input

@@ -1,5 +1,6 @@
 using JetBrains.Annotations;
-using JsonProperty = Json.JsonAttribute;
+using Assets.Model.Gameplay.Quests.Completions;
+using JsonProperty = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

@@ -1,5 +1,6 @@
 using Assets.Model.Base.Gameplay.Troops;
-using JsonProperty = Json.JsonAttribute;
+using Assets.Model.Gameplay.Troops;
+using JsonProperty = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

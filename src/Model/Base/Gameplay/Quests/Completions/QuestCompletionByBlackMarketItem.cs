@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using JsonProperty = Json.JsonAttribute;
+using JsonProperty = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

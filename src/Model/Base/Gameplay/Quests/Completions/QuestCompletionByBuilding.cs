@@ -1,7 +1,8 @@
 using System;
 using System.Linq;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using JsonProperty = Json.JsonAttribute;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay;
+using JsonProperty = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

@@ -1,8 +1,7 @@
-using Assets.Model.Base.Gameplay.Quests.Commands;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Gameplay.Quests.Usage;
-using Assets.Model.Base.Network.GameServer;
-using JsonProperty = Json.JsonAttribute;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Quests.Completions;
+using JsonProperty = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

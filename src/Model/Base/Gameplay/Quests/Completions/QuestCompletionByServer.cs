@@ -1,4 +1,5 @@
-using JsonProperty = Json.JsonAttribute;
+using JsonProperty = Assets.Serialization.JsonAttribute;
+using Assets.Model.Gameplay.Quests.Completions;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

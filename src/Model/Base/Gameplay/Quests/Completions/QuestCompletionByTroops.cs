@@ -1,6 +1,6 @@
 using System;
 using Assets.Model.Base.Gameplay.Troops;
-using JsonProperty = Json.JsonAttribute;
+using JsonProperty = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

@@ -1,4 +1,4 @@
-using JsonProperty = Json.JsonAttribute;
+using JsonProperty = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

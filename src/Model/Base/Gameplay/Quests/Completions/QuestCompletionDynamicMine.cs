@@ -2,9 +2,10 @@ using System;
 using System.Collections.Generic;
 using Assets.Model.Base.Common.Collections;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Quests.Commands;
-using Assets.Model.Base.Network.GameServer;
-using JsonProperty = Json.JsonAttribute;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Common;
+using JsonProperty = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

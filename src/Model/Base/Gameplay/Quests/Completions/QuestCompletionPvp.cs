@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using LsJson = Json.JsonAttribute;
+using Assets.Model.Gameplay.Quests.Data;
+using LsJson = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

@@ -1,5 +1,5 @@
-using Assets.Model.Base.Gameplay.Raids.Data;
-using JsonProperty = Json.JsonAttribute;
+using Assets.Model.Gameplay.Raids.Data;
+using JsonProperty = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

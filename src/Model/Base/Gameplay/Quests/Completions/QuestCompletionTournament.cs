@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using JsonProperty = Json.JsonAttribute;
+using JsonProperty = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

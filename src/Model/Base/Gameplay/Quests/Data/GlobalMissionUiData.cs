@@ -1,5 +1,5 @@
 using Assets.Model.Base.Gameplay.Quests.Data;
-using LsJson = Json.JsonAttribute;
+using LsJson = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests.Data
 {

@@ -1,8 +1,9 @@
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using JetBrains.Annotations;
-using JsonProperty = Json.JsonAttribute;
+using Assets.Model.Gameplay.Quests.Data;
+using JsonProperty = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests.Data
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using LsG = System.Collections.Generic;
-using LsJson = Json.JsonAttribute;
+using LsJson = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests.Data
 {

@@ -1,4 +1,4 @@
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Ratings.PvP
 {

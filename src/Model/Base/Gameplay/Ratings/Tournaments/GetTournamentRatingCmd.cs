@@ -1,5 +1,7 @@
-using Assets.Model.Base.Network.GameServer;
-using LsJson = Json.JsonAttribute;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Ratings;
+using LsJson = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Ratings.Tournaments
 {

@@ -1,4 +1,6 @@
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Ratings;
 
 namespace Assets.Model.Base.Gameplay.Ratings.Tournaments
 {

@@ -1,8 +1,10 @@
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Ratings;
 namespace Assets.Model.Base.Gameplay.Ratings.Tournaments
 {
-    using Assets.Model.Base.Network.GameServer;
+    using Assets.Model.Network.GameServer;
 
-    using Json;
+    using Assets.Serialization;
 
     /// <summary>
     /// Base for all-time tournament leaderboard requests; each subclass supplies its server method

@@ -1,9 +1,11 @@
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common;
 namespace Assets.Model.Base.Gameplay.ResourcesConversion.Data
 {
     using System;
     using Assets.Model.Base.Gameplay.Common;
 
-    using Json;
+    using Assets.Serialization;
 
     /// <summary>
     /// Conversion job as sent by the server. A null finish time means the job never produces a

@@ -1,8 +1,9 @@
+using Assets.Model.Gameplay;
 namespace Assets.Model.Base.Gameplay.ResourcesConversion.Data
 {
     using System.Collections.Generic;
 
-    using Json;
+    using Assets.Serialization;
 
     /// <summary>
     /// Per-user conversion state: the next job id, the acceleration applied to durations, and the

@@ -3,23 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Common;
 using Assets.Model.Base.Common.Analytics;
-using Assets.Model.Base.Common.Errors;
-using Assets.Model.Base.Common.Log;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Construction;
-using Assets.Model.Base.Gameplay.Level;
-using Assets.Model.Base.Gameplay.Ministry;
+using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Appliers;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Base.Gameplay.Shop.Lootbox.Commands;
-using Assets.Model.Base.Gameplay.Skin;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Gameplay.Warfare;
-using Assets.Model.Base.Gameplay.Warfare.Enemies;
-using Assets.Model.Base.Gameplay.Warfare.Units;
 using JetBrains.Annotations;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket

@@ -3,16 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Assets.Dependencies.Logging;
-using Assets.Model.Base.Common.Events;
-using Assets.Model.Base.Gameplay.Quests.Data.Daily;
-using Assets.Model.Base.Gameplay.Resources.Data;
+using Assets.Model.Common.Events;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Appliers;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Timers;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Gameplay.Users.Data;
-using Interfaces.Model.Base.Gameplay.Buildings.Data;
+using Assets.Model.Gameplay.Users.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Users;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket
 {

@@ -1,6 +1,7 @@
 using System;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Dragon.Data;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Shop.Commands
 {
@@ -109,7 +110,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
             base.PreEdit(user, input);
         }
 
-        protected override bool Undo(UserEditContext user, Input input)
+        protected override void Undo(UserEditContext user, Input input)
         {
             var ability = _abilityRef.Get(user);
 
@@ -119,7 +120,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
             // Only cancels; no reminder is rescheduled for the restored finish time.
             CancelLocalNotification(ability);
 
-            return base.Undo(user, input);
+            base.Undo(user, input);
         }
 
         private void ScheduleLocalNotification(Ability ability)

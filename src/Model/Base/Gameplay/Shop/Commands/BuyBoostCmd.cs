@@ -2,8 +2,12 @@ using System;
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Shop.Commands
 {
@@ -72,7 +76,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
                 user.Resources.Add(input.Price.Substract(output.Price));
         }
 
-        protected override bool Undo(UserEditContext user, Input input)
+        protected override void Undo(UserEditContext user, Input input)
         {
             if (input.BlackMarketItemId == null)
             {
@@ -87,7 +91,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
             user.Workers.Update();
             user.Buying.Update(true, true);
             // Returning false comes after the state has already been rolled back here.
-            return false;
+            return;
         }
 
 

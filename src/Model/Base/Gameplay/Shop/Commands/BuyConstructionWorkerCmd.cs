@@ -1,9 +1,9 @@
 using System;
 using Assets.Model.Base.Common.Analytics;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Shop.Commands
 {

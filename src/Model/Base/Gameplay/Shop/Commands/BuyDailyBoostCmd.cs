@@ -1,6 +1,8 @@
 using System;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Shop.Commands
 {
@@ -88,7 +90,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
             base.PreEdit(user, input);
         }
 
-        protected override bool Undo(UserEditContext user,Input input)
+        protected override void Undo(UserEditContext user,Input input)
         {
             var state = _dailyStateRef.Get(user);
             if (!state.TimeDeadline.HasValue)
@@ -103,10 +105,11 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
                 state.TimeDeadline = _prevFinishTime;
                 state.TimeStarted = _prevStartTime;
                 AppModel.LocalNotifications.ScheduleDailyQuest(state.QuestId, _prevFinishTime);
-                return base.Undo(user, input);
+                base.Undo(user, input);
+                return;
             }
             AppModel.LocalNotifications.ScheduleDailyQuest(state.QuestId, _prevFinishTime);
-            return base.Undo(user, input);
+            base.Undo(user, input);
         }
     }
 }

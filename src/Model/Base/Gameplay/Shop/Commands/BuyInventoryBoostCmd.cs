@@ -1,8 +1,9 @@
 using System;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Shop.Commands
 {
@@ -105,7 +106,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
             base.PreEdit(user, input);
         }
 
-        protected override bool Undo(UserEditContext user, Input input)
+        protected override void Undo(UserEditContext user, Input input)
         {
             var item = _inventoryItem.Get(user);
             item.ConstructionInfo.ConstructionStartTime = _prevStartTime;
@@ -115,7 +116,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
             ScheduleLocalNotification(item);
             item.ConstructionInfo.InstantFinish = false;
 
-            return base.Undo(user, input);
+            base.Undo(user, input);
         }
 
         private void ScheduleLocalNotification(SceneObject sceneObject)

@@ -1,7 +1,9 @@
 using System;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Shop.Commands
 {
@@ -55,11 +57,11 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
             base.PreEdit(user, input);
         }
 
-        protected override bool Undo(UserEditContext user,Input input)
+        protected override void Undo(UserEditContext user,Input input)
         {
             // Removes every boost of this type, not only the one just added.
             user.ConstructionData.ResourceMiningBoosts.RemoveAll(b => b.TypeId == _boostType.BoostTypeId);
-            return base.Undo(user,input);
+            base.Undo(user,input);
         }
     }
 }

@@ -1,4 +1,4 @@
-using Json;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

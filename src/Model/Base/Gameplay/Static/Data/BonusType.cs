@@ -1,5 +1,5 @@
 using Assets.Model.Base.Gameplay.Common;
-using Json;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

@@ -1,6 +1,7 @@
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Common;
-using Json;
+using Assets.Serialization;
+using Assets.Model.Gameplay.Common;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

@@ -1,8 +1,8 @@
 using System;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Locations.Mines;
-using Json;
+using Assets.Model.Gameplay.Locations.Mines;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

@@ -1,6 +1,6 @@
 using System.Linq;
-using Assets.Model.Base.Gameplay.Achievements;
-using Json;
+using Assets.Model.Gameplay.Achievements;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

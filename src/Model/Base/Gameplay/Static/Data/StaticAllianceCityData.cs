@@ -2,10 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Common.Collections;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
 using Assets.Model.Base.Gameplay.Common;
-using Json;
+using Assets.Serialization;
+using Assets.Model.Gameplay.Common;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

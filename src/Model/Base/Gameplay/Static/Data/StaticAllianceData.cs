@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Gameplay.Achievements;
-using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay.Achievements;
+using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Common;
-using Json;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

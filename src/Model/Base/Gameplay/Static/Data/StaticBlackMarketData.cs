@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Json;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Serialization;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Common;
 
 namespace Assets.Model.Base.Gameplay.Static.Data

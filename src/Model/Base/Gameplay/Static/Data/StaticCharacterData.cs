@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Json;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Json;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Dragon.Data;
-using Json;
+using Assets.Serialization;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Static.Data;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

@@ -1,11 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Gameplay.Inventory.Data;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
-using Json;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Serialization;
 
-using InventoryItemGroup = Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.InventoryItemGroup;
+using InventoryItemGroup = Assets.Model.Gameplay.Common.SceneObjectTypes.Info.InventoryItemGroup;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

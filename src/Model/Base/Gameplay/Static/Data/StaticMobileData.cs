@@ -1,5 +1,5 @@
-using Assets.Model.Base.Common.Localization;
-using Json;
+using Assets.Model.Common.Localization;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Quests.Completions;
-using Json;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Triggers.Data;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Triggers.Commands
 {

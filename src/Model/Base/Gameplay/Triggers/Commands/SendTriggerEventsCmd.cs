@@ -3,8 +3,9 @@ using System.Reflection;
 using System.Text;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay.Triggers.Data;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Triggers.Commands
 {

@@ -1,8 +1,6 @@
-using Json;
+using Assets.Serialization;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.Data;
-using Assets.Model.Base.Gameplay.Users.Data;
-using Assets.Model.Base.Gameplay.Users.Data.Root.Billing;
+using Assets.Model.Gameplay.Users.Data;
 
 namespace Assets.Model.Base.Gameplay.Triggers.Data
 {

@@ -1,10 +1,9 @@
 using System;
-using Json;
+using Assets.Serialization;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Network.GameServer;
-using Assets.Model.Base.Gameplay.Users.Data;
-using Assets.Model.Base.Exceptions;
-using Assets.Model.Base.Gameplay.Features.Data;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Users.Data;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Triggers.Data
 {

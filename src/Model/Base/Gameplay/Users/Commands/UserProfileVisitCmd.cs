@@ -1,9 +1,10 @@
 using System.Collections.Generic;
-using Assets.Model.Base.Gameplay.Achievements;
-using Assets.Model.Base.Gameplay.Alliances.Notes;
-using Assets.Model.Base.Gameplay.Users.Notes;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Gameplay.Achievements;
+using Assets.Model.Gameplay.Alliances.Notes;
+using Assets.Model.Gameplay.Users.Notes;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
 
 
 namespace Assets.Model.Base.Gameplay.Users.Commands

@@ -1,8 +1,9 @@
-using Assets.Model.Base.Gameplay.Alliances.Notes;
-using Assets.Model.Base.Gameplay.Users.Data;
-using Assets.Model.Base.Gameplay.Users.Notes;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Gameplay.Alliances.Notes;
+using Assets.Model.Gameplay.Users.Data;
+using Assets.Model.Gameplay.Users.Notes;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
 
 
 namespace Assets.Model.Base.Gameplay.Users.Commands

@@ -2,9 +2,12 @@ using System;
 using System.Net;
 using System.IO;
 
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
 using Assets.Model.Base.Network.HttpServer.Utils;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.HttpServer;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Model.Base.Network.HttpServer.Failover
 {

@@ -1,7 +1,6 @@
 using Assets.Model.Base.Common.Settings;
-using Assets.Model.Base.Gameplay.Login.Commands;
 using GameServer.Auth;
-using Json;
+using Json = Assets.Serialization;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

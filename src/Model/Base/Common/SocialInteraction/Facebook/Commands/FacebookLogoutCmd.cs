@@ -1,8 +1,9 @@
 using System.Reflection;
 using Assets.Dependencies.Logging;
 using Facebook.Unity;
-using Assets.Model.Base.Network.GameServer;
-using LogManager = Assets.Dependencies.Logging.LogManager;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer;
+using LogManager = Assets.Model.Common.Logging.LogManager;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

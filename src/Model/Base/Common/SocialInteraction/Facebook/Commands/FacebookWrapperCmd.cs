@@ -1,6 +1,7 @@
 using System;
 using Assets.Dependencies.Logging;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Dependencies.Build;
-using Assets.Model.Base.Common.Metrics;
-using Assets.Model.Base.Common.Social.Facebook;
-using Assets.Model.Base.Gameplay.Eventbus.Events;
+using Assets.Build;
 using Assets.Model.Base.Gameplay.Login;
-using Assets.Model.Base.Gameplay.Login.Commands;
-using Assets.Model.Base.Network.AuthServer;
-using Json;
+using Assets.Model.Network.AuthServer;
+using Json = Assets.Serialization;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

@@ -1,5 +1,7 @@
-using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Common.Localization;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Login;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

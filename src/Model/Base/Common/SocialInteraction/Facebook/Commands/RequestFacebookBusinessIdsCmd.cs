@@ -1,9 +1,10 @@
 using System.Collections.Generic;
 using System.Reflection;
 using Assets.Dependencies.Logging;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
 using Facebook.Unity;
-using LogManager = Assets.Dependencies.Logging.LogManager;
+using Assets.Model.Network.GameServer;
+using LogManager = Assets.Model.Common.Logging.LogManager;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

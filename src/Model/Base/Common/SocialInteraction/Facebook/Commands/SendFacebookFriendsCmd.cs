@@ -1,14 +1,12 @@
 using System.Linq;
-using Assets.Dependencies.Build;
-using Assets.Model.Base.Common.Network.Dto;
+using Assets.Build;
 using Assets.Model.Base.Common.Settings;
-using Assets.Model.Base.Common.Social.Facebook;
 using Assets.Model.Base.Gameplay.Login;
-using Assets.Model.Base.Gameplay.Login.Commands;
-using Assets.Model.Base.Network.AuthServer;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.AuthServer;
+using Assets.Model.Network.GameServer;
 using Facebook.Unity;
 using GameServer.Auth;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using Assets.Dependencies.Logging;
 using Facebook.Unity;
-using LogManager = Assets.Dependencies.Logging.LogManager;
+using LogManager = Assets.Model.Common.Logging.LogManager;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

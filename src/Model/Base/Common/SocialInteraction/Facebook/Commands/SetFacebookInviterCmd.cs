@@ -1,10 +1,10 @@
-using Assets.Model.Base.Gameplay.Invitation;
-using Assets.Model.Base.Gameplay.Invitation.Commands;
+using Assets.Model.Gameplay.Invitation;
 using Assets.Model.Base.Gameplay.Login;
-using Assets.Model.Base.Gameplay.Login.Commands;
-using Assets.Model.Base.Network.GameServer;
-using Assets.Model.Base.Network.GameServer.Dto;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer.Dto;
 using JetBrains.Annotations;
+using Assets.Model.Network.GameServer;
+using Json = Assets.Serialization;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

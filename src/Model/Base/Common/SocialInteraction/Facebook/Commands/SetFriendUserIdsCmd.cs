@@ -1,10 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Users.Notes;
-using Assets.Model.Base.Network.GameServer;
-using Assets.Model.Base.Network.GameServer.Dto;
+using Assets.Model.Gameplay.Users.Notes;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer.Dto;
 using JetBrains.Annotations;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

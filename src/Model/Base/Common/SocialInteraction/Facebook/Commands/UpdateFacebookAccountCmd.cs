@@ -1,6 +1,6 @@
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Login.Commands;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

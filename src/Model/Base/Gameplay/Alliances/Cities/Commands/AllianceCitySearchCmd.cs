@@ -1,13 +1,14 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Common;
-using Assets.Model.Base.Gameplay.Commands.Extensions;
-using Assets.Model.Base.Gameplay.Alliances.Data;
-using Assets.Model.Base.Gameplay.Alliances.Notes;
+using Assets.Model.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Locations.Notes;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {

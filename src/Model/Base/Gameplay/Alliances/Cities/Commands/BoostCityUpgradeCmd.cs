@@ -1,7 +1,10 @@
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
@@ -70,11 +73,11 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
         /// <summary>
         /// A failed request refunds the whole locally charged price.
         /// </summary>
-        protected override bool Undo(UserEditContext user, Void input)
+        protected override void Undo(UserEditContext user, Void input)
         {
             user.Resources.Add(_price);
 
-            return false;
+            return;
         }
     }
 }

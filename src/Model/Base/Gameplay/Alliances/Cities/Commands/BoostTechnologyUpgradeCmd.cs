@@ -1,10 +1,13 @@
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
 using System;
 using System.Linq;
-using Json;
+using Assets.Serialization;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {
@@ -83,10 +86,10 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
             }
         }
 
-        protected override bool Undo(UserEditContext user, Input input)
+        protected override void Undo(UserEditContext user, Input input)
         {
             user.Resources.Add(_price);
-            return false;
+            return;
         }
 
     }

@@ -1,9 +1,13 @@
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
+using Json = Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {
@@ -77,11 +81,11 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
             }
         }
 
-        protected override bool Undo(UserEditContext user, Input input)
+        protected override void Undo(UserEditContext user, Input input)
         {
             // A failed purchase refunds the full price.
             user.Resources.Add(input.Price);
-            return false;
+            return;
         }
     }
 }

@@ -1,6 +1,9 @@
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {
@@ -72,10 +75,10 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
         /// <summary>
         /// Restores the full optimistic deduction when the command fails.
         /// </summary>
-        protected override bool Undo(UserEditContext user, TIn input)
+        protected override void Undo(UserEditContext user, TIn input)
         {
             user.Resources.Add(Price);
-            return false;
+            return;
         }
     }
 }

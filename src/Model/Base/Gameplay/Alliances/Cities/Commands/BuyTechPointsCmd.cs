@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Static;
-using Json;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
 using DateTime = System.DateTime;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands

@@ -1,8 +1,9 @@
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Map;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {

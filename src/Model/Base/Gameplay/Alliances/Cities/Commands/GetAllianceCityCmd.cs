@@ -1,7 +1,9 @@
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
 using Assets.Model.Base.Gameplay.Locations;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay.Locations;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {

@@ -1,9 +1,12 @@
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {
@@ -82,12 +85,12 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
         /// Reverses both the charge and the name, and raises the change notice again so views drop
         /// the new name.
         /// </summary>
-        protected override bool Undo(UserEditContext user, Input input)
+        protected override void Undo(UserEditContext user, Input input)
         {
             user.Resources.Add(_price);
             user.Alliance.City.Name = _prevName;
             user.Alliance.City.OnChanged.Enqueue();
-            return false;
+            return;
         }
 
         public class Input

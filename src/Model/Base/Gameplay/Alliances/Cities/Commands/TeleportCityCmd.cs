@@ -1,12 +1,15 @@
 using System;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
-using Json;
+using Assets.Serialization;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {
@@ -74,10 +77,10 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
             _removedItem = user.BlackMarket.RemoveActiveItem(BlackMarketItemId.CityTeleporting);
         }
 
-        protected override bool Undo(UserEditContext user, Input input)
+        protected override void Undo(UserEditContext user, Input input)
         {
             user.BlackMarket.AddItem(_removedItem);
-            return false;
+            return;
         }
 
         public class Input

@@ -1,6 +1,7 @@
 using System;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {

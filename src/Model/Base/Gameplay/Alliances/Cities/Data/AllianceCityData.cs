@@ -1,5 +1,6 @@
 using System.Collections.Generic;
-using Json;
+using Assets.Serialization;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Data
 {

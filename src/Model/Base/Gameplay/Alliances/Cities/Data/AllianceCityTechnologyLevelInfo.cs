@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Json;
+using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Data
 {

@@ -1,12 +1,16 @@
 using System.Collections.Generic;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Gameplay.Locations;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Locations.Towers.Commands {
     /// <summary>
@@ -116,14 +120,14 @@ namespace Assets.Model.Base.Gameplay.Locations.Towers.Commands {
         /// <summary>
         /// Reverses PreEdit by refunding the local price and clearing Bought.
         /// </summary>
-        protected override bool Undo(UserEditContext user, BuyTowerSlotDto input) {
+        protected override void Undo(UserEditContext user, BuyTowerSlotDto input) {
             user.Resources.Add(_price);
 
             Location location = _location.Get(user);
             TowerUnitSlot slot = location.GameData.TowerData.GetUnitSlot(input.SlotId);
             slot.Bought = false;
             user.Locations.LocationsChanged.Enqueue();
-            return false;
+            return;
         }
     }
 }

@@ -1,6 +1,6 @@
 namespace Assets.Model.Base.Gameplay.Ratings.Tournaments.UserGroups
 {
-    using Assets.Model.Base.Network.GameServer;
+    using Assets.Model.Network.GameServer;
 
     /// <summary>
     /// Group leaderboard for one league, filtered by group id and limited to count entries;

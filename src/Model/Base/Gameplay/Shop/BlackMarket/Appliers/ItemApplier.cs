@@ -1,7 +1,8 @@
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using System.Reflection;
-using Assets.Model.Base.Gameplay.Users.Data;
+using Assets.Model.Gameplay.Users.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Appliers
 {

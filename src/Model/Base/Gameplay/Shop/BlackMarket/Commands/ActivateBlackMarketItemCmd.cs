@@ -2,17 +2,14 @@ using System;
 using System.Collections.Generic;
 using Assets.Model.Base.Common;
 using Assets.Model.Base.Common.Analytics;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Base.Gameplay.Skin;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Gameplay.Warfare.Enemies;
-using Assets.Model.Base.Gameplay.Warfare.Units;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Json = Assets.Serialization;
 using JetBrains.Annotations;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands

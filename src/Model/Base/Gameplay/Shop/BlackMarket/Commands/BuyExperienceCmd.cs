@@ -1,8 +1,11 @@
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Quests;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
 {
@@ -55,12 +58,12 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
             _undoState = user.Experience.AddPoints(_experience, false);
         }
         
-        protected override bool Undo(UserEditContext user, int input)
+        protected override void Undo(UserEditContext user, int input)
         {
             // Restores price and points in reverse of PreEdit, using the same cached values.
             user.Resources.Add(_price);
             user.Experience.RemovePoints(_undoState, _experience);
-            return false;
+            return;
         }
 
         public class Output

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Base.Network.GameServer;
-using Json;
+using Assets.Model.Network.GameServer;
+using Assets.Serialization;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
 {
@@ -45,13 +47,13 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
                 user.BlackMarket.AddItem(item);
         }
 
-        protected override bool Undo(UserEditContext user)
+        protected override void Undo(UserEditContext user)
         {
             // Undo restores every item removed in PreEdit.
             foreach (var item in _removeItems)
                 user.BlackMarket.AddItem(item);
 
-            return false;
+            return;
         }
 
         public class Output

@@ -1,8 +1,8 @@
 using System.Linq;
 using Assets.Model.Base.Common.Analytics;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
 {

@@ -1,5 +1,6 @@
 using Assets.Model.Base.Gameplay.Common;
-using Json;
+using Assets.Serialization;
+using Assets.Model.Gameplay.Common;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
 {
