@@ -3,6 +3,7 @@ using Assets.ViewModel.Base.Forms.Radar;
 namespace Assets.Views.Controls
 {
     using Assets.Views.Base.Common;
+using Assets.Views.Common;
 
     /// <summary>
     /// The view bound to StoryMapContext. The map helpers query it for the unlocked level.

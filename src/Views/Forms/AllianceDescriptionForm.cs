@@ -1,5 +1,5 @@
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Forms.AllianceDescription;
+using Assets.ViewModel.Forms.AllianceDescription;
 
 namespace Assets.Views.Forms
 {

@@ -1,5 +1,5 @@
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Forms.Bank;
+using Assets.ViewModel.Forms.Bank;
 
 namespace Assets.Views.Forms
 {

@@ -1,6 +1,6 @@
 using System;
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Forms.Bioreactor;
+using Assets.ViewModel.Forms.Bioreactor;
 
 namespace Assets.Views.Forms
 {

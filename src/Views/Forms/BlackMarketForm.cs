@@ -2,6 +2,7 @@ using Assets.ViewModel;
 using Assets.ViewModel.Forms.BlackMarket;
 using Assets.Views.Common;
 using Assets.Views.Controls;
+using Assets.Views.Base.Common;
 
 namespace Assets.Views.Forms
 {

@@ -2,6 +2,7 @@ using Assets.ViewModel;
 using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.Views.Common;
 using UnityEngine;
+using Assets.Views.Base.Common;
 
 namespace Assets.Views.Forms
 {

@@ -2,6 +2,7 @@ using NGUI.Meters;
 using Assets.Views.Common;
 using Assets.ViewModel;
 using Assets.ViewModel.Forms.BuildingShop;
+using Assets.Views.Base.Common;
 
 namespace Assets.Views.Forms
 {

@@ -1,6 +1,6 @@
 using System;
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Forms.Bunker;
+using Assets.ViewModel.Forms.Bunker;
 
 namespace Assets.Views.Forms
 {

@@ -2,6 +2,7 @@ using UnityEngine;
 using Assets.ViewModel;
 using Assets.Views.Common;
 using Assets.ViewModel.Forms.Chat;
+using Assets.Views.Base.Common;
 
 namespace Assets.Views.Forms
 {

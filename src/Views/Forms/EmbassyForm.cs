@@ -1,3 +1,4 @@
+using Assets.Views.Base.Common;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.Embassy;
 

@@ -1,5 +1,5 @@
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Forms.MailBlackList;
+using Assets.ViewModel.Forms.MailBlackList;
 
 namespace Assets.Views.Forms
 {

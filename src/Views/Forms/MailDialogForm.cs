@@ -1,5 +1,5 @@
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Forms.MailDialog;
+using Assets.ViewModel.Forms.MailDialog;
 
 namespace Assets.Views.Forms
 {

@@ -1,5 +1,5 @@
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Forms.MailFriends;
+using Assets.ViewModel.Forms.MailFriends;
 
 namespace Assets.Views.Forms
 {

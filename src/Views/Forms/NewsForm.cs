@@ -1,5 +1,5 @@
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Forms.News;
+using Assets.ViewModel.Forms.News;
 
 namespace Assets.Views.Forms
 {

@@ -1,6 +1,7 @@
 using Assets.ViewModel;
 using Assets.Views.Common;
 using Assets.ViewModel.Forms.Radar;
+using Assets.Views.Base.Common;
 
 namespace Assets.Views.Forms
 {

@@ -1,5 +1,5 @@
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Forms.SideMissions;
+using Assets.ViewModel.Forms.SideMissions;
 
 namespace Assets.Views.Forms
 {

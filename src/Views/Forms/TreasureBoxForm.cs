@@ -1,5 +1,5 @@
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Forms.TreasureBox;
+using Assets.ViewModel.Forms.TreasureBox;
 
 namespace Assets.Views.Forms
 {

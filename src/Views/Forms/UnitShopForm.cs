@@ -6,6 +6,7 @@ using NGUI.Meters;
 using Assets.ViewModel;
 using Assets.Views.Common;
 using Assets.ViewModel.Forms.UnitShop;
+using Assets.Views.Base.Common;
 
 namespace Assets.Views.Forms
 {

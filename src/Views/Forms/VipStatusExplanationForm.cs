@@ -1,5 +1,5 @@
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Forms.VipStatus;
+using Assets.ViewModel.Forms.VipStatus;
 
 namespace Assets.Views.Forms
 {

@@ -3,6 +3,7 @@ using Assets.Model.Gameplay.Users;
 using Assets.ViewModel;
 using Assets.Views.Common;
 using Assets.ViewModel.Forms.Virality;
+using Assets.Views.Base.Common;
 
 namespace Assets.Views.Forms
 {

@@ -7,6 +7,7 @@ using Assets.Views.Common;
 using FacebookConnect;
 using NGUI.System;
 using NGUI.TextAmenities;
+using Assets.Views.Base.Common;
 
 namespace Assets.Views.Popups
 {

@@ -4,7 +4,7 @@ using System.Reflection;
 using Assets.Dependencies.Build;
 using Assets.Dependencies.Utility;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Errors;
+using Assets.Model.Common.Errors;
 using Assets.Model.Base.Common.Logging;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes;

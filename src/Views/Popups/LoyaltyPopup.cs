@@ -3,6 +3,7 @@ using Assets.Model;
 using Assets.ViewModel;
 using Assets.ViewModel.Popups;
 using Assets.Views.Common;
+using Assets.Views.Base.Common;
 
 namespace Assets.Views.Popups
 {

@@ -9,6 +9,7 @@ using NGUI.System;
 using System;
 using System.Collections;
 using UnityEngine;
+using Assets.Views.Base.Common;
 using WizardPopupContext = Assets.ViewModel.Popups.WizardPopupContext;
 
 namespace Assets.Views.Popups

@@ -2,6 +2,7 @@ using Assets.ViewModel;
 using Assets.ViewModel.Common.Contextes;
 using UnityEngine;
 using Assets.ViewModel.Controls.MainScene;
+using Assets.Views.Base.Sound;
 
 namespace Assets.Views.Sound
 {

@@ -1,5 +1,5 @@
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Common.Logging;
 using System;
 using System.Collections.Generic;

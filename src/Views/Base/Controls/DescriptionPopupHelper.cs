@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Quests.Data;
@@ -11,7 +11,7 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls.TrophyItems;
 using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.ViewModel.Base.Forms.RanksPermissions;
-using Assets.Views.Base.Common.Binding.Core;
+using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Popups;
 using UnityEngine;
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Assets.Views.Base.Common;
 using Assets.ViewModel.Base.Controls.Discounts;
 using Assets.Model.Base.Gameplay.Quests;
+using Assets.Views.Common;
 
 namespace Assets.Views.Base.Controls
 {

@@ -1,8 +1,9 @@
 using System;
 using System.Globalization;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.ViewModel.Base.Controls;
 using Assets.Views.Base.Common;
+using Assets.Views.Common;
 
 namespace Assets.Views.Base.Controls
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Assets.Views.Base.Common.Binding.Core;
+using Assets.Views.Common.Binding.Core;
 using UnityEngine;
 
 namespace Assets.Views.Base.Controls

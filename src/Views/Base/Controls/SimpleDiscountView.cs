@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.ViewModel.Base.Controls.Discounts;
 using Assets.Views.Base.Common;
+using Assets.Views.Common;
 
 namespace Assets.Views.Base.Controls
 {

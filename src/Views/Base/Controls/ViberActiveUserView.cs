@@ -1,5 +1,6 @@
 using Assets.ViewModel.Base.Controls;
 using Assets.Views.Base.Common;
+using Assets.Views.Common;
 
 namespace Assets.Views.Base.Controls
 {

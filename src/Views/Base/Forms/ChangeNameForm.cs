@@ -1,4 +1,4 @@
-using Assets.Model.Base.Common.Events;
+using Assets.Model.Common.Events;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.UserInfo;

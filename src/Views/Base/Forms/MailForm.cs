@@ -1,5 +1,5 @@
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Events;
+using Assets.Model.Common.Events;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.MailForm;

@@ -1,4 +1,4 @@
-using Assets.Views.Base.Common.BindingListeners;
+using Assets.Views.Common.BindingListeners;
 using System.Collections.Generic;
 using System.Linq;
 

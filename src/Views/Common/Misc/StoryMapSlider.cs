@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Assets.Model.Base.Common.Logging;
-using Assets.Views.Base.Common.Binding.Core;
+using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Common.Initialization;
 using Assets.Views.Common.Cameras;
 using Assets.Views.Controls;

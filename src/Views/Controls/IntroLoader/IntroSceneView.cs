@@ -4,6 +4,7 @@ using Assets.ViewModel.Controls.Wizard;
 using Assets.Views.Controls.Wizard;
 using Assets.Views.Sound;
 using UnityEngine;
+using Assets.Views.Base.Sound;
 
 namespace Assets.Views.Controls.IntroLoader
 {

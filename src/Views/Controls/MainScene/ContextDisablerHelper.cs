@@ -1,4 +1,3 @@
-using Assets.Views.Base.Common.Binding.Core;
 using Assets.Views.Common.Binding.Core;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;

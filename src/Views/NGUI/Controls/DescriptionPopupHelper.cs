@@ -4,7 +4,7 @@ namespace Assets.Views.NGUI.Controls
 
 	using Assets.Dependencies.Logging;
 	using Assets.Model.Base;
-	using Assets.Model.Base.Common.Localization;
+	using Assets.Model.Common.Localization;
 	using Assets.Model.Base.Gameplay;
 	using Assets.Model.Base.Gameplay.Quests.Data;
 	using Assets.ViewModel.Base.Common.Contextes.Core;

@@ -2,12 +2,13 @@ namespace Assets.Views.NGUI.Controls
 {
 	#region Usings
 
-	using Assets.Model.Base.Common.Localization;
+	using Assets.Model.Common.Localization;
 	using Assets.ViewModel.Base.Controls;
 	using Assets.Views.Base.Common;
 
 	using System;
 	using System.Globalization;
+using Assets.Views.Common;
 
 	#endregion
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Logging;
-using Assets.Model.Base.Gameplay.Raids.Data;
+using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Common.Animations;

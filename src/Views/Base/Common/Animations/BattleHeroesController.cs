@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Common.Exceptions;
 using Assets.Model.Base.Gameplay.Static.Data;
-using Assets.Model.Base.Gameplay.Raids.Data;
+using Assets.Model.Gameplay.Raids.Data;
 using System.Linq;
 using UnityEngine;
 

@@ -6,6 +6,7 @@ using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 
 using UnityEngine;
+using Assets.Views.Common;
 
 namespace Assets.Views.Base.Common.Animations
 {

@@ -4,6 +4,7 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.Views.Base.Popups;
 using UnityEngine;
+using Assets.Views.Popups;
 
 namespace Assets.Views.Base.Common.Animations
 {

@@ -1,9 +1,10 @@
 using System.Collections;
 using Assets.Views.Base.Common.Animations;
-using Assets.Views.Base.Common.Binding.Core;
+using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Common.Binding.Core.Helpers;
 using Assets.Views.Base.Common.Initialization;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.Views.Common.Binding.Core.Helpers;
 
 namespace Assets.Views.Base.Common.Binding
 {

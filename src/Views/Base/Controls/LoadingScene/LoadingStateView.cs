@@ -2,6 +2,7 @@ using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common;
 using Assets.Views.Base.Common;
 using UnityEngine;
+using Assets.Views.Common;
 
 namespace Assets.Views.Base.Controls.LoadingScene
 {

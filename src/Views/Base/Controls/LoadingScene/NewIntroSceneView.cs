@@ -4,6 +4,7 @@ using Assets.Views.Base.Common;
 using Assets.Views.Base.Sound;
 using UnityEngine;
 using Assets.Views.Base.Controls.Wizard;
+using Assets.Views.Common;
 
 namespace Assets.Views.Base.Controls.LoadingScene
 {

@@ -7,6 +7,7 @@ using Assets.Views.NGUI.Controls.MainScene.Notification;
 using Assets.Views.NGUI.Controls.MainScene.Sector.Building;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls.MainScene;
+using Assets.Views.Common;
 
 namespace Assets.Views.Base.Controls.MainScene
 {

@@ -11,6 +11,7 @@ using Assets.Views.Base.Common.Binding.Commands;
 using Assets.Views.Base.Forms;
 using Assets.Views.Base.Popups;
 using UnityEngine;
+using Assets.Views.Popups;
 
 
 namespace Assets.Views.Base.Controls.Wizard

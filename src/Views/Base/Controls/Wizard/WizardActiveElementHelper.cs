@@ -1,6 +1,6 @@
 using System;
 using Assets.Views.Base.Common.Binding.Commands;
-using Assets.Views.Base.Common.Binding.Core;
+using Assets.Views.Common.Binding.Core;
 using UnityEngine;
 
 namespace Assets.Views.Base.Controls.Wizard

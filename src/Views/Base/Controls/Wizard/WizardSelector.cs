@@ -12,7 +12,7 @@ using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.ViewModel.Base.Controls.Sector.Building.BuildQueue;
 using Assets.ViewModel.Base.Forms.UnitShop;
 using Assets.ViewModel.Base.ListHelpers;
-using Assets.Views.Base.Common.Binding.Core;
+using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Forms;
 using Assets.Views.Base.Forms.Sector.HostBuildingActionsPanel;
 using Assets.Views.Base.Forms.Sector.HostBuildPreviewPanel;

@@ -5,6 +5,7 @@ using System.Linq;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.Views.Controls.MainScene.Map.Controls;
 using UnityEngine;
+using Assets.Views.Base.Controls.MainScene.Map.Controls;
 
 namespace Assets.Views.Controls.MainScene.Map
 {

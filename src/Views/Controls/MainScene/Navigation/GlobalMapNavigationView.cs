@@ -2,6 +2,7 @@ using Assets.Views.Controls.MainScene.Map;
 using Assets.Views.Controls.MainScene.Map.Controls;
 using Assets.Views.Controls.MainScene.Map.Rulers;
 using Assets.Views.Controls.MainScene.Navigation;
+using Assets.Views.Base.Controls.MainScene.Map.Controls;
 
 namespace Assets.Views.Controls.MainScene.Navigation
 {

@@ -12,6 +12,7 @@ using Assets.Views.Controls.MainScene.Map.Controls;
 using UnityEngine;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Navigation;
+using Assets.Views.Base.Controls.MainScene.Map.Controls;
 
 namespace Assets.Views.Controls.MainScene.Navigation
 {

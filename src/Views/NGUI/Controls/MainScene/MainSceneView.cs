@@ -12,6 +12,7 @@ using Assets.Views.Base.Common;
 using Assets.Views.NGUI.Controls.MainScene.Map;
 using UnityEngine;
 using System.Collections.Generic;
+using Assets.Views.Common;
 
 namespace Assets.Views.NGUI.Controls.MainScene
 {

@@ -9,6 +9,7 @@ using Assets.Views.NGUI.Extensions.Cameras;
 using Assets.Views.Stormfall.MainScene.Sector.Building;
 using System;
 using UnityEngine;
+using Assets.Views.Common;
 
 namespace Assets.Views.Stormfall.MainScene.Sector
 {

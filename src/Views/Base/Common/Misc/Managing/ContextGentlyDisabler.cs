@@ -1,5 +1,6 @@
 using Assets.Views.Base.Controls.MainScene.Navigation;
 using UnityEngine;
+using Assets.Views.Common;
 
 namespace Assets.Views.Base.Common.Misc.Managing
 {

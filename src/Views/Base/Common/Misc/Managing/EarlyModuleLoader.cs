@@ -1,6 +1,6 @@
 using Assets.Model.Base.Common.Logging;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.Views.Base.Common.Binding.Core;
+using Assets.Views.Common.Binding.Core;
 using UnityEngine;
 
 namespace Assets.Views.Base.Common.Misc.Managing

@@ -5,6 +5,7 @@ using Assets.Views.Base.Common;
 using Assets.Views.Base.Common.Windows;
 using System;
 using UnityEngine;
+using Assets.Views.Common;
 using Random = System.Random;
 
 namespace Assets.Views.Base.Controls.MainScene.Map

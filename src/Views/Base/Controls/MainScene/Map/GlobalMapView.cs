@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Units;
 using Assets.Views.Base.Common.Cameras;
 using Assets.Views.Base.Controls.MainScene.Map.Mines;
@@ -13,6 +13,8 @@ using Assets.Views.Base.Controls.MainScene.Navigation;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Controls.Wizard;
 using UnityEngine;
+using Assets.Views.Controls;
+using Assets.Views.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map {
     /// <summary>

@@ -6,6 +6,7 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.CompositionCollections;
 using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.Views.Base.Common;
+using Assets.Views.Common;
 
 namespace Assets.Views.Base.Controls.MainScene.Navigation
 {

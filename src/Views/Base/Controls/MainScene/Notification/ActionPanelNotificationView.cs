@@ -6,6 +6,7 @@ using Assets.Views.Base.Common.TextWriper;
 using Assets.Views.Base.Controls.BasePrefabs;
 using Assets.Views.Base.Controls.MainScene.Navigation;
 using UnityEngine;
+using Assets.Views.Controls.MainScene.Notification;
 
 namespace Assets.Views.Base.Controls.MainScene.Notification
 {

@@ -4,6 +4,7 @@ using Assets.ViewModel.Base.Common.Constants;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.CompositionCollections;
 using UnityEngine;
+using Assets.Views.Controls.MainScene.Notification;
 
 namespace Assets.Views.Base.Controls.MainScene.Notification
 {

@@ -5,7 +5,6 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
 using Assets.ViewModel.Base.Controls.Wizard;
-using Assets.Views.Base.Common.Binding.Core;
 using Assets.Views.Base.Common.Buttons;
 using Assets.Views.Base.Controls.MainScene.Sector.Building;
 using Assets.Views.Base.Popups;
@@ -13,6 +12,8 @@ using Assets.Views.Common.Binding.Core;
 using Assets.Views.Common.Cameras;
 using Assets.Views.Controls.Wizard;
 using UnityEngine;
+using Assets.Views.Controls;
+using Assets.Views.Popups;
 
 namespace Assets.Views.Base.Controls.MainScene.Sector
 {

@@ -5,6 +5,9 @@ using Assets.Views.Base.Common;
 using Assets.Views.Base.Common.Cameras;
 using Assets.Views.Base.Controls.MainScene.Navigation;
 using UnityEngine;
+using Assets.Views.Common;
+using Assets.Views.Controls;
+using Assets.Views.Controls.MainScene.Sector;
 
 namespace Assets.Views.Base.Controls.MainScene.Sector
 {

@@ -3,6 +3,7 @@ using Assets.Views.Base.Common;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.Base.Popups;
 using UnityEngine;
+using Assets.Views.Popups;
 
 namespace Assets.Views.Base.Controls.Wizard.Clients
 {

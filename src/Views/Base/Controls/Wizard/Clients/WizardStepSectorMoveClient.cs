@@ -7,6 +7,7 @@ using System;
 using Assets.Views.Base.Common.Misc;
 
 using Assets.Views.Base.Common.Managing;
+using Assets.Views.Controls;
 
 namespace Assets.Views.Base.Controls.Wizard.Clients
 {

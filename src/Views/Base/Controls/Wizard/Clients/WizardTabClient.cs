@@ -1,6 +1,7 @@
 using Assets.Views.Base.Common.Buttons;
 using Assets.Views.Base.Common.Misc;
 using UnityEngine;
+using Assets.Views.Controls;
 
 namespace Assets.Views.Base.Controls.Wizard.Clients
 {

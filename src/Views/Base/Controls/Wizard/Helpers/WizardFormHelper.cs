@@ -1,4 +1,4 @@
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Views.Base.Common.Bindings.Core;
 using Assets.Views.Base.Common.Misc;
 using Assets.ViewModel.Base;

@@ -4,6 +4,7 @@ using Assets.Views.NGUI.Extensions.UI;
 using UnityEngine;
 using Assets.Views.Base.Common.Misc;
 using System.Collections.Generic;
+using Assets.Views.Controls;
 
 namespace Assets.Views.Base.Controls.Wizard.Helpers
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets.ViewModel.Common.Contextes.Core;
 using UnityEngine;
+using Assets.Views.Base.Controls.MainScene.Map.Controls;
 
 namespace Assets.Views.Controls.MainScene.Map.Controls
 {

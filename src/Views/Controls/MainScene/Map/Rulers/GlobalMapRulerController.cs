@@ -5,6 +5,7 @@ using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.Views.Controls.MainScene.Map.Rulers;
 using Assets.Views.Controls.MainScene.Navigation;
 using UnityEngine;
+using Assets.Views.Base.Controls.MainScene.Map.Rulers;
 
 namespace Assets.Views.Controls.MainScene.Map.Rulers
 {

@@ -5,6 +5,7 @@ using Assets.Views.NGUI.Extensions.Cameras;
 using Assets.Views.Stormfall.MainScene.Sector;
 using Assets.Views.Stormfall.MainScene.Sector.Building;
 using UnityEngine;
+using Assets.Views.Popups;
 
 namespace Assets.Views.Stormfall.Controls.Wizard.Clients
 {

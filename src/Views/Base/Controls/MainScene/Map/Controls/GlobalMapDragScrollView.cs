@@ -3,6 +3,7 @@ using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Views.Base.Common.Buttons;
 using UnityEngine;
+using Assets.Views.Controls;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 {

@@ -1,4 +1,4 @@
-using Assets.Views.Base.Common.Binding.Core;
+using Assets.Views.Common.Binding.Core;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 {

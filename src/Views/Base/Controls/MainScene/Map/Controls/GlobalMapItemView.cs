@@ -6,6 +6,7 @@ using Assets.Views.Base.Common.Cameras;
 using System;
 using System.Collections;
 using UnityEngine;
+using Assets.Views.Controls;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 {

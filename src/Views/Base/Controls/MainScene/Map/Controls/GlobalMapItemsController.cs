@@ -5,6 +5,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Assets.Views.Controls;
+using Assets.Views.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 {

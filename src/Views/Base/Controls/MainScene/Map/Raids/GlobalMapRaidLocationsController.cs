@@ -6,6 +6,7 @@ using Assets.Views.Base.Controls.MainScene.Map.Controls;
 using Assets.Views.Base.Controls.Wizard;
 using Assets.Views.Base.Popups;
 using UnityEngine;
+using Assets.Views.Popups;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Raids {
     public class GlobalMapRaidLocationsController : GlobalMapItemsController<GlobalMapRaidLocationView, GlobalMapRaidLocationContext> {

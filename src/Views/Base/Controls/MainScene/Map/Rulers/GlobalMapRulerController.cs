@@ -1,5 +1,6 @@
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using UnityEngine;
+using Assets.Views.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Rulers
 {

@@ -3,6 +3,7 @@ using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using UnityEngine;
+using Assets.Views.Controls;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 {

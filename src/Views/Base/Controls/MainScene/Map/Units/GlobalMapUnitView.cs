@@ -6,10 +6,11 @@ using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Units;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
-using Assets.Views.Base.Controls.Bindings;
+using Assets.Views.Controls.Bindings;
 using Assets.Views.Base.Controls.MainScene.Map.Controls;
 using Assets.Views.Base.Controls.MainScene.Map.Towers;
 using UnityEngine;
+using Assets.Views.Controls;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Units
 {

@@ -3,7 +3,7 @@ using Assets.Model.Base.Common.Managers.UiPoolManager;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
-using Assets.Views.Common.Animations.Tweens;
+using Assets.Views.Base.Common.Animations.Tweens;
 using Assets.Views.Common.Atlases;
 using Assets.Views.Controls.Helpers;
 using Assets.Views.Controls.MainScene.Sector.Building;

@@ -1,6 +1,7 @@
 using Assets.Views.Common.Binding.Commands;
 using Assets.Views.Common.Buttons;
 using UnityEngine;
+using Assets.Views.Controls;
 
 namespace Assets.Views.Base.Controls.MainScene.Sector.Building
 {

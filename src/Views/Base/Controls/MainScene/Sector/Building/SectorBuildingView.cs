@@ -9,6 +9,7 @@ using Assets.Views.Controls.Helpers;
 using Assets.Views.Controls.MainScene.Sector;
 using Assets.Views.Controls.MainScene.Sector.Building;
 using UnityEngine;
+using Assets.Views.Controls;
 
 namespace Assets.Views.Base.Controls.MainScene.Sector.Building
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
 using Assets.Views.Base.Common.Buttons;
-using Assets.Views.Common.Animations.Tweens;
+using Assets.Views.Base.Common.Animations.Tweens;
 using Assets.Views.Common.Buttons;
 using Assets.Views.Common.PrefabConstructor;
 using Assets.Views.Common.SimpleTweens;
@@ -11,6 +11,8 @@ using Assets.Views.Common.Cameras;
 using Assets.Views.Common.Atlases;
 using Assets.Views.Controls.Helpers;
 using UnityEngine;
+using Assets.Views.Controls;
+using Assets.Views.Controls.MainScene.Sector.Building;
 
 namespace Assets.Views.Base.Controls.MainScene.Sector.Building
 {
