@@ -1,0 +1,297 @@
+// A stand-in for the game's server: the methods it answers and one user's state, in the program's own DTOs.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Model.Common.Errors;
+using Assets.Model.Common.Settings;
+using Assets.Model.Gameplay.Alliances.Notes;
+using Assets.Model.Gameplay.AutoRefresh;
+using Assets.Model.Gameplay.Locations.Notes;
+using Assets.Model.Gameplay.Login;
+using Assets.Model.Gameplay.Messages.Data;
+using Assets.Model.Gameplay.Payments;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.SectorScene;
+using Assets.Model.Gameplay.Troops;
+using Assets.Model.Gameplay.Users;
+using Assets.Model.Gameplay.Users.Data;
+using Assets.Model.Gameplay.Users.Notes;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer.Dto;
+using Assets.Model.Network.GameServer.Utils;
+using Assets.Serialization.Json2;
+using Void = Assets.Model.Network.GameServer.Void;
+
+namespace GameServerStub
+{
+    /// <summary>
+    /// Each method reads its request with Json2 into the program's input class and writes the
+    /// program's output class. One account and one user live in memory; every request is answered
+    /// under one lock.
+    /// </summary>
+    public sealed class GameMethods
+    {
+        private const int ClusterId = 1;
+        private const long UserId = 1;
+        private const long RefreshTimeoutMs = 60000;
+        private const long RefreshUserNoteTimeoutMs = 300000;
+
+        private readonly object _lock = new object();
+        private readonly string _address;
+        private readonly ServerData _data;
+        private readonly Dictionary<string, Func<string, string>> _userCommands = new Dictionary<string, Func<string, string>>();
+
+        // The account the auth server hands out
+        private long _socialId;
+        private string _authKey;
+        private string _authSeed;
+        private string _securityKey;
+        private string _deviceToken;
+
+        // The game server's user
+        private User _user;
+        private long _revision;
+        private string _sessionId;
+        private string _locale = "en";
+
+        public GameMethods(string address, ServerData data)
+        {
+            _address = address;
+            _data = data;
+
+            // The commands the jobs send and the change each makes to the user
+            UserCommand<SetAvatarCmd.Input, Void>("SetAvatar", (user, input) =>
+            {
+                user.Sector.Avatar = input.AvatarId;
+                return null;
+            });
+            // The program shows a placeholder name until a full refresh brings the new one.
+            UserCommand<SetSectorNameCmd.Input, Void>("SetSectorNameForItem", (user, input) =>
+            {
+                user.Sector.Name = input.Name;
+                return null;
+            }, true);
+        }
+
+        public static bool IsAuthMethod(string method)
+        {
+            return method == "Authenticate" || method == "SetDeviceToken";
+        }
+
+        public string DeviceToken
+        {
+            get { lock (_lock) return _deviceToken; }
+        }
+
+        /// <summary>
+        /// The user as the next sign-in loads it (null before the first sign-in).
+        /// </summary>
+        public UserGameData UserGameData
+        {
+            get { lock (_lock) return _user == null ? null : _user.GameData; }
+        }
+
+        private string SocialIdText
+        {
+            get { return string.Format(GameServerCredentials.SocialIdFormat, _socialId); }
+        }
+
+        #region Auth server
+
+        public string Auth(string method, string json)
+        {
+            lock (_lock)
+            {
+                if (method == "Authenticate")
+                    return Json2.SerializeStr(Authenticate(Json2.DeserializeStr<AuthenticateCmd.Input>(json)));
+
+                var input = Json2.DeserializeStr<SetDeviceTokenAuthCmd.Input>(json);
+                CheckAccount(input.UserCredentials);
+                _deviceToken = input.DeviceToken;
+                return Json2.SerializeStr(null);
+            }
+        }
+
+        /// <summary>
+        /// The first call opens the account; later calls must bring its social id and security key.
+        /// </summary>
+        private AuthenticateCmd.Output Authenticate(AuthenticateCmd.Input input)
+        {
+            if (_socialId == 0)
+            {
+                _socialId = 1000000 + UserId;
+                _securityKey = Guid.NewGuid().ToString("N");
+            }
+            else if (input.UserCredentials != null && !input.UserCredentials.IsEmpty)
+            {
+                CheckAccount(input.UserCredentials);
+            }
+
+            _authKey = Guid.NewGuid().ToString("N");
+            _authSeed = Guid.NewGuid().ToString("N");
+
+            return new AuthenticateCmd.Output
+            {
+                SocialId = _socialId,
+                SocialData = new UserSocialData { SocialId = SocialIdText, Locale = input.Locale, IsApproved = true },
+                CurrentClusterId = ClusterId,
+                Clusters = new List<GameCluster>
+                {
+                    new GameCluster { Id = ClusterId, Locale = _locale, SegmentAddresses = new List<string> { _address } }
+                },
+                GameAuthKey = _authKey,
+                GameAuthSeed = _authSeed,
+                AuthSecurityKey = _securityKey
+            };
+        }
+
+        private void CheckAccount(AuthServerUserCredentials credentials)
+        {
+            if (credentials == null || credentials.SocialId != _socialId || credentials.AuthSecurityKey != _securityKey)
+                throw new ServerFault(ErrorCode.WrongUserSecurityKey, "Wrong user security key");
+        }
+
+        #endregion
+
+        #region Game server
+
+        public string Game(string method, string json, Credentials credentials)
+        {
+            lock (_lock)
+            {
+                if (_socialId == 0 || credentials.UserSocialId != SocialIdText || credentials.AuthKey != _authKey)
+                    throw new ServerFault(ErrorCode.WrongUserSecurityKey, "Not authenticated");
+
+                if (method == "SignIn2")
+                    return Json2.SerializeStr(SignIn(Json2.DeserializeStr<SignInDto>(json)));
+
+                if (_user == null)
+                    throw new ServerFault(ErrorCode.UserNotFound, "Not signed in");
+
+                switch (method)
+                {
+                    case "PostSignIn":
+                        return Json2.SerializeStr(new PostSignInCmd.Output());
+                    case "AutoRefresh":
+                    {
+                        var request = Json2.DeserializeStr<AutoRefreshRequestDto>(json);
+                        bool inSync = TakeRequest(request);
+                        return Json2.SerializeStr(FillResponse(new AutoRefreshResponseDto(), inSync, false));
+                    }
+                    case "SetUserLocale":
+                        _locale = Json2.DeserializeStr<string>(json);
+                        return Json2.SerializeStr(null);
+                }
+
+                Func<string, string> command;
+                if (!_userCommands.TryGetValue(method, out command))
+                    throw new ServerFault(ErrorCode.ServerUnknown, "Unknown method " + method);
+
+                return command(json);
+            }
+        }
+
+        /// <summary>
+        /// A new user on the first sign-in; the static data is left out when the client already holds
+        /// its hash.
+        /// </summary>
+        private SignInResultDto2 SignIn(SignInDto input)
+        {
+            bool isNewUser = _user == null;
+            DateTime now = DateTime.UtcNow;
+
+            if (isNewUser)
+            {
+                var gameData = _data.CreateUserGameData();
+                gameData.NormalizationTime = now;
+                gameData.CommonData.RegistrationTime = now;
+                var socialData = input.UserSocialData ?? new UserSocialData();
+                socialData.SocialId = SocialIdText;
+                _user = new User(UserId, socialData, gameData);
+                _revision = 1;
+            }
+
+            _user.GameData.Revision = _revision;
+            _user.GameData.CommonData.LastSignInTime = now;
+            _sessionId = Guid.NewGuid().ToString("N");
+
+            bool staticDataKnown = input.KnownStaticDataHashes != null && input.KnownStaticDataHashes.Contains(_data.StaticHash);
+
+            return new SignInResultDto2
+            {
+                StaticData = staticDataKnown ? null : _data.Static,
+                SignInResult = new SignInResultDto
+                {
+                    ServerAddresses = new List<string> { _address },
+                    SegmentId = 0,
+                    ContentAddress = _address,
+                    SessionId = _sessionId,
+                    LocaleName = _locale,
+                    StaticDataHash = _data.StaticHash,
+                    ServerTime = now,
+                    RefreshTimeoutMs = RefreshTimeoutMs,
+                    AutoRefreshEnabled = true,
+                    IsNewUser = isNewUser,
+                    FirstSignInToday = isNewUser,
+                    RegisteredToday = isNewUser,
+                    User = _user,
+                    UserFriendIds = new List<long>(),
+                    UserNotes = new List<UserNote>(),
+                    SignInParameters = new List<string>(),
+                    LastGlobalMessages = new List<GlobalMessage>(),
+                    LocationNotes = new List<LocationNote>(),
+                    AllianceNotes = new List<AllianceNote>(),
+                    ResurrectionPrices = new Dictionary<TroopsTypeId, double>(),
+                    Quests = new List<Quest>(),
+                    UnityProducts = new List<IapProduct>(),
+                    LastClientVersion = 0,
+                    GameId = 1,
+                    ClusterGroup = _locale
+                }
+            };
+        }
+
+        /// <summary>
+        /// A command on the user: RequestDto&lt;TIn&gt; in, ResponseDto&lt;TOut&gt; out. An edit
+        /// moves the revision on; the client that knew the revision before it keeps its own copy of the
+        /// change, any other client (or fullRefresh) gets the whole user.
+        /// </summary>
+        private void UserCommand<TIn, TOut>(string method, Func<UserGameData, TIn, TOut> edit, bool fullRefresh = false)
+        {
+            _userCommands.Add(method, json =>
+            {
+                var request = Json2.DeserializeStr<RequestDto<TIn>>(json);
+                bool inSync = TakeRequest(request);
+                var response = new ResponseDto<TOut> { Value = edit(_user.GameData, request.Value) };
+                _revision++;
+                return Json2.SerializeStr(FillResponse(response, inSync, fullRefresh));
+            });
+        }
+
+        /// <summary>
+        /// What every request carries besides its value; true when the client knows the current
+        /// revision.
+        /// </summary>
+        private bool TakeRequest(RequestDto request)
+        {
+            if (request.UpdatedSettings != null)
+                _user.GameData.UserGameSettings = request.UpdatedSettings;
+
+            return request.KnownUserRevision == _revision;
+        }
+
+        private T FillResponse<T>(T response, bool inSync, bool fullRefresh) where T : ResponseDto
+        {
+            _user.GameData.Revision = _revision;
+            response.ServerTime = DateTime.UtcNow;
+            response.RefreshTimeoutMs = RefreshTimeoutMs;
+            response.RefreshUserNoteTimeoutMs = RefreshUserNoteTimeoutMs;
+            response.UserRevision = _revision;
+            if (!inSync || fullRefresh)
+                response.UserGameData = _user.GameData;
+            return response;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,41 @@
+// A stand-in for the game's server: its static data and new user, read from ServerData.json.
+using System.IO;
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Users.Data;
+using Assets.Model.Network.GameServer.Utils;
+using Assets.Serialization;
+using Assets.Serialization.Json2;
+
+namespace GameServerStub
+{
+    /// <summary>
+    /// The file is the program's own wire format: "static" is a StaticData, "user" the UserGameData
+    /// every new user starts from.
+    /// </summary>
+    public sealed class ServerData
+    {
+        [Json("static")]
+        public StaticData Static;
+
+        [Json("user")]
+        public UserGameData NewUser;
+
+        [JsonSkip]
+        public string StaticHash;
+
+        public static ServerData Load(string path)
+        {
+            var data = Json2.DeserializeStr<ServerData>(File.ReadAllText(path));
+            data.StaticHash = SignatureUtils.GetMd5Hash(Json2.SerializeStr(data.Static));
+            return data;
+        }
+
+        /// <summary>
+        /// A fresh copy, so the template is never changed by a user.
+        /// </summary>
+        public UserGameData CreateUserGameData()
+        {
+            return Json2.DeserializeStr<UserGameData>(Json2.SerializeStr(NewUser));
+        }
+    }
+}
