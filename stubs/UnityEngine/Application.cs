@@ -68,6 +68,17 @@ namespace UnityEngine
         public static int graphicsMemorySize { get { return 0; } }
 
         public static int processorCount { get { return Environment.ProcessorCount; } }
+        public static string deviceModel { get { return Environment.MachineName; } }
+        public static string operatingSystem { get { return System.Runtime.InteropServices.RuntimeInformation.OSDescription; } }
+
+        public static string deviceUniqueIdentifier
+        {
+            get
+            {
+                string id = File.Exists("/etc/machine-id") ? File.ReadAllText("/etc/machine-id").Trim() : Environment.MachineName;
+                return Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(id))).ToLowerInvariant();
+            }
+        }
     }
 
     public enum ThreadPriority
