@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using Assets.Dependencies.Logging;
 using Assets.Model.Common.Logging;
 using Assets.Serialization.Json2.Writers;
 using Base.Common.Buffers;
