@@ -20,7 +20,7 @@ namespace UnityEngine
         internal static float RealTime { get { return (float)_clock.Elapsed.TotalSeconds; } }
 
         /// <summary>Loads the first level (0) as the player does at its start.</summary>
-        public static void Start() { Scene.LoadLevel(0); }
+        public static void Start() { Scene.LoadLevel(0, true); }
 
         /// <summary>One frame: Start, Update, coroutines, LateUpdate, end of frame, destroyed objects, a level load.</summary>
         public static void Frame()
@@ -53,7 +53,7 @@ namespace UnityEngine
                 AsyncOperation op = pendingOperation;
                 pendingLevel = -1;
                 pendingOperation = null;
-                Scene.LoadLevel(level);
+                Scene.LoadLevel(level, false);
                 if (op != null) op.done = true;
             }
             Time.frameCount++;

@@ -260,13 +260,14 @@ namespace UnityEngine
         }
 
         // Application.LoadLevel: every object not kept with DontDestroyOnLoad goes, the player builds
-        // the new level, and every behaviour hears OnLevelWasLoaded.
-        internal static void LoadLevel(int level)
+        // the new level, and every behaviour hears OnLevelWasLoaded (not for the first level, at start).
+        internal static void LoadLevel(int level, bool first)
         {
             foreach (GameObject go in Live())
                 if (go && go.transform.parent == null && !go.dontDestroyOnLoad) DestroyNow(go);
             Application.loadedLevel = level;
             if (PlayerLoop.LoadScene != null) PlayerLoop.LoadScene(level);
+            if (first) return;
             foreach (MonoBehaviour mb in behaviours.ToArray())
                 if (mb && mb.isActiveAndEnabled) Messages.Send(mb, "OnLevelWasLoaded", level);
         }
