@@ -1,6 +1,5 @@
 #if NET_4_6 || NET_STANDARD_2_0
 using UnityEngine;
-using UnityEngine.Rendering;
 #else
 using UnityEngine;
 #endif

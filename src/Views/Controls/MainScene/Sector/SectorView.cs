@@ -5,7 +5,6 @@ using Assets.ViewModel.Controls.MainScene.Sector;
 using Assets.Views.Common;
 using Assets.Views.Controls.MainScene.Navigation.MainSceneView;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace Assets.Views.Controls.MainScene.Sector
 {

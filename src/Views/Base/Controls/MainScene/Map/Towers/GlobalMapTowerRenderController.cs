@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Rendering;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 {
