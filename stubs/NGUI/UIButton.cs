@@ -1,0 +1,4 @@
+// Stand-in for NGUI's UIButton: a clickable widget container.
+public class UIButton : UIWidgetContainer
+{
+}
