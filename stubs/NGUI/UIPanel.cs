@@ -130,9 +130,7 @@ public class UIPanel : UIRect
 		if (panel != null || !createIfMissing || trans == null) return panel;
 		var top = trans;
 		while (top.parent != null) top = top.parent;
-		panel = top.gameObject.AddComponent<UIPanel>();
-		top.gameObject.layer = layer;
-		return panel;
+		return top.gameObject.AddComponent<UIPanel>();
 	}
 
 	public void AddWidget(UIWidget w)
