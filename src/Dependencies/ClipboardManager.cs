@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Reflection;
 
+using Assets.Dependencies.Logging;
 using Assets.Model.Common.Logging;
 
 namespace Assets.Dependencies

@@ -1,4 +1,5 @@
 using System;
+using Assets.Dependencies.Logging;
 using Assets.Model.Common.Logging;
 using UnityEngine;
 
