@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using Assets.Dependencies.Build;
+using Assets.Build;
 using Assets.Dependencies.Utility;
 using Assets.Model.Base;
 using Assets.Model.Common.Errors;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Build;
-using Assets.Dependencies.Social.Generic;
 using Assets.Model.Common;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Settings;

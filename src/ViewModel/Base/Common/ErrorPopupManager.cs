@@ -67,7 +67,7 @@ namespace Assets.ViewModel.Base.Common
 						Caption = e.Message.Caption, 
 						Buttons = ErrorDialogResult.Download, 
 						OnDialogResult = result => {
-							UnityEngine.Application.OpenURL(Dependencies.Build.BuildSettings.UpdateUrl); 
+							UnityEngine.Application.OpenURL(Assets.Build.BuildSettings.UpdateUrl); 
 						}
 					});
 			}

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using Assets.Dependencies.Json;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Collections;

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Assets.Dependencies.Build;
+using Assets.Build;
 using Assets.Dependencies.Logging;
 using Assets.Dependencies.Utility;
 using Assets.Model.Base;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Assets.Dependencies.Build;
+using Assets.Build;
 using Assets.Dependencies.Utility;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Geometry;
