@@ -22,17 +22,17 @@ namespace Assets.Dependencies.Advertising.GoogleAnalyticsV3
         {
         }
     }
+}
 
-    public class EventHitBuilder
+public class EventHitBuilder
+{
+    public EventHitBuilder SetEventCategory(string eventCategory)
     {
-        public EventHitBuilder SetEventCategory(string eventCategory)
-        {
-            return this;
-        }
+        return this;
+    }
 
-        public EventHitBuilder SetEventAction(string eventAction)
-        {
-            return this;
-        }
+    public EventHitBuilder SetEventAction(string eventAction)
+    {
+        return this;
     }
 }
