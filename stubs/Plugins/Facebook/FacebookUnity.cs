@@ -65,7 +65,7 @@ namespace Facebook.Unity
             get { return false; }
         }
 
-        public static void Init(Action onInitComplete)
+        public static void Init(Action onInitComplete, Action<bool> onHideUnity = null, string authResponse = null)
         {
             IsInitialized = true;
             if (onInitComplete != null)

@@ -42,6 +42,7 @@ namespace KayakoRestApi.Core.Tickets
         public string Subject { get; set; }
         public bool IsClosed { get; set; }
         public bool IsRead { get; set; }
+        public bool NeedRate { get; set; }
         public TicketPost LastPost { get; set; }
     }
 
