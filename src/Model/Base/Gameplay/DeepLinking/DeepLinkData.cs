@@ -21,7 +21,7 @@ namespace Assets.Model.Base.Gameplay.DeepLinking
 		/// </summary>
 		public static DeepLinkData CreateFromUrlData(string url)
 		{
-			var ps = LaunchParamsProcessing.ParseQueryString(url);
+			var ps = UrlProcessing.ParseQueryString(url);
 			var data = new DeepLinkData();
 			string strVal = null;
 			if (!string.IsNullOrEmpty(strVal = ps.Get("t")))
