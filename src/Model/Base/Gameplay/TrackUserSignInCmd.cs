@@ -2,9 +2,9 @@ using System;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Network.GameServer;
+using Void = Assets.Model.Network.GameServer.Void;
 using Assets.Serialization;
 using Assets.Model.Gameplay;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay.Login;
 
 namespace Assets.Model.Base.Gameplay

@@ -3,6 +3,7 @@ namespace Assets.Model.Base.Common.Settings
     using System.Collections.Generic;
     using System.Globalization;
     using System.Linq;
+    using Language = Assets.Model.Gameplay.Alliances.Data.AllianceLanguage;
 
     public static class LanguageHelper
     {

@@ -1,7 +1,6 @@
 using Assets.Model.Common.Events;
 using Assets.Model.Base.Common.Misc;
 using Assets.Model.Network.GameServer;
-using Assets.Model.Network.GameServer;
 using Json = Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Chat

@@ -26,6 +26,9 @@ using Assets.Serialization;
 using UnityEngine;
 using Assets.Model.Gameplay.Chat;
 using Assets.Model.Gameplay;
+using Assets.Model.Base.Gameplay.Alliances.Notifications;
+
+using Language = Assets.Model.Gameplay.Alliances.Data.AllianceLanguage;
 
 namespace Assets.Model.Base.Gameplay.Chat
 {

@@ -15,7 +15,6 @@ using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Locations;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.SectorScene;
-using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Locations.Notes;
 

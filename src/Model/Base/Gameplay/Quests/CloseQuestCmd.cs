@@ -5,7 +5,6 @@ using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Network.GameServer;
 using JetBrains.Annotations;
 using Assets.Model.Gameplay.Quests.Data;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay;
 using JsonProperty = Assets.Serialization.JsonAttribute;
 

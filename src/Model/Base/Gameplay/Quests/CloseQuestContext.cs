@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Quests
 {

@@ -8,7 +8,6 @@ using JetBrains.Annotations;
 using Assets.Model.Base.Common.Collections;
 using System.Linq;
 using Assets.Model.Gameplay.Quests.Data;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay;
 using JsonProperty = Assets.Serialization.JsonAttribute;
 

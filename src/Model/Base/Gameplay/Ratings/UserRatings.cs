@@ -4,7 +4,6 @@ using Assets.Model.Gameplay.Ratings;
 
 namespace Assets.Model.Base.Gameplay.Ratings
 {
-	using System;
     using  Common;
 
     

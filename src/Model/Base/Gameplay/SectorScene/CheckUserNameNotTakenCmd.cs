@@ -2,7 +2,6 @@ using Assets.Model.Network.GameServer;
 namespace Assets.Model.Base.Gameplay.SectorScene
 {
     using Assets.Model.Common.Errors;
-    using Assets.Model.Network.GameServer;
 
     using Assets.Serialization;
 

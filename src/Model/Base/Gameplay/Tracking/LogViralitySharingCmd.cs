@@ -1,7 +1,6 @@
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Tracking

@@ -5,6 +5,7 @@ using Assets.Model.Base.Gameplay.Triggers.Commands;
 using Assets.Model.Base.Gameplay.Triggers.Data;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Triggers
 {

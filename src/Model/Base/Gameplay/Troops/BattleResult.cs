@@ -6,7 +6,6 @@ using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Alliances.Cities;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Units;
-using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Troops;
 
 namespace Assets.Model.Base.Gameplay.Troops

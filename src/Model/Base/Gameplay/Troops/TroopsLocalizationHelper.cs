@@ -7,7 +7,6 @@ using Assets.Model.Gameplay.Raids;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Units;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.Model.Gameplay.Units;
 
 namespace Assets.Model.Base.Gameplay.Troops
 {

@@ -12,6 +12,11 @@ namespace Assets.Model.Gameplay.Alliances.Data
         French = 4,
         Spanish = 5,
         Italian = 6,
-        Portuguese = 7
+        Portuguese = 7,
+        Chinese = 8,
+        Korean = 9,
+        Japanese = 10,
+        Chinese2 = 11,
+        Japanese2 = 12
     }
 }

@@ -1,6 +1,5 @@
 using Assets.Model.Base.Common.Analytics.Data;
 using Assets.Model.Network.GameServer;
-using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Common.Analytics.Commands
 {

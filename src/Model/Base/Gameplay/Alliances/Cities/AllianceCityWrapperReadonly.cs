@@ -10,7 +10,6 @@ using Assets.Model.Gameplay.Units;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Gameplay.Alliances;
 using Assets.Model.Gameplay.Locations;
-using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Users;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities {

@@ -5,7 +5,6 @@ using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Dragon.Commands

@@ -3,7 +3,6 @@ using Assets.Model.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay;
 using Void = Assets.Model.Network.GameServer.Void;
 

@@ -12,7 +12,6 @@ using Assets.Model.Network.GameServer;
 using Assets.Serialization;
 using System.Linq;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Gems.Commands

@@ -3,7 +3,6 @@ using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
-using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Map.Commands
 {

@@ -8,7 +8,6 @@ using Assets.Model.Gameplay.Users.Notes;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Network.GameServer.Dto;
 using Assets.Model.Gameplay.Locations;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay.Locations.Notes;
 
 namespace Assets.Model.Base.Gameplay.Map.Commands

@@ -9,7 +9,6 @@ using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay.Map;
 
 namespace Assets.Model.Base.Gameplay.Map.Commands

@@ -1,7 +1,6 @@
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Network.GameServer;
-using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Map.Commands
 {

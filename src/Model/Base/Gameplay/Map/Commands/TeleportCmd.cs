@@ -4,7 +4,6 @@ using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Map.Commands

@@ -1,6 +1,7 @@
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay;
 using JsonProperty = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions

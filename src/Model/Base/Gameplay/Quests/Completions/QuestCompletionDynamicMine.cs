@@ -5,6 +5,7 @@ using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Users;
 using JsonProperty = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions

@@ -1,4 +1,5 @@
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using JsonProperty = Assets.Serialization.JsonAttribute;
 
 namespace Assets.Model.Base.Gameplay.Quests.Data

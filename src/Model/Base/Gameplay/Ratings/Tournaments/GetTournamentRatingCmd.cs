@@ -1,5 +1,4 @@
 using Assets.Model.Network.GameServer;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay.Ratings;
 using LsJson = Assets.Serialization.JsonAttribute;
 

@@ -1,5 +1,4 @@
 using Assets.Model.Network.GameServer;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay.Ratings;
 
 namespace Assets.Model.Base.Gameplay.Ratings.Tournaments

@@ -2,7 +2,6 @@ using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay.Ratings;
 namespace Assets.Model.Base.Gameplay.Ratings.Tournaments
 {
-    using Assets.Model.Network.GameServer;
 
     using Assets.Serialization;
 

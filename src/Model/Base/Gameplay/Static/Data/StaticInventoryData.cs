@@ -3,6 +3,8 @@ using System.Linq;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Serialization;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Base.Gameplay.Inventory.Data;
 
 using InventoryItemGroup = Assets.Model.Gameplay.Common.SceneObjectTypes.Info.InventoryItemGroup;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Triggers.Data;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
-using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Triggers.Commands
 {

@@ -5,7 +5,6 @@ using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay.Triggers.Data;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
-using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Triggers.Commands
 {

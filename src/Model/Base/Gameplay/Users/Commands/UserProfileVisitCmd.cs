@@ -4,7 +4,6 @@ using Assets.Model.Gameplay.Alliances.Notes;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
-using Assets.Model.Network.GameServer;
 
 
 namespace Assets.Model.Base.Gameplay.Users.Commands

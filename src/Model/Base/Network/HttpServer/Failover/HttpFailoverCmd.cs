@@ -5,7 +5,6 @@ using System.IO;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Base.Network.HttpServer.Utils;
 using Assets.Model.Common.Logging;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Network.HttpServer;
 using Assets.Dependencies.Logging;
 

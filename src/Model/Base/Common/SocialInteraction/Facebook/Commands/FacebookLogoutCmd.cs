@@ -2,7 +2,6 @@ using System.Reflection;
 using Assets.Dependencies.Logging;
 using Facebook.Unity;
 using Assets.Model.Network.GameServer;
-using Assets.Model.Network.GameServer;
 using LogManager = Assets.Model.Common.Logging.LogManager;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands

@@ -1,7 +1,6 @@
 using System;
 using Assets.Dependencies.Logging;
 using Assets.Model.Network.GameServer;
-using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

@@ -6,7 +6,6 @@ using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Network.GameServer;
 using Facebook.Unity;
-using Assets.Model.Network.GameServer;
 using LogManager = Assets.Model.Common.Logging.LogManager;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands

@@ -1,7 +1,6 @@
 using Assets.Model.Common.Localization;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay.Login;
-using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

@@ -6,7 +6,6 @@ using Assets.Model.Network.AuthServer;
 using Assets.Model.Network.GameServer;
 using Facebook.Unity;
 using GameServer.Auth;
-using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

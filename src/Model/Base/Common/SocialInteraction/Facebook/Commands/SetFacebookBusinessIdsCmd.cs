@@ -1,5 +1,4 @@
 using Assets.Model.Network.GameServer;
-using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

@@ -3,7 +3,6 @@ using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Network.GameServer.Dto;
 using JetBrains.Annotations;
-using Assets.Model.Network.GameServer;
 using Json = Assets.Serialization;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands

@@ -5,7 +5,6 @@ using Assets.Model.Gameplay.Users.Notes;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Network.GameServer.Dto;
 using JetBrains.Annotations;
-using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

@@ -7,7 +7,6 @@ using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay.Locations.Notes;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands

@@ -3,7 +3,6 @@ using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay;
 
 

@@ -6,7 +6,6 @@ using System;
 using System.Linq;
 using Assets.Serialization;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands

@@ -5,7 +5,6 @@ using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay;
 using Json = Assets.Serialization;
 

@@ -4,6 +4,7 @@ using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
+using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {

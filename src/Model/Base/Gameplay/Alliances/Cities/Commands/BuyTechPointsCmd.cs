@@ -6,6 +6,7 @@ using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Serialization;
 using Assets.Model.Network.GameServer;
+using Assets.Model.Gameplay;
 using DateTime = System.DateTime;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands

@@ -3,7 +3,6 @@ using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
-using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {

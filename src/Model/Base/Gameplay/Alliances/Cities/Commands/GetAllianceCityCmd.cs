@@ -2,7 +2,6 @@ using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay.Locations;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands

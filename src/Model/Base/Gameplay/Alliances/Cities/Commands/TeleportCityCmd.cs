@@ -8,7 +8,6 @@ using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Serialization;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands

@@ -1,6 +1,5 @@
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
 using Assets.Model.Network.GameServer;
-using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {

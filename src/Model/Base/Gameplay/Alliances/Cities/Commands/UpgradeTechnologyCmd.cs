@@ -1,7 +1,6 @@
 using System;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
-using Assets.Model.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {

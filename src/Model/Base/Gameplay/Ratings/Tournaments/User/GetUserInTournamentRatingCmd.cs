@@ -2,7 +2,6 @@ using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay.Ratings;
 namespace Assets.Model.Base.Gameplay.Ratings.Tournaments.User
 {
-    using Assets.Model.Network.GameServer;
 
     /// <summary>
     /// Requests the current user's own place in a tournament by prototype id; the reply is not

@@ -2,7 +2,6 @@ using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay.Ratings;
 namespace Assets.Model.Base.Gameplay.Ratings.Tournaments.UserGroups
 {
-    using Assets.Model.Network.GameServer;
 
     /// <summary>
     /// Asks for the user's own place in the group-league tournament; the method name differs from

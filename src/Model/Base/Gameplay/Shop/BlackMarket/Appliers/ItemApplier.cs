@@ -3,6 +3,7 @@ using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using System.Reflection;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Users;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Appliers
 {

@@ -4,7 +4,6 @@ using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands

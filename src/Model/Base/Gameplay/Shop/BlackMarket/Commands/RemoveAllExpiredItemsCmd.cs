@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
