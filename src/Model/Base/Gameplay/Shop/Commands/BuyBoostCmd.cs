@@ -16,10 +16,6 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
     /// </summary>
     public abstract class BuyBoostCmd : UserEditCmd<BuyBoostCmd.Input,BuyBoostCmd.Output>
     {
-        /// <summary>
-        /// Kept so Undo can put back the same item entry that PreEdit removed.
-        /// </summary>
-        protected UserBmiData RemovedItem;
         protected BlackMarketItem Item;
 
         protected BuyBoostCmd(int? itemId)
@@ -58,7 +54,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
             }
             else
             {
-                RemovedItem = user.BlackMarket.RemoveActiveItem(Item.Id);
+                user.BlackMarket.RemoveItems(Item.Id, 1);
             }
             // Acceleration, workers and buying state are refreshed after the charge so they
             // reflect the changed construction times.
@@ -83,7 +79,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
             }
             else
             {
-                user.BlackMarket.AddItem(RemovedItem);
+                user.BlackMarket.AddItems(Item.Id, 1, true);
             }
 
             user.ConstructionData.UpdateAcceleration(user, user.Normalization.Time);
