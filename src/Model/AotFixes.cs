@@ -5,7 +5,7 @@ using Assets.Model.Common.Events;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Alliances.Notes;
-using Assets.Model.Gameplay.LoyalityProgram.Data;
+using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Gameplay.Misc;
 using Assets.Model.Gameplay.Ratings;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
@@ -18,6 +18,7 @@ using Assets.Model.Gameplay.Payments;
 using Assets.Model.Network.GameServer.Dto;
 using Assets.Model.Network.GameServer.Managers;
 using Assets.Model.Gameplay.Users.Notes;
+using UserPrize = Assets.Model.Base.Gameplay.Common.UserPrize;
 
 namespace Assets.Model
 {

@@ -10,6 +10,7 @@ using Assets.Model.Common.Debugging;
 using Assets.Model.Common.Errors;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Common.Notifications;
 using Assets.Model.Common.SocialInteraction;
 using Assets.Model.Common.Settings;
@@ -21,12 +22,14 @@ using Assets.Model.Gameplay.Chat;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Gameplay.Payments;
+using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Ratings;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.Model.Network.GameServer.Dto;
 using Assets.Model.Network.GameServer.Managers;
 using Assets.Model.Network.GameServer.Utils;
 using Assets.ViewModel;
+using MapManager = Assets.Model.Base.Gameplay.Map.MapManager;
 
 namespace Assets.Model
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Model.Common
 {

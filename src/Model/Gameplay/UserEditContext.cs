@@ -20,6 +20,9 @@ using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Vip;
 using Assets.Model.Network.GameServer.Dto;
+using ConstructionWrapper = Assets.Model.Base.Gameplay.Users.ConstructionWrapper;
+using LoyalityProgramWrapper = Assets.Model.Base.Gameplay.LoyalityProgram.LoyalityProgramWrapper;
+using TechnologyWrapper = Assets.Model.Base.Gameplay.Technologies.TechnologyWrapper;
 
 namespace Assets.Model.Gameplay
 {

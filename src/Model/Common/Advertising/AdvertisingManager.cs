@@ -5,6 +5,7 @@ using Assets.Build;
 using Assets.Dependencies.Advertising;
 using Assets.Dependencies.Advertising.Crittercism;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Common.Settings;
 using Assets.ViewModel;
 using ChartboostSDK;

@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using Assets.Dependencies.Advertising.GoogleAnalyticsV3;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Network.GameServer.Managers;
 

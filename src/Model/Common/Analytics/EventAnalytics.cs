@@ -1,6 +1,5 @@
 using Assets.Model.Common.Logging;
 using Assets.Model.Gameplay.Alliances;
-using Assets.Model.Gameplay.Commands;
 using Assets.Model.Gameplay.Quests;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Network.GameServer.Managers;

@@ -3,7 +3,6 @@ using System.Threading;
 using Assets.Model.Common.Errors;
 using Assets.Model.Common.Logging;
 using Assets.Model.Gameplay.Alliances.Data;
-using Assets.Model.Gameplay.Commands;
 
 namespace Assets.Model.Common.Debugging
 {

@@ -1,7 +1,7 @@
 using Assets.Model.Common.Errors.Handlers;
 using Assets.Model.Common.Logging;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.LoyalityProgram.Data;
+using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Network.GameServer.Dto;
 using Assets.Model.Network.GameServer.Utils;
 using Assets.ViewModel.Popups;

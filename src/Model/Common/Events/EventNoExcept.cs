@@ -1,5 +1,6 @@
 using System;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using UnityEngine;
 
 namespace Assets.Model.Common.Events

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using UnityEngine;
 
 namespace Assets.Model.Common.Events

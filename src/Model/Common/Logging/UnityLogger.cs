@@ -1,3 +1,4 @@
+using Assets.Dependencies.Logging;
 using System;
 using System.Text;
 

@@ -6,7 +6,7 @@ namespace Assets.Model.Common.Misc
 	using System.Linq;
 	using Assets.Model.Common.Localization;
 	using Assets.Model.Gameplay;
-	using Assets.Model.Gameplay.LoyalityProgram.Data;
+	using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 	using Assets.Model.Gameplay.Quests.Completions;
 	using Assets.Model.Gameplay.Quests.Data;
 	using Assets.Model.Gameplay.Ratings;

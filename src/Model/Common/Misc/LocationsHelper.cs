@@ -5,6 +5,7 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Gameplay.Raids.Data;
 using Assets.ViewModel.Controls.MainScene.Map;
+using MapPos = Assets.Model.Base.Gameplay.Map.MapPos;
 
 namespace Assets.Model.Common.Misc
 {

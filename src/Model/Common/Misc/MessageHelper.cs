@@ -1,6 +1,5 @@
 using Assets.Model.Gameplay.Messages.Data;
 using Assets.ViewModel;
-using Assets.ViewModel.Forms.MailForm.MessagesPage.Simple;
 
 namespace Assets.Model.Common.Misc
 {

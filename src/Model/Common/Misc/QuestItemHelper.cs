@@ -4,6 +4,7 @@ using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Quests.Data;
 using System;
 using System.Collections.Generic;
+using QuestCompletion = Assets.Model.Base.Gameplay.Quests.Completions.QuestCompletion;
 
 namespace Assets.Model.Common.Misc
 {

@@ -3,7 +3,6 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Locations;
 using Assets.Model.Gameplay.Troops;
-using Assets.ViewModel.AppViewModel;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Forms.TroopsInfo.TroopItem;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Assets.Dependencies.Social.GameCenter;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Model.Common.SocialInteraction
 {

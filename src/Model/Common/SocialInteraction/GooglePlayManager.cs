@@ -3,6 +3,7 @@ using System.Reflection;
 using Assets.Dependencies.Social.GooglePlayGames;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Model.Common.SocialInteraction
 {

@@ -96,6 +96,6 @@ namespace Assets.Model.Common.SocialInteraction
 			Facebook.Clear();
 		}
 
-		private static readonly Logging.ILog Log = Logging.LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
+		private static readonly Assets.Dependencies.Logging.ILog Log = Assets.Model.Common.Logging.LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 	}
 }

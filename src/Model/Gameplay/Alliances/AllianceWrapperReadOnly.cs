@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Gameplay.Alliances.Commands;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Alliances.Notes;

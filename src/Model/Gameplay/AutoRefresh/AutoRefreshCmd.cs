@@ -19,8 +19,8 @@ namespace Assets.Model.Gameplay.AutoRefresh
             Init("AutoRefresh", RequestDto);
         }
 
-        static readonly Model.Common.Logging.ILog Log =
-            Model.Common.Logging.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        static readonly Assets.Dependencies.Logging.ILog Log =
+            Assets.Model.Common.Logging.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         public AutoRefreshRequestDto RequestDto { get; private set; }
 

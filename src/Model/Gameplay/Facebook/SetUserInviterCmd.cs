@@ -2,7 +2,6 @@ using Assets.Model.Network.GameServer;
 using Assets.Serialization;
 using Assets.Model.Common.Analytics;
 using Assets.Model.Network.GameServer.Dto;
-using Assets.Model.Network.GameServer.Socket;
 
 namespace Assets.Model.Gameplay.Facebook
 {

@@ -1,7 +1,6 @@
 using Assets.Model.Gameplay.Gems.Data;
 using Assets.Model.Gameplay.Users;
 using System.Collections.Generic;
-using Assets.Model.Common.EditContexts;
 using Assets.Model.Gameplay.Common.SceneObjects;
 
 namespace Assets.Model.Gameplay.Gems

@@ -2,7 +2,6 @@ using Assets.Model.Common.Events;
 using Assets.Model.Gameplay.Gems.Data;
 using Assets.Model.Gameplay.Users;
 using System.Collections.Generic;
-using Assets.Model.Common.EditContexts;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Users.Data;
 

@@ -1,9 +1,7 @@
 using System;
-using Assets.Model.Gameplay.Invitation.Data;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 using System.Collections.Generic;
-using Assets.Model.Common.EditContexts;
 
 namespace Assets.Model.Gameplay.Invitation
 {

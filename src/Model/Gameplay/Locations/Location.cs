@@ -4,6 +4,7 @@ using Assets.Model.Gameplay.Locations.World;
 using Assets.Model.Gameplay.Map;
 using Assets.Serialization;
 using System;
+using MapPos = Assets.Model.Base.Gameplay.Map.MapPos;
 
 namespace Assets.Model.Gameplay.Locations
 {

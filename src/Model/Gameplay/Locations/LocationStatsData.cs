@@ -1,13 +1,9 @@
 using System.Collections.Generic;
-using Assets.Model.Common.Exceptions;
 using Assets.Model.Gameplay.Alliances;
 using Assets.Model.Gameplay.Artifacts;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Tuning;
 using Assets.Model.Gameplay.Users;
-using Assets.Model.Gameplay.Measurements;
-using Assets.Model.Gameplay.Loggers;
 using Assets.Model.Gameplay.Static.Data;
 using Assets.Model.Gameplay.Troops;
 using Assets.Serialization;

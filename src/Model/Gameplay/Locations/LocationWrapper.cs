@@ -9,6 +9,7 @@ using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Users.Notes;
+using MapOutput = Assets.Model.Base.Gameplay.Map.MapOutput;
 
 namespace Assets.Model.Gameplay.Locations
 {

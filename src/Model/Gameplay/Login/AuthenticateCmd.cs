@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using Assets.Build;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Common.Settings;
 using Assets.Model.Gameplay.Login;
 using Assets.Model.Gameplay.Users.Data;

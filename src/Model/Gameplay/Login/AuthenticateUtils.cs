@@ -11,7 +11,7 @@ namespace Assets.Model.Gameplay.Login
 {
     public static class AuthenticateUtils
     {
-        private static readonly Common.Logging.ILog Log = Common.Logging.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly Assets.Dependencies.Logging.ILog Log = Assets.Model.Common.Logging.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         public enum AccountType
         {

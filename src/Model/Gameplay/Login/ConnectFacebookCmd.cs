@@ -1,6 +1,5 @@
 using System;
 using Assets.Build;
-using Assets.Model.Common.Utils;
 using Assets.Model.Network.AuthServer;
 using Assets.Serialization;
 

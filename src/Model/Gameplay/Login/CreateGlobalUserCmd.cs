@@ -1,7 +1,6 @@
 using System;
 using Assets.Build;
 using Assets.Dependencies.Social.Generic;
-using Assets.Model.Common.Utils;
 using Assets.Model.Network.AuthServer;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Network.GameServer.Utils;
@@ -24,7 +23,7 @@ namespace Assets.Model.Gameplay.Login
             Init("CreateGlobalUser", dto);
         }
 
-        private static readonly Common.Logging.ILog Log = Common.Logging.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly Assets.Dependencies.Logging.ILog Log = Assets.Model.Common.Logging.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         protected override bool OnStarting()
         {
             Log.InfoFormat("CreateGlobalUser: {0}", Request.Dto.Email);

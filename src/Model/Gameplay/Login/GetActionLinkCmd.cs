@@ -1,4 +1,3 @@
-using Assets.Model.Common.Utils;
 using Assets.Model.Network.AuthServer;
 using Assets.Serialization;
 
@@ -6,7 +5,7 @@ namespace Assets.Model.Gameplay.Login
 {
     public class GetActionLinkCmd : AuthCmd<GetActionLinkCmd.Input, string>
     {
-        private static readonly Common.Logging.ILog Log = Common.Logging.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly Assets.Dependencies.Logging.ILog Log = Assets.Model.Common.Logging.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         public GetActionLinkCmd(LinkAction action)
         {

@@ -11,14 +11,13 @@ using Assets.Model.Network.GameServer;
 using Assets.Model.Network.GameServer.Dto;
 using Assets.Model.Network.GameServer.Utils;
 using Assets.Dependencies.Helpers;
-using Assets.ViewModel.AssetsUpdater;
 using Assets.ViewModel.Popups;
 
 namespace Assets.Model.Gameplay.Login
 {
     public class LoginCmd: WrapperCmd
     {
-        private static readonly Common.Logging.ILog Log = Common.Logging.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly Assets.Dependencies.Logging.ILog Log = Assets.Model.Common.Logging.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         public LoginCmd() : base("LoginCmd")
         {

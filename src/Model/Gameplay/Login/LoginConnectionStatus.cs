@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.ViewModel.Common.Controls.AssetBundles;
-using Assets.ViewModel.Popups.Base;
 
 namespace Assets.Model.Gameplay.Login
 {

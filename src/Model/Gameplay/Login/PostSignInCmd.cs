@@ -2,7 +2,7 @@ namespace Assets.Model.Gameplay.Login
 {
     public class PostSignInCmd : Model.Network.GameServer.GameCmd<PostSignInCmd.Output>
     {
-        private static readonly Assets.Model.Common.Logging.ILog Log = Assets.Model.Common.Logging.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly Assets.Dependencies.Logging.ILog Log = Assets.Model.Common.Logging.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         
         public PostSignInCmd()
         { 
@@ -55,13 +55,13 @@ namespace Assets.Model.Gameplay.Login
         public class Output
         {
             [Serialization.Json("m")]
-            public Gameplay.Map.MapOutput RadarResult;
+            public Base.Gameplay.Map.MapOutput RadarResult;
 
             [Serialization.Json("r")]
             public Gameplay.Ratings.UserRatingsOutput RatingResult;
 
             [Serialization.Json("p")]
-            public System.Collections.Generic.Dictionary<Model.Gameplay.Ratings.RatingType, System.Collections.Generic.List<LoyalityProgram.Data.UserPrize>> RatingPrizes; 
+            public System.Collections.Generic.Dictionary<Model.Gameplay.Ratings.RatingType, System.Collections.Generic.List<Assets.Model.Base.Gameplay.Common.UserPrize>> RatingPrizes; 
         } 
     }
 }

@@ -2,6 +2,7 @@ namespace Assets.Model.Gameplay.Login
 {
     using Assets.Build;
     using Assets.Model.Common.Logging;
+    using Assets.Dependencies.Logging;
     using Assets.Model.Common.Settings;
     using Assets.Model.Network.AuthServer;
     using Assets.Model.Network.GameServer;

@@ -2,6 +2,7 @@ namespace Assets.Model.Gameplay.Login
 {
     using Build;
     using Assets.Model.Common.Logging;
+    using Assets.Dependencies.Logging;
     using Assets.Model.Common.Settings;
     using Network.AuthServer;
     using Network.GameServer;

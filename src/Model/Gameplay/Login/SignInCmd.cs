@@ -1,8 +1,8 @@
 namespace Assets.Model.Gameplay.Login
 {
     using Assets.Model.Common.Logging;
+    using Assets.Dependencies.Logging;
     using Assets.Model.Common.Settings;
-    using Data;
     using Dependencies.Helpers;
     using Messages.Data;
     using Network;

@@ -1,6 +1,7 @@
 namespace Assets.Model.Gameplay.Login
 {
     using Assets.Model.Common.Logging;
+    using Assets.Dependencies.Logging;
     using Serialization;
     using Static;
     using UnityEngine;

@@ -2,19 +2,12 @@ using System;
 using System.Collections.Generic;
 using Assets.Model.Common;
 using Assets.Model.Gameplay.Alliances;
-using Assets.Model.Gameplay.Cities.Data;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Normalization;
-using Assets.Model.Gameplay.Prototypes;
 using Assets.Model.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Sectors;
-using Assets.Model.Gameplay.Technologies.Data;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Users.Data;
-using Assets.Model.Gameplay.Vips;
-using Assets.Model.Serialization;
-using Assets.Model.Utils;
 using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Map

@@ -8,14 +8,12 @@ using Assets.Model.Gameplay.Map;
 using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Ratings;
-using Assets.Model.Gameplay.Services;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Technologies;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
-using assets.model.gameplay.utils;
 
 namespace Assets.Model.Gameplay.Misc {
     /// <summary>

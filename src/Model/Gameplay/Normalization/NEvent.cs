@@ -9,7 +9,6 @@ using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
-using Assets.Model.Gameplay.Users.Experience;
 using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Normalization

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Gameplay.Artifacts;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjects;
@@ -14,7 +15,6 @@ using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Units.Payloads;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
-using Assets.Model.Gameplay.Users.Experience;
 using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Normalization

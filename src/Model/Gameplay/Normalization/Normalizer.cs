@@ -4,6 +4,7 @@ namespace Assets.Model.Gameplay.Normalization
     using System.Collections.Generic;
     using Common;
     using Model.Common.Logging;
+    using Assets.Dependencies.Logging;
     using Common.SceneObjects;
     using Common.SceneObjectTypes.Info;
 

@@ -2,22 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Common.Analytics;
-using Assets.Model.Common.Err;
 using Assets.Model.Common.Logging;
-using Assets.Model.Common.Util;
-using Assets.Model.Gameplay.Artifacts.Data;
-using Assets.Model.Gameplay.Battles;
-using Assets.Model.Gameplay.BlackMarket;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Stats.Data;
 using Assets.Model.Gameplay.Technologies;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
+using QuestCompletion = Assets.Model.Base.Gameplay.Quests.Completions.QuestCompletion;
 
 namespace Assets.Model.Gameplay.Quests
 {

@@ -1,5 +1,6 @@
 using System.Reflection;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;

@@ -6,6 +6,7 @@ namespace Assets.Model.Gameplay.Quests
     using System.Reflection;
     using Assets.Model.Common.Events;
     using Assets.Model.Common.Logging;
+    using Assets.Dependencies.Logging;
     using Assets.Model.Gameplay.Common.SceneObjectTypes;
     using Assets.Model.Gameplay.Quests.Completions;
     using Assets.Model.Gameplay.Quests.Data;

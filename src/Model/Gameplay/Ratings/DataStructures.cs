@@ -1,7 +1,8 @@
+using UserPrize = Assets.Model.Base.Gameplay.Common.UserPrize;
 namespace Assets.Model.Gameplay.Ratings
 {
   using Assets.Model.Gameplay.Alliances.Notes;
-  using Assets.Model.Gameplay.LoyalityProgram.Data;
+  using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
   using Assets.Model.Gameplay.Users.Notes;
   using Assets.Serialization;
   using System;

@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using Assets.Model.Common.Logging;
-using Assets.Model.Gameplay.LoyalityProgram.Data;
+using Assets.Dependencies.Logging;
+using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
 using System.Reflection;
+using UserPrize = Assets.Model.Base.Gameplay.Common.UserPrize;
 namespace Assets.Model.Gameplay.Ratings
 {
   /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Model.Common.CrossTimeEvents;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.SectorScene;

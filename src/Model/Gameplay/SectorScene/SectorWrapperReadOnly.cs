@@ -4,8 +4,8 @@ using System.Linq;
 using System.Reflection;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Common.Misc;
-using Assets.Model.Gameplay.Base;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
@@ -15,6 +15,7 @@ using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Static.Data;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
+using QuestCompletion = Assets.Model.Base.Gameplay.Quests.Completions.QuestCompletion;
 
 namespace Assets.Model.Gameplay.SectorScene
 {

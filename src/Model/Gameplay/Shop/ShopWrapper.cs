@@ -1,13 +1,9 @@
 using System.Collections.Generic;
 using Assets.Model.Common.Errors;
-using Assets.Model.Common.Network;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common.Boosts;
-using Assets.Model.Gameplay.Drawings.Commands;
 using Assets.Model.Gameplay.Technologies;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Users;
-using Assets.Model.Gameplay.World.Challenge.Commands;
 using TroopsOrder = Assets.Model.Gameplay.Troops.TroopsOrder;
 
 namespace Assets.Model.Gameplay.Shop

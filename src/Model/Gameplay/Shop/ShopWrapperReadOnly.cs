@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.Artifacts;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common.Boosts;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Common.SceneObjects;

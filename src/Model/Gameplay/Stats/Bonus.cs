@@ -1,5 +1,4 @@
 using System;
-using Assets.Model.Common.Data;
 using Assets.Model.Gameplay.Common;
 using Assets.Serialization;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Model.Common.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Serialization;
 

@@ -4,9 +4,8 @@ using Assets.Model.Common.Errors;
 using Assets.Model.Common.Events;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Quests.Completions;
-using Assets.Model.Gameplay.Quests.Completions.Implementations;
 using Assets.Model.Gameplay.Users;
-using Assets.Utils;
+using QuestCompletion = Assets.Model.Base.Gameplay.Quests.Completions.QuestCompletion;
 
 namespace Assets.Model.Gameplay.Technologies
 {

@@ -5,16 +5,13 @@ using System.Linq;
 using System.Reflection;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay.Achievements;
-using Assets.Model.Gameplay.Castles.Captors;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Common.SceneObjects;
-using Assets.Model.Gameplay.Equipment;
-using Assets.Model.Gameplay.Equipment.Attributes;
-using Assets.Model.Gameplay.Equipment.StaticData;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Gameplay.Quests;
 using Assets.Model.Gameplay.Quests.Completions;
@@ -23,6 +20,8 @@ using Assets.Model.Gameplay.Technologies;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Users;
 using Assets.ViewModel.Controls;
+using QuestCompletion = Assets.Model.Base.Gameplay.Quests.Completions.QuestCompletion;
+using TechnologyCenter = Assets.Model.Base.Gameplay.Technologies.TechnologyCenter;
 
 namespace Assets.Model.Gameplay.Units
 {
@@ -109,7 +108,7 @@ namespace Assets.Model.Gameplay.Units
             return lossesList;
         }
 
-        public string GetAttackString(UserReadContext user, SceneObjectType regularType, TroopsOwnerType troopsOwnerType = TroopsOwnerType.User, bool round = false, SceneObjectType mutantType = null)
+        public string GetAttackString(UserReadContext user, SceneObjectType regularType, TroopsOwnerType troopsOwnerType = TroopsOwnerType.Own, bool round = false, SceneObjectType mutantType = null)
         {
             // The mutant type, when given, supplies the base attack shown, but bonuses are still
             // looked up by the regular type's id.
@@ -118,7 +117,7 @@ namespace Assets.Model.Gameplay.Units
             double attackWithBonus = GetAttackPower(user, regularType, attack);
             // Non-user owners get only the base attack plus "??", so the player's own bonuses are
             // never shown for other owners' troops.
-            return troopsOwnerType == TroopsOwnerType.User ? GetString(attack, attackWithBonus, round) : string.Format("{0} + ??", Math.Round(attack));
+            return troopsOwnerType == TroopsOwnerType.Own ? GetString(attack, attackWithBonus, round) : string.Format("{0} + ??", Math.Round(attack));
         }
         public string GetDefenderString(UserReadContext user, SceneObjectType troopType, bool round = false)
         {

@@ -7,7 +7,6 @@ using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Units.Payloads;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
-using Assets.Model.Network.GameServer.Events;
 using Assets.Model.Gameplay.Shop.BlackMarket;
 using Assets.Model.Gameplay.Static.Data;
 

@@ -1,16 +1,12 @@
+using MapPos = Assets.Model.Base.Gameplay.Map.MapPos;
 namespace Assets.Model.Gameplay.Units
 {
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Reflection;
-    using Assets.Model.Common.Utils;
     using Assets.Model.Gameplay.Alliances.Data;
-    using Assets.Model.Gameplay.Artificial.Sectors.SectorViewInfo;
-    using Assets.Model.Gameplay.Artificial.Sectors.Updated;
-    using Assets.Model.Gameplay.Civilizations;
     using Assets.Model.Gameplay.Common;
-    using Assets.Model.Gameplay.CrateService.Data;
     using Assets.Model.Gameplay.Locations;
     using Assets.Model.Gameplay.Locations.Notes;
     using Assets.Model.Gameplay.Map;
@@ -23,13 +19,12 @@ namespace Assets.Model.Gameplay.Units
     using Assets.Model.Gameplay.Users.Data;
     using Assets.Model.Gameplay.Users.Notes;
     using Assets.ViewModel.Controls.MainScene.Map;
-    using Assets.ViewModel.UserControls;
     using TroopsOrderId = Assets.Model.Gameplay.Troops.TroopsOrderId;
 
     public abstract class UnitWrapperReadOnly
     {
         private const int FastRaidLocationMaxLevel = 5;
-        protected static readonly Assets.Model.Common.Logging.ILog Log = Assets.Model.Common.Logging.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+        protected static readonly Assets.Dependencies.Logging.ILog Log = Assets.Model.Common.Logging.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private static readonly TimeSpan FastRaidLocationTime = TimeSpan.FromSeconds(10d);
 
         protected readonly UserWorldData WorldData;

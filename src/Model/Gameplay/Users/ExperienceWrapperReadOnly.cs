@@ -2,6 +2,7 @@ using Assets.Model.Common;
 using Assets.Model.Common.Errors;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Common.SceneObjects;

@@ -1,5 +1,4 @@
 using Assets.Model.Common;
-using Assets.Model.Common.Utils;
 using Assets.Model.Gameplay.Users.Data;
 
 namespace Assets.Model.Gameplay.Users

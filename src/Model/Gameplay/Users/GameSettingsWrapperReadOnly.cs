@@ -2,6 +2,7 @@ using System.Reflection;
 using Assets.Model.Common;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Gameplay.Users.Data;
 
 namespace Assets.Model.Gameplay.Users

@@ -3,6 +3,7 @@ using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Network.GameServer;
+using Void = Assets.Model.Network.GameServer.Void;
 using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Vip

@@ -1,6 +1,7 @@
 using System.Reflection;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Static.Data;

@@ -3,6 +3,7 @@ using System.Reflection;
 using Assets.Model.Common.Errors;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Network.GameServer.Dto;
 using Assets.Model.Network.GameServer.Utils;

@@ -4,6 +4,7 @@ using Assets.Model.Common.Analytics;
 using Assets.Model.Common.Errors;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Gameplay.Login;
 using Assets.Model.Network.GameServer.Dto;
 using Assets.Model.Network.GameServer.Utils;

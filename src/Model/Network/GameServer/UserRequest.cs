@@ -1,4 +1,5 @@
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Gameplay;
 using Assets.Model.Network.GameServer.Dto;
 using Assets.Serialization;

@@ -3,6 +3,7 @@ namespace Assets.Model.Network.HttpServer
     using Caching;
     using Common.Errors;
     using Common.Logging;
+    using Assets.Dependencies.Logging;
     using System;
     using System.Diagnostics;
     using System.Net;

@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Normalization;
 using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Technologies
@@ -8,7 +10,7 @@ namespace Assets.Model.Base.Gameplay.Technologies
     /// <summary>
     /// The user's researched technologies, one scene object per technology type.
     /// </summary>
-    public class TechnologyCenter : IUpdatable<TechnologyCenter>
+    public class TechnologyCenter : INormalizable, IUpdatable<TechnologyCenter>
     {
         [Json("r")] public List<SceneObject> ReasearchedTechnologies = new List<SceneObject>();
 
@@ -21,6 +23,22 @@ namespace Assets.Model.Base.Gameplay.Technologies
             UpdatableUtils.Update(user, ref ReasearchedTechnologies, other.ReasearchedTechnologies, (t, o) => t.TypeId == o.TypeId,
                 (u, o) => u.Technologies.OnChanged.Enqueue(o),
                 (u, o) => u.Technologies.OnChanged.Enqueue(o));
+        }
+
+        /// <summary>
+        /// The research that finishes first, not after the given time.
+        /// </summary>
+        public INEvent GetNextEvent(UserEditContext user, DateTime time)
+        {
+            SceneObject next = null;
+            foreach (var technology in ReasearchedTechnologies)
+            {
+                var finishTime = technology.ConstructionInfo == null ? null : technology.ConstructionInfo.ConstructionFinishTime;
+                if (!finishTime.HasValue || finishTime.Value > time) continue;
+                next = technology;
+                time = finishTime.Value;
+            }
+            return next == null ? null : new NEventTechnologyFinished(next, time);
         }
 
         public int CalcHash()

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Gameplay.Login;
 using Assets.Model.Gameplay.Stats;
 using Assets.Serialization;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Alliances.Notes;
 using Assets.Model.Gameplay.Common;

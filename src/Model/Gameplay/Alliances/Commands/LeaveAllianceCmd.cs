@@ -2,7 +2,6 @@ using System;
 using Assets.Model.Common.Analytics;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Network.GameServer.Dto;
-using Assets.Model.Network.GameServer.Util;
 using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Alliances.Commands {

@@ -1,6 +1,5 @@
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Network.GameServer;
-using Assets.Model.Network.GameServer.Util;
 using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Alliances.Commands {

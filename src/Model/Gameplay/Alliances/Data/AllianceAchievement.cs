@@ -1,5 +1,4 @@
 using Assets.Model.Gameplay.Achievements;
-using Assets.Model.Network.GameServer.Util;
 using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Alliances.Data {

@@ -1,6 +1,7 @@
 using System;
 using Assets.Model.Gameplay.Map;
 using Assets.Serialization;
+using MapPos = Assets.Model.Base.Gameplay.Map.MapPos;
 
 namespace Assets.Model.Gameplay.Alliances.Data {
     /// <summary>

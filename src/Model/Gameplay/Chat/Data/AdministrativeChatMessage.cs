@@ -4,6 +4,7 @@ using Assets.Model.Gameplay.Achievements;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Map;
 using Assets.Serialization;
+using MapPos = Assets.Model.Base.Gameplay.Map.MapPos;
 
 namespace Assets.Model.Gameplay.Chat.Data
 {

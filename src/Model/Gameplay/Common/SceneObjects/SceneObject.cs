@@ -5,6 +5,7 @@ using Assets.Model.Gameplay.Normalization;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Users;
 using Assets.Serialization;
+using Buyable = Assets.Model.Base.Gameplay.Users.Buyable;
 
 namespace Assets.Model.Gameplay.Common.SceneObjects
 {

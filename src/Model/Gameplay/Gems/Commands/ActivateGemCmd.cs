@@ -1,7 +1,5 @@
 using System.Linq;
-using Assets.Analytics;
 using Assets.Model.Common.Analytics;
-using Assets.Model.Common.EditContexts;
 using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Common.SceneObjects.Info;

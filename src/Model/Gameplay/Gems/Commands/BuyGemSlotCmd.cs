@@ -1,7 +1,5 @@
-using Assets.Model.Common.EditContexts;
 using Assets.Model.Common.Errors;
 using Assets.Model.Network.GameServer;
-using Assets.Analytics;
 using Assets.Model.Common.Analytics;
 
 namespace Assets.Model.Gameplay.Gems.Commands

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using Assets.Analytics;
 using Assets.Model.Common.Analytics;
-using Assets.Model.Common.EditContexts;
 using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjects;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Model.Common.EditContexts;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Serialization;
 

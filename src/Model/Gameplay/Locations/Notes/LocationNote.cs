@@ -2,6 +2,7 @@ using System;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Gameplay.Misc;
 using Assets.Serialization;
+using MapPos = Assets.Model.Base.Gameplay.Map.MapPos;
 
 namespace Assets.Model.Gameplay.Locations.Notes
 {

@@ -4,10 +4,12 @@ using System.Linq;
 using System.Reflection;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Gameplay.Misc;
 using Assets.Model.Gameplay.Static;
 using Assets.Serialization;
+using MapRect = Assets.Model.Base.Gameplay.Map.MapRect;
 
 namespace Assets.Model.Gameplay.Locations.Notes
 {

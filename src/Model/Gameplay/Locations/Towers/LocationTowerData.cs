@@ -1,17 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Assets.Model.Gameplay.Alliances;
-using Assets.Model.Gameplay.Alliances.Battles;
-using Assets.Model.Gameplay.Commands;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Points;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Tuning;
 using Assets.Model.Gameplay.Users;
-using Assets.Model.Gameplay.Measurements;
 using Assets.Model.Gameplay.Static.Data;
 using Assets.Model.Gameplay.Troops;
-using Assets.Model.Network.Common;
 using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Locations.Towers

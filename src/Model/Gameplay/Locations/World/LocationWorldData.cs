@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Assets.Model.Gameplay.Commands;
-using Assets.Model.Gameplay.Measurements;
 using Assets.Model.Gameplay.Units;
 using Assets.Serialization;
 

@@ -1,7 +1,9 @@
+using LoyalityProgramDay = Assets.Model.Base.Gameplay.LoyalityProgram.Data.LoyalityProgramDay;
+using UserPrize = Assets.Model.Base.Gameplay.Common.UserPrize;
 namespace Assets.Model.Gameplay.LoyalityProgram.Commands
 {
     using Assets.Model.Common.Errors;
-    using Data;
+    using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
     using Network.GameServer;
     using Serialization;
     using Static;

@@ -5,15 +5,13 @@ using Assets.Model.Gameplay.Achievements;
 using Assets.Model.Gameplay.Alliances;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Prototypes;
 using Assets.Model.Gameplay.Ratings;
 using Assets.Model.Gameplay.Technologies;
-using Assets.Model.Gameplay.Technologies.Data;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
-using Assets.Model.Gameplay.Vips;
 using Assets.Serialization;
+using BattleResult = Assets.Model.Base.Gameplay.Troops.BattleResult;
 namespace Assets.Model.Gameplay.Messages.Data
 {
     /// <summary>

@@ -5,13 +5,10 @@ using Assets.Model.Gameplay.Achievements;
 using Assets.Model.Gameplay.Alliances;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Prototypes;
 using Assets.Model.Gameplay.Technologies;
-using Assets.Model.Gameplay.Technologies.Data;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
-using Assets.Model.Gameplay.Vips;
 
 namespace Assets.Model.Gameplay.Messages.Data
 {

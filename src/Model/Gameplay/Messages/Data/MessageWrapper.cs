@@ -2,19 +2,10 @@ using System;
 using System.Collections.Generic;
 using Assets.Model.Common;
 using Assets.Model.Common.ProfanityFilter;
-using Assets.Model.Gameplay.Common.Productions;
-using Assets.Model.Gameplay.DiplomaticAdviser;
-using Assets.Model.Gameplay.Messages.Artifacts;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Units.Payloads;
-using Assets.Model.Gameplay.User;
 using System.Linq;
-using Assets.Model.Gameplay.Users.GlobalRating;
-using Assets.Model.Gameplay.Users.Ratings;
-using Assets.Planet.UI;
-using Assets.Planet.UI.Screens.IwarIntelligence;
-using Assets.Model.Gameplay.Common.ResourcesBonuses;
 
 namespace Assets.Model.Gameplay.Messages.Data
 {

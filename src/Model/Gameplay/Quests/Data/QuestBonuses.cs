@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Common.ModelDescription;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Technologies;
 using Assets.Model.Gameplay.Troops;
 using Assets.Serialization;
-using Payments;
 
 namespace Assets.Model.Gameplay.Quests.Data
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Serialization;
+using QuestCompletion = Assets.Model.Base.Gameplay.Quests.Completions.QuestCompletion;
 
 namespace Assets.Model.Gameplay.Quests.Data
 {

@@ -1,11 +1,11 @@
 using Assets.Model.Common.Logging;
-using Assets.Model.Common.Util;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Gameplay.Misc;
 using Assets.Model.Gameplay.Static;
 using Assets.Serialization;
 using System;
+using MapPos = Assets.Model.Base.Gameplay.Map.MapPos;
 
 namespace Assets.Model.Gameplay.Raids.Data
 {

@@ -1,5 +1,4 @@
 using Assets.Model.Common.Localization;
-using Assets.Model.Common.Util;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Gameplay.Static;
 using Assets.Serialization;

@@ -1,9 +1,7 @@
-using Assets.Model.Gameplay.Equipment.Data;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Troops;
-using Assets.Model.Gameplay.Troops.Data;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Network.GameServer;
@@ -11,7 +9,6 @@ using Assets.Serialization;
 using System;
 using System.Collections.Generic;
 using Assets.Model.Common.Logging;
-using Assets.Model.Common.Util;
 
 namespace Assets.Model.Gameplay.Raids.Data
 {

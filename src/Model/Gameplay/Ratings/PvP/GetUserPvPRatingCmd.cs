@@ -1,7 +1,8 @@
-using Assets.Model.Gameplay.LoyalityProgram.Data;
+using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
 using System;
+using UserPrize = Assets.Model.Base.Gameplay.Common.UserPrize;
 
 namespace Assets.Model.Gameplay.Ratings.PvP
 {

@@ -33,7 +33,7 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket
 
         #region Members
 
-        protected static readonly Assets.Model.Common.Logging.ILog Log = Assets.Model.Common.Logging.LogManager.GetLogger(
+        protected static readonly Assets.Dependencies.Logging.ILog Log = Assets.Model.Common.Logging.LogManager.GetLogger(
             System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         public int StrategyTroopsPurchasesCount
         {

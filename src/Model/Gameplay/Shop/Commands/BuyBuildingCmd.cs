@@ -1,20 +1,10 @@
-using Assets.Model.Gameplay.Attacks.Data;
-using Assets.Model.Gameplay.Clans;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common.BenefitProviders;
-using Assets.Model.Gameplay.Common.RandomObjects;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Gameplay.Common.SectorNeighborConstraints;
-using Assets.Model.Gameplay.Common.SectorObjectConstraints;
-using Assets.Model.Gameplay.Common.Visitors;
-using Assets.Model.Gameplay.Mapping;
 using Assets.Model.Gameplay.Normalization;
 using Assets.Model.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Requests;
 using Assets.Model.Gameplay.Skills;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Version;
 
 namespace Assets.Model.Gameplay.Shop.Commands
 {

@@ -6,7 +6,6 @@ using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Gameplay.Drawings;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Network.GameServer;
 

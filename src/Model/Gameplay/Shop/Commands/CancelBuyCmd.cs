@@ -4,7 +4,6 @@ using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Social.Invitations;
 using Assets.Model.Gameplay.Technologies;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;

@@ -1,6 +1,5 @@
 using System.Linq;
 using Assets.Model.Gameplay.Achievements;
-using Assets.Model.Gameplay.Common.Storages;
 using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Static.Data

@@ -1,5 +1,4 @@
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Exceptions;
 using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Static.Data

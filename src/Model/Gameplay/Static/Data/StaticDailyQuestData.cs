@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using Assets.Common.Extensions;
 using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Serialization;
-using Assets.Utils.Logging;
 
 namespace Assets.Model.Gameplay.Static.Data
 {
@@ -13,52 +11,52 @@ namespace Assets.Model.Gameplay.Static.Data
 	/// </summary>
 	public class StaticDailyQuestData
 	{
-		[Json(Key = "r")]
+		[Json("r")]
 		public int RefreshesNumberPerDay;
 
-		[Json(Key = "d")]
+		[Json("d")]
 		public double RefreshDelayHours;
 
-		[Json(Key = "m")]
+		[Json("m")]
 		public int MaximumClosedQuests;
 
-		[Json(Key = "t")]
+		[Json("t")]
 		public List<DailyQuestType> DailyQuestTypes;
 
-		[Json(Key = "q")]
+		[Json("q")]
 		public List<DailyQuestDescription> QuestDescriptions;
 	}
 
 	public class DailyQuestDescription
 	{
-		[Json(Key = "i")]
+		[Json("i")]
 		public int QuestId;
 
-		[Json(Key = "t")]
+		[Json("t")]
 		public int DailyQuestTypeId;
 
-		[Json(Key = "n")]
+		[Json("n")]
 		public LocalizedText Name;	
 
-		[Json(Key = "k")]
+		[Json("k")]
 		public DailyQuestKind Kind;
 
-		[Json(Key = "r")]
+		[Json("r")]
 		public DailyQuestRareness Rareness;
 	}
 
 	public class DailyQuestType
 	{
-		[Json(Key = "i")]
+		[Json("i")]
 		public int Id;
 		
-		[Json(Key = "n")]
+		[Json("n")]
 		public string Name;
 
-		[Json(Key = "l")]
+		[Json("l")]
 		public LocalizedText NameLocalized;
 
-		[Json(Key = "u")]
+		[Json("u")]
 		public string IconUrl;
 	}
 }

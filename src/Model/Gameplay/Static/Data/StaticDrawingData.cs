@@ -4,7 +4,7 @@ namespace Assets.Model.Gameplay.Static.Data
 {
 	public class StaticDrawingData
 	{
-		[Json(Key = "c")]
+		[Json("c")]
 		public int[] ClicksPerDrawingPart;
 	}
 }

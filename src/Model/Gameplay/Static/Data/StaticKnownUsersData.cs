@@ -4,49 +4,49 @@ namespace Assets.Model.Gameplay.Static.Data
 {
 	public class StaticKnownUsersData
 	{
-		[Json(Key = "f")]
+		[Json("f")]
 		public int MatesLimit;
 
-		[Json(Key = "e")]
+		[Json("e")]
 		public int EnemiesLimit;
 
-		[Json(Key = "b")]
+		[Json("b")]
 		public int ClanEnemiesLimit;
 
-		[Json(Key = "x")]
+		[Json("x")]
 		public int FavoriteUsersLimit;
 
-		[Json(Key = "a")]
+		[Json("a")]
 		public int MaxExtraFavoriteUsersLimit;
 
-		[Json(Key = "r")]
+		[Json("r")]
 		public int UserRobberyLimit;
 
-		[Json(Key = "ru")]
+		[Json("ru")]
 		public double RobberyCountUpdateHours;
 
-		[Json(Key = "rp")]
+		[Json("rp")]
 		public double MinRobbedResourcesPercentage;
 
-		[Json(Key = "u")]
+		[Json("u")]
 		public double UserResourcesFlowLimit;
 
-		[Json(Key = "p")]
+		[Json("p")]
 		public int UserResourceFlowLimitPeriodDays;
 
-		[Json(Key = "l")]
+		[Json("l")]
 		public int ResourcesFlowItemsLimit;
 		
-		[Json(Key = "rt")]
+		[Json("rt")]
 		public int ResourceCaravansUserDailyLimit;
 
-		[Json(Key = "rc")]
+		[Json("rc")]
 		public int ResourceCaravansTotalDailyLimit;
 
-		[Json(Key = "dt")]
+		[Json("dt")]
 		public int DrawingCaravansTotalDailyLimit;
 
-		[Json(Key = "c")]
+		[Json("c")]
 		public int MaxCaravansCapacityBoost;
 	}
 }

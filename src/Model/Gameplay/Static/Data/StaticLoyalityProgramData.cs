@@ -1,15 +1,15 @@
 using System.Collections.Generic;
-using Assets.Model.Gameplay.LoyalityProgram.Data;
+using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Static.Data
 {
 	public class StaticLoyalityProgramData
 	{
-		[Json(Key = "p")]
+		[Json("p")]
 		public List<LoyalityProgramDay> LoyalityProgramDays;
 
-		[Json(Key = "d")]
+		[Json("d")]
 		public int MaxLoyalityProgramDay;
 	}
 }

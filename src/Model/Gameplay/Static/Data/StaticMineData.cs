@@ -5,7 +5,7 @@ namespace Assets.Model.Gameplay.Static.Data
 {
 	public class StaticMineData
 	{
-		[Json(Key = "t")] 
+		[Json("t")] 
 		public MineType[] MineTypes;
 
 		/// <summary>

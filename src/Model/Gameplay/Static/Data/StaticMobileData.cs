@@ -5,10 +5,10 @@ namespace Assets.Model.Gameplay.Static.Data
 {
 	public class StaticMobileData
 	{
-		[Json(Key = "r")]
+		[Json("r")]
 		public LocalizedText[] ReleaseNotes;
 
-		[Json(Key = "s")]
+		[Json("s")]
 		public string AppStoreUrl;
 	}
 }

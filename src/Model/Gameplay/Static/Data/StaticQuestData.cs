@@ -6,40 +6,40 @@ namespace Assets.Model.Gameplay.Static.Data
 {
 	public class StaticQuestData
 	{
-		[Json(Key = "s")]
+		[Json("s")]
 		public List<StatsQuestType> StatsQuestTypes;
 
-		[Json(Key = "tqc")]
+		[Json("tqc")]
 		public int? TutotialQuestsCount;
 
-		[Json(Key = "tqi")]
+		[Json("tqi")]
 		public int? TutotialQuestMinPrototypeId;
 
-		[Json(Key = "tqa")]
+		[Json("tqa")]
 		public int? TutotialQuestMaxPrototypeId;
 	}
 
 	public class StatsQuestType
 	{
-		[Json(Key = "s")]
+		[Json("s")]
 		public StatsTypeId StatsId;
 
-		[Json(Key = "l")]
+		[Json("l")]
 		public List<StatsQuestLevel> Levels;
 	}
 
 	public class StatsQuestLevel
 	{
-		[Json(Key = "gc")]
+		[Json("gc")]
 		public string GameCenterId;
 
-		[Json(Key = "gp")]
+		[Json("gp")]
 		public string GooglePlayId;
 
-		[Json(Key = "p")]
+		[Json("p")]
 		public int PrototypeId;
 
-		[Json(Key = "r")]
+		[Json("r")]
 		public double RequiredValue;
 	}
 }

@@ -7,7 +7,7 @@ namespace Assets.Model.Gameplay.Static.Data
 {
 	public class StaticRaidData
 	{
-		[Json(Key = "t")]
+		[Json("t")]
 		public List<RaidLocationType> RaidLocationTypes;
 
 		/// <summary>

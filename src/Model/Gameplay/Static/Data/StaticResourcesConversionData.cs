@@ -11,7 +11,7 @@ namespace Assets.Model.Gameplay.Static.Data
 		/// </summary>
 		public const int GoldMoneyJobTypeId = 100;
 
-		[Json(Key = "t")]
+		[Json("t")]
 		public List<ResourcesConversionJobType> ConversionJobTypes;
 
 		/// <summary>

@@ -4,52 +4,52 @@ namespace Assets.Model.Gameplay.Static.Data
 {
 	public class StaticResurrectionData
 	{
-		[Json(Key = "d")]
+		[Json("d")]
 		public double TroopsResurrectionDaysLimit;
 
-		[Json(Key = "l")]
+		[Json("l")]
 		public int LossesResurrectionPercents;
 
-		[Json(Key = "p")]
+		[Json("p")]
 		public int BlackMarketPriceResurrectionPercents;
 
-		[Json(Key = "i")]
+		[Json("i")]
 		public int PriceCalcDiscountMin;
 
-		[Json(Key = "a")]
+		[Json("a")]
 		public int PriceCalcDiscountMax;
 
-		[Json(Key = "q")]
+		[Json("q")]
 		public int PriceCalcRatioA1;
 
-		[Json(Key = "r")]
+		[Json("r")]
 		public int PriceCalcRatioA2;
 
-		[Json(Key = "m")]
+		[Json("m")]
 		public int PriceCalcRatioC1;
 
-		[Json(Key = "n")]
+		[Json("n")]
 		public int PriceCalcRatioC2;
 
-		[Json(Key = "o")]
+		[Json("o")]
 		public int PriceCalcRatioB1;
 
-		[Json(Key = "t")]
+		[Json("t")]
 		public int PriceCalcRatioB2;
 
 		/// <summary>
 		/// The three gold thresholds go with the min, average and max discounts.
 		/// </summary>
-		[Json(Key = "x")]
+		[Json("x")]
 		public int GoldMoneyForMinDiscount;
 
-		[Json(Key = "y")]
+		[Json("y")]
 		public int GoldMoneyForAverageDiscount;
 		
-		[Json(Key = "z")]
+		[Json("z")]
 		public int GoldMoneyForMaxDiscount;
 
-		[Json(Key = "s")]
+		[Json("s")]
 		public int StaticDiscount;
 	}
 }

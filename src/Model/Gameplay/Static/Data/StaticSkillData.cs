@@ -8,19 +8,19 @@ namespace Assets.Model.Gameplay.Static.Data
 {
 	public class StaticSkillData
 	{
-		[Json(Key = "s")]
+		[Json("s")]
 		public List<SkillType> SkillTypes;
 
-		[Json(Key = "r")]
+		[Json("r")]
 		public int SkillPointsForRaidLocationLevel;
 
 		/// <summary>
 		/// Price of discarding skill points, one entry per attempt.
 		/// </summary>
-		[Json(Key = "d")]
+		[Json("d")]
 		public Resources[] PointsDiscardPriceByAttempt;
 
-		[Json(Key = "p")]
+		[Json("p")]
 		public Dictionary<int, int> SkillPointsPerLevel;
 
 		/// <summary>

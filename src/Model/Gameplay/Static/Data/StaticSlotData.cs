@@ -10,10 +10,10 @@ namespace Assets.Model.Gameplay.Static.Data
 	/// </summary>
 	public class StaticSlotData
 	{
-		[Json(Key = "s")]
+		[Json("s")]
 		public List<SlotInfo> Slots;
 
-		[Json(Key = "z")]
+		[Json("z")]
 		public Dictionary<SlotKindId, SlotSize> SlotSizes;
 
 		[JsonSkip]
@@ -44,10 +44,10 @@ namespace Assets.Model.Gameplay.Static.Data
 	/// </summary>
 	public class SlotSize
 	{
-		[Json(Key = "w")]
+		[Json("w")]
 		public int Width;
 
-		[Json(Key = "h")]
+		[Json("h")]
 		public int Height;
 
 		public SlotSize(int width, int height)
@@ -59,31 +59,31 @@ namespace Assets.Model.Gameplay.Static.Data
 
 	public class SlotInfo
 	{
-		[Json(Key = "x")]
+		[Json("x")]
 		public int X;
 
-		[Json(Key = "y")]
+		[Json("y")]
 		public int Y;
 
-		[Json(Key = "i")]
+		[Json("i")]
 		public int Id;
 
-		[Json(Key = "k")]
+		[Json("k")]
 		public SlotKindId KindId;
 
-		[Json(Key = "m")]
+		[Json("m")]
 		public bool IsMirrored;
 
-		[Json(Key = "h")]
+		[Json("h")]
 		public bool IsHidden;
 	}
 
 	public class SlotExtensionPrice
 	{
-		[Json(Key = "f")]
+		[Json("f")]
 		public int Friends;
 
-		[Json(Key = "g")]
+		[Json("g")]
 		public Model.Gameplay.Common.Resources Resources;
 	}
 }

@@ -6,25 +6,25 @@ namespace Assets.Model.Gameplay.Static.Data
 {
 	public class StaticSpecialOfferData
 	{
-		[Json(Key = "n")]
+		[Json("n")]
 		public int SpecialOffersNumber;
 
-		[Json(Key = "m")]
+		[Json("m")]
 		public int MaxBoughtOffers;
 
-		[Json(Key = "d")]
+		[Json("d")]
 		public int SpecialOfferBuyPeriodDays;
 
 		/// <summary>
 		/// Limit on the number of objects, keyed by object type id.
 		/// </summary>
-		[Json(Key = "l")]
+		[Json("l")]
 		public Dictionary<int, long> ObjectLimitByTypeId;
 
-		[Json(Key = "p")]
+		[Json("p")]
 		public Resources OffersChangePrice;
 
-		[Json(Key = "u")]
+		[Json("u")]
 		public int MinimumUserLevel;
 	}
 }

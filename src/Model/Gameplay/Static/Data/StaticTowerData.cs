@@ -8,32 +8,32 @@ namespace Assets.Model.Gameplay.Static.Data
 	/// </summary>
 	public class StaticTowerData
 	{
-		[Json(Key = "u")]
+		[Json("u")]
 		public Resources[] UpgradePrice;
 
-		[Json(Key = "t")]
+		[Json("t")]
 		public int MaximumTowerLevel;
 
 		/// <summary>
 		/// Antigen limit for each tower level, indexed by level.
 		/// </summary>
-		[Json(Key = "a")]
+		[Json("a")]
 		public double[] AntigenLimitByLevel;
 
-		[Json(Key = "s")]
+		[Json("s")]
 		public double AntigenTransferDistanceStep;
 
 		/// <summary>
 		/// Penalty for each distance step of size AntigenTransferDistanceStep, up to
 		/// AntigenTransferMaxDistance.
 		/// </summary>
-		[Json(Key = "w")]
+		[Json("w")]
 		public double[] AntigenTransferPenaltyForDistanceSteps;
 
-		[Json(Key = "d")]
+		[Json("d")]
 		public double AntigenTransferMaxDistance;
 
-		[Json(Key = "z")]
+		[Json("z")]
 		public double AntigenTransferPenaltyPerTowerLevel;
 	}
 }

@@ -8,37 +8,37 @@ namespace Assets.Model.Gameplay.Static.Data
 	/// </summary>
 	public class StaticUserLevelData
 	{
-		[Json(Key = "g")]
+		[Json("g")]
 		public int GoldMoneyForLevelUp;
 
-		[Json(Key = "p")]
+		[Json("p")]
 		public int[] PointsForLevel;
 
 		/// <summary>
 		/// Sparse table: only the levels listed here get crystals.
 		/// </summary>
-		[Json(Key = "cl")]
+		[Json("cl")]
 		public Dictionary<int, int> CrystalsForLevel;
 
-		[Json(Key = "m")]
+		[Json("m")]
 		public Dictionary<int, int> MobilizersForLevel;
 
 		/// <summary>
 		/// These initializers are used as defaults when the server omits the key.
 		/// </summary>
-		[Json(Key = "t")]
+		[Json("t")]
 		public int TechnologyLearnedPoints = 20;
 
-		[Json(Key = "td")]
+		[Json("td")]
 		public int TechnologyWithDrawingsLearnedPoints = 50;
 
-		[Json(Key = "tu")]
+		[Json("tu")]
 		public int TechnologyUpgradePoints = 50;
 
-		[Json(Key = "bf")]
+		[Json("bf")]
 		public int BuildingFunctionalPoints = 50;
 
-		[Json(Key = "bfu")]
+		[Json("bfu")]
 		public int BuildingFunctionalUpgradePoints = 50;
 	}
 }

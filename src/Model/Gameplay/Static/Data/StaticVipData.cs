@@ -9,7 +9,7 @@ namespace Assets.Model.Gameplay.Static.Data
     /// </summary>
     public class StaticVipData
     {
-        [Json(Key = "l")]
+        [Json("l")]
         public List<VipLevelInfo> VipLevels;
 
         /// <summary>
@@ -24,77 +24,77 @@ namespace Assets.Model.Gameplay.Static.Data
 
     public class VipLevelInfo
     {
-        [Json(Key = "l")]
+        [Json("l")]
         public int Level;
 
         /// <summary>
         /// Points needed to reach this level.
         /// </summary>
-        [Json(Key = "p")]
+        [Json("p")]
         public int PointsToGet;
 
         /// <summary>
         /// With PointsForDayMax this gives the range of points granted per day.
         /// </summary>
-        [Json(Key = "pl")]
+        [Json("pl")]
         public int PointsForDayMin;
 
-        [Json(Key = "pg")]
+        [Json("pg")]
         public int PointsForDayMax;
 
         /// <summary>
         /// The acceleration and bonus values are fractional multipliers read as doubles.
         /// </summary>
-        [Json(Key = "u")]
+        [Json("u")]
         public double UraniumProductionAcceleration;
 
-        [Json(Key = "t")]
+        [Json("t")]
         public double TitaniteProductionAcceleration;
 
-        [Json(Key = "m")]
+        [Json("m")]
         public double CreditsProductionAcceleration;
 
-        [Json(Key = "s")]
+        [Json("s")]
         public double SpeedBonus;
 
-        [Json(Key = "r")]
+        [Json("r")]
         public double RaidSpeedBonus;
 
-        [Json(Key = "c")]
+        [Json("c")]
         public double CapacityBonus;
 
-        [Json(Key = "a")]
+        [Json("a")]
         public double AttackBonus;
 
-        [Json(Key = "d")]
+        [Json("d")]
         public double DefenseBonus;
 
         /// <summary>
         /// Whole-number bonuses add to the base limits, such as caravan capacity, quest counts and
         /// robberies.
         /// </summary>
-        [Json(Key = "o")]
+        [Json("o")]
         public int CaravanCapacityBonus;
 
         /// <summary>
         /// These flags turn on automatic completion of daily and alliance quests at this level.
         /// </summary>
-        [Json(Key = "i")]
+        [Json("i")]
         public bool DailyQuestAutoCompletionEnabled;
 
-        [Json(Key = "e")]
+        [Json("e")]
         public bool AllianceQuestAutoCompletionEnabled;
 
-        [Json(Key = "y")]
+        [Json("y")]
         public int DailyQuestCountBonus;
 
-        [Json(Key = "z")]
+        [Json("z")]
         public int AllianceQuestCountBonus;
 
-        [Json(Key = "w")]
+        [Json("w")]
         public int VipQuestCountBonus;
 
-        [Json(Key = "b")]
+        [Json("b")]
         public int RobberyCountBonus;
     }
 }

@@ -9,22 +9,22 @@ namespace Assets.Model.Gameplay.Static.Data
 	{
         #region fields
 
-		[Json(Key = "i")]
+		[Json("i")]
         public int TypeId;
 
-		[Json(Key = "x")]
+		[Json("x")]
         public int X;
 
-		[Json(Key = "y")]
+		[Json("y")]
         public int Y;
 
-		[Json(Key = "e")]
+		[Json("e")]
         public Part Elements;
 
 		/// <summary>
 		/// Nullable, so null means the element has no echelon.
 		/// </summary>
-		[Json(Key = "c")]
+		[Json("c")]
         public int? Echelon;
 		
 		#endregion

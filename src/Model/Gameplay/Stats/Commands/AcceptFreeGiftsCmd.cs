@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Common.Data;
 using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Misc.FreeGifts;

@@ -1,14 +1,12 @@
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Artifacts;
-using Assets.Model.Gameplay.BattleEventDetails.Data;
 using Assets.Model.Gameplay.Chat;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Events;
-using Assets.Model.Gameplay.Events.Data;
 using Assets.Model.Gameplay.Gems.Data;
 using Assets.Model.Gameplay.Invitation;
-using Assets.Model.Gameplay.LoyalityProgram.Data;
+using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Gameplay.Messages;
 using Assets.Model.Gameplay.Messages.Data;
@@ -29,6 +27,8 @@ using Assets.Model.Gameplay.Vip.Data;
 using Assets.Serialization;
 using System.Collections.Generic;
 using System.Diagnostics;
+using MapPos = Assets.Model.Base.Gameplay.Map.MapPos;
+using TechnologyCenter = Assets.Model.Base.Gameplay.Technologies.TechnologyCenter;
 
 namespace Assets.Model.Gameplay.Users.Data
 {

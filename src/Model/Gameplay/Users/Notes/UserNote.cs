@@ -4,6 +4,7 @@ using Assets.Model.Gameplay.Map;
 using Assets.Model.Gameplay.Misc;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Serialization;
+using MapPos = Assets.Model.Base.Gameplay.Map.MapPos;
 
 namespace Assets.Model.Gameplay.Users.Notes
 {

@@ -8,6 +8,7 @@ using Assets.Model.Network.GameServer;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using MapRect = Assets.Model.Base.Gameplay.Map.MapRect;
 
 namespace Assets.Model.Gameplay.Users.Notes
 {

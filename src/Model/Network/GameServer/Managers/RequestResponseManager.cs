@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Normalization;

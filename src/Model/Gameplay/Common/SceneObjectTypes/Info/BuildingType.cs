@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Model.Gameplay.Common.Components;
 using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info

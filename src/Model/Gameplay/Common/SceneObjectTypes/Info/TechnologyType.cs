@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Model.Common.Localization;
-using Assets.Model.Gameplay.Common.Components;
 using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info

@@ -1,9 +1,11 @@
 using System;
 using System.Reflection;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Gameplay.Normalization;
 using Assets.Model.Gameplay.Users;
 using Assets.Serialization;
+using Constructable = Assets.Model.Base.Gameplay.Users.Constructable;
 
 namespace Assets.Model.Gameplay.Common.SceneObjects.Info
 {

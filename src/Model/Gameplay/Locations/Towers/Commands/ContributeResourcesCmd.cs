@@ -4,7 +4,6 @@ using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Tuning;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
 

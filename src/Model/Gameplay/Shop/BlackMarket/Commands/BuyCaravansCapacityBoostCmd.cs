@@ -2,12 +2,12 @@ using System;
 using System.Linq;
 using Assets.Model.Common.Analytics;
 using Assets.Model.Common.Errors;
-using Assets.Model.Common.Time;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Static.Data;
 using Assets.Model.Network.GameServer;
+using Void = Assets.Model.Network.GameServer.Void;
 using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Shop.BlackMarket.Commands
