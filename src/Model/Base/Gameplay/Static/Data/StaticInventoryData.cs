@@ -6,7 +6,7 @@ using Assets.Serialization;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Inventory.Data;
 
-using InventoryItemGroup = Assets.Model.Gameplay.Common.SceneObjectTypes.Info.InventoryItemGroup;
+using InventoryItemGroup = Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.InventoryItemGroup;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

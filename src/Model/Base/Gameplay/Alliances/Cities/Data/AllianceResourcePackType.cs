@@ -1,8 +1,11 @@
+using System;
+
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Data
 {
     /// <summary>
-    /// Which alliance resource a resource pack gives.
+    /// Which alliance resources a resource pack gives; a pack of both has both flags.
     /// </summary>
+    [Flags]
     public enum AllianceResourcePackType
     {
         Cash = 1,
