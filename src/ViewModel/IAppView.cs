@@ -1,5 +1,6 @@
 using System;
 using Assets.Views.Common;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel
 {

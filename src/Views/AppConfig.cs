@@ -10,5 +10,10 @@ namespace Assets.Views
     public class AppConfig
     {
         public string AuthUrl = "http://127.0.0.1:8480/auth.ashx";
+
+        /// <summary>
+        /// The auth servers the development popup switches between, by index.
+        /// </summary>
+        public string[] AuthUrls = new string[0];
     }
 }

@@ -97,6 +97,7 @@ namespace Assets.ViewModel.Base {
     BuildingLevelsInfoForm = 77,
     AllianceCityInfoForm = 78,
     RankPermissionsListForm = 79,
+    UserInfoForm = 80,
     
     None = 0
   }

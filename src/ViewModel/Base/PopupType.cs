@@ -93,6 +93,13 @@ namespace Assets.ViewModel.Base {
     OfferPopup = 78,
     MissingResourcesAdvancedPopup = 79,
     MissingResourcesSimplePopup = 80,
-    FormWizardHelperSimplePopup = 81
+    FormWizardHelperSimplePopup = 81,
+    MissingGoldMoneyPopup = 82,
+    RequestReturnNothingPopup = 83,
+    AllianceRequestSentPopup = 84,
+    ConsumptionPerHourExceedPopup = 85,
+    PasswordResetPopup = 86,
+    TrainingTimeLimitExceedPopup = 87,
+    LoyaltyPopup = 88
   }
 }

@@ -7,6 +7,7 @@ namespace Assets.ViewModel.Base {
     IntroLoading = 1,
     Main = 2,
     BattleGround = 3,
-    MainSync = 4
+    MainSync = 4,
+    None = 5
   }
 }

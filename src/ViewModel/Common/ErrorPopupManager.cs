@@ -11,6 +11,7 @@ using Assets.Model.Network.GameServer.Utils;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Popups;
 using UnityEngine;
+using Assets.Dependencies.Logging;
 
 namespace Assets.ViewModel.Common
 {

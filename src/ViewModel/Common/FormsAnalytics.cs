@@ -1,6 +1,9 @@
 using System.Reflection;
 using Assets.Model.Common.Analytics;
 using Assets.Model.Common.Logging;
+using Assets.ViewModel.Base;
+using Assets.ViewModel;
+using Assets.Dependencies.Logging;
 
 namespace Assets.ViewModel.Common
 {

@@ -6,6 +6,7 @@ using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.Model.Base.Gameplay.Map;
 
 namespace Assets.ViewModel.Controls
 {

@@ -17,6 +17,7 @@ using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
 using Assets.ViewModel.Forms.TroopsInfo.TroopsClassification;
 using Assets.ViewModel.Forms.UnitInfo;
 using Assets.Model.Gameplay;
+using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
 namespace Assets.ViewModel.Controls
 {
 	/// <summary>

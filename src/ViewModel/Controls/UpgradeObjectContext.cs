@@ -21,6 +21,7 @@ using Assets.ViewModel.Forms;
 using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Popups;
+using Assets.Dependencies.Logging;
 
 namespace Assets.ViewModel.Controls
 {

@@ -6,6 +6,7 @@ using Assets.Model.Gameplay.Misc;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.CommandCenter.Contacts;
+using Assets.ViewModel.Base.Forms.CommandCenter.Contacts;
 
 namespace Assets.ViewModel.Popups 
 {

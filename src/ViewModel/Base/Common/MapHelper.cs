@@ -1,13 +1,21 @@
 #region Using Directives
 
 using System;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Gameplay.Map;
+using Assets.Model.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Controls.Common;
 using Assets.ViewModel.Base.Controls.MainScene.Battle;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
+using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.ViewModel.Controls.MainScene.Map;
 using JetBrains.Annotations;
 using Object = System.Object;
 

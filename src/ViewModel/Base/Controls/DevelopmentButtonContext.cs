@@ -2,7 +2,11 @@ using System;
 using System.Reflection;
 using Assets.Dependencies.Utility;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 
 
 namespace Assets.ViewModel.Base.Controls

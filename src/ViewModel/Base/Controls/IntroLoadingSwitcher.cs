@@ -2,11 +2,15 @@ using System;
 using System.Threading;
 using Assets.Dependencies.Helpers;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model;
+using Assets.Model;
+using Assets.Model.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Model.Base.Controls;
 using Assets.Model.Base.Controls.Core;
 using Assets.Model.Base.Controls.Core.Blocks.SceneSwitching;
 using Assets.Model.Base.Gameplay.ABTesting;
+using Assets.Dependencies.Logging;
 
 namespace Assets.ViewModel.Base.Controls
 {

@@ -2,17 +2,31 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Triggers.Data;
 using Assets.Model.Base.Gameplay.Triggers.Misc;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Controls.MainScene.Buttons;
-using Assets.ViewModel.Base.Forms.Bank;
+using Assets.ViewModel.Forms.Bank;
 using UnityEngine;
 using Assets.ViewModel.Base.Controls.MainScene;
+using Assets.ViewModel.Controls.MainScene;
+using Assets.ViewModel.Controls.MainScene;
 using Assets.Views.Base.Common.Misc;
+using Assets.Views.Common.Misc;
+using Assets.Views.Common.Misc;
 using Assets.Views.Base.Controls.Wizard;
+using Assets.Views.Controls.Wizard;
+using Assets.Views.Controls.Wizard;
 
 namespace Assets.ViewModel.Base.Controls
 {

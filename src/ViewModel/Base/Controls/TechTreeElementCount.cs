@@ -1,6 +1,8 @@
 using UnityEngine;
 
 using Assets.Model.Base;
+using Assets.Model;
+using Assets.Model;
 
 namespace Assets.ViewModel.Base.Controls
 {

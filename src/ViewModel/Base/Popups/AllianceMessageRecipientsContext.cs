@@ -1,10 +1,18 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay.Alliances.Data;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Forms;
+using Assets.ViewModel.Forms;
+using Assets.ViewModel.Forms;
 using Assets.ViewModel.Base.Forms.AllianceBroadcastMessage;
 
 namespace Assets.ViewModel.Base.Popups

@@ -1,3 +1,4 @@
+using Assets.ViewModel.Popups;
 namespace Assets.ViewModel.Base.Popups
 {
 	/// <summary>

@@ -1,15 +1,31 @@
 using System;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Commands;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Controls;
-using Assets.Model.Base.Common.Localization;
+using Assets.ViewModel.Controls;
+using Assets.ViewModel.Controls;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.ProfanityFilter;
+using Assets.Model;
+using Assets.Model;
+using Assets.Model.Common.ProfanityFilter;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -4,14 +4,20 @@ namespace Assets.ViewModel.Base.Popups
 
     using System.Collections.Generic;
     using Assets.Model.Base.AppModel;
-    using Assets.Model.Base.Common.Localization;
+    using Assets.Model.Common.Localization;
     using Assets.Model.Base.Common.SocialInteraction.Facebook.Commands;
     using Assets.Model.Base.Common.SocialInteraction.Viber.Commands;
-    using Assets.Model.Base.Gameplay.Users.Notes;
+    using Assets.Model.Gameplay.Users.Notes;
     using Assets.ViewModel.Base.Common.Contextes;
+    using Assets.ViewModel.Common.Contextes;
+    using Assets.ViewModel.Common.Contextes;
     using Assets.ViewModel.Base.Common.Contextes.Core;
+    using Assets.ViewModel.Common.Contextes.Core;
+    using Assets.ViewModel.Common.Contextes.Core;
     using Assets.ViewModel.Base.Common.Login;
     using Assets.ViewModel.Base.Controls;
+    using Assets.ViewModel.Controls;
+    using Assets.ViewModel.Controls;
 
     #endregion
 

@@ -1,10 +1,21 @@
 using System;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Controls;
+using Assets.ViewModel.Controls;
 using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Common.Misc;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Misc;
+using Assets.Model.Common.Misc;
+using Assets.Model.Common.Localization;
+using Assets.ViewModel.Base.Common.Misc;
 
 namespace Assets.ViewModel.Base.Popups
 {

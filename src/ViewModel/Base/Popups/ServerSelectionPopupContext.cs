@@ -1,18 +1,32 @@
 using System;
 using System.Collections.Generic;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Events;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model;
+using Assets.Model;
+using Assets.Model.Common.Events;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Common.Settings;
+using Assets.Model.Common.Settings;
+using Assets.Model.Common.Settings;
 using Assets.Model.Base.Gameplay.Login;
+using Assets.Model.Gameplay.Login;
+using Assets.Model.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Login.Commands;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Commands;
-using Assets.Model.Base.Network.GameServer.Dto;
-using Assets.Model.Base.Network.GameServer.Utils;
+using Assets.Model.Network.GameServer.Dto;
+using Assets.Model.Network.GameServer.Utils;
+using Assets.Model.Network.GameServer.Utils;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.Settings;
+using Assets.ViewModel.Forms.Settings;
+using Assets.ViewModel.Forms.Settings;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -1,3 +1,4 @@
+using Assets.Dependencies.Logging;
 namespace Assets.ViewModel.Common.Contextes
 {
     using System;

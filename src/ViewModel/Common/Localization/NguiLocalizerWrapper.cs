@@ -6,6 +6,7 @@ using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Logging;
 using UnityEngine;
+using Assets.Dependencies.Logging;
 
 namespace Assets.ViewModel.Common.Localization
 {

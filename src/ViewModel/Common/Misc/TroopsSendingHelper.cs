@@ -29,6 +29,8 @@ using Assets.ViewModel.Forms.CommandCenter;
 using Assets.ViewModel.Forms.TechInfo;
 using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
 using Assets.ViewModel.Popups;
+using Assets.Model.Base.Gameplay.Map;
+using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
 using Core = Assets.ViewModel.Common.Contextes.Core;
 
 #endregion

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.ViewModel.Common.ContextData;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Base;
+using Assets.ViewModel;
 
 namespace Assets.ViewModel.Common.Navigation
 {

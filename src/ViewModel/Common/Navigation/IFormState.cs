@@ -1,3 +1,5 @@
+using Assets.ViewModel.Base;
+using Assets.ViewModel;
 namespace Assets.ViewModel.Common.Navigation
 {
     public interface IFormState

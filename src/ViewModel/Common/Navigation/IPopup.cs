@@ -1,4 +1,6 @@
 using System;
+using Assets.ViewModel.Base;
+using Assets.ViewModel;
 
 
 namespace Assets.ViewModel.Common.Navigation

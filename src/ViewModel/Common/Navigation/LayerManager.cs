@@ -2,6 +2,7 @@ using System;
 using Assets.Model.Common.Logging;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Views.Common.Utils;
+using Assets.Dependencies.Logging;
 
 namespace Assets.ViewModel.Common.Navigation
 {

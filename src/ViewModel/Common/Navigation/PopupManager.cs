@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.ViewModel.Base;
+using Assets.ViewModel;
 
 namespace Assets.ViewModel.Common.Navigation
 {

@@ -18,6 +18,7 @@ using Assets.ViewModel.Forms.Ratings;
 using Assets.ViewModel.Forms.Settings;
 using Assets.ViewModel.Popups;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 
 using EmbassyTab = Assets.ViewModel.Forms.Embassy.EmbassyContext.Tab;
 

@@ -8,6 +8,7 @@ using Assets.ViewModel.Controls.NotificationPopup;
 using System.Collections.Generic;
 using Assets.ViewModel.Controls.Wizard;
 using Assets.Model.Gameplay;
+using Assets.ViewModel.Base.Controls.MainScene.Sector;
 
 namespace Assets.ViewModel.Controls.MainScene
 {

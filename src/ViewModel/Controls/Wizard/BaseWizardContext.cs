@@ -5,6 +5,8 @@ using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel.Base;
+using Assets.ViewModel;
 
 namespace Assets.ViewModel.Controls.Wizard
 {

@@ -12,6 +12,7 @@ using Assets.ViewModel.Scheduled;
 using Assets.ViewModel.Scheduled.Disposable;
 using System;
 using System.Linq;
+using Assets.ViewModel.Base.Forms.TechInfo;
 
 namespace Assets.ViewModel.Controls.Wizard {
     /// <summary>

@@ -6,6 +6,7 @@ using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Forms.TechInfo;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base.Forms.TechInfo;
 
 namespace Assets.ViewModel.Controls.Wizard
 {

@@ -1,3 +1,4 @@
+using Assets.ViewModel.Base.Controls.DropDown;
 namespace Assets.ViewModel.Forms.AllianceStatistics
 {
 	using System.Collections.Generic;

@@ -13,6 +13,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.AggressivePackItems;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Popups;
+using Assets.Dependencies.Logging;
 
 namespace Assets.ViewModel.Forms.Bank
 {

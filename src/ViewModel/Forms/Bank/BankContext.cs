@@ -11,6 +11,7 @@ using Assets.ViewModel.Popups;
 using System;
 using System.Linq;
 using System.Reflection;
+using Assets.Dependencies.Logging;
 
 namespace Assets.ViewModel.Forms.Bank
 {

@@ -8,6 +8,8 @@ using Assets.Model;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
+using Assets.ViewModel.Base.Forms.BlackMarket;
+using Assets.ViewModel.Base.Controls;
 
 namespace Assets.ViewModel.Forms.BlackMarket
 {

@@ -1,3 +1,4 @@
+using Assets.ViewModel.Base.Forms.BlackMarket.TroopItems;
 namespace Assets.ViewModel.Forms.BlackMarket
 {
     using System.Collections.Generic;

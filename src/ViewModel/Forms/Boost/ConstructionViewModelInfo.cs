@@ -7,6 +7,7 @@ using Assets.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Units;
+using Assets.Dependencies.Logging;
 
 namespace Assets.ViewModel.Forms.Boost
 {

@@ -5,6 +5,7 @@ using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Base.Forms.BuildingInfo;
 
 namespace Assets.ViewModel.Forms.BuildingInfo
 {

@@ -3,6 +3,7 @@ using Assets.Model;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Base.Forms.BuildingInfo;
 
 namespace Assets.ViewModel.Forms.BuildingInfo
 {

@@ -12,6 +12,7 @@ using Assets.Model.Gameplay.Users;
 using Assets.ViewModel.Common.Contextes.Core;
 using AppViewModel;
 using Assets.ViewModel.Forms.Questinfo;
+using Assets.ViewModel.Common.Contextes;
 
 namespace Assets.ViewModel.Forms.BuildingShop
 {

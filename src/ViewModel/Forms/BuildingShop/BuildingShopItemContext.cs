@@ -9,6 +9,7 @@ using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.BuildingInfo;
+using Assets.ViewModel.Base.Forms.BuildingInfo;
 
 
 namespace Assets.ViewModel.Forms.BuildingShop

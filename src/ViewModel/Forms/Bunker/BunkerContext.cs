@@ -14,6 +14,8 @@ using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Forms.TroopsInfo.TroopsClassification;
 using Assets.ViewModel.Forms.TroopsSending;
+using Assets.ViewModel.Base.Forms.BuildingInfo;
+using Assets.ViewModel.Base.Controls.DropDown;
 
 
 namespace Assets.ViewModel.Forms.Bunker

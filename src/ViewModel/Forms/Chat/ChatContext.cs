@@ -14,6 +14,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.Embassy.Emblem;
 
 using Assets.ViewModel.Popups;
+using Assets.Dependencies.Logging;
 
 
 namespace Assets.ViewModel.Forms.Chat

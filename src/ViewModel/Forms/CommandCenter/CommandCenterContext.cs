@@ -16,6 +16,7 @@ using Assets.ViewModel.Forms.CommandCenter.MovingUnits;
 using Assets.ViewModel.Forms.CommandCenter.TroopsInSector;
 using Assets.ViewModel.Forms.CommandCenter.UnitsAtFront;
 using Assets.ViewModel.Forms.Questinfo;
+using Assets.ViewModel.Base.Forms.BuildingInfo;
 
 namespace Assets.ViewModel.Forms.CommandCenter
 {

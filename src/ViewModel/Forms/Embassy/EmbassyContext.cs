@@ -1,3 +1,5 @@
+using Assets.ViewModel.Base.Forms.BuildingInfo;
+using Assets.ViewModel.Forms.BuildingInfo;
 namespace Assets.ViewModel.Forms.Embassy
 {
     #region Using Directives

@@ -29,6 +29,7 @@ using Assets.ViewModel.Forms.TroopsSending;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
 using Assets.ViewModel.Popups;
+using Assets.Model.Base.Gameplay.Map;
 
 namespace Assets.ViewModel.Forms.Emitters
 {

@@ -5,6 +5,7 @@ using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Model.Common.Misc;
+using Assets.ViewModel.Base.Forms.GlobalMission;
 
 namespace Assets.ViewModel.Forms.GlobalMission
 {

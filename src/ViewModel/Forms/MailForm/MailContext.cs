@@ -13,6 +13,8 @@ using Assets.ViewModel.Controls.DropDown;
 using Assets.ViewModel.Forms.MailDialog;
 using Assets.ViewModel.Forms.MailForm.AdvisersReportsItems;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base.Controls.DropDown;
+using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
 
 namespace Assets.ViewModel.Forms.MailForm
 {

@@ -10,6 +10,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls.DropDown;
 using Assets.ViewModel.Forms.CommandCenter.Contacts;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base.Controls.DropDown;
 
 namespace Assets.ViewModel.Forms.MailFriends
 {

@@ -3,6 +3,7 @@ using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Base.Forms.PVPQuest;
 
 namespace Assets.ViewModel.Forms.PVPQuest
 {

@@ -9,6 +9,7 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls.DropDown;
 using Assets.ViewModel.Forms.Ratings;
+using Assets.ViewModel.Base.Controls.DropDown;
 
 namespace Assets.ViewModel.Forms.PVPQuest
 {

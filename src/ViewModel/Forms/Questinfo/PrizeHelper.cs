@@ -6,6 +6,8 @@ using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Controls;
+using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
 
 namespace Assets.ViewModel.Forms.Questinfo
 {

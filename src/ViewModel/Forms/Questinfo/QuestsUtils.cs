@@ -1,3 +1,5 @@
+using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Completions;
 namespace Assets.ViewModel.Forms.Questinfo
 {
     using System;

@@ -5,6 +5,7 @@ using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.Quests;
+using Assets.ViewModel.Base.Forms.Questinfo;
 
 namespace Assets.ViewModel.Forms.Questinfo
 {

@@ -15,6 +15,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Forms.SideMissions;
+using Assets.Model.Base.Gameplay.Quests;
 
 namespace Assets.ViewModel.Forms.Quests
 {

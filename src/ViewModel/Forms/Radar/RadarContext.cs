@@ -27,6 +27,8 @@ using Assets.ViewModel.Forms.SideMissions.Common;
 using Assets.ViewModel.Forms.SideMissions.Common.Content;
 using Assets.ViewModel.Forms.SideMissions.Common.SideMissionsTabs;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base.Forms.BuildingInfo;
+using Assets.ViewModel.Base.Forms.Radar;
 using AppViewModel = Assets.ViewModel.Common.AppViewModel;
 
 namespace Assets.ViewModel.Forms.Radar

@@ -29,6 +29,7 @@ using Assets.ViewModel.Popups;
 using Assets.ViewModel.Popups.Data;
 using Assets.Views.Controls.Common;
 using Assets.Views.Controls.MainScene.Map;
+using Assets.Model.Base.Gameplay.Map;
 
 namespace Assets.ViewModel.Forms.Radar
 {

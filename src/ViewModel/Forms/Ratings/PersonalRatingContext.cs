@@ -5,6 +5,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls.DropDown;
 using Assets.Model;
 using Assets.Model.Gameplay.Ratings;
+using Assets.ViewModel.Base.Controls.DropDown;
 
 namespace Assets.ViewModel.Forms.Ratings
 {

@@ -6,6 +6,7 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.ViewModel.Forms.Questinfo;
+using Assets.ViewModel.Base.Forms.BuildingInfo;
 
 namespace Assets.ViewModel.Forms.ScientificCenter
 {

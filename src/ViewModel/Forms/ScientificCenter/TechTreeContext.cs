@@ -8,6 +8,7 @@ using Assets.Model.Gameplay.Static.Data;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using UnityEngine;
+using Assets.ViewModel.Base.Forms.ScientificCenter;
 
 namespace Assets.ViewModel.Forms.ScientificCenter
 {

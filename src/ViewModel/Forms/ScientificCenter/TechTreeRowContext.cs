@@ -1,4 +1,5 @@
 using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Base.Forms.ScientificCenter;
 
 namespace Assets.ViewModel.Forms.ScientificCenter
 {

@@ -13,6 +13,7 @@ using Assets.ViewModel.Controls.DropDown;
 using Assets.ViewModel.Forms.TroopsInfo.TroopsClassification;
 using Assets.ViewModel.Forms.TroopsSending;
 using System;
+using Assets.ViewModel.Base.Controls.DropDown;
 
 namespace Assets.ViewModel.Forms.TroopsInfo
 {

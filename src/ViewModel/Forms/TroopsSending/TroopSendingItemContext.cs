@@ -5,6 +5,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
 using UnityEngine;
+using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
 
 namespace Assets.ViewModel.Forms.TroopsSending
 {

@@ -12,6 +12,8 @@ using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.TechInfo;
 using Assets.ViewModel.Forms.UnitInfo;
 using Component;
+using Assets.ViewModel.Base.Forms.UnitInfo;
+using UnityEngine;
 
 namespace Assets.ViewModel.Forms.UnitInfo{
   /// <summary>

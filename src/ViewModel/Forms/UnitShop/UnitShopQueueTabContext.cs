@@ -4,6 +4,7 @@ using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.MainScene.Contextes;
+using Assets.ViewModel.Base.Forms.UnitShop;
 
 namespace Assets.ViewModel.Forms.UnitShop
 {

@@ -29,6 +29,7 @@ using Assets.ViewModel.Controls;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Forms.Ratings;
 using Assets.ViewModel.Popups;
+using Assets.Model.Base.Gameplay.Map;
 
 namespace Assets.ViewModel.Forms.UserInfo
 {

@@ -13,6 +13,7 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base.Forms.BuildingInfo;
 
 namespace Assets.ViewModel.Forms.Virality {
     public enum Tab {

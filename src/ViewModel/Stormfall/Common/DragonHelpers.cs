@@ -4,14 +4,28 @@ using System.Linq;
 
 using Assets.Dependencies.Logging;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model;
+using Assets.Model;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base;
+using Assets.ViewModel;
+using Assets.ViewModel;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Popups;
+using Assets.ViewModel.Popups;
 using Assets.ViewModel.Stormfall.Forms.Dragon;
 
 namespace Assets.ViewModel.Stormfall.Common

@@ -2,7 +2,11 @@ using System;
 using System.Globalization;
 
 using Assets.Model.Base.Common;
+using Assets.Model.Common;
+using Assets.Model.Common;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Common.Bundles {
   public interface IBundleManager {

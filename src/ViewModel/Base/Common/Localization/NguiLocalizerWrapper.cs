@@ -5,8 +5,12 @@ using System.Globalization;
 using UnityEngine;
 
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model;
+using Assets.Model;
+using Assets.Model.Common.Localization;
+using Assets.Model.Common.Logging;
+using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 
 namespace Assets.ViewModel.Base.Common.Localization
 {

@@ -3,7 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay.Alliances.Data;
 using JetBrains.Annotations;
 using System.Linq;
 

@@ -1,11 +1,25 @@
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model;
+using Assets.Model;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
+using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
+using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.Commands;
+using Assets.Model.Gameplay.Shop.Commands;
+using Assets.Model.Gameplay.Shop.Commands;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
+using Assets.Model.Gameplay.Users;
+using Assets.Model.Gameplay.Users;
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Popups;
+using Assets.ViewModel.Popups;
 using System;
 using System.Linq;
 

@@ -1,8 +1,10 @@
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using System;
 using System.Globalization;
 using System.Text;
 using Assets.Model.Base.Common.Misc;
+using Assets.Model.Common.Misc;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Common.Misc
 {

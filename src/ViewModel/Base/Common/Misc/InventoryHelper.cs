@@ -1,6 +1,9 @@
-using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Common.Localization;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
 
 namespace Assets.ViewModel.Base.Common.Misc {
 	/// <summary>

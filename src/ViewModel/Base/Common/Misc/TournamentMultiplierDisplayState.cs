@@ -3,6 +3,8 @@
 using UnityEngine;
 
 using Assets.Model.Base.Common;
+using Assets.Model.Common;
+using Assets.Model.Common;
 
 #endregion
 

@@ -1,4 +1,4 @@
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 
 namespace Assets.ViewModel.Base.Common.Misc
 {

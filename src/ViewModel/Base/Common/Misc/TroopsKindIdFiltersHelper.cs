@@ -2,17 +2,32 @@ using System.Linq;
 using System;
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Troops;
+using Assets.Model.Gameplay.Troops;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Local;
-using Assets.Model.Base.Gameplay.Units;
+using Assets.Model.Gameplay.Units;
+using Assets.Model.Gameplay.Units;
 using Assets.Dependencies.Utility;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
+using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
+using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Popups;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Common.Misc
 {

@@ -1,9 +1,19 @@
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Troops;
+using Assets.Model.Gameplay.Troops;
+using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Controls;
+using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
+using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
+using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
 using Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification;
+using Assets.ViewModel.Forms.TroopsInfo.TroopsClassification;
+using Assets.ViewModel.Forms.TroopsInfo.TroopsClassification;
 using System.Collections.Generic;
 using System.Linq;
 

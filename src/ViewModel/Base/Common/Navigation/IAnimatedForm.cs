@@ -1,3 +1,4 @@
+using Assets.ViewModel.Common.Navigation;
 namespace Assets.ViewModel.Base.Common.Navigation {
   public interface IAnimatedForm: IFormState, IForm {
     /// <summary>

@@ -1,6 +1,7 @@
 #region using
 
 using System;
+using Assets.ViewModel.Common.Navigation;
 
 #endregion
 

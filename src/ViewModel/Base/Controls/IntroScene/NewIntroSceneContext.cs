@@ -1,6 +1,10 @@
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model;
+using Assets.Model;
+using Assets.Model.Common.Localization;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Login;
 
 namespace Assets.ViewModel.Base.Controls.IntroScene

@@ -1,4 +1,6 @@
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Popups;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Controls.Wizard
 {

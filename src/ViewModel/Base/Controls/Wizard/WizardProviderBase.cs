@@ -1,3 +1,4 @@
+using Assets.ViewModel.Controls.Wizard;
 namespace Assets.ViewModel.Base.Controls.Wizard
 {
     public class WizardProviderBase

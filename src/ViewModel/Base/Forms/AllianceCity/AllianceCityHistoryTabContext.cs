@@ -3,11 +3,21 @@ using System.Linq;
 using System.Reflection;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base;
+using Assets.Model;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
 using Assets.ViewModel.Base.Common;
+using Assets.ViewModel.Common;
+using Assets.ViewModel.Common;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.DropDown;
 
 namespace Assets.ViewModel.Base.Forms.AllianceCity

@@ -1,7 +1,13 @@
 using System;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 
 namespace Assets.ViewModel.Base.Forms.AllianceCity

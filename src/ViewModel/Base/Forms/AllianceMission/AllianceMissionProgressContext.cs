@@ -1,9 +1,16 @@
+using Assets.ViewModel.Base.Forms.AllianceMissionForm;
 namespace Assets.ViewModel.Base.Forms.AllianceMission
 {
 	using System.Collections.Generic;
 	using Common.Contextes;
+	using Assets.ViewModel.Common.Contextes;
+	using Assets.ViewModel.Common.Contextes;
 	using Common.Contextes.Core;
+	using Assets.ViewModel.Common.Contextes.Core;
+	using Assets.ViewModel.Common.Contextes.Core;
 	using Common.Misc;
+	using Assets.ViewModel.Common.Misc;
+	using Assets.ViewModel.Common.Misc;
 
 	/// <summary>
 	/// Drives the progress bar: one marker per step threshold plus a leading zero marker.

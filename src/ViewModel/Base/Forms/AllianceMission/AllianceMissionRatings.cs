@@ -1,13 +1,20 @@
+using Assets.ViewModel.Base.Forms.AllianceMissionForm;
 namespace Assets.ViewModel.Base.Forms.AllianceMission
 {
 	using System;
 	using System.Collections.Generic;
-	using Assets.Model.Base.Common.Localization;
+	using Assets.Model.Common.Localization;
 	using Common.Contextes;
+	using Assets.ViewModel.Common.Contextes;
+	using Assets.ViewModel.Common.Contextes;
 	using Common.Contextes.Core;
+	using Assets.ViewModel.Common.Contextes.Core;
+	using Assets.ViewModel.Common.Contextes.Core;
 	using Controls.DropDown;
 	using Gameplay.Alliances.Data;
 	using Common.Misc;
+	using Assets.ViewModel.Common.Misc;
+	using Assets.ViewModel.Common.Misc;
 	using Dependencies.Utility;
 	using System.Linq;
 

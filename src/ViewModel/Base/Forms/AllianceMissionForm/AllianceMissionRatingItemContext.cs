@@ -1,9 +1,17 @@
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model;
+using Assets.Model;
+using Assets.Model.Common.Localization;
+using Assets.Model.Gameplay.Alliances.Data;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Controls;
+using Assets.ViewModel.Controls;
 
 namespace Assets.ViewModel.Base.Forms.AllianceMissionForm
 {

@@ -1,15 +1,30 @@
 using System;
 using System.Linq;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Quests;
+using Assets.Model.Gameplay.Quests;
+using Assets.Model.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Static.Data;
+using Assets.Model.Gameplay.Static.Data;
+using Assets.Model.Gameplay.Static.Data;
 using Assets.Model.Base.Gameplay.Static.Data.Tutorial;
 using Assets.Model.Base.Gameplay.Static.Loot;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.Model.Base.Common.Localization;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.Model.Common.Localization;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
+using Assets.ViewModel.Common.Misc;
+using Assets.ViewModel.Forms.BlackMarket;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket
 {

@@ -1,5 +1,7 @@
 using Assets.Model.Base.Gameplay;
-using Assets.ViewModel.Base.Forms.BlackMarket.Hospital;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.ViewModel.Forms.BlackMarket.Hospital;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket
 {

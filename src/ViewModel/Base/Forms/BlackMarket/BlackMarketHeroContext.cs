@@ -1,18 +1,32 @@
 using System.Collections.Generic;
 using Assets.Model.Base;
+using Assets.Model;
+using Assets.Model;
 using Assets.Model.Base.Common_Libs.Extensions;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Events;
 using Assets.Model.Base.Gameplay.Players;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket;
+using Assets.Model.Gameplay.Shop.BlackMarket;
+using Assets.Model.Gameplay.Shop.BlackMarket;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using Assets.ViewModel.Base.Forms.BlackMarket.MiscItems;
 using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
 using Assets.ViewModel.Base.Forms.BlackMarket.VIPItems;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket
 {

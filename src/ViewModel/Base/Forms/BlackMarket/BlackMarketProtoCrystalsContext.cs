@@ -1,18 +1,33 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common.Players;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
+using Assets.Model.Gameplay.Static.Data;
+using Assets.Model.Gameplay.Static.Data;
 using Assets.Model.Base.Network.GameServer.Handlers;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
 using Assets.ViewModel.Base.Gameplay.Windows.BlackMarket.ResourceItems;
 using System;
+using Assets.ViewModel.Forms.BlackMarket;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket
 {

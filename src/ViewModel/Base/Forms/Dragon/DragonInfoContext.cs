@@ -1,11 +1,21 @@
 using System;
 using System.Linq;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Dragon.Commands;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common;
+using Assets.ViewModel.Common;
+using Assets.ViewModel.Common;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 
 namespace Assets.ViewModel.Base.Forms.Dragon

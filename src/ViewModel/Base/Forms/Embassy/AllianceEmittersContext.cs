@@ -1,13 +1,29 @@
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Locations;
+using Assets.Model.Gameplay.Locations;
+using Assets.Model.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Locations.Notes;
-using Assets.Model.Base.Gameplay.Units;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Gameplay.Locations.Notes;
+using Assets.Model.Gameplay.Locations.Notes;
+using Assets.Model.Gameplay.Units;
+using Assets.Model.Gameplay.Units;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.Emitters;
+using Assets.ViewModel.Forms.Emitters;
+using Assets.ViewModel.Forms.Emitters;
 
 namespace Assets.ViewModel.Base.Forms.Embassy
 {

@@ -1,15 +1,32 @@
 using System;
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model;
+using Assets.Model;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Locations;
+using Assets.Model.Gameplay.Locations;
+using Assets.Model.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Locations.Towers.Commands;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Gameplay.Locations.Towers.Commands;
+using Assets.Model.Gameplay.Locations.Towers.Commands;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Common;
+using Assets.ViewModel.Common;
+using Assets.ViewModel.Common;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Popups;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Forms.Emitters
 {

@@ -1,6 +1,10 @@
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using KayakoRestApi.Core.Tickets;
 
 namespace Assets.ViewModel.Base.Forms.Faq {

@@ -1,8 +1,12 @@
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.TimeLogger;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.Model.Base.Common.Localization;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.Model.Common.Localization;
 
 namespace Assets.ViewModel.Base.Forms.Gems
 {

@@ -1,8 +1,12 @@
 using System;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Alliances.Data;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.AllianceMissionForm;
 using Assets.ViewModel.Base.Forms.Tournaments;
 

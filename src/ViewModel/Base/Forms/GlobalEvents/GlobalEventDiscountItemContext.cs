@@ -1,13 +1,24 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests;
+using Assets.Model.Gameplay.Quests;
+using Assets.Model.Gameplay.Quests;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.BlackMarket;
+using Assets.ViewModel.Forms.BlackMarket;
+using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.Tournaments;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.GlobalEvents
 {

@@ -3,7 +3,11 @@ using System.Linq;
 using Assets.Model.Base.AppModel;
 using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 
 namespace Assets.ViewModel.Base.Forms.MyItems
 {

@@ -1,7 +1,11 @@
 namespace Assets.ViewModel.Base.Forms.PVPQuest
 {
 	using Assets.ViewModel.Base.Common.Contextes;
+	using Assets.ViewModel.Common.Contextes;
+	using Assets.ViewModel.Common.Contextes;
 	using Assets.ViewModel.Base.Common.Contextes.Core;
+	using Assets.ViewModel.Common.Contextes.Core;
+	using Assets.ViewModel.Common.Contextes.Core;
 
 	/// <summary>
 	/// One range marker on the PvP progress bar; the last marker gets its own type so the view can

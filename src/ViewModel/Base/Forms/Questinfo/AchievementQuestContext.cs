@@ -1,14 +1,32 @@
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Regions;
 using Assets.Model.Base.Gameplay.Troops;
+using Assets.Model.Gameplay.Troops;
+using Assets.Model.Gameplay.Troops;
 using Assets.Model.Base.Users;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Forms.MailForm;
+using Assets.ViewModel.Forms.MailForm;
+using Assets.ViewModel.Forms.MailForm;
 using Assets.ViewModel.Base.Forms.Radar;
+using Assets.ViewModel.Forms.Radar;
+using Assets.ViewModel.Forms.Radar;
+using Assets.ViewModel.Forms.Questinfo;
 using Localization = Assets.Model.Base.Common.Localization;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo

@@ -1,12 +1,29 @@
 using Assets.Model.Base;
+using Assets.Model;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests;
+using Assets.Model.Gameplay.Quests;
+using Assets.Model.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.Quests;
+using Assets.ViewModel.Forms.Quests;
+using Assets.ViewModel.Forms.Quests;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
 {

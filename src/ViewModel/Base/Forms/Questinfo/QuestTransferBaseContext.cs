@@ -1,19 +1,39 @@
 using System.Linq;
 
 using Assets.ViewModel.Base.Forms.UnitShop;
+using Assets.ViewModel.Forms.UnitShop;
+using Assets.ViewModel.Forms.UnitShop;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Forms.Embassy;
+using Assets.ViewModel.Forms.Embassy;
+using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Base.Forms.Settings;
+using Assets.ViewModel.Forms.Settings;
+using Assets.ViewModel.Forms.Settings;
 using Assets.ViewModel.Base.Forms.TechInfo;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
+using Assets.ViewModel.Forms.TechInfo;
+using Assets.ViewModel.Forms.TechInfo;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model;
 using Assets.Model.Base;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Base.Forms.Virality;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Forms.Virality;
+using Assets.ViewModel.Forms.Questinfo;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
 {

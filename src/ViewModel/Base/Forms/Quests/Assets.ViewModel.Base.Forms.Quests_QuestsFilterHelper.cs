@@ -5,11 +5,24 @@ using Assets.Dependencies.Utility;
 using Assets.Model.Base.AppModel;
 using Assets.Model.Base.Common.AbTests;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests;
+using Assets.Model.Gameplay.Quests;
+using Assets.Model.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Forms.Questinfo;
+using Assets.ViewModel.Forms.Questinfo;
+using Assets.ViewModel.Forms.Questinfo;
+using Assets.ViewModel.Forms.Quests;
 
 namespace Assets.ViewModel.Base.Forms.Quests
 {

@@ -2,10 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Alliances.Commands;
-using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Alliances.Commands;
+using Assets.Model.Gameplay.Alliances.Commands;
+using Assets.Model.Gameplay.Alliances.Data;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 
 
 namespace Assets.ViewModel.Base.Forms.RanksPermissions

@@ -1,9 +1,16 @@
 using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Completions;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.DropDown;
 using Assets.ViewModel.Base.Forms.Ratings.Contestant;
 using Assets.ViewModel.Base.Forms.Ratings.NoContestant;
+using Assets.ViewModel.Forms.Ratings;
 
 namespace Assets.ViewModel.Base.Forms.Ratings
 {

@@ -1,5 +1,7 @@
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Ratings;
+using Assets.Model.Gameplay.Ratings;
+using Assets.Model.Gameplay.Ratings;
 
 namespace Assets.ViewModel.Base.Forms.Ratings
 {

@@ -1,20 +1,43 @@
 namespace Assets.ViewModel.Base.Forms.TechInfo
 {
     using Assets.Model.Base;
-    using Assets.Model.Base.Common.Localization;
+    using Assets.Model;
+    using Assets.Model;
+    using Assets.Model.Common.Localization;
     using Assets.Model.Base.Gameplay;
+    using Assets.Model.Gameplay;
+    using Assets.Model.Gameplay;
     using Assets.Model.Base.Gameplay.Common;
-    using Assets.Model.Base.Gameplay.Common.SceneObjects;
-    using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
-    using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+    using Assets.Model.Gameplay.Common;
+    using Assets.Model.Gameplay.Common;
+    using Assets.Model.Gameplay.Common.SceneObjects;
+    using Assets.Model.Gameplay.Common.SceneObjects;
+    using Assets.Model.Gameplay.Common.SceneObjectTypes;
+    using Assets.Model.Gameplay.Common.SceneObjectTypes;
+    using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+    using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
     using Assets.Model.Base.Gameplay.Dragon;
     using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
+    using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
+    using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
     using Assets.Model.Base.Gameplay.Static;
+    using Assets.Model.Gameplay.Static;
+    using Assets.Model.Gameplay.Static;
     using Assets.ViewModel.Base.Common.Contextes;
+    using Assets.ViewModel.Common.Contextes;
+    using Assets.ViewModel.Common.Contextes;
     using Assets.ViewModel.Base.Common.Contextes.Core;
+    using Assets.ViewModel.Common.Contextes.Core;
+    using Assets.ViewModel.Common.Contextes.Core;
     using Assets.ViewModel.Base.Common.Misc;
+    using Assets.ViewModel.Common.Misc;
+    using Assets.ViewModel.Common.Misc;
     using Assets.ViewModel.Base.Common.Navigation;
+    using Assets.ViewModel.Common.Navigation;
+    using Assets.ViewModel.Common.Navigation;
     using Assets.ViewModel.Base.Popups;
+    using Assets.ViewModel.Popups;
+    using Assets.ViewModel.Popups;
     using System.Linq;
 
     /// <summary>

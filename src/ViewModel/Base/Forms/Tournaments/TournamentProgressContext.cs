@@ -1,17 +1,35 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests;
+using Assets.Model.Gameplay.Quests;
+using Assets.Model.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Gameplay.Users.Notes;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Core.Common;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.Embassy;
-using Assets.ViewModel.Base.Forms.Embassy.Emblem;
+using Assets.ViewModel.Forms.Embassy;
+using Assets.ViewModel.Forms.Embassy;
+using Assets.ViewModel.Forms.Embassy.Emblem;
 
 namespace Assets.ViewModel.Base.Forms.Tournaments
 {

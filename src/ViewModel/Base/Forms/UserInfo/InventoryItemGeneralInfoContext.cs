@@ -2,15 +2,27 @@ namespace Assets.ViewModel.Base.Forms.UserInfo {
     using System;
     using System.Globalization;
     using System.Linq;
-    using Assets.Model.Base.Common.Localization;
+    using Assets.Model.Common.Localization;
     using Assets.Model.Base.Gameplay;
-    using Assets.Model.Base.Gameplay.Common.SceneObjects;
-    using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+    using Assets.Model.Gameplay;
+    using Assets.Model.Gameplay;
+    using Assets.Model.Gameplay.Common.SceneObjects;
+    using Assets.Model.Gameplay.Common.SceneObjects;
+    using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+    using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
     using Assets.Model.Base.Gameplay.Inventory.Data;
     using Assets.Model.Base.Gameplay.Static;
+    using Assets.Model.Gameplay.Static;
+    using Assets.Model.Gameplay.Static;
     using Assets.ViewModel.Base.Common.Contextes;
+    using Assets.ViewModel.Common.Contextes;
+    using Assets.ViewModel.Common.Contextes;
     using Assets.ViewModel.Base.Common.Contextes.Core;
+    using Assets.ViewModel.Common.Contextes.Core;
+    using Assets.ViewModel.Common.Contextes.Core;
     using Assets.ViewModel.Base.Common.Misc;
+    using Assets.ViewModel.Common.Misc;
+    using Assets.ViewModel.Common.Misc;
 
     /// <summary>
     /// Fills the general display properties for one inventory item from the current user state.

@@ -12,6 +12,7 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.MailFriends;
 using Assets.Model.Network.GameServer;
+using Assets.Model.Base.Gameplay.Map;
 
 namespace Assets.ViewModel.Controls.MainScene.Map
 {

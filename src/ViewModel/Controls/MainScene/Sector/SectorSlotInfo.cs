@@ -1,4 +1,5 @@
 using Assets.Model.Gameplay.Static.Data;
+using Assets.ViewModel.Base.Controls.MainScene.Sector;
 
 namespace Assets.ViewModel.Controls.MainScene.Sector
 {

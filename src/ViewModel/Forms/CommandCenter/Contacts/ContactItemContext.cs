@@ -13,6 +13,7 @@ using Assets.ViewModel.Controls;
 using Assets.ViewModel.Controls.DropDown;
 using Assets.ViewModel.Forms.MailDialog;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base.Controls.DropDown;
 
 namespace Assets.ViewModel.Forms.CommandCenter.Contacts
 {

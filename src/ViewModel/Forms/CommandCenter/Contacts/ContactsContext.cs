@@ -8,6 +8,7 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Controls.DropDown;
+using Assets.ViewModel.Base.Controls.DropDown;
 
 namespace Assets.ViewModel.Forms.CommandCenter.Contacts
 {

@@ -21,6 +21,7 @@ using Assets.ViewModel.Forms.MainMenu.CommandCenter.Locations.Components;
 using Assets.ViewModel.Forms.TroopsInfo;
 using Assets.ViewModel.Forms.TroopsSending;
 using Assets.ViewModel.Popups;
+using Assets.Model.Base.Gameplay.Map;
 
 namespace Assets.ViewModel.Forms.CommandCenter.Locations
 {

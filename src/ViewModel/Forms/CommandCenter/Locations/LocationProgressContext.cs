@@ -13,6 +13,7 @@ using Assets.Model.Gameplay.Units;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.Mission;
+using Assets.Dependencies.Logging;
 using Misc = Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Forms.CommandCenter.Locations

@@ -8,6 +8,7 @@ using Assets.Model.Gameplay.Units;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits;
 
 namespace Assets.ViewModel.Forms.CommandCenter.MovingUnits
 {

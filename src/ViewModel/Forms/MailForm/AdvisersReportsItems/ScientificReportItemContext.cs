@@ -1,3 +1,4 @@
+using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
 namespace Assets.ViewModel.Forms.MailForm.AdvisersReportsItems
 {
 	using System;

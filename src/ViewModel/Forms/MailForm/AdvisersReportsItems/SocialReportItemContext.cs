@@ -1,3 +1,6 @@
+using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
+using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Gameplay.Map;
 namespace Assets.ViewModel.Forms.MailForm.AdvisersReportsItems
 {
 	using System;

@@ -11,6 +11,8 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
 using NetEx.SysEx;
+using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
+using Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification;
 
 namespace Assets.ViewModel.Forms.TroopsInfo.TroopsClassification
 {

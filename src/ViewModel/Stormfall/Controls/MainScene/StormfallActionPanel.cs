@@ -1,4 +1,6 @@
 using Assets.ViewModel.Base.Controls.ActionPanel;
+using Assets.ViewModel.Controls.ActionPanel;
+using Assets.ViewModel.Controls.ActionPanel;
 using Assets.Views.NGUI.Controls;
 
 namespace Assets.ViewModel.Stormfall.Controls.MainScene

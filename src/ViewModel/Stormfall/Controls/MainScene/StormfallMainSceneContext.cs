@@ -1,4 +1,6 @@
 using Assets.ViewModel.Base.Controls.MainScene;
+using Assets.ViewModel.Controls.MainScene;
+using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Stormfall.Controls.MainScene.Sector;
 
 namespace Assets.ViewModel.Stormfall.Controls.MainScene

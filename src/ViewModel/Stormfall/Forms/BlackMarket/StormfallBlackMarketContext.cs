@@ -1,7 +1,11 @@
 using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Controls;
+using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Forms.BlackMarket;
+using Assets.ViewModel.Forms.BlackMarket;
+using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals;
-using Assets.ViewModel.Base.Forms.BlackMarket.Hospital;
+using Assets.ViewModel.Forms.BlackMarket.Hospital;
 namespace Assets.ViewModel.Stormfall.Forms.BlackMarket
 {
 	public class StormfallBlackMarketContext : BlackMarketBaseContext

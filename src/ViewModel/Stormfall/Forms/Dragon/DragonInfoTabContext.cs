@@ -4,18 +4,35 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model;
+using Assets.Model;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Dragon;
 using Assets.Model.Base.Gameplay.Dragon.Commands;
 using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.ViewModel.Base;
+using Assets.ViewModel;
+using Assets.ViewModel;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Controls;
+using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Popups;
+using Assets.ViewModel.Popups;
 using Assets.ViewModel.Stormfall.Common;
+using Assets.ViewModel.Base.Forms.Dragon;
 
 #endregion
 

@@ -1,3 +1,4 @@
+using Assets.ViewModel.Common.Contextes.Core;
 namespace Assets.ViewModel.Base.Common.Contextes.Core {
   public interface IContextCollection {
     /// <summary>

@@ -1,7 +1,11 @@
 using System.Linq;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.WalletBonuses.Data;
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Popups;
+using Assets.ViewModel.Popups;
 using JetBrains.Annotations;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.AutoOpenQueries

@@ -1,5 +1,7 @@
 using Assets.Model.Base.Gameplay;
-using Assets.ViewModel.Base.Forms.News;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.ViewModel.Forms.News;
 using JetBrains.Annotations;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.AutoOpenQueries

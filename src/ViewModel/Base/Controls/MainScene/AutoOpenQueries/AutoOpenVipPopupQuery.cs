@@ -1,5 +1,9 @@
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using JetBrains.Annotations;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.AutoOpenQueries

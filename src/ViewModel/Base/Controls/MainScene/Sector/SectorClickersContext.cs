@@ -1,15 +1,31 @@
 using System;
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Common.Strings;
 using Assets.ViewModel.Base.Forms.CommandCenter;
+using Assets.ViewModel.Forms.CommandCenter;
+using Assets.ViewModel.Forms.CommandCenter;
 using Assets.ViewModel.Base.Forms.ScientificCenter;
+using Assets.ViewModel.Forms.ScientificCenter;
+using Assets.ViewModel.Forms.ScientificCenter;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Sector
 {

@@ -1,17 +1,34 @@
 using System;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model;
+using Assets.Model;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
-using Assets.Model.Base.Gameplay.Skills.Commands;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
+using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
+using Assets.Model.Gameplay.Skills.Commands;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Controls;
+using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Forms.BlackMarket.BaseItems;
 using Assets.ViewModel.Base.Forms.MyItems;
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Popups;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket.VIPItems
 {

@@ -2,15 +2,32 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Locations;
+using Assets.Model.Gameplay.Locations;
+using Assets.Model.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Gameplay.Map;
+using Assets.Model.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Base.Gameplay.Units;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Gameplay.Troops;
+using Assets.Model.Gameplay.Troops;
+using Assets.Model.Gameplay.Units;
+using Assets.Model.Gameplay.Units;
+using Assets.Model.Network.GameServer;
+using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Localizations;
+using Assets.ViewModel.Forms.CommandCenter.Locations;
 
 namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations
 {

@@ -1,8 +1,15 @@
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Gameplay.Messages.Data;
+using Assets.Model;
+using Assets.Model;
+using Assets.Model.Common.Localization;
+using Assets.Model.Gameplay.Messages.Data;
+using Assets.Model.Gameplay.Messages.Data;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 {

@@ -2,14 +2,31 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Troops;
+using Assets.Model.Gameplay.Troops;
+using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Controls;
+using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
+using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
+using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
 
 namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification
 {

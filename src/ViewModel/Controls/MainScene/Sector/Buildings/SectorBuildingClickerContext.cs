@@ -7,6 +7,8 @@ using Assets.Model.Gameplay.Shop.Commands;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Static.Data;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Base.Controls.MainScene.Sector;
+using Assets.ViewModel.Controls.MainScene.Sector;
 
 namespace Assets.ViewModel.Controls.MainScene.Sector.Buildings
 {

@@ -10,6 +10,9 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
 using UnityEngine;
+using Assets.Model.Base.Gameplay.Users;
+using Assets.ViewModel.Base.Controls.MainScene.Sector;
+using Assets.ViewModel.Controls.MainScene.Sector;
 
 
 namespace Assets.ViewModel.Controls.MainScene.Sector.Buildings
