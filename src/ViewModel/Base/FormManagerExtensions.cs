@@ -3,45 +3,32 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
-using Assets.Model.Gameplay.Common.SceneObjects;
-using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Units.Logic;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
-using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Forms;
-using Assets.ViewModel.Forms;
 using Assets.ViewModel.Forms;
 using Assets.ViewModel.Base.Forms.AppLogin;
 using Assets.ViewModel.Base.Forms.BuildingInfo;
 using Assets.ViewModel.Forms.BuildingInfo;
-using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.ViewModel.Base.Forms.Gems;
 using Assets.ViewModel.Base.Forms.MailForm;
-using Assets.ViewModel.Forms.MailForm;
 using Assets.ViewModel.Forms.MailForm;
 using Assets.ViewModel.Base.Forms.Quest;
 using Assets.ViewModel.Base.Forms.Radar;
 using Assets.ViewModel.Forms.Radar;
-using Assets.ViewModel.Forms.Radar;
 using Assets.ViewModel.Base.Forms.ScientificCenter;
-using Assets.ViewModel.Forms.ScientificCenter;
 using Assets.ViewModel.Forms.ScientificCenter;
 using Assets.ViewModel.Base.Forms.TechInfo;
 using Assets.ViewModel.Forms.TechInfo;
-using Assets.ViewModel.Forms.TechInfo;
 using Assets.ViewModel.Forms.Bank;
 using Assets.ViewModel.Base.Forms.Embassy;
-using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Base.Forms.Arena;
 using Assets.ViewModel.Forms.Bunker;
@@ -49,7 +36,6 @@ using Assets.ViewModel.Base.Forms.StarterPack;
 using Assets.ViewModel.Forms.Virality;
 using Assets.ViewModel.Forms.TreasureBox;
 using Assets.ViewModel.Base.Forms.UnitInfo;
-using Assets.ViewModel.Forms.UnitInfo;
 using Assets.ViewModel.Forms.UnitInfo;
 
 using JetBrains.Annotations;
@@ -63,7 +49,7 @@ namespace Assets.ViewModel.Base
         /// Gate run before a form opens; returning false keeps it shut. Form types without a case
         /// here are always allowed, and only BattleResultForm reads the state argument.
         /// </summary>
-        public static bool ValidateFormOpening(FormType type, object state)
+        public static bool ValidateFormOpening(this FormType type, object state)
         {
             switch(type)
             {

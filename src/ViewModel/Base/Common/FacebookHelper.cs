@@ -6,26 +6,20 @@ namespace Assets.ViewModel.Base.Common
 	using Dependencies.Logging;
 	using Model.Base;
 	using Assets.Model;
-	using Assets.Model;
 	using Model.Base.Common.Events;
 	using Model.Base.Common.Localization;
 	using Model.Base.Common.SocialInteraction.Facebook.Commands;
 	using Model.Base.Gameplay.Login;
 	using Assets.Model.Gameplay.Login;
-	using Assets.Model.Gameplay.Login;
 	using Model.Base.Network.GameServer;
 	using Assets.Model.Network.GameServer;
 	using ViewModel.Base.Common.Navigation;
 	using Assets.ViewModel.Common.Navigation;
-	using Assets.ViewModel.Common.Navigation;
 	using ViewModel.Base.Popups;
-	using Assets.ViewModel.Popups;
 	using Assets.ViewModel.Popups;
 	using ViewModel.Base.Common.Contextes;
 	using Assets.ViewModel.Common.Contextes;
-	using Assets.ViewModel.Common.Contextes;
 	using ViewModel.Base.Common.Contextes.Core;
-	using Assets.ViewModel.Common.Contextes.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
 
 	/// <summary>

@@ -2,17 +2,13 @@ namespace Assets.ViewModel.Base.Common
 {
 	using Model.Base;
 	using Assets.Model;
-	using Assets.Model;
 	using Model.Base.Gameplay;
-	using Assets.Model.Gameplay;
 	using Assets.Model.Gameplay;
 
 	using Common.Contextes.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
-	using Assets.ViewModel.Common.Contextes.Core;
 
 	using ViewModel.Base.Common.Contextes;
-	using Assets.ViewModel.Common.Contextes;
 	using Assets.ViewModel.Common.Contextes;
 
 	public class GameCenterControl : RefreshableContext

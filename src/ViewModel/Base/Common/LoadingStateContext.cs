@@ -2,17 +2,13 @@ namespace Assets.ViewModel.Base.Common
 {
 	using Common.Contextes.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
-	using Assets.ViewModel.Common.Contextes.Core;
 
     using Model.Base;
     using Assets.Model;
-    using Assets.Model;
 	using Model.Base.Common;
-	using Assets.Model.Common;
 	using Assets.Model.Common;
 	using Model.Base.Common.Localization;
 	using Model.Base.Gameplay;
-	using Assets.Model.Gameplay;
 	using Assets.Model.Gameplay;
 
 	/// <summary>

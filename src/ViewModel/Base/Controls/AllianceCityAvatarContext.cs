@@ -1,21 +1,15 @@
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Locations.Notes;
-using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Controls.MainScene.Map;
-using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Popups;
-using Assets.ViewModel.Popups;
 using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Controls

@@ -5,18 +5,13 @@ using Assets.Model.Base.AppModel;
 using Assets.Model.Base.AppModel.MainThread;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Popups;
-using Assets.ViewModel.Popups;
 using Assets.ViewModel.Popups;
 
 

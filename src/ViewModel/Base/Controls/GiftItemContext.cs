@@ -1,20 +1,15 @@
 using Assets.Model.Base.AppModel;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Events;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
-using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Forms.Tournaments;
 using Assets.ViewModel.Base.Popups;
-using Assets.ViewModel.Popups;
 using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Controls

@@ -3,8 +3,6 @@ using System.Threading;
 using Assets.Dependencies.Helpers;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
-using Assets.Model.Common.Logging;
 using Assets.Model.Common.Logging;
 using Assets.Model.Base.Controls;
 using Assets.Model.Base.Controls.Core;

@@ -2,9 +2,7 @@ using UnityEngine;
 
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Views.Base.Common.Misc;
-using Assets.Views.Common.Misc;
 using Assets.Views.Common.Misc;
 
 namespace Assets.ViewModel.Base.Controls

@@ -2,7 +2,6 @@ using UnityEngine;
 
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 
 namespace Assets.ViewModel.Base.Controls
 {

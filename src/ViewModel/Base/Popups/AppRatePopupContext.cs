@@ -1,20 +1,15 @@
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Base.Common.Analytics;
-using Assets.Model.Common.Analytics;
 using Assets.Model.Common.Analytics;
 using Assets.Model.Base.Common.Analytics.Data;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Configuration.Phoenix.Data.Features;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Controls;
 using Assets.ViewModel.Controls;
 using Assets.Dependencies.Helpers;
 

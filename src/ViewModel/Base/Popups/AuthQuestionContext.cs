@@ -1,12 +1,9 @@
 using System;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Gameplay.Login;
-using Assets.Model.Gameplay.Login;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Popups

@@ -4,15 +4,11 @@ namespace Assets.ViewModel.Base.Popups {
   using Assets.Model.Common.Localization;
   using Assets.Model.Base.Gameplay.Common;
   using Assets.Model.Gameplay.Common;
-  using Assets.Model.Gameplay.Common;
   using Assets.ViewModel.Base.Common.Contextes;
-  using Assets.ViewModel.Common.Contextes;
   using Assets.ViewModel.Common.Contextes;
   using Assets.ViewModel.Base.Common.Contextes.Core;
   using Assets.ViewModel.Common.Contextes.Core;
-  using Assets.ViewModel.Common.Contextes.Core;
   using Assets.ViewModel.Base.Controls;
-  using Assets.ViewModel.Controls;
   using Assets.ViewModel.Controls;
 
   /// <summary>

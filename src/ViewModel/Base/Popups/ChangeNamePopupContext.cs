@@ -1,11 +1,8 @@
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
-using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Forms.UserInfo;
-using Assets.ViewModel.Forms.UserInfo;
 using Assets.ViewModel.Forms.UserInfo;
 
 namespace Assets.ViewModel.Base.Popups

@@ -10,13 +10,10 @@ namespace Assets.ViewModel.Base.Popups
     using Assets.Model.Gameplay.Users.Notes;
     using Assets.ViewModel.Base.Common.Contextes;
     using Assets.ViewModel.Common.Contextes;
-    using Assets.ViewModel.Common.Contextes;
     using Assets.ViewModel.Base.Common.Contextes.Core;
-    using Assets.ViewModel.Common.Contextes.Core;
     using Assets.ViewModel.Common.Contextes.Core;
     using Assets.ViewModel.Base.Common.Login;
     using Assets.ViewModel.Base.Controls;
-    using Assets.ViewModel.Controls;
     using Assets.ViewModel.Controls;
 
     #endregion

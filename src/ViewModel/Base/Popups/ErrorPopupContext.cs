@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 
 namespace Assets.ViewModel.Base.Popups

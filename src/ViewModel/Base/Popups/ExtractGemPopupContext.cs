@@ -1,27 +1,19 @@
 using System;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
-using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Gems.Commands;
 using Assets.Model.Gameplay.Gems.Commands;
-using Assets.Model.Gameplay.Gems.Commands;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Popups.RemoveGemsPopup;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
-using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
 
 namespace Assets.ViewModel.Base.Popups

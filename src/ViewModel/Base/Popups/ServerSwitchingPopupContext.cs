@@ -2,13 +2,10 @@ using Assets.Model.Base.Gameplay.Service;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Login;
 using Assets.ViewModel.Base.Forms.Settings;
 using Assets.ViewModel.Forms.Settings;
-using Assets.ViewModel.Forms.Settings;
 using Assets.Model.Base.Common.Settings;
-using Assets.Model.Common.Settings;
 using Assets.Model.Common.Settings;
 
 namespace Assets.ViewModel.Base.Popups

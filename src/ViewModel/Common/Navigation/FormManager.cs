@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.ViewModel.Common.ContextData;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base;
 using Assets.ViewModel;

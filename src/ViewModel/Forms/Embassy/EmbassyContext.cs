@@ -12,7 +12,6 @@ namespace Assets.ViewModel.Forms.Embassy
     using Assets.ViewModel.Common.Contextes;
     using Assets.ViewModel.Common.Contextes.Core;
     using Assets.ViewModel.Forms.AllianceSettings;
-    using Assets.ViewModel.Forms.BuildingInfo;
 
     #endregion
 

@@ -14,14 +14,12 @@ namespace Assets.ViewModel.Forms.MailForm
     using Assets.Model.Gameplay.Quests.Completions;
     using Assets.Model.Gameplay.Raids.Data;
     using Assets.Model.Gameplay.Static;
-    using Assets.Model.Gameplay.Troops;
     using Assets.Model.Gameplay.Units;
     using Assets.Model.Gameplay.Users.Notes;
     using Assets.ViewModel.Common.Contextes;
     using Assets.ViewModel.Common.Contextes.Core;
     using Assets.ViewModel.Controls;
     using Assets.ViewModel.Forms;
-    using Assets.ViewModel.Forms.MailForm.AdvisersReportsItems;
     using Assets.ViewModel.Forms.TroopsSending;
     using System;
     using System.Collections.Generic;

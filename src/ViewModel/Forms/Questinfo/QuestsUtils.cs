@@ -8,7 +8,6 @@ namespace Assets.ViewModel.Forms.Questinfo
     using Assets.Model.Common.Localization;
     using Assets.Model.Gameplay;
     using Assets.Model.Gameplay.Common.SceneObjectTypes;
-    using Assets.Model.Gameplay.Quests.Completions;
     using Assets.Model.Gameplay.Quests.Data;
     using Assets.Model.Gameplay.Troops;
 

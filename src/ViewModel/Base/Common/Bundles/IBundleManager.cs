@@ -3,9 +3,7 @@ using System.Globalization;
 
 using Assets.Model.Base.Common;
 using Assets.Model.Common;
-using Assets.Model.Common;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Common.Bundles {

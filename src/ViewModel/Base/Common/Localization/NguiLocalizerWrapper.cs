@@ -6,9 +6,7 @@ using UnityEngine;
 
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Common.Localization;
-using Assets.Model.Common.Logging;
 using Assets.Model.Common.Logging;
 using Assets.Dependencies.Logging;
 

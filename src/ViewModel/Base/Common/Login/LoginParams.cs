@@ -5,7 +5,6 @@ using Assets.Model.Base.AppModel.Social;
 using Assets.Model.Base.AppModel.Social.Misc;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Gameplay.Login;
-using Assets.Model.Gameplay.Login;
 using JetBrains.Annotations;
 
 #endregion

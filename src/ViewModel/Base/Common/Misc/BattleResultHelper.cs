@@ -5,9 +5,7 @@ using Assets.Model.Base.Gameplay.Battle;
 using Assets.Model.Base.Gameplay.Hangar;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Troops;
 using JetBrains.Annotations;
 

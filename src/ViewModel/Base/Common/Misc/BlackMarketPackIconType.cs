@@ -4,7 +4,6 @@ using UnityEngine;
 
 using Assets.Model.Base.Common;
 using Assets.Model.Common;
-using Assets.Model.Common;
 
 #endregion
 

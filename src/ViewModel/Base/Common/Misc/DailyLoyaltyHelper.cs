@@ -1,15 +1,11 @@
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 
 namespace Assets.ViewModel.Base.Common.Misc

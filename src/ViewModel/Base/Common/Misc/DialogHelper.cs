@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Model.Common.Localization;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Common.Misc
 {

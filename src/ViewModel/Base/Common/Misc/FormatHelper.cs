@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Text;
 using Assets.Model.Base.Common.Misc;
 using Assets.Model.Common.Misc;
-using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Common.Misc
 {

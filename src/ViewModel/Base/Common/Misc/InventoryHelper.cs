@@ -1,8 +1,6 @@
 using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
 
 namespace Assets.ViewModel.Base.Common.Misc {

@@ -1,8 +1,6 @@
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common;
 using Assets.Views.Base.Common.Misc;
-using Assets.Views.Common.Misc;
 using Assets.Views.Common.Misc;
 using JetBrains.Annotations;
 

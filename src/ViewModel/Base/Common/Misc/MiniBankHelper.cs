@@ -4,25 +4,18 @@ using System.Reflection;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Dragon;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Popups;
 using Assets.Views.Base.Common.Misc;
-using Assets.Views.Common.Misc;
 using Assets.Views.Common.Misc;
 
 namespace Assets.ViewModel.Base.Common.Misc

@@ -1,16 +1,13 @@
 using UnityEngine;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Popups;
-using Assets.ViewModel.Popups;
 using Assets.ViewModel.Popups;
 using System;
 using Assets.Model.Base.Gameplay.Map.Commands;
 using Assets.Model.Base.Common.Console;
 using Assets.Model.Common.Localization;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Network.GameServer;
 
 namespace Assets.ViewModel.Base.Common.Misc

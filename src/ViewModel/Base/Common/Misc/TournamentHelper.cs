@@ -2,18 +2,13 @@ namespace Assets.ViewModel.Base.Common.Misc
 {
     using Model.Base.Gameplay;
     using Assets.Model.Gameplay;
-    using Assets.Model.Gameplay;
     using Model.Base.Gameplay.Quests;
-    using Assets.Model.Gameplay.Quests;
     using Assets.Model.Gameplay.Quests;
     using Model.Base.Gameplay.Quests.Completions;
     using Assets.Model.Gameplay.Quests.Completions;
-    using Assets.Model.Gameplay.Quests.Completions;
     using Model.Base.Gameplay.Quests.Data;
     using Assets.Model.Gameplay.Quests.Data;
-    using Assets.Model.Gameplay.Quests.Data;
     using Model.Base.Gameplay.Ratings;
-    using Assets.Model.Gameplay.Ratings;
     using Assets.Model.Gameplay.Ratings;
     using System.Collections.Generic;
     using System.Linq;

@@ -2,20 +2,15 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
-using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Base.Forms.Tournaments;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Gameplay.Quests;
-using Assets.Model.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
 
 namespace Assets.ViewModel.Base.Common.Misc

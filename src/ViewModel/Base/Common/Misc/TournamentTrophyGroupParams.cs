@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Gameplay.Quests;
-using Assets.Model.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
 
 namespace Assets.ViewModel.Base.Common.Misc

@@ -2,15 +2,11 @@ using System.Linq;
 using System;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Controls;
 using System.Globalization;
-using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Gameplay.Troops;
-using Assets.Model.Gameplay.Troops;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Gameplay;
 
 namespace Assets.ViewModel.Base.Common.Misc

@@ -1,17 +1,12 @@
 using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Shop;
-using Assets.Model.Gameplay.Shop;
 using Assets.Model.Gameplay.Shop;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket;
 using Assets.Model.Gameplay.Shop.BlackMarket;
-using Assets.Model.Gameplay.Shop.BlackMarket;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using System;

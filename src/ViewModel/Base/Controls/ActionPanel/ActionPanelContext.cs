@@ -1,20 +1,14 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Base.Gameplay.Operations;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.Model.Base;
-using Assets.Model;
 using Assets.Model;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel

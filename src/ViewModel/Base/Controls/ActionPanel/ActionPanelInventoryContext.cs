@@ -1,27 +1,19 @@
 using System.Globalization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjects;
-using Assets.Model.Gameplay.Common.SceneObjects;
-using Assets.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Base.Gameplay.Inventory;
 using Assets.Model.Base.Gameplay.Shop.Commands;
 using Assets.Model.Gameplay.Shop.Commands;
-using Assets.Model.Gameplay.Shop.Commands;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Core.DispatchingSubscriber;
 using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Forms.Boost;
-using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Base.Forms.UserInfo;
-using Assets.ViewModel.Forms.UserInfo;
 using Assets.ViewModel.Forms.UserInfo;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel

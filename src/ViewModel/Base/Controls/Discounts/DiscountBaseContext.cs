@@ -3,18 +3,13 @@ using System.Linq;
 using Assets.Model.Base.AppModel.Settings;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests;
-using Assets.Model.Gameplay.Quests;
 using Assets.Model.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 
 

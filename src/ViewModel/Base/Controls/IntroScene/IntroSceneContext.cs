@@ -2,24 +2,18 @@ using System;
 using System.Collections.Generic;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Base.Common.Exceptions;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Common.Settings;
-using Assets.Model.Common.Settings;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Login;
 using Assets.ViewModel.Forms.AllianceSettings;
 using Assets.ViewModel.Base.Popups;
-using Assets.ViewModel.Popups;
 using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Controls.IntroScene

@@ -1,9 +1,7 @@
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Login;
 

@@ -2,16 +2,12 @@ namespace Assets.ViewModel.Base.Controls.MainScene
 {
 	using Assets.Model.Base;
 	using Assets.Model;
-	using Assets.Model;
 	using Assets.Model.Base.Gameplay;
-	using Assets.Model.Gameplay;
 	using Assets.Model.Gameplay;
 	using Assets.Model.Base.Gameplay.Static;
 	using Assets.Model.Gameplay.Static;
-	using Assets.Model.Gameplay.Static;
 	using Assets.Model.Gameplay.Vip;
 	using Assets.ViewModel.Base.Common.Contextes;
-	using Assets.ViewModel.Common.Contextes;
 	using Assets.ViewModel.Common.Contextes;
 
 	/// <summary>

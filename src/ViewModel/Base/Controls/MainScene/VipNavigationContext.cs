@@ -1,24 +1,18 @@
 using System;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Vip;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Common.Strings;
 using Assets.ViewModel.Forms.VipStatus;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 
 namespace Assets.ViewModel.Base.Controls.MainScene

@@ -1,6 +1,5 @@
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Controls.Wizard
 {

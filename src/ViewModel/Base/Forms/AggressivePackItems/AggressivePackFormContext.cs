@@ -1,19 +1,14 @@
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.Bank;
 

@@ -2,9 +2,7 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Forms.AllianceBroadcastMessage

@@ -3,27 +3,19 @@ using System.Collections.Generic;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Alliances.Commands;
 using Assets.Model.Gameplay.Alliances.Commands;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.BlackMarket;
-using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
 
 namespace Assets.ViewModel.Base.Forms.AllianceMission

@@ -3,12 +3,9 @@ namespace Assets.ViewModel.Base.Forms.AllianceMission
 	using System.Collections.Generic;
 	using Common.Contextes;
 	using Assets.ViewModel.Common.Contextes;
-	using Assets.ViewModel.Common.Contextes;
 	using Common.Contextes.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
-	using Assets.ViewModel.Common.Contextes.Core;
 	using Common.Localization;
-	using Assets.ViewModel.Common.Localization;
 	using Assets.ViewModel.Common.Localization;
 	using Gameplay;
 	using Gameplay.Alliances.Data;

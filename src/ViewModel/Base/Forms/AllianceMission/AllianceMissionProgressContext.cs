@@ -4,12 +4,9 @@ namespace Assets.ViewModel.Base.Forms.AllianceMission
 	using System.Collections.Generic;
 	using Common.Contextes;
 	using Assets.ViewModel.Common.Contextes;
-	using Assets.ViewModel.Common.Contextes;
 	using Common.Contextes.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
-	using Assets.ViewModel.Common.Contextes.Core;
 	using Common.Misc;
-	using Assets.ViewModel.Common.Misc;
 	using Assets.ViewModel.Common.Misc;
 
 	/// <summary>

@@ -6,14 +6,11 @@ namespace Assets.ViewModel.Base.Forms.AllianceMission
 	using Assets.Model.Common.Localization;
 	using Common.Contextes;
 	using Assets.ViewModel.Common.Contextes;
-	using Assets.ViewModel.Common.Contextes;
 	using Common.Contextes.Core;
-	using Assets.ViewModel.Common.Contextes.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
 	using Controls.DropDown;
 	using Gameplay.Alliances.Data;
 	using Common.Misc;
-	using Assets.ViewModel.Common.Misc;
 	using Assets.ViewModel.Common.Misc;
 	using Dependencies.Utility;
 	using System.Linq;

@@ -1,27 +1,20 @@
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Login.Commands;
 using Assets.Model.Base.Gameplay.UserChanges.Events;
 using Assets.Model.Network.GameServer.Utils;
-using Assets.Model.Network.GameServer.Utils;
 using Assets.ViewModel.Base.Common;
-using Assets.ViewModel.Common;
 using Assets.ViewModel.Common;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Login;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Popups;
 using UnityEngine;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Gameplay;
 
 namespace Assets.ViewModel.Base.Forms.Authorization

@@ -1,22 +1,15 @@
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
-using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket

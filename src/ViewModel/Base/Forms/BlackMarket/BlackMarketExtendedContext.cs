@@ -1,6 +1,5 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.ViewModel.Forms.BlackMarket.Hospital;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket

@@ -7,28 +7,20 @@ using Assets.Model.Base.AppModel;
 using Assets.Model.Base.AppModel.Settings;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Shop;
-using Assets.Model.Gameplay.Shop;
 using Assets.Model.Gameplay.Shop;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket;
 using Assets.Model.Gameplay.Shop.BlackMarket;
-using Assets.Model.Gameplay.Shop.BlackMarket;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 
 #endregion

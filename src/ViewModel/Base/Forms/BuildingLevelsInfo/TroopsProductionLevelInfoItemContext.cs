@@ -1,13 +1,9 @@
 using System;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Forms.BuildingLevelsInfo

@@ -2,12 +2,9 @@ using System;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Gameplay.Static.Data;
-using Assets.Model.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Forms.ChooseHeroForm

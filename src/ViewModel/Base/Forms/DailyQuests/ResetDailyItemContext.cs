@@ -1,11 +1,9 @@
 using System.Linq;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.ViewModel.Base.Controls.TrophyItems;
 using Assets.ViewModel.Base.Forms.BlackMarket.MiscItems;
 using Assets.ViewModel.Base.Forms.Questinfo;
-using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
 
 namespace Assets.ViewModel.Base.Forms.DailyQuests

@@ -1,14 +1,10 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Views.Base.Common.Misc;
-using Assets.Views.Common.Misc;
 using Assets.Views.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.Dragon

@@ -2,12 +2,9 @@ using Assets.Model.Base.Gameplay.Dragon;
 using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Controls.Controls;
 

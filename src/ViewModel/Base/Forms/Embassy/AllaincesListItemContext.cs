@@ -1,25 +1,18 @@
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Alliances.Commands;
 using Assets.Model.Gameplay.Alliances.Commands;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.Ratings;
-using Assets.ViewModel.Forms.Ratings;
 using Assets.ViewModel.Forms.Ratings;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Popups;
 using Assets.Model.Base.Common.Misc;
-using Assets.Model.Common.Misc;
 using Assets.Model.Common.Misc;
 using System;
 

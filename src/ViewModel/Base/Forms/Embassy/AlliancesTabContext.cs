@@ -1,20 +1,14 @@
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Alliances.Commands;
 using Assets.Model.Gameplay.Alliances.Commands;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using Assets.ViewModel.Base.Forms.Ratings;
-using Assets.ViewModel.Forms.Ratings;
 using Assets.ViewModel.Forms.Ratings;
 
 namespace Assets.ViewModel.Base.Forms.Embassy

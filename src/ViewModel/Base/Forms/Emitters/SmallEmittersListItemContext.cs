@@ -2,21 +2,15 @@ using System;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Locations;
-using Assets.Model.Gameplay.Locations;
 using Assets.Model.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common;
-using Assets.ViewModel.Common;
 using Assets.ViewModel.Common;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Forms.Emitters

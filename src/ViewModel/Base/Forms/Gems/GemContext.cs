@@ -2,9 +2,7 @@ using Assets.Dependencies.Logging;
 using Assets.Model.Base.TimeLogger;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Model.Common.Localization;
 

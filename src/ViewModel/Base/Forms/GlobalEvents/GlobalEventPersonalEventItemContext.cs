@@ -1,12 +1,9 @@
 using System;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Forms.Quests;
-using Assets.ViewModel.Forms.Quests;
 using Assets.ViewModel.Forms.Quests;
 using Assets.ViewModel.Base.Forms.Tournaments;
 

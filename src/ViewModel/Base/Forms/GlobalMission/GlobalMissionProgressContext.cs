@@ -2,15 +2,11 @@ namespace Assets.ViewModel.Base.Forms.GlobalMission
 {
 	using Assets.Model.Base.Common.Misc;
 	using Assets.Model.Common.Misc;
-	using Assets.Model.Common.Misc;
 	using Assets.Model.Base.Gameplay.Quests.Data;
-	using Assets.Model.Gameplay.Quests.Data;
 	using Assets.Model.Gameplay.Quests.Data;
 	using Assets.ViewModel.Base.Common.Contextes;
 	using Assets.ViewModel.Common.Contextes;
-	using Assets.ViewModel.Common.Contextes;
 	using Assets.ViewModel.Base.Common.Contextes.Core;
-	using Assets.ViewModel.Common.Contextes.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
 
 	/// <summary>

@@ -6,27 +6,19 @@ namespace Assets.ViewModel.Base.Forms.GlobalMission
 	using Assets.Model.Base.AppModel;
 	using Assets.Model.Base.Common.Misc;
 	using Assets.Model.Common.Misc;
-	using Assets.Model.Common.Misc;
 	using Assets.Model.Base.Gameplay;
-	using Assets.Model.Gameplay;
 	using Assets.Model.Gameplay;
 	using Assets.Model.Base.Gameplay.Quests.Data;
 	using Assets.Model.Gameplay.Quests.Data;
-	using Assets.Model.Gameplay.Quests.Data;
 	using Assets.Model.Base.Gameplay.Ratings;
 	using Assets.Model.Gameplay.Ratings;
-	using Assets.Model.Gameplay.Ratings;
-	using Assets.Model.Gameplay.Ratings.GlobalMission;
 	using Assets.Model.Gameplay.Ratings.GlobalMission;
 	using Assets.ViewModel.Base.Common.Contextes;
 	using Assets.ViewModel.Common.Contextes;
-	using Assets.ViewModel.Common.Contextes;
 	using Assets.ViewModel.Base.Common.Contextes.Core;
-	using Assets.ViewModel.Common.Contextes.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
 	using Assets.ViewModel.Base.Controls.DropDown;
 	using Assets.ViewModel.Base.Forms.Ratings;
-	using Assets.ViewModel.Forms.Ratings;
 	using Assets.ViewModel.Forms.Ratings;
 
 	/// <summary>

@@ -1,13 +1,10 @@
 using System.Linq;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using Assets.ViewModel.Base.Forms.BlackMarket;
-using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
 

@@ -4,9 +4,7 @@ using Assets.Model.Base.AppModel;
 using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 
 namespace Assets.ViewModel.Base.Forms.MyItems

@@ -1,12 +1,9 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using Assets.ViewModel.Base.Forms.BlackMarket;
-using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
 using System;
 

@@ -1,6 +1,5 @@
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 
 namespace Assets.ViewModel.Base.Forms.Obelisk
 {

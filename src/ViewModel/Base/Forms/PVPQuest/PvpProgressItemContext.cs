@@ -2,9 +2,7 @@ namespace Assets.ViewModel.Base.Forms.PVPQuest
 {
 	using Assets.ViewModel.Base.Common.Contextes;
 	using Assets.ViewModel.Common.Contextes;
-	using Assets.ViewModel.Common.Contextes;
 	using Assets.ViewModel.Base.Common.Contextes.Core;
-	using Assets.ViewModel.Common.Contextes.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
 
 	/// <summary>

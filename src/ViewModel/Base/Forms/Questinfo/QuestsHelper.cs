@@ -6,26 +6,18 @@ using Assets.Model.Base.AppModel;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjects;
-using Assets.Model.Gameplay.Common.SceneObjects;
-using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Quests.Completions;
-using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo

@@ -1,20 +1,14 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Shop.Commands;
 using Assets.Model.Gameplay.Shop.Commands;
-using Assets.Model.Gameplay.Shop.Commands;
 using Assets.ViewModel.Base.Forms.Boost;
-using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Forms.Boost;
 
 namespace Assets.ViewModel.Base.Forms.Quests {

@@ -1,24 +1,16 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
-using Assets.Model.Gameplay.Common.SceneObjects;
-using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Quests.Completions;
-using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.Questinfo;
-using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
 
 namespace Assets.ViewModel.Base.Forms.Quests {

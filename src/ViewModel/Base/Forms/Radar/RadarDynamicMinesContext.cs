@@ -1,15 +1,11 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Locations.Notes;
-using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.CommandCenter.Locations;
-using Assets.ViewModel.Forms.CommandCenter.Locations;
 using Assets.ViewModel.Forms.CommandCenter.Locations;
 
 namespace Assets.ViewModel.Base.Forms.Radar

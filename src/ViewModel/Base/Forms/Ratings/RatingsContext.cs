@@ -1,11 +1,8 @@
 using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Quests.Completions;
-using Assets.Model.Gameplay.Quests.Completions;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.DropDown;
 using Assets.ViewModel.Base.Forms.Ratings.Contestant;

@@ -1,9 +1,7 @@
 using Assets.Dependencies.Utility;
 using Assets.Model.Base.Gameplay.Ratings;
 using Assets.Model.Gameplay.Ratings;
-using Assets.Model.Gameplay.Ratings;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Controls.DropDown;
 

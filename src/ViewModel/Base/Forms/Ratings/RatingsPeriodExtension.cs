@@ -1,7 +1,6 @@
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Ratings;
 using Assets.Model.Gameplay.Ratings;
-using Assets.Model.Gameplay.Ratings;
 
 namespace Assets.ViewModel.Base.Forms.Ratings
 {

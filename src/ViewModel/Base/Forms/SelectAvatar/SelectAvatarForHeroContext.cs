@@ -2,12 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
-using Assets.Model.Gameplay.Static.Data;
 using Assets.Model.Gameplay.Static.Data;
 using Assets.ViewModel.Forms.SelectAvatar;
 

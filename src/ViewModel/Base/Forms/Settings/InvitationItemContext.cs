@@ -1,20 +1,15 @@
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Common.SocialInteraction;
 using Assets.Model.Common.SocialInteraction;
-using Assets.Model.Common.SocialInteraction;
 using Assets.Model.Base.Common.SocialInteraction.Facebook;
-using Assets.Model.Common.SocialInteraction.Facebook;
 using Assets.Model.Common.SocialInteraction.Facebook;
 using Assets.Model.Base.Common.SocialInteraction.Viber;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Forms.Settings

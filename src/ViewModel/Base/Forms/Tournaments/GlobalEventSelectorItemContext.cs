@@ -1,24 +1,17 @@
 using System;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests;
-using Assets.Model.Gameplay.Quests;
 using Assets.Model.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Common;
-using Assets.ViewModel.Common;
 using Assets.ViewModel.Common;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.Model.Common.Misc;
 

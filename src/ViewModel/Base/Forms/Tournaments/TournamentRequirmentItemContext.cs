@@ -1,21 +1,15 @@
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.Dragon;
 using Assets.ViewModel.Base.Forms.Radar;
 using Assets.ViewModel.Forms.Radar;
-using Assets.ViewModel.Forms.Radar;
 using Assets.ViewModel.Base.Forms.ScientificCenter;
-using Assets.ViewModel.Forms.ScientificCenter;
 using Assets.ViewModel.Forms.ScientificCenter;
 
 namespace Assets.ViewModel.Base.Forms.Tournaments

@@ -4,31 +4,22 @@ using System.Linq;
 using Assets.Model.Base.AppModel;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Gameplay.Troops;
-using Assets.Model.Gameplay.Troops;
-using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Units.Payloads;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
-using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
 using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
 
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 
 namespace Assets.ViewModel.Base.Forms.TroopsSending

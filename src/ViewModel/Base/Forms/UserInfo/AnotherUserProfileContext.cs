@@ -1,27 +1,19 @@
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Ratings;
-using Assets.Model.Gameplay.Ratings;
 using Assets.Model.Gameplay.Ratings;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Controls.MainScene.Map;
-using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Forms.Ratings;
-using Assets.ViewModel.Forms.Ratings;
 using Assets.ViewModel.Forms.Ratings;
 
 namespace Assets.ViewModel.Base.Forms.UserInfo

@@ -1,32 +1,23 @@
 namespace Assets.ViewModel.Base.Forms.UserInfo {
     using Assets.Model.Base;
     using Assets.Model;
-    using Assets.Model;
     using Assets.Model.Common.Localization;
     using Assets.Model.Base.Gameplay;
     using Assets.Model.Gameplay;
-    using Assets.Model.Gameplay;
-    using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
     using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
     using Assets.Model.Base.Gameplay.Inventory.Commands;
     using Assets.Model.Base.Gameplay.Inventory.Data;
     using Assets.Model.Base.Gameplay.Static;
     using Assets.Model.Gameplay.Static;
-    using Assets.Model.Gameplay.Static;
     using Assets.ViewModel.Base.Common.Contextes;
-    using Assets.ViewModel.Common.Contextes;
     using Assets.ViewModel.Common.Contextes;
     using Assets.ViewModel.Base.Common.Contextes.Core;
     using Assets.ViewModel.Common.Contextes.Core;
-    using Assets.ViewModel.Common.Contextes.Core;
     using Assets.ViewModel.Base.Common.Misc;
-    using Assets.ViewModel.Common.Misc;
     using Assets.ViewModel.Common.Misc;
     using Assets.ViewModel.Base.Common.Navigation;
     using Assets.ViewModel.Common.Navigation;
-    using Assets.ViewModel.Common.Navigation;
     using Assets.ViewModel.Base.Popups;
-    using Assets.ViewModel.Popups;
     using Assets.ViewModel.Popups;
 
     /// <summary>

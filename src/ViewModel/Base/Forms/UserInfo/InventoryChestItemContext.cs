@@ -3,17 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 
 namespace Assets.ViewModel.Base.Forms.UserInfo

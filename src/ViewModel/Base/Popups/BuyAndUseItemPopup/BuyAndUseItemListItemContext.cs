@@ -3,25 +3,18 @@ using System.Linq;
 
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Controls.TrophyItems;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
-using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.Questinfo;
-using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 

@@ -9,9 +9,7 @@ namespace Assets.ViewModel.Base.Popups.BuyAndUseItemPopup {
   using Assets.Model.Base.Gameplay.Effects;
   using Assets.Model.Base.Gameplay.Quests.Data;
   using Assets.Model.Gameplay.Quests.Data;
-  using Assets.Model.Gameplay.Quests.Data;
   using Assets.ViewModel.Base.Forms.BlackMarket;
-  using Assets.ViewModel.Forms.BlackMarket;
   using Assets.ViewModel.Forms.BlackMarket;
   using Assets.ViewModel.Base.Forms.BlackMarket.ForArmy;
   using Assets.ViewModel.Base.Forms.BlackMarket.MiscItems;

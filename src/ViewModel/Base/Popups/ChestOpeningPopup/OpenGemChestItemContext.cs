@@ -1,14 +1,10 @@
 using Assets.Dependencies.Utility;
 using Assets.Model.Gameplay.Common.SceneObjects;
-using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Forms.Gems;
 using Assets.ViewModel.Base.Popups.ActivategemPopup;

@@ -1,11 +1,8 @@
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Gameplay.Troops;
-using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.TroopsSending;
-using Assets.ViewModel.Forms.TroopsSending;
 using Assets.ViewModel.Forms.TroopsSending;
 
 namespace Assets.ViewModel.Base.Popups.GlobalMap

@@ -1,20 +1,14 @@
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Controls.MainScene.Map;
-using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Forms.TroopsInfo;
-using Assets.ViewModel.Forms.TroopsInfo;
 using Assets.ViewModel.Forms.TroopsInfo;
 
 namespace Assets.ViewModel.Base.Popups.GlobalMap

@@ -1,25 +1,19 @@
 using System;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Common.Errors;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Common.SocialInteraction.Viber;
 using Assets.Model.Base.Common.SocialInteraction.Viber.Commands;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
-using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Controls;
 using Assets.ViewModel.Controls;
 
 namespace Assets.ViewModel.Base.Popups.ViberFriendsListPopup

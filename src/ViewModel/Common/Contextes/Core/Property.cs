@@ -5,8 +5,6 @@ namespace Assets.ViewModel.Common.Contextes.Core
     using Model.Common.Localization;
     using System.Globalization;
 
-    public delegate void NotifyPropertyChanged();
-
     /// <summary>
     /// Observable value base. A registered binding is told about the next change only and is then
     /// dropped, so it must be added again to hear later changes.

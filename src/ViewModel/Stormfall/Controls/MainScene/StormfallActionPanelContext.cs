@@ -1,18 +1,12 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
-using Assets.Model.Gameplay.Common.SceneObjects;
-using Assets.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Controls.ActionPanel;
-using Assets.ViewModel.Controls.ActionPanel;
 using Assets.ViewModel.Controls.ActionPanel;
 namespace Assets.ViewModel.Stormfall.Controls.MainScene
 {

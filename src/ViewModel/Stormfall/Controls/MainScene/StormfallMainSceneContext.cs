@@ -1,6 +1,5 @@
 using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.ViewModel.Controls.MainScene;
-using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Stormfall.Controls.MainScene.Sector;
 
 namespace Assets.ViewModel.Stormfall.Controls.MainScene

@@ -1,8 +1,6 @@
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Forms.BlackMarket;
-using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals;
 using Assets.ViewModel.Forms.BlackMarket.Hospital;

@@ -5,6 +5,7 @@ namespace Assets.Views.NGUI.Controls.LoadingScene
 
 	using Assets.ViewModel.Base;
 	using Assets.ViewModel.Base.Common;
+	using Assets.ViewModel.Common;
 	using Assets.Views.Base.Common;
     using Assets.Views.Base.Sound;
 

@@ -1,6 +1,5 @@
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Common.Contextes.Tabs {
   public interface ITabsContext {

@@ -1,8 +1,6 @@
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Triggers.Data;
 using JetBrains.Annotations;

@@ -1,15 +1,11 @@
 using System.Linq;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Forms.DailyQuests;
-using Assets.ViewModel.Forms.DailyQuests;
 using Assets.ViewModel.Forms.DailyQuests;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Buttons

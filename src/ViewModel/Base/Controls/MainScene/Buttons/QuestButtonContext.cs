@@ -1,15 +1,11 @@
 using System.Linq;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Forms.Quests;
 using Assets.ViewModel.Forms.Quests;
-using Assets.ViewModel.Forms.Quests;
 using Assets.ViewModel.Base.Forms.Questinfo;
-using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Buttons

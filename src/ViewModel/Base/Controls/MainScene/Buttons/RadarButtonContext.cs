@@ -1,12 +1,9 @@
 using System.Linq;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.Radar;
-using Assets.ViewModel.Forms.Radar;
 using Assets.ViewModel.Forms.Radar;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Buttons

@@ -3,18 +3,13 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Map
 {
 	using Assets.Model.Base;
 	using Assets.Model;
-	using Assets.Model;
 	using Assets.Model.Base.Gameplay;
-	using Assets.Model.Gameplay;
 	using Assets.Model.Gameplay;
 	using Assets.Model.Base.Gameplay.Locations.Notes;
 	using Assets.Model.Gameplay.Locations.Notes;
-	using Assets.Model.Gameplay.Locations.Notes;
 	using Assets.ViewModel.Base.Common;
 	using Assets.ViewModel.Common;
-	using Assets.ViewModel.Common;
 	using Assets.ViewModel.Base.Common.Contextes.Core;
-	using Assets.ViewModel.Common.Contextes.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
 
 	/// <summary>

@@ -1,8 +1,6 @@
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Gameplay.Map;
-using Assets.Model.Gameplay.Map;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Map

@@ -1,24 +1,17 @@
 using System;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
-using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals

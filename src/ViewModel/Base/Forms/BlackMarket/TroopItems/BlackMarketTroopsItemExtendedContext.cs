@@ -1,21 +1,14 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.UnitInfo;
-using Assets.ViewModel.Forms.UnitInfo;
 using Assets.ViewModel.Forms.UnitInfo;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket.TroopItems

@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
-using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Network.GameServer;
 using Assets.Model.Network.GameServer;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket.VIPItems

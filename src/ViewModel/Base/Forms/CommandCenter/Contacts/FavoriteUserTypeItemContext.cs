@@ -1,15 +1,11 @@
 using System;
 using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay.Misc;
-using Assets.Model.Gameplay.Misc;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.CommandCenter.Contacts

@@ -1,20 +1,14 @@
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Gameplay.Locations;
-using Assets.Model.Gameplay.Locations;
-using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Units;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations

@@ -1,18 +1,13 @@
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Locations;
-using Assets.Model.Gameplay.Locations;
 using Assets.Model.Gameplay.Locations;
 
 namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations

@@ -1,17 +1,12 @@
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Dragon.Commands;
 using Assets.ViewModel.Base.Common;
 using Assets.ViewModel.Common;
-using Assets.ViewModel.Common;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.Dragon;
 using System;

@@ -1,10 +1,7 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static.Data;
-using Assets.Model.Gameplay.Static.Data;
 using Assets.Model.Gameplay.Static.Data;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
 
