@@ -1,19 +1,27 @@
 using System;
 using System.Collections.Generic;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Common.Sources;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Alliances.Commands;
-using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Alliances.Commands;
+using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
+using Assets.Model.Gameplay.Users;
 using Assets.Model.Base.Gameplay.Users.Relationships;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Localization;
+using Assets.ViewModel.Common.Localization;
 using Assets.ViewModel.Base.Forms.Embassy;
+using Assets.ViewModel.Forms.Embassy;
 
 namespace Assets.ViewModel.Base.Popups
 {

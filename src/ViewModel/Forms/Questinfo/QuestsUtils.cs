@@ -1,3 +1,5 @@
+using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Completions;
 namespace Assets.ViewModel.Forms.Questinfo
 {
     using System;
@@ -6,7 +8,6 @@ namespace Assets.ViewModel.Forms.Questinfo
     using Assets.Model.Common.Localization;
     using Assets.Model.Gameplay;
     using Assets.Model.Gameplay.Common.SceneObjectTypes;
-    using Assets.Model.Gameplay.Quests.Completions;
     using Assets.Model.Gameplay.Quests.Data;
     using Assets.Model.Gameplay.Troops;
 

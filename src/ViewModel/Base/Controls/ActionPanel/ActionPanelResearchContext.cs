@@ -1,22 +1,34 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.AppConfiguration;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Common.SceneObjects.Info;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Shop.Commands;
+using Assets.Model.Gameplay.Shop.Commands;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Core.DispatchingSubscriber;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.Boost;
+using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Base.Forms.ScientificCenter;
+using Assets.ViewModel.Forms.ScientificCenter;
 using Assets.ViewModel.Base.Forms.TechInfo;
+using Assets.ViewModel.Forms.TechInfo;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel
 {

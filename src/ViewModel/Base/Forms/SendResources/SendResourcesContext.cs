@@ -1,17 +1,26 @@
 using System;
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Units;
-using Assets.Model.Base.Gameplay.Units.Payloads;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Units;
+using Assets.Model.Gameplay.Units.Payloads;
 using Assets.ViewModel.Base.Common;
+using Assets.ViewModel.Common;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.TechInfo;
+using Assets.ViewModel.Forms.TechInfo;
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Forms.SendResources
 {

@@ -1,26 +1,35 @@
 using System;
 using Assets.Dependencies.Utility;
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.Common.Collections;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Ratings;
+using Assets.Model.Gameplay.Ratings;
 using Assets.Model.Base.Gameplay.Ratings.Tournaments;
 using Assets.Model.Base.Gameplay.Ratings.Tournaments.SperLeague;
 using Assets.Model.Base.Gameplay.Ratings.Tournaments.UserGroups;
 using Assets.Model.Base.Gameplay.Ratings.Tournaments.User;
 using Assets.Model.Base.Misc.Builders;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Common.SoundManager;
 using Assets.ViewModel.Base.Common.UI.Buttons;
 using Assets.ViewModel.Base.Controls.DropDown;
 using Assets.ViewModel.Base.Controls.List;
 using Assets.ViewModel.Base.Controls.TooltipTriggers;
 using Assets.ViewModel.Base.Forms.Ratings;
+using Assets.ViewModel.Forms.Ratings;
 using BonusScale = Assets.Model.Base.Gameplay.Quests.BonusScale;
 
 namespace Assets.ViewModel.Base.Forms.Tournaments

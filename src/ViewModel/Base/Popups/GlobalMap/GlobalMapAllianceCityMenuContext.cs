@@ -1,22 +1,33 @@
 using System;
 using System.Collections.Generic;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Alliances.Notes;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Gameplay.Common.Notation;
 using Assets.Model.Base.Gameplay.Locations.Notes;
+using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Base.Gameplay.Users.Notes;
+using Assets.Model.Gameplay.Troops;
+using Assets.Model.Gameplay.Users.Notes;
 using Assets.Model.Base.Gameplay.Users.Settings;
 using Assets.ViewModel.Base.Common;
+using Assets.ViewModel.Common;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Forms.Embassy;
-using Assets.ViewModel.Base.Forms.Embassy.Emblem;
+using Assets.ViewModel.Forms.Embassy;
+using Assets.ViewModel.Forms.Embassy.Emblem;
 using Assets.ViewModel.Base.Forms.TroopsSending;
+using Assets.ViewModel.Forms.TroopsSending;
 
 namespace Assets.ViewModel.Base.Popups.GlobalMap
 {
