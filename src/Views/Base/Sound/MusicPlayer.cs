@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Views.Base.Common.Misc.Attributes;
+using Assets.Views.Common.Utils;
 using UnityEngine;
 
 namespace Assets.Views.Base.Sound

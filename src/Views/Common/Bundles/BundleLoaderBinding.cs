@@ -3,7 +3,7 @@ using Assets.Model.Base;
 using Assets.Model.Base.Bundles;
 using Assets.Model.Base.Common.Logging;
 using Assets.Views.Base;
-using Assets.Views.Base.Common.Binding.Core.Helpers;
+using Assets.Views.Common.Binding.Core.Helpers;
 using Assets.Views.Base.Common.Initialization;
 using Assets.Views.Common.Binding.UI.Text;
 using UnityEngine;

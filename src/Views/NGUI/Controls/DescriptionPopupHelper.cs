@@ -14,7 +14,7 @@ namespace Assets.Views.NGUI.Controls
 	using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 	using Assets.ViewModel.Base.Forms.RanksPermissions;
 	using Assets.ViewModel.Base.Forms.Settings;
-	using Assets.Views.Base.Common.Bindings.Core;
+	using BaseBinding = Assets.Views.Common.Binding.Core.NguiBaseBinding;
 	using Assets.Views.Base.Popups;
 	using System;
 	using System.Collections.Generic;

@@ -3,7 +3,7 @@ namespace Assets.Views.NGUI.Controls
 	#region Usings
 
 	using Assets.ViewModel.Base.Common.Contextes.Core;
-	using Assets.Views.Base.Common.Bindings.Core;
+	using Assets.Views.Common.Binding.Core;
 	using Assets.Views.NGUI.Extensions.Layouts;
 
 	#endregion

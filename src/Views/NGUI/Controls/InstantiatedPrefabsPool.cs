@@ -4,7 +4,7 @@ namespace Assets.Views.NGUI.Controls
 
 	using System.Collections.Generic;
 
-	using Assets.Views.Base.Common.Bindings.Core;
+	using BaseBinding = Assets.Views.Common.Binding.Core.NguiBaseBinding;
 
 	using UnityEngine;
 
@@ -125,7 +125,7 @@ namespace Assets.Views.NGUI.Controls
 				for (var i = 0; i < bindings.Length; i++)
 				{
 					bindings[i].enabled = false;
-					bindings[i].ClearBinding();
+					bindings[i].ResetContext();
 				}
 			}
 

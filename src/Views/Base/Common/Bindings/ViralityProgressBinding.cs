@@ -4,7 +4,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Gameplay.GeneralUi;
 using Assets.ViewModel.Base.Gameplay.GeneralUi.ContextData;
 using UnityEngine;
-using Assets.Views.Base.Common.Bindings.Core;
+using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Common.UI;
 
 namespace Assets.Views.Base.Common.Bindings {

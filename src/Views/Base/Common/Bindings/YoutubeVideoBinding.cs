@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Assets.Views.Base.Common.Bindings.Core;
-using Assets.Views.Base.Common.Bindings.Core.Helpers;
+using Assets.Views.Common.Binding.Core;
+using Assets.Views.Common.Binding.Core.Helpers;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;
 

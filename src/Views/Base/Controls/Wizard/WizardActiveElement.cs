@@ -7,7 +7,7 @@ using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Controls.Sector.HostBuilds;
 using Assets.ViewModel.Base.Controls.Wizard;
 using Assets.ViewModel.Base.Forms.Hospital;
-using Assets.Views.Base.Common.Binding.Commands;
+using Assets.Views.Common.Binding.Commands;
 using Assets.Views.Base.Forms;
 using Assets.Views.Base.Popups;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using System;
-using Assets.Views.Base.Common.Binding.Commands;
+using Assets.Views.Common.Binding.Commands;
 using Assets.Views.Common.Binding.Core;
 using UnityEngine;
 

@@ -6,7 +6,7 @@ using Assets.ViewModel.Base.Controls.Wizard;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.Hospital;
 using Assets.ViewModel.Base.Forms.ObeliskTree;
-using Assets.Views.Base.Common.Binding.Commands;
+using Assets.Views.Common.Binding.Commands;
 using Assets.Views.Base.Controls.MainScene;
 using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.ViewModel.Base.Controls.Sector.Building.BuildQueue;

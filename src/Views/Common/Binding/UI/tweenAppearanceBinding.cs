@@ -1,5 +1,5 @@
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.Views.Base.Common.Binding.Core.Helpers;
+using Assets.Views.Common.Binding.Core.Helpers;
 using UnityEngine;
 using System.Collections;
 

@@ -1,5 +1,5 @@
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.Views.Base.Common.Bindings.Core;
+using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Common.Buttons;
 using Assets.Views.NGUI.Extensions;
 using UnityEngine;

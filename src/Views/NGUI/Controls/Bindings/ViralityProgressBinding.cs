@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Assets.Views.Base.Common.Bindings.Core;
+using Assets.Views.Common.Binding.Core;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;
 

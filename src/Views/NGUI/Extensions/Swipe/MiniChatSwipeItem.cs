@@ -2,7 +2,7 @@ using System;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Controls.MainScene;
-using Assets.Views.Base.Common.Bindings.Core;
+using Assets.Views.Common.Binding.Core;
 using UnityEngine;
 
 namespace Assets.Views.NGUI.Extensions.Swipe

@@ -1,5 +1,6 @@
 using System;
-using Assets.Views.Base.Common.Bindings.Commands;
+using Assets.Views.Common.Binding.Commands;
+using OnClickBinding = Assets.Views.Common.Binding.Commands.NguiOnClickBinding;
 using UnityEngine;
 
 namespace Assets.Views.NGUI.Extensions.Swipe

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Assets.Views.Base.Common.Misc.Attributes;
+using Assets.Views.Common.Utils;
 using Assets.Views.NGUI.Extensions.UI.Text;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-using Assets.Views.Base.Common.Binding.UI.Text;
+using Assets.Views.Common.Binding.UI.Text;
 using UnityEngine;
 
 namespace Assets.Views.Base.Common.Misc.Managing

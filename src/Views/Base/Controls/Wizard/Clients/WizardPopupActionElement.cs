@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Assets.Views.Base.Common.Misc;
 using Assets.ViewModel.Base;
 using Assets.Views.Base.Common;
-using Assets.Views.Base.Common.Bindings.Core;
+using CommandBinding = Assets.Views.Common.Binding.Commands.NguiCommandBinding;
 using UnityEngine;
 
 namespace Assets.Views.Base.Controls.Wizard.Clients

@@ -1,5 +1,5 @@
 using Assets.Views.Base.Common.Misc;
-using Assets.Views.Base.Common.Misc.Attributes;
+using Assets.Views.Common.Utils;
 using UnityEngine;
 
 namespace Assets.Views.Base.Controls.Wizard.Clients

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Assets.Views.Base.Common.Bindings;
 using Assets.Views.Base.Common.Misc;
+using BooleanBinding = Assets.Views.Common.Binding.UI.NguiBooleanBinding;
 
 namespace Assets.Views.Base.Controls.Wizard.Helpers
 {

@@ -1,5 +1,5 @@
 using Assets.Model.Common.Localization;
-using Assets.Views.Base.Common.Bindings.Core;
+using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Common.Misc;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;

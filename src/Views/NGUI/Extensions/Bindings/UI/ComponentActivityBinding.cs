@@ -9,7 +9,7 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
     /// the two or Awake throws.
     /// </summary>
     [AddComponentMenu("Braredex/Binding/Component Activity Binding")]
-    public class ComponentActivityBinding : Base.Common.Bindings.BooleanBinding
+    public class ComponentActivityBinding : Assets.Views.Common.Binding.UI.NguiBooleanBinding
     {
         public Component Target;
 

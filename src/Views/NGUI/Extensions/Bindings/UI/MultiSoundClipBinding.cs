@@ -1,4 +1,4 @@
-using Assets.Views.Base.Common.Bindings.Core;
+using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Sound;
 using Assets.Views.NGUI.Extensions;
 using System.Collections.Generic;

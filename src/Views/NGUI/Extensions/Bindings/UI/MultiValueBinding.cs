@@ -1,5 +1,5 @@
-using Assets.Views.Base.Common.Bindings.Core;
-using Assets.Views.Base.Common.Bindings.Core.Helpers;
+using Assets.Views.Common.Binding.Core;
+using Assets.Views.Common.Binding.Core.Helpers;
 using Assets.Views.NGUI.Extensions;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using Assets.Views.Base.Common.Bindings.Core;
+using CommandBinding = Assets.Views.Common.Binding.Commands.NguiCommandBinding;
 using Assets.Views.NGUI.Extensions.Swipe;
 
 namespace Assets.Views.NGUI.Extensions.Bindings.UI
