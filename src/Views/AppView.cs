@@ -26,6 +26,7 @@ using Assets.Views.Common.Pooling;
 using Assets.Views.Common.Utils;
 using Assets.Views.Controls.Wizard;
 using UnityEngine;
+using Assets.ViewModel.Base;
 using Debug = UnityEngine.Debug;
 
 namespace Assets.Views

@@ -3,6 +3,7 @@ using Assets.ViewModel.Forms.BlackMarket;
 using Assets.Views.Common;
 using Assets.Views.Controls;
 using Assets.Views.Base.Common;
+using Assets.ViewModel.Base;
 
 namespace Assets.Views.Forms
 {

@@ -3,6 +3,7 @@ using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.Views.Common;
 using UnityEngine;
 using Assets.Views.Base.Common;
+using Assets.ViewModel.Base;
 
 namespace Assets.Views.Forms
 {

@@ -3,6 +3,7 @@ using Assets.Views.Common;
 using Assets.ViewModel;
 using Assets.ViewModel.Forms.BuildingShop;
 using Assets.Views.Base.Common;
+using Assets.ViewModel.Base;
 
 namespace Assets.Views.Forms
 {

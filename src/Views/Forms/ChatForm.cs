@@ -3,6 +3,7 @@ using Assets.ViewModel;
 using Assets.Views.Common;
 using Assets.ViewModel.Forms.Chat;
 using Assets.Views.Base.Common;
+using Assets.ViewModel.Base;
 
 namespace Assets.Views.Forms
 {

@@ -2,6 +2,7 @@ using Assets.ViewModel;
 using Assets.Views.Common;
 using Assets.ViewModel.Forms.ScientificCenter;
 using Assets.Views.Base.Common;
+using Assets.ViewModel.Base;
 
 namespace Assets.Views.Forms
 {

@@ -7,6 +7,7 @@ using Assets.ViewModel;
 using Assets.Views.Common;
 using Assets.ViewModel.Forms.UnitShop;
 using Assets.Views.Base.Common;
+using Assets.ViewModel.Base;
 
 namespace Assets.Views.Forms
 {

@@ -4,6 +4,7 @@ using Assets.ViewModel;
 using Assets.Views.Common;
 using Assets.ViewModel.Forms.Virality;
 using Assets.Views.Base.Common;
+using Assets.ViewModel.Base;
 
 namespace Assets.Views.Forms
 {

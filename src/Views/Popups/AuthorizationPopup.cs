@@ -8,6 +8,7 @@ using FacebookConnect;
 using NGUI.System;
 using NGUI.TextAmenities;
 using Assets.Views.Base.Common;
+using Assets.ViewModel.Base;
 
 namespace Assets.Views.Popups
 {

@@ -4,6 +4,7 @@ using Assets.ViewModel;
 using Assets.ViewModel.Popups;
 using Assets.Views.Common;
 using Assets.Views.Base.Common;
+using Assets.ViewModel.Base;
 
 namespace Assets.Views.Popups
 {

@@ -1,5 +1,6 @@
 using Assets.ViewModel;
 using System;
+using Assets.ViewModel.Base;
 
 namespace Assets.Views.Popups
 {

@@ -10,6 +10,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 using Assets.Views.Base.Common;
+using Assets.ViewModel.Base;
 using WizardPopupContext = Assets.ViewModel.Popups.WizardPopupContext;
 
 namespace Assets.Views.Popups

@@ -3,6 +3,7 @@ using Assets.ViewModel.Common.Contextes;
 using UnityEngine;
 using Assets.ViewModel.Controls.MainScene;
 using Assets.Views.Base.Sound;
+using Assets.ViewModel.Base;
 
 namespace Assets.Views.Sound
 {
