@@ -11,6 +11,7 @@ using System.Collections;
 using UnityEngine;
 using Assets.Views.Base.Common;
 using Assets.ViewModel.Base;
+using Assets.Views.Base.Controls.Wizard;
 using WizardPopupContext = Assets.ViewModel.Popups.WizardPopupContext;
 
 namespace Assets.Views.Popups

@@ -4,6 +4,7 @@ using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.Views.Base.Common;
 using Assets.Views.Base.Controls;
 using UnityEngine;
+using Assets.Views.NGUI.Controls;
 
 namespace Assets.Views.Base.Forms
 {

@@ -6,6 +6,7 @@ using Assets.Views.Base.Common.Managing;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using UnityEngine;
+using Assets.Views.Controls.MainScene;
 
 namespace Assets.Views.Base.Forms
 {

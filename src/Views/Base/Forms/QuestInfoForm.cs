@@ -5,6 +5,7 @@ using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.Views.Base.Common;
 using Assets.Views.Base.Common.Managing;
 using UnityEngine;
+using Assets.Views.Controls.MainScene;
 
 namespace Assets.Views.Base.Forms
 {

@@ -7,6 +7,7 @@ using UnityEngine;
 using Assets.Src.ResourceScripts;
 using Assets.Dependencies.JSONProtocols.Factories;
 using Assets.Src.Common;
+using Assets.Views.NGUI.Extensions.Animations.Sprites;
 
 namespace Assets.Views.Common.Animations
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Assets.Views.Base.Common.Misc.Managing;
 
 namespace Assets.Views.Controls.MainScene
 {

@@ -4,6 +4,7 @@ using Assets.Model.Base.Common.Logging;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Common.Cameras;
 using UnityEngine;
+using Assets.Views.NGUI.Controls.Bindings;
 
 namespace Assets.Views.Controls.SideMissions
 {

@@ -1,6 +1,7 @@
 using System;
 using Assets.Views.Base.Common.Animations;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
+using Assets.Views.Controls;
 
 namespace Assets.Views.NGUI.Controls
 {

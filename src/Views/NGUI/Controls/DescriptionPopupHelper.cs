@@ -21,6 +21,7 @@ namespace Assets.Views.NGUI.Controls
 	using System.Reflection;
 
 	using UnityEngine;
+using Assets.Views.Common.Binding.Core;
 
 	#endregion
 

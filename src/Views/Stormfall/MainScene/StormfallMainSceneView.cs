@@ -2,6 +2,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.ViewModel.Stormfall.Controls.MainScene;
 using Assets.Views.Base.Controls.MainScene;
+using Assets.Views.Controls.MainScene.Navigation;
 
 namespace Assets.Views.Stormfall.MainScene
 {

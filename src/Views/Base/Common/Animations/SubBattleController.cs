@@ -4,6 +4,7 @@ using System.Linq;
 using Assets.Views.Base.Common.BattleAnimations;
 using Assets.Views.Base.Common.Misc;
 using UnityEngine;
+using Assets.Views.Common.Utils;
 using Object = UnityEngine.Object;
 
 namespace Assets.Views.Base.Common.Animations

@@ -2,6 +2,7 @@ using System;
 using Assets.Model.Common.Logging;
 using Assets.Views.Common.Binding.Core;
 using UnityEngine;
+using Assets.Views.NGUI.Extensions.Bindings.UI;
 
 namespace Assets.Views.Common.Binding.UI
 {

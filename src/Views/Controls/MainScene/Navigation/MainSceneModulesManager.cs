@@ -1,6 +1,10 @@
 using Assets.Views.Controls.MainScene.Map;
 using Assets.Views.Controls.MainScene.Notification;
 using Assets.Views.Controls.MainScene.Sector;
+using Assets.Views.Base.Controls.MainScene.Navigation;
+using Assets.Views.Base.Controls.MainScene.Notification;
+using Assets.Views.NGUI.Controls.MainScene.Map;
+using Assets.Views.Stormfall.MainScene.Sector;
 
 namespace Assets.Views.Controls.MainScene.Navigation
 {

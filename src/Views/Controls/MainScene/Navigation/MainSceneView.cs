@@ -1,6 +1,5 @@
 using System.Collections;
 using Assets.Model.Common.Localization;
-using Assets.ViewModel.AppViewModel;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Popups;
 using Assets.Views.Common;
@@ -13,6 +12,7 @@ using UnityEngine;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Navigation;
 using Assets.Views.Base.Controls.MainScene.Map.Controls;
+using Assets.Views.Base.Controls.MainScene.Map.Rulers;
 
 namespace Assets.Views.Controls.MainScene.Navigation
 {

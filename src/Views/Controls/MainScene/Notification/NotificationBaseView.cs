@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Assets.ViewModel.AppViewModel;
 using Assets.ViewModel.Controls.NotificationPopup;
 using Assets.Views.Common;
 using UnityEngine;

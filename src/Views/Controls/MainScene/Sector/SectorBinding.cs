@@ -10,6 +10,8 @@ using Assets.Views.Controls.MainScene.Sector.Building;
 using Assets.Views.Controls.Wizard;
 using Assets.Views.Popups;
 using UnityEngine;
+using Assets.Views.Base.Controls.MainScene.Sector.Building;
+using Assets.Views.Stormfall.MainScene.Sector;
 
 namespace Assets.Views.Controls.MainScene.Sector
 {

@@ -3,6 +3,7 @@ using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Common.Buttons;
 using Assets.Views.NGUI.Extensions;
 using UnityEngine;
+using Assets.Views.Controls;
 
 namespace Assets.Views.NGUI.Controls.Bindings
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Assets.Views.Base.Common.Managing;
 using Assets.Views.NGUI.Extensions.Layouts;
 using UnityEngine;
+using Assets.Views.Controls.Layouts;
 
 namespace Assets.Views.NGUI.Extensions.Swipe
 {

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using Assets.Views.Base.Common.Managing;
 using UnityEngine;
+using Assets.Views.Common.Utils;
 
 namespace Assets.Views.NGUI.Extensions.Swipe
 {

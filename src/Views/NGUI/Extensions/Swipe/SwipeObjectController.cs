@@ -1,6 +1,7 @@
 using Assets.Dependencies.Logging;
 using Assets.Views.Base.Common.Managing;
 using UnityEngine;
+using Assets.Views.Base.Common.Misc.Managing;
 
 namespace Assets.Views.NGUI.Extensions.Swipe
 {

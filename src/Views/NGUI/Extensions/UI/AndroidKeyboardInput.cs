@@ -2,6 +2,7 @@ using System;
 using Assets.Views.Base.Common.VirtualInput;
 using Assets.Views.NGUI.Extensions.UI.Text;
 using UnityEngine;
+using Assets.Views.Common;
 
 namespace Assets.Views.NGUI.Extensions.UI
 {

@@ -10,6 +10,8 @@ using Assets.Views.Stormfall.MainScene.Sector.Building;
 using System;
 using UnityEngine;
 using Assets.Views.Common;
+using Assets.Views.Controls;
+using Assets.Views.Controls.MainScene.Sector;
 
 namespace Assets.Views.Stormfall.MainScene.Sector
 {

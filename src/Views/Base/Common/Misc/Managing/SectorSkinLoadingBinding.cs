@@ -4,6 +4,7 @@ using Assets.Views.Common.Binding.UI.Text;
 using Assets.Views.Base.Common.Buttons;
 using Assets.Views.Base.Controls;
 using UnityEngine;
+using Assets.Views.NGUI.Controls;
 
 namespace Assets.Views.Base.Common.Misc.Managing
 {

@@ -5,6 +5,8 @@ using Assets.Views.Base.Common.Misc;
 using Assets.Views.NGUI.Extensions.Layouts.Virtual;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;
+using Assets.Views.Common.Binding.Core;
+using Assets.Views.Controls.Layouts.Virtual;
 
 namespace Assets.Views.Base.Controls.Wizard.Helpers
 {

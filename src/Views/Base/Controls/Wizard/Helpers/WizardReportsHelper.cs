@@ -3,6 +3,7 @@ using Assets.Views.Base.Common.Bindings.Geometry;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.NGUI.Extensions.Bindings.UI;
 using UnityEngine;
+using Assets.Views.Controls.Bindings;
 
 namespace Assets.Views.Base.Controls.Wizard.Helpers
 {

@@ -4,6 +4,7 @@ using Assets.Views.Base.Controls.Wizard.Clients;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.NGUI.Extensions.Bindings.UI;
 using UnityEngine;
+using Assets.Views.Controls.Bindings;
 
 namespace Assets.Views.Base.Controls.Wizard.Helpers
 {

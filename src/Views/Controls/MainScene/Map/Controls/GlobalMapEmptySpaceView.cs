@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Views.Controls.Helpers;
+using Assets.Views.Base.Common.Misc.Managing;
 
 namespace Assets.Views.Controls.MainScene.Map.Controls
 {

@@ -5,6 +5,8 @@ using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Views.Base.Common.Misc;
 
 using UnityEngine;
+using Assets.Views.Base.Common;
+using Assets.Views.Controls.MainScene.Map;
 
 
 

@@ -23,6 +23,13 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 
 using UnityEngine;
+using Assets.Views.Base.Controls.MainScene.Map;
+using Assets.Views.Base.Controls.MainScene.Map.Raids;
+using Assets.Views.Base.Controls.MainScene.Map.Sectors;
+using Assets.Views.Base.Controls.MainScene.Map.Towers;
+using Assets.Views.Base.Controls.MainScene.Map.Units;
+using Assets.Views.Controls;
+using Assets.Views.Controls.MainScene.Map;
 
 namespace Assets.Views.NGUI.Controls.MainScene.Map
 {

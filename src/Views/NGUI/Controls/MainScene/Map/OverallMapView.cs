@@ -9,6 +9,7 @@ using Assets.Views.NGUI.Extensions.Buttons;
 using Assets.ViewModel.Base.Gameplay.Locations.Mines;
 
 using UnityEngine;
+using Assets.Views.Controls;
 
 namespace Assets.Views.NGUI.Controls.MainScene.Map
 {

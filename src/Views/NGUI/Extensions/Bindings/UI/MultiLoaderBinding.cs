@@ -1,6 +1,7 @@
 using Assets.Views.Base.Common.Managing;
 using Assets.Views.NGUI.Extensions;
 using UnityEngine;
+using Assets.Views.Base.Common.Misc.Managing;
 
 namespace Assets.Views.NGUI.Extensions.Bindings.UI
 {

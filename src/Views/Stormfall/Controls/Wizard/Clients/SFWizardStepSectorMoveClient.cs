@@ -6,6 +6,7 @@ using Assets.Views.Stormfall.MainScene.Sector;
 using Assets.Views.Stormfall.MainScene.Sector.Building;
 using UnityEngine;
 using Assets.Views.Popups;
+using Assets.Views.Controls;
 
 namespace Assets.Views.Stormfall.Controls.Wizard.Clients
 {

@@ -6,6 +6,7 @@ using Assets.Views.Base;
 using Assets.Views.Base.Common;
 using Assets.Views.NGUI.Controls.MainScene.Sector.Building;
 using UnityEngine;
+using Assets.Views.Controls.MainScene.Sector.Building;
 
 // ReSharper disable once CheckNamespace
 namespace Assets.Views.Stormfall.MainScene.Sector.Building

@@ -7,6 +7,7 @@ using Assets.Views.Base.Common.Rendering;
 
 using UnityEngine;
 using Assets.Views.Base.Sound;
+using Assets.Views.Base.Common.Misc.Managing;
 using Object = UnityEngine.Object;
 
 #endregion

@@ -12,6 +12,8 @@ using Assets.Views.NGUI.Extensions.Animations.Tweens;
 using Assets.Views.NGUI.Extensions.Buttons;
 using Assets.Views.NGUI.Extensions.Cameras;
 using UnityEngine;
+using Assets.Views.Controls;
+using Assets.Views.Controls.MainScene.Sector.Building;
 
 #endregion
 

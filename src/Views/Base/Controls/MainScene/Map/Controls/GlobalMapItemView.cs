@@ -7,6 +7,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 using Assets.Views.Controls;
+using Assets.Views.Controls.MainScene.Map.Controls;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 {

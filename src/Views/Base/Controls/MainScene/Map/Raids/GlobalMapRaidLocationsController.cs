@@ -7,6 +7,7 @@ using Assets.Views.Base.Controls.Wizard;
 using Assets.Views.Base.Popups;
 using UnityEngine;
 using Assets.Views.Popups;
+using Assets.Views.Controls.MainScene.Map.Raids;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Raids {
     public class GlobalMapRaidLocationsController : GlobalMapItemsController<GlobalMapRaidLocationView, GlobalMapRaidLocationContext> {

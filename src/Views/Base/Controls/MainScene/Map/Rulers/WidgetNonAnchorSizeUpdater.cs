@@ -1,5 +1,6 @@
 using Assets.Views.Base.Common.Misc;
 using UnityEngine;
+using Assets.Views.Common.Utils;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Rulers
 {

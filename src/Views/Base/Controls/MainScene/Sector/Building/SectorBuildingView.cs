@@ -10,6 +10,7 @@ using Assets.Views.Controls.MainScene.Sector;
 using Assets.Views.Controls.MainScene.Sector.Building;
 using UnityEngine;
 using Assets.Views.Controls;
+using Assets.Views.Stormfall.MainScene.Sector.Building;
 
 namespace Assets.Views.Base.Controls.MainScene.Sector.Building
 {
