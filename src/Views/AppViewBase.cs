@@ -8,6 +8,7 @@ using Assets.Model.Network.HttpServer.Caching;
 using Assets.Model.Network.HttpServer.Plugins.UserPlugins;
 using Assets.ViewModel;
 using UnityEngine;
+using Assets.Dependencies.Logging;
 using Application = UnityEngine.Application;
 using ThreadPriority = UnityEngine.ThreadPriority;
 using Time = UnityEngine.Time;

@@ -9,6 +9,7 @@ using Assets.Views.Common;
 using Assets.Views.Controls.MainScene.Navigation;
 
 using UnityEngine;
+using Assets.ViewModel.Base.Controls.ActionPanel;
 
 
 namespace Assets.Views.Controls

@@ -4,6 +4,7 @@ namespace Assets.Views.Controls
 {
     using Assets.Views.Base.Common;
 using Assets.Views.Common;
+using Assets.ViewModel.Forms.Radar;
 
     /// <summary>
     /// The view bound to StoryMapContext. The map helpers query it for the unlocked level.

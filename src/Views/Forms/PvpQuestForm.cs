@@ -1,5 +1,6 @@
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.PVPQuest;
+using Assets.ViewModel.Forms.PVPQuest;
 
 namespace Assets.Views.Forms
 {

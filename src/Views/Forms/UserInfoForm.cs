@@ -1,5 +1,6 @@
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.UserInfo;
+using Assets.ViewModel.Forms.UserInfo;
 
 namespace Assets.Views.Forms
 {

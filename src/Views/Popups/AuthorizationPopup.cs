@@ -9,6 +9,7 @@ using NGUI.System;
 using NGUI.TextAmenities;
 using Assets.Views.Base.Common;
 using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Popups;
 
 namespace Assets.Views.Popups
 {

@@ -13,6 +13,8 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Controls.DropDown;
 using Assets.ViewModel.Base.Popups;
 using UnityEngine;
+using Assets.Dependencies.Logging;
+using Assets.ViewModel.Common.Contextes;
 
 namespace Assets.Views.Popups
 {

@@ -1,5 +1,6 @@
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Popups;
 
 namespace Assets.Views.Popups
 {

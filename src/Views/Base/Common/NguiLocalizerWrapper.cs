@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using UnityEngine;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Base.Common
 {

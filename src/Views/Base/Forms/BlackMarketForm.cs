@@ -5,6 +5,7 @@ using Assets.Views.Base.Common;
 using Assets.Views.Base.Controls;
 using UnityEngine;
 using Assets.Views.NGUI.Controls;
+using Assets.ViewModel.Forms.BlackMarket;
 
 namespace Assets.Views.Base.Forms
 {

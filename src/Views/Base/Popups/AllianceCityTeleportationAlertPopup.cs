@@ -1,5 +1,6 @@
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.Views.Base.Common;
+using Assets.ViewModel.Common.Contextes;
 
 namespace Assets.Views.Base.Popups
 {

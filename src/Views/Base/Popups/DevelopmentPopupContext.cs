@@ -14,6 +14,7 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Controls.DropDown;
 using Assets.ViewModel.Base.Popups;
 using UnityEngine;
+using Assets.ViewModel.Common.Contextes;
 using ButtonColor = Assets.ViewModel.Base.Popups.ButtonColor;
 
 namespace Assets.Views.Base.Popups {

@@ -5,6 +5,8 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Login;
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Base.Popups {
 	public class ForceLoginPopup : Common.Popup<ForceLoginPopupContenxt> {

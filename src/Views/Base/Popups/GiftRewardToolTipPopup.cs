@@ -6,6 +6,7 @@ using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Popups;
 using UnityEngine;
+using Assets.Model.Gameplay.Quests.Data;
 
 namespace Assets.Views.Base.Popups
 {

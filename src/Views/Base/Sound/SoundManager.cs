@@ -5,6 +5,7 @@ using UnityEngine;
 using Assets.Views.Base.Controls.MainScene;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Views.Base.Controls.Sector;
+using Assets.ViewModel.Controls.MainScene;
 
 namespace Assets.Views.Base.Sound
 {

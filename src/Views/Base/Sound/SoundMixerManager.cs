@@ -11,6 +11,8 @@ using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Controls.MainScene;
 using UnityEngine;
 using UnityEngine.Audio;
+using Assets.ViewModel.Controls.MainScene;
+using Assets.ViewModel.Common.Navigation;
 
 namespace Assets.Views.Base.Sound
 {

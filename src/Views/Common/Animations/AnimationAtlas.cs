@@ -8,6 +8,7 @@ using Assets.Src.ResourceScripts;
 using Assets.Dependencies.JSONProtocols.Factories;
 using Assets.Src.Common;
 using Assets.Views.NGUI.Extensions.Animations.Sprites;
+using Assets.Serialization;
 
 namespace Assets.Views.Common.Animations
 {

@@ -8,6 +8,7 @@ using Assets.Views.Base.Common.Initialization;
 using Assets.Views.Common.Binding.UI.Text;
 using UnityEngine;
 using System.Reflection;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Common.Bundles
 {

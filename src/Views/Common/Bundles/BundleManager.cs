@@ -8,6 +8,7 @@ using Assets.Dependencies.Utility;
 using Assets.Model.Base.Common.Logging;
 using Assets.Model.Base.Gameplay.Login;
 using UnityEngine;
+using Assets.Dependencies.Logging;
 using LogManager = Assets.Model.Base.Common.Logging.LogManager;
 using Object = UnityEngine.Object;
 

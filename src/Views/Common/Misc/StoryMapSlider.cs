@@ -13,6 +13,7 @@ using Assets.Views.Controls.SideMissions;
 namespace Assets.Views.Common.Misc
 {
     using UnityEngine;
+using Assets.Dependencies.Logging;
 
     /// <summary>
     /// Lazily fills the story map with parts and background tiles as the camera scrolls, then

@@ -3,6 +3,7 @@ using System.Reflection;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.Model.Base.Common.Logging;
 using UnityEngine;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Controls.MainScene
 {

@@ -1,6 +1,7 @@
 using Assets.Views.Common.Binding.Core;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Controls.MainScene
 {

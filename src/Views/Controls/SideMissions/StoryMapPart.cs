@@ -5,6 +5,7 @@ using Assets.Views.Common.Binding.Core;
 using Assets.Views.Common.Cameras;
 using UnityEngine;
 using Assets.Views.NGUI.Controls.Bindings;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Controls.SideMissions
 {

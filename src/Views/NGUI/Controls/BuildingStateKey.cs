@@ -2,6 +2,7 @@ using System;
 using Assets.Views.Base.Common.Animations;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
 using Assets.Views.Controls;
+using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
 
 namespace Assets.Views.NGUI.Controls
 {

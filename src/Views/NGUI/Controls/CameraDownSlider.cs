@@ -9,6 +9,7 @@ using Assets.Views.Base.Common.Misc;
 using Assets.Views.NGUI.Extensions.Modifiers;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.NGUI.Controls
 {

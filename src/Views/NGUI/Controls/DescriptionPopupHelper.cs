@@ -22,6 +22,7 @@ namespace Assets.Views.NGUI.Controls
 
 	using UnityEngine;
 using Assets.Views.Common.Binding.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 
 	#endregion
 

@@ -1,5 +1,6 @@
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Popups.GlobalMap;
+using Assets.ViewModel.Popups.GlobalMap;
 
 namespace Assets.Views.Popups.GlobalMap
 {

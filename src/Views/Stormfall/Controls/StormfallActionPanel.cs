@@ -1,4 +1,5 @@
 using Assets.ViewModel.Stormfall.Controls.ActionPanel;
+using Assets.ViewModel.Stormfall.Controls.MainScene;
 
 namespace Assets.Views.Stormfall.Controls
 {

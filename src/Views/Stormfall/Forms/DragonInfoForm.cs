@@ -1,6 +1,7 @@
 using Assets.Views.Base.Common;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Stormfall.Forms.Dragon;
+using Assets.ViewModel.Base.Forms.Dragon;
 
 namespace Assets.Views.Stormfall.Forms
 {

@@ -3,6 +3,7 @@ using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.ViewModel.Stormfall.Controls.MainScene;
 using Assets.Views.Base.Controls.MainScene;
 using Assets.Views.Controls.MainScene.Navigation;
+using Assets.ViewModel.Controls.MainScene;
 
 namespace Assets.Views.Stormfall.MainScene
 {

@@ -10,6 +10,7 @@ using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Common.Animations;
 using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
 using UnityEngine;
+using Assets.Dependencies.Logging;
 using CharacterInfo = Assets.Model.Base.Gameplay.Static.Data.CharacterInfo;
 
 namespace Assets.Views.Base.Common.Animations {

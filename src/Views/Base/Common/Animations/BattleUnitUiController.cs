@@ -2,6 +2,7 @@ using UnityEngine;
 
 using Assets.Model.Base.Common.Logging;
 using Assets.Views.Base.Common.UI;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Base.Common.Animations
 {

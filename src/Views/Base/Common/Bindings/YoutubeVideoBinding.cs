@@ -4,6 +4,7 @@ using Assets.Views.Common.Binding.Core;
 using Assets.Views.Common.Binding.Core.Helpers;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Base.Common.Bindings {
     public class YoutubeVideoBinding : Binding {

@@ -1,6 +1,7 @@
 using System.Reflection;
 using Assets.Model.Base.Common.Logging;
 using UnityEngine;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Base.Common.Bundles
 {

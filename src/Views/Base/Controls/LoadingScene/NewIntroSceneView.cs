@@ -5,6 +5,7 @@ using Assets.Views.Base.Sound;
 using UnityEngine;
 using Assets.Views.Base.Controls.Wizard;
 using Assets.Views.Common;
+using Assets.ViewModel.Controls.Wizard;
 
 namespace Assets.Views.Base.Controls.LoadingScene
 {

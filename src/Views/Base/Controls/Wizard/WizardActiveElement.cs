@@ -12,6 +12,7 @@ using Assets.Views.Base.Forms;
 using Assets.Views.Base.Popups;
 using UnityEngine;
 using Assets.Views.Popups;
+using Assets.ViewModel.Controls.Wizard;
 
 
 namespace Assets.Views.Base.Controls.Wizard

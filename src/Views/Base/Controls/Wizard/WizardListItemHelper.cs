@@ -7,6 +7,7 @@ using Assets.ViewModel.Base.Controls.Wizard;
 using Assets.Views.Common.Binding.Commands;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Forms;
+using Assets.ViewModel.Common.Contextes.Core;
 
 
 namespace Assets.Views.Base.Controls.Wizard

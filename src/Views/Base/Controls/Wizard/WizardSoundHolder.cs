@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Assets.ViewModel.Base.Controls.Wizard;
 using UnityEngine;
+using Assets.ViewModel.Controls.Wizard;
 
 namespace Assets.Views.Base.Controls.Wizard
 {

@@ -8,6 +8,7 @@ using Assets.Views.Common.Binding.Utils;
 using Assets.Views.Common.Utils;
 using UnityEngine;
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Common.Binding.Collections
 {

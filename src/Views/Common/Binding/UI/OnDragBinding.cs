@@ -4,6 +4,7 @@ using Assets.Model.Common.Logging;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Controls;
 using UnityEngine;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Common.Binding.UI
 {

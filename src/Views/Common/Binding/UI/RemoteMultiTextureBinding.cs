@@ -3,6 +3,7 @@ using Assets.Model.Common.Logging;
 using Assets.Views.Common.Binding.Core;
 using UnityEngine;
 using Assets.Views.NGUI.Extensions.Bindings.UI;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Common.Binding.UI
 {

@@ -2,6 +2,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Views.Common.Binding.Core.Helpers;
 using Assets.Views.Common.Binding.Core;
 using UnityEngine;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Common.Binding.UI
 {

@@ -5,6 +5,7 @@ using Assets.Model.Common.Logging;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Common.Binding.Core.Helpers;
 using UnityEngine;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Common.Binding.UI
 {

@@ -12,6 +12,7 @@ using Assets.Views.Popups;
 using UnityEngine;
 using Assets.Views.Base.Controls.MainScene.Sector.Building;
 using Assets.Views.Stormfall.MainScene.Sector;
+using Assets.ViewModel.Base.Controls.MainScene.Sector;
 
 namespace Assets.Views.Controls.MainScene.Sector
 {

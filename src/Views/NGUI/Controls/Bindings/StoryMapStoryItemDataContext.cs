@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using Assets.ViewModel.Base.Forms.Radar;
+using Assets.ViewModel.Forms.Radar;
 
 namespace Assets.Views.NGUI.Controls.Bindings
 {

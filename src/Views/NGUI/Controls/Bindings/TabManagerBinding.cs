@@ -4,6 +4,7 @@ using Assets.Views.Base.Common.Buttons;
 using Assets.Views.NGUI.Extensions;
 using UnityEngine;
 using Assets.Views.Controls;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.NGUI.Controls.Bindings
 {

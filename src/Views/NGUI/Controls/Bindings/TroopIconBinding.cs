@@ -5,6 +5,7 @@ using Assets.Model.Base.Gameplay.Static;
 using UnityEngine;
 using Assets.Views.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls.Buildings;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 
 namespace Assets.Views.NGUI.Controls.Bindings
 {

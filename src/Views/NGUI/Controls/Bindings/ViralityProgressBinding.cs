@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Assets.Views.Common.Binding.Core;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.NGUI.Controls.Bindings
 {

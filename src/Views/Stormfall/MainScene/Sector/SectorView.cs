@@ -12,6 +12,7 @@ using UnityEngine;
 using Assets.Views.Common;
 using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Sector;
+using Assets.ViewModel.Common.Navigation;
 
 namespace Assets.Views.Stormfall.MainScene.Sector
 {

@@ -1,6 +1,7 @@
 using Assets.Views.Base.Controls.MainScene.Navigation;
 using UnityEngine;
 using Assets.Views.Common;
+using Assets.ViewModel.Common.Navigation;
 
 namespace Assets.Views.Base.Common.Misc.Managing
 {

@@ -2,6 +2,7 @@ using Assets.Model.Base.Common.Logging;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.Views.Base.Controls.MainScene.Navigation;
 using UnityEngine;
+using Assets.ViewModel.Common.Navigation;
 
 namespace Assets.Views.Base.Common.Misc.Managing
 {

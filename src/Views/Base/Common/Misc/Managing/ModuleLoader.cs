@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Assets.Model.Base.Common.Logging;
 using Assets.Views.Base.Common.Initialization;
 using UnityEngine;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Base.Common.Misc.Managing
 {

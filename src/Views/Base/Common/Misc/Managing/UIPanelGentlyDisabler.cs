@@ -1,5 +1,6 @@
 using Assets.Views.Base.Controls.MainScene.Navigation;
 using UnityEngine;
+using Assets.ViewModel.Common.Navigation;
 
 namespace Assets.Views.Base.Common.Misc.Managing
 {

@@ -6,6 +6,7 @@ using Assets.Views.Base.Common.Windows;
 using System;
 using UnityEngine;
 using Assets.Views.Common;
+using Assets.ViewModel.Controls.MainScene.Map;
 using Random = System.Random;
 
 namespace Assets.Views.Base.Controls.MainScene.Map

@@ -7,6 +7,7 @@ using Assets.Views.Base.Controls.BasePrefabs;
 using Assets.Views.Base.Controls.MainScene.Navigation;
 using UnityEngine;
 using Assets.Views.Controls.MainScene.Notification;
+using Assets.ViewModel.Common.Navigation;
 
 namespace Assets.Views.Base.Controls.MainScene.Notification
 {

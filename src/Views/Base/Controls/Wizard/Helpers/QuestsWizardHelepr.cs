@@ -7,6 +7,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Controls.Layouts.Virtual;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Base.Controls.Wizard.Helpers
 {

@@ -5,6 +5,7 @@ using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Popups;
 using UnityEngine;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Base.Controls.Wizard.Helpers
 {

@@ -3,6 +3,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
 using Assets.Views.Common.Binding.Core;
 using UnityEngine;
+using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
 
 namespace Assets.Views.Controls.MainScene.Sector.Building
 {

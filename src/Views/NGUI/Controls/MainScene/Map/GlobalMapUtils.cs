@@ -7,6 +7,7 @@ using Assets.Views.Base.Common.Misc;
 using UnityEngine;
 using Assets.Views.Base.Common;
 using Assets.Views.Controls.MainScene.Map;
+using Assets.Model.Gameplay.Locations.Mines;
 
 
 

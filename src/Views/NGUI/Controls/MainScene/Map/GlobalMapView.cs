@@ -30,6 +30,8 @@ using Assets.Views.Base.Controls.MainScene.Map.Towers;
 using Assets.Views.Base.Controls.MainScene.Map.Units;
 using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Map;
+using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel.Controls.MainScene.Map;
 
 namespace Assets.Views.NGUI.Controls.MainScene.Map
 {

@@ -10,6 +10,8 @@ using Assets.ViewModel.Base.Gameplay.Locations.Mines;
 
 using UnityEngine;
 using Assets.Views.Controls;
+using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.NGUI.Controls.MainScene.Map
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Json;
+using Assets.Serialization;
 
 namespace Assets.Views.NGUI.Extensions.Animations.Sprites
 {

@@ -7,6 +7,7 @@ using Assets.Views.Base.Common;
 using Assets.Views.NGUI.Controls.MainScene.Sector.Building;
 using UnityEngine;
 using Assets.Views.Controls.MainScene.Sector.Building;
+using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
 
 // ReSharper disable once CheckNamespace
 namespace Assets.Views.Stormfall.MainScene.Sector.Building

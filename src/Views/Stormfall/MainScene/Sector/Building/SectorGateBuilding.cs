@@ -8,6 +8,7 @@ using Assets.Views.Base.Common.Rendering;
 using UnityEngine;
 using Assets.Views.Base.Sound;
 using Assets.Views.Base.Common.Misc.Managing;
+using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
 using Object = UnityEngine.Object;
 
 #endregion

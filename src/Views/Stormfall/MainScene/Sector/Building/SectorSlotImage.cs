@@ -14,6 +14,7 @@ using Assets.Views.NGUI.Extensions.Cameras;
 using UnityEngine;
 using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Sector.Building;
+using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
 
 #endregion
 

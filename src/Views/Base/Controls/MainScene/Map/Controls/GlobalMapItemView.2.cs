@@ -1,4 +1,5 @@
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 {

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Map;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 {

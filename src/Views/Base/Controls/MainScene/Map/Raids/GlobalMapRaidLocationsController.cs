@@ -8,6 +8,7 @@ using Assets.Views.Base.Popups;
 using UnityEngine;
 using Assets.Views.Popups;
 using Assets.Views.Controls.MainScene.Map.Raids;
+using Assets.ViewModel.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Raids {
     public class GlobalMapRaidLocationsController : GlobalMapItemsController<GlobalMapRaidLocationView, GlobalMapRaidLocationContext> {

@@ -1,6 +1,7 @@
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using UnityEngine;
 using Assets.Views.Controls.MainScene.Map;
+using Assets.ViewModel.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Rulers
 {

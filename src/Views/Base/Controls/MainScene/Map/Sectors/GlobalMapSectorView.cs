@@ -3,6 +3,7 @@ using Assets.Views.Base.Common.Misc.Managing;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using UnityEngine;
+using Assets.ViewModel.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Sectors
 {

@@ -1,6 +1,7 @@
 using Assets.Views.Base.Common.Buttons;
 using Assets.Views.Base.Controls.MainScene.Map.Towers;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
+using Assets.ViewModel.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Sectors
 {

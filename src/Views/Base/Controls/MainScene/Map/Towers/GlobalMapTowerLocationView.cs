@@ -4,6 +4,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using UnityEngine;
 using Assets.Views.Controls;
+using Assets.ViewModel.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 {

@@ -8,6 +8,8 @@ using Assets.Model.Base.Gameplay.Map.Commands;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using UnityEngine;
+using Assets.Model.Gameplay.Locations.Notes;
+using Assets.ViewModel.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 {

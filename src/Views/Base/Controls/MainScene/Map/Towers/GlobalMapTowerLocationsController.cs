@@ -6,6 +6,7 @@ using Assets.Views.Base.Controls.MainScene.Map.Controls;
 using Assets.Views.Base.Controls.MainScene.Map.Controls.ViewItemsTemplates;
 using Assets.Views.Base.Prefabs.Base.Templates.Attributes;
 using Assets.Views.Controls.MainScene.Map;
+using Assets.ViewModel.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 {

@@ -11,6 +11,10 @@ using Assets.Views.Base.Controls.MainScene.Map.Controls;
 using Assets.Views.Base.Controls.MainScene.Map.Towers;
 using UnityEngine;
 using Assets.Views.Controls;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Troops;
+using Assets.ViewModel.Common;
+using Assets.ViewModel.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Units
 {

@@ -9,6 +9,7 @@ using Assets.ViewModel.Base.Gameplay.Locations.Mines;
 using Assets.Views.Base.Models.Gameplay.Locations.Mines;
 
 using UnityEngine;
+using Assets.ViewModel.Controls.MainScene.Map;
 
 namespace Assets.Views.NGUI.Controls.MainScene.Map.Mines
 {

@@ -11,6 +11,7 @@ using Assets.ViewModel.Base.AppViewModel.Core;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Gameplay.Locations.Mines;
+using Assets.ViewModel.Controls.MainScene.Map;
 
 namespace Assets.Views.NGUI.Controls.MainScene.Map.Mines
 {
