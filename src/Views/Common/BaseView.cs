@@ -7,7 +7,7 @@ namespace Assets.Views.Common
 	using Assets.ViewModel;
 	using Assets.Model.Common.Logging;
 	using Assets.Views.Common.Binding.Core;
-using Assets.Dependencies.Logging;
+	using Assets.Dependencies.Logging;
 
 	public abstract class BaseView : NguiDataContext
 	{

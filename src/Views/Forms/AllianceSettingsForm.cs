@@ -4,7 +4,7 @@ using Assets.ViewModel.Base.Forms.AllianceSettings;
 namespace Assets.Views.Forms
 {
     using Assets.Views.Base.Common;
-using Assets.ViewModel.Forms.AllianceSettings;
+    using Assets.ViewModel.Forms.AllianceSettings;
 
     /// <summary>
     /// The form for alliance settings, bound to AllianceSettingsContext.

@@ -5,7 +5,7 @@ namespace Assets.Views.Forms
 {
     using Assets.Views.Base.Common;
     using Assets.Views.Controls;
-using Assets.ViewModel.Forms.AllianceStatistics;
+    using Assets.ViewModel.Forms.AllianceStatistics;
     using UnitId = System.Int32;
     using UnitCount = System.Int32;
 

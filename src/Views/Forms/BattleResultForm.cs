@@ -6,7 +6,7 @@ namespace Assets.Views.Forms
     using Assets.Views.Base.Common;
 
     using Common.Initialization.ResourceLoaders;
-using Assets.ViewModel.Forms.MailForm;
+    using Assets.ViewModel.Forms.MailForm;
 
     /// <summary>
     /// The form for battle results, bound to BattleResultContext.

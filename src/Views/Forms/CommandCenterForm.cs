@@ -4,7 +4,7 @@ using Assets.ViewModel.Base.Forms.CommandCenter;
 namespace Assets.Views.Forms
 {
     using Assets.Views.Base.Common;
-using Assets.ViewModel.Forms.CommandCenter;
+    using Assets.ViewModel.Forms.CommandCenter;
 
     public class CommandCenterForm : Form<CommandCenterContext>
     {

@@ -5,7 +5,7 @@ using Assets.ViewModel.Base.Forms.Embassy;
 namespace Assets.Views.Forms
 {
     using Views.Base.Common;
-using Assets.ViewModel.Forms.Embassy;
+    using Assets.ViewModel.Forms.Embassy;
 
     /// <summary>
     /// The embassy form, bound to EmbassyContext.

@@ -4,7 +4,7 @@ using Assets.ViewModel.Base.Forms.GlobalMission;
 namespace Assets.Views.Forms
 {
     using Assets.Views.Base.Common;
-using Assets.ViewModel.Forms.GlobalMission;
+    using Assets.ViewModel.Forms.GlobalMission;
 
     /// <summary>
     /// The form for the global mission, bound to GlobalMissionContext.

@@ -4,7 +4,7 @@ using Assets.ViewModel.Base.Forms.HospitalForm;
 namespace Assets.Views.Forms
 {
     using Assets.Views.Base.Common;
-using Assets.ViewModel.Forms.HospitalForm;
+    using Assets.ViewModel.Forms.HospitalForm;
     using UnitIdentifier = System.Int32;
     using UnitCount = System.Int32;
 

@@ -6,7 +6,7 @@ namespace Assets.Views.Forms
     using Assets.Views.Base.Common;
     using Assets.Views.Common.Enums;
     using Assets.Views.Common.Helpers;
-using Assets.ViewModel.Forms.MailForm;
+    using Assets.ViewModel.Forms.MailForm;
 
     /// <summary>
     /// The main mail form, bound to MailContext.

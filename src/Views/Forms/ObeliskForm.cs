@@ -4,7 +4,7 @@ using Assets.ViewModel.Base.Forms.Obelisk;
 namespace Assets.Views.Forms
 {
     using Assets.Views.Base.Common;
-using Assets.ViewModel.Forms.Obelisk;
+    using Assets.ViewModel.Forms.Obelisk;
 
     /// <summary>
     /// The obelisk form. It is internal, unlike the other forms.

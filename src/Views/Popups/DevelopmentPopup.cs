@@ -5,7 +5,7 @@ using Assets.Dependencies.Build;
 using Assets.Dependencies.Utility;
 using Assets.Model.Base;
 using Assets.Model.Common.Errors;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;

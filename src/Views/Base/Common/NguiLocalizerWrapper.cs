@@ -1,6 +1,6 @@
 using Assets.Model.Base;
 using Assets.Model.Common.Localization;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

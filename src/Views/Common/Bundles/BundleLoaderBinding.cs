@@ -1,7 +1,7 @@
 using System;
 using Assets.Model.Base;
 using Assets.Model.Base.Bundles;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Views.Base;
 using Assets.Views.Common.Binding.Core.Helpers;
 using Assets.Views.Base.Common.Initialization;

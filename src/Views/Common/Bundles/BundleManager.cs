@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using Assets.Dependencies.Utility;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Model.Base.Gameplay.Login;
 using UnityEngine;
 using Assets.Dependencies.Logging;

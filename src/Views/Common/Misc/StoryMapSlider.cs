@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Common.Initialization;
 using Assets.Views.Common.Cameras;
@@ -13,7 +13,7 @@ using Assets.Views.Controls.SideMissions;
 namespace Assets.Views.Common.Misc
 {
     using UnityEngine;
-using Assets.Dependencies.Logging;
+    using Assets.Dependencies.Logging;
 
     /// <summary>
     /// Lazily fills the story map with parts and background tiles as the camera scrolls, then

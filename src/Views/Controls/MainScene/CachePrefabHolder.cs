@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using UnityEngine;
 using Assets.Dependencies.Logging;
 

@@ -3,7 +3,8 @@ using System.Collections;
 using System.Reflection;
 using Assets.Views.Base;
 using Assets.Views.Base.Common.Initialization;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using UnityEngine;
 
 namespace Assets.Views.Controls.MainScene

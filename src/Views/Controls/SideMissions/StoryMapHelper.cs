@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Common.Cameras;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Common.Cameras;
 using UnityEngine;

@@ -21,8 +21,8 @@ namespace Assets.Views.NGUI.Controls
 	using System.Reflection;
 
 	using UnityEngine;
-using Assets.Views.Common.Binding.Core;
-using Assets.ViewModel.Common.Contextes.Core;
+	using Assets.Views.Common.Binding.Core;
+	using Assets.ViewModel.Common.Contextes.Core;
 
 	#endregion
 

@@ -5,7 +5,7 @@ namespace Assets.Views.NGUI.Controls
 	using Assets.ViewModel.Base.Common.Contextes.Core;
 	using Assets.Views.Common.Binding.Core;
 	using Assets.Views.NGUI.Extensions.Layouts;
-using Assets.Views.Controls.Layouts;
+	using Assets.Views.Controls.Layouts;
 
 	#endregion
 

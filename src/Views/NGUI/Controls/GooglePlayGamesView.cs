@@ -4,7 +4,7 @@ namespace Assets.Views.NGUI.Controls
 
 	using Assets.ViewModel.Base.Controls;
 	using Assets.Views.Base.Common;
-using Assets.Views.Common;
+	using Assets.Views.Common;
 
 	#endregion
 

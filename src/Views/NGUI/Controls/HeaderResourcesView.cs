@@ -8,7 +8,7 @@ namespace Assets.Views.NGUI.Controls
 
 	using System;
 	using System.Globalization;
-using Assets.Views.Common;
+	using Assets.Views.Common;
 
 	#endregion
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Views.Base.Common.UI;
 using Assets.Dependencies.Logging;
 

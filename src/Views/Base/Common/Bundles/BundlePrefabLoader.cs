@@ -1,5 +1,5 @@
 using System.Reflection;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using UnityEngine;
 using Assets.Dependencies.Logging;
 

@@ -8,7 +8,7 @@ namespace Assets.Views.NGUI.Controls.LoadingScene
 	using Assets.Views.Base.Sound;
 
 	using UnityEngine;
-using Assets.Views.Common;
+	using Assets.Views.Common;
 
 	#endregion
 

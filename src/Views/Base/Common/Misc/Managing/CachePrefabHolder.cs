@@ -1,4 +1,5 @@
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.Views.Base.Controls.MainScene.Navigation;
 using UnityEngine;

@@ -1,4 +1,4 @@
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Views.Common.Binding.Core;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Views.Base.Common.Initialization;
 using UnityEngine;
 using Assets.Dependencies.Logging;

@@ -1,4 +1,5 @@
 using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using System.Reflection;
 using UnityEngine;
 

@@ -1,4 +1,5 @@
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Base.Common.Managers.UiPoolManager;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
