@@ -8,6 +8,8 @@ using FacebookConnect;
 using NGUI.System;
 using NGUI.TextAmenities;
 using Assets.Views.Base.Common;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Popups;
 
 namespace Assets.Views.Popups
 {

@@ -5,7 +5,7 @@ using Assets.Build;
 using Assets.Dependencies.Utility;
 using Assets.Model.Base;
 using Assets.Model.Common.Errors;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -13,6 +13,8 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Controls.DropDown;
 using Assets.ViewModel.Base.Popups;
 using UnityEngine;
+using Assets.Dependencies.Logging;
+using Assets.ViewModel.Common.Contextes;
 
 namespace Assets.Views.Popups
 {

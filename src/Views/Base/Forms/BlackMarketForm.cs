@@ -4,6 +4,8 @@ using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.Views.Base.Common;
 using Assets.Views.Base.Controls;
 using UnityEngine;
+using Assets.Views.NGUI.Controls;
+using Assets.ViewModel.Forms.BlackMarket;
 
 namespace Assets.Views.Base.Forms
 {

@@ -7,6 +7,8 @@ using UnityEngine;
 using Assets.Src.ResourceScripts;
 using Assets.Dependencies.JSONProtocols.Factories;
 using Assets.Src.Common;
+using Assets.Views.NGUI.Extensions.Animations.Sprites;
+using Assets.Serialization;
 
 namespace Assets.Views.Common.Animations
 {

@@ -1,13 +1,14 @@
 using System;
 using Assets.Model.Base;
 using Assets.Model.Base.Bundles;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Views.Base;
-using Assets.Views.Base.Common.Binding.Core.Helpers;
+using Assets.Views.Common.Binding.Core.Helpers;
 using Assets.Views.Base.Common.Initialization;
 using Assets.Views.Common.Binding.UI.Text;
 using UnityEngine;
 using System.Reflection;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Common.Bundles
 {

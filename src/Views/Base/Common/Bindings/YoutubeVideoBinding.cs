@@ -1,9 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Assets.Views.Base.Common.Bindings.Core;
-using Assets.Views.Base.Common.Bindings.Core.Helpers;
+using Assets.Views.Common.Binding.Core;
+using Assets.Views.Common.Binding.Core.Helpers;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Base.Common.Bindings {
     public class YoutubeVideoBinding : Binding {

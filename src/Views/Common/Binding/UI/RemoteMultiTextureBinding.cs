@@ -2,6 +2,8 @@ using System;
 using Assets.Model.Common.Logging;
 using Assets.Views.Common.Binding.Core;
 using UnityEngine;
+using Assets.Views.NGUI.Extensions.Bindings.UI;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Common.Binding.UI
 {

@@ -1,8 +1,10 @@
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.Views.Base.Common.Bindings.Core;
+using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Common.Buttons;
 using Assets.Views.NGUI.Extensions;
 using UnityEngine;
+using Assets.Views.Controls;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.NGUI.Controls.Bindings
 {

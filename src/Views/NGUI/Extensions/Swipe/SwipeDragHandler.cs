@@ -1,7 +1,8 @@
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.Views.Base.Common.Bindings.Commands;
+using Assets.Views.Common.Binding.Commands;
 using Assets.Views.NGUI.Extensions.Buttons;
 using UnityEngine;
+using Assets.Views.Controls;
 
 namespace Assets.Views.NGUI.Extensions.Swipe
 {

@@ -1,10 +1,11 @@
 using Assets.Model.Common.Localization;
-using Assets.Views.Base.Common.Bindings.Core;
+using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Common.Misc;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Popups;
 using UnityEngine;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Base.Controls.Wizard.Helpers
 {
