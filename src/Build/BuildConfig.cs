@@ -49,19 +49,8 @@ namespace Assets.Build
         public string GoogleAnalyticsCode;
 
         public string FacebookAppId;
-        public string FacebookSendResourcesGiftId;
 
         public string ViberAppId;
-
-        public string AdjustEventBecomeDepositor;
-        public string AdjustEventCompleteTutorial;
-        public string AdjustEventDay1Retention;
-        public string AdjustEventDay7Retention;
-        public string AdjustEventFbLogin;
-        public string AdjustEventJoinOrCreateAlliance;
-        public string AdjustEventReaches5Level;
-        public string AdjustEventReaches10Level;
-        public string AdjustEventFiveMinutsInGame;
 
         public AuthSettings AuthSettings;
     }

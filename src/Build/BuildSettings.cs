@@ -299,49 +299,9 @@ namespace Assets.Build
                 MarkAsDirty();
             }
         }
-        public static string FacebookSendResourcesGiftId
-        {
-            get { return CurrentConfig.FacebookSendResourcesGiftId; }
-        }
         public static string ViberAppId
         {
             get { return CurrentConfig.ViberAppId; }
-        }
-        public static string AdjustEventBecomeDepositor
-        {
-            get { return CurrentConfig.AdjustEventBecomeDepositor; }
-        }
-        public static string AdjustEventCompleteTutorial
-        {
-            get { return CurrentConfig.AdjustEventCompleteTutorial; }
-        }
-        public static string AdjustEventDay1Retention
-        {
-            get { return CurrentConfig.AdjustEventDay1Retention; }
-        }
-        public static string AdjustEventDay7Retention
-        {
-            get { return CurrentConfig.AdjustEventDay7Retention; }
-        }
-        public static string AdjustEventFbLogin
-        {
-            get { return CurrentConfig.AdjustEventFbLogin; }
-        }
-        public static string AdjustEventJoinOrCreateAlliance
-        {
-            get { return CurrentConfig.AdjustEventJoinOrCreateAlliance; }
-        }
-        public static string AdjustEventReaches5Level
-        {
-            get { return CurrentConfig.AdjustEventReaches5Level; }
-        }
-        public static string AdjustEventReaches10Level
-        {
-            get { return CurrentConfig.AdjustEventReaches10Level; }
-        }
-        public static string AdjustEventFiveMinutsInGame
-        {
-            get { return CurrentConfig.AdjustEventFiveMinutsInGame; }
         }
         /// <summary>
         /// The auth servers this build may use and which of them is in use.

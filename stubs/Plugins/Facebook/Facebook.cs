@@ -9,15 +9,12 @@ namespace Facebook
     public enum HttpMethod
     {
         GET,
-        POST,
         DELETE
     }
 
     public enum OGActionType
     {
-        Send,
-        AskFor,
-        Turn
+        Send
     }
 
     public class FBResult

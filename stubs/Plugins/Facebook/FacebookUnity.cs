@@ -8,16 +8,7 @@ namespace Facebook.Unity
 
     public enum HttpMethod
     {
-        GET,
-        POST,
-        DELETE
-    }
-
-    public enum OGActionType
-    {
-        SEND,
-        ASKFOR,
-        TURN
+        GET
     }
 
     public interface IResult
@@ -39,18 +30,10 @@ namespace Facebook.Unity
     {
     }
 
-    public interface IAppRequestResult : IResult
-    {
-        string RequestID { get; }
-        IEnumerable<string> To { get; }
-        IDictionary<string, object> ResultDictionary { get; }
-    }
-
     public class AccessToken
     {
         public static AccessToken CurrentAccessToken { get; private set; }
 
-        public string TokenString { get; private set; }
         public string UserId { get; private set; }
     }
 
@@ -72,6 +55,9 @@ namespace Facebook.Unity
                 onInitComplete();
         }
 
+        /// <summary>
+        /// The login dialog is closed at once: cancelled, and still not logged in.
+        /// </summary>
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
             Answer(callback, new Result(null, true));
@@ -91,21 +77,11 @@ namespace Facebook.Unity
             Answer(callback, new Result(NotLoggedIn, false));
         }
 
-        public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null,
-            IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "",
-            FacebookDelegate<IAppRequestResult> callback = null)
-        {
-            Answer(callback, new Result(NotLoggedIn, false));
-        }
-
-        public static void AppRequest(string message, OGActionType actionType, string objectId, IEnumerable<string> to,
-            string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
-        {
-            Answer(callback, new Result(NotLoggedIn, false));
-        }
-
         public static class Mobile
         {
+            /// <summary>
+            /// The game was not opened from an app link.
+            /// </summary>
             public static void FetchDeferredAppLinkData(FacebookDelegate<IAppLinkResult> callback)
             {
                 Answer(callback, new Result(null, false));
@@ -118,7 +94,7 @@ namespace Facebook.Unity
                 callback(result);
         }
 
-        private class Result : ILoginResult, IGraphResult, IAppLinkResult, IAppRequestResult
+        private class Result : ILoginResult, IGraphResult, IAppLinkResult
         {
             public Result(string error, bool cancelled)
             {
@@ -129,9 +105,6 @@ namespace Facebook.Unity
             public string Error { get; private set; }
             public string RawResult { get { return null; } }
             public bool Cancelled { get; private set; }
-            public string RequestID { get { return null; } }
-            public IEnumerable<string> To { get { return null; } }
-            public IDictionary<string, object> ResultDictionary { get { return null; } }
         }
     }
 }

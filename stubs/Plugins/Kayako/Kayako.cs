@@ -20,7 +20,6 @@ namespace KayakoRestApi.Core.Knowledgebase
 {
     public class KnowledgebaseCategory
     {
-        public int Id { get; set; }
         public string Title { get; set; }
         public int ParentKnowledgebaseCategoryId { get; set; }
         public KnowledgebaseCategory ParentKnowledgebaseCategory { get; set; }
@@ -28,7 +27,6 @@ namespace KayakoRestApi.Core.Knowledgebase
 
     public class KnowledgebaseArticle
     {
-        public int Id { get; set; }
         public string Subject { get; set; }
     }
 }
