@@ -1,18 +1,25 @@
 using System;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Alliances.Commands;
-using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Alliances.Commands;
+using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.SharedData;
-using Assets.Model.Base.Gameplay.Users.Notes;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Gameplay.Users.Notes;
+using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Base.Forms.MailDialog;
+using Assets.ViewModel.Controls;
+using Assets.ViewModel.Forms.MailDialog;
 
 namespace Assets.ViewModel.Base.Popups
 {

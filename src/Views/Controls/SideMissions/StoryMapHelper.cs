@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Common.Cameras;
 using UnityEngine;
+using Assets.Views.NGUI.Controls.Bindings;
 
 namespace Assets.Views.Controls.SideMissions
 {

@@ -3,6 +3,7 @@
 using UnityEngine;
 
 using Assets.Model.Base.Common;
+using Assets.Model.Common;
 
 #endregion
 

@@ -2,22 +2,30 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Map;
-using Assets.Model.Base.Gameplay.Misc;
+using Assets.Model.Gameplay.Map;
+using Assets.Model.Gameplay.Misc;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Base.Gameplay.Units.Payloads;
+using Assets.Model.Gameplay.Troops;
+using Assets.Model.Gameplay.Units.Payloads;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.ArgsContore;
 using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
-using Assets.Model.Base.Gameplay.Units;
+using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
+using Assets.Model.Gameplay.Units;
 using Assets.Model.Base;
-using Assets.Model.Base.Gameplay.Users.Notes;
+using Assets.Model;
+using Assets.Model.Gameplay.Users.Notes;
 using Assets.Model.Base.Gameplay.Locations.Notes;
+using Assets.Model.Gameplay.Locations.Notes;
 
 namespace Assets.ViewModel.Base.Common.Misc
 {

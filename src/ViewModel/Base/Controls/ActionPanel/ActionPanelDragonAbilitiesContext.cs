@@ -1,16 +1,23 @@
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.AppConfiguration;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.SceneObjects.Info;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Base.Gameplay.Dragon.Commands;
 using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.Model.Base.Gameplay.Shop.Commands;
+using Assets.Model.Gameplay.Shop.Commands;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Core.DispatchingSubscriber;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.Boost;
+using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Base.Forms.Dragon;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel

@@ -1,14 +1,22 @@
 using Assets.Dependencies.Logging;
 using Assets.Implementation;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.SceneObjects.Info;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Shop.Commands;
+using Assets.Model.Gameplay.Shop.Commands;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.Boost;
+using Assets.ViewModel.Forms.Boost;
 using System;
 using System.Reflection;
 

@@ -1,15 +1,26 @@
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Locations.Notes;
-using Assets.Model.Base.Gameplay.Misc;
+using Assets.Model.Gameplay.Locations.Notes;
+using Assets.Model.Gameplay.Misc;
 using Assets.Model.Base.Gameplay.Troops;
+using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Base.Common;
+using Assets.ViewModel.Common;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.Embassy;
-using Assets.ViewModel.Base.Forms.Embassy.Emblem;
+using Assets.ViewModel.Forms.Embassy;
+using Assets.ViewModel.Forms.Embassy.Emblem;
 using Assets.ViewModel.Base.Forms.TroopsSending;
+using Assets.ViewModel.Forms.TroopsSending;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
+using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.ViewModel.Popups.GlobalMap;
 
 namespace Assets.ViewModel.Base.Popups.GlobalMap
 {

@@ -1,7 +1,8 @@
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.Views.Base.Common.Binding.Core.Helpers;
+using Assets.Views.Common.Binding.Core.Helpers;
 using Assets.Views.Common.Binding.Core;
 using UnityEngine;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Common.Binding.UI
 {

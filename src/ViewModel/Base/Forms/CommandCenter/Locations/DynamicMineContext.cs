@@ -1,19 +1,31 @@
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Locations.Mines;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Locations.Mines;
 using Assets.Model.Base.Gameplay.Locations.Notes;
+using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Base.Gameplay.Units;
-using Assets.Model.Base.Gameplay.Units.Payloads;
+using Assets.Model.Gameplay.Troops;
+using Assets.Model.Gameplay.Units;
+using Assets.Model.Gameplay.Units.Payloads;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.TroopsInfo;
+using Assets.ViewModel.Forms.TroopsInfo;
 using Assets.ViewModel.Base.Forms.TroopsSending;
+using Assets.ViewModel.Forms.TroopsSending;
 using Assets.ViewModel.Base.Popups;
-using Assets.Model.Base.Common.Localization;
+using Assets.ViewModel.Popups;
+using Assets.Model.Common.Localization;
+using Assets.ViewModel.Forms.CommandCenter.Locations;
 
 namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations
 {

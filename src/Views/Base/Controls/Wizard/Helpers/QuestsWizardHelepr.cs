@@ -1,10 +1,13 @@
 using System.Collections;
 using Assets.Views.Base.Common.Bindings;
-using Assets.Views.Base.Common.Bindings.Core;
+using BooleanBinding = Assets.Views.Common.Binding.UI.NguiBooleanBinding;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.NGUI.Extensions.Layouts.Virtual;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;
+using Assets.Views.Common.Binding.Core;
+using Assets.Views.Controls.Layouts.Virtual;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Base.Controls.Wizard.Helpers
 {
