@@ -1,5 +1,5 @@
 using System;
-using Assets.ViewModel.Base.Controls.MainScene.Map;
+using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Map
