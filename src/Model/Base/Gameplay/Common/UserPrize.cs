@@ -32,7 +32,7 @@ namespace Assets.Model.Base.Gameplay.Common
 		public List<DrawingPart> DrawingParts;
 
 		[JsonAttribute("t")]
-		public Troops.Troops Troops;
+		public Assets.Model.Gameplay.Troops.Troops Troops;
 
 		[JsonAttribute("e")]
 		public long Experience;
@@ -134,7 +134,7 @@ namespace Assets.Model.Base.Gameplay.Common
 			{
 				if (result.Troops == null)
 				{
-					result.Troops = new Troops.Troops();
+					result.Troops = new Assets.Model.Gameplay.Troops.Troops();
 				}
 				result.Troops.AddTroops(prize.Troops);
 			}
@@ -331,7 +331,7 @@ namespace Assets.Model.Base.Gameplay.Common
 			prize.Resources = Resources != null ? Resources.Clone() : null;
 			prize.AllianceResources = AllianceResources != null ? AllianceResources.Clone() : null;
 			prize.DrawingParts = DrawingParts != null ? new List<DrawingPart>(DrawingParts) : null;
-			prize.Troops = Troops != null ? new Troops.Troops(Troops) : null;
+			prize.Troops = Troops != null ? new Assets.Model.Gameplay.Troops.Troops(Troops) : null;
 			prize.Experience = Experience;
 			prize.SkillPoints = SkillPoints;
 			prize.VipPoints = VipPoints;

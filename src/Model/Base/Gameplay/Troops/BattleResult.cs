@@ -10,6 +10,8 @@ using Assets.Model.Gameplay.Troops;
 
 namespace Assets.Model.Base.Gameplay.Troops
 {
+    using Troops = Assets.Model.Gameplay.Troops.Troops;
+
     /// <summary>
     /// Result of one battle as sent by the server; nullable alliance fields stay null when that
     /// side has no alliance.

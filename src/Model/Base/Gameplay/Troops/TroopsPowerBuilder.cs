@@ -8,6 +8,8 @@ using TroopsStatsByGroupDictionary = System.Collections.Generic.Dictionary<int, 
 
 namespace Assets.Model.Base.Gameplay.Troops
 {
+    using Troops = Assets.Model.Gameplay.Troops.Troops;
+
     /// <summary>
     /// Sums troop counts and power per troop group for alliance statistics.
     /// </summary>

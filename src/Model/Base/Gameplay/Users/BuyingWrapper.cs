@@ -56,7 +56,7 @@ namespace Assets.Model.Base.Gameplay.Users
         private readonly ConstructionData _constructionData;
         private readonly Technologies.TechnologyCenter _technologyCenter;
         private readonly UserAccount _accountData;
-        private readonly Invitation.UserInvitationData _invitationData;
+        private readonly Assets.Model.Gameplay.Invitation.UserInvitationData _invitationData;
         private readonly UserWrapper _user;
 
         public int UpgradingTechnologiesCount;

@@ -13,7 +13,7 @@ using Assets.Model.Gameplay;
 
 namespace Assets.Model.Base.Gameplay.Dragon.Commands
 {
-    using Troops = Assets.Model.Base.Gameplay.Troops.Troops;
+    using Troops = Assets.Model.Gameplay.Troops.Troops;
 
     /// <summary>
     /// Activates the selected dragon abilities for a fixed period, charges the activation price and

@@ -75,7 +75,7 @@ namespace Assets.Model.Base.Gameplay.Dragon.Data
 
         /// <summary> The resources cost. </summary>
         [Json("r")]
-        public Common.Resources Resources;
+        public Assets.Model.Gameplay.Common.Resources Resources;
 
         /// <summary> The dragon resources cost. </summary>
         [Json("d")]
@@ -109,7 +109,7 @@ namespace Assets.Model.Base.Gameplay.Dragon.Data
 
         /// <summary> Gained free migration sizes per troop. </summary>
         [Json("t")]
-        public Gameplay.Troops.Troops Troops;
+        public Assets.Model.Gameplay.Troops.Troops Troops;
     }
 
     /// <summary>
