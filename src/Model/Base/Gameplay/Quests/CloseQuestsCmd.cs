@@ -114,20 +114,21 @@ namespace Assets.Model.Base.Gameplay.Quests
 
 			_input.Quests.Add(new QuestToClose {QuestId = state.QuestId, SelectableBonusesIds = selectableBonusesIds});
 
-			RewardUndoState rewardUndoState = null;
+			var rewarded = false;
 
 			// Only a completed state gives a reward. An incomplete state is still removed, with no
 			// reward to undo.
 			if (user.Quests.IsCompleted(state))
 			{
-				rewardUndoState = user.Quests.AddReward(quest, state, selectableBonusesIds);
+				user.Quests.AddReward(quest, state, selectableBonusesIds);
+				rewarded = true;
 
 				user.Notifications.QuestAwardReceived(stateRef.Get(user), selectableBonusesIds); // create notification of the last executed quest
 			}
 
 			user.Quests.RemoveState(state);
 
-			_closedQuests.Add(state.QuestId, new QuestContainer {Quest = quest, State = state, RewardState = rewardUndoState});
+			_closedQuests.Add(state.QuestId, new QuestContainer {Quest = quest, State = state, Rewarded = rewarded});
 		}
 
 		/// <summary>
@@ -142,13 +143,12 @@ namespace Assets.Model.Base.Gameplay.Quests
 				var container = _closedQuests[quest.QuestId];
 				var state = container.State;
 				var questData = container.Quest;
-				var rewardState = container.RewardState;
 
 				user.Quests.AddState(state);
 
-				if (rewardState != null)
+				if (container.Rewarded)
 				{
-					user.Quests.RemoveReward(rewardState, questData, state, quest.SelectableBonusesIds);
+					user.Quests.RemoveReward(questData, state, quest.SelectableBonusesIds);
 				}
 			}
 			return;
@@ -160,7 +160,7 @@ namespace Assets.Model.Base.Gameplay.Quests
 		{
 			public QuestState State;
 			public Quest Quest;
-			public RewardUndoState RewardState;
+			public bool Rewarded;
 		}
 		private class NotProcessedContainer
 		{

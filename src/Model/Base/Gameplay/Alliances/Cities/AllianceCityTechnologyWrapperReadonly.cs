@@ -32,7 +32,7 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities {
         }
         
         /// <summary>
-        /// True only after InitImpl(Alliance) has run and the user still has an alliance id; it
+        /// True only after UpdateImpl(Alliance) has run and the user still has an alliance id; it
         /// says nothing about whether a city exists.
         /// </summary>
         protected bool HasAlliance { get {
@@ -110,7 +110,7 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities {
             return technologyData.EffectiveTechnologyLevelsHistory;
         }}
         
-        public void InitImpl(Alliance alliance) {
+        public void UpdateImpl(Alliance alliance) {
             this.Alliance = alliance.GameData.MustBeUpdatable();
         }
         

@@ -38,9 +38,9 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities {
         /// The alliance is handed to the technology wrapper before OnChanged fires, so listeners
         /// never see the two out of step.
         /// </summary>
-        public void InitImpl(Alliance alliance) {
+        public void UpdateImpl(Alliance alliance) {
             this.Alliance = alliance.GameData.MustBeUpdatable();
-            ((IAllianceWrapper)Technology).InitImpl(alliance);
+            ((IAllianceWrapper)Technology).UpdateImpl(alliance);
             OnChanged.Enqueue();
         }
         

@@ -16,7 +16,6 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
     {
         private Resources _price;
         private long _experience;
-        private RewardUndoState _undoState;
 
         public BuyExperienceCmd()
         {
@@ -48,20 +47,17 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
             }
         }
 
-        /// <summary>
-        /// The undo state from AddPoints is kept so Undo can reverse any level-up this step caused.
-        /// </summary>
         protected override void PreEdit(UserEditContext user, int input)
         {
             user.Resources.Substract(_price);
-            _undoState = user.Experience.AddPoints(_experience, false);
+            user.Experience.AddPoints(_experience);
         }
         
         protected override void Undo(UserEditContext user, int input)
         {
             // Restores price and points in reverse of PreEdit, using the same cached values.
             user.Resources.Add(_price);
-            user.Experience.RemovePoints(_undoState, _experience);
+            user.Experience.RemovePoints(_experience);
             return;
         }
 
