@@ -1,3 +1,4 @@
+using Assets.Model.Common.Settings;
 namespace Assets.Model.Base.Common.Settings
 {
     using System;

@@ -1,7 +1,7 @@
 namespace Assets.Model.Base.Gameplay.ResourcesConversion
 {
     using Assets.Model.Gameplay.Normalization;
-    using Assets.Model.Base.Gameplay.ResourcesConversion.Data;
+    using Assets.Model.Gameplay.ResourcesConversion.Data;
 
     using System;
 

@@ -1,7 +1,7 @@
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Misc;
 using Assets.Model.Gameplay.Normalization;
-using Assets.Model.Base.Gameplay.ResourcesConversion.Data;
+using Assets.Model.Gameplay.ResourcesConversion.Data;
 using Assets.Model.Base.Gameplay.Users;
 using System;
 using System.Collections.Generic;

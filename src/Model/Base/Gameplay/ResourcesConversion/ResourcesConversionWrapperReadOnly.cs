@@ -4,7 +4,7 @@ namespace Assets.Model.Base.Gameplay.ResourcesConversion
 {
     using Assets.Model.Common.Events;
     using Assets.Model.Gameplay.Misc;
-    using Assets.Model.Base.Gameplay.ResourcesConversion.Data;
+    using Assets.Model.Gameplay.ResourcesConversion.Data;
     using Assets.Model.Base.Gameplay.Static;
     using Assets.Model.Base.Gameplay.Static.Data;
     using Assets.Model.Base.Gameplay.Users;

@@ -3,7 +3,7 @@ namespace Assets.Model.Base.Gameplay.ResourcesConversion
     using Assets.Model.Common.Errors;
     using Assets.Model.Base.Gameplay.Common;
     using Assets.Model.Gameplay.Normalization;
-    using Assets.Model.Base.Gameplay.ResourcesConversion.Data;
+    using Assets.Model.Gameplay.ResourcesConversion.Data;
     using Assets.Model.Base.Gameplay.Static;
     using Assets.Model.Base.Gameplay.Static.Data;
     using Assets.Model.Gameplay.Users.Data;

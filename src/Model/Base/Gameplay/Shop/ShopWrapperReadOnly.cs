@@ -687,7 +687,7 @@ namespace Assets.Model.Base.Gameplay.Shop {
 
         }
 
-        public Assets.Model.Base.Gameplay.Common.SceneObjectTypes.SceneObjectType GetRequiredDrawingType(Assets.Model.Base.Gameplay.Common.SceneObjectTypes.SceneObjectType sot) {
+        public Assets.Model.Gameplay.Common.SceneObjectTypes.SceneObjectType GetRequiredDrawingType(Assets.Model.Gameplay.Common.SceneObjectTypes.SceneObjectType sot) {
 
             var info = sot.SaleableInfo;
             if (info == null) {
