@@ -1,6 +1,7 @@
 using UnityEngine;
 
 using Assets.Model.Base;
+using Assets.Model;
 
 namespace Assets.ViewModel.Base.Controls
 {

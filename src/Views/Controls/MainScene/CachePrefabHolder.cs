@@ -1,8 +1,9 @@
 using System;
 using System.Reflection;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using UnityEngine;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Controls.MainScene
 {

@@ -3,8 +3,9 @@ namespace Assets.Views.NGUI.Controls
 	#region Usings
 
 	using Assets.ViewModel.Base.Common.Contextes.Core;
-	using Assets.Views.Base.Common.Bindings.Core;
+	using Assets.Views.Common.Binding.Core;
 	using Assets.Views.NGUI.Extensions.Layouts;
+	using Assets.Views.Controls.Layouts;
 
 	#endregion
 

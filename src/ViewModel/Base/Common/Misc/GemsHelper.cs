@@ -2,14 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.ViewModel.Base.Popups.ActivategemPopup;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Gameplay.Troops;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 
 namespace Assets.ViewModel.Base.Common.Misc

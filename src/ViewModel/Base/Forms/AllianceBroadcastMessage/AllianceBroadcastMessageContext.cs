@@ -1,16 +1,23 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Chat;
-using Assets.Model.Base.Gameplay.Messages.Data;
+using Assets.Model.Gameplay.Chat;
+using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Base.Forms.MailDialog;
+using Assets.ViewModel.Controls;
+using Assets.ViewModel.Forms.MailDialog;
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Popups;
 using UnityEngine;
 
 namespace Assets.ViewModel.Base.Forms.AllianceBroadcastMessage

@@ -3,16 +3,23 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Assets.Model.Base.Common;
+using Assets.Model.Common;
 using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Dragon;
-using Assets.Model.Base.Gameplay.Messages.Data;
+using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.SharedStructure;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Prototypes.FreeSlotsGift;
 using Assets.Model.Base.Gameplay.Troops;
+using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Base.Common;
+using Assets.ViewModel.Common;
 using Common.Bind.UpdatableValues;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo

@@ -3,13 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Common.Animations;
 using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
 using UnityEngine;
+using Assets.Dependencies.Logging;
 using CharacterInfo = Assets.Model.Base.Gameplay.Static.Data.CharacterInfo;
 
 namespace Assets.Views.Base.Common.Animations {

@@ -1,7 +1,8 @@
 using UnityEngine;
 
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Views.Base.Common.UI;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Base.Common.Animations
 {

@@ -5,11 +5,12 @@ namespace Assets.Views.NGUI.Controls.LoadingScene
 
 	using Assets.ViewModel.Base;
 	using Assets.ViewModel.Base.Common;
+	using Assets.ViewModel.Common;
 	using Assets.Views.Base.Common;
     using Assets.Views.Base.Sound;
 
     using UnityEngine;
-using Assets.Views.Common;
+    using Assets.Views.Common;
 
 	#endregion
 

@@ -1,9 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using Assets.Views.Base.Common.Initialization;
 using UnityEngine;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Base.Common.Misc.Managing
 {

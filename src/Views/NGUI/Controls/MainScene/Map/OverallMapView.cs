@@ -9,6 +9,9 @@ using Assets.Views.NGUI.Extensions.Buttons;
 using Assets.ViewModel.Base.Gameplay.Locations.Mines;
 
 using UnityEngine;
+using Assets.Views.Controls;
+using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.NGUI.Controls.MainScene.Map
 {
