@@ -4,6 +4,7 @@ using Assets.Model;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Logging;
 using Assets.ViewModel.Base;
+using Assets.ViewModel;
 using Assets.ViewModel.Common.Navigation;
 using Assets.Dependencies.Logging;
 

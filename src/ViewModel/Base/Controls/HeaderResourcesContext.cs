@@ -6,6 +6,7 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Controls;
 
 namespace Assets.ViewModel.Base.Controls
 {

@@ -11,6 +11,7 @@ using Assets.Model.Base.Common.Misc;
 using Assets.Model.Common.Misc;
 using Assets.Model.Common.Localization;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 
 namespace Assets.ViewModel.Base.Popups
 {

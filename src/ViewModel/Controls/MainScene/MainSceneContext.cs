@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using Assets.ViewModel.Controls.Wizard;
 using Assets.Model.Gameplay;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
+using Assets.ViewModel.Forms.News;
 
 namespace Assets.ViewModel.Controls.MainScene
 {

@@ -29,6 +29,7 @@ using Assets.ViewModel.Base.Forms.ScientificCenter;
 using Assets.ViewModel.Forms.ScientificCenter;
 using Assets.ViewModel.Base.Forms.TechInfo;
 using Assets.ViewModel.Forms.TechInfo;
+using Assets.ViewModel.Forms.BuildingInfo;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel
 {

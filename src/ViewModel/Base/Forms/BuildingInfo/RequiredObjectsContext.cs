@@ -11,6 +11,7 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
+using Assets.ViewModel.Forms.BuildingInfo;
 
 #endregion
 

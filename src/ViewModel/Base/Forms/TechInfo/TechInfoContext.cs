@@ -36,6 +36,7 @@ using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using UnityEngine;
+using Assets.ViewModel.Forms.BuildingInfo;
 
 namespace Assets.ViewModel.Base.Forms.TechInfo
 {

@@ -24,6 +24,7 @@ using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.UnitInfo;
+using Assets.ViewModel.Forms.BuildingInfo;
 
 namespace Assets.ViewModel.Base.Forms.UnitInfo
 {
