@@ -26,7 +26,7 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.Gems;
 using Assets.ViewModel.Base.Forms.MessageBox;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.ViewModel.Base.Forms.UnitInfo;
 using Assets.ViewModel.Base.Popups;
 using JetBrains.Annotations;

@@ -11,6 +11,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.Embassy;
 using Assets.ViewModel.Forms.Embassy;
+using Assets.Model.Base.Gameplay.Chat;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -17,7 +17,7 @@ namespace Assets.ViewModel.Base.Popups {
 	using Assets.ViewModel.Base.Controls.TrophyItems;
 	using Assets.ViewModel.Base.Forms.MailForm;
 	using Assets.ViewModel.Forms.MailForm;
-	using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+	using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 
 	public class BattlegroundResultPopupContext : PopupContext<BattlegroundResultPopupContext.State> {
 		public readonly BoolProperty IsVictory = new BoolProperty();

@@ -34,7 +34,7 @@ namespace Assets.ViewModel.Base.Popups {
 	using Assets.ViewModel.Base.Forms.MyItems;
 	using Assets.ViewModel.Base.Forms.Questinfo;
 	using Assets.ViewModel.Forms.Questinfo;
-	using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+	using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 
 	using CompleteDailyCrystalChestLootCmd = Assets.Model.Base.Gameplay.Popups.Commands.CompleteDailyCrystalChestLootCmd;
 	using Assets.Model.Base.Gameplay.Login;

@@ -18,7 +18,7 @@ namespace Assets.ViewModel.Base.Popups {
 	using Assets.ViewModel.Base.Controls.TrophyItems;
 	using Assets.ViewModel.Base.Forms.Questinfo;
 	using Assets.ViewModel.Forms.Questinfo;
-	using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+	using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 
 	public class BluelightChestRewardPopupContext : PopupContextRefreshable<BluelightChestRewardPopupContext.State> {
 		public readonly Collection<TrophyItemRegularContext> Content = new Collection<TrophyItemRegularContext>();

@@ -20,6 +20,7 @@ using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.MailDialog;
+using Assets.Model.Base.Gameplay.Chat;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -10,6 +10,7 @@ using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.BlackMarket.ForArmy;
 using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
+using Assets.Model.Gameplay;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -21,7 +21,7 @@ using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.DailyQuests;
 using Assets.ViewModel.Forms.DailyQuests;
 using Assets.ViewModel.Base.Forms.Mail.Content.DailyQuest;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.ViewModel.Base.Popups.Structs;
 using System.Collections.Generic;
 

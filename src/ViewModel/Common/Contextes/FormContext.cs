@@ -42,7 +42,7 @@ namespace Assets.ViewModel.Common.Contextes
         {
         }
 
-        public void OnCloseClick()
+        public virtual void OnCloseClick()
         {
             AppViewModel.Forms.Close();
         }

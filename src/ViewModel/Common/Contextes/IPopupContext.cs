@@ -8,5 +8,7 @@ namespace Assets.ViewModel.Common.Contextes
         /// The close action receives a bool result.
         /// </summary>
         void SetCloseAction(Action<bool> action);
+
+        void OnClosed();
     }
 }

@@ -64,7 +64,9 @@ namespace Assets.ViewModel.Common.Contextes
             Set();
         }
 
-        protected abstract void Set();
+        protected virtual void Set()
+        {
+        }
     }
 
     /// <summary>
@@ -89,6 +91,15 @@ namespace Assets.ViewModel.Common.Contextes
             if (_closeAction != null)
                 _closeAction(sync);
         }
+
+        public virtual void ClosePopup()
+        {
+            Close(false);
+        }
+
+        public virtual void OnClosed()
+        {
+        }
     }
 
     /// <summary>
@@ -112,6 +123,15 @@ namespace Assets.ViewModel.Common.Contextes
         {
             if (_closeAction != null)
                 _closeAction(sync);
+        }
+
+        public virtual void ClosePopup()
+        {
+            Close(false);
+        }
+
+        public virtual void OnClosed()
+        {
         }
     }
 }

@@ -10,8 +10,18 @@ namespace Assets.ViewModel.Forms.BuildingInfo
 	/// One building, technology or troop named in a list of required or dependent objects, with
 	/// the level it needs and, for strategists, the bonus it gives.
 	/// </summary>
-	public class RelatedObjItemContext : SimpleContext, ISettableContext<SceneObjectType>, IFakeableContext
+	public class RelatedObjItemContext : SimpleContext, ISettableContext<SceneObjectType>, ISettableContext<RelatedObjItemContext.State>, IFakeableContext
 	{
+		/// <summary>
+		/// A missing object, or, without one, the user level required.
+		/// </summary>
+		public class State
+		{
+			public RequiredObject RequiredObject;
+			public bool ShowSeparator;
+			public int RequiredLevel;
+		}
+
 		public readonly IntProperty TypeId = new IntProperty();
 		public readonly StringProperty Name = new StringProperty();
 		public readonly IntProperty Level = new IntProperty();
@@ -48,6 +58,22 @@ namespace Assets.ViewModel.Forms.BuildingInfo
 			ShowLevel.Set(!isAchievement && required.Level > 0);
 			IsAchievement.Set(isAchievement);
 			HideBottomLine.Set(hideBottomLine);
+			ShowBonus.Set(false);
+		}
+
+		public void Set(State state)
+		{
+			if (state.RequiredObject != null)
+			{
+				Set(state.RequiredObject, !state.ShowSeparator);
+				return;
+			}
+			TypeId.Set(0);
+			Name.Set(string.Empty);
+			Level.Set(state.RequiredLevel);
+			ShowLevel.Set(true);
+			IsAchievement.Set(false);
+			HideBottomLine.Set(!state.ShowSeparator);
 			ShowBonus.Set(false);
 		}
 

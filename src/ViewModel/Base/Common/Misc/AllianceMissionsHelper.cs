@@ -6,6 +6,7 @@ using System.ComponentModel;
 using Assets.Model.Gameplay.Alliances.Data;
 using JetBrains.Annotations;
 using System.Linq;
+using Assets.Model.Base.Gameplay.Alliances.Data;
 
 #endregion
 

@@ -2,6 +2,7 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 
 namespace Assets.ViewModel.Base.Common.Misc {
 	/// <summary>

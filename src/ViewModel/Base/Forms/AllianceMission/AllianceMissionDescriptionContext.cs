@@ -17,6 +17,7 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
+using Assets.Model.Base.Gameplay.Alliances.Data;
 
 namespace Assets.ViewModel.Base.Forms.AllianceMission
 {

@@ -1,4 +1,5 @@
 using Assets.ViewModel.Base.Forms.AllianceMissionForm;
+using Assets.Model.Gameplay;
 namespace Assets.ViewModel.Base.Forms.AllianceMission
 {
 	using System;

@@ -28,7 +28,7 @@ using Assets.ViewModel.Base.Controls.DropDown;
 using Assets.ViewModel.Base.Controls.TrophyItems;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.ViewModel.Base.Forms.Tournaments;
 
 namespace Assets.ViewModel.Base.Forms.Gems

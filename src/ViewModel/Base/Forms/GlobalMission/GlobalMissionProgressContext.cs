@@ -1,3 +1,4 @@
+using Assets.Model.Gameplay;
 namespace Assets.ViewModel.Base.Forms.GlobalMission
 {
 	using Assets.Model.Base.Common.Misc;

@@ -24,7 +24,7 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.ViewModel.Forms.PVPQuest;
 
 namespace Assets.ViewModel.Base.Forms.PVPQuest

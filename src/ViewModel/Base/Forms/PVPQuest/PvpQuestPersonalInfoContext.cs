@@ -13,7 +13,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.MailFriends;
 using Assets.ViewModel.Base.Forms.Questinfo;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 
 namespace Assets.ViewModel.Base.Forms.PVPQuest
 {

@@ -46,6 +46,7 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Base.AppModel;
 using Assets.Model.Base.Gameplay.Troops.Diplomacy.Effect;
 using Assets.Model.Base.Gameplay.Troops.Diplomacy.Relations;
+using Assets.Model.Gameplay;
 using FormType = Assets.ViewModel.Base.Common.Navigation.FormType;
 
 namespace Assets.ViewModel.Base.Forms.TroopsSending

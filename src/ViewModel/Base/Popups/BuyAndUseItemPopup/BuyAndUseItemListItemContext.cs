@@ -16,7 +16,7 @@ using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 
 namespace Assets.ViewModel.Base.Popups.BuyAndUseItemPopup
 {
