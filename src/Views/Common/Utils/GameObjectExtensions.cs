@@ -21,10 +21,11 @@ namespace Assets.Views.Common.Utils
         }
 
         /// <summary>
-        /// Clones the prefab under the parent, runs init on the clone, then lets the clone's
-        /// behaviours finish their start (IInstantiateInitable) so they see what init set.
+        /// Clones the prefab under the parent, runs init on the clone (then shows it, if activate),
+        /// then lets the clone's behaviours finish their start (IInstantiateInitable) so they see
+        /// what init set.
         /// </summary>
-        public static GameObject AddChildWithInit(this GameObject parent, GameObject prefab, Action<GameObject> init = null)
+        public static GameObject AddChildWithInit(this GameObject parent, GameObject prefab, Action<GameObject> init = null, bool activate = false)
         {
             var go = Object.Instantiate(prefab) as GameObject;
             if (go == null)
@@ -32,6 +33,8 @@ namespace Assets.Views.Common.Utils
             Attach(parent, go);
             if (init != null)
                 init(go);
+            if (activate)
+                go.SetActive(true);
             InstantiateInitController.InitPending();
             return go;
         }
