@@ -11,6 +11,7 @@ using Assets.Model.Gameplay.Login;
 using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Gameplay.Payments;
 using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Ratings;
 using Assets.Model.Gameplay.SectorScene;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Users;
@@ -171,7 +172,17 @@ namespace GameServerStub
                 switch (method)
                 {
                     case "PostSignIn":
-                        return Json2.SerializeStr(new PostSignInCmd.Output());
+                        // No battles are fought here: the user's ratings stay at zero.
+                        return Json2.SerializeStr(new PostSignInCmd.Output
+                        {
+                            RatingResult = new UserRatingsOutput
+                            {
+                                AttackerRating = new UserRating(),
+                                DefenderRating = new UserRating(),
+                                RobberRating = new UserRating(),
+                                RaidsRating = new UserRating()
+                            }
+                        });
                     case "AutoRefresh":
                     {
                         var request = Json2.DeserializeStr<AutoRefreshRequestDto>(json);
