@@ -10,14 +10,22 @@ namespace UnityEngine
     {
         private static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> _cache = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
 
-        internal static MethodInfo Find(Type type, string name)
+        // The most derived method of that name, one taking the value first when a value is sent.
+        internal static MethodInfo Find(Type type, string name, bool withValue)
         {
-            KeyValuePair<Type, string> key = new KeyValuePair<Type, string>(type, name);
+            KeyValuePair<Type, string> key = new KeyValuePair<Type, string>(type, withValue ? name + "(1)" : name);
             MethodInfo found;
             if (_cache.TryGetValue(key, out found)) return found;
+            MethodInfo other = null;
             for (Type t = type; t != null && found == null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
                 foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (m.Name == name && m.GetParameters().Length <= 1 && !m.IsGenericMethodDefinition) { found = m; break; }
+                {
+                    if (m.Name != name || m.IsGenericMethodDefinition) continue;
+                    int count = m.GetParameters().Length;
+                    if (count == (withValue ? 1 : 0)) { found = m; break; }
+                    if (count <= 1 && other == null) other = m;
+                }
+            found = found ?? other;
             _cache[key] = found;
             return found;
         }
@@ -25,7 +33,7 @@ namespace UnityEngine
         // Calls the message on one receiver; one returning IEnumerator runs as a coroutine of that behaviour.
         internal static bool Send(object target, string name, object value)
         {
-            MethodInfo m = Find(target.GetType(), name);
+            MethodInfo m = Find(target.GetType(), name, value != null);
             if (m == null) return false;
             IEnumerator routine = Call(target, m, value) as IEnumerator;
             MonoBehaviour mb = target as MonoBehaviour;
@@ -35,7 +43,7 @@ namespace UnityEngine
 
         internal static object Invoke(object target, string name, object value)
         {
-            MethodInfo m = Find(target.GetType(), name);
+            MethodInfo m = Find(target.GetType(), name, value != null);
             return m == null ? null : Call(target, m, value);
         }
 
