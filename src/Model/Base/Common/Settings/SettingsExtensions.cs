@@ -1,4 +1,5 @@
 using Assets.Model.Common.Settings;
+using Assets.Model.Common.Logging;
 namespace Assets.Model.Base.Common.Settings
 {
     using System;
@@ -24,7 +25,7 @@ namespace Assets.Model.Base.Common.Settings
                 var json = AppModel.Settings.Local.GetString(key);
                 if (!string.IsNullOrEmpty(json))
                 {
-                    result = JsonMain.FromJsonStr<T>(json);
+                    result = JsonC.FromJsonStr<T>(json);
                 }
             }
             catch (Exception e)
@@ -57,7 +58,7 @@ namespace Assets.Model.Base.Common.Settings
                 throw new ArgumentNullException("data");
             }
 
-            settings.SetString(key, JsonMain.ToJsonStr(data));
+            settings.SetString(key, JsonC.ToJsonStr(data));
             settings.Save();
         }
     }

@@ -2,6 +2,7 @@ using Assets.Model.Common.Events;
 using Assets.Model.Base.Common.Misc;
 using Assets.Model.Network.GameServer;
 using Json = Assets.Serialization;
+using Assets.Model.Gameplay.Chat;
 
 namespace Assets.Model.Base.Gameplay.Chat
 {

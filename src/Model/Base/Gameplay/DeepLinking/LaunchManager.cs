@@ -5,6 +5,7 @@ using Assets.Build;
 using Assets.Dependencies.Logging;
 using Assets.Dependencies.Social.Viber;
 using Assets.Serialization;
+using Assets.Model.Common.Logging;
 
 namespace Assets.Model.Base.Gameplay.DeepLinking
 {
@@ -31,7 +32,7 @@ namespace Assets.Model.Base.Gameplay.DeepLinking
 			{
 				return;
 			}
-			var data = JsonMain.FromJsonStr<LaunchData>(json, false);
+			var data = JsonC.FromJsonStr<LaunchData>(json);
 			ProcessLaunchParams(data);
 		}
 

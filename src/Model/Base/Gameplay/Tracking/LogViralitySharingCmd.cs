@@ -2,6 +2,7 @@ using Assets.Model.Base.Common.Settings;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
 using Assets.Model.Gameplay;
+using Assets.Model.Common.Settings;
 
 namespace Assets.Model.Base.Gameplay.Tracking
 {

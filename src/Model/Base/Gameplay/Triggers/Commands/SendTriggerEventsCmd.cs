@@ -5,6 +5,7 @@ using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay.Triggers.Data;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
+using Assets.Model.Common.Logging;
 
 namespace Assets.Model.Base.Gameplay.Triggers.Commands
 {

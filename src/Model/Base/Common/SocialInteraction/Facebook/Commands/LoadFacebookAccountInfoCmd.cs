@@ -7,6 +7,7 @@ using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Network.GameServer;
 using Facebook.Unity;
 using LogManager = Assets.Model.Common.Logging.LogManager;
+using Assets.Model.Common.SocialInteraction.Facebook;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

@@ -61,9 +61,9 @@ namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 						// permissions are re-read instead of trusted.
 						var loadPermissionsCmd = new LoadFacebookPermissionsCmd();
 						loadPermissionsCmd
-						.IfOk(Notifier.OnOk)
-						.IfError(Notifier.OnError)
-						.IfFinished(Notifier.OnFinished)
+						.IfOk(c => Notifier.OnOk())
+						.IfError(c => Notifier.OnError())
+						.IfFinished(c => Notifier.OnFinished())
 						.Execute();
 					}
 				});

@@ -54,9 +54,9 @@ namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 				{
                     Log.Info("SetFacebookBusinessIdsCmd command has been sent, data = " + result.RawResult);
 				})
-                .IfOk(Notifier.OnOk)
-                .IfError(Notifier.OnError)
-                .IfFinished(Notifier.OnFinished)
+                .IfOk(c => Notifier.OnOk())
+                .IfError(c => Notifier.OnError())
+                .IfFinished(c => Notifier.OnFinished())
                 .Execute();
             };
             var parameters = new Dictionary<string, string>

@@ -58,13 +58,13 @@ namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
                     if (AppModel.IsActive) {
                         var cmd = new UpdateSocialDataCmd(sd);
                         cmd
-                            .IfOk(Notifier.OnOk)
-                            .IfError(Notifier.OnError)
-                            .IfFinished(Notifier.OnFinished)
+                            .IfOk(c => Notifier.OnOk())
+                            .IfError(c => Notifier.OnError())
+                            .IfFinished(c => Notifier.OnFinished())
                             .Execute();
                     }
                 })
-                .IfError(() => {
+                .IfError(c => {
                     Notifier.OnError();
                     Notifier.OnFinished();
                 })
