@@ -12,6 +12,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.Embassy;
 using Assets.ViewModel.Forms.Embassy;
 using Assets.Model.Base.Gameplay.Chat;
+using Assets.Model.Gameplay.Chat;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -21,6 +21,7 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.MailDialog;
 using Assets.Model.Base.Gameplay.Chat;
+using Assets.Model.Gameplay.Chat;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay;
 namespace Assets.ViewModel.Base.Forms.AllianceMission
 {
