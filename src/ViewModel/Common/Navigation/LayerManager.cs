@@ -89,6 +89,25 @@ namespace Assets.ViewModel.Common.Navigation
 			return instance;
 		}
 
+		/// <summary>
+		/// The camera under the UI root that draws the layers.
+		/// </summary>
+		public Camera GetLayerCamera(LayerId layerId)
+		{
+			InitIfNeeded();
+			var root = _layerRoots[(int)layerId].Layer.transform.parent;
+			return root == null ? null : root.GetComponentInChildren<Camera>();
+		}
+
+		/// <summary>
+		/// The size of the layer's panel, which covers the screen.
+		/// </summary>
+		public Vector2 GetRootSize(LayerId layerId)
+		{
+			InitIfNeeded();
+			return _layerRoots[(int)layerId].Layer.GetComponent<UIPanel>().GetViewSize();
+		}
+
 		private void OnSceneUnloading()
 		{
 			Reset(false);

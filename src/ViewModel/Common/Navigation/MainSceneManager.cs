@@ -20,6 +20,35 @@ namespace Assets.ViewModel.Common.Navigation
 		public MainSceneContext Context = new MainSceneContext();
 		public ChatTab CurrentChatTab;
 
+		private System.Action _onContextLoaded;
+
+		/// <summary>
+		/// True once the main scene's view has handed over its context.
+		/// </summary>
+		public bool IsInitialized { get; private set; }
+
+		public void SetMainSceneContext(MainSceneContext context)
+		{
+			Context = context;
+			IsInitialized = true;
+			var callback = _onContextLoaded;
+			_onContextLoaded = null;
+			if (callback != null)
+				callback();
+		}
+
+		/// <summary>
+		/// The context once the main scene has set it, else null; onLoaded then runs when it is set.
+		/// </summary>
+		public MainSceneContext TryGetContext(System.Action onLoaded = null)
+		{
+			if (IsInitialized)
+				return Context;
+			if (onLoaded != null)
+				_onContextLoaded += onLoaded;
+			return null;
+		}
+
 		public void ShowWaitingView()
 		{
 			Context.WaitingViewActive.Set(true);
@@ -92,6 +121,7 @@ namespace Assets.ViewModel.Common.Navigation
 		{
 			Context.Wizard.ResetWizardManager();
 			Context = new MainSceneContext();
+			IsInitialized = false;
 		}
 	}
 }
