@@ -9,7 +9,7 @@ using Assets.Model.Gameplay.Skills;
 using Assets.Model.Gameplay.Skills.Commands;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Static.Data;
-using Assets.Model.Gameplay.Static.StaticData;
+using static Assets.Model.Gameplay.Static.StaticData;
 using Assets.Model.Gameplay.Users;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;

@@ -1,6 +1,7 @@
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay;
+using Gameplay = Assets.Model.Gameplay;
 namespace Assets.ViewModel.Base.Forms.AllianceMission
 {
 	using System.Collections.Generic;

@@ -1,5 +1,6 @@
 using Assets.ViewModel.Base.Forms.AllianceMissionForm;
 using Assets.Model.Gameplay;
+using Gameplay = Assets.Model.Gameplay;
 namespace Assets.ViewModel.Base.Forms.AllianceMission
 {
 	using System;

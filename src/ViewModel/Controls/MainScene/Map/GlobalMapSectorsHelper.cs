@@ -1,5 +1,6 @@
 using Assets.Model;
 using Assets.Model.Gameplay.Users.Notes;
+using Gameplay = Assets.Model.Gameplay;
 
 namespace Assets.ViewModel.Controls.MainScene.Map
 {

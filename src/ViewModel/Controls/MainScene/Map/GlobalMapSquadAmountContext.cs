@@ -3,6 +3,7 @@ using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using UnityEngine;
+using Gameplay = Assets.Model.Gameplay;
 
 namespace Assets.ViewModel.Controls.MainScene.Map
 {

@@ -4,6 +4,7 @@ using Assets.Model.Gameplay.Alliances.Notes;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.Embassy.Emblem;
+using Gameplay = Assets.Model.Gameplay;
 
 namespace Assets.ViewModel.Controls.MainScene.Map
 {
