@@ -1,4 +1,5 @@
 using Assets.Views.Base.Common.Misc;
+using Assets.Views.Controls.Helpers;
 
 namespace Assets.Views.Base.Controls.MainScene.Map
 {

@@ -8,6 +8,7 @@ using UnityEngine;
 using Assets.Views.Base.Common;
 using Assets.Views.Controls.MainScene.Map;
 using Assets.Model.Gameplay.Locations.Mines;
+using Assets.Views.Controls.Helpers;
 
 
 

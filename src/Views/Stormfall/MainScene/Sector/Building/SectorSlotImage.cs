@@ -15,6 +15,7 @@ using UnityEngine;
 using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Sector.Building;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
+using Assets.Views.Controls.Helpers;
 
 #endregion
 
