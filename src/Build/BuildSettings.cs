@@ -299,6 +299,17 @@ namespace Assets.Build
                 MarkAsDirty();
             }
         }
+        public static string ViberAppId
+        {
+            get { return CurrentConfig.ViberAppId; }
+        }
+        /// <summary>
+        /// The auth servers this build may use and which of them is in use.
+        /// </summary>
+        public static AuthSettings AuthSettings
+        {
+            get { return CurrentConfig.AuthSettings; }
+        }
 
         private static BuildSettings CreateAsset()
         {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Build;
-using Assets.Dependencies.Social.Generic;
 using Assets.Model.Common;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Settings;
@@ -11,7 +10,7 @@ namespace Assets.Model.Gameplay.Login
 {
     public static class AuthenticateUtils
     {
-        private static readonly Common.Logging.ILog Log = Common.Logging.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly Assets.Dependencies.Logging.ILog Log = Assets.Model.Common.Logging.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         public enum AccountType
         {

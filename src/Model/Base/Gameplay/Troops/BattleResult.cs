@@ -6,11 +6,12 @@ using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Alliances.Cities;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Units;
-using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Troops;
 
 namespace Assets.Model.Base.Gameplay.Troops
 {
+    using Troops = Assets.Model.Gameplay.Troops.Troops;
+
     /// <summary>
     /// Result of one battle as sent by the server; nullable alliance fields stay null when that
     /// side has no alliance.

@@ -3,9 +3,10 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay.Alliances.Data;
 using JetBrains.Annotations;
 using System.Linq;
+using Assets.Model.Base.Gameplay.Alliances.Data;
 
 #endregion
 

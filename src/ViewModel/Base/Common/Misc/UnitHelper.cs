@@ -1,21 +1,31 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Managers.Misc;
 using Assets.Dependencies.Utility;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Locations;
+using Assets.Model.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Locations.Bunker;
 using Assets.Model.Base.Gameplay.Locations.Towers;
+using Assets.Model.Gameplay.Locations.Towers;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
+using Assets.Model.Gameplay.Static.Data;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Base.Gameplay.Units;
+using Assets.Model.Gameplay.Troops;
+using Assets.Model.Gameplay.Units;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
+using Assets.ViewModel.Controls;
+using Assets.ViewModel.Forms.CommandCenter.TroopsInSector;
 
 namespace Assets.ViewModel.Base.Common.Misc
 {

@@ -1,9 +1,14 @@
+using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay;
 namespace Assets.ViewModel.Base.Forms.AllianceMission
 {
 	using System.Collections.Generic;
 	using Common.Contextes;
+	using Assets.ViewModel.Common.Contextes;
 	using Common.Contextes.Core;
+	using Assets.ViewModel.Common.Contextes.Core;
 	using Common.Localization;
+	using Assets.ViewModel.Common.Localization;
 	using Gameplay;
 	using Gameplay.Alliances.Data;
 	using Gameplay.Quests.Completions;

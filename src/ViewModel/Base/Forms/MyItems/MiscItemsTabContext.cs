@@ -1,10 +1,16 @@
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using Assets.ViewModel.Base.Forms.BlackMarket;
+using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.BlackMarket.BoostItems;
 using Assets.ViewModel.Base.Forms.BlackMarket.GemChestRemoval;
 using Assets.ViewModel.Base.Forms.BlackMarket.MiscItems;

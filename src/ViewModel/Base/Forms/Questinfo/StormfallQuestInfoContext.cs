@@ -1,22 +1,34 @@
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.AppServices;
 using Assets.Model.Base.Common;
+using Assets.Model.Common;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
+using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
+using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Controls.QuestTransfer;
-using Assets.ViewModel.Base.Forms.Bunker;
+using Assets.ViewModel.Forms.Bunker;
 using Assets.ViewModel.Base.Forms.Dragon;
 using Assets.ViewModel.Base.Forms.Radar;
+using Assets.ViewModel.Forms.Radar;
 using Assets.ViewModel.Base.Forms.UnitInfo;
+using Assets.ViewModel.Forms.UnitInfo;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
 {

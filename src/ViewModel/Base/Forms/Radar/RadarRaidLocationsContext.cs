@@ -3,14 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Dependencies.Utility;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.AdvertisingOffers;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Base.Gameplay.Raids;
-using Assets.Model.Base.Gameplay.Raids.Data;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay.Raids;
+using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Serialization.WebData.Advertising;
 using Assets.Model.Base.Gameplay.Serialization.WebData.ItemList;
 using Assets.Model.Base.Gameplay.Static.DataSource.Raid;
@@ -18,14 +21,19 @@ using Assets.Model.Base.Gameplay.Static.DataSource.ValueDeterminers.ItemsPricePl
 using Assets.ViewModel.Base.Common.Animator;
 using Assets.ViewModel.Base.Common.Context.Binders;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Controls.DropDown;
 using Assets.ViewModel.Base.DataBundles;
 using Assets.ViewModel.Base.Forms.BlackMarket;
+using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.Infos.Commerce;
 using Assets.ViewModel.Base.Popups.BuyAndUseItemPopup;
 using Assets.ViewModel.Base.Popups.WarningPopup;
+using Assets.ViewModel.Forms.Radar;
 
 namespace Assets.ViewModel.Base.Forms.Radar
 {

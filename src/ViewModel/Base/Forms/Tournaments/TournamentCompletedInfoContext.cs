@@ -1,19 +1,29 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.Common.Extentions;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests;
+using Assets.Model.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Quests.Completions;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Gameplay.Quests.Completions;
+using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base;
+using Assets.ViewModel;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Popups;
 using Assets.Model.Base.Common.SocialInteraction.Facebook.Sharing;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 
 namespace Assets.ViewModel.Base.Forms.Tournaments
 {

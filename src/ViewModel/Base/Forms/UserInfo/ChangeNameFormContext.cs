@@ -1,5 +1,7 @@
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 
 namespace Assets.ViewModel.Base.Forms.UserInfo
 {

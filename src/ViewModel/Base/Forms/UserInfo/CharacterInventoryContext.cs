@@ -2,21 +2,30 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Alliances.Notes;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Gameplay.Inventory.Commands;
 using Assets.Model.Base.Gameplay.Inventory.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Users.Data;
-using Assets.Model.Base.Gameplay.Users.Notes;
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Users.Data;
+using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Forms.BlackMarket;
-using Assets.ViewModel.Base.Forms.Embassy.Emblem;
+using Assets.ViewModel.Forms.BlackMarket;
+using Assets.ViewModel.Forms.Embassy.Emblem;
 
 namespace Assets.ViewModel.Base.Forms.UserInfo
 {

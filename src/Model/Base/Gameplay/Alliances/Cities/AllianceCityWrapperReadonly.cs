@@ -10,7 +10,6 @@ using Assets.Model.Gameplay.Units;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Gameplay.Alliances;
 using Assets.Model.Gameplay.Locations;
-using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Users;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Cities {
@@ -39,9 +38,9 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities {
         /// The alliance is handed to the technology wrapper before OnChanged fires, so listeners
         /// never see the two out of step.
         /// </summary>
-        public void InitImpl(Alliance alliance) {
+        public void UpdateImpl(Alliance alliance) {
             this.Alliance = alliance.GameData.MustBeUpdatable();
-            ((IAllianceWrapper)Technology).InitImpl(alliance);
+            ((IAllianceWrapper)Technology).UpdateImpl(alliance);
             OnChanged.Enqueue();
         }
         

@@ -3,6 +3,7 @@
 using System;
 
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 
 #endregion
 

@@ -1,20 +1,32 @@
 using System;
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
+using Assets.Model.Gameplay.Users;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.Boost;
+using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Base.Forms.BuildingInfo;
-using Assets.ViewModel.Base.Forms.BuildingShop;
+using Assets.ViewModel.Forms.BuildingInfo;
+using Assets.ViewModel.Forms.BuildingShop;
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
 {

@@ -2,18 +2,27 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.Common.AbTests;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Messages.Data;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Base.Gameplay.Troops;
+using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Controls.MainScene;
+using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Base.Controls.MainScene.AutoOpenQueries;
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 {
