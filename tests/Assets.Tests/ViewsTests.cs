@@ -1,0 +1,62 @@
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.Views.Common.Binding.Commands;
+using Assets.Views.Common.Binding.Core;
+using Assets.Views.Common.Binding.UI.Text;
+using Assets.Views.Common.Utils;
+using UnityEngine;
+using Xunit;
+
+namespace Assets.Tests
+{
+    public class ViewsTests
+    {
+        public class ItemContext : SimpleContext
+        {
+            public readonly StringProperty Title = new StringProperty();
+            public int Hits;
+
+            public void Hit()
+            {
+                Hits++;
+            }
+        }
+
+        /// <summary>
+        /// An item made as a list makes its items: a template cloned under the list with
+        /// AddChildWithInit, its data context set in the init callback.
+        /// </summary>
+        private static GameObject MakeItem(ItemContext context)
+        {
+            var template = new GameObject("template");
+            var label = template.AddComponent<UILabel>();
+            template.AddComponent<NguiTextBinding>().Path = new BindingPath("Title");
+            template.AddComponent<NguiOnClickBinding>().Path = new BindingPath("Hit");
+            var list = new GameObject("list");
+            return list.AddChildWithInit(template, item => item.AddComponent<NguiVariableDataContext>().SetContext(context));
+        }
+
+        [Fact]
+        public void PropertyChangeReachesTheBoundLabel()
+        {
+            var context = new ItemContext();
+            context.Title.Set("first");
+            var item = MakeItem(context);
+
+            Assert.Equal("first", item.GetComponent<UILabel>().text);
+            context.Title.Set("second");
+            Assert.Equal("second", item.GetComponent<UILabel>().text);
+        }
+
+        [Fact]
+        public void ClickReachesTheBoundCommand()
+        {
+            var context = new ItemContext();
+            var item = MakeItem(context);
+
+            item.SendMessage("OnClick");
+
+            Assert.Equal(1, context.Hits);
+        }
+    }
+}
