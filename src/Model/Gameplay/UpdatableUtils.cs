@@ -188,7 +188,15 @@ namespace Assets.Model.Gameplay
             return changed;
         }
 
-        public static int CalcHash<T>(IEnumerable<T> items, Func<T, int> hash = null)
+        /// <summary>
+        /// Content hash of a list of parts: each part's own hash.
+        /// </summary>
+        public static int CalcHash<T>(this IEnumerable<T> items) where T : IUpdatable<T>
+        {
+            return CalcHash(items, i => i == null ? 0 : i.CalcHash());
+        }
+
+        public static int CalcHash<T>(this IEnumerable<T> items, Func<T, int> hash = null)
         {
             if (items == null)
                 return 0;

@@ -2,7 +2,6 @@ using System;
 using Assets.Model.Gameplay.Alliances;
 using Assets.Model.Gameplay.Gems;
 using Assets.Model.Gameplay.Invitation;
-using Assets.Model.Gameplay.LoyalityProgram;
 using Assets.Model.Gameplay.Locations;
 using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Gameplay.Misc;

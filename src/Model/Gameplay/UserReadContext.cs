@@ -45,6 +45,12 @@ namespace Assets.Model.Gameplay
         [ThreadStatic]
         private static int _openedOnThread;
 
+        /// <summary>
+        /// The first context opened on this thread, while it is open.
+        /// </summary>
+        [ThreadStatic]
+        private static UserReadContext _current;
+
         private readonly UserWrapper _wrapper;
         private bool _disposed;
 
@@ -73,6 +79,13 @@ namespace Assets.Model.Gameplay
 
             _openedOnThread++;
             ContextOpened = true;
+            if (_current == null)
+                _current = this;
+        }
+
+        public static UserReadContext Current
+        {
+            get { return _current; }
         }
 
         /// <summary>
@@ -147,6 +160,8 @@ namespace Assets.Model.Gameplay
 
             if (ContextOpened)
             {
+                if (_current == this)
+                    _current = null;
                 _openedOnThread--;
                 Monitor.Exit(_wrapper.SyncRoot);
             }

@@ -34,5 +34,15 @@ namespace Assets.Model.Common.Localization
             // such as "en-US" does not count.
             get { return _localizator != null && _localizator.Locale == "en"; }
         }
+
+        /// <summary>
+        /// A server time (UTC) as the device shows it: the day in dayFormat, or the short date
+        /// when none is given, then the time of day.
+        /// </summary>
+        public static string GetLocalDateTimeString(System.DateTime time, string dayFormat = null)
+        {
+            var local = time.ToLocalTime();
+            return local.ToString(string.IsNullOrEmpty(dayFormat) ? "d" : dayFormat) + " " + local.ToString("t");
+        }
     }
 }

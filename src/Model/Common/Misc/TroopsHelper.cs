@@ -25,7 +25,7 @@ namespace Assets.Model.Common.Misc
             {
                 return result;
             }
-            if (firstInfo.KindId == TroopsKindId.Attack)
+            if (firstInfo.KindId == TroopsKindId.Attacking)
             {
                 return firstInfo.GetLevelInfo(1).AttackPoints.CompareTo(secondInfo.GetLevelInfo(1).AttackPoints);
             }
@@ -47,7 +47,7 @@ namespace Assets.Model.Common.Misc
                 return 1;
             }
 
-            if (info.KindId == TroopsKindId.Attack)
+            if (info.KindId == TroopsKindId.Attacking)
             {
                 result += 1;
             }

@@ -68,7 +68,7 @@ namespace Assets.Model.Common.Settings
 
                 var state = (SettingState) AppModel.Settings.Local.GetInt(AnimationKey);
                 // The first read with no stored value writes Enabled, so animation defaults to on.
-                if (state == SettingState.None)
+                if (state == SettingState.Undefined)
                 {
                     state = SettingState.Enabled;
                     Local.SetInt(AnimationKey, (int)state);
@@ -85,7 +85,7 @@ namespace Assets.Model.Common.Settings
         }
 
         /// <summary>
-        /// No default is written here; an unset key reads as 0 and maps to SettingState.None.
+        /// No default is written here; an unset key reads as 0 and maps to SettingState.Undefined.
         /// </summary>
         public SettingState NotificationsEnabled
         {

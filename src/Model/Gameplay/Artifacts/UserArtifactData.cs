@@ -195,6 +195,40 @@ namespace Assets.Model.Gameplay.Artifacts
             return GetBonusesByAffectedTypes(activeArtifacts, typeIds);
         }
 
+        /// <summary>
+        /// Sums the bonuses of the given artifact types for each type they affect, limited to
+        /// typeIds when given.
+        /// </summary>
+        public static Dictionary<int, ArtifactTypeInfo> GetBonusesByAffectedTypes(IEnumerable<int> artifactTypeIds, IEnumerable<int> typeIds)
+        {
+            var wanted = typeIds == null ? null : new HashSet<int>(typeIds);
+            var result = new Dictionary<int, ArtifactTypeInfo>();
+            foreach (var artifactTypeId in artifactTypeIds)
+            {
+                var info = StaticData.GetObjectType(artifactTypeId).ArtifactInfo;
+                if (info == null || info.AffectedTypes == null) continue;
+                foreach (var typeId in info.AffectedTypes)
+                {
+                    if (wanted != null && !wanted.Contains(typeId)) continue;
+                    ArtifactTypeInfo total;
+                    if (!result.TryGetValue(typeId, out total))
+                        result.Add(typeId, total = new ArtifactTypeInfo());
+                    AddBonus(info, total, i => i.AttackBonus, (i, v) => i.AttackBonus = v);
+                    AddBonus(info, total, i => i.DefenseBonus, (i, v) => i.DefenseBonus = v);
+                    AddBonus(info, total, i => i.IntelligenceBonus, (i, v) => i.IntelligenceBonus = v);
+                    AddBonus(info, total, i => i.MovementSpeedBonus, (i, v) => i.MovementSpeedBonus = v);
+                    AddBonus(info, total, i => i.ConstructionSpeedBonus, (i, v) => i.ConstructionSpeedBonus = v);
+                    AddBonus(info, total, i => i.PriceBonus, (i, v) => i.PriceBonus = v);
+                    AddBonus(info, total, i => i.CarryingCapacityBonus, (i, v) => i.CarryingCapacityBonus = v);
+                    AddBonus(info, total, i => i.TechResearchSpeedBonus, (i, v) => i.TechResearchSpeedBonus = v);
+                    AddBonus(info, total, i => i.SectorDefenseBonus, (i, v) => i.SectorDefenseBonus = v);
+                    AddBonus(info, total, i => i.SectorIntelligenceDefenseBonus, (i, v) => i.SectorIntelligenceDefenseBonus = v);
+                    AddBonus(info, total, i => i.ResourcesConsumptionBonus, (i, v) => i.ResourcesConsumptionBonus = v);
+                }
+            }
+            return result;
+        }
+
         public static Dictionary<int, double> GetAttackBonuses(Dictionary<int, ArtifactTypeInfo> bonusesByType)
         {
             return GetBonusByTroopsId(bonusesByType, info => info.AttackBonus);

@@ -25,7 +25,9 @@ namespace Assets.Model.Gameplay.Login
             Default,
             ClearLogin,
             InteractionRequired,
-            ForceLogin
+            ForceLogin,
+            Normal,
+            StrictInteractionRequired
         }
 
         public static AuthOption Option;

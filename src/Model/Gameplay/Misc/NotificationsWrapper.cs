@@ -458,7 +458,7 @@ namespace Assets.Model.Gameplay.Misc
                             // Reinforcement into a raid location uses its own type but shares the
                             // localized text.
                             UiNotificationTypeId type = unit.TargetTypeId == MapObjectTypeId.RaidLocation ?
-                                UiNotificationTypeId.RaiLocationReinforcementUnitArrived :
+                                UiNotificationTypeId.ReinforcementUnitArrivedToRaidLocation :
                                 UiNotificationTypeId.ReinforcementUnitArrived;
 
                             EnqueueNotification(

@@ -55,7 +55,7 @@ namespace Assets.Model.Gameplay.Normalization
             {
                 // Without a boost exactly one unit finishes, or all pending units when FinishAll
                 // is set, and the next unit's period starts at this event's time.
-                user.ConstructionData.SetConstructionPeriod(_order, Time, localStorageCount: 0);
+                user.ConstructionData.SetConstructionPeriod(_order, Time, buildingsCount: 0);
                 builtCount = _order.FinishAll ? _order.PendingCount : 1;
             }
 
@@ -73,7 +73,7 @@ namespace Assets.Model.Gameplay.Normalization
                 var nextOrder = user.Troops.Factory.GetFirstOrder(type.TroopsInfo.GroupId);
                 if (nextOrder != null)
                 {
-                    user.ConstructionData.SetConstructionPeriod(nextOrder, Time, localStorageCount: 0);
+                    user.ConstructionData.SetConstructionPeriod(nextOrder, Time, buildingsCount: 0);
                 }
 
                 if (notify)

@@ -35,6 +35,27 @@ namespace Assets.Model.Gameplay.Troops
             get { return CountByType == null || CountByType.Values.All(c => c == 0); }
         }
 
+        public long Get(TroopsTypeId type)
+        {
+            long count;
+            return CountByType != null && CountByType.TryGetValue((int) type, out count) ? count : 0;
+        }
+
+        /// <summary>
+        /// The number of troops of every type together.
+        /// </summary>
+        public long Capacity()
+        {
+            return CountByType == null ? 0 : CountByType.Values.Sum();
+        }
+
+        public static Troops AddTroops(Troops first, Troops second)
+        {
+            var sum = new Troops(first);
+            sum.AddTroops(second);
+            return sum;
+        }
+
         public void AddTroops(Troops other)
         {
             if (other == null || other.CountByType == null)

@@ -18,11 +18,11 @@ namespace Assets.Model.Network.GameServer
          if (_executingCmd != null)
          {
             _pendingCmd = cmd;
-            OnStateChanged (UserEditState.Blocked);
+            OnStateChanged (UserEditState.ClickersBlocked);
             return;
          }
 
-         OnStateChanged(cmd.IsUiBlocker ? UserEditState.BlockedWithUi : UserEditState.Blocked);
+         OnStateChanged(cmd.IsUiBlocker ? UserEditState.Blocked : UserEditState.ClickersBlocked);
          AppModel.BackgroundGameCmdAllowed = false;
 
          _executingCmd = cmd;
@@ -41,7 +41,7 @@ namespace Assets.Model.Network.GameServer
          }
 
          _pendingCmd = null;
-         OnStateChanged(_executingCmd.IsUiBlocker ? UserEditState.BlockedWithUi : UserEditState.Blocked);
+         OnStateChanged(_executingCmd.IsUiBlocker ? UserEditState.Blocked : UserEditState.ClickersBlocked);
 
          _executingCmd.ExecuteImpl();
       }

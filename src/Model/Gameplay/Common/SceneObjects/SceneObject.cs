@@ -6,6 +6,7 @@ using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Users;
 using Assets.Serialization;
 using Buyable = Assets.Model.Base.Gameplay.Users.Buyable;
+using ConstructionWrapperReadOnly = Assets.Model.Base.Gameplay.Users.ConstructionWrapperReadOnly;
 
 namespace Assets.Model.Gameplay.Common.SceneObjects
 {

@@ -57,7 +57,7 @@ namespace Assets.Model.Gameplay.Messages.Data
 		/// </summary>
 		public void VipStatusContinued(int itemId, bool success)
 		{
-		    var messageTypeId = success ? MessageTypeId.VipActivated : MessageTypeId.VipActivationFailed;
+		    var messageTypeId = success ? MessageTypeId.VipContinuationSucceded : MessageTypeId.VipContinuationFailed;
 		    var now = AppModel.ServerTime.UtcNow;
 		    var message = NewMessage(messageTypeId, now, 0, AppModel.UserId);
 			message.Body.VipActivatorId = itemId;

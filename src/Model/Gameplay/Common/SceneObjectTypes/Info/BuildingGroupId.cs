@@ -15,6 +15,7 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info
         DecorForSectorAndWalls,
         DecorForLand,
         BlackMarket,
+        Fake,
         Hidden = 100
     }
 }
