@@ -49,5 +49,9 @@ namespace Assets.Build
         public string GoogleAnalyticsCode;
 
         public string FacebookAppId;
+
+        public string ViberAppId;
+
+        public AuthSettings AuthSettings;
     }
 }

@@ -1,20 +1,28 @@
 using System;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Inventory.Commands;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Common.Windows;
 using Assets.ViewModel.Base.Forms.Components;
 using Assets.ViewModel.Base.Forms.Hero;
 using Assets.ViewModel.Base.Forms.UserInfo;
+using Assets.ViewModel.Forms.UserInfo;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -1,16 +1,27 @@
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Forms.BlackMarket;
+using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.DailyQuests;
+using Assets.ViewModel.Forms.DailyQuests;
 using Assets.ViewModel.Base.Forms.Mail.Content.DailyQuest;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.ViewModel.Base.Popups.Structs;
 using System.Collections.Generic;
 

@@ -2,6 +2,7 @@ using System;
 using Assets.Model.Common.Logging;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Views.Common.Utils;
+using Assets.Dependencies.Logging;
 
 namespace Assets.ViewModel.Common.Navigation
 {
@@ -86,6 +87,25 @@ namespace Assets.ViewModel.Common.Navigation
 			}
 
 			return instance;
+		}
+
+		/// <summary>
+		/// The camera under the UI root that draws the layers.
+		/// </summary>
+		public Camera GetLayerCamera(LayerId layerId)
+		{
+			InitIfNeeded();
+			var root = _layerRoots[(int)layerId].Layer.transform.parent;
+			return root == null ? null : root.GetComponentInChildren<Camera>();
+		}
+
+		/// <summary>
+		/// The size of the layer's panel, which covers the screen.
+		/// </summary>
+		public Vector2 GetRootSize(LayerId layerId)
+		{
+			InitIfNeeded();
+			return _layerRoots[(int)layerId].Layer.GetComponent<UIPanel>().GetViewSize();
 		}
 
 		private void OnSceneUnloading()

@@ -1,11 +1,12 @@
 using Assets.Model.Base;
 using Assets.Model.Common.Localization;
-using Assets.Model.Base.Common.Logging;
+using Assets.Model.Common.Logging;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using UnityEngine;
+using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Base.Common
 {

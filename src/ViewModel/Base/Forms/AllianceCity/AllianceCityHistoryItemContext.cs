@@ -1,15 +1,21 @@
 using Assets.Dependencies.Logging;
 using System;
 using System.Reflection;
-using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Common.Localization;
+using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common;
+using Assets.ViewModel.Common;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Controls;
 using UnityEngine;
 
 using JetBrains.Annotations;

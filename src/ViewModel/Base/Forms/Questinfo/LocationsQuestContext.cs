@@ -1,18 +1,28 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Messages;
+using Assets.Model.Gameplay.Messages;
 using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Gameplay.Raids.Data;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Base.Users;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Forms.MailForm;
+using Assets.ViewModel.Forms.MailForm;
 using Assets.ViewModel.Base.Forms.Radar;
+using Assets.ViewModel.Forms.Radar;
 using Localization = Assets.Model.Base.Common.Localization;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo

@@ -1,13 +1,19 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Artifacts;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Artifacts;
 using Assets.Model.Base.Gameplay.Quests;
+using Assets.Model.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Gameplay.Users.Notes;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Base.Forms.Embassy.Emblem;
+using Assets.ViewModel.Common.Misc;
+using Assets.ViewModel.Forms.Embassy.Emblem;
 using Assets.ViewModel.Base.Core.Common;
 
 namespace Assets.ViewModel.Base.Forms.Tournaments

@@ -1,20 +1,33 @@
 using System;
 using System.Globalization;
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.Common;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.SectorScene;
+using Assets.Model.Gameplay.SectorScene;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
+using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Popups;
 // ReSharper disable StringLiteralTypo
 
 namespace Assets.ViewModel.Base.Forms.UserInfo

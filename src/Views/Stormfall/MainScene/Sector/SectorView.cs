@@ -10,6 +10,9 @@ using Assets.Views.Stormfall.MainScene.Sector.Building;
 using System;
 using UnityEngine;
 using Assets.Views.Common;
+using Assets.Views.Controls;
+using Assets.Views.Controls.MainScene.Sector;
+using Assets.ViewModel.Common.Navigation;
 
 namespace Assets.Views.Stormfall.MainScene.Sector
 {

@@ -1,14 +1,22 @@
 using System.Collections.Generic;
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Users;
+using Assets.Model.Gameplay.Users;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Localization;
+using Assets.ViewModel.Common.Localization;
 using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Common.Strings;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
+using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
 using Assets.ViewModel.Base.Forms.Building;
 using UnityEngine;
 

@@ -2,19 +2,25 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Alliances.Data;
-using Assets.Model.Base.Gameplay.Alliances.Notes;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay.Alliances.Notes;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Locations.Notes;
-using Assets.Model.Base.Gameplay.Messages.Data;
-using Assets.Model.Base.Gameplay.Raids.Data;
+using Assets.Model.Gameplay.Locations.Notes;
+using Assets.Model.Gameplay.Messages.Data;
+using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Base.Gameplay.Units;
-using Assets.Model.Base.Gameplay.Users.Notes;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Gameplay.Troops;
+using Assets.Model.Gameplay.Units;
+using Assets.Model.Gameplay.Users.Notes;
+using Assets.Model.Common.Localization;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 {

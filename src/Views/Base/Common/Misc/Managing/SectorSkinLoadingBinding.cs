@@ -1,9 +1,10 @@
 using Assets.ViewModel.Base.Controls.SectorSkin;
 using Assets.Views.Common.Binding.Core;
-using Assets.Views.Base.Common.Binding.UI.Text;
+using Assets.Views.Common.Binding.UI.Text;
 using Assets.Views.Base.Common.Buttons;
 using Assets.Views.Base.Controls;
 using UnityEngine;
+using Assets.Views.NGUI.Controls;
 
 namespace Assets.Views.Base.Common.Misc.Managing
 {
