@@ -17,6 +17,7 @@ namespace Assets.ViewModel.Popups
         Relogin = 0x40,
         Abort = 0x80,
         Logoff = 0x100,
-        Support = 0x200
+        Support = 0x200,
+        Revalidate = 0x400
     }
 }

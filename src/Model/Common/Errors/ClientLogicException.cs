@@ -18,7 +18,7 @@ namespace Assets.Model.Common.Errors
         }
 
         public ClientLogicException(string message)
-            : this(message, null)
+            : this(message, (Exception) null)
         {
         }
 
@@ -48,7 +48,7 @@ namespace Assets.Model.Common.Errors
         }
 
         public ClientLogicException(ErrorCode code, string message)
-            : this(code, message, null)
+            : this(code, message, (Exception) null)
         {
         }
 

@@ -5,6 +5,7 @@ namespace Assets.Model.Gameplay.Common
         /// <summary>
         /// Money is 0, so it is the default resource.
         /// </summary>
+        Undefined = -1,
         Money = 0,
         Uranium = 1,
         Titanite = 2,

@@ -2,6 +2,8 @@ namespace Assets.Model.Gameplay.Troops
 {
     public enum TroopsTypeId
     {
+        Invalid = -1,
+        Unknown = 0,
         /// <summary>
         /// Values start at 1 and most ids are implicit, so reordering or inserting a member here
         /// renumbers everything after it.

@@ -74,8 +74,8 @@ namespace Assets.Model.Common.Errors.Handlers
 			// always present.
 			dialogResult |= source == ErrorSource.GameCommand ? DialogResult.Retry : DialogResult.Revalidate;
 
-			// Logoff is offered for every source except game init.
-			if ( source != ErrorSource.GameInit )
+			// Logoff is offered for every source except sign-in.
+			if ( source != ErrorSource.SignIn )
 			{
 				dialogResult |= DialogResult.Logoff;
 			}
