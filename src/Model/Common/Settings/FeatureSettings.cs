@@ -43,6 +43,7 @@ namespace Assets.Model.Common.Settings
 
         public bool ConsumptionBoostsEnabled;
         public bool SkillsEnabled;
+        public bool DefenderLimitEnabled;
         public bool VipEnabled;
 
         public bool IsCheatGrabFixed;
@@ -65,6 +66,7 @@ namespace Assets.Model.Common.Settings
                 InfluenceEnabled = dto.SignInParameters.Contains("influence_enabled")
             };
             SkillsEnabled = dto.SignInParameters.Contains("skill_tree_enabled");
+            DefenderLimitEnabled = dto.SignInParameters.Contains("defender_limit_enabled");
             ConsumptionBoostsEnabled = dto.SignInParameters.Contains("consumption_boosts_enabled");
             VipEnabled = dto.SignInParameters.Contains("vip");
             // The key is spelled "filter_top_acievements" and must match the server's string

@@ -1,3 +1,4 @@
+using System;
 using Assets.Model.Gameplay.Login;
 
 namespace Assets.Model.Common.Settings
@@ -5,6 +6,7 @@ namespace Assets.Model.Common.Settings
     public class GameServerCredentials
     {
         public const string SocialIdFormat = "um{0}";
+        public const string UnityMobileIndex = "um";
 
         public string UserSocialId;
 
@@ -49,6 +51,17 @@ namespace Assets.Model.Common.Settings
         {
             int currentVersion;
             return !int.TryParse(ClientVersion, out currentVersion) || (currentVersion >= LastClientVersion);
+        }
+
+        public static long? TryGetSocialIdFromString(string socialId)
+        {
+            if (String.IsNullOrEmpty(socialId))
+            {
+                return null;
+            }
+
+            long id;
+            return Int64.TryParse(socialId.Remove(0, UnityMobileIndex.Length), out id) ? id : (long?)null;
         }
     }
 }
