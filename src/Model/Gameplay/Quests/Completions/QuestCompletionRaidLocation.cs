@@ -15,5 +15,11 @@ namespace Assets.Model.Gameplay.Quests.Completions
 
         [Json("l")]
         public int RaidLocationLevel;
+
+        [Json("c")]
+        public int? InitialLocationsCount;
+
+        [Json("s")]
+        public int LocationsLeft;
     }
 }
