@@ -14,7 +14,6 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.Emitters;
-using Assets.ViewModel.Forms.Emitters;
 
 namespace Assets.ViewModel.Base.Forms.Embassy
 {
