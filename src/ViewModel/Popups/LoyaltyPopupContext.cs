@@ -6,7 +6,7 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.LoyalityProgram.Commands;
-using Assets.Model.Gameplay.LoyalityProgram.Data;
+using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Gameplay.Static;
 using Assets.Utility.Extensions;
 using Assets.ViewModel.Common;

@@ -6,12 +6,11 @@ namespace Assets.ViewModel.Base.Common
 	using Dependencies.Logging;
 	using Model.Base;
 	using Assets.Model;
-	using Model.Base.Common.Events;
-	using Model.Base.Common.Localization;
+	using Assets.Model.Common.Events;
+	using Assets.Model.Common.Localization;
 	using Model.Base.Common.SocialInteraction.Facebook.Commands;
 	using Model.Base.Gameplay.Login;
 	using Assets.Model.Gameplay.Login;
-	using Model.Base.Network.GameServer;
 	using Assets.Model.Network.GameServer;
 	using ViewModel.Base.Common.Navigation;
 	using Assets.ViewModel.Common.Navigation;

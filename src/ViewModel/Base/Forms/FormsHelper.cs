@@ -15,7 +15,7 @@ using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.GetterHelpers;
 using Assets.ViewModel.Base.Common;
 using Assets.ViewModel.Common;
-using Model.Base.Common.Debugging;
+using Assets.Model.Common.Debugging;
 
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Common.SceneObjects.Bonuses;

@@ -11,7 +11,6 @@ namespace Assets.ViewModel.Base.Popups {
 	using Assets.ViewModel.Common.Contextes;
 	using Assets.ViewModel.Base.Common.Contextes.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
-	using Assets.ViewModel.Base.Common.Localization;
 	using Assets.ViewModel.Common.Localization;
 	using Assets.ViewModel.Base.Common.Navigation;
 	using Assets.ViewModel.Common.Navigation;

@@ -9,7 +9,7 @@ namespace Assets.ViewModel.Controls.Wizard
   using Assets.ViewModel.Common.Contextes;
   using Assets.ViewModel.Common.Contextes.Core;
   using Assets.ViewModel.Common.Navigation;
-  using Assets.ViewModel.Forms.AggressivePackItems;
+  using Assets.ViewModel.Base.Forms.AggressivePackItems;
   using Assets.ViewModel.Forms.Questinfo;
   using Assets.ViewModel.Forms.ScientificCenter;
   using Assets.ViewModel.Forms.UserInfo;

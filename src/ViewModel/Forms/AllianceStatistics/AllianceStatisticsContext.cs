@@ -9,7 +9,6 @@ namespace Assets.ViewModel.Forms.AllianceStatistics
 	using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 	using Assets.ViewModel.Common.Contextes;
 	using Assets.ViewModel.Common.Contextes.Core;
-	using Assets.ViewModel.Controls.DropDown;
 
 	//FRM: ALLIANCE STATISTICS
 	public class AllianceStatisticsContext : FormContext

@@ -10,7 +10,7 @@ using Assets.Model.Gameplay.Payments;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Forms.AggressivePackItems;
+using Assets.ViewModel.Base.Forms.AggressivePackItems;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Popups;
 using Assets.Dependencies.Logging;

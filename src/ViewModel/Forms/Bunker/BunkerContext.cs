@@ -9,7 +9,6 @@ using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Units;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Controls.DropDown;
 using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Forms.TroopsInfo.TroopsClassification;

@@ -1,7 +1,6 @@
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
-using Assets.ViewModel.Forms.MailForm.AdvisersReportsItems;
 namespace Assets.ViewModel.Forms.MailForm
 {
     using Assets.Core;

@@ -7,7 +7,6 @@ using Assets.Model.Gameplay.Common.Misc;
 using Assets.Model.Gameplay.Misc;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Controls.DropDown;
 using Assets.ViewModel.Forms.CommandCenter.Contacts;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Controls.DropDown;

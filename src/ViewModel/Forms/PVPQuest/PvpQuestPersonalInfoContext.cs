@@ -2,7 +2,7 @@ using System.Linq;
 using Assets.Model;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.LoyalityProgram.Data;
+using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Gameplay.Quests;
 using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Quests.Data;

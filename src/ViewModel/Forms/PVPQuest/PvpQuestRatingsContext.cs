@@ -7,7 +7,6 @@ using Assets.Model.Gameplay.Ratings;
 using Assets.Model.Gameplay.Ratings.PvP;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Controls.DropDown;
 using Assets.ViewModel.Forms.Ratings;
 using Assets.ViewModel.Base.Controls.DropDown;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Assets.Model.Common.Misc;
-using Assets.Model.Gameplay.LoyalityProgram.Data;
+using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Controls;
 using Assets.Model.Base.Gameplay.Common;

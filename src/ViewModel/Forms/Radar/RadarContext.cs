@@ -13,7 +13,7 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls.Buttons;
 using Assets.ViewModel.Controls.Buttons.Style2;
-using Assets.ViewModel.Controls.DropDown;
+using Assets.ViewModel.Base.Controls.DropDown;
 using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.ViewModel.Forms.CommandCenter;
 using Assets.ViewModel.Forms.CommandCenter.Locations;

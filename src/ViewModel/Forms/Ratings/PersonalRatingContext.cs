@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Controls.DropDown;
 using Assets.Model;
 using Assets.Model.Gameplay.Ratings;
 using Assets.ViewModel.Base.Controls.DropDown;

@@ -9,7 +9,6 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Controls.DropDown;
 using Assets.ViewModel.Forms.TroopsInfo.TroopsClassification;
 using Assets.ViewModel.Forms.TroopsSending;
 using System;

@@ -21,7 +21,7 @@ using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Forms.Mail.MessageSend;
 using Assets.ViewModel.Forms.MailDialog;
 using Assets.ViewModel.Forms.Questinfo;
-using Assets.ViewModel.Forms.SendResources;
+using Assets.ViewModel.Base.Forms.SendResources;
 using Assets.ViewModel.Forms.TroopsSending;
 using Assets.ViewModel.Forms.UserInfo;
 using Assets.ViewModel.Popups.GlobalMap.Notes;

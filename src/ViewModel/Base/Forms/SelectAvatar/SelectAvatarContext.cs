@@ -33,7 +33,7 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Forms.SelectAvatar;
+using Assets.ViewModel.Base.Forms.SelectAvatar;
 
 namespace Assets.ViewModel.Base.Forms.SelectAvatar
 {

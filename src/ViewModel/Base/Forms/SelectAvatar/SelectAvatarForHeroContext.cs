@@ -6,7 +6,7 @@ using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Gameplay.Static.Data;
-using Assets.ViewModel.Forms.SelectAvatar;
+using Assets.ViewModel.Base.Forms.SelectAvatar;
 
 namespace Assets.ViewModel.Base.Forms.SelectAvatar
 {

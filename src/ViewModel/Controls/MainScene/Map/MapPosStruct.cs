@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Gameplay.Map;
 
 namespace Assets.ViewModel.Controls.MainScene.Map
 {

@@ -10,7 +10,6 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Controls.DropDown;
 using Assets.ViewModel.Forms.MailDialog;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Controls.DropDown;

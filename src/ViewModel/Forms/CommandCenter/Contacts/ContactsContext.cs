@@ -7,7 +7,6 @@ using Assets.Model.Gameplay.Users;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Controls.DropDown;
 using Assets.ViewModel.Base.Controls.DropDown;
 
 namespace Assets.ViewModel.Forms.CommandCenter.Contacts

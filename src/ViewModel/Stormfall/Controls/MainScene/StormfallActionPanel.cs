@@ -1,5 +1,4 @@
 using Assets.ViewModel.Base.Controls.ActionPanel;
-using Assets.ViewModel.Controls.ActionPanel;
 using Assets.Views.NGUI.Controls;
 
 namespace Assets.ViewModel.Stormfall.Controls.MainScene

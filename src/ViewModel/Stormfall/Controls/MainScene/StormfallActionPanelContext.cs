@@ -7,7 +7,6 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Controls.ActionPanel;
-using Assets.ViewModel.Controls.ActionPanel;
 namespace Assets.ViewModel.Stormfall.Controls.MainScene
 {
 	/// <summary>
