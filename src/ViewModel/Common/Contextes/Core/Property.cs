@@ -74,6 +74,8 @@ namespace Assets.ViewModel.Common.Contextes.Core
         }
 
         public abstract T Value { get; }
+
+        public static implicit operator T(ReadProperty<T> property) { return property.Value; }
     }
 
     public class FloatProperty : Property<float>
