@@ -1,4 +1,5 @@
 using System;
+using Assets.ViewModel;
 
 namespace Assets.Views
 {

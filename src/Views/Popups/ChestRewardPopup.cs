@@ -2,6 +2,7 @@ using System;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Popups;
 using UnityEngine;
+using Assets.ViewModel;
 
 namespace Assets.Views.Popups
 {

@@ -15,6 +15,7 @@ using Assets.ViewModel.Base.Popups;
 using UnityEngine;
 using Assets.Dependencies.Logging;
 using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel;
 
 namespace Assets.Views.Popups
 {

@@ -1,5 +1,6 @@
 using Assets.ViewModel.Base;
 using UnityEngine;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls
 {

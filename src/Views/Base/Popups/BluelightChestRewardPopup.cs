@@ -2,6 +2,7 @@ using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Popups;
 using Assets.Views.Base.Common;
 using UnityEngine;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Popups
 {

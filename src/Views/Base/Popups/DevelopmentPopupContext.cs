@@ -15,6 +15,7 @@ using Assets.ViewModel.Base.Controls.DropDown;
 using Assets.ViewModel.Base.Popups;
 using UnityEngine;
 using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel;
 using ButtonColor = Assets.ViewModel.Base.Popups.ButtonColor;
 
 namespace Assets.Views.Base.Popups {

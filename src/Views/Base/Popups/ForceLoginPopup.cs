@@ -7,6 +7,7 @@ using Assets.ViewModel.Base.Common.Login;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Popups {
 	public class ForceLoginPopup : Common.Popup<ForceLoginPopupContenxt> {

@@ -7,6 +7,7 @@ using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Popups;
 using UnityEngine;
 using Assets.Model.Gameplay.Quests.Data;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Popups
 {

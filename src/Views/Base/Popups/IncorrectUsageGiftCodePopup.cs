@@ -4,6 +4,7 @@ using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Popups;
 using UnityEngine;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Popups
 {

@@ -6,6 +6,7 @@ using Assets.Views.Base.Controls.MainScene;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Views.Base.Controls.Sector;
 using Assets.ViewModel.Controls.MainScene;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Sound
 {

@@ -13,6 +13,7 @@ using UnityEngine;
 using UnityEngine.Audio;
 using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Sound
 {

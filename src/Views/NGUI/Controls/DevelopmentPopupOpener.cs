@@ -7,6 +7,7 @@ namespace Assets.Views.NGUI.Controls
 	using Assets.Views.Base.Sound;
 
 	using UnityEngine;
+	using Assets.ViewModel;
 
 	#endregion
 

@@ -2,6 +2,7 @@ using Assets.Views.Base.Common.Misc;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes;
 using UnityEngine;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Common.Animations
 {

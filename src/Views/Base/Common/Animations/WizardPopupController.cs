@@ -5,6 +5,7 @@ using Assets.ViewModel.Base.Common.Navigation;
 using Assets.Views.Base.Popups;
 using UnityEngine;
 using Assets.Views.Popups;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Common.Animations
 {

@@ -3,6 +3,7 @@ using Assets.ViewModel.Base.Common;
 using Assets.Views.Base.Common;
 using UnityEngine;
 using Assets.Views.Common;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.LoadingScene
 {

@@ -8,6 +8,7 @@ using Assets.Views.NGUI.Controls.MainScene.Sector.Building;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.Views.Common;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.MainScene
 {

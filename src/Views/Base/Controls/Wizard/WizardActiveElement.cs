@@ -13,6 +13,7 @@ using Assets.Views.Base.Popups;
 using UnityEngine;
 using Assets.Views.Popups;
 using Assets.ViewModel.Controls.Wizard;
+using Assets.ViewModel;
 
 
 namespace Assets.Views.Base.Controls.Wizard

@@ -6,6 +6,7 @@ using Assets.Views.Base.Controls.Sound;
 using Assets.Views.Base.Controls.Wizard;
 using Assets.Views.Base.Sound;
 using UnityEngine;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.Wizard
 {

@@ -13,6 +13,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Navigation;
 using Assets.Views.Base.Controls.MainScene.Map.Controls;
 using Assets.Views.Base.Controls.MainScene.Map.Rulers;
+using Assets.ViewModel;
 
 namespace Assets.Views.Controls.MainScene.Navigation
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using Assets.ViewModel.Controls.NotificationPopup;
 using Assets.Views.Common;
 using UnityEngine;
+using Assets.ViewModel;
 
 namespace Assets.Views.Controls.MainScene.Notification
 {

@@ -11,6 +11,7 @@ namespace Assets.Views.NGUI.Controls.LoadingScene
 
     using UnityEngine;
     using Assets.Views.Common;
+    using Assets.ViewModel;
 
 	#endregion
 

@@ -13,6 +13,7 @@ using Assets.Views.NGUI.Controls.MainScene.Map;
 using UnityEngine;
 using System.Collections.Generic;
 using Assets.Views.Common;
+using Assets.ViewModel;
 
 namespace Assets.Views.NGUI.Controls.MainScene
 {

@@ -4,6 +4,7 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.Views.Common.Binding.Core;
 using UnityEngine;
+using Assets.ViewModel;
 
 namespace Assets.Views.NGUI.Extensions.Swipe
 {

@@ -2,6 +2,7 @@ using System.Collections;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Navigation;
 using UnityEngine;
+using Assets.ViewModel;
 
 namespace Assets.Views.NGUI.Extensions.Swipe
 {

@@ -13,6 +13,7 @@ using Assets.Views.Common;
 using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Sector;
 using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel;
 
 namespace Assets.Views.Stormfall.MainScene.Sector
 {

@@ -7,6 +7,7 @@ using System;
 using UnityEngine;
 using Assets.Views.Common;
 using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.ViewModel;
 using Random = System.Random;
 
 namespace Assets.Views.Base.Controls.MainScene.Map

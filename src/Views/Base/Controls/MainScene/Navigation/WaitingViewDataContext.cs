@@ -1,6 +1,7 @@
 using Assets.ViewModel.Base;
 using Assets.Views.Base.Common;
 using Assets.Views.Common;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.MainScene.Navigation
 {

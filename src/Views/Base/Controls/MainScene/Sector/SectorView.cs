@@ -8,6 +8,7 @@ using UnityEngine;
 using Assets.Views.Common;
 using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Sector;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.MainScene.Sector
 {

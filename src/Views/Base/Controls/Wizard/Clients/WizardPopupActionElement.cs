@@ -5,6 +5,7 @@ using Assets.ViewModel.Base;
 using Assets.Views.Base.Common;
 using CommandBinding = Assets.Views.Common.Binding.Commands.NguiCommandBinding;
 using UnityEngine;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.Wizard.Clients
 {

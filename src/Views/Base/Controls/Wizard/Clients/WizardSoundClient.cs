@@ -10,6 +10,7 @@ using Assets.Views.Base.Common;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.Base.Sound;
 using UnityEngine;
+using Assets.ViewModel;
 using Component = UnityEngine.Component;
 using MonoBehaviour = UnityEngine.MonoBehaviour;
 

@@ -3,6 +3,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;
 using Assets.Views.Base.Common.Animations;
 using Assets.Views.Base.Common.Misc;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.Wizard.Helpers
 {

@@ -6,6 +6,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Popups;
 using UnityEngine;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.Wizard.Helpers
 {

@@ -12,6 +12,7 @@ using UnityEngine;
 using Assets.Views.Controls;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel;
 
 namespace Assets.Views.NGUI.Controls.MainScene.Map
 {

@@ -4,6 +4,7 @@ using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Views.Base.Common.Buttons;
 using UnityEngine;
 using Assets.Views.Controls;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 {

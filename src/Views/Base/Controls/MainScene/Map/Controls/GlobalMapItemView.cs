@@ -8,6 +8,7 @@ using System.Collections;
 using UnityEngine;
 using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Map.Controls;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 {

@@ -5,6 +5,7 @@ using Assets.ViewModel.Base.Controls.MainScene.Map;
 using UnityEngine;
 using Assets.Views.Controls;
 using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 {

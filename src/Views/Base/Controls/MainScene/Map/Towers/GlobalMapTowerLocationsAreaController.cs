@@ -10,6 +10,7 @@ using Assets.ViewModel.Base.Controls.MainScene.Map;
 using UnityEngine;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 {

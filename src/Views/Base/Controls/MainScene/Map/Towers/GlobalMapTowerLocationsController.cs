@@ -7,6 +7,7 @@ using Assets.Views.Base.Controls.MainScene.Map.Controls.ViewItemsTemplates;
 using Assets.Views.Base.Prefabs.Base.Templates.Attributes;
 using Assets.Views.Controls.MainScene.Map;
 using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 {

@@ -12,6 +12,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Gameplay.Locations.Mines;
 using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.ViewModel;
 
 namespace Assets.Views.NGUI.Controls.MainScene.Map.Mines
 {
