@@ -22,7 +22,6 @@ using Assets.ViewModel.Localization;
 using Assets.ViewModel.Providers;
 using Assets.Views.Common;
 using Assets.Views.Common.Bundles;
-using Assets.Views.Common.Pooling;
 using Assets.Views.Common.Utils;
 using Assets.Views.Controls.Wizard;
 using UnityEngine;

@@ -17,7 +17,7 @@ namespace Assets.Views.Common
 
         public const string ManagerInstanceName = "AndroidInputListener";
 
-        private static readonly Model.Common.Logging.ILog Log = Model.Common.Logging.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly Assets.Dependencies.Logging.ILog Log = Model.Common.Logging.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
 
         #region Listeners methods

@@ -5,7 +5,6 @@ using Assets.ViewModel.Forms.Bioreactor;
 namespace Assets.Views.Forms
 {
     using Assets.Views.Base.Common;
-    using Assets.Views.Common.Extensions;
 
     using Common.Initialization.ResourceLoaders;
 

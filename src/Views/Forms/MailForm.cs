@@ -4,8 +4,6 @@ using Assets.ViewModel.Base.Forms.MailForm;
 namespace Assets.Views.Forms
 {
     using Assets.Views.Base.Common;
-    using Assets.Views.Common.Enums;
-    using Assets.Views.Common.Helpers;
     using Assets.ViewModel.Forms.MailForm;
 
     /// <summary>

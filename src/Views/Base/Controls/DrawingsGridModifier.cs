@@ -1,6 +1,5 @@
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Views.Common.Binding.Core;
-using Assets.Views.Base.Common.Layouts;
 using Assets.Views.Controls.Layouts;
 
 namespace Assets.Views.Base.Controls

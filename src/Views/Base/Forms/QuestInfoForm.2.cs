@@ -2,7 +2,7 @@ using System;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Views.Base.Common;
-using Assets.Views.Base.Common.Managing;
+using Assets.Views.Base.Common.Misc.Managing;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using UnityEngine;

@@ -3,7 +3,7 @@ using Assets.Model.Base;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.Views.Base.Common;
-using Assets.Views.Base.Common.Managing;
+using Assets.Views.Base.Common.Misc.Managing;
 using UnityEngine;
 using Assets.Views.Controls.MainScene;
 

@@ -4,7 +4,6 @@ using Assets.ViewModel.Base.Controls.MainScene;
 using UnityEngine;
 using Assets.Views.Base.Controls.MainScene;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.Views.Base.Controls.Sector;
 using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel;
 

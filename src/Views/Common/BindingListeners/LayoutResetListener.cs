@@ -1,5 +1,4 @@
 using Assets.Views.Common.BindingListeners;
-using Assets.Views.Base.Common.Layouts;
 using Assets.Views.Controls.Layouts;
 
 namespace Assets.Views.Common.BindingListeners

@@ -1,6 +1,5 @@
 using Assets.Views.Common.BindingListeners;
 using UnityEngine;
-using Assets.Views.Common.UI;
 using Assets.Views.Controls;
 
 namespace Assets.Views.Common.BindingListeners

@@ -4,7 +4,7 @@ using Assets.Model.Base.Bundles;
 using Assets.Model.Common.Logging;
 using Assets.Views.Base;
 using Assets.Views.Common.Binding.Core.Helpers;
-using Assets.Views.Base.Common.Initialization;
+using Assets.Views.Common.Utils;
 using Assets.Views.Common.Binding.UI.Text;
 using UnityEngine;
 using System.Reflection;

@@ -9,7 +9,7 @@ using Assets.Model.Common.Logging;
 using Assets.Model.Base.Gameplay.Login;
 using UnityEngine;
 using Assets.Dependencies.Logging;
-using LogManager = Assets.Model.Base.Common.Logging.LogManager;
+using LogManager = Assets.Model.Common.Logging.LogManager;
 using Object = UnityEngine.Object;
 
 namespace Assets.Views.Common.Bundles

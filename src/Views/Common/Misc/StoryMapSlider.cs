@@ -5,8 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Assets.Model.Common.Logging;
 using Assets.Views.Common.Binding.Core;
-using Assets.Views.Base.Common.Initialization;
-using Assets.Views.Common.Cameras;
+using Assets.Views.Common.Utils;
 using Assets.Views.Controls;
 using Assets.Views.Controls.SideMissions;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Reflection;
 using Assets.Views.Base;
-using Assets.Views.Base.Common.Initialization;
+using Assets.Views.Common.Utils;
 using Assets.Model.Common.Logging;
 using Assets.Dependencies.Logging;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Common.Logging;
 using Assets.Views.Common.Binding.Core;
-using Assets.Views.Common.Cameras;
 using UnityEngine;
 using Assets.Views.NGUI.Controls.Bindings;
 

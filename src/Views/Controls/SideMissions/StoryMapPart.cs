@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Assets.Model.Common.Logging;
 using Assets.Views.Common.Binding.Core;
-using Assets.Views.Common.Cameras;
 using UnityEngine;
 using Assets.Views.NGUI.Controls.Bindings;
 using Assets.Dependencies.Logging;

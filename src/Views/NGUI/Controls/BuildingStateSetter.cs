@@ -1,5 +1,4 @@
 using Assets.Views.Base.Common.Animations;
-using Assets.Views.NGUI.Controls.MainScene.Sector.Building;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
 

@@ -6,7 +6,6 @@ using Assets.Views.Base;
 using Assets.Views.Base.Common.Animations;
 using Assets.Views.Base.Common.Bindings;
 using Assets.Views.Base.Common.Misc;
-using Assets.Views.NGUI.Extensions.Modifiers;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;
 using Assets.ViewModel.Common.Contextes.Core;

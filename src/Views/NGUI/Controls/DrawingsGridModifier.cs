@@ -4,7 +4,6 @@ namespace Assets.Views.NGUI.Controls
 
 	using Assets.ViewModel.Base.Common.Contextes.Core;
 	using Assets.Views.Common.Binding.Core;
-	using Assets.Views.NGUI.Extensions.Layouts;
 	using Assets.Views.Controls.Layouts;
 
 	#endregion

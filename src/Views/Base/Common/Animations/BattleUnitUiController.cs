@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Assets.Model.Common.Logging;
-using Assets.Views.Base.Common.UI;
 using Assets.Dependencies.Logging;
 
 namespace Assets.Views.Base.Common.Animations

@@ -1,5 +1,4 @@
 using System;
-using Assets.Views.Base.Common.Animations.TimelineActions;
 
 using UnityEngine;
 

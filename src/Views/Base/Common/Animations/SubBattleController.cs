@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Views.Base.Common.BattleAnimations;
 using Assets.Views.Base.Common.Misc;
 using UnityEngine;
 using Assets.Views.Common.Utils;

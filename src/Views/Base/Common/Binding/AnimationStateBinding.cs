@@ -1,7 +1,7 @@
 using System.Collections;
 using Assets.Views.Base.Common.Animations;
 using Assets.Views.Common.Binding.Core;
-using Assets.Views.Base.Common.Initialization;
+using Assets.Views.Common.Utils;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Views.Common.Binding.Core.Helpers;
 using Assets.ViewModel.Common.Contextes.Core;

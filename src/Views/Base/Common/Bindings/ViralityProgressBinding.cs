@@ -5,7 +5,6 @@ using Assets.ViewModel.Base.Gameplay.GeneralUi;
 using Assets.ViewModel.Base.Gameplay.GeneralUi.ContextData;
 using UnityEngine;
 using Assets.Views.Common.Binding.Core;
-using Assets.Views.Base.Common.UI;
 
 namespace Assets.Views.Base.Common.Bindings {
     /// <summary>

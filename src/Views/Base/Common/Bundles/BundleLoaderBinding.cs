@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using Assets.Dependencies.Logging;
 using Assets.Views.Base.Common.Bindings;
-using Assets.Views.Base.Common.Managing;
+using Assets.Views.Base.Common.Misc.Managing;
 using UnityEngine;
 
 namespace Assets.Views.Base.Common.Bundles

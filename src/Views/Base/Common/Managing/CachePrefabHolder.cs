@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Assets.Dependencies.Logging;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.Views.NGUI.Controls.MainScene.Navigation;
 using System.Reflection;
 
 namespace Assets.Views.Base.Common.Managing

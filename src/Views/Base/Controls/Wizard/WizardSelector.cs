@@ -14,8 +14,6 @@ using Assets.ViewModel.Base.Forms.UnitShop;
 using Assets.ViewModel.Base.ListHelpers;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Forms;
-using Assets.Views.Base.Forms.Sector.HostBuildingActionsPanel;
-using Assets.Views.Base.Forms.Sector.HostBuildPreviewPanel;
 using UnityEngine;
 using AppView = Assets.Views.Base.AppView;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.App;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls.Wizard;
-using Assets.Views.Base.Controls.Sound;
 using Assets.Views.Base.Controls.Wizard;
 using Assets.Views.Base.Sound;
 using UnityEngine;

@@ -3,7 +3,6 @@ using Assets.Model.Common.Localization;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Popups;
 using Assets.Views.Common;
-using Assets.Views.Controls.MainScene.Navigation.Managers;
 using Assets.Views.Controls.MainScene.Sector;
 using JetBrains.Annotations;
 using Assets.Views.Controls.MainScene.Map.Rulers;

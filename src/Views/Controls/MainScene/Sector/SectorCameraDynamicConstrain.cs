@@ -1,5 +1,4 @@
 using System;
-using Assets.Views.Extensions;
 using UnityEngine;
 
 namespace Assets.Views.Controls.MainScene.Sector

@@ -3,7 +3,6 @@ using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Controls.MainScene.Sector;
 using Assets.Views.Common;
-using Assets.Views.Controls.MainScene.Navigation.MainSceneView;
 using UnityEngine;
 
 namespace Assets.Views.Controls.MainScene.Sector

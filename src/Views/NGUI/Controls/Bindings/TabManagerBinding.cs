@@ -1,6 +1,5 @@
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Views.Common.Binding.Core;
-using Assets.Views.Base.Common.Buttons;
 using Assets.Views.NGUI.Extensions;
 using UnityEngine;
 using Assets.Views.Controls;

@@ -1,7 +1,4 @@
 using Assets.Views.NGUI.Controls.MainScene.Map;
-using Assets.Views.NGUI.Controls.MainScene.Navigation;
-using Assets.Views.NGUI.Controls.MainScene.Notification;
-using Assets.Views.NGUI.Controls.MainScene.Sector.Building;
 
 namespace Assets.Views.NGUI.Controls.MainScene
 {

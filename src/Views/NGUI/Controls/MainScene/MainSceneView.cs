@@ -1,8 +1,3 @@
-using Assets.Views.NGUI.Controls.MainScene.Map.Controls;
-using Assets.Views.NGUI.Controls.MainScene.Map.Rulers;
-using Assets.Views.NGUI.Controls.MainScene.Navigation;
-using Assets.Views.NGUI.Controls.MainScene.Notification;
-using Assets.Views.NGUI.Controls.MainScene.Sector.Building;
 using Assets.Views.NGUI.Extensions;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;

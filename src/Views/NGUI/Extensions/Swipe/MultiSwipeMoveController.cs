@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Assets.Views.Base.Common.Managing;
-using Assets.Views.NGUI.Extensions.Layouts;
+using Assets.Views.Base.Common.Misc.Managing;
 using UnityEngine;
 using Assets.Views.Controls.Layouts;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
-using Assets.Views.Base.Common.Managing;
+using Assets.Views.Base.Common.Misc.Managing;
 using UnityEngine;
 using Assets.Views.Common.Utils;
 

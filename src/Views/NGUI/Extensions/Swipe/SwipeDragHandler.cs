@@ -1,6 +1,5 @@
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.Views.Common.Binding.Commands;
-using Assets.Views.NGUI.Extensions.Buttons;
 using UnityEngine;
 using Assets.Views.Controls;
 

@@ -1,5 +1,4 @@
 using Assets.Dependencies.Logging;
-using Assets.Views.Base.Common.Managing;
 using UnityEngine;
 using Assets.Views.Base.Common.Misc.Managing;
 

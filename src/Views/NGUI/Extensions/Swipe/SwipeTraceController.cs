@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Views.Base.Common.Swipe;
 using UnityEngine;
 
 namespace Assets.Views.NGUI.Extensions.Swipe

@@ -1,5 +1,4 @@
 using System;
-using Assets.Views.Base.Common.VirtualInput;
 using Assets.Views.NGUI.Extensions.UI.Text;
 using UnityEngine;
 using Assets.Views.Common;

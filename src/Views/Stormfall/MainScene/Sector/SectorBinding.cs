@@ -5,8 +5,6 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.ViewModel.Stormfall.Controls.MainScene.Sector;
 using Assets.Views.Common.Binding.Core;
-using Assets.Views.NGUI.Controls.MainScene.Sector.Building;
-using Assets.Views.NGUI.Extensions.Cameras;
 using Assets.Views.Stormfall.MainScene.Sector.Building;
 using UnityEngine;
 

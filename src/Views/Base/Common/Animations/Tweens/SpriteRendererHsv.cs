@@ -1,5 +1,4 @@
-using Assets.Views.Base.Common.Initialization;
-using Assets.Views.Base.Common.Rendering;
+using Assets.Views.Common.Utils;
 using UnityEngine;
 
 namespace Assets.Views.Base.Common.Animations.Tweens

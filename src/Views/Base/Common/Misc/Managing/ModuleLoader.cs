@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Model.Common.Logging;
-using Assets.Views.Base.Common.Initialization;
+using Assets.Views.Common.Utils;
 using UnityEngine;
 using Assets.Dependencies.Logging;
 

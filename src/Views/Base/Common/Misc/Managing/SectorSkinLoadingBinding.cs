@@ -1,7 +1,6 @@
 using Assets.ViewModel.Base.Controls.SectorSkin;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Common.Binding.UI.Text;
-using Assets.Views.Base.Common.Buttons;
 using Assets.Views.Base.Controls;
 using UnityEngine;
 using Assets.Views.NGUI.Controls;

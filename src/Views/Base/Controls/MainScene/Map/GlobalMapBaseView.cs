@@ -2,7 +2,6 @@ using Assets.Controls;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Views.Base.Common;
-using Assets.Views.Base.Common.Windows;
 using System;
 using UnityEngine;
 using Assets.Views.Common;

@@ -3,7 +3,6 @@ using System.Collections;
 using Assets.Model.Base;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Units;
-using Assets.Views.Base.Common.Cameras;
 using Assets.Views.Base.Controls.MainScene.Map.Mines;
 using Assets.Views.Base.Controls.MainScene.Map.Raids;
 using Assets.Views.Base.Controls.MainScene.Map.Sectors;

@@ -2,8 +2,6 @@ using System;
 using Assets.ViewModel.Base.Common.Constants;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.CompositionCollections;
-using Assets.Views.Base.Common.TextWriper;
-using Assets.Views.Base.Controls.BasePrefabs;
 using Assets.Views.Base.Controls.MainScene.Navigation;
 using UnityEngine;
 using Assets.Views.Controls.MainScene.Notification;

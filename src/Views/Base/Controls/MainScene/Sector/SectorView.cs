@@ -2,7 +2,6 @@ using Assets.ViewModel.Base.AppViewModel;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.Views.Base.Common;
-using Assets.Views.Base.Common.Cameras;
 using Assets.Views.Base.Controls.MainScene.Navigation;
 using UnityEngine;
 using Assets.Views.Common;

@@ -1,12 +1,11 @@
 using System.Collections;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
-using Assets.Views.NGUI.Extensions.Cameras;
 using UnityEngine;
 using System;
 
 using Assets.Views.Base.Common.Misc;
 
-using Assets.Views.Base.Common.Managing;
+using Assets.Views.Base.Common.Misc.Managing;
 using Assets.Views.Controls;
 
 namespace Assets.Views.Base.Controls.Wizard.Clients

@@ -1,4 +1,3 @@
-using Assets.Views.Base.Common.Buttons;
 using Assets.Views.Base.Common.Misc;
 using UnityEngine;
 using Assets.Views.Controls;

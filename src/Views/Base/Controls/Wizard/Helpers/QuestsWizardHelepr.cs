@@ -2,7 +2,6 @@ using System.Collections;
 using Assets.Views.Base.Common.Bindings;
 using BooleanBinding = Assets.Views.Common.Binding.UI.NguiBooleanBinding;
 using Assets.Views.Base.Common.Misc;
-using Assets.Views.NGUI.Extensions.Layouts.Virtual;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;
 using Assets.Views.Common.Binding.Core;

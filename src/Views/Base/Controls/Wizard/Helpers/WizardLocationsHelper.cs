@@ -1,8 +1,6 @@
 using System.Collections;
 using Assets.Views.Base.Controls.Wizard.Clients;
 using Assets.Views.Base.Common.Misc;
-using Assets.Views.Base.Common.AutoTest;
-using Assets.Views.NGUI.Controls.MainScene.Map.Raids;
 using Assets.Views.NGUI.Controls.MainScene.Map;
 
 using UnityEngine;
@@ -10,7 +8,6 @@ using UnityEngine;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Views.Base.Controls.MainScene.Map.Raids;
-using Assets.Views.NGUI.CodeBasedBehaviours;
 using Assets.Views.Controls.MainScene.Map.Raids;
 
 namespace Assets.Views.Base.Controls.Wizard.Helpers

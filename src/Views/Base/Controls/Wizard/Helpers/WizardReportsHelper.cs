@@ -1,5 +1,4 @@
 using System.Collections;
-using Assets.Views.Base.Common.Bindings.Geometry;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.NGUI.Extensions.Bindings.UI;
 using UnityEngine;

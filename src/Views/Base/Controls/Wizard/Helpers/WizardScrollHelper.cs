@@ -1,5 +1,4 @@
 using System;
-using Assets.Views.NGUI.Extensions.Cameras;
 using Assets.Views.NGUI.Extensions.UI;
 using UnityEngine;
 using Assets.Views.Base.Common.Misc;

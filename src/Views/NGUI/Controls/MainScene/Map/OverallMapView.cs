@@ -1,11 +1,8 @@
-using Assets.Views.NGUI.Controls.MainScene.Map.Controls;
 
 using Assets.ViewModel.Base.AppViewModel;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 
-using Assets.Views.NGUI.Controls.MainScene.Map.Raids;
-using Assets.Views.NGUI.Extensions.Buttons;
 using Assets.ViewModel.Base.Gameplay.Locations.Mines;
 
 using UnityEngine;

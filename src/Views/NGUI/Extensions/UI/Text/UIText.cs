@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Assets.Views.Base.Common.Managing;
+using Assets.Views.Base.Common.Misc.Managing;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -1,7 +1,6 @@
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.Views.Base.Controls.Wizard.Clients;
 using Assets.Views.Base.Popups;
-using Assets.Views.NGUI.Extensions.Cameras;
 using Assets.Views.Stormfall.MainScene.Sector;
 using Assets.Views.Stormfall.MainScene.Sector.Building;
 using UnityEngine;

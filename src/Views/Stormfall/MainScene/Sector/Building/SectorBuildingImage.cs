@@ -4,7 +4,6 @@ using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
 using Assets.Views.Base;
 using Assets.Views.Base.Common;
-using Assets.Views.NGUI.Controls.MainScene.Sector.Building;
 using UnityEngine;
 using Assets.Views.Controls.MainScene.Sector.Building;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;

@@ -1,5 +1,4 @@
 using CommandBinding = Assets.Views.Common.Binding.Commands.NguiCommandBinding;
-using Assets.Views.NGUI.Extensions.Buttons;
 using Assets.Views.Controls;
 
 // ReSharper disable once CheckNamespace

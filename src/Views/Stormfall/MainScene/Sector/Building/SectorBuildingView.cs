@@ -5,9 +5,6 @@ using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.Base.Sound;
-using Assets.Views.NGUI.Controls.MainScene.Sector.Building;
-using Assets.Views.NGUI.Extensions.Buttons;
-using Assets.Views.NGUI.Extensions.Cameras;
 using UnityEngine;
 
 #endregion

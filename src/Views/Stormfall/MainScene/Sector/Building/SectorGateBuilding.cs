@@ -1,7 +1,5 @@
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
-using Assets.Views.Base.Common.Managing;
 using Assets.Views.Base.Common.Misc;
-using Assets.Views.Base.Common.Rendering;
 
 #region
 

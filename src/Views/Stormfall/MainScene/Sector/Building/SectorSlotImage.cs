@@ -4,13 +4,8 @@ using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
 
 #region
 
-using Assets.Views.Base.Common.Managing;
+using Assets.Views.Base.Common.Misc.Managing;
 using Assets.Views.Base.Common.Misc;
-using Assets.Views.Base.Common.Rendering;
-using Assets.Views.NGUI.Controls.MainScene.Sector.Building;
-using Assets.Views.NGUI.Extensions.Animations.Tweens;
-using Assets.Views.NGUI.Extensions.Buttons;
-using Assets.Views.NGUI.Extensions.Cameras;
 using UnityEngine;
 using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Sector.Building;

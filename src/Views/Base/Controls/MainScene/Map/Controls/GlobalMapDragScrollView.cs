@@ -1,7 +1,6 @@
 using System;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
-using Assets.Views.Base.Common.Buttons;
 using UnityEngine;
 using Assets.Views.Controls;
 using Assets.ViewModel;

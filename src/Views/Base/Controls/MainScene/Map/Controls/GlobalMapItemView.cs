@@ -1,8 +1,6 @@
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
-using Assets.Views.Base.Common.Buttons;
-using Assets.Views.Base.Common.Cameras;
 using System;
 using System.Collections;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
-using Assets.Views.Base.Common.Cameras;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Assets.Views.Base.Common.Buttons;
 using Assets.Views.Base.Controls.MainScene.Map.Towers;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Controls.MainScene.Map;

@@ -1,4 +1,3 @@
-using Assets.Views.Base.Common.Buttons;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;

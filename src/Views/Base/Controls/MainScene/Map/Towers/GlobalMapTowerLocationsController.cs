@@ -3,8 +3,6 @@ using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls.MainScene.Cities.Data;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Views.Base.Controls.MainScene.Map.Controls;
-using Assets.Views.Base.Controls.MainScene.Map.Controls.ViewItemsTemplates;
-using Assets.Views.Base.Prefabs.Base.Templates.Attributes;
 using Assets.Views.Controls.MainScene.Map;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel;

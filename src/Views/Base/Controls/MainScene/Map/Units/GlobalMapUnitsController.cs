@@ -5,9 +5,7 @@ using Assets.Model.Base.Gameplay.Troops;
 using Assets.ViewModel.Base.Common.Constants;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Controls.Popups;
-using Assets.Views.Base.Common.Constants;
 using Assets.Views.Base.Controls.MainScene.Map.Controls;
-using Assets.Views.Base.Controls.Popups;
 using UnityEngine;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Units

@@ -5,14 +5,10 @@ using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
 using Assets.Views.Base.Common.Animations.Tweens;
-using Assets.Views.Common.Atlases;
 using Assets.Views.Controls.Helpers;
 using Assets.Views.Controls.MainScene.Sector.Building;
-using Assets.Views.Controls.Others.Identity;
 using SpriteWithAnimations;
 using UnityEngine;
-using Assets.Views.Common.Buttons;
-using Assets.Views.Common.Cameras;
 
 namespace Assets.Views.Base.Controls.MainScene.Sector.Building
 {

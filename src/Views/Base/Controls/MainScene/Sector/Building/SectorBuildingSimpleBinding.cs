@@ -1,5 +1,4 @@
 using Assets.Views.Common.Binding.Commands;
-using Assets.Views.Common.Buttons;
 using UnityEngine;
 using Assets.Views.Controls;
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
-using Assets.Views.Common.Buttons;
-using Assets.Views.Common.SoundHolder;
 using Assets.Views.Controls.Helpers;
 using Assets.Views.Controls.MainScene.Sector;
 using Assets.Views.Controls.MainScene.Sector.Building;

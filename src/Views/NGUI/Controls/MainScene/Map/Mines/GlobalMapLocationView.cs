@@ -1,12 +1,10 @@
-using Assets.Views.Base.Common.Managing;
+using Assets.Views.Base.Common.Misc.Managing;
 using Assets.Views.Base.Common.Misc;
-using Assets.Views.NGUI.Controls.MainScene.Map.Controls;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 
 using Assets.ViewModel.Base.Gameplay.Locations.Mines;
 
-using Assets.Views.Base.Models.Gameplay.Locations.Mines;
 
 using UnityEngine;
 using Assets.ViewModel.Controls.MainScene.Map;

@@ -4,8 +4,6 @@ using Assets.Models.Base.Controls.MainScene.Map.Mines;
 using Assets.Models.Base.Gameplay.Locations;
 using Assets.Models.Base.Gameplay.Locations.Mines.ProductionProgress;
 using Assets.Models.Base.Gameplay.Mines;
-using Assets.Views.Base.AppView.Core;
-using Assets.Views.NGUI.Controls.MainScene.Map.Controls;
 using Assets.Models.Base.Gameplay.Locations.Mines.InactivityProgress;
 using Assets.ViewModel.Base.AppViewModel.Core;
 using Assets.ViewModel.Base.Common.Contextes.Core;
