@@ -2,12 +2,10 @@ using System.Collections.Generic;
 using Assets.Views.Base.Common;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.NGUI.Controls.MainScene.Map;
-using Assets.Views.NGUI.Controls.MainScene.Navigation;
-using Assets.Views.NGUI.Controls.MainScene.Notification;
-using Assets.Views.NGUI.Controls.MainScene.Sector.Building;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.Views.Common;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.MainScene
 {
