@@ -6,12 +6,12 @@ namespace Assets.ViewModel.Base.Common
 	using Dependencies.Logging;
 	using Model.Base;
 	using Assets.Model;
-	using Model.Base.Common.Events;
-	using Model.Base.Common.Localization;
+	using Model.Common.Events;
+	using Model.Common.Localization;
 	using Model.Base.Common.SocialInteraction.Facebook.Commands;
 	using Model.Base.Gameplay.Login;
 	using Assets.Model.Gameplay.Login;
-	using Model.Base.Network.GameServer;
+	using Model.Network.GameServer;
 	using Assets.Model.Network.GameServer;
 	using ViewModel.Base.Common.Navigation;
 	using Assets.ViewModel.Common.Navigation;

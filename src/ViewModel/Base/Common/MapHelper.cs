@@ -8,8 +8,6 @@ using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
-using Assets.ViewModel.Base.Controls.Common;
-using Assets.ViewModel.Base.Controls.MainScene.Battle;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Controls.MainScene.Map;
 using JetBrains.Annotations;

@@ -4,8 +4,6 @@ using Assets.Model.Base;
 using Assets.Model;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Localization;
-using Assets.Model.Base.Common.SocialInteraction.Viber;
-using Assets.Model.Base.Common.SocialInteraction.Viber.Commands;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Gameplay.Login;
 using Assets.ViewModel.Base.Common.Contextes.Core;

@@ -1,8 +1,7 @@
 using System;
 using System.Threading;
 using Assets.Dependencies.Utility;
-using Assets.Model.Base.AppModel;
-using Assets.Model.Base.AppModel.MainThread;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.ViewModel.Base.Common.Contextes;

@@ -1,4 +1,4 @@
-using Assets.Model.Base.AppModel;
+using Assets.Model;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;

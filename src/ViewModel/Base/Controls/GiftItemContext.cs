@@ -1,7 +1,6 @@
-using Assets.Model.Base.AppModel;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Base.Gameplay.Events;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Common.Contextes.Core;

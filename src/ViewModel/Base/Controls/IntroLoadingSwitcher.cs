@@ -4,9 +4,6 @@ using Assets.Dependencies.Helpers;
 using Assets.Model.Base;
 using Assets.Model;
 using Assets.Model.Common.Logging;
-using Assets.Model.Base.Controls;
-using Assets.Model.Base.Controls.Core;
-using Assets.Model.Base.Controls.Core.Blocks.SceneSwitching;
 using Assets.Model.Base.Gameplay.ABTesting;
 using Assets.Dependencies.Logging;
 

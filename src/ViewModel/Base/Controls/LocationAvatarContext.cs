@@ -1,11 +1,9 @@
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Exceptions;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Base.Gameplay.Raids;
-using Assets.Model.Base.Gameplay.Raids.Data;
+using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.R.Common.Composite.Map;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;

@@ -1,14 +1,11 @@
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model.Base.Extensions;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Bluelight.Data;
-using Assets.Model.Base.Gameplay.Effect;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Base.Common.Debug;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Popups;

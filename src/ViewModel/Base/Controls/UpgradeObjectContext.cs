@@ -4,8 +4,8 @@ using System.Reflection;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Collections;
-using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Common.Notifications;
+using Assets.Model.Common.Localization;
+using Assets.Model.Common.Notifications;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
@@ -22,11 +22,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Forms.BuildingInfo;
-using Assets.ViewModel.Base.Forms.ForceField;
-using Assets.ViewModel.Base.Forms.Hospital;
 using Assets.ViewModel.Base.Popups;
-using Assets.ViewModel.Base.Popups.Misc;
-using Assets.ViewModel.Base.Popups.QuestsPopup;
 
 namespace Assets.ViewModel.Base.Controls
 {

@@ -4,7 +4,6 @@ using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Common.Analytics;
 using Assets.Model.Base.Common.Analytics.Data;
 using Assets.Model.Common.Localization;
-using Assets.Model.Base.Gameplay.Configuration.Phoenix.Data.Features;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -32,7 +31,7 @@ namespace Assets.ViewModel.Base.Popups
         {
         }
 
-        protected override void Subscribe(Model.Base.Gameplay.UserReadContext user)
+        protected override void Subscribe(Model.Gameplay.UserReadContext user)
         {
             base.Subscribe(user);
             StarsContext.Rating.OnChange += OnRateChanged;

@@ -6,20 +6,15 @@ namespace Assets.ViewModel.Base.Popups {
 	using Assets.Model.Common.Logging;
 	using Assets.Model.Base.Gameplay;
 	using Assets.Model.Gameplay;
-	using Assets.Model.Base.Gameplay.Kayako;
 	using Assets.Model.Base.Gameplay.Login;
 	using Assets.Model.Gameplay.Login;
-	using Assets.Model.Base.Gameplay.Login.Commands;
-	using Assets.Model.Base.Gameplay.Popups.Commands;
 	using Assets.Model.Gameplay.Users.Notes;
 	using Assets.Model.Network.GameServer;
 	using Assets.Model.Network.GameServer.Utils;
-	using Assets.ViewModel.Base.Common.Commands;
 	using Assets.ViewModel.Base.Common.Contextes;
 	using Assets.ViewModel.Common.Contextes;
 	using Assets.ViewModel.Base.Common.Contextes.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
-	using Assets.ViewModel.Base.Common.Locations;
 	using Assets.ViewModel.Base.Common.Login;
 	using Assets.ViewModel.Base.Common.Navigation;
 	using Assets.ViewModel.Common.Navigation;
@@ -28,7 +23,6 @@ namespace Assets.ViewModel.Base.Popups {
 	
 	using UnityEngine;
 
-	using Assets.Model.Base.Network.GameServer.Queries;
 	using Assets.ViewModel.Base.Forms.Authorization;
 	using Assets.ViewModel.Forms.Authorization;
 	using Assets.Model.Common.Localization;

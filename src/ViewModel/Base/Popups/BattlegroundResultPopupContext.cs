@@ -9,12 +9,10 @@ namespace Assets.ViewModel.Base.Popups {
 	using Assets.Model.Gameplay.Messages.Data;
 	using Assets.Model.Base.Gameplay.Static;
 	using Assets.Model.Gameplay.Static;
-	using Assets.Model.Base.Gameplay.Trophies;
 	using Assets.ViewModel.Base.Common.Contextes;
 	using Assets.ViewModel.Common.Contextes;
 	using Assets.ViewModel.Base.Common.Contextes.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
-	using Assets.ViewModel.Base.Controls.TrophyItems;
 	using Assets.ViewModel.Base.Forms.MailForm;
 	using Assets.ViewModel.Forms.MailForm;
 	using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;

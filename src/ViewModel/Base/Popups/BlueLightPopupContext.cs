@@ -7,11 +7,7 @@ namespace Assets.ViewModel.Base.Popups {
 	using Assets.Model.Common.Logging;
 	using Assets.Model.Base.Gameplay;
 	using Assets.Model.Gameplay;
-	using Assets.Model.Base.Gameplay.Bluelight.Commands;
 	using Assets.Model.Base.Gameplay.Bluelight.Data;
-	using Assets.Model.Base.Gameplay.Currency.Commands;
-	using Assets.Model.Base.Gameplay.Inventory.Commands;
-	using Assets.Model.Base.Gameplay.Popups.Commands;
 	using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 	using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
 	using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
@@ -20,15 +16,12 @@ namespace Assets.ViewModel.Base.Popups {
 	using Assets.Model.Gameplay.Static;
 	using Assets.Model.Base.Gameplay.Troops;
 	using Assets.Model.Gameplay.Troops;
-	using Assets.ViewModel.Base.Common.Commands;
 	using Assets.ViewModel.Base.Common.Contextes;
 	using Assets.ViewModel.Common.Contextes;
 	using Assets.ViewModel.Base.Common.Contextes.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
-	using Assets.ViewModel.Base.Common.Locations;
 	using Assets.ViewModel.Base.Common.Navigation;
 	using Assets.ViewModel.Common.Navigation;
-	using Assets.ViewModel.Base.Controls.TrophyItems;
 	using Assets.ViewModel.Base.Forms.BlackMarket;
 	using Assets.ViewModel.Forms.BlackMarket;
 	using Assets.ViewModel.Base.Forms.MyItems;
@@ -41,7 +34,6 @@ namespace Assets.ViewModel.Base.Popups {
 	using Assets.Model.Gameplay.Login;
 	using Assets.ViewModel.Base.Forms.Authorization;
 	using Assets.ViewModel.Forms.Authorization;
-	using Assets.Model.Base.Gameplay.Login.Commands;
 	using Assets.Model.Network.GameServer;
 
 	using Object = System.Object;

@@ -15,7 +15,7 @@ namespace Assets.ViewModel.Base.Popups
     {
         public readonly ChangeNameContext ChangeName = new ChangeNameContext();
 
-		protected override void Initialize(Assets.Model.Base.Gameplay.UserReadContext user)
+		protected override void Initialize(Assets.Model.Gameplay.UserReadContext user)
 		{
 			ChangeName.Set(false);
 		}

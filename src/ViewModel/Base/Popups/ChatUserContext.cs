@@ -6,7 +6,6 @@ using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Alliances.Commands;
 using Assets.Model.Gameplay.Alliances.Data;
-using Assets.Model.Base.Gameplay.SharedData;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;

@@ -3,10 +3,9 @@ namespace Assets.ViewModel.Base.Popups
     #region Usings
 
     using System.Collections.Generic;
-    using Assets.Model.Base.AppModel;
+    using Assets.Model;
     using Assets.Model.Common.Localization;
     using Assets.Model.Base.Common.SocialInteraction.Facebook.Commands;
-    using Assets.Model.Base.Common.SocialInteraction.Viber.Commands;
     using Assets.Model.Gameplay.Users.Notes;
     using Assets.ViewModel.Base.Common.Contextes;
     using Assets.ViewModel.Common.Contextes;

@@ -1,5 +1,5 @@
 using Assets.Dependencies.Logging;
-using Assets.Model.Base.AppModel;
+using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
@@ -21,7 +21,6 @@ using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Network.GameServer;
-using Assets.ViewModel.Base.AppViewModelParts.Content;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -37,7 +36,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using Resources = Assets.Model.Base.Gameplay.Common.Resources;
+using Resources = Assets.Model.Gameplay.Common.Resources;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -1,4 +1,4 @@
-using Assets.Model.Base.AppModel;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests.Data;
@@ -24,7 +24,7 @@ namespace Assets.ViewModel.Base.Popups
         /// The countdown is recomputed on each normalized refresh from the deadline and server
         /// time. After the deadline the span is negative.
         /// </summary>
-        protected override void RefreshOnNormalized(Model.Base.Gameplay.UserReadContext user)
+        protected override void RefreshOnNormalized(Model.Gameplay.UserReadContext user)
         {
             var timeDiffernce = _timeDeadLine - ServerTime.UtcNow;
             Time.Set(FormatHelper.GetDateTimeString(timeDiffernce, DateFormatModes.Short, false));

@@ -1,7 +1,7 @@
 using System;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.Model.Base.Common.Localization;
+using Assets.Model.Common.Localization;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -6,7 +6,6 @@ using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Base.Gameplay.Inventory.Commands;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Network.GameServer;
@@ -18,9 +17,6 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
-using Assets.ViewModel.Base.Common.Windows;
-using Assets.ViewModel.Base.Forms.Components;
-using Assets.ViewModel.Base.Forms.Hero;
 using Assets.ViewModel.Base.Forms.UserInfo;
 using Assets.ViewModel.Forms.UserInfo;
 

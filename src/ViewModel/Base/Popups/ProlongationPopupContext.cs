@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Gameplay.Effects;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
-using Assets.ViewModel.Base.Forms.BlackMarket.ForArmy;
 using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
 using Assets.Model.Gameplay;
 

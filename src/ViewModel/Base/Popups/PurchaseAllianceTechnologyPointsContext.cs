@@ -28,14 +28,14 @@ namespace Assets.ViewModel.Base.Popups
         public readonly IntProperty BonusValue = new IntProperty();
         public readonly IntProperty TechTypeId = new IntProperty();
 
-        protected override void Subscribe(Model.Base.Gameplay.UserReadContext user)
+        protected override void Subscribe(Model.Gameplay.UserReadContext user)
         {
             Subscriber.Enable(user.Alliance.City.OnChanged);
         }
 
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        protected override void Refresh(Model.Base.Gameplay.UserReadContext user)
+        protected override void Refresh(Model.Gameplay.UserReadContext user)
         {
             if (user.Alliance.City == null)
             {

@@ -15,7 +15,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using UnityEngine;
-using Resources = Assets.Model.Base.Gameplay.Common.Resources;
+using Resources = Assets.Model.Gameplay.Common.Resources;
 
 namespace Assets.ViewModel.Base.Popups
 {
@@ -33,12 +33,12 @@ namespace Assets.ViewModel.Base.Popups
 
         private Resources _resources = new Resources();
 
-        protected override void Subscribe(Model.Base.Gameplay.UserReadContext user)
+        protected override void Subscribe(Model.Gameplay.UserReadContext user)
         {
             Subscriber.Enable(user.Experience.OnChanged);
         }
 
-        protected override void Refresh(Model.Base.Gameplay.UserReadContext user)
+        protected override void Refresh(Model.Gameplay.UserReadContext user)
         {
             if (!IsExperiencePurchasingAvailable(user))
             {

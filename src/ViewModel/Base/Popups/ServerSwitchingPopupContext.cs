@@ -1,4 +1,3 @@
-using Assets.Model.Base.Gameplay.Service;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;

@@ -20,9 +20,7 @@ using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.DailyQuests;
 using Assets.ViewModel.Forms.DailyQuests;
-using Assets.ViewModel.Base.Forms.Mail.Content.DailyQuest;
 using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
-using Assets.ViewModel.Base.Popups.Structs;
 using System.Collections.Generic;
 
 namespace Assets.ViewModel.Base.Popups

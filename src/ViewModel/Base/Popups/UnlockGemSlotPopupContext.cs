@@ -13,7 +13,6 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Base.Popups.Structs;
 using System;
 using System.Linq;
 

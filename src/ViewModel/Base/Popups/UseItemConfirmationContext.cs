@@ -18,11 +18,9 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.ViewModel.Controls.MainScene;
-using Assets.ViewModel.Base.Controls.TrophyItems;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
 using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
-using Assets.ViewModel.Base.Popups.Structs;
 using System;
 using System.Linq;
 

@@ -1,8 +1,7 @@
 #region Using Directives
 
 using Assets.Dependencies.Logging;
-using Assets.Model.Base.AppModel.Social;
-using Assets.Model.Base.AppModel.Social.Misc;
+using Assets.Model;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Gameplay.Login;
 using JetBrains.Annotations;

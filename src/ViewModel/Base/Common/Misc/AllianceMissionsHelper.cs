@@ -54,7 +54,7 @@ namespace Assets.ViewModel.Base.Common.Misc {
 		}
 
 		public static AllianceMissionStatsType GetMissionStats(
-			[NotNull] Model.Base.Gameplay.UserReadContext user, long missionId
+			[NotNull] Model.Gameplay.UserReadContext user, long missionId
 			) {
 			var mission = user.Alliance.Missions.GetAllianceMission(missionId);
 
@@ -68,7 +68,7 @@ namespace Assets.ViewModel.Base.Common.Misc {
 
 		[CanBeNull]
 		public static AllianceMission GetCompletedAllianceMission(
-			[NotNull] Model.Base.Gameplay.UserReadContext user
+			[NotNull] Model.Gameplay.UserReadContext user
 			) {
 			var alliance = user.Alliance;
 			// When several missions are completed, the last one in the returned order wins; null

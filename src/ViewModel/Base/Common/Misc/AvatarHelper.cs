@@ -1,8 +1,6 @@
 #region Using Directives
 
-using Assets.Model.Base.AppModel.Social;
-using Assets.Model.Base.Gameplay.AI.Robots;
-using Assets.Model.Base.Gameplay.Map.Conflicts.Clans;
+using Assets.Model;
 using Assets.Model.Gameplay.Misc;
 using Assets.Model.Gameplay.Users.Notes;
 using JetBrains.Annotations;

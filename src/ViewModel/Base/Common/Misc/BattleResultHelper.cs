@@ -1,8 +1,6 @@
 #region Using Directives
 
 using System.Linq;
-using Assets.Model.Base.Gameplay.Battle;
-using Assets.Model.Base.Gameplay.Hangar;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;

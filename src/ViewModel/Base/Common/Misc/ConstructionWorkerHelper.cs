@@ -94,7 +94,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 		/// Sums stock over every configured additional-worker id. It assumes AdditionalWorkersIds
 		/// is non-null, unlike the guard in BuyAndUseWorker.
 		/// </summary>
-		private static bool HaveAdditionalWorkerItems(Model.Base.Gameplay.UserReadContext user)
+		private static bool HaveAdditionalWorkerItems(Model.Gameplay.UserReadContext user)
 		{
 			var itemsCount = 0;
 

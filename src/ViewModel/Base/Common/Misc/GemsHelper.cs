@@ -9,7 +9,6 @@ using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.ViewModel.Base.Popups.ActivategemPopup;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Common.Localization;

@@ -6,7 +6,6 @@ using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using System;
 using Assets.Model.Base.Gameplay.Map.Commands;
-using Assets.Model.Base.Common.Console;
 using Assets.Model.Common.Localization;
 using Assets.Model.Network.GameServer;
 
@@ -59,7 +58,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         /// <param name="user">Пользователь</param>
         /// <param name="isRandom">True - для проверки случайного телепорта, false - для направленного телепорта</param>
         /// <returns>True - Телепорт есть в наличии. False - в системе телепорта нет.</returns>
-        public static bool CheckTeleportItemExistance(Model.Base.Gameplay.UserReadContext user, bool isRandom)
+        public static bool CheckTeleportItemExistance(Model.Gameplay.UserReadContext user, bool isRandom)
         {
             // Random and directed teleports are separate black market items, so each kind is
             // counted on its own.
@@ -163,7 +162,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         /// </summary>
         /// <param name="user"></param>
         /// <returns></returns>
-        public static bool CheckTeleportationAvailability(Model.Base.Gameplay.UserReadContext user)
+        public static bool CheckTeleportationAvailability(Model.Gameplay.UserReadContext user)
         {
             // Teleporting is allowed only while the user's own map state is InactiveFree; every
             // other state shows a red message box and returns false.
@@ -184,7 +183,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         /// <param name="user"></param>
         /// <param name="isDirectedTeleportType"></param>
         /// <returns></returns>
-        public static bool CheckTeleportTimeLimitAvailability(Model.Base.Gameplay.UserReadContext user, bool isDirectedTeleportType)
+        public static bool CheckTeleportTimeLimitAvailability(Model.Gameplay.UserReadContext user, bool isDirectedTeleportType)
         {
             // A null cooldown counts as expired, the same as zero or negative seconds, so a user
             // with no recorded teleport passes the check.
@@ -215,7 +214,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         /// <param name="user"></param>
         /// <param name="teleportInfoType"></param>
         /// <returns></returns>
-        public static TimeSpan? GetTimeToNextTeleportation(Model.Base.Gameplay.UserReadContext user, TeleportInfoType teleportInfoType )
+        public static TimeSpan? GetTimeToNextTeleportation(Model.Gameplay.UserReadContext user, TeleportInfoType teleportInfoType )
         {
             // Only the two time-limit types carry a cooldown; the result and info types give null.
             switch (teleportInfoType)

@@ -703,7 +703,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             return !prize.IsEmpty() ? prize : null;
         }
 
-        public static IEnumerable<Assets.ViewModel.Base.Forms.Ratings.RatingItemContext> GetTournamentRatingList(UserReadContext userCtx, RatingTop ratingTop, BonusScale leagueBonuses)
+        public static IEnumerable<Assets.ViewModel.Forms.Ratings.RatingItemContext> GetTournamentRatingList(UserReadContext userCtx, RatingTop ratingTop, BonusScale leagueBonuses)
         {
             var items = new List<Assets.ViewModel.Base.Forms.Ratings.RatingItemContext>();
             if (ratingTop == null || ratingTop.Items == null) return items;
@@ -725,7 +725,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             return items;
         }
 
-        public static IEnumerable<Assets.ViewModel.Base.Forms.Ratings.RatingItemContext> GetTournamentAllianceRatingList(UserReadContext user, RatingTop ratingTop, BonusScale leagueBonuses, string searchText)
+        public static IEnumerable<Assets.ViewModel.Forms.Ratings.RatingItemContext> GetTournamentAllianceRatingList(UserReadContext user, RatingTop ratingTop, BonusScale leagueBonuses, string searchText)
         {
             if (ratingTop == null || ratingTop.Items == null) yield break;
 

@@ -10,7 +10,6 @@ using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Static.Local;
 using Assets.Model.Gameplay.Units;
 using Assets.Dependencies.Utility;
 using Assets.ViewModel.Base.Common.Contextes;

@@ -15,7 +15,6 @@ using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Units.Payloads;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Base.Common.Contextes.ArgsContore;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;

@@ -1,7 +1,6 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects.Info;
-using Assets.Model.Base.Gameplay.Operations;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;

@@ -1,7 +1,6 @@
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model.Base.AppConfiguration;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
@@ -13,7 +12,6 @@ using Assets.Model.Base.Gameplay.Shop.Commands;
 using Assets.Model.Gameplay.Shop.Commands;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Core.DispatchingSubscriber;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.Boost;

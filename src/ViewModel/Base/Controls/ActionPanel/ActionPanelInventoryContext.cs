@@ -10,7 +10,6 @@ using Assets.Model.Base.Gameplay.Shop.Commands;
 using Assets.Model.Gameplay.Shop.Commands;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Core.DispatchingSubscriber;
 using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Base.Forms.UserInfo;

@@ -6,7 +6,6 @@ using Assets.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Gameplay.Skills;
 using Assets.Model.Base.Gameplay.Shop.Commands;
 using Assets.Model.Gameplay.Shop.Commands;
-using Assets.ViewModel.Base.Common.Core.DispatchingSubscriber;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.Boost;

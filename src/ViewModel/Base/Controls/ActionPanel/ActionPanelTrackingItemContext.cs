@@ -21,7 +21,6 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
 	using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 	using Assets.Model.Base.Gameplay.Static;
 	using Assets.Model.Gameplay.Static;
-	using Assets.Model.Base.Gameplay.Static.Data.BlackMarket;
 	using Assets.Model.Base.Gameplay.Troops;
 	using Assets.Model.Gameplay.Troops;
 	using Assets.Model.Gameplay.Units;

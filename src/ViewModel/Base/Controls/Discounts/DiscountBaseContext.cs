@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.AppModel.Settings;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests;

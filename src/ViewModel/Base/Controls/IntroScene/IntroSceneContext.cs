@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model.Base.Common.Exceptions;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Common.Settings;
 using Assets.Model.Base.Gameplay;

@@ -9,7 +9,6 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Base.Controls.MainScene.Chat;
 using Assets.ViewModel.Forms.Chat;
 using JetBrains.Annotations;
 

@@ -6,13 +6,11 @@ using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Chat;
 using Assets.Model.Gameplay.Chat;
 using Assets.Model.Gameplay.Chat.Data;
-using Assets.Model.Base.Gameplay.UserData.ChatSettings;
 using Assets.Model.Common.Localization;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Base.Controls.MainScene.Chat;
 using Assets.ViewModel.Forms.Chat;
 using JetBrains.Annotations;
 

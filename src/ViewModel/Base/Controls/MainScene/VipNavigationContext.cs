@@ -10,7 +10,6 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
-using Assets.ViewModel.Base.Common.Strings;
 using Assets.ViewModel.Forms.VipStatus;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;

@@ -11,7 +11,6 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Base.Controls.TrophyItems;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.Questinfo;

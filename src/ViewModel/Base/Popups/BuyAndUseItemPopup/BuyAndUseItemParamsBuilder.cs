@@ -6,13 +6,10 @@ namespace Assets.ViewModel.Base.Popups.BuyAndUseItemPopup {
 
   using Assets.Dependencies.Logging;
   using Assets.Model.Common.Localization;
-  using Assets.Model.Base.Gameplay.Effects;
   using Assets.Model.Base.Gameplay.Quests.Data;
   using Assets.Model.Gameplay.Quests.Data;
   using Assets.ViewModel.Base.Forms.BlackMarket;
   using Assets.ViewModel.Forms.BlackMarket;
-  using Assets.ViewModel.Base.Forms.BlackMarket.ForArmy;
-  using Assets.ViewModel.Base.Forms.BlackMarket.MiscItems;
   using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
 
   /// <summary>

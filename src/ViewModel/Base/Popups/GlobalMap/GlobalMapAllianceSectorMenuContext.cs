@@ -113,7 +113,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
 			return true;
 		}
 
-		protected void Send(TroopsOrderId orderId, Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId kindId)
+		protected void Send(TroopsOrderId orderId, Model.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId kindId)
 		{
 			AppViewModel.Forms.Open(FormType.TroopsSendingForm,
 				new TroopsSendingContext.State

@@ -4,14 +4,11 @@ using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Base.Gameplay.Commands;
-using Assets.Model.Base.Gameplay.Common.Notation;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Gameplay.Locations;
 using Assets.Model.Gameplay.Locations.Mines;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Locations.Notes;
-using Assets.Model.Base.Gameplay.Network.GameServer.Misc;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
@@ -32,7 +29,6 @@ using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Model.Gameplay.Locations.Mines;
-using Assets.Model.Base.Gameplay.Node.Refs;
 using Assets.ViewModel.Popups.GlobalMap;
 
 namespace Assets.ViewModel.Base.Popups.GlobalMap

@@ -7,7 +7,6 @@ using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Forms.AggressivePackItems;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
-using Assets.ViewModel.Base.PopupsQueues;
 using JetBrains.Annotations;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.AutoOpenQueries

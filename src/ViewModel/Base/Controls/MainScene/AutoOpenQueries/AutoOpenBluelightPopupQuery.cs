@@ -1,7 +1,6 @@
 using System.Linq;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Base.Gameplay.WalletBonuses.Data;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using JetBrains.Annotations;

@@ -2,6 +2,7 @@ using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Gameplay.Map;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Controls.MainScene.Map;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Map
 {

@@ -12,7 +12,6 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
-using Assets.ViewModel.Base.Common.Strings;
 using Assets.ViewModel.Base.Forms.CommandCenter;
 using Assets.ViewModel.Forms.CommandCenter;
 using Assets.ViewModel.Base.Forms.ScientificCenter;

@@ -7,7 +7,6 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Debug;
 using System.Linq;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Sector
