@@ -2,10 +2,10 @@ using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.App;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls.Wizard;
-using Assets.Views.Base.Controls.Sound;
 using Assets.Views.Base.Controls.Wizard;
 using Assets.Views.Base.Sound;
 using UnityEngine;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.Wizard
 {

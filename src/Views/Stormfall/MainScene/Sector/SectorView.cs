@@ -3,9 +3,6 @@ using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.ViewModel.Stormfall.Controls.MainScene.Sector;
 using Assets.Views.Base.Common;
 using Assets.Views.Base.Controls.MainScene;
-using Assets.Views.NGUI.Controls.MainScene.Navigation;
-using Assets.Views.NGUI.Controls.MainScene.Sector;
-using Assets.Views.NGUI.Extensions.Cameras;
 using Assets.Views.Stormfall.MainScene.Sector.Building;
 using System;
 using UnityEngine;
@@ -13,6 +10,7 @@ using Assets.Views.Common;
 using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Sector;
 using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel;
 
 namespace Assets.Views.Stormfall.MainScene.Sector
 {
