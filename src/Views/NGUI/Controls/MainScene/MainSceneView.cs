@@ -1,8 +1,3 @@
-using Assets.Views.NGUI.Controls.MainScene.Map.Controls;
-using Assets.Views.NGUI.Controls.MainScene.Map.Rulers;
-using Assets.Views.NGUI.Controls.MainScene.Navigation;
-using Assets.Views.NGUI.Controls.MainScene.Notification;
-using Assets.Views.NGUI.Controls.MainScene.Sector.Building;
 using Assets.Views.NGUI.Extensions;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -13,6 +8,7 @@ using Assets.Views.NGUI.Controls.MainScene.Map;
 using UnityEngine;
 using System.Collections.Generic;
 using Assets.Views.Common;
+using Assets.ViewModel;
 
 namespace Assets.Views.NGUI.Controls.MainScene
 {

@@ -2,12 +2,12 @@ using Assets.ViewModel.Base.AppViewModel;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.Views.Base.Common;
-using Assets.Views.Base.Common.Cameras;
 using Assets.Views.Base.Controls.MainScene.Navigation;
 using UnityEngine;
 using Assets.Views.Common;
 using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Sector;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.MainScene.Sector
 {

@@ -1,10 +1,10 @@
-using Assets.Views.Base.Common.Buttons;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using UnityEngine;
 using Assets.Views.Controls;
 using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 {
