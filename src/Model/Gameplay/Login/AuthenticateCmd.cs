@@ -66,7 +66,7 @@ namespace Assets.Model.Gameplay.Login
 			var credentials = AppModel.Settings.AuthServer.Credentials;
 			// The account type is chosen after the update, because guest status is taken from the
 			// stored credentials.
-			var accountType = credentials.IsGuest ? AuthenticateUtils.AccountType.Guest : AuthenticateUtils.AccountType.Global;
+			var accountType = credentials.IsGuest ? AuthenticateUtils.AccountType.Guest : AuthenticateUtils.AccountType.Authorized;
 			AuthenticateUtils.SaveCredentials(accountType, credentials);
 			AuthenticateUtils.SaveClientData(AuthenticateUtils.PushCredentialsToClientData(Request.Dto.ClientData, credentials));
 		}

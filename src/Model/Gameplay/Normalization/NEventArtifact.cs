@@ -25,9 +25,9 @@ namespace Assets.Model.Gameplay.Normalization
                 Log.WarnFormat("Event fired for non-active or non-temporary artifact {0} for {1}", _artifact.Id, cx.Id);
             }
             DestroyArtifact(cx.ArtifactData);
-            // Only artifacts in user storage change construction acceleration, so only those
-            // trigger a recalculation.
-            if(_artifact.ArtifactInfo.StorageId == ArtifactStorageId.User)
+            // Only active artifacts change construction acceleration, so only those trigger a
+            // recalculation.
+            if(_artifact.ArtifactInfo.StorageId == ArtifactStorageId.Active)
                 cx.ConstructionData.UpdateAcceleration(cx, Time);
         }
 

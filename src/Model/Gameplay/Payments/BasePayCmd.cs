@@ -71,7 +71,7 @@ namespace Assets.Model.Gameplay.Payments
             var bonuses = user.Quests.GetBonuses(quest, purchasePackQuestState);
             if (bonuses.Resources != null)
             {
-                return bonuses.Resources.GoldMoney;
+                return (long) bonuses.Resources.GoldMoney;
             }
 			return 0;
 		}

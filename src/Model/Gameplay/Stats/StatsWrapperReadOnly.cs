@@ -238,7 +238,7 @@ namespace Assets.Model.Gameplay.Stats
                 foreach (var achievement_for_user in StatsData.AllianceAchievements.Where(a => a.Level > 0 && a.Active))
                 {
                     var type = StaticData.Current.AllianceData.GetAchievementType(achievement_for_user.TypeId);
-                    if (type == null || StaticData.Current.AllianceData.DisabledAchievementTypes != null && StaticData.Current.AllianceData.DisabledAchievementTypes.Contains(type.TypeId)) continue;
+                    if (type == null || StaticData.Current.AllianceData.DisabledAchievementTypes != null && StaticData.Current.AllianceData.DisabledAchievementTypes.Contains((int) type.TypeId)) continue;
                     var info = type.GetLevelInfo(achievement_for_user.Level);
 
                     sum += func(info.BonusInfo);

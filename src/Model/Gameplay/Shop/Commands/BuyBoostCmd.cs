@@ -123,8 +123,8 @@ namespace Assets.Model.Gameplay.Shop.Commands
             // A ResourceBoostPercentage of -1 is passed to the mining boost lookup as it stands.
             // Nothing in this class ever sets another value.
             Init(
-                methodName: "BuyBoost",
-                input: new Input
+                "BuyBoost",
+                new Input
                     {
                         TypeId = typeId,
                         ResourceBoostPercentage = -1,

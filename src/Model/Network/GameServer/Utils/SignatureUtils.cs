@@ -26,7 +26,7 @@ namespace Assets.Model.Network.GameServer.Utils
          return recievedDataHash == signature;
       }
 
-      public static string GetMd5Hash(string value)
+      public static string GetMd5Hash(this string value)
       {
          var encoder = new UTF8Encoding();
          byte[] bytes = encoder.GetBytes(value);
