@@ -1,13 +1,12 @@
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
-using Assets.Views.Base.Common.Buttons;
-using Assets.Views.Base.Common.Cameras;
 using System;
 using System.Collections;
 using UnityEngine;
 using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Map.Controls;
+using Assets.ViewModel;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 {
