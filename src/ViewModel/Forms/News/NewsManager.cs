@@ -1,12 +1,12 @@
 using Assets.Model;
+using Assets.Model.Gameplay.Messages.Data;
 using Assets.ViewModel.Base;
-using Assets.ViewModel;
 
 namespace Assets.ViewModel.Forms.News
 {
 	/// <summary>
-	/// On entering the main scene, opens the news form on the global message the user is due to
-	/// see, if any.
+	/// On entering the main scene, opens the news form on the newest global message the user has
+	/// not read, if any.
 	/// </summary>
 	public class NewsManager
 	{
@@ -17,9 +17,14 @@ namespace Assets.ViewModel.Forms.News
 			NewsContext.State state = null;
 			using (var user = AppModel.ReadUser())
 			{
-				var pair = user.Messages.GetShowingMessage();
-				if (pair != null)
-					state = new NewsContext.State { Message = pair.Message, Index = pair.Index };
+				var messages = user.Messages.GlobalMessages;
+				for (var i = 0; messages != null && i < messages.Count; i++)
+				{
+					GlobalMessage message = messages[i];
+					if (user.Messages.IsRead(message)) continue;
+					if (state == null || message.Id > state.Message.Id)
+						state = new NewsContext.State { Message = message, Index = i };
+				}
 			}
 			if (state != null)
 				AppViewModel.Forms.Open(FormType.NewsForm, state);
