@@ -1,7 +1,6 @@
 using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.GlobalMissions.Data;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Forms;
 using Assets.ViewModel.Forms.Bank;

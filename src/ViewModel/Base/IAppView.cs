@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Assets.Model.Base.Common;
 using Assets.ViewModel.Base.Common.Bundles;
-using Assets.Views.Base.Common.Managing.ResourceManaging;
 
 namespace Assets.ViewModel.Base {
   public interface IAppView {

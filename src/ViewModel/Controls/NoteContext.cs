@@ -1,4 +1,3 @@
-using Assets.Model.Gameplay.Locations.Data;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Gameplay.Raids.Data;

@@ -11,7 +11,6 @@ using Assets.Model.Gameplay.Troops;
 using Assets.Model.Common.Misc;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Settings;
 using Assets.ViewModel.Forms.TroopsInfo;
 using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
 using Assets.ViewModel.Forms.TroopsInfo.TroopsClassification;

@@ -10,7 +10,6 @@ using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Settings;
 using Assets.ViewModel.Forms.UnitInfo;
 
 namespace Assets.ViewModel.Controls

@@ -1,6 +1,5 @@
 using Application = UnityEngine.Application;
 using Assets.ViewModel.Common.Contextes;
-using Assets.Model.Common.GameIntegrations;
 
 namespace Assets.ViewModel.Popups
 {

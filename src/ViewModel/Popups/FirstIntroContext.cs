@@ -1,4 +1,3 @@
-using Assets.Model.Common.GameIntegrations;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using System;

@@ -2,11 +2,7 @@ using System.Linq;
 
 using Assets.Model;
 using Assets.Model.Common.Localization;
-using Assets.Model.Gameplay.Initial;
 using Assets.Model.Gameplay.Raids.Data;
-using Assets.Model.Utility;
-using Assets.Utility.Data;
-using Assets.Utility.Info;
 using Assets.ViewModel.Common;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;

@@ -8,7 +8,6 @@ using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.LoyalityProgram.Commands;
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Gameplay.Static;
-using Assets.Utility.Extensions;
 using Assets.ViewModel.Common;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;

@@ -2,7 +2,6 @@ using System;
 
 using Assets.Model;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common.Misc;
 using Assets.ViewModel.Common;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;

@@ -3,7 +3,6 @@ using System;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common.Misc;
 using Assets.ViewModel.Common;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;

@@ -5,18 +5,14 @@ using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Commands.Misc;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common.ClientTicks;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Skills;
 using Assets.Model.Gameplay.Skills.Commands;
-using Assets.Model.Gameplay.Skills.Data;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Static.Data;
 using Assets.Model.Network.GameServer;
-using Assets.Model.Utility;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 

@@ -6,9 +6,6 @@ namespace Assets.ViewModel.Base.Common
 	using Dependencies.Logging;
 
 	using Model.Base;
-	using Model.Base.Common.Events;
-	using Model.Base.Common.Localization;
-	using Model.Base.Network.GameServer.Dto;
 	using Model.Base.Network.GameServer.Utils;
 
 	using ViewModel.Base.Popups;

@@ -6,7 +6,6 @@ using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Common.Misc;
-using Assets.Model.Common.Update;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Controls.ActionPanel.Items;
 using Assets.ViewModel.Common.Contextes.Core;

@@ -2,7 +2,6 @@ using System;
 
 using Assets.Model;
 using Assets.Model.Common.Localization;
-using Assets.Model.Gameplay.Social;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls.Wizard;

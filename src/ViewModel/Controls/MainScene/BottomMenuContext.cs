@@ -5,7 +5,6 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Chat.Data;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Messages.Data;
-using Assets.Model.Gameplay.Social;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;

@@ -1,7 +1,5 @@
 using Assets.Model;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Common.Ids;
-using Assets.Model.Gameplay.Common.SceneObjects.Vips;
 using Assets.Model.Gameplay.Vip;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;

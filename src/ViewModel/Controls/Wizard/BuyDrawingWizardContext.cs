@@ -1,5 +1,4 @@
 using Assets.Model;
-using Assets.Model.Forms.Sector.ConstructionMode;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Quests.Data;
@@ -8,8 +7,6 @@ using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Forms.Quests;
 using Assets.ViewModel.Forms.TechInfo;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Scheduled;
-using Assets.ViewModel.Scheduled.Disposable;
 using System;
 using System.Linq;
 using Assets.ViewModel.Base.Forms.TechInfo;

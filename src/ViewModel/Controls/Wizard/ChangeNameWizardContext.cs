@@ -1,16 +1,12 @@
 using System;
 using Assets.Model.Common.Localization;
-using Assets.Model.Forms;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Forms.Quests;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Popups.User;
 using UnityEngine;
-using Assets.ViewModel.Scheduled;
 using Assets.ViewModel.Common.Navigation;
-using Assets.ViewModel.Scheduled.Disposable;
 namespace Assets.ViewModel.Controls.Wizard {
     /// <summary>
     /// Tutorial for the change-name quest. It points at the avatar, then the user info form, then

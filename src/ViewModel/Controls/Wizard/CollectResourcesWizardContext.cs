@@ -5,8 +5,6 @@ using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Forms.Quests;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Scheduled;
-using Assets.ViewModel.Scheduled.Disposable;
 using System;
 
 namespace Assets.ViewModel.Controls.Wizard {

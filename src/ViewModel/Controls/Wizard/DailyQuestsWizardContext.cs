@@ -4,8 +4,6 @@ using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Forms.Quests;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Scheduled;
-using Assets.ViewModel.Scheduled.Disposable;
 using System;
 using Assets.Model.Common.Localization;
 using UnityEngine;

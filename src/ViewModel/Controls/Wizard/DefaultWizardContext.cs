@@ -7,8 +7,6 @@ using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Forms.Quests;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Scheduled;
-using Assets.ViewModel.Scheduled.Disposable;
 namespace Assets.ViewModel.Controls.Wizard {
     /// <summary>
     /// Default wizard.

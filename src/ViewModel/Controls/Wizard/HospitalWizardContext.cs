@@ -2,7 +2,6 @@ using Assets.ViewModel.Common.Navigation;
 using Assets.Model;
 using Assets.Model.Gameplay;
 using Assets.ViewModel.Common;
-using Assets.Model.AppServer;
 using Assets.Model.Common.Localization;
 using System.Linq;
 

@@ -1,6 +1,5 @@
 using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Common.Data;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Popups;
 using System;

@@ -1,6 +1,5 @@
 using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Common.Data;
 using Assets.Model.Gameplay.Skills;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Static.Data;

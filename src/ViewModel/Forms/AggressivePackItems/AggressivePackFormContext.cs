@@ -3,7 +3,6 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Forms.Bank;
-using Assets.ViewModel.Forms.OfferPackItems;
 
 namespace Assets.ViewModel.Forms.AggressivePackItems
 {

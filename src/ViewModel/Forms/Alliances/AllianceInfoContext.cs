@@ -6,12 +6,8 @@ namespace Assets.ViewModel.Forms.Alliances
 	using Assets.Model.Gameplay.Alliances.Notes;
 	using Assets.Model.Gameplay.Common.SceneObjects;
 	using Assets.Model.Gameplay.Static;
-	using Assets.Model.Gameplay.Tutorial;
-	using Assets.Model.Gameplay.Tutorial.Actors;
 	using Assets.Model.Gameplay.Users.Data;
-	using Assets.Model.Gameplay.Users.Data.Enums;
 	using Assets.Model.Gameplay.Users.Notes;
-	using Assets.Model.Gameplay.Users.Queries;
 	using Assets.Model.Network.GameServer;
 	using Assets.ViewModel.Common.Contextes;
 	using Assets.ViewModel.Common.Contextes.Core;

@@ -6,10 +6,7 @@ namespace Assets.ViewModel.Forms.Alliances
 	using Assets.Model.Gameplay;
 	using Assets.Model.Gameplay.Alliances.Data;
 	using Assets.Model.Gameplay.Alliances.Notes;
-	using Assets.Model.Gameplay.ModifiersElementsInfo.Influence;
 	using Assets.Model.Gameplay.Static;
-	using Assets.Model.Network.Http.Avatar;
-	using Assets.Model.Node;
 	using Assets.ViewModel.Common.Contextes;
 	using Assets.ViewModel.Common.Contextes.Core;
 	using Assets.ViewModel.Forms.Embassy.EmbassyItems;

@@ -1,13 +1,11 @@
 using System;
 using Assets.Model;
-using Assets.Model.Common.Extensions;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Static.Data;
-using Assets.Model.Gameplay.Static.Extensions;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Network.GameServer;

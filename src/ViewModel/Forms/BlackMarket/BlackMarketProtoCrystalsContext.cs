@@ -4,14 +4,10 @@ using Assets.Model.Common;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Gameplay.Common.Statistics;
-using Assets.Model.Gameplay.Construction.Data;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Static.Data;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Data;
-using Assets.ViewModel.Forms.ConstructionInfoForm;
 
 
 namespace Assets.ViewModel.Forms.BlackMarket

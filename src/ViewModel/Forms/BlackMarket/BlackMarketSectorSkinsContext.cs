@@ -11,7 +11,6 @@ using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.UnitInfo;
-using Assets.ViewModel.Forms.UnitInfo.Resolvers;
 
 namespace Assets.ViewModel.Forms.BlackMarket
 {

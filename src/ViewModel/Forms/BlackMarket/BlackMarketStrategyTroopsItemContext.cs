@@ -5,7 +5,6 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Static.ObjectTypes.Classes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.UnitInfo;

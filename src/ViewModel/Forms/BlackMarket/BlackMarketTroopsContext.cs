@@ -3,14 +3,9 @@ using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Services;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Notifications.Events;
-using Assets.ViewModel.Common.Timeouts;
-using Assets.ViewModel.Navigation.Context;
-using Assets.ViewModel.StateRefreshers;
 
 namespace Assets.ViewModel.Forms.BlackMarket
 {

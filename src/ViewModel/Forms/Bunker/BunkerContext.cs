@@ -2,7 +2,6 @@ using System;
 using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
-using Assets.Model.Common.SceneObjectProcessor;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Troops;

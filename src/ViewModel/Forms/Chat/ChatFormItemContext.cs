@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Assets.Dependencies;
 using Assets.Model;
-using Assets.Model.Common.Extensions;
 using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Alliances.Data;

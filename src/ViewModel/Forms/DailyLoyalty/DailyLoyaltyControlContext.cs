@@ -2,13 +2,9 @@ using Assets.Model;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
 using Assets.Model.Network.GameServer;
-using Assets.Model.Network.GameServerCmds;
-using Assets.Model.Network.Login;
-using Assets.Model.Outposts.Specializations;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Misc;
-using Assets.ViewModel.Forms.EnergyTrade;
 
 namespace Assets.ViewModel.Forms.DailyLoyalty
 {

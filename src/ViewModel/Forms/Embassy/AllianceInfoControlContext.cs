@@ -8,7 +8,6 @@ namespace Assets.ViewModel.Forms.Embassy
     using Assets.Model;
     using Assets.Model.Common.Localization;
     using Assets.Model.Gameplay;
-    using Assets.Model.GameLogic;
     using Assets.Model.Gameplay.Achievements;
     using Assets.Model.Gameplay.Alliances;
     using Assets.Model.Gameplay.Alliances.Commands;
@@ -18,7 +17,6 @@ namespace Assets.ViewModel.Forms.Embassy
     using Assets.ViewModel.Common.Contextes.Core;
     using Assets.ViewModel.Forms.Alliances;
     using Assets.ViewModel.Forms.Embassy.EmbassyItems;
-    using Assets.ViewModel.Forms.Embassy.Members;
     using Assets.ViewModel.Forms.Ratings;
     using Assets.ViewModel.Popups;
 

@@ -1,6 +1,5 @@
 using Assets.Model;
 using Assets.Model.Gameplay.Messages.Commands;
-using Assets.Model.Network.Events;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Controls;
 

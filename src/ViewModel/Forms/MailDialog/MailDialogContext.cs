@@ -4,7 +4,6 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Messages.Commands;
 using Assets.Model.Gameplay.Messages.Data;
-using Assets.Model.Network.Events;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;

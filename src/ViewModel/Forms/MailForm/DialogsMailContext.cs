@@ -1,6 +1,5 @@
 namespace Assets.ViewModel.Forms.MailForm
 {
-    using Assets.Core;
     using Assets.Model;
     using Assets.Model.Gameplay;
     using Assets.ViewModel.Common.Contextes;

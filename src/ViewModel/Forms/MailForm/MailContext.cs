@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Model;
-using Assets.Model.Common.Events.Diplomacy.Data;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;

@@ -1,24 +1,16 @@
 using Assets.Model;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Battle.Data.Reports;
-using Assets.Model.Gameplay.Common.Contextes.Algorithms.Vision;
-using Assets.Model.Gameplay.Common.Common.Location;
-using Assets.Model.Gameplay.Common.Misc;
 using Assets.Model.Gameplay.Common.SceneObjects;
-using Assets.Model.Gameplay.Common.TileMaps.Data.Common;
 using Assets.Model.Gameplay.Messages;
 using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Gameplay.Misc;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Static.Common.Types;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Parsers.Battle.Data.Templates;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.MailDialog;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Popups.Confirms;
 
 namespace Assets.ViewModel.Forms.MailFriends
 {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model;
-using Assets.Model.Common.Provider;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Common.Misc;
 using Assets.Model.Gameplay.Misc;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;

@@ -11,7 +11,6 @@ using Assets.Model.Gameplay.Ratings.PvP;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Forms.Mail;
 using Assets.ViewModel.Forms.MailFriends;
 using Assets.ViewModel.Forms.Questinfo;
 

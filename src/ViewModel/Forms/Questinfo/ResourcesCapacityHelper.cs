@@ -7,12 +7,9 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjects;
-using Assets.Model.Gameplay.Data;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Popups.Remained;
-using Assets.ViewModel.Popups.Remained.Reward;
 
 namespace Assets.ViewModel.Forms.Questinfo
 {

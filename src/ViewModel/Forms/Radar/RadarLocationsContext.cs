@@ -8,25 +8,16 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Locations;
-using Assets.Model.Gameplay.Locations.Data;
-using Assets.Model.Gameplay.Locations.Helpers;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Map;
-using Assets.Model.Gameplay.Resources.Modifiers.ResourcesModifiersDataWrapper;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Unit;
-using Assets.Model.Gameplay.Units.Data;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Users.Notes;
-using Assets.Model.Gameplay.World;
-using Assets.Model.Gameplay.World.Data;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Controls.Buttons;
 using Assets.ViewModel.Controls.DropDown;
 using Assets.ViewModel.Forms.CommandCenter.Locations;
-using Assets.ViewModel.Forms.Modals.Map;
 using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Forms.Radar

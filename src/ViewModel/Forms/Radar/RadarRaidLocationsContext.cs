@@ -13,15 +13,11 @@ using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Users.Data;
-using Assets.Model.Gameplay.World;
-using Assets.Model.Gameplay.World.Data;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Controls.Buttons;
 using Assets.ViewModel.Controls.DropDown;
 using Assets.ViewModel.Forms.CommandCenter.Locations;
-using Assets.ViewModel.Gadgets.Timer;
 
 namespace Assets.ViewModel.Forms.Radar
 {

@@ -5,7 +5,6 @@ using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Controls.MainScene.Map.StoryMap;
 using Assets.ViewModel.Forms.SideMissions;
 
 namespace Assets.ViewModel.Forms.Radar

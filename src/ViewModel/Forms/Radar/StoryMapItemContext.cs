@@ -8,11 +8,9 @@ using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Typed;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Popups.Data;
 using Assets.ViewModel.Forms.SideMissions;
 
 namespace Assets.ViewModel.Forms.Radar

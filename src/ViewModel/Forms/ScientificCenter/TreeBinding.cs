@@ -1,7 +1,6 @@
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Static;
 using Assets.Views.Common.Binding.Core;
-using Assets.Views.Helpers;
 using UnityEngine;
 using Assets.ViewModel.Forms.TechInfo;
 using Assets.Model;

@@ -6,18 +6,11 @@ using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.SectorScene;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Wallet;
 using Assets.Model.Network.GameServer;
-using Assets.Model.Network.Servers;
-using Assets.Model.People;
-using Assets.Model.People.Avatar;
-using Assets.Model.Profiles;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Messages.Server;
 using Assets.ViewModel.Popups;
 using Assets.Views.Controls.Helpers;
-using Assets.Model.Common.Types;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 
 namespace Assets.ViewModel.Forms.SelectAvatar

@@ -1,14 +1,9 @@
 using System;
 using Assets.Model.Gameplay.Static.Data;
-using Assets.Model.Gameplay.Static.Data.EmblemData;
-using Assets.Model.People.Avatar;
-using Assets.Model.Profiles;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Shop;
-using Assets.Model.Gameplay.Wallet;
-using Assets.Model.People;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using DatabaseUploader.Model.Avatar;

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Assets.Model;
-using Assets.Model.Common.Exceptions;
 using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Alliances.Data;
-using Assets.Model.Gameplay.Common.Extensions;
 using Assets.Model.Gameplay.Login;
 using Assets.Model.Gameplay.Misc;
 using Assets.Model.Gameplay.Users;

@@ -1,5 +1,4 @@
 using Assets.Model;
-using Assets.Model.Common.Exceptions;
 using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Login;

@@ -4,7 +4,6 @@ using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Forms.Common;
 
 namespace Assets.ViewModel.Forms.SideMissions
 {

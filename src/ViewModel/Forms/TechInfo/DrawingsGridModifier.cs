@@ -1,5 +1,4 @@
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core.DataSources;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Controls;
 using Assets.Views.Controls.Layouts;

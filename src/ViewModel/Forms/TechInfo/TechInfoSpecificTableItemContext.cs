@@ -1,13 +1,9 @@
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.Extensions;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Common.Bonuses;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Gameplay.Common.Units.Stats;
-using Assets.Model.Gameplay.Tech.Data;
 
 namespace Assets.ViewModel.Forms.TechInfo
 {

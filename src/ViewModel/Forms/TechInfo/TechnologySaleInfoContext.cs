@@ -3,8 +3,6 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Common.SceneObjects;
-using Assets.Model.Gameplay.Tech.Data;
-using Assets.Model.Gameplay.Common.Misc;
 using Assets.ViewModel.Controls;
 using Assets.Model;
 

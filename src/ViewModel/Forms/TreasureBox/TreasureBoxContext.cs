@@ -3,7 +3,6 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Commands;
 using Assets.Model;
 using Assets.Model.Common.Misc;
 using Assets.Model.Network.GameServer;

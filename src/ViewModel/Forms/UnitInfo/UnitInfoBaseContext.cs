@@ -4,7 +4,6 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common.BonusExtensions;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Shop.BlackMarket.Commands;

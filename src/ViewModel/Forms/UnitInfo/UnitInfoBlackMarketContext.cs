@@ -4,7 +4,6 @@ using Assets.Model;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Common.Bonuses;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Gameplay.Static;

@@ -5,7 +5,6 @@ using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Common;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.MainScene.Contextes;
 
 namespace Assets.ViewModel.Forms.UnitShop
 {

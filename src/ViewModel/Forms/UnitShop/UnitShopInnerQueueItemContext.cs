@@ -5,7 +5,6 @@ using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.UnitInfo;
-using Assets.ViewModel.MainScene.Contextes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Controls;
 

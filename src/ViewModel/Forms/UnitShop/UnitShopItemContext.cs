@@ -12,9 +12,7 @@ using Assets.ViewModel.Controls;
 using Assets.ViewModel.Controls.Wizard;
 using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Forms.UnitInfo;
-using Assets.ViewModel.MainScene.Contextes;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Popups.Contextes;
 
 namespace Assets.ViewModel.Forms.UnitShop
 {

@@ -14,7 +14,6 @@ using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.Boost;
-using Assets.ViewModel.MainScene.Contextes;
 using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Forms.UnitShop

@@ -3,7 +3,6 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.MainScene.Contextes;
 using Assets.ViewModel.Base.Forms.UnitShop;
 
 namespace Assets.ViewModel.Forms.UnitShop

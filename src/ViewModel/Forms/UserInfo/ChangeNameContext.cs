@@ -1,25 +1,15 @@
 using Assets.Model;
-using Assets.Model.Common.Extensions.Assert;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
 using Assets.Model.Common.ProfanityFilter;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Common.CurrencyInfo;
-using Assets.Model.Gameplay.Sectors;
 using Assets.Model.Gameplay.SectorScene;
-using Assets.Model.Gameplay.Shop.BlackMarket.Commands.MakeDealEito.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Gameplay.Wallet.Processes;
 using Assets.Model.Network.GameServer;
-using Assets.Model.Network.ManagerServer;
-using Assets.Model.Network.ManagerServer.GamesAPI;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Extensions;
 using Assets.ViewModel.Controls.Wizard;
-using Assets.ViewModel.Currencies;
-using Assets.ViewModel.Forms.Common;
 using Assets.ViewModel.Popups;
 using UnityEngine;
 

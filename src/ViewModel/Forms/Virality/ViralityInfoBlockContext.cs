@@ -11,7 +11,6 @@ using Assets.Model.Gameplay.Troops;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Converters;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.Questinfo;

@@ -5,7 +5,6 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Achievements;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Common.Converters;
 using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Forms.Virality

@@ -6,8 +6,6 @@ using Assets.Model.Gameplay.Login;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Navigation;
-using Assets.ViewModel.Common.Providers.Social.Facebook;
-using Assets.ViewModel.Common.SceneViewModel;
 using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Forms.Virality

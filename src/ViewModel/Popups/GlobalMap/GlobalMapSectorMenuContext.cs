@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
-using Assets.Model.Common.SceneObjects;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Alliances.Commands;
 using Assets.Model.Gameplay.Alliances.Data;
@@ -18,13 +17,11 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.Embassy;
-using Assets.ViewModel.Forms.Mail.MessageSend;
 using Assets.ViewModel.Forms.MailDialog;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Base.Forms.SendResources;
 using Assets.ViewModel.Forms.TroopsSending;
 using Assets.ViewModel.Forms.UserInfo;
-using Assets.ViewModel.Popups.GlobalMap.Notes;
 
 namespace Assets.ViewModel.Popups.GlobalMap
 {

@@ -1,8 +1,6 @@
 using Assets.Model.Base;
 using Assets.Model;
 using Assets.Model.Common.Localization;
-using Assets.Model.Base.Gameplay.Login.Commands;
-using Assets.Model.Base.Gameplay.UserChanges.Events;
 using Assets.Model.Network.GameServer.Utils;
 using Assets.ViewModel.Base.Common;
 using Assets.ViewModel.Common;

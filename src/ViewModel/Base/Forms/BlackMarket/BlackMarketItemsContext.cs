@@ -1,21 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.AppModel;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Static.Objects.Resources;
-using Assets.Model.Base.Gameplay.User.Shop.BlackMarket;
-using Assets.Model.Base.Common.Localization;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Forms.BlackMarket.BoostItems;
-using Assets.ViewModel.Base.Forms.BlackMarket.GemChestRemoval;
 using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
-using Assets.ViewModel.Base.Forms.BlackMarket.Teleport;
 using Assets.ViewModel.Base.Forms.BlackMarket.VIPItems;
 using Assets.ViewModel.Base.Common.Misc;
 

@@ -1,11 +1,8 @@
 using System.Linq;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.Sector;
-using Assets.Model.Base.Gameplay.Common.SectorScene;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Forms.BlackMarket.MiscItems;
 using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket

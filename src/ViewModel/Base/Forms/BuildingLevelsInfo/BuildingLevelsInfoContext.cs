@@ -6,7 +6,6 @@ using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Base.Gameplay.Misc.Help;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -15,8 +14,6 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Base.Enums;
-using Assets.ViewModel.Base.Forms.HelpForm;
 
 namespace Assets.ViewModel.Base.Forms.BuildingLevelsInfo
 {

@@ -1,7 +1,5 @@
 using Assets.Views.Base.Common;
 using Assets.Views.Common;
-using Assets.Views.Base.Common.UI.Property;
-using Assets.Views.Base.Gameplay.Common.SceneObjects.BuildingPanels.BuildingLevelsInfo;
 
 
 namespace Assets.ViewModel.Base.Forms.BuildingLevelsInfo

@@ -20,20 +20,16 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Contextes.Core.Count;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
-using Assets.ViewModel.Base.Forms.BlackMarket.MiscItems;
 using Assets.ViewModel.Base.Forms.BlackMarket.VIPItems;
-using Assets.ViewModel.Base.Forms.BlackMarket.VIPItems.Features;
 using Assets.ViewModel.Base.Forms.Embassy;
 using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Base.Popups.BuyAndUseItemPopup;
-using Assets.ViewModel.Base.TrainingTutorial;
 using Assets.ViewModel.Forms.DailyQuests;
 
 namespace Assets.ViewModel.Base.Forms.DailyQuests

@@ -4,8 +4,6 @@ using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Dragon.Commands;
 using Assets.Model.Base.Gameplay.Dragon.Data;
-using Assets.Model.Base.Gameplay.Simulator.Data;
-using Assets.Model.Base.Common.Localization;
 using Assets.ViewModel.Base.Common;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;

@@ -6,7 +6,6 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Base.Controls.Controls;
 
 namespace Assets.ViewModel.Base.Forms.Dragon
 {

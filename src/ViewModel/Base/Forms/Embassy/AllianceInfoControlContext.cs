@@ -3,20 +3,16 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Achievements;
 using Assets.Model.Base.Gameplay.Alliances;
 using Assets.Model.Base.Gameplay.Alliances.Commands;
 using Assets.Model.Base.Gameplay.Alliances.Data;
-using Assets.Model.Base.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Forms.Alliances;
-using Assets.ViewModel.Base.Forms.Embassy.EmbassyItems;
 
 namespace Assets.ViewModel.Base.Forms.Embassy
 {

@@ -4,7 +4,6 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Contextes.Core.Collection;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Contextes.Core.Collection;
 using Assets.ViewModel.Base.Controls.DropDown;
 using KayakoRestApi.Core.Tickets;
 

@@ -6,8 +6,6 @@ using Assets.Build;
 using Assets.Dependencies.Utility;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model.Base.Common.Geometry;
-using Assets.Model.Base.Common.Navigation.Definition;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Common.Settings;
 using Assets.Model.Base.Gameplay;

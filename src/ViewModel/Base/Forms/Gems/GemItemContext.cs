@@ -1,6 +1,5 @@
 using System.Reflection;
 using Assets.Dependencies.Logging;
-using Assets.Model.Base.TimeLogger;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;

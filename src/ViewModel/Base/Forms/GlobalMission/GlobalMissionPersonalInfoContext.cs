@@ -1,7 +1,5 @@
 namespace Assets.ViewModel.Base.Forms.GlobalMission
 {
-	using Assets.Model.Base.AppModel;
-	using Assets.Model.Base.AppModel.Sources.GameplayCommands;
 	using Assets.Model.Base.Common.Misc;
 	using Assets.Model.Base.Gameplay;
 	using Assets.Model.Base.Gameplay.Quests.Completions;

@@ -3,7 +3,6 @@ namespace Assets.ViewModel.Base.Forms.GlobalMission
 	using System;
 
 	using Assets.Dependencies.Utility;
-	using Assets.Model.Base.AppModel;
 	using Assets.Model.Base.Common.Misc;
 	using Assets.Model.Common.Misc;
 	using Assets.Model.Base.Gameplay;

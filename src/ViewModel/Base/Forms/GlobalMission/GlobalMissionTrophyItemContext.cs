@@ -3,7 +3,6 @@ namespace Assets.ViewModel.Base.Forms.GlobalMission
 	using System.Collections.Generic;
 	using System.Linq;
 
-	using Assets.Model.Base.Common.Extensions;
 	using Assets.Model.Base.Common.Misc;
 	using Assets.Model.Base.Gameplay.Quests.Completions;
 	using Assets.Model.Base.Gameplay.Quests.Data;

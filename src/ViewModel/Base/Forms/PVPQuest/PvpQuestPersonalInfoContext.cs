@@ -11,7 +11,6 @@ using Assets.Model.Base.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Base.Forms.MailFriends;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 

@@ -7,7 +7,6 @@ using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
-using Assets.Model.Base.Users;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Localization = Assets.Model.Base.Common.Localization;

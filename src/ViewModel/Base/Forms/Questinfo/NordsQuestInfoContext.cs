@@ -2,7 +2,6 @@ using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
-using Assets.Model.Base.Users;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
 {

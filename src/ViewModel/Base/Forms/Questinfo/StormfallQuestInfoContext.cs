@@ -1,7 +1,6 @@
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model.Base.AppServices;
 using Assets.Model.Base.Common;
 using Assets.Model.Common;
 using Assets.Model.Base.Gameplay;
@@ -22,7 +21,6 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Controls.MainScene.Map;
-using Assets.ViewModel.Base.Controls.QuestTransfer;
 using Assets.ViewModel.Forms.Bunker;
 using Assets.ViewModel.Base.Forms.Dragon;
 using Assets.ViewModel.Base.Forms.Radar;

@@ -11,7 +11,6 @@ using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Sync;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Dependencies.Utility;
-using Assets.Model.Base.AppModel;
 using Assets.Model.Base.Common.AbTests;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;

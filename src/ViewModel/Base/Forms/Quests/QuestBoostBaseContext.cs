@@ -1,5 +1,4 @@
 using Assets.Dependencies.Logging;
-using Assets.Implementation;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;

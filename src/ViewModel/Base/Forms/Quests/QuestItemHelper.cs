@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Model.Common.Localization;
-using Assets.Model.Base.Database;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
@@ -12,7 +11,6 @@ using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Static.SotPrototypes;
 
 namespace Assets.ViewModel.Base.Forms.Quests
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Assets.Model.Base.AppModel;
 using Assets.Model.Base.Common.AbTests;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;

@@ -1,7 +1,6 @@
 using System;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model.Base.AppStructure;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;

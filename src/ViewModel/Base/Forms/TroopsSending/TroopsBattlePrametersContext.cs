@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using Assets.Model.Base.AppModel;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Troops;

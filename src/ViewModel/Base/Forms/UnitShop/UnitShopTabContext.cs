@@ -1,11 +1,9 @@
 using Assets.Model.Base.Common;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.Extentions;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Base.Gameplay.Users.Buying;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using System.Collections.Generic;

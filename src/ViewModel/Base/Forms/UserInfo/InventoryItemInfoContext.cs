@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using Assets.Model.Base.AppModel.Settings.Features;
-using Assets.Model.Base.Common.Extentions;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
@@ -9,7 +7,6 @@ using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Base.Gameplay.Inventory.Commands;
 using Assets.Model.Base.Gameplay.Inventory.Data;
 using Assets.Model.Base.Gameplay.Shop.Commands;
 using Assets.Model.Gameplay.Shop.Commands;

@@ -12,7 +12,6 @@ using Assets.Model.Gameplay.Users;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
-using Assets.Model.Common.Update;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.ViewModel.Forms.Boost;

@@ -1,19 +1,13 @@
 using System.Globalization;
 using Assets.Model;
 using Assets.Model.Gameplay;
-using Assets.Model.Core.Database.Meta;
-using Assets.Model.Gameplay.Diplomacy.Logs;
 using Assets.Model.Gameplay.Locations.Mines;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Static.Data;
 using Assets.Model.Common;
 using Assets.Model.Common.Localization;
-using Assets.Model.Gameplay.Users.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Forms.BlockNote;
-using Assets.Model.Gameplay.ParamsContainers;
-using Assets.Model.Gameplay.Recovery;
 
 namespace Assets.ViewModel.Controls.MainScene.Map
 {

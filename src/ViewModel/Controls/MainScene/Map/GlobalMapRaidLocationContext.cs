@@ -2,7 +2,6 @@ using Assets.Model;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Common.Animations;
 using Assets.Model.Common.Localization;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls.Wizard;

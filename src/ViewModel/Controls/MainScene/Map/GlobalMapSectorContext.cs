@@ -8,7 +8,6 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Popups;
 using UnityEngine;
 using Assets.Model.Gameplay.Users.Notes;
-using Assets.ViewModel.Common.Helpers.MajesticStats;
 
 namespace Assets.ViewModel.Controls.MainScene.Map
 {

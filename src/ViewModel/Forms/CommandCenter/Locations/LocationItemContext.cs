@@ -1,8 +1,6 @@
 using System;
 using Assets.Model;
 using Assets.Model.Common.Localization;
-using Assets.Model.Commons.SubscriberToModel;
-using Assets.Model.Defines;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Locations;
@@ -17,7 +15,6 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Controls.MainScene.Map;
-using Assets.ViewModel.Forms.MainMenu.CommandCenter.Locations.Components;
 using Assets.ViewModel.Forms.TroopsInfo;
 using Assets.ViewModel.Forms.TroopsSending;
 using Assets.ViewModel.Popups;

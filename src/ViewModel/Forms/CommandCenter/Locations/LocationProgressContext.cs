@@ -3,16 +3,13 @@ using System.Reflection;
 using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Logging;
-using Assets.Model.Commons.SubscriberToModel;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Locations;
 using Assets.Model.Gameplay.Locations.Notes;
-using Assets.Model.Gameplay.Missions;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Units;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Forms.Mission;
 using Assets.Dependencies.Logging;
 using Misc = Assets.Model.Common.Misc;
 

@@ -1,12 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model;
-using Assets.Model.Commons.Components;
-using Assets.Model.Commons.SubscriberToModel;
-using Assets.Model.Commons.TableLogic;
-using Assets.Model.Commons.Utils;
 using Assets.Model.Common.Logging;
-using Assets.Model.Defines;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Locations;
@@ -14,7 +9,6 @@ using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Units;
 using Assets.Model.Network.GameServer;
-using Assets.Model.Gameplay.Missions;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 

@@ -14,7 +14,6 @@ using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Forms.TroopsInfo;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Popups.Purchase;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Common.Localization;

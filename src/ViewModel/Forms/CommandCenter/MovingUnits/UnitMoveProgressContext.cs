@@ -4,14 +4,12 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Resources;
 using Assets.Model.Gameplay.Units;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Popups.Purchase;
 
 namespace Assets.ViewModel.Forms.CommandCenter.MovingUnits
 {

@@ -1,4 +1,3 @@
-using Assets.Src.ViewModel.Controls;
 using Assets.ViewModel.Common;
 using Assets.ViewModel.Common.Contextes;
 using Assets.Model;

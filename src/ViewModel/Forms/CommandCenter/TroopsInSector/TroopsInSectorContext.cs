@@ -2,15 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Model;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Forms.CommandCenter;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Network.GameServer;
-using Assets.Model.Network.GameServerCmds;
-using Assets.Model.Network.Login;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Misc;
-using Assets.ViewModel.Forms.MainUi;
 
 namespace Assets.ViewModel.Forms.CommandCenter.TroopsInSector
 {

@@ -1,16 +1,13 @@
 using System;
-using Assets.Instance.UI;
 using Assets.Model;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay.Locations;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Map;
-using Assets.Model.Gameplay.Sectors;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Notes;
-using Assets.Model.Localization;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;

@@ -6,7 +6,6 @@ using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Forms.Main;
 using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Forms.Embassy.EmbassyItems

@@ -3,9 +3,7 @@ using System.Linq;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Achievements;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Gameplay.QuestClasses.Rewards;
 using Assets.Model.Gameplay.Static;
-using Assets.ViewModel.Forms.Embassy.Tabs;
 
 namespace Assets.ViewModel.Forms.Embassy.EmbassyItems
 {

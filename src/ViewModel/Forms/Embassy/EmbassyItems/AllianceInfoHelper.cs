@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Assets.Model;
-using Assets.Model.AdaptersUnity;
 using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Alliances.Data;

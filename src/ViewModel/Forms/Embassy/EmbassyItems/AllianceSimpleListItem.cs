@@ -2,7 +2,6 @@ using Assets.Model;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Forms.Embassy.ChangeEmblemForm;
 using Assets.ViewModel.Forms.Embassy.Emblem;
 
 namespace Assets.ViewModel.Forms.Embassy.EmbassyItems

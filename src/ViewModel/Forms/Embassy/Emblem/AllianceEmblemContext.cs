@@ -6,7 +6,6 @@ using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.AllianceDescription;
-using Assets.ViewModel.Forms.Main;
 using UnityEngine;
 using System.Linq;
 

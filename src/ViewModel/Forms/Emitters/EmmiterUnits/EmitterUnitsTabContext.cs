@@ -7,7 +7,6 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Locations;
-using Assets.Model.Gameplay.Locations.Data;
 using Assets.Model.Gameplay.Locations.Towers.Commands;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Network.GameServer;

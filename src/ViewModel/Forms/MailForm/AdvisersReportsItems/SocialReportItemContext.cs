@@ -16,7 +16,6 @@ namespace Assets.ViewModel.Forms.MailForm.AdvisersReportsItems
 	using Model.Gameplay.Messages.Data;
 	using Embassy;
 	using Embassy.EmbassyItems;
-	using Model.Gameplay.Static.Data.Alliance;
 	using UnityEngine;
 
 	/// <summary>

@@ -4,7 +4,6 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Gameplay.Cities;
 using Assets.ViewModel.Controls;
 using System;
 using Assets.Model;

@@ -13,10 +13,8 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Localization;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
-using Assets.ViewModel.Base.Common.Strings;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
-using Assets.ViewModel.Base.Forms.Building;
 using UnityEngine;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Sector

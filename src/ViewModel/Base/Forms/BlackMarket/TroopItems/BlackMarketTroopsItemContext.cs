@@ -18,7 +18,6 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Base.Forms.BlackMarket.BaseItems;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket.TroopItems
 {

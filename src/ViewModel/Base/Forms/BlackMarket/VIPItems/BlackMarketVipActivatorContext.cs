@@ -4,7 +4,6 @@ using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Base.Gameplay.Shop.BlackMarket.VIP;
 using Assets.Model.Base.Network.GameServer;
 using UnityEngine;
 

@@ -1,11 +1,9 @@
 using System.Linq;
 using Assets.Dependencies.Utility;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Misc;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Popups.Utility;
 using Assets.ViewModel.Base.Controls.DropDown;
 
 namespace Assets.ViewModel.Base.Forms.CommandCenter.Contacts

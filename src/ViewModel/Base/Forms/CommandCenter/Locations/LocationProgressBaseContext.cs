@@ -1,5 +1,4 @@
 using System;
-using Assets.Model.Base.AppModel;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;

@@ -17,7 +17,6 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Localizations;
 using Assets.ViewModel.Forms.CommandCenter.Locations;
 
 namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations

@@ -1,12 +1,10 @@
 using System;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.Model.Base.Network.GameServer;
 using Assets.ViewModel.Base.Common;
 using Assets.ViewModel.Base.Common.Contextes;

@@ -1,4 +1,3 @@
-using Assets.Model.Base.Common.Events;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using System;

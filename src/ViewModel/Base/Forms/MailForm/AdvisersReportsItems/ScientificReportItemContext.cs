@@ -1,9 +1,7 @@
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Messages.Data;
 using Assets.Model.Base.Gameplay.Quests.Completions;
-using Assets.Model.Base.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;

@@ -4,9 +4,7 @@ using Assets.Model.Base.Gameplay.Messages.Data;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
-using Assets.ViewModel.Base.Forms.AllianceDescription;
 using Assets.ViewModel.Base.Forms.Embassy;
-using Assets.ViewModel.Base.Forms.Embassy.EmbassyItems;
 
 namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Assets.Model;
-using Assets.Model.AppModelData;
 using Assets.Model.Common.Misc;
 using Assets.Model.Common.SocialInteraction.Facebook;
 using Assets.Model.Gameplay;
@@ -13,7 +12,6 @@ using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Gameplay.Skills;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Units;
-using Assets.Model.Gameplay.Units.TroopSources;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms;
 using Assets.ViewModel.Forms.CommandCenter;

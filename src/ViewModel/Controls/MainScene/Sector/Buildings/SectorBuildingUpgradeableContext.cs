@@ -1,7 +1,5 @@
 using System;
-using Assets.Model.Common.Levels;
 using Assets.Model.Common.Misc;
-using Assets.Model.Common.TimeProgressInfo;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.ViewModel.Common.Contextes.Core;
