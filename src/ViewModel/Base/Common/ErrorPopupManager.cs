@@ -6,9 +6,9 @@ namespace Assets.ViewModel.Base.Common
 	using Dependencies.Logging;
 
 	using Model.Base;
-	using Model.Base.Common.Events;
-	using Model.Base.Common.Localization;
-	using Model.Base.Network.GameServer.Dto;
+	using Model.Common.Events;
+	using Model.Common.Localization;
+	using Model.Network.GameServer.Dto;
 	using Model.Base.Network.GameServer.Utils;
 
 	using ViewModel.Base.Popups;

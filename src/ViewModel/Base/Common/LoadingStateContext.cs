@@ -7,7 +7,7 @@ namespace Assets.ViewModel.Base.Common
     using Assets.Model;
 	using Model.Base.Common;
 	using Assets.Model.Common;
-	using Model.Base.Common.Localization;
+	using Model.Common.Localization;
 	using Model.Base.Gameplay;
 	using Assets.Model.Gameplay;
 

@@ -26,7 +26,7 @@ namespace Assets.ViewModel.Base.Controls
     /// Special-offer button; it rotates among MaxChangesCount icons as the offer's hours pass and
     /// shows a countdown.
     /// </summary>
-    public class MainSceneOffersContext : MainUiButtonContext, Common.Contextes.ISettableContext2<UserTriggerPromotion>
+    public class MainSceneOffersContext : MainUiButtonContext, ISettableContext2<UserTriggerPromotion>
     {
         public readonly IntProperty IconId = new IntProperty();
         public readonly MainSceneOfferInfoContext OfferInfo = new MainSceneOfferInfoContext();

@@ -20,8 +20,8 @@ namespace Assets.ViewModel.Base.Popups
     /// </summary>
     public class AllianceCityRequiredTechnologiesPopupContext : PopupContext<AllianceCityRequiredTechnologiesPopupContext.State>
     {
-        public readonly Common.Contextes.Core.ContextList<AllianceCityRequiredTechnologyContext> Technologies =
-            new Common.Contextes.Core.ContextList<AllianceCityRequiredTechnologyContext>();
+        public readonly ContextList<AllianceCityRequiredTechnologyContext> Technologies =
+            new ContextList<AllianceCityRequiredTechnologyContext>();
 
         public AllianceCityRequiredTechnologiesPopupContext()
         {

@@ -33,6 +33,8 @@ namespace Assets.ViewModel.Controls.Wizard
         {
         }
 
+        public virtual void SetQuestState(UserReadContext user, UserRef<QuestState> state) { }
+
         public virtual void ResetWizard()
         {
         }
