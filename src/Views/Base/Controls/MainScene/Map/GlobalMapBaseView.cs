@@ -2,11 +2,11 @@ using Assets.Controls;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Views.Base.Common;
-using Assets.Views.Base.Common.Windows;
 using System;
 using UnityEngine;
 using Assets.Views.Common;
 using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.ViewModel;
 using Random = System.Random;
 
 namespace Assets.Views.Base.Controls.MainScene.Map

@@ -4,14 +4,13 @@ using Assets.Models.Base.Controls.MainScene.Map.Mines;
 using Assets.Models.Base.Gameplay.Locations;
 using Assets.Models.Base.Gameplay.Locations.Mines.ProductionProgress;
 using Assets.Models.Base.Gameplay.Mines;
-using Assets.Views.Base.AppView.Core;
-using Assets.Views.NGUI.Controls.MainScene.Map.Controls;
 using Assets.Models.Base.Gameplay.Locations.Mines.InactivityProgress;
 using Assets.ViewModel.Base.AppViewModel.Core;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Gameplay.Locations.Mines;
 using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.ViewModel;
 
 namespace Assets.Views.NGUI.Controls.MainScene.Map.Mines
 {
