@@ -54,13 +54,13 @@ namespace Assets.ViewModel.Base.Common
             }
         }
 
-        public bool IsAvailable { get { return Model.Base.AppModel.Social.Viber.IsAvailableFeature; } }
+        public bool IsAvailable { get { return Model.AppModel.Social.Viber.IsAvailableFeature; } }
         public bool IsConnected
         {
             get
             {
-                var deviceUser = Model.Base.AppModel.Auth.GetCurrent();
-                if (deviceUser == null || deviceUser.ViberCredentials == null || Model.Base.AppModel.Social.Viber.AccountInfo == null)
+                var deviceUser = Model.AppModel.Auth.GetCurrent();
+                if (deviceUser == null || deviceUser.ViberCredentials == null || Model.AppModel.Social.Viber.AccountInfo == null)
                 {
                     return false;
                 }
@@ -68,7 +68,7 @@ namespace Assets.ViewModel.Base.Common
                 // Connected only when the Viber session is logged in and its account id matches
                 // the one bound to the device user; a different Viber account counts as not
                 // connected.
-                return LoggedIn && deviceUser.ViberCredentials.UserId == Model.Base.AppModel.Social.Viber.AccountInfo.Id;
+                return LoggedIn && deviceUser.ViberCredentials.UserId == Model.AppModel.Social.Viber.AccountInfo.Id;
             }
         }
 
@@ -85,7 +85,7 @@ namespace Assets.ViewModel.Base.Common
 
             if (_loggedIn == null)
             {
-                _loggedIn = new BoolProperty(Model.Base.AppModel.Social.Viber.IsLoggedIn);
+                _loggedIn = new BoolProperty(Model.AppModel.Social.Viber.IsLoggedIn);
                 // Every change of the logged-in flag is forwarded to LoggedInEvent; _event is
                 // created above so the getter returns it instead of recursing.
                 _loggedIn.OnChange += LoggedInEvent.Enqueue;
@@ -97,11 +97,11 @@ namespace Assets.ViewModel.Base.Common
 
                 // The starting value is read before the Viber model finishes initialising, so it
                 // is read again once init completes.
-                Model.Base.AppModel.Social.Viber.PerformAfterInit(
+                Model.AppModel.Social.Viber.PerformAfterInit(
                     () =>
                         {
                             _inited.Set(true);
-                            _loggedIn.Set(Model.Base.AppModel.Social.Viber.IsLoggedIn);
+                            _loggedIn.Set(Model.AppModel.Social.Viber.IsLoggedIn);
                         });
             }
         }
@@ -109,7 +109,7 @@ namespace Assets.ViewModel.Base.Common
         public void Login(Action onSuccess = null, Action onError = null)
         {
             Init();
-            if (!Model.Base.AppModel.Social.Viber.IsInstalled)
+            if (!Model.AppModel.Social.Viber.IsInstalled)
             {
                 AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("viber-error-notInstalled"), DialogResult.Ok, true,
                     null, null, null, false, ButtonColor.Red);
@@ -124,7 +124,7 @@ namespace Assets.ViewModel.Base.Common
 
             // onError runs once on failure: after the error box is closed if the model supplied a
             // message, otherwise at once.
-            Model.Base.AppModel.Social.Viber.Login((success, error) =>
+            Model.AppModel.Social.Viber.Login((success, error) =>
             {
                 _loggedIn.Set(success);
                 if (success)
@@ -158,7 +158,7 @@ namespace Assets.ViewModel.Base.Common
         public void LoginAndConnect()
         {
             Init();
-            if (!Model.Base.AppModel.Social.Viber.IsInstalled)
+            if (!Model.AppModel.Social.Viber.IsInstalled)
             {
                 AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("viber-error-notInstalled"), DialogResult.Ok, true,
                     null, null, null, false, ButtonColor.Red);
@@ -166,12 +166,12 @@ namespace Assets.ViewModel.Base.Common
             }
 
             AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked);
-            Model.Base.AppModel.Social.Viber.Login((success, error) =>
+            Model.AppModel.Social.Viber.Login((success, error) =>
             {
                 if (success)
                 {
                     string currentUserId = null;
-                    var deviceUser = Model.Base.AppModel.Auth.GetCurrent();
+                    var deviceUser = Model.AppModel.Auth.GetCurrent();
                     if (deviceUser != null && deviceUser.ViberCredentials != null)
                     {
                         currentUserId = deviceUser.ViberCredentials.UserId;
@@ -182,7 +182,7 @@ namespace Assets.ViewModel.Base.Common
                     {
                         Connect();
                     }
-                    else if (!Model.Base.AppModel.Social.Viber.AccountInfo.Id.Equals(currentUserId))
+                    else if (!Model.AppModel.Social.Viber.AccountInfo.Id.Equals(currentUserId))
                     {
                         LoginCallback(false, Localizer.Instance.Localize("forms-settings-profile-accountBoundToOtherViber"));
                     }
@@ -206,7 +206,7 @@ namespace Assets.ViewModel.Base.Common
         {
             Init();
             _loggedIn.Set(false);
-            Model.Base.AppModel.Social.Viber.Logout();
+            Model.AppModel.Social.Viber.Logout();
         }
 
         public void TryInviteFriend(ViberNote note, Action callback)
@@ -269,7 +269,7 @@ namespace Assets.ViewModel.Base.Common
             // The Viber login itself succeeded, so the flag is true even though binding did not.
             _loggedIn.Set(true);
             AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked);
-            var clusterId = Model.Base.AppModel.Auth.GetCurrentClusterId();
+            var clusterId = Model.AppModel.Auth.GetCurrentClusterId();
             if (clusterId == null)
             {
                 AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked);
@@ -277,7 +277,7 @@ namespace Assets.ViewModel.Base.Common
                 return;
             }
 
-            var currentUser = Model.Base.AppModel.Auth.GetCurrent();
+            var currentUser = Model.AppModel.Auth.GetCurrent();
             if (currentUser == null || currentUser.Credentials == null)
             {
                 AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked);
@@ -363,7 +363,7 @@ namespace Assets.ViewModel.Base.Common
             AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked);
             if (success)
             {
-                Model.Base.AppModel.Social.Viber.ProcessInvites();
+                Model.AppModel.Social.Viber.ProcessInvites();
             }
 
             if (!string.IsNullOrEmpty(message))

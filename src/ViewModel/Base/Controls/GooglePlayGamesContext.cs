@@ -42,7 +42,7 @@ namespace Assets.ViewModel.Base.Controls
 				if (!success)
 				{
 					AppViewModel.Dialogs.OpenMessageBox(
-						granted ? Model.Base.Common.Localization.Localizer.Instance.Localize("forms-settings-profile-googlePlayServiceLoginError") : Model.Base.Common.Localization.Localizer.Instance.Localize("forms-settings-profile-googlePlayServiceNotGranted"), 
+						granted ? Model.Common.Localization.Localizer.Instance.Localize("forms-settings-profile-googlePlayServiceLoginError") : Model.Common.Localization.Localizer.Instance.Localize("forms-settings-profile-googlePlayServiceNotGranted"), 
 						DialogResult.Ok, 
 						true, 
 						null, 

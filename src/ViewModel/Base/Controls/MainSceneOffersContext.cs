@@ -19,6 +19,7 @@ using Assets.Views.Base.Common.Misc;
 using Assets.Views.Common.Misc;
 using Assets.Views.Base.Controls.Wizard;
 using Assets.Views.Controls.Wizard;
+using Assets.ViewModel.Common.Contextes;
 
 namespace Assets.ViewModel.Base.Controls
 {

@@ -62,7 +62,7 @@ namespace Assets.ViewModel.Base.Popups
                     : "popup-chatSettings-changeChatTitle");
                 // An existing room keeps its name; otherwise room 0 gets the main-chat default
                 // name and any other room the trusted-chat default.
-                ChatName.Set(chatRoom != null ? chatRoom.Name : (CurrentState.Room != 0 ? Model.Base.Common.Localization.Localizer.Instance.Localize("popup-chatSettings-defaultTrustedChatName") : Model.Base.Common.Localization.Localizer.Instance.Localize("popup-chatSettings-defaultMainChatName")));
+                ChatName.Set(chatRoom != null ? chatRoom.Name : (CurrentState.Room != 0 ? Model.Common.Localization.Localizer.Instance.Localize("popup-chatSettings-defaultTrustedChatName") : Model.Common.Localization.Localizer.Instance.Localize("popup-chatSettings-defaultMainChatName")));
 
                 var allianceMemberRankIdList = new List<RankListItemContext>();
 
@@ -100,13 +100,13 @@ namespace Assets.ViewModel.Base.Popups
             // only reports bad words.
             if (!ProfanityManager.CheckChatName(ChatName))
             {
-                AppViewModel.Dialogs.OpenMessageBox(Model.Base.Common.Localization.Localizer.Instance.Localize("popup-allianceChatSettings-badWords"), DialogResult.Ok, true);
+                AppViewModel.Dialogs.OpenMessageBox(Model.Common.Localization.Localizer.Instance.Localize("popup-allianceChatSettings-badWords"), DialogResult.Ok, true);
                 return;
             }
 
             if (IsNameExists(ChatName, CurrentState.Room))
             {
-                AppViewModel.Dialogs.OpenMessageBox(Model.Base.Common.Localization.Localizer.Instance.Localize("popup-allianceChatSettings-nameAlreadyExists"), DialogResult.Ok, true);
+                AppViewModel.Dialogs.OpenMessageBox(Model.Common.Localization.Localizer.Instance.Localize("popup-allianceChatSettings-nameAlreadyExists"), DialogResult.Ok, true);
                 return;
             }
 
@@ -145,10 +145,10 @@ namespace Assets.ViewModel.Base.Popups
                 return false;
             }
 
-            if (name.Equals(Model.Base.Common.Localization.Localizer.Instance.Localize("forms-chat-alliance-main"))
-                || name.Equals(Model.Base.Common.Localization.Localizer.Instance.Localize("forms-chatForm-globalTabName"))
-                || name.Equals(Model.Base.Common.Localization.Localizer.Instance.Localize("forms-chatForm-regionalTabName"))
-                || name.Equals(Model.Base.Common.Localization.Localizer.Instance.Localize("forms-chatForm-allianceTabName")))
+            if (name.Equals(Model.Common.Localization.Localizer.Instance.Localize("forms-chat-alliance-main"))
+                || name.Equals(Model.Common.Localization.Localizer.Instance.Localize("forms-chatForm-globalTabName"))
+                || name.Equals(Model.Common.Localization.Localizer.Instance.Localize("forms-chatForm-regionalTabName"))
+                || name.Equals(Model.Common.Localization.Localizer.Instance.Localize("forms-chatForm-allianceTabName")))
                 {
                     return true;
                 }

@@ -56,7 +56,7 @@ namespace Assets.ViewModel.Base.Popups {
 
 		protected override void Refresh(UserReadContext user) {
 			this.ShowOpenButton.Set(!this.CurrentState.FromBlackMarket);
-			this.ButtonText.Set(Assets.Model.Base.Common.Localization.Localizer.Instance.Localize(this.CurrentState.FromBlackMarket ? "global-app_ok" : "global-app_cancel"));
+			this.ButtonText.Set(Assets.Model.Common.Localization.Localizer.Instance.Localize(this.CurrentState.FromBlackMarket ? "global-app_ok" : "global-app_cancel"));
 
 			BlackMarketItem blackMarketItem;
 

@@ -6,7 +6,6 @@ namespace Assets.ViewModel.Base.Popups {
 	using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 	using Assets.Model.Base.Gameplay.Static;
 	using Assets.Model.Gameplay.Static;
-	using Assets.ViewModel.Base.Common.Commands;
 	using Assets.ViewModel.Base.Common.Contextes;
 	using Assets.ViewModel.Common.Contextes;
 	using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -14,7 +13,6 @@ namespace Assets.ViewModel.Base.Popups {
 	using Assets.ViewModel.Common.Localization;
 	using Assets.ViewModel.Base.Common.Navigation;
 	using Assets.ViewModel.Common.Navigation;
-	using Assets.ViewModel.Base.Controls.TrophyItems;
 	using Assets.ViewModel.Base.Forms.Questinfo;
 	using Assets.ViewModel.Forms.Questinfo;
 	using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;

@@ -45,7 +45,7 @@ namespace Assets.ViewModel.Base.Popups
             // This closes without the default close handling and then opens the pack form with a
             // back button.
             Close(false);
-            AppViewModel.Forms.Open(Model.Base.Gameplay.Common.FormType.AggressivePackForm, new AggressivePackFormContext.State
+            AppViewModel.Forms.Open(FormType.AggressivePackForm, new AggressivePackFormContext.State
             {
                 ShowBackButton = true
             });

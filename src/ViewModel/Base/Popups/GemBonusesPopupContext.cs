@@ -3,6 +3,7 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Base.Popups.ActivategemPopup;
 
 namespace Assets.ViewModel.Base.Popups
 {

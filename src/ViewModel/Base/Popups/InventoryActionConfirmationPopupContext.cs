@@ -131,7 +131,7 @@ namespace Assets.ViewModel.Base.Popups
         /// </summary>
         private bool CheckIfDustEnough()
         {
-            Model.Base.Gameplay.Common.SceneObjects.SceneObject item;
+            Model.Gameplay.Common.SceneObjects.SceneObject item;
             double dustAmount;
             SaleableLevelInfo saleableInfo;
 

@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using Assets.Model.Base.Common;
 using Assets.Model.Common;
-using Assets.Model.Base.Common.Extensions;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Commands;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.Localization;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
@@ -17,12 +15,10 @@ using Assets.Model.Base.Gameplay.Triggers.Commands;
 using Assets.Model.Base.Gameplay.Triggers.Data;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Gameplay.Users;
-using Assets.Model.Base.Gameplay.Users.Gems;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Extensions;
 using Assets.ViewModel.Common.Localization;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
@@ -43,8 +39,8 @@ namespace Assets.ViewModel.Base.Popups
     {
         public class State : BaseState
         {
-            public State(Resources price, Action onOkcallback, string text = null, string buttonText = null, DateTime? deadLine = null, Action<bool> onOkCallbackWithBool = null)
-                : base(price, null, onOkcallback, onOkCallbackWithBool, deadLine, text, buttonText)
+            public State(Resources price, Action onOkcallback, string text = null, string buttonText = null, DateTime? deadline = null, Action<bool> callback = null)
+                : base(price, null, onOkcallback, callback, deadline, text, buttonText)
             {
             }
         }

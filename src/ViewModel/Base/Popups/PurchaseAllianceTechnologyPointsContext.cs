@@ -66,7 +66,7 @@ namespace Assets.ViewModel.Base.Popups
         {
             var parameters = new MiniBankHelper.Params
             {
-                Price = Model.Base.Gameplay.Common.Resources.FromGoldMoney(_requiredPoints * StaticData.Current.AllianceCityData.AllianceTechPointsPriceCrystals),
+                Price = Model.Gameplay.Common.Resources.FromGoldMoney(_requiredPoints * StaticData.Current.AllianceCityData.AllianceTechPointsPriceCrystals),
                 OnOkCallback = new BuyTechPointsCmd(CurrentState.TechId, !PurchaseOnly).IfFinished(ClosePopup).Execute
             };
             MiniBankHelper.ValidatePurchase(parameters);

@@ -144,8 +144,8 @@ namespace Assets.ViewModel.Base.Popups
 			{
 				Tag = tag,
 				FaultDto = faultDto,
-				Message = AppModel.Errors.GetMessage(faultDto, Model.Base.Common.Errors.ErrorSource.Auth),
-				NativePopup = AppModel.Errors.NeedNativePopup(faultDto, Model.Base.Common.Errors.ErrorSource.Auth),
+				Message = AppModel.Errors.GetMessage(faultDto, Model.Common.Errors.ErrorSource.Auth),
+				NativePopup = AppModel.Errors.NeedNativePopup(faultDto, Model.Common.Errors.ErrorSource.Auth),
 				Buttons = ErrorDialogResult.Ok,
 				ResultProcessingAction = r => OnCancel()
 			};

@@ -53,7 +53,7 @@ namespace Assets.ViewModel.Base.Popups
         {
             var key = StaticData.Current.BlackMarketData.GetType((int) BlackMarketItemId.SlotActivator);
             var keysCount = 0;
-            Model.Base.Gameplay.Common.Resources resources;
+            Model.Gameplay.Common.Resources resources;
             using (var user = AppModel.ReadUser())
             {
                 // Keys are counted among bought items by type, so any number above zero counts as
@@ -81,7 +81,7 @@ namespace Assets.ViewModel.Base.Popups
             AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup,
                 PurchaseConfirmationContext.State.MakePurchaseConfirmation(Resources.Resources, delegate
                 {
-                    new Model.Base.Gameplay.Shop.BlackMarket.Commands.BuyBlackMarketItemCmd((int)BlackMarketItemId.SlotActivator).IfOk(delegate(IGameCmd cmd)
+                    new Model.Gameplay.Shop.BlackMarket.Commands.BuyBlackMarketItemCmd((int)BlackMarketItemId.SlotActivator).IfOk(delegate(IGameCmd cmd)
                     {
                         Use();
                     }).Execute();

@@ -64,7 +64,7 @@ namespace Assets.ViewModel.Base.Common.Login {
 				Option = option,
 				ExplicitLogin = new ExplicitLoginData {
 					ClusterId = clusterId,
-					FacebookCredentials = Assets.Model.Base.AppModel.Social.Facebook.CreateCredentials(),
+					FacebookCredentials = Assets.Model.AppModel.Social.Facebook.CreateCredentials(),
 				},
 			};
 		}
@@ -80,7 +80,7 @@ namespace Assets.ViewModel.Base.Common.Login {
 				Option = option,
 				ExplicitLogin = new ExplicitLoginData {
 					ClusterId = clusterId,
-					ViberCredentials = Assets.Model.Base.AppModel.Social.Viber.CreateCredentials(),
+					ViberCredentials = Assets.Model.AppModel.Social.Viber.CreateCredentials(),
 				},
 			};
 		}

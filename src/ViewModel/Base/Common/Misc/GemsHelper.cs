@@ -15,6 +15,7 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using Assets.ViewModel.Base.Popups.ActivategemPopup;
 
 namespace Assets.ViewModel.Base.Common.Misc
 {

@@ -492,7 +492,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 message.Body.AllianceCityMessageInfo.UserInitiator == 0L) return string.Empty;
             var messageInfo = message.Body.AllianceCityMessageInfo;
 
-            var userInitiator = Assets.Model.Base.AppModel.UserNotes[messageInfo.UserInitiator];
+            var userInitiator = Assets.Model.AppModel.UserNotes[messageInfo.UserInitiator];
             if (userInitiator == null) return string.Empty;
 
             if (messageInfo.AllianceResources.Cash > 0)

@@ -278,8 +278,8 @@ namespace Assets.ViewModel.Base.Common.Misc
             // The delay settings are in days; for example, a setting of 3 becomes a TimeSpan of 72
             // hours before it is formatted.
             var teleportCooldown = TimeSpan.FromDays(isDirectedTeleportType
-                    ? Model.Base.AppModel.Settings.Features.SectorTeleportation.RegularTeleportationDelayDays
-                    : Model.Base.AppModel.Settings.Features.SectorTeleportation.RandomTeleportationDelayDays);
+                    ? Model.AppModel.Settings.Features.SectorTeleportation.RegularTeleportationDelayDays
+                    : Model.AppModel.Settings.Features.SectorTeleportation.RandomTeleportationDelayDays);
 
             // An empty or missing localized template gives an empty description instead of
             // formatting an empty pattern.

@@ -98,12 +98,12 @@ namespace Assets.ViewModel.Base.Common.Misc
             // Without alliance bonuses, the general unsuccessful text is always chosen. With them,
             // own points at or below the required minimum get the too-low-own-points text.
             var minPoints = !allianceBonusesExistence ? 0 : quest.UserRequiredPoints;
-            return !allianceBonusesExistence || !(allianceUserPoints <= minPoints) ? Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-tournament-unsuccessfullyCompleted-description") : Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-tournament-alliance-unsuccessfullyCompleted-tooLowOwnPoints");
+            return !allianceBonusesExistence || !(allianceUserPoints <= minPoints) ? Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournament-unsuccessfullyCompleted-description") : Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournament-alliance-unsuccessfullyCompleted-tooLowOwnPoints");
         }
 
         public static string GetRewardMultiplierText(bool rewardExistance, bool multiplierExistance)
         {
-            return rewardExistance && multiplierExistance != false ? Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-tournament-rewardMultiplier-completedState-description") : string.Empty;
+            return rewardExistance && multiplierExistance != false ? Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournament-rewardMultiplier-completedState-description") : string.Empty;
         }
 
         public static PvpQuestState GetTournamentState(QuestStateId questStateId, bool rewardExistance)
@@ -120,11 +120,11 @@ namespace Assets.ViewModel.Base.Common.Misc
             switch (state)
             {
                 case TournamentMultiplierDisplayState.TrialPeriod:
-                    return Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-tournament-userOnTrial-warrning-userCollectedPointsOutOfAllianceCounter");
+                    return Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournament-userOnTrial-warrning-userCollectedPointsOutOfAllianceCounter");
                 case TournamentMultiplierDisplayState.NoReward:
                 case TournamentMultiplierDisplayState.NoMultiplier:
                 case TournamentMultiplierDisplayState.NoRewardAndMultiplier:
-                    return Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-tournament-trialEndedAfterMiddle-warrning-userCollectedPointsOutOfAllianceCounter");
+                    return Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournament-trialEndedAfterMiddle-warrning-userCollectedPointsOutOfAllianceCounter");
                 case TournamentMultiplierDisplayState.IsActiveAllianceMemberWithMultiplier:
                 case TournamentMultiplierDisplayState.IsActiveAllianceMemberWithReward:
                 default:
@@ -140,24 +140,24 @@ namespace Assets.ViewModel.Base.Common.Misc
                 case TournamentMultiplierDisplayState.TrialPeriod:
                     if (multiplierExistence && quest.TournamentAlliancePointsBonuses != null)
                     {
-                        return Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-tournament-pointsCoefficient-unavailable-userHasTraineeRank-unavailableRewardAndMultiplier");
+                        return Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournament-pointsCoefficient-unavailable-userHasTraineeRank-unavailableRewardAndMultiplier");
                     }
-                    return Assets.Model.Base.Common.Localization.Localizer.Instance.Localize(!multiplierExistence ? "forms-tournament-pointsCoefficient-unavailable-userHasTraineeRank-noMultiplier" : "forms-tournament-pointsCoefficient-unavailable-userHasTraineeRank");
+                    return Assets.Model.Common.Localization.Localizer.Instance.Localize(!multiplierExistence ? "forms-tournament-pointsCoefficient-unavailable-userHasTraineeRank-noMultiplier" : "forms-tournament-pointsCoefficient-unavailable-userHasTraineeRank");
                 case TournamentMultiplierDisplayState.NotInAlliance:
-                    return Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-tournament-pointsCoefficient-unavailable-userNotInAlliance");
+                    return Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournament-pointsCoefficient-unavailable-userNotInAlliance");
                 case TournamentMultiplierDisplayState.NoReward:
-                    return Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-tournament-joinedAllianceAfterTournamentsMiddle-rewardUnavailable");
+                    return Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournament-joinedAllianceAfterTournamentsMiddle-rewardUnavailable");
                 case TournamentMultiplierDisplayState.NoMultiplier:
-                    return Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-tournament-joinedAllianceAfterTournamentsMiddle-multiplierUnavailable");
+                    return Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournament-joinedAllianceAfterTournamentsMiddle-multiplierUnavailable");
                 case TournamentMultiplierDisplayState.NoRewardAndMultiplier:
-                    return Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-tournament-joinedAllianceAfterTournamentsMiddle-multiplierAndRewardUnavailable");
+                    return Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournament-joinedAllianceAfterTournamentsMiddle-multiplierAndRewardUnavailable");
                 default:
                     alliancePointsToBonusCoeffScale = GetAlliancePointsToBonusCoeffScale(quest, questState);
                     if (alliancePointsToBonusCoeffScale != null)
                     {
-                        return !(currentScaleCoeff <= 1) ? Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-tournament-pointsCoefficient-explanation-coeffWasReached") : Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-tournament-pointsAllianceCoefficient-explanation");
+                        return !(currentScaleCoeff <= 1) ? Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournament-pointsCoefficient-explanation-coeffWasReached") : Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournament-pointsAllianceCoefficient-explanation");
                     }
-                    return !(currentScaleCoeff <= 1) ? Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-tournament-pointsCoefficient-explanation-coeffWasReached") : Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-tournament-pointsCoefficient-explanation");
+                    return !(currentScaleCoeff <= 1) ? Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournament-pointsCoefficient-explanation-coeffWasReached") : Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournament-pointsCoefficient-explanation");
             }
         }
 
@@ -246,7 +246,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                     break;
             }
             // An unmapped stats type gives an empty string instead of a localization lookup.
-            return item != string.Empty ? Assets.Model.Base.Common.Localization.Localizer.Instance.Localize(item) : string.Empty;
+            return item != string.Empty ? Assets.Model.Common.Localization.Localizer.Instance.Localize(item) : string.Empty;
         }
 
         public static string GetRequirmentName(TournamentStatsType requirmentType)
@@ -291,7 +291,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                     requirmentName = "form-globalEvent-requirment-name-dragonAbilityFinished";
                     break;
             }
-            return requirmentName != string.Empty ? Assets.Model.Base.Common.Localization.Localizer.Instance.Localize(requirmentName) : string.Empty;
+            return requirmentName != string.Empty ? Assets.Model.Common.Localization.Localizer.Instance.Localize(requirmentName) : string.Empty;
         }
 
         public static IEnumerable<Assets.ViewModel.Base.Forms.Tournaments.TournamentRequirmentItemContext.Params> GetRequimentsParams(UserReadContext user, QuestState state)
@@ -488,7 +488,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         public static string GetTimeDeadlineText(bool isCompleated)
         {
             string prefix = !isCompleated ? "forms-questsForm-questGroup-tempQuest-leftTimeToDeadline" : "forms-questsForm-questItem-failedTemporaryQuest-buttonText-deadLineTimeOut";
-            return Assets.Model.Base.Common.Localization.Localizer.Instance.Localize(prefix);
+            return Assets.Model.Common.Localization.Localizer.Instance.Localize(prefix);
         }
 
         public static System.TimeSpan? GetTournamentDeadlineTime(UserReadContext user, QuestState questState)
@@ -618,7 +618,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             // negative position means the user is not taking part in bonus collection.
             if (completion == null || completion.UserRatingPosition >= topUsersAmount || GetTotalCollectedUserPoints(completion.GatheredUserPoints) <= 0)
             {
-                AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userOutOfTop"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
+                AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userOutOfTop"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
                 return false;
             }
             // Positions are zero-based, so only non-negative positions below the top size count as
@@ -627,7 +627,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             {
                 return true;
             }
-            AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userDoNotParticipateInBonusCollection"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
+            AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userDoNotParticipateInBonusCollection"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
             return false;
         }
 
@@ -635,14 +635,14 @@ namespace Assets.ViewModel.Base.Common.Misc
         {
             if (completion == null || completion.SuperLeagueRatingPosition >= topUsersAmount || GetTotalCollectedUserPoints(completion.GatheredUserPoints) <= 0)
             {
-                AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userOutOfTop"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
+                AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userOutOfTop"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
                 return false;
             }
             if (completion.SuperLeagueRatingPosition >= 0)
             {
                 return true;
             }
-            AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userDoNotParticipateInBonusCollection"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
+            AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userDoNotParticipateInBonusCollection"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
             return false;
         }
 
@@ -652,14 +652,14 @@ namespace Assets.ViewModel.Base.Common.Misc
             // alliance rating position.
             if (completion == null || completion.AllianceRatingPosition >= topLeaguesAmount || completion.AllianceOverallPoints <= 0)
             {
-                AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-tournamentForm-allianceRatingsTab-leagueOutOfTop"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
+                AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournamentForm-allianceRatingsTab-leagueOutOfTop"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
                 return false;
             }
             if (completion.AllianceRatingPosition >= 0)
             {
                 return true;
             }
-            AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-tournamentForm-allianceRatingsTab-allianceDoNotParticipateInBonusCollection"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
+            AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournamentForm-allianceRatingsTab-allianceDoNotParticipateInBonusCollection"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
             return false;
         }
 
@@ -738,7 +738,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 // still take up places and the shown places keep their full-list numbers.
                 counter++;
 
-                var note = Assets.Model.Base.AppModel.AllianceNotes[member.EntityId];
+                var note = Assets.Model.AppModel.AllianceNotes[member.EntityId];
                 if (note == null || !string.IsNullOrEmpty(searchText) && !note.Name.Contains(searchText))
                 {
                     continue;

@@ -198,7 +198,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
       {
         // Worker names are numbered from one, so index 0 shows as worker 1.
         _name =
-          Model.Base.Common.Localization.Localizer.Instance.Localize(
+          Model.Common.Localization.Localizer.Instance.Localize(
             "forms-buildingShop-workers_workerName", WorkerIndex.Value + 1);
       }
 

@@ -46,12 +46,12 @@ namespace Assets.ViewModel.Base.Controls.MainScene
             if (AppViewModel.CurrentScene != SceneId.Main && AppViewModel.CurrentScene != SceneId.MainSync)
                 return;
 
-            Model.Base.AppModel.Advertising.TryReportReachesLevel(user.Experience.Level);
+            Model.AppModel.Advertising.TryReportReachesLevel(user.Experience.Level);
 
             if (user.Experience.OldLevel != null)
             {
                 if (user.Experience.OldLevel != null && (user.Experience.Level > user.Experience.OldLevel.Value))
-                    Model.Base.AppModel.Social.Facebook.TrackingManager.LogLevelAchieved(user.Experience.Level, user.RawSocialData.SocialId);
+                    Model.AppModel.Social.Facebook.TrackingManager.LogLevelAchieved(user.Experience.Level, user.RawSocialData.SocialId);
             }
 
             // The popup runs before the login check. It resets OldLevel, which ends the level-up
@@ -67,10 +67,10 @@ namespace Assets.ViewModel.Base.Controls.MainScene
             if (user.Experience.Level < GooglePlayAppearanceLevel)
                 return;
 
-            Model.Base.AppModel.Social.GameCenter.IsAvaliable = true;
+            Model.AppModel.Social.GameCenter.IsAvaliable = true;
 
-            if (!Model.Base.AppModel.Social.GameCenter.IsAuthenticated)
-                Model.Base.AppModel.Social.GameCenter.Login();
+            if (!Model.AppModel.Social.GameCenter.IsAuthenticated)
+                Model.AppModel.Social.GameCenter.Login();
         }
 
         private static void TryShowLevelUpPopup(UserReadContext user)
@@ -114,7 +114,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene
 
         private static bool TryOpenAggressivePackForm()
         {
-            if (!Model.Base.AppModel.Settings.Features.AggressivePacks.Enabled)
+            if (!Model.AppModel.Settings.Features.AggressivePacks.Enabled)
                 return false;
 
             using (var user = Model.Base.AppModel.ReadUser())
@@ -134,7 +134,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene
 
         private static bool TryShowGooglePlusAlert()
         {
-            if (!Model.Base.AppModel.Social.GooglePlay.IsSupported || Model.Base.AppModel.Social.GooglePlay.IsAuthenticated)
+            if (!Model.AppModel.Social.GooglePlay.IsSupported || Model.AppModel.Social.GooglePlay.IsAuthenticated)
                 return false;
 
             using (var user = Model.Base.AppModel.ReadUser())

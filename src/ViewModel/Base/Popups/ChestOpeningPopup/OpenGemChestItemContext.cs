@@ -7,6 +7,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Forms.Gems;
+using Assets.ViewModel.Base.Popups.ActivategemPopup;
 
 namespace Assets.ViewModel.Base.Popups.ChestOpeningPopup
 {

@@ -266,7 +266,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
 		void SendAttack()
 		{
 			if (IsPreparationSucces())
-				Send(TroopsOrderId.Attack, Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.All);
+				Send(TroopsOrderId.Attack, Model.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.All);
 		}
 
 		public override void OnReinforcementClicked()

@@ -156,19 +156,19 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
 		public virtual void OnIntelligenceClicked()
 		{
 			if (IsPreparationSucces())
-				Send(TroopsOrderId.Intelligence, Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.Recon);
+				Send(TroopsOrderId.Intelligence, Model.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.Recon);
 		}
 
 		public virtual void OnAttackClicked()
 		{
 			if (IsPreparationSucces())
-				Send(TroopsOrderId.Occupation, Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.All);
+				Send(TroopsOrderId.Occupation, Model.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.All);
 		}
 
 		public virtual void OnReinforcementClicked()
 		{
 			if (IsPreparationSucces())
-				Send(TroopsOrderId.Reinforcement, Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.All);
+				Send(TroopsOrderId.Reinforcement, Model.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.All);
 		}
 
 		public override void ClosePopup()

@@ -28,7 +28,6 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Controls.MainScene.Map;
-using Model.Gameplay.Locations.Mines;
 using Assets.ViewModel.Popups.GlobalMap;
 
 namespace Assets.ViewModel.Base.Popups.GlobalMap
@@ -161,7 +160,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
 			LocationRef = new UserRef<Location>(user, location);
 			LocationProgress.Set(LocationRef);
 
-			Model.Base.Gameplay.Common.Resources resKind;
+			Model.Gameplay.Common.Resources resKind;
 			bool resDelivering;
 
 			// Null when the user's data has no such location. MustClosePopup then closes the popup
@@ -181,7 +180,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
 					// The member check runs only when the occupant is not the current user.
 					if (user.Alliance.HasAlliance && state != States.CapturedByCurrentUser)
 					{
-						foreach (Model.Base.Gameplay.Alliances.Data.AllianceMember member in user.Alliance.Membership.Members)
+						foreach (Model.Gameplay.Alliances.Data.AllianceMember member in user.Alliance.Membership.Members)
 						{
 							if (Note.OccupantUserId == member.UserId)
 							{

@@ -162,12 +162,12 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
                 .IfOk(
                     cmdd =>
                     {
-                        Assets.Model.Base.Gameplay.UserRef<Location> locRef;
+                        Assets.Model.Gameplay.UserRef<Location> locRef;
                         // The location is looked up only after the command succeeds, because the
                         // fetch is what fills user.Locations for this id.
                         using(var user = AppModel.ReadUserOrUseCurrent())
                         {
-                            locRef = new Assets.Model.Base.Gameplay.UserRef<Location>(user, user.Locations[Note.Id]);
+                            locRef = new Assets.Model.Gameplay.UserRef<Location>(user, user.Locations[Note.Id]);
                         }
                         AppViewModel.Forms.Open(FormType.EmitterInfoForm, new EmitterInfoContext.State { LocationRef = locRef });
                     }

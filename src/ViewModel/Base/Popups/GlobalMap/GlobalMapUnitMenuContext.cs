@@ -64,17 +64,17 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
                 // and its target, with the drop-down filter turned off.
                 AppViewModel.Forms.Open(FormType.TroopsInfoForm, new TroopsInfoContext.State
                     {
-                        FilterSettings = new Model.Base.Gameplay.Troops.TroopsFilterHelper.FilterSettings
+                        FilterSettings = new Model.Gameplay.Troops.TroopsFilterHelper.FilterSettings
                         {
                             OwnerId = state.OwnerUserId,
                             UnitId = state.UnitId,
                             TargetId = state.TargetId,
                             MapObjTypeId = state.TargetTypeId
                         },
-                        Filter = new Model.Base.Gameplay.Troops.TroopsFilterHelper.Filter
+                        Filter = new Model.Gameplay.Troops.TroopsFilterHelper.Filter
                         {
                             CategoryFilter = Model.Base.Gameplay.Troops.TroopsFilterCategories.Moving,
-                            KindIdfilter = Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.All
+                            KindIdfilter = Model.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.All
                         },
                         OrderId = state.CurrentStaticState.Value.TroopsOrderId,
                         TurnOnDropDownFilter = false

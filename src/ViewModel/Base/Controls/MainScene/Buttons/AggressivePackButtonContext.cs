@@ -91,7 +91,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Buttons
 
         protected override bool GetVisibility(UserReadContext user)
         {
-            if (!Model.Base.AppModel.Settings.Features.AggressivePacks.Enabled)
+            if (!Model.AppModel.Settings.Features.AggressivePacks.Enabled)
                 return false;
 
             int index;
@@ -121,7 +121,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Buttons
 
         public override void OnClick()
         {
-            if (!Model.Base.AppModel.Settings.Features.AggressivePacks.Enabled)
+            if (!Model.AppModel.Settings.Features.AggressivePacks.Enabled)
                 return;
 
             bool statesCountMoreThenOne;

@@ -56,7 +56,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Buttons
 
             // Measured against server UTC time, not the normalized user time the other buttons
             // use.
-            return MainUiButtonContext.GetTime(effectItem.ActiveState.Until - Model.Base.AppModel.ServerTime.UtcNow);
+            return MainUiButtonContext.GetTime(effectItem.ActiveState.Until - Model.AppModel.ServerTime.UtcNow);
         }
 
         /// <summary>

@@ -13,10 +13,8 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Localization;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
-using Assets.ViewModel.Base.Common.Strings;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
-using Assets.ViewModel.Base.Forms.Building;
 using UnityEngine;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Sector
@@ -29,7 +27,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector
 		public readonly int X;
 		public readonly int Y;
 
-		public SectorSlotPos(Model.Base.Gameplay.Static.Data.SlotInfo info)
+		public SectorSlotPos(Model.Gameplay.Static.Data.SlotInfo info)
 		{
 			X = info.X;
 			Y = info.Y;
@@ -67,7 +65,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector
 		public string Name;
 		public SlotKinds SlotKind;
 		public SectorSlotPos PositionOnSector;
-		public Model.Base.Gameplay.Static.Data.SlotSize SlotSize;
+		public Model.Gameplay.Static.Data.SlotSize SlotSize;
 	}
 
 	/// <summary>
