@@ -21,6 +21,7 @@ using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Base.Common;
 using Assets.ViewModel.Common;
 using Common.Bind.UpdatableValues;
+using Assets.Model.Base.Gameplay.Quests.Completions;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
 {

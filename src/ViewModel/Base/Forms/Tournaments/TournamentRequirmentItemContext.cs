@@ -11,6 +11,7 @@ using Assets.ViewModel.Base.Forms.Radar;
 using Assets.ViewModel.Forms.Radar;
 using Assets.ViewModel.Base.Forms.ScientificCenter;
 using Assets.ViewModel.Forms.ScientificCenter;
+using Assets.Model.Base.Gameplay.Quests.Completions;
 
 namespace Assets.ViewModel.Base.Forms.Tournaments
 {

@@ -1,5 +1,6 @@
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 

@@ -1,10 +1,15 @@
 using System;
 using Assets.Model.Base.Common.Misc;
+using Assets.Model.Common.Misc;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket;
+using Assets.Model.Gameplay.Shop.BlackMarket;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
+using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Base.Network.GameServer;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Network.GameServer;
 using UnityEngine;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket.VIPItems

@@ -1,13 +1,21 @@
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model.Base.Gameplay.Messages.Data;
+using Assets.Model;
+using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
+using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Forms.TechInfo;
+using Assets.ViewModel.Forms.TechInfo;
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 {

@@ -1,10 +1,17 @@
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.Gameplay.Map;
-using Assets.Model.Base.Gameplay.Messages.Data;
+using Assets.Model.Gameplay.Map;
+using Assets.Model.Gameplay.Messages.Data;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
+using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Forms.Embassy;
+using Assets.ViewModel.Forms.Embassy;
+using Assets.ViewModel.Forms.Embassy.EmbassyItems;
 
 namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 {
