@@ -3,6 +3,8 @@ using System.Globalization;
 using Assets.Model;
 using Assets.ViewModel.Controls.Wizard;
 using UnityEngine;
+using Assets.Model.Base.Common.Settings;
+using Assets.Views.Base.Sound;
 
 namespace Assets.Views.Controls.Wizard
 {
@@ -96,6 +98,28 @@ namespace Assets.Views.Controls.Wizard
 				// Later entries for the same step replace earlier ones.
 				Sounds[sound.Step] = sound.Clip;
 			}
+		}
+
+		private const string ResourcePath = "Prefabs/Controls/Wizard/Sound/";
+
+		/// <summary>
+		/// Returns null for an empty track name, a missing prefab, or a prefab without a
+		/// SoundAsset.
+		/// </summary>
+		public static SoundAsset GetAudioClip(string track, bool localPrefab = false)
+		{
+			if (string.IsNullOrEmpty(track)) return null;
+
+			var lang = LanguageHelper.GetCurrentLocaleShortName();
+			// The locale-specific path applies only to local prefabs. Bundles are looked up by the
+			// bare track name.
+			var track2 = string.Format("{0}{1}/{2}", ResourcePath, lang, track);
+
+			GameObject prefab = localPrefab == false
+				? AppView.Bundles.GetGameObject(track)
+				: Resources.Load<GameObject>(track2);
+
+			return prefab != null ? prefab.GetComponent<SoundAsset>() : null;
 		}
 
 		public static void LoadEmbeddedResources()

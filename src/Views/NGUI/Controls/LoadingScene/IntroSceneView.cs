@@ -4,7 +4,7 @@ namespace Assets.Views.NGUI.Controls.LoadingScene
 
 	using Assets.ViewModel.Base.Controls.IntroScene;
 	using Assets.Views.Base.Common;
-	using Assets.Views.Base.Controls.Wizard.Helpers;
+	using Assets.Views.Controls.Wizard;
 	using Assets.Views.Base.Sound;
 
 	using UnityEngine;
