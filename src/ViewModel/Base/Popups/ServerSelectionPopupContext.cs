@@ -8,9 +8,7 @@ using Assets.Model.Base.Common.Settings;
 using Assets.Model.Common.Settings;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Gameplay.Login;
-using Assets.Model.Base.Gameplay.Login.Commands;
 using Assets.Model.Network.GameServer;
-using Assets.Model.Base.Network.GameServer.Commands;
 using Assets.Model.Network.GameServer.Dto;
 using Assets.Model.Network.GameServer.Utils;
 using Assets.ViewModel.Base.Common.Contextes;
@@ -146,8 +144,8 @@ namespace Assets.ViewModel.Base.Popups
 			{
 				Tag = tag,
 				FaultDto = faultDto,
-				Message = AppModel.Errors.GetMessage(faultDto, Model.Base.Common.Errors.ErrorSource.Auth),
-				NativePopup = AppModel.Errors.NeedNativePopup(faultDto, Model.Base.Common.Errors.ErrorSource.Auth),
+				Message = AppModel.Errors.GetMessage(faultDto, Model.Common.Errors.ErrorSource.Auth),
+				NativePopup = AppModel.Errors.NeedNativePopup(faultDto, Model.Common.Errors.ErrorSource.Auth),
 				Buttons = ErrorDialogResult.Ok,
 				ResultProcessingAction = r => OnCancel()
 			};

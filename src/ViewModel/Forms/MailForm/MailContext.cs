@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Model;
-using Assets.Model.Common.Events.Diplomacy.Data;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
@@ -9,9 +8,7 @@ using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Controls.DropDown;
 using Assets.ViewModel.Forms.MailDialog;
-using Assets.ViewModel.Forms.MailForm.AdvisersReportsItems;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Controls.DropDown;
 using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;

@@ -2,7 +2,7 @@ using System.Linq;
 using Assets.Model;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.LoyalityProgram.Data;
+using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Gameplay.Quests;
 using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Quests.Data;
@@ -11,7 +11,6 @@ using Assets.Model.Gameplay.Ratings.PvP;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Forms.Mail;
 using Assets.ViewModel.Forms.MailFriends;
 using Assets.ViewModel.Forms.Questinfo;
 

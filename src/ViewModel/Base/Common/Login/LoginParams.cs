@@ -1,8 +1,7 @@
 #region Using Directives
 
 using Assets.Dependencies.Logging;
-using Assets.Model.Base.AppModel.Social;
-using Assets.Model.Base.AppModel.Social.Misc;
+using Assets.Model;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Gameplay.Login;
 using JetBrains.Annotations;
@@ -65,7 +64,7 @@ namespace Assets.ViewModel.Base.Common.Login {
 				Option = option,
 				ExplicitLogin = new ExplicitLoginData {
 					ClusterId = clusterId,
-					FacebookCredentials = Assets.Model.Base.AppModel.Social.Facebook.CreateCredentials(),
+					FacebookCredentials = Assets.Model.AppModel.Social.Facebook.CreateCredentials(),
 				},
 			};
 		}
@@ -81,7 +80,7 @@ namespace Assets.ViewModel.Base.Common.Login {
 				Option = option,
 				ExplicitLogin = new ExplicitLoginData {
 					ClusterId = clusterId,
-					ViberCredentials = Assets.Model.Base.AppModel.Social.Viber.CreateCredentials(),
+					ViberCredentials = Assets.Model.AppModel.Social.Viber.CreateCredentials(),
 				},
 			};
 		}

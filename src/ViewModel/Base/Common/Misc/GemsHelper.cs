@@ -9,13 +9,13 @@ using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.ViewModel.Base.Popups.ActivategemPopup;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using Assets.ViewModel.Base.Popups.ActivategemPopup;
 
 namespace Assets.ViewModel.Base.Common.Misc
 {

@@ -1,10 +1,6 @@
-using Assets.Extensions;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model.Base.AllianceTechnologies;
-using Assets.Model.Base.Common.Constants;
 using Assets.Model.Common.Localization;
-using Assets.Model.Base.Common.Types;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Messages;
@@ -12,22 +8,13 @@ using Assets.Model.Gameplay.Messages;
 using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Techs;
-using Assets.Model.Base.Gameplay.Tournaments;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Notes;
-using Assets.Model.Base.Tools;
-using Assets.Model.Base.Tools.Experimental;
-using Assets.Model.Base.Tools.Science;
-using Assets.Model.Base.Unity.App;
-using Assets.ViewModel.Base.Common.Constants;
 using Assets.ViewModel.Base.Forms.MailForm;
 using Assets.ViewModel.Forms.MailForm;
 using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
 using Assets.ViewModel.Forms.MailForm.AdvisersReportsItems;
-using Assets.ViewModel.Base.Forms.Popups;
-using Assets.ViewModel.Base.Unity.DataObject;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
 using Assets.Model.Gameplay.Alliances.Notes;
 using System;
@@ -505,7 +492,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 message.Body.AllianceCityMessageInfo.UserInitiator == 0L) return string.Empty;
             var messageInfo = message.Body.AllianceCityMessageInfo;
 
-            var userInitiator = Assets.Model.Base.AppModel.UserNotes[messageInfo.UserInitiator];
+            var userInitiator = Assets.Model.AppModel.UserNotes[messageInfo.UserInitiator];
             if (userInitiator == null) return string.Empty;
 
             if (messageInfo.AllianceResources.Cash > 0)

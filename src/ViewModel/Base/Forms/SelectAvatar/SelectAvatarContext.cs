@@ -7,13 +7,11 @@ using Assets.Model.Base;
 using Assets.Model;
 using Assets.Model.Base.Common;
 using Assets.Model.Common;
-using Assets.Model.Base.Common.Extensions;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Resources;
 using Assets.Model.Base.Gameplay.SectorScene;
 using Assets.Model.Gameplay.SectorScene;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket;
@@ -33,7 +31,7 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Forms.SelectAvatar;
+using Assets.ViewModel.Base.Forms.SelectAvatar;
 
 namespace Assets.ViewModel.Base.Forms.SelectAvatar
 {

@@ -6,7 +6,6 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Alliances.Notes;
-using Assets.Model.Base.Gameplay.Common.Notation;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Base.Gameplay.Static;
@@ -14,7 +13,6 @@ using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Users.Notes;
-using Assets.Model.Base.Gameplay.Users.Settings;
 using Assets.ViewModel.Base.Common;
 using Assets.ViewModel.Common;
 using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -268,7 +266,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
 		void SendAttack()
 		{
 			if (IsPreparationSucces())
-				Send(TroopsOrderId.Attack, Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.All);
+				Send(TroopsOrderId.Attack, Model.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.All);
 		}
 
 		public override void OnReinforcementClicked()

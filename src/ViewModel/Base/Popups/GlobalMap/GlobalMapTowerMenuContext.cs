@@ -5,10 +5,8 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Alliances.Notes;
-using Assets.Model.Base.Gameplay.Embassies.Types;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Gameplay.Locations;
-using Assets.Model.Base.Gameplay.Locations.TowerTypes.TowerAbilities;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Static;
@@ -20,13 +18,10 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
-using Assets.ViewModel.Base.Common.Presentation;
-using Assets.ViewModel.Base.Controls.MainScene.Map.Elements;
 using Assets.ViewModel.Base.Forms.Emitters;
 using Assets.ViewModel.Forms.Emitters;
 using Assets.ViewModel.Base.Forms.Embassy;
 using Assets.ViewModel.Forms.Embassy;
-using Assets.ViewModel.Base.Forms.Embassy.Alliance;
 using Assets.ViewModel.Forms.Embassy.Emblem;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
@@ -167,12 +162,12 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
                 .IfOk(
                     cmdd =>
                     {
-                        Assets.Model.Base.Gameplay.UserRef<Location> locRef;
+                        Assets.Model.Gameplay.UserRef<Location> locRef;
                         // The location is looked up only after the command succeeds, because the
                         // fetch is what fills user.Locations for this id.
                         using(var user = AppModel.ReadUserOrUseCurrent())
                         {
-                            locRef = new Assets.Model.Base.Gameplay.UserRef<Location>(user, user.Locations[Note.Id]);
+                            locRef = new Assets.Model.Gameplay.UserRef<Location>(user, user.Locations[Note.Id]);
                         }
                         AppViewModel.Forms.Open(FormType.EmitterInfoForm, new EmitterInfoContext.State { LocationRef = locRef });
                     }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
-using Assets.Model.Base.Gameplay.Effects;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.MyItems;
@@ -57,7 +56,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Buttons
 
             // Measured against server UTC time, not the normalized user time the other buttons
             // use.
-            return MainUiButtonContext.GetTime(effectItem.ActiveState.Until - Model.Base.AppModel.ServerTime.UtcNow);
+            return MainUiButtonContext.GetTime(effectItem.ActiveState.Until - Model.AppModel.ServerTime.UtcNow);
         }
 
         /// <summary>
