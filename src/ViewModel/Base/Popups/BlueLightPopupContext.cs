@@ -35,6 +35,7 @@ namespace Assets.ViewModel.Base.Popups {
 	using Assets.ViewModel.Base.Forms.Authorization;
 	using Assets.ViewModel.Forms.Authorization;
 	using Assets.Model.Network.GameServer;
+	using Assets.ViewModel.Base.Controls.TrophyItems;
 
 	using Object = System.Object;
 

@@ -16,6 +16,7 @@ using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
 using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using Assets.ViewModel.Base.Controls.TrophyItems;
 
 namespace Assets.ViewModel.Base.Popups.BuyAndUseItemPopup
 {
