@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Assets.Dependencies.Logging;
-using Assets.Model.Base;
 using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
@@ -11,7 +10,6 @@ using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Dragon.Data;
-using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base;
 using Assets.ViewModel;

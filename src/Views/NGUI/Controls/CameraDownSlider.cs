@@ -2,7 +2,7 @@ using System.Collections;
 using System.Reflection;
 using Assets.Dependencies.Logging;
 using Assets.Dependencies.Utility;
-using Assets.Views.Base;
+using Assets.Views;
 using Assets.Views.Base.Common.Animations;
 using Assets.Views.Base.Common.Bindings;
 using Assets.Views.Base.Common.Misc;

@@ -11,7 +11,6 @@ namespace Assets.Views.NGUI.Controls
 	using Assets.ViewModel.Base.Common.Misc;
 	using Assets.ViewModel.Base.Controls;
 	using Assets.ViewModel.Base.Controls.TrophyItems;
-	using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 	using Assets.ViewModel.Base.Forms.RanksPermissions;
 	using Assets.ViewModel.Base.Forms.Settings;
 	using BaseBinding = Assets.Views.Common.Binding.Core.NguiBaseBinding;

@@ -1,3 +1,4 @@
+using Assets.ViewModel.Common.Contextes.Core;
 namespace Assets.Views.NGUI.Controls
 {
 	#region Usings
@@ -8,7 +9,7 @@ namespace Assets.Views.NGUI.Controls
 
 	#endregion
 
-	public class DrawingsGridModifier : Binding
+	public class DrawingsGridModifier : NguiBinding
 	{
 		#region Constants and Fields
 

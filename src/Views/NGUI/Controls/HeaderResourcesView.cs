@@ -1,3 +1,4 @@
+using Assets.ViewModel.Controls;
 namespace Assets.Views.NGUI.Controls
 {
 	#region Usings

@@ -1,4 +1,3 @@
-using Assets.ViewModel.Stormfall.Controls.ActionPanel;
 using Assets.ViewModel.Stormfall.Controls.MainScene;
 
 namespace Assets.Views.Stormfall.Controls
@@ -6,7 +5,7 @@ namespace Assets.Views.Stormfall.Controls
     /// <summary>
     /// Action panel view bound to the Stormfall context.
     /// </summary>
-    public class StormfallActionPanel : Assets.Views.NGUI.Controls.ActionPanel<StormfallActionPanelContext>
+    public class StormfallActionPanel : Assets.Views.Controls.ActionPanel
     {
     }
 }

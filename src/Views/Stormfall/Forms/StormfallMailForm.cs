@@ -1,5 +1,5 @@
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Stormfall.Forms.MailForm;
+using Assets.ViewModel.Forms.MailForm;
 using Assets.Views.Base.Common;
 
 namespace Assets.Views.Stormfall.Forms
@@ -7,7 +7,7 @@ namespace Assets.Views.Stormfall.Forms
     /// <summary>
     /// Mail screen, identified to the form system as FormType.MailForm.
     /// </summary>
-    public class StormfallMailForm : Form<StormfallMailContext>
+    public class StormfallMailForm : Form<MailContext>
     {
         public override FormType Type
         {

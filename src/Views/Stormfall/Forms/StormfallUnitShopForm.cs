@@ -1,5 +1,5 @@
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Stormfall.Forms;
+using Assets.ViewModel.Forms.UnitShop;
 using Assets.Views.Base.Common;
 
 namespace Assets.Views.Stormfall.Forms
@@ -7,7 +7,7 @@ namespace Assets.Views.Stormfall.Forms
     /// <summary>
     /// Unit shop screen, identified to the form system as FormType.UnitShopForm.
     /// </summary>
-    public class StormfallUnitShopForm : Form<StormfallUnitShopContext>
+    public class StormfallUnitShopForm : Form<UnitShopContext>
     {
         public override FormType Type
         {

@@ -1,5 +1,6 @@
 using Assets.ViewModel.Base.Controls.ActionPanel;
 using Assets.Views.NGUI.Controls;
+using Assets.Views.Controls;
 
 namespace Assets.ViewModel.Stormfall.Controls.MainScene
 {

@@ -45,7 +45,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
       public readonly BoolProperty ShowSimpleAbilities = new BoolProperty(true);
       public readonly BoolProperty ShowVipAbilities = new BoolProperty(true);
 
-      protected override void Initialize(Model.Base.Gameplay.UserReadContext user)
+      protected override void Initialize(Model.Gameplay.UserReadContext user)
       {
          TitleText.SetLocalizedValue("forms-dragonAbilitiesSelectionForm-title");
          HelpText.Set("forms-dragonAbilitiesSelectionForm-help");
@@ -53,7 +53,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
          ResetData(user);
       }
 
-      private void ResetData(Model.Base.Gameplay.UserReadContext user)
+      private void ResetData(Model.Gameplay.UserReadContext user)
       {
          FillAbilities(user);
          CalculateSelectedCount(user);
@@ -68,7 +68,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
          ShowVipAbilities.Set(true);
       }
 
-      protected override void Refresh(Model.Base.Gameplay.UserReadContext user)
+      protected override void Refresh(Model.Gameplay.UserReadContext user)
       {
          CheckEmptyState();
 
@@ -76,7 +76,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
             ResetData(user);
       }
 
-      private void FillAbilities(Model.Base.Gameplay.UserReadContext user)
+      private void FillAbilities(Model.Gameplay.UserReadContext user)
       {
          if (user.Dragon.Abilities == null)
             return;
@@ -113,7 +113,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
             }
       }
 
-      private void CalculateSelectedCount(Model.Base.Gameplay.UserReadContext user)
+      private void CalculateSelectedCount(Model.Gameplay.UserReadContext user)
       {
          var selectedSimple = SimpleAbilities.List.Count(context => context.IsSelected);
          var selectedVip = VipAbilities.List.Count(context => context.IsSelected);

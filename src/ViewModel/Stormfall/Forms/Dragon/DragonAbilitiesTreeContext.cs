@@ -7,7 +7,6 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Dragon.Commands;
 using Assets.Model.Base.Gameplay.Dragon.Data;
-using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Gameplay.Static.Data;
@@ -15,9 +14,7 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Assets.ViewModel.Base.Controls.TechTreeControl;
 using Assets.ViewModel.Base.Forms;
-using Assets.ViewModel.Forms;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Stormfall.Common;
@@ -42,17 +39,17 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
       /// <summary>
       /// Инициализация разовыми данными
       /// </summary>
-      protected override void Initialize(Model.Base.Gameplay.UserReadContext user)
+      protected override void Initialize(Model.Gameplay.UserReadContext user)
       {
          InitializeTree();
       }
 
-      protected override void Subscribe(Model.Base.Gameplay.UserReadContext user)
+      protected override void Subscribe(Model.Gameplay.UserReadContext user)
       {
          Subscriber.Enable(user.Dragon.OnChanged);
       }
 
-      protected override void Refresh(Model.Base.Gameplay.UserReadContext user)
+      protected override void Refresh(Model.Gameplay.UserReadContext user)
       {
          DragonPoints.Set((int)user.Dragon.Points);
          RefreshAllTechnologies(user);
@@ -96,7 +93,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
             elementContext.Set(treeElement);
       }
 
-      private void RefreshAllTechnologies(Model.Base.Gameplay.UserReadContext user)
+      private void RefreshAllTechnologies(Model.Gameplay.UserReadContext user)
       {
          foreach (var row in AbilitiesTreeRows)
          {
@@ -107,7 +104,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
          }
       }
       
-      private void RefreshTechnology(Model.Base.Gameplay.UserReadContext user, DragonAbilitiesTreeItemContext context)
+      private void RefreshTechnology(Model.Gameplay.UserReadContext user, DragonAbilitiesTreeItemContext context)
       {
          if (context.Type == null)
             return;

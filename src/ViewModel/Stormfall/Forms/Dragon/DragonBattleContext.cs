@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Assets.Model.Base;
 using Assets.Model;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;

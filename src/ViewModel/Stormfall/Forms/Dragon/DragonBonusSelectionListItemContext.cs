@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
-using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.Common;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Dragon;
 using Assets.Model.Base.Gameplay.Dragon.Data;
-using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Dependencies.Logging;

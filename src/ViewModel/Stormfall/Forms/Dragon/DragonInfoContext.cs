@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
-using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes;

@@ -1,6 +1,5 @@
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Views.Common.Binding.Core;
-using Assets.Views.NGUI.Extensions;
 using UnityEngine;
 using Assets.Views.Controls;
 using Assets.ViewModel.Common.Contextes.Core;
@@ -12,7 +11,7 @@ namespace Assets.Views.NGUI.Controls.Bindings
     /// </summary>
     [RequireComponent(typeof(TabManager))]
     [AddComponentMenu("Braredex/Binding/Tab Manager Binding")]
-    public class TabManagerBinding : global::Assets.Views.Base.Common.Bindings.Core.Binding
+    public class TabManagerBinding : NguiBinding
     {
         private Property<int> _tabIndex;
 

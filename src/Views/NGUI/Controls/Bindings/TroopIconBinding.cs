@@ -1,10 +1,8 @@
 using System;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Gameplay.Static;
 using UnityEngine;
 using Assets.Views.Base.Common.Misc;
-using Assets.ViewModel.Base.Controls.Buildings;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 
 namespace Assets.Views.NGUI.Controls.Bindings

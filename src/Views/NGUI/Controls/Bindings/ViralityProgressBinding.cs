@@ -6,7 +6,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.NGUI.Controls.Bindings
 {
-    public class ViralityProgressBinding : Binding
+    public class ViralityProgressBinding : NguiBinding
     {
         public UISlider Slider;
 

@@ -1,8 +1,7 @@
-using Assets.Views.NGUI.Extensions;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene;
-using Assets.ViewModel.Base.Forms.MailForm;
+using Assets.ViewModel.Forms.MailForm;
 using Assets.Views.Base.Common;
 using Assets.Views.NGUI.Controls.MainScene.Map;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Assets.Model.Base.Gameplay.Locations.Mines;
 
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 
@@ -9,6 +8,7 @@ using Assets.Views.Base.Common;
 using Assets.Views.Controls.MainScene.Map;
 using Assets.Model.Gameplay.Locations.Mines;
 using Assets.Views.Controls.Helpers;
+using Assets.ViewModel.Controls.MainScene.Map;
 
 
 

@@ -1,15 +1,14 @@
 
-using Assets.ViewModel.Base.AppViewModel;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 
-using Assets.ViewModel.Base.Gameplay.Locations.Mines;
 
 using UnityEngine;
 using Assets.Views.Controls;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel;
+using Assets.Views.Base.Controls.MainScene.Map.Controls;
 
 namespace Assets.Views.NGUI.Controls.MainScene.Map
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Json;
+using Assets.Serialization;
 using Assets.Serialization;
 
 namespace Assets.Views.NGUI.Extensions.Animations.Sprites

@@ -1,4 +1,3 @@
-using Assets.Views.NGUI.Extensions;
 using UnityEngine;
 using Assets.Views.Base.Common.Misc.Managing;
 

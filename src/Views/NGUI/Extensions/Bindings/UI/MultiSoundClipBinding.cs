@@ -1,6 +1,5 @@
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Sound;
-using Assets.Views.NGUI.Extensions;
 using System.Collections.Generic;
 using UnityEngine;
 

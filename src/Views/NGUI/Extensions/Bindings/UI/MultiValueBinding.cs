@@ -1,6 +1,5 @@
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Common.Binding.Core.Helpers;
-using Assets.Views.NGUI.Extensions;
 using System;
 using System.Collections.Generic;
 
@@ -9,13 +8,13 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
     /// <summary>
     /// Maps an int or bool property to one of the configured Values and passes it to SetNewValue.
     /// </summary>
-    public abstract class MultiValueBinding<TValue> : Assets.Views.Base.Common.Bindings.Core.Binding
+    public abstract class MultiValueBinding<TValue> : NguiBinding
     {
         public int OutOfRangeCaseIndex;
         public List<TValue> Values;
 
-        protected ViewModel.Base.Common.Contextes.Core.Property<int> IndexProperty;
-        protected ViewModel.Base.Common.Contextes.Core.Property<bool> ToggleProperty;
+        protected ViewModel.Common.Contextes.Core.Property<int> IndexProperty;
+        protected ViewModel.Common.Contextes.Core.Property<bool> ToggleProperty;
 
         protected override void Bind()
         {

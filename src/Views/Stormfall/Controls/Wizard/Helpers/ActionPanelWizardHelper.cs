@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using Assets.ErrorHandler;
-using Assets.Helpers;
 using Assets.ViewModel.Stormfall.Controls.MainScene;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.Base.Controls.Wizard;

@@ -1,8 +1,7 @@
 using Assets.Dependencies.Logging;
-using Assets.Resolver;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
-using Assets.Views.Base;
+using Assets.Views;
 using Assets.Views.Base.Common;
 using UnityEngine;
 using Assets.Views.Controls.MainScene.Sector.Building;

@@ -3,11 +3,11 @@ using Assets.Views.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 
-using Assets.ViewModel.Base.Gameplay.Locations.Mines;
 
 
 using UnityEngine;
 using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.Views.Base.Controls.MainScene.Map.Controls;
 
 namespace Assets.Views.NGUI.Controls.MainScene.Map.Mines
 {
