@@ -27,7 +27,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector
 		public readonly int X;
 		public readonly int Y;
 
-		public SectorSlotPos(Model.Base.Gameplay.Static.Data.SlotInfo info)
+		public SectorSlotPos(Model.Gameplay.Static.Data.SlotInfo info)
 		{
 			X = info.X;
 			Y = info.Y;
@@ -65,7 +65,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector
 		public string Name;
 		public SlotKinds SlotKind;
 		public SectorSlotPos PositionOnSector;
-		public Model.Base.Gameplay.Static.Data.SlotSize SlotSize;
+		public Model.Gameplay.Static.Data.SlotSize SlotSize;
 	}
 
 	/// <summary>
