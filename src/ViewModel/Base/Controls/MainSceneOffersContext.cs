@@ -19,6 +19,7 @@ using Assets.Views.Base.Common.Misc;
 using Assets.Views.Common.Misc;
 using Assets.Views.Base.Controls.Wizard;
 using Assets.Views.Controls.Wizard;
+using Assets.ViewModel.Common.Contextes;
 
 namespace Assets.ViewModel.Base.Controls
 {
@@ -26,7 +27,7 @@ namespace Assets.ViewModel.Base.Controls
     /// Special-offer button; it rotates among MaxChangesCount icons as the offer's hours pass and
     /// shows a countdown.
     /// </summary>
-    public class MainSceneOffersContext : MainUiButtonContext, Common.Contextes.ISettableContext2<UserTriggerPromotion>
+    public class MainSceneOffersContext : MainUiButtonContext, ISettableContext2<UserTriggerPromotion>
     {
         public readonly IntProperty IconId = new IntProperty();
         public readonly MainSceneOfferInfoContext OfferInfo = new MainSceneOfferInfoContext();
