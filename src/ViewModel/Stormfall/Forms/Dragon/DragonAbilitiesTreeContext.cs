@@ -14,6 +14,7 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Base.Controls.TechTreeControl;
 using Assets.ViewModel.Base.Forms;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;

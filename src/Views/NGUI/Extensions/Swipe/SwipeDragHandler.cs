@@ -18,22 +18,22 @@ namespace Assets.Views.NGUI.Extensions.Swipe
             }
         }
 
-        protected override void NotifyDragged(Vector2 delta)
+        protected override void OnDrag(Vector2 delta)
         {
             if (SwipeController != null)
             {
                 SwipeController.OnDrag(delta);
             }
-            base.NotifyDragged(delta);
+            base.OnDrag(delta);
         }
 
-        protected override void NotifyPressed(bool isPressed)
+        protected override void OnPress(bool isPressed)
         {
             if (SwipeController != null)
             {
                 SwipeController.OnPress(isPressed);
             }
-            base.NotifyPressed(isPressed);
+            base.OnPress(isPressed);
         }
     }
 }

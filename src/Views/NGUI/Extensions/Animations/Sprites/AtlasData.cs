@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Serialization;
-using Assets.Serialization;
 
 namespace Assets.Views.NGUI.Extensions.Animations.Sprites
 {
