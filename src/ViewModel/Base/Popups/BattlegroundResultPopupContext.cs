@@ -16,6 +16,7 @@ namespace Assets.ViewModel.Base.Popups {
 	using Assets.ViewModel.Base.Forms.MailForm;
 	using Assets.ViewModel.Forms.MailForm;
 	using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+	using Assets.ViewModel.Base.Controls.TrophyItems;
 
 	public class BattlegroundResultPopupContext : PopupContext<BattlegroundResultPopupContext.State> {
 		public readonly BoolProperty IsVictory = new BoolProperty();

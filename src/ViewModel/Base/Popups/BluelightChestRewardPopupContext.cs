@@ -16,6 +16,7 @@ namespace Assets.ViewModel.Base.Popups {
 	using Assets.ViewModel.Base.Forms.Questinfo;
 	using Assets.ViewModel.Forms.Questinfo;
 	using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+	using Assets.ViewModel.Base.Controls.TrophyItems;
 
 	public class BluelightChestRewardPopupContext : PopupContextRefreshable<BluelightChestRewardPopupContext.State> {
 		public readonly Collection<TrophyItemRegularContext> Content = new Collection<TrophyItemRegularContext>();

@@ -12,6 +12,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
+using Assets.ViewModel.Base.Controls.TrophyItems;
 
 namespace Assets.ViewModel.Base.Popups
 {

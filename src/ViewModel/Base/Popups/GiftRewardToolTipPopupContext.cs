@@ -11,6 +11,7 @@ using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
 using System;
+using Assets.ViewModel.Base.Controls.TrophyItems;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -23,6 +23,7 @@ using Assets.ViewModel.Forms.Questinfo;
 using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using System;
 using System.Linq;
+using Assets.ViewModel.Base.Controls.TrophyItems;
 
 namespace Assets.ViewModel.Base.Popups
 {
