@@ -361,7 +361,7 @@ namespace Assets.ViewModel.Forms.MailForm
             {
                 list.Add(new TrophyItemContext().Set(TrophyItemContext.TrophyTypes.Antigen, br.AntigenGained.Value, true));
             }
-            if ((br.RobberyResult != null) && (br.RobberyResult.Status == RobberyResult.RobberyResultStatus.Success))
+            if ((br.RobberyResult != null) && (br.RobberyResult.Status == RobberyStatus.Success))
             {
                 // A robbery where the current user defended shows the resources as negative,
                 // meaning lost. For example, 500 uranium appears as -500.
