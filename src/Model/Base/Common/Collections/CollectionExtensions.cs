@@ -12,5 +12,18 @@ namespace Assets.Model.Base.Common.Collections
         {
             return items == null || !items.Any();
         }
+
+        /// <summary>
+        /// Adds the counts of another dictionary into this one, key by key.
+        /// </summary>
+        public static void MergeDictionaries<TKey>(this Dictionary<TKey, int> target, Dictionary<TKey, int> other)
+        {
+            foreach (var pair in other)
+            {
+                int count;
+                target.TryGetValue(pair.Key, out count);
+                target[pair.Key] = count + pair.Value;
+            }
+        }
     }
 }

@@ -1,4 +1,3 @@
-using Assets.Model.Gameplay.LoyalityProgram.Commands;
 using Assets.Serialization;
 using Assets.Model.Gameplay;
 
