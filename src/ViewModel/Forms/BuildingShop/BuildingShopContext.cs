@@ -10,7 +10,6 @@ using Assets.Model.Gameplay.Quests;
 using Assets.Model.Gameplay.Static.Data;
 using Assets.Model.Gameplay.Users;
 using Assets.ViewModel.Common.Contextes.Core;
-using AppViewModel;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Common.Contextes;
 

@@ -17,7 +17,7 @@ using Assets.ViewModel.Forms.SideMissions;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Forms.BuildingInfo;
 using Assets.ViewModel.Base.Forms.Radar;
-using AppViewModel = Assets.ViewModel.Common.AppViewModel;
+using AppViewModel = Assets.ViewModel.AppViewModel;
 
 namespace Assets.ViewModel.Forms.Radar
 {

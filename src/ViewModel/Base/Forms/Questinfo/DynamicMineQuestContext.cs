@@ -9,7 +9,7 @@ using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Localization = Assets.Model.Base.Common.Localization;
+using Localization = Assets.Model.Common.Localization;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
 {

@@ -22,7 +22,7 @@ using Assets.ViewModel.Base.Forms.MailForm;
 using Assets.ViewModel.Forms.MailForm;
 using Assets.ViewModel.Base.Forms.Radar;
 using Assets.ViewModel.Forms.Radar;
-using Localization = Assets.Model.Base.Common.Localization;
+using Localization = Assets.Model.Common.Localization;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
 {

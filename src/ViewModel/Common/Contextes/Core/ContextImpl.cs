@@ -19,7 +19,7 @@ namespace Assets.ViewModel.Common.Contextes.Core
     /// </summary>
     public class ContextImpl<T> where T : IContext
     {
-        private static readonly Model.Common.Logging.ILog Log =
+        private static readonly Dependencies.Logging.ILog Log =
             Model.Common.Logging.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
         /// There is one cache per closed generic type, keyed by context type. BuildChildren checks

@@ -6,7 +6,7 @@ namespace Assets.ViewModel.Controls.MainScene.Map
 {
     public class GlobalMapSectorsHelper
     {
-		private static readonly Model.Common.Logging.ILog 
+		private static readonly Dependencies.Logging.ILog 
 			Log = Model.Common.Logging.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
