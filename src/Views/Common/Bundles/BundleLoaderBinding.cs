@@ -1,6 +1,5 @@
 using System;
 using Assets.Model.Base;
-using Assets.Model.Base.Bundles;
 using Assets.Model.Common.Logging;
 using Assets.Views.Base;
 using Assets.Views.Common.Binding.Core.Helpers;

@@ -1,5 +1,5 @@
 using System;
-using Assets.Model.Base.Gameplay.Login;
+using Assets.Model.Gameplay.Login;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -6,7 +6,7 @@ using System.Globalization;
 using System.Linq;
 using Assets.Dependencies.Utility;
 using Assets.Model.Common.Logging;
-using Assets.Model.Base.Gameplay.Login;
+using Assets.Model.Gameplay.Login;
 using UnityEngine;
 using Assets.Dependencies.Logging;
 using LogManager = Assets.Model.Common.Logging.LogManager;

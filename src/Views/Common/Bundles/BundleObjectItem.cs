@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Assets.Model.Base.Gameplay.Login;
+using Assets.Model.Gameplay.Login;
 
 namespace Assets.Views.Common.Bundles
 {

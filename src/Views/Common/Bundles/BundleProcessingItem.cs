@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Assets.Model.Base.Gameplay.Login;
+using Assets.Model.Gameplay.Login;
 using UnityEngine;
 
 namespace Assets.Views.Common.Bundles
