@@ -89,7 +89,7 @@ namespace Assets.Views.Common.Bundles
                 // object loading is disabled.
                 if (!DisableObjectLoading && canLoadObject)
 				{
-                    var targetObj = AppView.Bundles.GetOrWaitGameObject(_objectInBundleName, autoLoad: true, callBack: OnLoadObject);
+                    var targetObj = AppView.Bundles.GetOrWaitGameObject(_objectInBundleName, onLoaded: OnLoadObject);
                     // An object that is already available is applied here directly.
                     if (targetObj) OnLoadObject(targetObj);
                     return;
@@ -97,7 +97,7 @@ namespace Assets.Views.Common.Bundles
 
 				if (!DisableTextureLoading && canLoadTexture)
 				{
-					var targetObj = AppView.Bundles.GetOrWaitTexture(_objectInBundleName, autoLoad: true, callBack: OnLoadTexture);
+					var targetObj = AppView.Bundles.GetOrWaitTexture(_objectInBundleName, onLoaded: OnLoadTexture);
 					if (targetObj != null) OnLoadTexture(targetObj);
                     return;
 				} 

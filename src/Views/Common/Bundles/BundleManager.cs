@@ -443,7 +443,7 @@ namespace Assets.Views.Common.Bundles
 					continue;
 				}
 
-				if (_preloadDisabledGroups.Contains(bundle.Group))
+				if (_preloadDisabledGroups.Contains((int) bundle.Group))
 				{
 					continue;
 				}

@@ -1,3 +1,4 @@
+using Assets.ViewModel.Controls.MainScene.Map;
 using System.Collections.Generic;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Views.Controls.Helpers;

@@ -1,3 +1,4 @@
+using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using System;
