@@ -27,6 +27,7 @@ using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
 using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using Assets.ViewModel.Base.Controls.TrophyItems;
 
 namespace Assets.ViewModel.Base.Controls.NotificationPopup
 {
