@@ -1,5 +1,5 @@
 using System;
-using Assets.Model.Base.Gameplay.Troops;
+using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Static;
 using UnityEngine;
 using Assets.Views.Base.Common.Misc;
