@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using Assets.Model;
-using Assets.Model.AppModel.Social;
-using Assets.Model.AppModel.Time;
 using Assets.Model.Common;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;

@@ -31,7 +31,7 @@ namespace Assets.Model.Base.Gameplay.Users
     {
       get
       {
-        return Status != BuyableStatus.OK &&
+        return Status != BuyableStatus.CanBeBought &&
                Status != BuyableStatus.NotEnoughResources &&
                Status != BuyableStatus.ObjectsOfSameGroupInProgress;
       }
