@@ -11,7 +11,6 @@ using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Map;
-using Assets.Model.Gameplay.Map.GroupData;
 using Assets.Model.Gameplay.Misc;
 using Assets.Model.Gameplay.Ratings;
 using Assets.Model.Gameplay.Static;
