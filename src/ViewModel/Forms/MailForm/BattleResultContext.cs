@@ -3,11 +3,9 @@ using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
 namespace Assets.ViewModel.Forms.MailForm
 {
-    using Assets.Core;
     using Assets.Model;
     using Assets.Model.Gameplay;
     using Assets.Model.Gameplay.Common;
-    using Assets.Model.Gameplay.Common.ComplexReductions;
     using Assets.Model.Gameplay.Locations.Notes;
     using Assets.Model.Gameplay.Messages.Data;
     using Assets.Model.Gameplay.Quests.Completions;

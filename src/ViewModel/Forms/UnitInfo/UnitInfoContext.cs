@@ -11,7 +11,6 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.TechInfo;
 using Assets.ViewModel.Forms.UnitInfo;
-using Component;
 using Assets.ViewModel.Base.Forms.UnitInfo;
 using UnityEngine;
 

@@ -8,7 +8,6 @@ using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Map;
-using Assets.Model.Gameplay.Map.Parameters;
 using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Units;
@@ -17,7 +16,6 @@ using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
-using NetEx.SysEx;
 
 namespace Assets.ViewModel.Forms.TroopsInfo.TroopsClassification
 {

@@ -6,7 +6,6 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Map;
-using Assets.Model.Gameplay.Map.Parameters;
 using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Units;
@@ -15,7 +14,6 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
-using NetEx.SysEx;
 
 namespace Assets.ViewModel.Forms.TroopsInfo.TroopsClassification
 {
