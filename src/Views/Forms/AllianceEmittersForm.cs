@@ -1,6 +1,7 @@
 using Assets.Views.Base.Common;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.Embassy;
+using Assets.ViewModel.Forms.Embassy;
 
 namespace Assets.Views.Forms
 {

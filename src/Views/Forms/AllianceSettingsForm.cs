@@ -1,5 +1,5 @@
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Forms.AllianceSettings;
+
 
 namespace Assets.Views.Forms
 {

@@ -1,5 +1,5 @@
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Forms.AllianceStatistics;
+
 
 namespace Assets.Views.Forms
 {

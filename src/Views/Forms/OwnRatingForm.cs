@@ -1,5 +1,6 @@
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.Ratings;
+using Assets.ViewModel.Forms.Ratings;
 
 namespace Assets.Views.Forms
 {

@@ -1,5 +1,6 @@
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls.Wizard;
+using Assets.ViewModel.Controls.Wizard;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.Views.Base.Common;
 using Assets.Views.Base.Controls;

@@ -5,6 +5,7 @@ using Assets.Views.Base.Common;
 using Assets.Views.Base.Common.Misc.Managing;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.Questinfo;
+using Assets.ViewModel.Forms.Questinfo;
 using UnityEngine;
 using Assets.Views.Controls.MainScene;
 

@@ -2,6 +2,7 @@ using System;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Forms.Questinfo;
+using Assets.ViewModel.Forms.Questinfo;
 using Assets.Views.Base.Common;
 using Assets.Views.Base.Common.Misc.Managing;
 using UnityEngine;

@@ -1,4 +1,5 @@
 using Assets.ViewModel.Base.Forms.Questinfo;
+using Assets.ViewModel.Forms.Questinfo;
 
 namespace Assets.Views.Base.Forms
 {

@@ -4,6 +4,7 @@ using Assets.Model;
 using Assets.ViewModel.Controls.Wizard;
 using UnityEngine;
 using Assets.Model.Base.Common.Settings;
+using Assets.Model.Common.Settings;
 using Assets.Views.Base.Sound;
 
 namespace Assets.Views.Controls.Wizard

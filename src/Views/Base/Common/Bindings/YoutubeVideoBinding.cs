@@ -7,7 +7,7 @@ using UnityEngine;
 using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Base.Common.Bindings {
-    public class YoutubeVideoBinding : Binding {
+    public class YoutubeVideoBinding : NguiBinding {
         [Serializable]
         public class Loader {
             public bool IsInverted;

@@ -4,6 +4,7 @@ using Assets.ViewModel.Base.Common.Chat.Notes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.List;
 using Assets.ViewModel.Base.Controls.Wizard;
+using Assets.ViewModel.Controls.Wizard;
 using Assets.Views.Common.Binding.Commands;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Forms;

@@ -3,6 +3,7 @@ using Assets.ViewModel.Base.Controls.Sector.Builds;
 using Assets.ViewModel.Base.Controls.Sector.Building;
 using Assets.ViewModel.Base.Controls.Sector.HostBuilds;
 using Assets.ViewModel.Base.Controls.Wizard;
+using Assets.ViewModel.Controls.Wizard;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.Hospital;
 using Assets.ViewModel.Base.Forms.ObeliskTree;

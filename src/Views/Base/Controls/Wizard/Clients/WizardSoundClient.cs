@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets.Model.Base.AppSettings.Profiles;
 using Assets.Model.Base.Common.Settings;
+using Assets.Model.Common.Settings;
 using Assets.Model.Base.Gameplay;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;

@@ -2,6 +2,7 @@ using System.Collections;
 using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Controls.Wizard;
+using Assets.ViewModel.Controls.Wizard;
 using Assets.Views.Base.Controls.MainScene.Map.Controls;
 using Assets.Views.Base.Controls.Wizard;
 using Assets.Views.Base.Popups;

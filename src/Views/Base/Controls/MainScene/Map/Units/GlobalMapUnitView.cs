@@ -4,7 +4,7 @@ using System.Linq;
 using Assets.Model.Base.Gameplay.Attack;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Base.Gameplay.Units;
+using Assets.Model.Gameplay.Units;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Views.Controls.Bindings;
 using Assets.Views.Base.Controls.MainScene.Map.Controls;
