@@ -96,7 +96,7 @@ namespace Assets.Model.Gameplay.Users
             Skills = new SkillWrapper(user);
             GameSettings = new GameSettingsWrapper(user);
             Notifications = new NotificationsWrapper(user, this);
-            LoyalityProgram = new LoyalityProgramWrapper(user);
+            LoyalityProgram = new LoyalityProgramWrapper(user, this);
             ResourcesConversion = new ResourcesConversionWrapper(user, Resources, Notifications);
             Vip = new VipWrapper(user, this);
             Invitation = new InvitationWrapper(user);

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Users;
@@ -49,10 +51,42 @@ namespace Assets.Model.Base.Gameplay.LoyalityProgram
 
     public class LoyalityProgramWrapper : LoyalityProgramWrapperReadOnly
     {
-        public LoyalityProgramWrapper(User user)
+        private readonly UserWrapper _wrapper;
+
+        public LoyalityProgramWrapper(User user, UserWrapper wrapper)
             : base(user)
         {
+            _wrapper = wrapper;
+        }
 
+        /// <summary>
+        /// Applies the parts of the prize that GiveLoyaltyProgramPrizeCmd reconciles with the
+        /// server's reply; UndoGivePrize is its exact reverse.
+        /// </summary>
+        public void GivePrize(UserPrize prize)
+        {
+            if (prize.Resources != null) _wrapper.Resources.Add(prize.Resources);
+            _wrapper.Skills.Points += prize.SkillPoints;
+            if (prize.BlackMarketItems != null)
+            {
+                foreach (KeyValuePair<int, int> item in prize.BlackMarketItems)
+                {
+                    _wrapper.BlackMarket.AddItems(item.Key, item.Value, true);
+                }
+            }
+        }
+
+        public void UndoGivePrize(UserPrize prize)
+        {
+            if (prize.Resources != null) _wrapper.Resources.Substract(prize.Resources);
+            _wrapper.Skills.Points -= prize.SkillPoints;
+            if (prize.BlackMarketItems != null)
+            {
+                foreach (KeyValuePair<int, int> item in prize.BlackMarketItems)
+                {
+                    _wrapper.BlackMarket.RemoveItems(item.Key, item.Value);
+                }
+            }
         }
 
         /// <summary>

@@ -15,6 +15,8 @@ namespace Assets.Model.Gameplay.Alliances.Data
         Intelligence = 55,
         Defender = 60,
         Staff = 70,
+        // Ranks below this value (Leader to Staff) are the alliance's officers.
+        Officer = 75,
         Recruit = 80,
         Trainee = 90,
         Invited = 1000

@@ -339,6 +339,12 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes
         public const int RobotLimitCont = 10;
         public const int HeligetRobotLimitCont = 6;
 
+        // Names the shop's offer and price rules use for these ids.
+        public const int RobotCenter = BuildingIdRobot1;
+        public const int SiderisLab = BuildingIdGunTurrets;
+        public const int Warehouse = BuildingIdWarehouse;
+        public const int Bank = BuildingIdBank;
+
         #endregion
 
         #region Special Collections

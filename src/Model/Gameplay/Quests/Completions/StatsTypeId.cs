@@ -70,6 +70,8 @@ namespace Assets.Model.Gameplay.Quests.Completions
 
 		VipDailyQuestCompleted,
 
-		SuccessfulAttack
+		SuccessfulAttack,
+
+		TotalResources
 	}
 }

@@ -15,6 +15,7 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info
 		Robot,
 		Holidays,
 		Military,
-		Decor
+		Decor,
+		Mine
 	}
 }
