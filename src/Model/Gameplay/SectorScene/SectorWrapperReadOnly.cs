@@ -142,7 +142,7 @@ namespace Assets.Model.Gameplay.SectorScene
         /// higher level that is below maxLevel. For levels 2, 5, 4 with maxLevel 5 the result is
         /// the one at 4. The first match is kept even if it is itself at or above maxLevel.
         /// </summary>
-        public SceneObject GetBuildingWithMaxLevel(int typeId, int minLevel, int? maxLevel)
+        public SceneObject GetBuildingWithMaxLevel(int typeId, int minLevel = 0, int? maxLevel = null)
         {
             var bulidings = GetBuildings(typeId, minLevel).ToList();
             if (!AotFixes.AotAny(bulidings)) return null;

@@ -7,6 +7,7 @@ namespace Assets.Model.Gameplay.Units
     using System.Reflection;
     using Assets.Model.Gameplay.Alliances.Data;
     using Assets.Model.Gameplay.Common;
+    using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
     using Assets.Model.Gameplay.Locations;
     using Assets.Model.Gameplay.Locations.Notes;
     using Assets.Model.Gameplay.Map;
