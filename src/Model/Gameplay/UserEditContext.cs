@@ -19,6 +19,9 @@ using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Vip;
 using Assets.Model.Network.GameServer.Dto;
+using Assets.Model.Base.Gameplay.Character;
+using Assets.Model.Base.Gameplay.Triggers;
+using MapWrapper = Assets.Model.Base.Gameplay.Map.MapWrapper;
 using ConstructionWrapper = Assets.Model.Base.Gameplay.Users.ConstructionWrapper;
 using LoyalityProgramWrapper = Assets.Model.Base.Gameplay.LoyalityProgram.LoyalityProgramWrapper;
 using TechnologyWrapper = Assets.Model.Base.Gameplay.Technologies.TechnologyWrapper;
@@ -179,6 +182,12 @@ namespace Assets.Model.Gameplay
         {
             get { return Wrapper.Normalization; }
         }
+
+        public MapWrapper Map { get { return Wrapper.Map; } }
+
+        public CharacterWrapper Character { get { return Wrapper.Character; } }
+
+        public TriggerWrapper Triggers { get { return Wrapper.Triggers; } }
 
         public static UserEditContext Current
         {

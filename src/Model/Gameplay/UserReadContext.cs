@@ -22,6 +22,9 @@ using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Vip;
+using Assets.Model.Base.Gameplay.Character;
+using Assets.Model.Base.Gameplay.Triggers;
+using MapWrapperReadOnly = Assets.Model.Base.Gameplay.Map.MapWrapperReadOnly;
 using MapPos = Assets.Model.Base.Gameplay.Map.MapPos;
 using BuyingWrapper = Assets.Model.Base.Gameplay.Users.BuyingWrapper;
 using ConstructionWrapperReadOnly = Assets.Model.Base.Gameplay.Users.ConstructionWrapperReadOnly;
@@ -148,6 +151,9 @@ namespace Assets.Model.Gameplay
         public ExperienceWrapperReadOnly Experience { get { return Wrapper.Experience; } }
         public NormalizationWrapperReadOnly Normalization { get { return Wrapper.Normalization; } }
         public BuyingWrapper Buying { get { return Wrapper.Buying; } }
+        public MapWrapperReadOnly Map { get { return Wrapper.Map; } }
+        public CharacterWrapperReadOnly Character { get { return Wrapper.Character; } }
+        public TriggerWrapperReadOnly Triggers { get { return Wrapper.Triggers; } }
 
         /// <summary>
         /// Leaves the user's lock; a second call does nothing.

@@ -4,6 +4,7 @@ using Assets.Model.Gameplay.Quests;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Network.GameServer.Managers;
 
+using Assets.Model.Base.Gameplay.Quests;
 namespace Assets.Model.Common.Analytics
 {
     public static class EventAnalytics

@@ -6,6 +6,7 @@ using Assets.ViewModel;
 using Assets.ViewModel.Forms.MailForm.AdvisersReportsItems;
 using JetBrains.Annotations;
 
+using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
 namespace Assets.Model.Common.Misc
 {
     public static class MailHelper

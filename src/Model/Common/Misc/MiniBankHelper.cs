@@ -4,6 +4,7 @@ using Assets.ViewModel;
 using Assets.ViewModel.Popups;
 using JetBrains.Annotations;
 
+using Assets.ViewModel.Base;
 namespace Assets.Model.Common.Misc
 {
     internal static class MiniBankHelper

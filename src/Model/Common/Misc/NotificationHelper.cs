@@ -12,6 +12,8 @@ using Assets.ViewModel.Forms.MailForm;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Popups;
 
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Questinfo;
 namespace Assets.Model.Common.Misc
 {
     public static class NotificationHelper

@@ -9,6 +9,7 @@ using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
 using Assets.ViewModel.Popups;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
 namespace Assets.Model.Common.Misc
 {
     public static class TroopsConversionHelper

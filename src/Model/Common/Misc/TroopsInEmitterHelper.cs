@@ -10,6 +10,7 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Static;
 
+using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
 namespace Assets.Model.Common.Misc
 {
     /// <summary>

@@ -12,6 +12,7 @@ using Assets.Model.Gameplay.Map;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Common.Localization;
 
+using Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification;
 namespace Assets.Model.Common.Misc
 {
     public static class TroopsInfoHelper

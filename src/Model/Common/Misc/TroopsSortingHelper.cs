@@ -9,6 +9,8 @@ using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
 using Assets.ViewModel.Forms.TroopsInfo.TroopsClassification;
 using Assets.Model.Gameplay.Troops;
 
+using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
+using Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification;
 namespace Assets.Model.Common.Misc
 {
     public static class TroopsSortingHelper

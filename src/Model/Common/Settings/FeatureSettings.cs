@@ -1,6 +1,10 @@
 using System;
 using System.Globalization;
+using System.Collections.Generic;
 using System.Linq;
+using Assets.Model.Base.Common.Settings;
+using Assets.Model.Base.Gameplay.Dragon.Data;
+using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Login;
 using Assets.Serialization;
 using UnityEngine;
@@ -30,6 +34,75 @@ namespace Assets.Model.Common.Settings
     }
 
     /// <summary>
+    /// Each section below is read from a sign-in parameter "key:{json}", like UnitSettings; when
+    /// the parameter is missing the section keeps its defaults (switched off).
+    /// </summary>
+    public class DragonSettings
+    {
+        [Json("e")] public bool Enabled;
+        [Json("l")] public bool ActiveAbilitiesLimitEnabled;
+        [Json("i")] public bool AbilityInstantEnabled;
+        [Json("h")] public int MaxHits;
+        [Json("p")] public double HitsRefreshPrice;
+        [Json("t")] public double HitsRefreshTimeInHours;
+        [Json("f")] public int MaxFightsPerDay;
+        [Json("a")] public int MaxActivationPerDay;
+        [Json("m")] public int MaxActiveAbilitiesCount;
+        [Json("v")] public int MaxActiveVipAbilitiesCount;
+        [Json("c")] public double MonsterLastHitPowerCoef;
+        [Json("g")] public double MonsterMaxHealth;
+        [Json("r")] public double RenamePrice;
+        [Json("x")] public double AbilityExpirationTimeInHours;
+        [Json("n")] public int AbilityCancellationPerionInMinutes;
+        [Json("s")] public List<Hit> FirstFightHitListTemplate;
+    }
+
+    public class SectorTeleportationSettings
+    {
+        [Json("r")] public double RegularTeleportationDelayDays;
+        [Json("n")] public double RandomTeleportationDelayDays;
+    }
+
+    public class AggressivesPackSettings
+    {
+        [Json("e")] public bool Enabled;
+        [Json("m")] public int AdditionalPaymentMinutes;
+    }
+
+    public class GlobalMessageShowModeSettings
+    {
+        [Json("d")] public bool DisablePromoIfMessageExist;
+    }
+
+    public class TechnologySettings
+    {
+        [Json("d")] public bool TechnologyDoubleQueueEnabled;
+    }
+
+    public class MessagesSettings
+    {
+        [Json("x")] public bool ExternalStorageEnabled;
+    }
+
+    public class DynamicMinesSettings
+    {
+        [Json("e")] public bool Enabled;
+        [Json("d")] public double MiningDelayHours;
+        [Json("i")] public double FreeMineInactivityTimeoutHours;
+        [Json("o")] public int OccupiedMinesLimit;
+        [Json("c")] public Dictionary<ResourceTypeId, double> ResourcesCoeffs;
+
+        public double GetMiningDelayHours() { return MiningDelayHours; }
+        public double GetFreeMineInactivityTimeoutHours() { return FreeMineInactivityTimeoutHours; }
+        public int GetOccupiedMinesLimit() { return OccupiedMinesLimit; }
+
+        public Dictionary<ResourceTypeId, double> GetDynamicMinesResourcesCoeffs()
+        {
+            return ResourcesCoeffs ?? (ResourcesCoeffs = new Dictionary<ResourceTypeId, double>());
+        }
+    }
+
+    /// <summary>
     /// Built once from the sign-in result. Most flags are true only when a parameter string exactly
     /// equal to the named key is present in SignInParameters.
     /// </summary>
@@ -51,6 +124,28 @@ namespace Assets.Model.Common.Settings
         public bool ViralityEnabled;
         public bool StoryRaidsEnabled;
         public bool FilterTopAchievements;
+
+        public DragonSettings Dragon;
+        public InventorySettings Inventory;
+        public SectorTeleportationSettings SectorTeleportation;
+        public AggressivesPackSettings AggressivePacks;
+        public GlobalMessageShowModeSettings GlobalMessageShowMode;
+        public DynamicMinesSettings DynamicMines;
+        public TechnologySettings Technology;
+        public MessagesSettings Messages;
+        public int? AutoPlayBattleReportLevel;
+        public bool SessionChestEnabled;
+        public bool LoyaltyProgramEnabled;
+        public bool AllianceChatModerationEnabled;
+        public bool InstantBuyingEnabled;
+        public bool ResetDailyEnabled;
+        public bool CancelUnitEnabled;
+        public bool IsGemSlotsFixEnabled;
+        public bool AdditionalRaidLocationsEnabled;
+        public bool ResourceMinesEnabled;
+        public bool AllianceCitiesEnabled;
+        public bool ShowBuildingLevelDetails;
+        public bool TriggersEnabled;
 
         /// <summary>
         /// SignInParameters must be non-null, or the first Contains call throws.
@@ -76,6 +171,62 @@ namespace Assets.Model.Common.Settings
             TowersEnabled = dto.SignInParameters.Contains("towers_enabled");
             ViralityEnabled = dto.SignInParameters.Contains("has_virality");
             StoryRaidsEnabled = dto.SignInParameters.Contains("story_raid_locations_enabled");
+            Inventory = new InventorySettings(dto);
+            Dragon = FromParameter<DragonSettings>(dto, "dragon_settings");
+            SectorTeleportation = FromParameter<SectorTeleportationSettings>(dto, "sector_teleportation_settings");
+            AggressivePacks = FromParameter<AggressivesPackSettings>(dto, "aggressive_packs_settings");
+            GlobalMessageShowMode = FromParameter<GlobalMessageShowModeSettings>(dto, "global_message_show_mode");
+            DynamicMines = FromParameter<DynamicMinesSettings>(dto, "dynamic_mines_settings");
+            Technology = FromParameter<TechnologySettings>(dto, "technology_settings");
+            Messages = FromParameter<MessagesSettings>(dto, "messages_settings");
+            AutoPlayBattleReportLevel = GetAutoPlayBattleReportLevel(dto);
+            SessionChestEnabled = dto.SignInParameters.Contains("session_chest_enabled");
+            LoyaltyProgramEnabled = dto.SignInParameters.Contains("loyalty_program_enabled");
+            AllianceChatModerationEnabled = dto.SignInParameters.Contains("alliance_chat_moderation_enabled");
+            InstantBuyingEnabled = dto.SignInParameters.Contains("instant_buying_enabled");
+            ResetDailyEnabled = dto.SignInParameters.Contains("reset_daily_enabled");
+            CancelUnitEnabled = dto.SignInParameters.Contains("cancel_unit_enabled");
+            IsGemSlotsFixEnabled = dto.SignInParameters.Contains("gem_slots_fix_enabled");
+            AdditionalRaidLocationsEnabled = dto.SignInParameters.Contains("bmi_additional_raidLocation_enabled");
+            ResourceMinesEnabled = !dto.SignInParameters.Contains("resource_mines_disabled");
+            AllianceCitiesEnabled = dto.SignInParameters.Contains("alliance_city_enabled");
+            ShowBuildingLevelDetails = dto.SignInParameters.Contains("show_building_level_details");
+            TriggersEnabled = dto.SignInParameters.Contains("trigger_events_enabled");
+        }
+
+        private static T FromParameter<T>(SignInResultDto dto, string key) where T : class, new()
+        {
+            string parameter = dto.SignInParameters.Find(p => p != null && p.StartsWith(key + ":"));
+            return parameter == null ? new T() : JsonC.FromJsonStr<T>(parameter.Substring(key.Length + 1));
+        }
+
+        private static int? GetAutoPlayBattleReportLevel(SignInResultDto dto)
+        {
+            List<string> list = dto.SignInParameters;
+            if (list == null || list.Count == 0)
+            {
+                return null;
+            }
+
+            string parameter = list.FirstOrDefault(p => p != null && p.Contains("autoplay_battle_report_level"));
+            if (parameter == null)
+            {
+                return null;
+            }
+
+            string[] args = parameter.Split(new[] { ':' });
+            if (args.Length < 2)
+            {
+                return null;
+            }
+
+            int value;
+            if (!Int32.TryParse(args[1], out value))
+            {
+                return null;
+            }
+
+            return value;
         }
 
         private BlackMarketSettings BuildBlackMarketSettings(SignInResultDto dto)

@@ -3,6 +3,7 @@ using System.Linq;
 using Assets.Model.Common.Analytics;
 using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.Achievements;
+using Assets.Model.Base.Gameplay.Alliances.Cities;
 using Assets.Model.Gameplay.Alliances.Commands;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Common;
@@ -23,6 +24,7 @@ namespace Assets.Model.Gameplay.Alliances
         public new KnownAllianceWrapper KnownAlliances { get { return (KnownAllianceWrapper)base.KnownAlliances; } }
         public new AlliancePermissionWrapper Permissions { get { return (AlliancePermissionWrapper)base.Permissions; } }
         public new AllianceTowerWrapper Towers { get { return (AllianceTowerWrapper)base.Towers; } }
+        public new AllianceCityWrapper City { get { return (AllianceCityWrapper)base.City; } }
 
         public new long? UserAllianceId { get { return UserAllianceData.AllianceId; } set { UserAllianceData.AllianceId = value; } }
         public new AllianceMemberRankId? UserRankId { get { return UserAllianceData.RankId; } set { UserAllianceData.RankId = value; } }
@@ -69,8 +71,8 @@ namespace Assets.Model.Gameplay.Alliances
         private volatile int _allianceRefreshTimeMs = Int32.MaxValue;
         private volatile IGameCmd _cmd;
 
-        public AllianceWrapper(User user)
-            : base(user)
+        public AllianceWrapper(User user, UserWrapper wrapper)
+            : base(user, wrapper)
         {
         }
 
@@ -93,6 +95,8 @@ namespace Assets.Model.Gameplay.Alliances
                 if (UserAllianceData.AllianceId == null)
                 {
                     Alliance = null;
+                    // The city goes with the alliance, so none of a former alliance stays loaded.
+                    City.RemoveCity();
                     // The user left, so listeners are told even though no server call is made.
                     OnChanged.Enqueue();
                 }
@@ -104,6 +108,7 @@ namespace Assets.Model.Gameplay.Alliances
                 else
                     UpdateAlliance();
             }
+            City.RefreshCity();
         }
 
         /// <summary>
@@ -213,6 +218,8 @@ namespace Assets.Model.Gameplay.Alliances
             List<long> userIds = GetKnownUserIds().Where(userId => !AppModel.UserNotes.Contains(userId)).ToList();
             List<long> allianceIds = GetKnownAllianceIds().Where(allianceId => !AppModel.AllianceNotes.Contains(allianceId)).ToList();
             List<long> towerIds = Towers.OccupiedTowerIds.Where(towerId => !AppModel.LocationNotes.Contains(towerId)).ToList();
+            if (City.Id != null && !AppModel.LocationNotes.Contains(City.Id.Value))
+                towerIds.Add(City.Id.Value);
             if (userIds.Count > 0 || allianceIds.Count > 0 || towerIds.Count > 0)
                 new GetNotesCmd(userIds, allianceIds, towerIds, true, true, true).Execute();
         }

@@ -4,6 +4,7 @@ using System.Reflection;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Logging;
 using Assets.Dependencies.Logging;
+using Assets.Model.Base.Gameplay.Alliances.Cities;
 using Assets.Model.Gameplay.Alliances.Commands;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Alliances.Notes;
@@ -29,7 +30,7 @@ namespace Assets.Model.Gameplay.Alliances
         protected UserAllianceData UserAllianceData;
         protected UserStatsData StatsData;
 
-        protected AllianceWrapperReadOnly(User user)
+        protected AllianceWrapperReadOnly(User user, UserWrapper wrapper)
         {
             Alliance = null;
             // Both objects must be updatable, because the writable subclass changes them in place.
@@ -39,6 +40,7 @@ namespace Assets.Model.Gameplay.Alliances
             KnownAlliances = new KnownAllianceWrapper();
             Permissions = new AlliancePermissionWrapper();
             Towers = new AllianceTowerWrapper();
+            City = new AllianceCityWrapper(user, wrapper);
         }
 
         /// <summary>
@@ -51,6 +53,7 @@ namespace Assets.Model.Gameplay.Alliances
             ((IAllianceWrapper)KnownAlliances).UpdateImpl(alliance);
             ((IAllianceWrapper)Permissions).UpdateImpl(alliance);
             ((IAllianceWrapper)Towers).UpdateImpl(alliance);
+            ((IAllianceWrapper)City).UpdateImpl(alliance);
             OnChanged.Enqueue();
         }
 
@@ -68,12 +71,18 @@ namespace Assets.Model.Gameplay.Alliances
         public KnownAllianceWrapperReadOnly KnownAlliances { get; private set; }
         public AlliancePermissionWrapperReadOnly Permissions { get; private set; }
         public AllianceTowerWrapperReadOnly Towers { get; private set; }
+        public AllianceCityWrapperReadonly City { get; private set; }
 
         public int SegmentId { get { return Alliance.SegmentId; } }
         /// <summary>
         /// Comes from the user's own data. It can be true while Alliance is still null, in which
         /// case IsLoading is true.
         /// </summary>
+        /// <summary>
+        /// True once the user's alliance is loaded; the getters below that read it throw until then.
+        /// </summary>
+        public bool HasAlliance { get { return Alliance != null; } }
+
         public bool UserInAlliance { get { return UserAllianceData.AllianceId.HasValue; } }
 
         /// <summary>

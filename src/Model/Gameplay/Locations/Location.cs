@@ -4,6 +4,7 @@ using Assets.Model.Gameplay.Locations.World;
 using Assets.Model.Gameplay.Map;
 using Assets.Serialization;
 using System;
+using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
 using MapPos = Assets.Model.Base.Gameplay.Map.MapPos;
 
 namespace Assets.Model.Gameplay.Locations
@@ -30,6 +31,11 @@ namespace Assets.Model.Gameplay.Locations
         public int CalcHash()
         {
             return 0;
+        }
+
+        public bool IsAllianceCity
+        {
+            get { return GameData != null && GameData.AllianceCityData != null; }
         }
     }
 
@@ -74,6 +80,9 @@ namespace Assets.Model.Gameplay.Locations
 
         [Json("sd")]
         public LocationStatsData StatsData;
+
+        [Json("cd")]
+        public LocationCityData AllianceCityData;    // set if location is an alliance city
     }
 
 }

@@ -15,6 +15,7 @@ using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 
+using Assets.Model.Base.Gameplay.Quests.Completions;
 namespace Assets.Model.Gameplay.Misc {
     /// <summary>
     /// Read-side view of the player's contact lists, favourites and the ids of users, alliances and

@@ -17,6 +17,7 @@ using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 
+using Assets.Model.Base.Gameplay.Troops;
 namespace Assets.Model.Gameplay.Misc
 {
     /// <summary>

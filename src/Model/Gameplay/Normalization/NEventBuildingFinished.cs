@@ -5,6 +5,7 @@ using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Users;
 
+using Assets.Model.Base.Gameplay.Quests.Completions;
 namespace Assets.Model.Gameplay.Normalization
 {
     public class NEventBuildingFinished : NEventConstruction

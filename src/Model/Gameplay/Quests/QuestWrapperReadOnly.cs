@@ -1,3 +1,4 @@
+using Assets.Model.Base.Gameplay.Quests.Completions;
 namespace Assets.Model.Gameplay.Quests
 {
     using System;

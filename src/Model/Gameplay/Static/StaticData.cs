@@ -10,6 +10,11 @@ using Assets.Model.Gameplay.Skills;
 using Assets.Model.Gameplay.Static.Data;
 using Assets.Model.Gameplay.Troops;
 using Assets.Serialization;
+using StaticAllianceCityData = Assets.Model.Base.Gameplay.Static.Data.StaticAllianceCityData;
+using StaticInventoryData = Assets.Model.Base.Gameplay.Static.Data.StaticInventoryData;
+using StaticDragonAbilitiesData = Assets.Model.Base.Gameplay.Static.Data.StaticDragonAbilitiesData;
+using StaticCharacterData = Assets.Model.Base.Gameplay.Static.Data.StaticCharacterData;
+using AvatarInfo = Assets.Model.Base.Gameplay.Static.Data.AvatarInfo;
 
 namespace Assets.Model.Gameplay.Static
 {
@@ -204,6 +209,30 @@ namespace Assets.Model.Gameplay.Static
 
         [Json("sqd")]
         public StaticQuestData QuestData;
+
+        [Json("acd")]
+        public StaticAllianceCityData AllianceCityData;
+
+        [Json("sid")]
+        public StaticInventoryData InventoryData;
+
+        [Json("dad")]
+        public StaticDragonAbilitiesData DragonAbilitiesData;
+
+        [Json("chd")]
+        public StaticCharacterData CharacterData;
+
+        [Json("avd")]
+        public List<AvatarInfo> AvatarInfosData;
+
+        [Json("mpk")]
+        public double MutantPowerKoeff;
+
+        [Json("bai")]
+        public long? BraredexAllianceId;
+
+        [Json("bti")]
+        public long[] BraredexTowerIds;
 
         [Json("uml")]
         public int UserMessagesPerDayLimit;

@@ -16,6 +16,9 @@ using Assets.Model.Gameplay.Stats;
 using Assets.Model.Gameplay.Technologies;
 using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Vip;
+using Assets.Model.Base.Gameplay.Character;
+using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Base.Gameplay.Triggers;
 using BuyingWrapper = Assets.Model.Base.Gameplay.Users.BuyingWrapper;
 using ConstructionWrapper = Assets.Model.Base.Gameplay.Users.ConstructionWrapper;
 using LoyalityProgramWrapper = Assets.Model.Base.Gameplay.LoyalityProgram.LoyalityProgramWrapper;
@@ -62,6 +65,9 @@ namespace Assets.Model.Gameplay.Users
         public ExperienceWrapper Experience { get; private set; }
         public NormalizationWrapper Normalization { get; private set; }
         public BuyingWrapper Buying { get; private set; }
+        public MapWrapper Map { get; private set; }
+        public CharacterWrapper Character { get; private set; }
+        public TriggerWrapper Triggers { get; private set; }
 
         /// <summary>
         /// The friend list comes with the sign-in result rather than in the game data.
@@ -91,7 +97,7 @@ namespace Assets.Model.Gameplay.Users
             Locations = new LocationWrapper(user, Sector);
             Construction = new ConstructionWrapper(user);
             Raid = new RaidWrapper(user);
-            Alliance = new AllianceWrapper(user);
+            Alliance = new AllianceWrapper(user, this);
             BlackMarket = new BlackMarketWrapper(user, this);
             Skills = new SkillWrapper(user);
             GameSettings = new GameSettingsWrapper(user);
@@ -104,6 +110,9 @@ namespace Assets.Model.Gameplay.Users
             Experience = new ExperienceWrapper(user, this);
             // Buying reads the sector, technologies, shop and alliance as it is made.
             Buying = new BuyingWrapper(user, this);
+            Map = new MapWrapper(user);
+            Character = new CharacterWrapper(user);
+            Triggers = new TriggerWrapper(user);
         }
     }
 }

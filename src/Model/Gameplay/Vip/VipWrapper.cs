@@ -8,6 +8,7 @@ using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Vip.Data;
 
+using Assets.Model.Gameplay.Static.Data;
 namespace Assets.Model.Gameplay.Vip
 {
     public class VipWrapper : VipWrapperReadOnly

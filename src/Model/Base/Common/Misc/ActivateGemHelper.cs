@@ -3,6 +3,8 @@ using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static;
 
+using Assets.Model.Gameplay.Static;
+using Assets.ViewModel.Forms.Questinfo;
 namespace Assets.Model.Base.Common.Misc
 {
     public static class ActivateGemHelper

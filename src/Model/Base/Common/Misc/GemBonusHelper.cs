@@ -6,6 +6,9 @@ using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
 
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Troops;
+using Assets.ViewModel.Base.Popups.ActivategemPopup;
 namespace Assets.Model.Base.Common.Misc
 {
   /// <summary>

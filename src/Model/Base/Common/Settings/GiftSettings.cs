@@ -1,6 +1,7 @@
 using Json = Assets.Serialization;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Login;
+using Assets.Model.Common.Settings;
 namespace Assets.Model.Base.Common.Settings
 {
     using System.Collections.Generic;

@@ -4,6 +4,7 @@ using Assets.Model.Base.Gameplay.Character.Data;
 using Assets.Model.Common.Events;
 using Assets.Model.Gameplay.Users;
 
+using Assets.Model.Gameplay;
 namespace Assets.Model.Base.Gameplay.Character
 {
 	/// <summary>

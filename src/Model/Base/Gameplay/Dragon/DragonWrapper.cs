@@ -9,6 +9,7 @@ using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Gameplay.Quests;
 using Assets.Model.Gameplay.Users;
 
+using Assets.Model.Gameplay.Static;
 namespace Assets.Model.Base.Gameplay.Dragon
 {
 	public class DragonWrapper : DragonWrapperReadOnly

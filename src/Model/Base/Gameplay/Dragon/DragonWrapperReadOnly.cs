@@ -1,3 +1,4 @@
+using Assets.Model.Gameplay;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +13,8 @@ using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Quests;
 using Assets.Model.Gameplay.Users;
 
+using Assets.Model.Common.Logging;
+using Assets.Model.Gameplay.Static;
 namespace Assets.Model.Base.Gameplay.Dragon
 {
     /// <summary>

@@ -1,3 +1,4 @@
+using Assets.Model.Gameplay;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,6 +15,9 @@ using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Users;
 
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Base.Gameplay.Inventory.Data;
+using Assets.Model.Gameplay.Static;
 namespace Assets.Model.Base.Gameplay.Inventory
 {
     public abstract class InventoryWrapperReadOnly

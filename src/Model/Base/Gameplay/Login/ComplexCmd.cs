@@ -1,5 +1,6 @@
 using Assets.Dependencies.Logging;
 using Assets.Model.Network.GameServer;
+using Assets.ViewModel;
 namespace Assets.Model.Base.Gameplay.Login
 {
     using System;

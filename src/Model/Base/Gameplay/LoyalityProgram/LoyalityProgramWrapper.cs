@@ -1,3 +1,4 @@
+using Assets.Model.Gameplay;
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Users;

@@ -4,6 +4,7 @@ using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Users;
 
+using Assets.Model.Gameplay;
 namespace Assets.Model.Base.Gameplay.Map
 {
     /// <summary>

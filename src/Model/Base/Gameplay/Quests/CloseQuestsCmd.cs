@@ -11,6 +11,7 @@ using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay;
 using JsonProperty = Assets.Serialization.JsonAttribute;
 
+using Assets.Model.Common.Logging;
 namespace Assets.Model.Base.Gameplay.Quests
 {
 	/// <summary>

@@ -4,6 +4,7 @@ using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Troops;
+using Assets.Model.Gameplay.Static;
 using TroopsStatsByGroupDictionary = System.Collections.Generic.Dictionary<int, Assets.Model.Gameplay.Alliances.Data.TroopsStats>;
 
 namespace Assets.Model.Base.Gameplay.Troops

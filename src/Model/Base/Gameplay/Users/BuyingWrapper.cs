@@ -1,3 +1,4 @@
+using Assets.Model.Gameplay;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +13,7 @@ using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Users;
 
+using Assets.Model.Gameplay.Static;
 namespace Assets.Model.Base.Gameplay.Users
 {
     /// <summary>

@@ -9,6 +9,8 @@ using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Users;
 
 
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common;
 namespace Assets.Model.Base.Gameplay.Users
 {
   /// <summary>

@@ -1,3 +1,4 @@
+using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
 using System;
 using Assets.Serialization;
 
@@ -22,6 +23,7 @@ namespace Assets.Model.Gameplay.Alliances.Data {
         [Json("s")] public AllianceEventData EventData;
         [Json("p")] public AlliancePermissionData PermissionData;
         [Json("l")] public DateTime? LastTimeRenamed;
+        [Json("ac")] public AllianceCityData AllianceCityData;
 
         public void Update(UserEditContext user, AllianceGameData other) {
             Revision = other.Revision;
@@ -42,6 +44,7 @@ namespace Assets.Model.Gameplay.Alliances.Data {
             UpdatableUtils.Update(user, ref KnownAllianceData, other.KnownAllianceData);
             UpdatableUtils.Update(user, ref PermissionData, other.PermissionData);
             UpdatableUtils.Update(user, ref TowerData, other.TowerData);
+            UpdatableUtils.Update(user, ref AllianceCityData, other.AllianceCityData);
         }
 
         public int CalcHash() {

@@ -26,6 +26,7 @@ namespace Assets.Model.Gameplay.Alliances.Data
 		[Json("t")] public bool IsTrial;
 		[Json("u")] public int TowerUpdatesToday;
 		[Json("v")] public DateTime? LeavingDate;
+		[Json("hp")] public DateTime? LastHistoryProcessedDate;
 		public UserAllianceData() {}
 
 		/// <summary>
@@ -45,6 +46,7 @@ namespace Assets.Model.Gameplay.Alliances.Data
 			TowerUpdatesToday = other.TowerUpdatesToday;
 			LeavingDate = other.LeavingDate;
 			IsTrial = other.IsTrial;
+			LastHistoryProcessedDate = other.LastHistoryProcessedDate;
 
 			Requests = other.Requests;
 			Invitations = other.Invitations;

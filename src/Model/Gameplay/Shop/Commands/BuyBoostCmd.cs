@@ -13,6 +13,7 @@ using Assets.Model.Network.GameServer;
 using Assets.Serialization;
 using System;
 
+using Assets.Model.Gameplay.Units;
 namespace Assets.Model.Gameplay.Shop.Commands
 {
     /// <summary>

@@ -28,6 +28,12 @@ using Assets.Serialization;
 using System.Collections.Generic;
 using System.Diagnostics;
 using MapPos = Assets.Model.Base.Gameplay.Map.MapPos;
+using MapStateId = Assets.Model.Base.Gameplay.Map.MapStateId;
+using UserMapData = Assets.Model.Base.Gameplay.Map.UserMapData;
+using Assets.Model.Base.Gameplay.Bluelight.Data;
+using Assets.Model.Base.Gameplay.Character.Data;
+using Assets.Model.Base.Gameplay.Dragon.Data;
+using Assets.Model.Base.Gameplay.Triggers.Data;
 using TechnologyCenter = Assets.Model.Base.Gameplay.Technologies.TechnologyCenter;
 
 namespace Assets.Model.Gameplay.Users.Data
@@ -133,6 +139,27 @@ namespace Assets.Model.Gameplay.Users.Data
         [Json("w")]
         public UserChatSettings UserChatSettings;
 
+        [Json("ms")]
+        public MapStateId MapStateId;
+
+        [Json("cm")]
+        public MapPos ChangingToMapPos;
+
+        [Json("mp")]
+        public UserMapData MapData;
+
+        [Json("dr")]
+        public UserDragonData DragonData;
+
+        [Json("ch")]
+        public UserCharacterData CharacterData;
+
+        [Json("tr")]
+        public UserTriggerData TriggerData;
+
+        [Json("bl")]
+        public UserBluelightData BluelightData;
+
         #endregion
 
         /// <summary>
@@ -220,6 +247,17 @@ namespace Assets.Model.Gameplay.Users.Data
             UpdatableUtils.Update(user, ref LoyalityProgramData, other.LoyalityProgramData);
             UpdatableUtils.Update(user, ref InvitationData, other.InvitationData);
             UpdatableUtils.Update(user, ref UserGameSettings, other.UserGameSettings);
+            UpdatableUtils.Update(user, ref DragonData, other.DragonData);
+            UpdatableUtils.Update(user, ref CharacterData, other.CharacterData);
+            UpdatableUtils.Update(user, ref TriggerData, other.TriggerData);
+            UpdatableUtils.Update(user, ref BluelightData, other.BluelightData);
+            if (!Equals(ChangingToMapPos, other.ChangingToMapPos))
+            {
+                ChangingToMapPos = other.ChangingToMapPos;
+                user.Map.OnChangingToMapPos.Enqueue();
+            }
+            MapStateId = other.MapStateId;
+            MapData = other.MapData;
             
             // These three sections are replaced by reference rather than merged, so they do not
             // raise their own change events.
@@ -278,6 +316,10 @@ namespace Assets.Model.Gameplay.Users.Data
             hash = hash * 397 ^ (LoyalityProgramData != null ? LoyalityProgramData.CalcHash() : 0);
             hash = hash * 397 ^ (UserGameSettings != null ? UserGameSettings.CalcHash() : 0);
             hash = hash * 397 ^ (UserChatSettings != null ? UserChatSettings.GetHashCode() : 0);
+            hash = hash * 397 ^ (DragonData != null ? DragonData.CalcHash() : 0);
+            hash = hash * 397 ^ (CharacterData != null ? CharacterData.CalcHash() : 0);
+            hash = hash * 397 ^ (TriggerData != null ? TriggerData.CalcHash() : 0);
+            hash = hash * 397 ^ (BluelightData != null ? BluelightData.CalcHash() : 0);
             return hash;
         }
 

@@ -1,3 +1,4 @@
+using Assets.Model.Gameplay;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +13,7 @@ using Assets.Model.Gameplay.Alliances;
 using Assets.Model.Gameplay.Locations;
 using Assets.Model.Gameplay.Users;
 
+using Assets.Model.Gameplay.Static;
 namespace Assets.Model.Base.Gameplay.Alliances.Cities {
     /// <summary>
     /// Read-only view of the alliance city's technologies for one user. Bonus getters return 0

@@ -13,6 +13,10 @@ using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay.Users;
 
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Locations;
+using Assets.Model.Gameplay.Locations.Notes;
+using Assets.Model.Gameplay.Static;
 namespace Assets.Model.Base.Gameplay.Alliances.Cities
 {
     /// <summary>

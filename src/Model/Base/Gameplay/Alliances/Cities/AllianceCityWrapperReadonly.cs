@@ -1,3 +1,4 @@
+using Assets.Model.Gameplay;
 using System;
 using System.Collections.Generic;
 using Assets.Model.Common.Events;
@@ -12,6 +13,7 @@ using Assets.Model.Gameplay.Alliances;
 using Assets.Model.Gameplay.Locations;
 using Assets.Model.Gameplay.Users;
 
+using Assets.Model.Gameplay.Static;
 namespace Assets.Model.Base.Gameplay.Alliances.Cities {
     /// <summary>
     /// Read-only view of the alliance city for one user. It builds its own technology wrapper and

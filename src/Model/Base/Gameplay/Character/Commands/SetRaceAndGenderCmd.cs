@@ -7,6 +7,8 @@ using Assets.Model.Network.GameServer;
 using Assets.Serialization;
 using Assets.Model.Gameplay;
 
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Static;
 namespace Assets.Model.Base.Gameplay.Character.Commands
 {
 	/// <summary>

@@ -11,6 +11,7 @@ using Assets.Serialization;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay;
 
+using Assets.Model.Gameplay.Static;
 namespace Assets.Model.Base.Gameplay.Dragon.Commands
 {
     using Troops = Assets.Model.Gameplay.Troops.Troops;

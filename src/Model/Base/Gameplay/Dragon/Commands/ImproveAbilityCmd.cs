@@ -8,6 +8,7 @@ using Assets.Model.Network.GameServer;
 using Assets.Serialization;
 using Assets.Model.Gameplay;
 
+using Assets.Model.Gameplay.Static;
 namespace Assets.Model.Base.Gameplay.Dragon.Commands
 {
     /// <summary> Start ability upgrade. Also can be used to update ability improvement. </summary>

@@ -3,6 +3,7 @@ using Assets.Model.Base.Gameplay.Static;
 using Assets.Serialization;
 using Assets.Model.Gameplay;
 
+using Assets.Model.Gameplay.Static;
 namespace Assets.Model.Base.Gameplay.Dragon.Data
 {
     /// <summary> Dragon Ability data class. </summary>

@@ -11,6 +11,8 @@ using Assets.Model.Network.GameServer;
 using Assets.Serialization;
 using Assets.Model.Gameplay.Map;
 
+using Assets.Model.Common.Logging;
+using Assets.Model.Gameplay.Locations.Notes;
 namespace Assets.Model.Base.Gameplay.Map.Commands
 {
     public class GetMapCmd : MapCmd

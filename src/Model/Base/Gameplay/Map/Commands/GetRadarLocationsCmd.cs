@@ -2,6 +2,7 @@ using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Network.GameServer;
 
+using Assets.Model.Gameplay.Locations;
 namespace Assets.Model.Base.Gameplay.Map.Commands
 {
     public class GetRadarLocationsCmd : UserCmd<MapOutput>

@@ -6,6 +6,7 @@ using Assets.Model.Network.GameServer;
 using Assets.Serialization;
 using Assets.Model.Gameplay;
 
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 namespace Assets.Model.Base.Gameplay.Map.Commands
 {
     /// <summary>

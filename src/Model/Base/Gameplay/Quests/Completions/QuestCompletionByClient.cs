@@ -4,6 +4,8 @@ using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay;
 using JsonProperty = Assets.Serialization.JsonAttribute;
 
+using Assets.Model.Gameplay.Quests;
+using Assets.Model.Gameplay.Quests.Data;
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {
 	public class QuestCompletionByClient

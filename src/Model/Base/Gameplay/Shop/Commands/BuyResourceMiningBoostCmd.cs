@@ -5,6 +5,7 @@ using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay;
 
+using Assets.Model.Gameplay.Static;
 namespace Assets.Model.Base.Gameplay.Shop.Commands
 {
     /// <summary>

@@ -8,6 +8,7 @@ using Assets.Model.Base.Gameplay.Inventory.Data;
 
 using InventoryItemGroup = Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.InventoryItemGroup;
 
+using Assets.Model.Gameplay.Static;
 namespace Assets.Model.Base.Gameplay.Static.Data
 {
     /// <summary>

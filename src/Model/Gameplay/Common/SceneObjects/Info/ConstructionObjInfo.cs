@@ -7,6 +7,7 @@ using Assets.Model.Gameplay.Users;
 using Assets.Serialization;
 using Constructable = Assets.Model.Base.Gameplay.Users.Constructable;
 
+using Assets.Model.Base.Gameplay.Users;
 namespace Assets.Model.Gameplay.Common.SceneObjects.Info
 {
     public class ConstructionObjInfo : IUpdatable<ConstructionObjInfo>

@@ -9,6 +9,7 @@ using Assets.Model.Network.GameServer;
 using Assets.Serialization;
 using Assets.Model.Gameplay.Locations.Notes;
 
+using Assets.Model.Gameplay;
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {
 	/// <summary>

@@ -8,6 +8,7 @@ using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay;
 using Json = Assets.Serialization;
 
+using Assets.Model.Gameplay.Static;
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {
 	/// <summary>

@@ -6,6 +6,8 @@ using Assets.Model.Network.GameServer;
 using Assets.Serialization;
 using Assets.Model.Gameplay;
 
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Static;
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {
     /// <summary>

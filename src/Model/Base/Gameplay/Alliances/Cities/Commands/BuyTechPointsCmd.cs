@@ -9,6 +9,8 @@ using Assets.Model.Network.GameServer;
 using Assets.Model.Gameplay;
 using DateTime = System.DateTime;
 
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Static;
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {
     /// <summary>

@@ -7,6 +7,7 @@ using Assets.Serialization;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay;
 
+using Assets.Model.Gameplay.Static;
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {
     /// <summary>

@@ -10,6 +10,8 @@ using Assets.Serialization;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay;
 
+using Assets.Model.Gameplay.Static;
+using Assets.ViewModel.Controls.MainScene.Map;
 namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
 {
     /// <summary>

@@ -11,6 +11,10 @@ using Assets.Model.Gameplay.Locations;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay;
 
+using Assets.Model.Common.Settings;
+using Assets.Model.Gameplay.Locations.Towers;
+using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Static.Data;
 namespace Assets.Model.Base.Gameplay.Locations.Towers.Commands {
     /// <summary>
     /// Buys a paid defender slot in a tower held by the user's alliance. The price is taken locally

@@ -1,3 +1,4 @@
+using Assets.Model.Gameplay;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using System.Reflection;
@@ -5,6 +6,7 @@ using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Users;
 
+using Assets.Model.Common.Logging;
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Appliers
 {
 	/// <summary>
