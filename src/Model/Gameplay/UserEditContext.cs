@@ -1,3 +1,4 @@
+using Assets.Model.Base.Gameplay.Inventory;
 using System;
 using Assets.Model.Gameplay.Alliances;
 using Assets.Model.Gameplay.Gems;
@@ -19,7 +20,10 @@ using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Vip;
 using Assets.Model.Network.GameServer.Dto;
+using Assets.Model.Base.Gameplay.Bluelight;
 using Assets.Model.Base.Gameplay.Character;
+using Assets.Model.Base.Gameplay.Dragon;
+using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Triggers;
 using MapWrapper = Assets.Model.Base.Gameplay.Map.MapWrapper;
 using ConstructionWrapper = Assets.Model.Base.Gameplay.Users.ConstructionWrapper;
@@ -188,6 +192,14 @@ namespace Assets.Model.Gameplay
         public CharacterWrapper Character { get { return Wrapper.Character; } }
 
         public TriggerWrapper Triggers { get { return Wrapper.Triggers; } }
+
+        public EffectWrapper Effect { get { return Wrapper.Effect; } }
+
+        public DragonWrapper Dragon { get { return Wrapper.Dragon; } }
+
+        public BluelightWrapper Bluelight { get { return Wrapper.Bluelight; } }
+
+        public InventoryWrapper Inventory { get { return Wrapper.Inventory; } }
 
         public static UserEditContext Current
         {

@@ -1,3 +1,4 @@
+using Assets.Model.Base.Gameplay.Inventory;
 using System;
 using System.Threading;
 using Assets.Model.Gameplay.Alliances;
@@ -22,7 +23,10 @@ using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Vip;
+using Assets.Model.Base.Gameplay.Bluelight;
 using Assets.Model.Base.Gameplay.Character;
+using Assets.Model.Base.Gameplay.Dragon;
+using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Triggers;
 using MapWrapperReadOnly = Assets.Model.Base.Gameplay.Map.MapWrapperReadOnly;
 using MapPos = Assets.Model.Base.Gameplay.Map.MapPos;
@@ -154,6 +158,10 @@ namespace Assets.Model.Gameplay
         public MapWrapperReadOnly Map { get { return Wrapper.Map; } }
         public CharacterWrapperReadOnly Character { get { return Wrapper.Character; } }
         public TriggerWrapperReadOnly Triggers { get { return Wrapper.Triggers; } }
+        public EffectWrapperReadonly Effect { get { return Wrapper.Effect; } }
+        public DragonWrapperReadOnly Dragon { get { return Wrapper.Dragon; } }
+        public BluelightWrapperReadOnly Bluelight { get { return Wrapper.Bluelight; } }
+        public InventoryWrapperReadOnly Inventory { get { return Wrapper.Inventory; } }
 
         /// <summary>
         /// Leaves the user's lock; a second call does nothing.

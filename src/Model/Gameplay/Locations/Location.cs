@@ -5,6 +5,7 @@ using Assets.Model.Gameplay.Map;
 using Assets.Serialization;
 using System;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
+using Assets.Model.Base.Gameplay.Effects;
 using MapPos = Assets.Model.Base.Gameplay.Map.MapPos;
 
 namespace Assets.Model.Gameplay.Locations
@@ -83,6 +84,9 @@ namespace Assets.Model.Gameplay.Locations
 
         [Json("cd")]
         public LocationCityData AllianceCityData;    // set if location is an alliance city
+
+        [Json("ef")]
+        public EffectData EffectData;
     }
 
 }

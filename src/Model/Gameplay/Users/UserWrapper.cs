@@ -1,3 +1,4 @@
+using Assets.Model.Base.Gameplay.Inventory;
 using System.Collections.Generic;
 using Assets.Model.Gameplay.Alliances;
 using Assets.Model.Gameplay.Gems;
@@ -16,7 +17,10 @@ using Assets.Model.Gameplay.Stats;
 using Assets.Model.Gameplay.Technologies;
 using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Vip;
+using Assets.Model.Base.Gameplay.Bluelight;
 using Assets.Model.Base.Gameplay.Character;
+using Assets.Model.Base.Gameplay.Dragon;
+using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Triggers;
 using BuyingWrapper = Assets.Model.Base.Gameplay.Users.BuyingWrapper;
@@ -68,6 +72,10 @@ namespace Assets.Model.Gameplay.Users
         public MapWrapper Map { get; private set; }
         public CharacterWrapper Character { get; private set; }
         public TriggerWrapper Triggers { get; private set; }
+        public EffectWrapper Effect { get; private set; }
+        public DragonWrapper Dragon { get; private set; }
+        public BluelightWrapper Bluelight { get; private set; }
+        public InventoryWrapper Inventory { get; private set; }
 
         /// <summary>
         /// The friend list comes with the sign-in result rather than in the game data.
@@ -113,6 +121,10 @@ namespace Assets.Model.Gameplay.Users
             Map = new MapWrapper(user);
             Character = new CharacterWrapper(user);
             Triggers = new TriggerWrapper(user);
+            Effect = new EffectWrapper(user);
+            Dragon = new DragonWrapper(user, Effect, Resources, GlobalEvents);
+            Bluelight = new BluelightWrapper(user);
+            Inventory = new InventoryWrapper(user, Technologies);
         }
     }
 }

@@ -10,6 +10,7 @@ using Assets.Model.Gameplay.Quests;
 using Assets.Model.Gameplay.Users;
 
 using Assets.Model.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Effects;
 namespace Assets.Model.Base.Gameplay.Dragon
 {
 	public class DragonWrapper : DragonWrapperReadOnly

@@ -15,6 +15,7 @@ using Assets.Model.Gameplay.Users;
 
 using Assets.Model.Common.Logging;
 using Assets.Model.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Effects;
 namespace Assets.Model.Base.Gameplay.Dragon
 {
     /// <summary>

@@ -1,3 +1,4 @@
+using InventoryItemTypeInfo = Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.InventoryItemTypeInfo;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Common.Localization;
 using Assets.Serialization;
@@ -49,5 +50,8 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes
 
         [Json("mi")]
         public GemTypeInfo GemInfo;
+
+        [Json("ii")]
+        public InventoryItemTypeInfo InventoryItemInfo;
     }
 }

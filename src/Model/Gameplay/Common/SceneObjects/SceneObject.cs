@@ -1,3 +1,4 @@
+using InventoryItemInfo = Assets.Model.Base.Gameplay.Inventory.Data.InventoryItemInfo;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Common.SceneObjects.Info;
@@ -41,6 +42,9 @@ namespace Assets.Model.Gameplay.Common.SceneObjects
 
         [Json("ge")]
         public GemObjInfo GemInfo;
+
+        [Json("ii")]
+        public InventoryItemInfo InventoryItemInfo;
 
         private Buyable _buyable;
         private SceneObjectType _type;
@@ -217,6 +221,7 @@ namespace Assets.Model.Gameplay.Common.SceneObjects
             UpdatableUtils.Update(user, ref ArtifactInfo, other.ArtifactInfo);
 
             GemInfo = other.GemInfo;
+            InventoryItemInfo = other.InventoryItemInfo;
             TechnologyInfo = other.TechnologyInfo;
 
             GraphicsInfo = other.GraphicsInfo;

@@ -1,7 +1,10 @@
+using JetBrains.Annotations;
 using System.Collections.Generic;
 using Assets.Model.Common.Localization;
 using Assets.Serialization;
 
+using Assets.Model.Base.Gameplay.Quests;
+using Assets.Model.Base.Gameplay.Quests.Completions;
 namespace Assets.Model.Gameplay.Quests.Data
 {
     /// <summary>
@@ -118,5 +121,50 @@ namespace Assets.Model.Gameplay.Quests.Data
         [Json("dt")] public int? DailyQuestTypeId;
         [Json("dk")] public DailyQuestKind? DailyQuestKind;
         [Json("dr")] public DailyQuestRareness? DailyQuestRareness;
+
+		[Json("hc"), CanBeNull] public QuestPlatformId? HideOnClient;
+
+		[Json("ium"), CanBeNull] public string IconUrlMobile;
+
+		/// <summary>
+		/// Maps tournament points to a bonus coefficient.
+		/// </summary>
+		[Json("bcp"), CanBeNull] public Scale<long, double> TournamentPointsToBonusCoeff;
+
+		[Json("apc"), CanBeNull] public System.Collections.Generic.List<AllianceCoeffScale> TournamentAlliancePointsToBonusCoeff;
+
+		/// <summary>
+		/// Tournament bonus tables. BonusScale.ScaleBonuses returns scaled copies, so the stored
+		/// tables keep their values.
+		/// </summary>
+		[Json("ubs"), CanBeNull] public System.Collections.Generic.List<BonusScale> TournamentUserPointsBonuses;
+
+		[Json("lrb"), CanBeNull] public System.Collections.Generic.List<BonusScale> TournamentUserRatingToBonuses;
+
+		[Json("grb"), CanBeNull] public System.Collections.Generic.List<TournamentUserGroup> TournamentGroupRatingBonuses;
+
+		[Json("slb"), CanBeNull] public BonusScale TournamentSuperleagueBonuses;
+
+		[Json("abs"), CanBeNull] public System.Collections.Generic.List<BonusScale> TournamentAlliancePointsBonuses;
+
+		[Json("arb"), CanBeNull] public System.Collections.Generic.List<BonusScale> TournamentAllianceRatingBonuses;
+
+		/// <summary>
+		/// False when the key is missing.
+		/// </summary>
+		[Json("at"), CanBeNull] public bool TournamentForAlliances;
+
+		[Json("up"), CanBeNull] public int UserRequiredPoints;
+
+		[Json("sw"), CanBeNull]
+		public System.Collections.Generic.List<TournamentStatisticsItem> StatisticsWeights;
+
+		[Json("al"), CanBeNull] public int[] TournamentAlliancesPerLeague;
+
+		[Json("ti"), CanBeNull] public int TournamentColorIndex;
+
+		[Json("tc"), CanBeNull] public TournamentComplexity TournamentComplexity;
+
+		[Json("tl"), CanBeNull] public TournamentLength TournamentLength;
     }
 }

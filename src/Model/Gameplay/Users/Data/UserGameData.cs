@@ -1,3 +1,4 @@
+using UserInventoryData = Assets.Model.Base.Gameplay.Inventory.Data.UserInventoryData;
 using Assets.Model.Common.Logging;
 using Assets.Dependencies.Logging;
 using Assets.Model.Gameplay.Alliances.Data;
@@ -33,6 +34,7 @@ using UserMapData = Assets.Model.Base.Gameplay.Map.UserMapData;
 using Assets.Model.Base.Gameplay.Bluelight.Data;
 using Assets.Model.Base.Gameplay.Character.Data;
 using Assets.Model.Base.Gameplay.Dragon.Data;
+using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Triggers.Data;
 using TechnologyCenter = Assets.Model.Base.Gameplay.Technologies.TechnologyCenter;
 
@@ -160,6 +162,12 @@ namespace Assets.Model.Gameplay.Users.Data
         [Json("bl")]
         public UserBluelightData BluelightData;
 
+        [Json("ef")]
+        public EffectData EffectData;
+
+        [Json("iv")]
+        public UserInventoryData InventoryData;
+
         #endregion
 
         /// <summary>
@@ -251,6 +259,8 @@ namespace Assets.Model.Gameplay.Users.Data
             UpdatableUtils.Update(user, ref CharacterData, other.CharacterData);
             UpdatableUtils.Update(user, ref TriggerData, other.TriggerData);
             UpdatableUtils.Update(user, ref BluelightData, other.BluelightData);
+            UpdatableUtils.Update(user, ref EffectData, other.EffectData);
+            UpdatableUtils.Update(user, ref InventoryData, other.InventoryData);
             if (!Equals(ChangingToMapPos, other.ChangingToMapPos))
             {
                 ChangingToMapPos = other.ChangingToMapPos;
@@ -320,6 +330,8 @@ namespace Assets.Model.Gameplay.Users.Data
             hash = hash * 397 ^ (CharacterData != null ? CharacterData.CalcHash() : 0);
             hash = hash * 397 ^ (TriggerData != null ? TriggerData.CalcHash() : 0);
             hash = hash * 397 ^ (BluelightData != null ? BluelightData.CalcHash() : 0);
+            hash = hash * 397 ^ (EffectData != null ? EffectData.CalcHash() : 0);
+            hash = hash * 397 ^ (InventoryData != null ? InventoryData.CalcHash() : 0);
             return hash;
         }
 

@@ -12,6 +12,7 @@ using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay;
 
 using Assets.Model.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Effects;
 namespace Assets.Model.Base.Gameplay.Dragon.Commands
 {
     using Troops = Assets.Model.Gameplay.Troops.Troops;

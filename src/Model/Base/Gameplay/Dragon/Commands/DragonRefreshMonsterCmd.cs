@@ -7,6 +7,7 @@ using Assets.Model.Network.GameServer;
 using Assets.Serialization;
 using Assets.Model.Gameplay;
 
+using Assets.Model.Base.Gameplay.Effects;
 namespace Assets.Model.Base.Gameplay.Dragon.Commands
 {
     /// <summary>

@@ -25,6 +25,13 @@ namespace Assets.Model.Gameplay.Common.SceneObjects.Info
         [Json("f")]
         public DateTime? ConstructionFinishTime;
 
+        /// <summary>
+        /// Set while the construction is a destruction (an inventory item being powdered) rather
+        /// than an upgrade.
+        /// </summary>
+        [Json("d")]
+        public bool IsDestruction;
+
         [JsonSkip]
         public bool InstantFinish;
 
@@ -60,6 +67,7 @@ namespace Assets.Model.Gameplay.Common.SceneObjects.Info
             Level = other.Level;
             ConstructionStartTime = other.ConstructionStartTime;
             ConstructionFinishTime = other.ConstructionFinishTime;
+            IsDestruction = other.IsDestruction;
         }
 
         public int CalcHash()
