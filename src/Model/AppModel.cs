@@ -1,3 +1,4 @@
+using Assets.Model.Base.Gameplay.Triggers;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -67,6 +68,7 @@ namespace Assets.Model
 
         public static readonly RatingManager Ratings = new RatingManager();
         public static readonly AllianceMemberRankManager AllianceMemberRank = new AllianceMemberRankManager();
+        public static readonly TriggerManager Triggers = new TriggerManager();
 
         private static UserWrapper _userWrapper;
         private static UserThread _userThread;
@@ -114,6 +116,14 @@ namespace Assets.Model
         public static void Init()
         {
             Social.Init();
+        }
+
+        /// <summary>
+        /// The culture the game shows its texts in.
+        /// </summary>
+        public static System.Globalization.CultureInfo GetCurrentCulture()
+        {
+            return Settings.GetDeviceLocale();
         }
 
         public static UserReadContext ReadUser()

@@ -3,7 +3,6 @@ using System.Linq;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Messages.Data;
 using Assets.ViewModel;
-using Assets.ViewModel.Forms.MailForm.AdvisersReportsItems;
 using JetBrains.Annotations;
 
 using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;

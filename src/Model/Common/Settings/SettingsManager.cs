@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using Assets.Model.Base.Common.Settings;
+using Assets.Model.Base.Gameplay.ABTesting;
 using System;
 using System.Globalization;
 using Assets.Model.Gameplay.Login;
@@ -18,6 +21,7 @@ namespace Assets.Model.Common.Settings
         private const string NotificationKey = "NotificationEnabled";
         private const string SoundKey = "SoundEnabled";
         private const string MusicKey = "MusicEnabled";
+        private const string IntroGroupKey = "IntroGroup";
 
         public readonly LocalSettings Local = new LocalSettings();
         public readonly CloudSettings Cloud = new CloudSettings();
@@ -38,6 +42,24 @@ namespace Assets.Model.Common.Settings
 
         //FEATURES
         public FeatureSettings Features;
+
+        //WELCOME SCREEN (A/B test of the intro)
+        public IntroTestingData WelcomeScreenData;
+
+        public int IntroGroup
+        {
+            get { return Local.GetInt(IntroGroupKey); }
+            set
+            {
+                Local.SetInt(IntroGroupKey, value);
+                Local.Save();
+            }
+        }
+
+        public IEnumerable<Assets.Model.Gameplay.Alliances.Data.AllianceLanguage> GetEnabledLanguages()
+        {
+            return LanguageHelper.GetEnabledLanguages();
+        }
 
         //LOCAL SETTINGS
         public SettingState HdModeEnabled

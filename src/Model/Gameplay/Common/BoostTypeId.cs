@@ -18,6 +18,11 @@ namespace Assets.Model.Gameplay.Common
         ResourcesConsumptionTitanite = 7,
         ResourcesConsumptionUranium = 8,
         ResourcesConsumptionMoney = 9,
-        DailyQuest = 10
+        DailyQuest = 10,
+        InstantDragonAbility,
+        InstantInventoryItem,
+        InstantTroopsQueueAvailable,
+        Upgrade,
+        Powder
     }
 }

@@ -12,6 +12,7 @@ namespace Assets.Model.Gameplay.Common
         GoldMoney = 3,
         Biochips = 4,
         Artifacts = 5,
-        BlackCrystals = 6
+        BlackCrystals = 6,
+        ConstructionItems
     }
 }

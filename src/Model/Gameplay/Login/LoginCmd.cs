@@ -224,16 +224,16 @@ namespace Assets.Model.Gameplay.Login
                             .IfOk(postSignInCmd =>
                             {
                                 var rating =  AppModel.Ratings[AppModel.UserId, Ratings.RatingPeriod.AllTime];
-                                var ratings = new System.Collections.Generic.Dictionary<Common.SocialInteraction.SocialManager.Boadrs, long>
+                                var ratings = new System.Collections.Generic.Dictionary<Assets.Model.Common.SocialInteraction.SocialManager.Boadrs, long>
                                 {
-                                    { Common.SocialInteraction.SocialManager.Boadrs.Attack, rating.AttackerRating.Points},
-                                    { Common.SocialInteraction.SocialManager.Boadrs.Defence, rating.DefenderRating.Points},
-                                    { Common.SocialInteraction.SocialManager.Boadrs.Robbery, rating.RobberRating.Points},
-                                    { Common.SocialInteraction.SocialManager.Boadrs.RaidLocation, rating.RaidsRating.Points}
+                                    { Assets.Model.Common.SocialInteraction.SocialManager.Boadrs.Attack, rating.AttackerRating.Points},
+                                    { Assets.Model.Common.SocialInteraction.SocialManager.Boadrs.Defence, rating.DefenderRating.Points},
+                                    { Assets.Model.Common.SocialInteraction.SocialManager.Boadrs.Robbery, rating.RobberRating.Points},
+                                    { Assets.Model.Common.SocialInteraction.SocialManager.Boadrs.RaidLocation, rating.RaidsRating.Points}
                                 };
                                 using (var user = AppModel.ReadUser())
                                 {
-                                    ratings.Add(Common.SocialInteraction.SocialManager.Boadrs.Experience, user.Experience.Experience);
+                                    ratings.Add(Assets.Model.Common.SocialInteraction.SocialManager.Boadrs.Experience, user.Experience.Experience);
                                 }
                                 AppModel.Social.ReportRaitings(ratings);
                             })

@@ -15,6 +15,7 @@ namespace Assets.Model.Gameplay.Map
 
 		Troops = 1,
 
-		Trading = 2
+		Trading = 2,
+		Military = 4
 	}
 }

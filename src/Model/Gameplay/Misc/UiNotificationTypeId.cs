@@ -108,6 +108,11 @@ namespace Assets.Model.Gameplay.Misc
 
 		MineResourcesCollected,
 
-		FinishConversionJob
+		FinishConversionJob,
+		ViralityRewardReceived,
+		TournamentAwardReceived,
+		SessionChestReceived,
+		AllianceMissionChestReceived,
+		AllianceAchievementBonusReceived
 	}
 }

@@ -7,6 +7,7 @@ namespace Assets.Model.Gameplay.Normalization
 	{
 		Full,
 
-		Light
+		Light,
+		Normal
 	}
 }

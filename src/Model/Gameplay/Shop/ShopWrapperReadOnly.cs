@@ -19,6 +19,13 @@ using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 using TroopsOrder = Assets.Model.Gameplay.Troops.TroopsOrder;
 
+using Assets.Dependencies.Logging;
+using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
+using Assets.Model.Base.Gameplay.Effects;
+using Assets.Model.Base.Gameplay.Static.Data;
+using Assets.Model.Common.Logging;
+using Assets.Model.Common.Settings;
+using Assets.Model.Gameplay.Common.SceneObjects.Info;
 namespace Assets.Model.Gameplay.Shop
 {
     /// <summary>
@@ -634,6 +641,262 @@ namespace Assets.Model.Gameplay.Shop
 
             int timeLeft = (int) (AppModel.ServerTime.UtcNow - obj.ConstructionInfo.ConstructionStartTime.Value).TotalSeconds;
             return timeLeft < 51 ? timeLeft : (int?) null;
+        }
+
+        private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        private static readonly TroopsTypeId[] EarlyIncubatorUnits = new[] {
+
+            TroopsTypeId.EarlyIncubatorUnit1,
+            TroopsTypeId.EarlyIncubatorUnit1Gold,
+            TroopsTypeId.EarlyIncubatorUnit2,
+            TroopsTypeId.EarlyIncubatorUnit2Gold,
+            TroopsTypeId.EarlyIncubatorUnit3,
+            TroopsTypeId.EarlyIncubatorUnit3Gold,
+            TroopsTypeId.EarlyIncubatorUnit4,
+            TroopsTypeId.EarlyIncubatorUnit4Gold
+
+        };
+
+        public Resources GetInstantPrice(SceneObjectType sot, int level) {
+
+            if (!sot.IsBuilding) {
+                return null;
+            }
+
+            SaleableTypeInfo st = sot.SaleableInfo;
+            SaleableLevelInfo info = st.GetLevelInfo(level);
+            if (info == null || info.InstantPrice == null) {
+                return null;
+            }
+
+            long constructionTime = info.ConstructionSeconds;
+            // A level with zero construction time cannot be bought instantly.
+            if (constructionTime == 0) {
+                //upgrade cant be builded
+                return null;
+            }
+
+            // A clone is returned so callers can change it without touching static level data.
+            return info.InstantPrice.Clone();
+
+        }
+
+        public Dictionary<int, int> GetBlackMarketPacksPrice(SceneObjectType type, int level) {
+
+            // Returns null, not an empty map, when the level needs no pack items. Duplicate pack
+            // types are summed.
+            Dictionary<int, int> packs = null;
+            RequiredObject[] requiredObjects = type.SaleableInfo.GetLevelInfo(level).RequiredObjects;
+            if (requiredObjects != null) {
+                foreach (RequiredObject ro in requiredObjects) {
+                    if (ro == null || ro.RequiredType != RequiredType.BlackMarketPackItem) {
+                        continue;
+                    }
+                    if (packs == null) {
+                        packs = new Dictionary<int, int>();
+                    }
+                    if (packs.ContainsKey(ro.TypeId)) {
+                        packs[ro.TypeId] += ro.Count;
+                    } else {
+                        packs.Add(ro.TypeId, ro.Count);
+                    }
+                }
+            }
+            return packs;
+        }
+
+        public Resources GetExperiencePrice() {
+
+            BlackMarketSettings blackMarketSettings = AppModel.Settings.Features.BlackMarket;
+            long neededXp = User.Experience.GetNeededExperience();
+            // Needed experience is capped at SaleableExperienceMaxCount, priced per point, raised
+            // to the minimum, then rounded up to tens, e.g. 123.4 becomes 130.
+            bool oversize = neededXp > blackMarketSettings.SaleableExperienceMaxCount;
+            if (oversize) {
+                neededXp = blackMarketSettings.SaleableExperienceMaxCount;
+            }
+
+            double price = blackMarketSettings.SaleableExperienceCrystalPrice * neededXp;
+            if (price < blackMarketSettings.SaleableExperienceMinPrice) {
+                price = blackMarketSettings.SaleableExperienceMinPrice;
+            }
+            double priceIn10s = Math.Ceiling(price / 10) * 10;
+
+            return Resources.FromGoldMoney(priceIn10s);
+
+        }
+
+        public AllianceResources GetAllianceTechPrice(AllianceCityTechnologyType type, int level) {
+            // Levels are 1-based, so level n reads entry n - 1. Anything out of range gives null.
+            if (type == null || type.LevelInfos == null || level <= 0 || level > type.LevelInfos.Count) {
+                return null;
+            }
+            var price = type.LevelInfos[level - 1].AllianceTechPointsPrice;
+            return AllianceResources.FromTechPoints(price);
+        }
+
+        public AllianceResources GetAllianceCityPrice(int level) {
+            StaticAllianceCityData cityData = StaticData.Current.AllianceCityData;
+            if (cityData == null || cityData.CityLevelInfos == null || level <= 0 || level > cityData.CityLevelInfos.Count) {
+                return null;
+            }
+            var price = cityData.CityLevelInfos[level - 1].UpgradePriceCash;
+            return AllianceResources.FromCash(price);
+        }
+
+        private BoostTypeId? GetBoostTypeId(SceneObject so) {
+            if (so.IsBuilding) {
+                return BoostTypeId.InstantBuilding;
+            }
+            if (so.IsTechnology) {
+                return BoostTypeId.InstantTechnology;
+            }
+            if (so.IsInventoryItem) {
+                return BoostTypeId.InstantInventoryItem;
+            }
+            if (so.IsTroops) {
+                return BoostTypeId.InstantTroopsOrder;
+            }
+            return null;
+        }
+
+        public Resources GetInstantAllianceTechPrice(AllianceCityTechnology technology) {
+
+            ConstructionObjInfo info = technology.ConstructionObjInfo;
+            // .Value throws when no finish time is set.
+            TimeSpan leftTime = (info.ConstructionFinishTime - AppModel.ServerTime.UtcNow).Value;
+            double leftTimeHours = leftTime.TotalHours;
+            double gmPrice = CalcSquare(leftTimeHours, true);
+
+            return Resources.FromGoldMoney(gmPrice);
+
+        }
+
+        public Resources GetInstantAllianceCityPrice(DateTime upgradeFinishTime) {
+
+            double leftTimeHours = (upgradeFinishTime - AppModel.ServerTime.UtcNow).TotalHours;
+            double gmPrice = CalcSquare(leftTimeHours, true);
+
+            return Resources.FromGoldMoney(gmPrice);
+
+        }
+
+        private Resources GetInstantDragonAbilityBoostPrice(Dragon.Data.Ability ability) {
+
+            if (ability.ConstructionInfo.ConstructionFinishTime == null) {
+                Log.Warn("Cant get boost price: ability.ConstructionInfo.ConstructionFinishTime is null");
+                return new Resources();
+            }
+
+            TimeSpan leftTime = ability.ConstructionInfo.ConstructionFinishTime.Value - AppModel.ServerTime.UtcNow;
+            leftTime = RemoveDragonBonusIfNeed(BoostTypeId.InstantDragonAbility, leftTime);
+            if (leftTime <= FreeBoostMinutes) {
+                return Resources.FromGoldMoney(0);
+            }
+
+            double leftTimeHours = (leftTime - FreeBoostMinutes).TotalHours;
+            double gmPrice = CalcSquare(leftTimeHours);
+
+            int maxPrice = StaticData.Current.BoostMaxLimit;
+            if (maxPrice > 0) {
+                gmPrice = Math.Min(gmPrice, maxPrice);
+            }
+
+            return Resources.FromGoldMoney(gmPrice);
+
+        }
+
+        /// <summary>
+        /// Gives the duration the player would have without the dragon's share of the speed-up, so
+        /// dragon bonuses don't make instant-finish cheaper. A null boost type, or troop boosts
+        /// without a troop type, leave the duration unchanged.
+        /// </summary>
+        private TimeSpan RemoveDragonBonusIfNeed(BoostTypeId? typeId, TimeSpan duration, int troopsTypeId = -1) {
+
+            if (typeId == null) {
+                return duration;
+            }
+
+            // With the dragon feature off or dragon or effect data not loaded, the duration is
+            // priced as is.
+            if (!AppModel.Settings.Features.Dragon.Enabled || !User.Dragon.HasData || !User.Effect.HasData) {
+                return duration;
+            }
+
+            double dragonAccelerationValue = 0;
+            double totalAccelerationValue = 0;
+            if (typeId == BoostTypeId.InstantBuilding && typeId != null) {
+                dragonAccelerationValue = User.Effect.GetPowerEffect(EffectTypeId.DragonConstructionAcceleration);
+                totalAccelerationValue = ConstructionData.BuildingAcceleration;
+            } else if (typeId == BoostTypeId.InstantTechnology && typeId != null) {
+                dragonAccelerationValue = User.Effect.GetPowerEffect(EffectTypeId.DragonResearchAcceleration);
+                totalAccelerationValue = ConstructionData.ResearchAcceleration;
+            } else if (typeId == BoostTypeId.InstantDragonAbility && typeId != null) {
+                dragonAccelerationValue = User.Effect.GetPowerEffect(EffectTypeId.DragonAbilitiesResearchAcceleration);
+                totalAccelerationValue = dragonAccelerationValue; // all dragon abilities have only dragon acceleration
+            } else if (troopsTypeId != -1 &&
+                       (typeId == BoostTypeId.InstantTroopsOrder || typeId == BoostTypeId.InstantTroopsQueue || typeId == BoostTypeId.InstantTroopsQueueAvailable)) {
+                Dictionary<int, double> accelerationDictionary = ConstructionData.TroopsAcceleration;
+                Dictionary<int, double> trainingEffects = User.Effect.GetPowerEffectsByTypes(EffectWrapperReadonly.TroopsTrainingBoostEffects);
+                if (trainingEffects != null) {
+                    var affectedTroopsTypesByEffect = StaticData.Current.DragonAbilitiesData.AffectedTroopsTypesByEffect;
+                    // SingleOrDefault throws if more than one effect lists this troop type; if
+                    // none does, the key is the default 0, and TryGetValue then leaves the dragon
+                    // value at 0 unless effect 0 exists.
+                    int effectId = affectedTroopsTypesByEffect.SingleOrDefault(x => x.Value.Contains(troopsTypeId)).Key;
+                    trainingEffects.TryGetValue(effectId, out dragonAccelerationValue);
+                    // The indexer throws when the troop type has no entry in TroopsAcceleration,
+                    // so every trainable type must be present there once training effects exist.
+                    totalAccelerationValue = accelerationDictionary[troopsTypeId];
+                }
+            }
+
+            // Only a positive dragon bonus changes the duration; zero or a missing effect returns
+            // the input unchanged.
+            if (dragonAccelerationValue > 0) {
+                // formula: newValue = (1+total) / (1+dragon) * priceTime
+                double totalBonus = totalAccelerationValue - dragonAccelerationValue;
+                // The dragon share is stripped from the total speed-up: time is scaled by (100 +
+                // total) / (100 + total - dragon). Example: total 50, dragon 20 gives 150 / 130,
+                // so 60 minutes becomes about 69.2 minutes, the time the player would face without
+                // the dragon.
+                double multiplier = (100d + totalBonus) / (100d + totalAccelerationValue);
+                double newTicks = duration.Ticks * (1.0/multiplier);
+                long newTicksLong = (long) newTicks;
+                return TimeSpan.FromTicks(newTicksLong);
+            }
+
+            return duration;
+
+        }
+
+            const double divideFactor = 5;
+
+        public Resources GetBlackMarketItemPrice(int typeId) {
+            return GetBlackMarketItemPrice(StaticData.Current.BlackMarketData.GetType(typeId));
+        }
+
+        public Resources GetBlackMarketItemPrice(BlackMarketItem type) {
+
+            if (type == null) {
+                return null;
+            }
+            if (type.OriginalPrice == null) {
+                return null;
+            }
+
+            Resources res = type.OriginalPrice.Clone();
+            // An item that is both a booster and a chest gets both discounts multiplied together.
+            if (type.BoostData != null) {
+                res.Scale((100.0 - User.GlobalEvents.StaticDiscounts.Boosters)/ 100.0);
+            }
+            if (type.ChestData != null) {
+                res.Scale((100.0 - User.GlobalEvents.StaticDiscounts.Gems) / 100.0);
+            }
+
+            return res.Round();
+
         }
     }
 }

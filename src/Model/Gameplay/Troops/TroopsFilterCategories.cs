@@ -14,5 +14,7 @@ namespace Assets.Model.Gameplay.Troops
         AlienTroops = 9,
         AllUnitsInAllianceCity = 10,
         AllyUnitInAllianceCity = 11,
+        None,
+        LowRangUnitsInEmitter
     }
 }

@@ -14,6 +14,13 @@ namespace Assets.Model.Gameplay.Troops
         Intelligence = 4,
         Reinforcement = 5,
         Bunker = 7,
-        Return = 9
+        Return = 9,
+        TransferResources,
+        Raid,
+        NotAVirus,
+        MergeRaids,
+        FromBunker,
+        Delivery,
+        ColonyGunFire
     }
 }

@@ -61,6 +61,8 @@ namespace Assets.Model.Gameplay.Troops
         /// Pinned at 9037 so that it continues directly after SectorMissileStrong; adding members
         /// before it would collide with this value.
         /// </summary>
-        RobotUnitGunTurrets6 = 9037, RobotUnitMissileTurrets6
+        RobotUnitGunTurrets6 = 9037, RobotUnitMissileTurrets6,
+        StrategicianUnitSeediteNenitol,
+        StrategicianUnitRawStone
     }
 }

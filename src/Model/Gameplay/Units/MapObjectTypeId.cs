@@ -3,6 +3,7 @@ namespace Assets.Model.Gameplay.Units
     public enum MapObjectTypeId
     {
         UserOrLocation,
-        RaidLocation
+        RaidLocation,
+        User
     }
 }

@@ -11,6 +11,7 @@ namespace Assets.Model.Gameplay.Users
         MaximumLevelReached,
         ExistingObjectsOfSameTypeShouldHaveMaxLevel,
         LowUserLevel,
-        AllianceRankIsTooLow
+        AllianceRankIsTooLow,
+        Permitted
     }
 }

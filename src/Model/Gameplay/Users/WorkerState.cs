@@ -5,5 +5,6 @@ namespace Assets.Model.Gameplay.Users
         Disabled,
         Ready,
         Busy,
+        Free = Ready
     }
 }

@@ -18,7 +18,7 @@ namespace Assets.Model.Base.Gameplay.ABTesting
             var inputData = new Input
             {
                 AppId = BuildSettings.ApplicationId,
-                Locale = AppModel.Settings.GetDeviceCulture().TwoLetterISOLanguageName,
+                Locale = AppModel.Settings.GetDeviceLocale().TwoLetterISOLanguageName,
                 UniqueKey = uniqueHash,
                 IntroTestingGroup = AppModel.Settings.IntroGroup
             };

@@ -43,15 +43,4 @@ namespace Assets.Model.Base.Gameplay.Effects
                 ^ (e.ActiveState == null ? 0 : e.ActiveState.Until.GetHashCode()));
         }
     }
-
-    /// <summary>
-    /// The active effects shown with a note on the map.
-    /// </summary>
-    public class LightEffectItem
-    {
-        [JsonAttribute("o")] public long OwnerUserId;
-        [JsonAttribute("t")] public EffectTypeId TypeId;
-        [JsonAttribute("p")] public double? Power;
-        [JsonAttribute("u")] public DateTime Until;
-    }
 }

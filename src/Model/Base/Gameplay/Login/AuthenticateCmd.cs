@@ -24,7 +24,7 @@ namespace Assets.Model.Base.Gameplay.Login
 			var dtoRequest = new Input
 			{
 				AppId = BuildSettings.ApplicationId,
-				Locale = AppModel.Settings.GetDeviceCulture().TwoLetterISOLanguageName,
+				Locale = AppModel.Settings.GetDeviceLocale().TwoLetterISOLanguageName,
 				ClientData = AuthenticateUtils.LoadClientData(),
 				DeviceData = AppModel.Settings.Device,
 				UserCredentials = AppModel.Settings.AuthServer.Credentials,

@@ -6,7 +6,7 @@ namespace Assets.Model.Base.Gameplay.Login
     using System;
     using System.Reflection;
     using Assets.Model.Common.Logging;
-    using Network.GameServer;
+    using Assets.Model.Network.GameServer;
     using Assets.Model.Network.GameServer.Dto;
     using ViewModel.Base;
 

@@ -5,7 +5,7 @@ namespace Assets.Model.Base.Gameplay.Login
     using Assets.Build;
     using Dependencies.Helpers;
     using Assets.Serialization;
-    using Network.GameServer;
+    using Assets.Model.Network.GameServer;
 
     public class LogRequiredBunldesDownloadCmd 
         : AuthCmd<LogRequiredBunldesDownloadCmd.Input, Void>

@@ -1,3 +1,4 @@
+using Assets.Model.Common.Analytics;
 using System.Collections.Generic;
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Common.Collections;

@@ -1,3 +1,4 @@
+using Assets.Model.Common.Analytics;
 using System.Collections.Generic;
 using System.Reflection;
 using Assets.Dependencies.Logging;

@@ -567,7 +567,7 @@ namespace Assets.Model.Base.Gameplay.Users
             var count = 0;
             if (awt.OccupiedTowerIds != null && awt.OccupiedTowerIds.Count > 0)
             {
-			IEnumerable<Locations.Location> enumerable = _user.Locations.GetByIds(awt.OccupiedTowerIds);
+			IEnumerable<Assets.Model.Gameplay.Locations.Location> enumerable = _user.Locations.GetByIds(awt.OccupiedTowerIds);
                 count = enumerable.Count(n => n.GameData.TowerData != null 
                                               && ((emitterMinLevel.HasValue && n.GameData.TowerData.Level >= emitterMinLevel.Value) || !emitterMinLevel.HasValue ));
             }

@@ -17,6 +17,7 @@ namespace Assets.Model.Gameplay.Alliances.Data
         Korean = 9,
         Japanese = 10,
         Chinese2 = 11,
-        Japanese2 = 12
+        Japanese2 = 12,
+        Unspecified
     }
 }

@@ -19,6 +19,7 @@ namespace Assets.Model.Gameplay.Alliances.Data
         Officer = 75,
         Recruit = 80,
         Trainee = 90,
-        Invited = 1000
+        Invited = 1000,
+        LeaderReserveKernel = 85
     }
 }

@@ -14,6 +14,8 @@ namespace Assets.Model.Gameplay.Alliances.Data
         Statistics = 2,
         Antigen = 4,
         AllianceBoard = 8,
-        All = Diplomatic | Statistics | Antigen | AllianceBoard
+        All = Diplomatic | Statistics | Antigen | AllianceBoard,
+        ChatModerator,
+        AllianceCity
     }
 }

@@ -1,3 +1,4 @@
+using Assets.Model.Gameplay.Common;
 using System;
 using Assets.Serialization;
 
@@ -44,6 +45,29 @@ namespace Assets.Model.Gameplay.Locations.Mines
 
         [Json("x")]
         public int? AttackersMaximalLevel;
+
+		[Json("h")]
+		public ResourceTypeId? ResourceTypeId;
+
+		[Json("e")]
+		public DynamicMineData DynamicMineData;
     }
 
+	public class DynamicMineData
+	{
+		[Json("t")]
+		public int MineTypeInfoId;
+
+		[Json("f")]
+		public DateTime? FreeFrom;
+
+		[Json("r")]
+		public double Resources;
+
+		[Json("s")]
+		public double MiningSpeed;
+
+		[Json("c")]
+		public System.Collections.Generic.Dictionary<int, double> CapacityBonusByTroopsTypeId;
+	}
 }

@@ -1,3 +1,4 @@
+using Assets.Model.Gameplay.Common;
 using System;
 using Assets.Serialization;
 
@@ -18,5 +19,23 @@ namespace Assets.Model.Gameplay.Locations.Notes
 		[Json("d")] public double CollectionTimeDelayHours;
 		[Json("n")] public int? AttackersMinimalLevel;
 		[Json("x")] public int? AttackersMaximalLevel;
+
+        [JsonAttribute("e")]
+        public ResourceTypeId? ResourceTypeId;
+
+        [JsonAttribute("c")]
+        public DateTime? DateFinalized;
+
+        [JsonAttribute("df")]
+        public DateTime? FreeFrom;
+
+        /// <summary>
+        /// Remaining resources of a dynamic mine. Its presence alone makes the mine dynamic, and
+        /// zero means finalized.
+        /// </summary>
+        [JsonAttribute("dr")]
+        public double? Resources;
+
+        public bool IsDynamic => Resources.HasValue;
 	}
 }

@@ -95,6 +95,14 @@ namespace Assets.Model.Gameplay.Messages.Data
 		/// </summary>
 		VipContinuationSucceded,
 
-		VipContinuationFailed
+		VipContinuationFailed,
+		DynamicMineTargetMineCantBeAttacked,
+		TeleportationTargetIsInactive,
+		TeleportationTargetHasMoved,
+		TeleportationSucceeded,
+		TeleportationFailed,
+		DynamicMineResourcesArrived,
+		AllianceCityUnitsMoveBack,
+		AllianceCityDeleted
 	}
 }

@@ -46,6 +46,9 @@ namespace Assets.Model.Gameplay.Quests.Completions
 
 		CreateGlobalId = 140,
 
-		CreateFacebookId
+		CreateFacebookId,
+		Skipped,
+		OpenBattleReport,
+		OpenAllianceCity
 	}
 }

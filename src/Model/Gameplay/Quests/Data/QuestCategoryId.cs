@@ -48,6 +48,9 @@ namespace Assets.Model.Gameplay.Quests.Data
 
 		Military = 160,
 
-		Research = 170
+		Research = 170,
+		DragonAbilityResearch,
+		Robbery,
+		DynamicMine
 	}
 }

@@ -10,6 +10,7 @@ namespace Assets.Model.Gameplay.Quests.Data
 
 		InProgress = 5,
 
-		Completed = 9
+		Completed = 9,
+		Opened
 	}
 }

@@ -7,6 +7,8 @@ namespace Assets.Model.Gameplay.Raids.Data
 	{
 		Attacking,
 
-		Defensive
+		Defensive,
+		Ordinary,
+		Medusa
 	}
 }

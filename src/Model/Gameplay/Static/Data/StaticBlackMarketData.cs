@@ -6,10 +6,9 @@ using Assets.Serialization;
 using System;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Base.Gameplay.Common;
 namespace Assets.Model.Gameplay.Static.Data
 {
-	public class StaticBlackMarketData
+	public partial class StaticBlackMarketData
 	{
 		[Json("l")]
 		public Dictionary<int, int> TotalLimitByDefensiveBuildingTypeId;
@@ -138,11 +137,6 @@ namespace Assets.Model.Gameplay.Static.Data
                 }
             }
         }
-
-		}
-
-        [Json("fp")]
-        public Dictionary<int, UserPrize> StaticBonusPacks;
 
         [Json("dp")]
         public double DiscountPercent;

@@ -344,7 +344,7 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities
                 {
                     Revision = 0,
                     NormalizationTime = regTime,
-                    WorldData = new Locations.World.LocationWorldData
+                    WorldData = new Assets.Model.Gameplay.Locations.World.LocationWorldData
                     {
                         Units = new List<Units.Unit>()
                     },
@@ -544,7 +544,7 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities
             if (missedUserIds.Count > 0 || missedAllianceIds.Count > 0 || (missedLocationIds != null && missedLocationIds.Count > 0))
             {
                 // Request notes
-                var getNotesCmd = new Common.GetNotesCmd(missedUserIds, missedAllianceIds, missedLocationIds, true, true, true);
+                var getNotesCmd = new Assets.Model.Gameplay.Common.GetNotesCmd(missedUserIds, missedAllianceIds, missedLocationIds, true, true, true);
 
                 getNotesCmd.IfOk(cmd => onOk()).Execute();
             }

@@ -10,6 +10,10 @@ namespace Assets.Model.Base.Gameplay.Alliances.Data
         ResourcesRobbed,
         EmittersCaptured,
         RaidLocationsCompleted,
-        DailyQuestsCompleted
+        DailyQuestsCompleted,
+        TroopsTraining,
+        ResourceRobber,
+        Raids,
+        DailyQuests
     }
 }

@@ -29,7 +29,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
         {
             var ability = _abilityRef.Get(user);
             input.ObjectId = ability.TypeId;
-            input.TypeId = Common.BoostTypeId.InstantDragonAbility;
+            input.TypeId = Assets.Model.Gameplay.Common.BoostTypeId.InstantDragonAbility;
         }
 
         /// <summary>

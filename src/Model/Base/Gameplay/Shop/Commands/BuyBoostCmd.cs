@@ -1,3 +1,4 @@
+using Assets.Model.Common.Analytics;
 using System;
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Gameplay.Common;
@@ -42,7 +43,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
             {
                 // Item is only set on the market path; subclasses read Item.BoostData only when
                 // BlackMarketItemId is present.
-                Item = Static.StaticData.Current.BlackMarketData.GetType(input.BlackMarketItemId.Value);
+                Item = Assets.Model.Gameplay.Static.StaticData.Current.BlackMarketData.GetType(input.BlackMarketItemId.Value);
             }
         }
 

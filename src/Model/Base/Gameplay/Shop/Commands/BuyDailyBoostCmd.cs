@@ -27,7 +27,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
         {
             var state = _dailyStateRef.Get(user);
             input.ObjectId = state.QuestId;
-            input.TypeId = Common.BoostTypeId.DailyQuest;
+            input.TypeId = Assets.Model.Gameplay.Common.BoostTypeId.DailyQuest;
         }
 
         protected override void Validate(UserReadContext user, Input input)

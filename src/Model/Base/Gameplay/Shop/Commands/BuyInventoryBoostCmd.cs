@@ -39,7 +39,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
         {
             var item = _inventoryItem.Get(user);
             // Powder boosts apply to items being destroyed, Upgrade boosts to items being built.
-            input.TypeId = item.ConstructionInfo.IsDestruction ? Common.BoostTypeId.Powder : Common.BoostTypeId.Upgrade;
+            input.TypeId = item.ConstructionInfo.IsDestruction ? Assets.Model.Gameplay.Common.BoostTypeId.Powder : Assets.Model.Gameplay.Common.BoostTypeId.Upgrade;
             input.ObjectId = item.Id;
         }
 

@@ -7,5 +7,7 @@ namespace Assets.Model.Base.Gameplay.Triggers.Data {
     IsRead = 5,
     Closed = 8,
     Bought = 9,
+    Purchased,
+    Init
   }
 }

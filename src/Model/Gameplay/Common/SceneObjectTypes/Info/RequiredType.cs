@@ -7,6 +7,7 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info
 	{
 		SceneObject = 1,
 
-		Achievement
+		Achievement,
+		BlackMarketPackItem
 	}
 }

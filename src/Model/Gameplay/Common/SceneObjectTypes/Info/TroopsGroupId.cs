@@ -26,6 +26,9 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info
 
 		Bugs,
 
-		Missile = 20
+		Missile = 20,
+		Recon,
+		Cavalery,
+		Air
 	}
 }

@@ -9,6 +9,8 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info
 
 		Defensive,
 
-		Recon
+		Recon,
+		All,
+		Defence = Defensive
 	}
 }

@@ -34,7 +34,7 @@ namespace Assets.Model.Gameplay.Locations.Towers.Commands
 			// Throws if the tower has no note, because the command needs the note's segment.
 			var note = AppModel.LocationNotes[towerId];
 
-			EventCategory = Common.Analytics.EventCategory.Locations;
+			EventCategory = Assets.Model.Common.Analytics.EventCategory.Locations;
 
 			Init("MutateTroops", new Input
 			{

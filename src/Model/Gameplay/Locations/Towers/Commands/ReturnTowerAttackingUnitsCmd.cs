@@ -16,7 +16,7 @@ namespace Assets.Model.Gameplay.Locations.Towers.Commands
 
 		public ReturnTowerAttackingUnitsCmd(long towerId)
 		{
-			EventCategory = Common.Analytics.EventCategory.Units;
+			EventCategory = Assets.Model.Common.Analytics.EventCategory.Units;
 			// Needs the tower's note for the segment; a missing note throws.
 			var segmentId = AppModel.LocationNotes[towerId].SegmentId;
 			Init("ReturnTowerAttackingUnits", new Input

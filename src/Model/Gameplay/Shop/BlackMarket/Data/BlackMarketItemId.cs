@@ -269,6 +269,47 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket.Data
 
 		ResourceM50000,
 
-		ResourceM100000
+		ResourceM100000,
+
+		GemExtractorLvl5To12 = 460,
+
+		SectorTeleport = 910,
+		CityTeleporting = 911,
+		AllianceCityTeleport = 912,
+		Immediate_RegularTeleport = 913,
+		Immediate_RandomTeleport = 914,
+		TeleportationItemKm = 915,
+		TeleportationItemKmRandom = 916,
+
+		ItemUpgradeBuildingPack1 = 1700,
+		ItemUpgradeTechnology2Pack500 = 1710,
+
+		StaticBonusPackAllianceMissionStep1 = 1800,
+		StaticBonusPackAllianceMissionStep2 = 1801,
+		StaticBonusPackAllianceMissionStep3 = 1802,
+		StaticBonusPackAllianceMissionStep4 = 1803,
+
+		VipDailyQuestsReset = 1900,
+		UnlockMailPopupDailyQuestReset = 1901,
+
+		/// <summary>
+		/// Inventory keys: 2500 + 3 * (tier - 1) + (Uncommon 0, Rare 1, Epic 2); chests the same
+		/// from 2520.
+		/// </summary>
+		InventoryKeyUncommonTier1 = 2500,
+		InventoryKeyEpicTier4 = 2511,
+
+		InventoryChestTier1Uncommon = 2520,
+		InventoryChestTier1Rare,
+		InventoryChestTier1Epic,
+		InventoryChestTier2Uncommon,
+		InventoryChestTier2Rare,
+		InventoryChestTier2Epic,
+		InventoryChestTier3Uncommon,
+		InventoryChestTier3Rare,
+		InventoryChestTier3Epic,
+		InventoryChestTier4Uncommon,
+		InventoryChestTier4Rare,
+		InventoryChestTier4Epic
 	}
 }

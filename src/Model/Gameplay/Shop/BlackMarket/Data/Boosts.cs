@@ -1,3 +1,4 @@
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Common.Errors;
 using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay.Common;
@@ -120,7 +121,7 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket.Data
     /// <summary>
     /// A black market offer; normally only the data field for its own kind of offer is filled.
     /// </summary>
-    public class BlackMarketItem
+    public partial class BlackMarketItem
     {
         [Json("i")]
         public int Id;
@@ -181,6 +182,34 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket.Data
         /// <summary>Параметры для добавления очков строительства</summary>
         [Json("q")]
         public ConstructionPointsData ConstructionPointsData;
+
+        [Json("y")]
+        public BlackMarketItemTypeId ItemTypeId;
+
+        [Json("e")]
+        public BlackMarketEffectData EffectData;
+
+        [Json("w")]
+        public ConstructionWorkersData ConstructionWorkersData;
+
+        [Json("k")]
+        public InventoryKeyData InventoryKeyData;
+
+        [Json("rd")]
+        public ResetDailyData ResetDaily;
+
+        /// <summary>The price before any running discount.</summary>
+        public Resources OriginalPrice { get { return Price; } }
+
+        public bool HasPrice { get { return Price != null; } }
+
+        /// <summary>A pack of several keys, which is not sold as a single key of its tier.</summary>
+        public bool IsComplex { get { return InventoryKeyData != null && InventoryKeyData.ItemCount > 1; } }
+
+        public bool IsInventoryChestItem
+        {
+            get { return Id >= (int)BlackMarketItemId.InventoryChestTier1Uncommon && Id <= (int)BlackMarketItemId.InventoryChestTier4Epic; }
+        }
     }
 
     /// <summary>
