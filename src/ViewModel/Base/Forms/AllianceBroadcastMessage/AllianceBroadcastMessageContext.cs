@@ -99,7 +99,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceBroadcastMessage
 
         protected virtual void LoadMessages(UserReadContext user)
         {
-            Messages.Set(GetMessages(user));
+            Messages.Set(GetMessages(user).Select(m => new MessageListItem(m, true, null, false)));
         }
 
         public void OnSend()
@@ -115,7 +115,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceBroadcastMessage
                 return;
             }
 
-            new SendAllianceMessageCmd(TextMessageToSend.Value.Trim(), CurrentState.RankIds)
+            new SendAllianceMessageCmd(TextMessageToSend.Value.Trim(), CurrentState.RankIds.Cast<AllianceMemberRankId>().ToList())
                 .IfOk(cmd =>
                 {
                     // Decremented only after the command succeeds, so a failed send does not use

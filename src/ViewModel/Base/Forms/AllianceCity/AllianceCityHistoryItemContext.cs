@@ -19,6 +19,8 @@ using Assets.ViewModel.Controls;
 using UnityEngine;
 
 using JetBrains.Annotations;
+using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Common.Logging;
 
 namespace Assets.ViewModel.Base.Forms.AllianceCity
 {

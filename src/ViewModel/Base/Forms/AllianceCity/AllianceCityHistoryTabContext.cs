@@ -14,6 +14,7 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.DropDown;
+using Assets.Model.Common.Logging;
 
 namespace Assets.ViewModel.Base.Forms.AllianceCity
 {

@@ -36,6 +36,9 @@ using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Forms.Embassy.Emblem;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
+using Assets.Model.Common.Logging;
+using Assets.Model.Common.Misc;
+using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
 
 namespace Assets.ViewModel.Base.Forms.AllianceCity
 {

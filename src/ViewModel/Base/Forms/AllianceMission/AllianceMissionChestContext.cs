@@ -13,6 +13,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.TrophyItems;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
+using Assets.Model.Base.Gameplay.Common;
 
 namespace Assets.ViewModel.Base.Forms.AllianceMission
 {

@@ -1,6 +1,7 @@
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay;
+using Assets.Model.Common.Localization;
 using Gameplay = Assets.Model.Gameplay;
 namespace Assets.ViewModel.Base.Forms.AllianceMission
 {
@@ -9,7 +10,6 @@ namespace Assets.ViewModel.Base.Forms.AllianceMission
 	using Assets.ViewModel.Common.Contextes;
 	using Common.Contextes.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
-	using Common.Localization;
 	using Assets.ViewModel.Common.Localization;
 	using Gameplay;
 	using Gameplay.Alliances.Data;
@@ -152,7 +152,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceMission
 					AppViewModel.Forms.Open(FormType.RadarForm);
 					break;
 				case AllianceMissionStatsType.DailyQuestsCompleted:
-					AppViewModel.Forms.Open(FormType.DailyQuestsForm, new Forms.DailyQuests.DailyQuestsContext.State() { Type = Quests.Data.DailyQuestKind.Daily });
+					AppViewModel.Forms.Open(FormType.DailyQuestsForm, new Forms.DailyQuests.DailyQuestsContext.State() { Type = Gameplay.Quests.Data.DailyQuestKind.Daily });
 					break;
 				default:
 					break;

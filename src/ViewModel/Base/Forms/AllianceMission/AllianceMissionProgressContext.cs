@@ -1,4 +1,5 @@
 using Assets.ViewModel.Base.Forms.AllianceMissionForm;
+using Assets.Model.Common.Misc;
 namespace Assets.ViewModel.Base.Forms.AllianceMission
 {
 	using System.Collections.Generic;

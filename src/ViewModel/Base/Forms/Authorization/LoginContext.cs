@@ -14,6 +14,7 @@ using Assets.ViewModel.Popups;
 using UnityEngine;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Login;
 
 namespace Assets.ViewModel.Base.Forms.Authorization
 {

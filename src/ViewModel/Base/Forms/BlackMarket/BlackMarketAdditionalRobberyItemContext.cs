@@ -11,6 +11,7 @@ using Assets.Model.Gameplay.Static;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket
 {

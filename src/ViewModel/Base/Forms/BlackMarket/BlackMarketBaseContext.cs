@@ -122,7 +122,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 			CheckEmptyState();
             // Prices and item lists come from static data, so opening without it while the app is
             // active fails fast.
-            if (Model.Base.AppModel.IsActive && StaticData.Current == null)
+            if (Model.AppModel.IsActive && StaticData.Current == null)
 				throw new InvalidOperationException("Cannot init BlackMarket without StaticData");
 
 			// Opening straight onto the hospital does not count toward the open-shop quest.

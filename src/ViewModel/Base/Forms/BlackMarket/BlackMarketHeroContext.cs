@@ -20,6 +20,7 @@ using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
 using Assets.ViewModel.Base.Forms.BlackMarket.VIPItems;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket
 {

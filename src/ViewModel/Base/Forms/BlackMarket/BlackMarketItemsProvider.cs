@@ -22,6 +22,7 @@ using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
+using Assets.Model.Common.Misc;
 
 #endregion
 

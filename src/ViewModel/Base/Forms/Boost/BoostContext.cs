@@ -33,6 +33,8 @@ using Assets.ViewModel.Forms.BlackMarket;
 using Assets.Model.Gameplay.Skills;
 using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.ViewModel.Forms.Boost;
+using Assets.Model.Common.Misc;
+using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
 
 namespace Assets.ViewModel.Base.Forms.Boost
 {
@@ -40,7 +42,7 @@ namespace Assets.ViewModel.Base.Forms.Boost
     /// Form for speeding up one timed activity. The activity is picked by whichever reference the
     /// State carries, and the type of boost is worked out from that reference.
     /// </summary>
-    public class BoostContext : Assets.ViewModel.Base.Common.Contextes.FormContext<BoostContext.State>
+    public class BoostContext : Assets.ViewModel.Common.Contextes.FormContext<BoostContext.State>
     {
         public readonly FloatProperty StartValue = new FloatProperty();
         public readonly FloatProperty LeftTime = new FloatProperty();
@@ -344,7 +346,7 @@ namespace Assets.ViewModel.Base.Forms.Boost
                         break;
                     case BoostTypeId.DailyQuest:
                         var questState = CurrentState.QuestStateRef.Get(user);
-                            if (questState.StateId == Assets.Model.Base.Gameplay.Quests.Data.QuestStateId.Completed)
+                            if (questState.StateId == Assets.Model.Gameplay.Quests.Data.QuestStateId.Completed)
                             {
                                 AppViewModel.Forms.OpenPrevious();
                                 return;
@@ -1002,7 +1004,7 @@ namespace Assets.ViewModel.Base.Forms.Boost
         }
 
         private MovingTroopsState _movingTroopsStateOnInit;
-        private Assets.Model.Base.Gameplay.Common.Resources _boostCost;
+        private Assets.Model.Gameplay.Common.Resources _boostCost;
         private bool _unitStateForvard;
     }
 }

@@ -12,6 +12,7 @@ using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.BuildingInfo;
+using Assets.Model.Common.Misc;
 
 #endregion
 

@@ -14,6 +14,8 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
+using Assets.Model.Common.Logging;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.BuildingLevelsInfo
 {

@@ -19,7 +19,8 @@ using Assets.ViewModel.Base.Forms.UserInfo;
 using Assets.ViewModel.Forms.UserInfo;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
-using AppModel = Assets.Model.Base.AppModel;
+using Assets.Model.Common.Misc;
+using AppModel = Assets.Model.AppModel;
 
 namespace Assets.ViewModel.Base.Forms.ChooseHeroForm
 {
@@ -43,7 +44,7 @@ namespace Assets.ViewModel.Base.Forms.ChooseHeroForm
         public readonly StringProperty Description = new StringProperty();
         public readonly StringProperty ItemTitle = new StringProperty();
         public readonly StringProperty Price = new StringProperty();
-        private Assets.Model.Base.Gameplay.Common.Resources _price;
+        private Assets.Model.Gameplay.Common.Resources _price;
         private int _selectedCharacter;
         private int _currentCharacter;
 
@@ -70,7 +71,7 @@ namespace Assets.ViewModel.Base.Forms.ChooseHeroForm
             // The same item id is used in OnBuyAndUseItem; both must stay in step or the shown
             // price and count will not match what is bought.
             var itemId = 902;
-            var item = Assets.Model.Base.Gameplay.Static.StaticData.Current.BlackMarketData.GetType(itemId);
+            var item = Assets.Model.Gameplay.Static.StaticData.Current.BlackMarketData.GetType(itemId);
             // If the item is missing from static data the whole form stays unpopulated, including
             // the character list.
             if (item == null)
@@ -118,7 +119,7 @@ namespace Assets.ViewModel.Base.Forms.ChooseHeroForm
             // Stored before the lookup, so an id absent from static data still becomes the
             // selection while the displayed info keeps the previous hero.
             _selectedCharacter = id;
-            var characterInfo = Assets.Model.Base.Gameplay.Static.StaticData.Current.CharacterData.Characters.FirstOrDefault(c => c.Id == id);
+            var characterInfo = Assets.Model.Gameplay.Static.StaticData.Current.CharacterData.Characters.FirstOrDefault(c => c.Id == id);
             if (characterInfo == null)
                 return;
 
@@ -162,7 +163,7 @@ namespace Assets.ViewModel.Base.Forms.ChooseHeroForm
                 var quest = user.Quests.GetStateByPrototype(AppModel.AbTest.IsUserInGroup(AbTestGroupId.ElvesUnityWizard)
                                                                 ? 200112
                                                                 : 216000);
-                complete = quest != null && quest.StateId != Model.Base.Gameplay.Quests.Data.QuestStateId.Completed;
+                complete = quest != null && quest.StateId != Model.Gameplay.Quests.Data.QuestStateId.Completed;
             }
 
             // Reselecting the current hero is refused while that quest is still open; otherwise
@@ -187,7 +188,7 @@ namespace Assets.ViewModel.Base.Forms.ChooseHeroForm
         public void OnBuyAndUseItem()
         {
             var itemId = 902;
-            var cmd = new Model.Base.Gameplay.Shop.BlackMarket.Commands.BuyBlackMarketItemCmd(itemId, false, 1);
+            var cmd = new Model.Gameplay.Shop.BlackMarket.Commands.BuyBlackMarketItemCmd(itemId, false, 1);
             // OnUseItem runs only if the purchase succeeds, and it reads _selectedCharacter at
             // that time, not when the buy was requested.
             var callback = new Action(cmd.IfOk(cmd1 => OnUseItem()).Execute);

@@ -22,6 +22,7 @@ using Assets.ViewModel.Base.Forms.TechInfo;
 using Assets.ViewModel.Forms.TechInfo;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
 {
@@ -61,7 +62,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
                     ItemPrice.Set(objectInfo.DrawingInfo.PricePerPart, false);
             }
 
-            Assets.Model.Base.Gameplay.Common.SceneObjects.SceneObject drawing = user.Drawings.GetDrawingForTechnology(TechId.Read());
+            Assets.Model.Gameplay.Common.SceneObjects.SceneObject drawing = user.Drawings.GetDrawingForTechnology(TechId.Read());
 
             if (drawing != null && drawing.DrawingInfo != null && drawing.DrawingInfo.DrawingParts != null)
             {

@@ -10,6 +10,7 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.UnitInfo;
 using Assets.ViewModel.Forms.UnitInfo;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket.TroopItems
 {

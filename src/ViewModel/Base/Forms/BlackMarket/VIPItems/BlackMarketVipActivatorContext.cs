@@ -11,6 +11,7 @@ using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Network.GameServer;
 using UnityEngine;
+using Assets.Model;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket.VIPItems
 {

@@ -20,6 +20,7 @@ using Assets.ViewModel.Base.Forms.BlackMarket.BaseItems;
 using Assets.ViewModel.Base.Forms.MyItems;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket.VIPItems
 {

@@ -26,6 +26,7 @@ using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.Model.Common.Localization;
 using Assets.ViewModel.Forms.CommandCenter.Locations;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations
 {
@@ -45,7 +46,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations
 			SetName(locationNote.MineInfo.TypeId);
 		}
 
-		public override void Set(UserReadContext user, Model.Base.Gameplay.Locations.Location location)
+		public override void Set(UserReadContext user, Model.Gameplay.Locations.Location location)
 		{
 			if (location == null) return;
 
@@ -82,10 +83,10 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations
 			}
 			
 			// The suffix shows the total, e.g. 1200 collected of 5000 reads "1200 / 5000".
-			Resources.Set(Model.Base.Gameplay.Common.Resources.FromType(mineType.ResourceType.Value, resourceCount), string.Format(" / {0}", mineInfo));
+			Resources.Set(Model.Gameplay.Common.Resources.FromType(mineType.ResourceType.Value, resourceCount), string.Format(" / {0}", mineInfo));
 		}
 
-		protected override void SetInfo(UserReadContext user, Model.Base.Gameplay.Locations.Location location)
+		protected override void SetInfo(UserReadContext user, Model.Gameplay.Locations.Location location)
 		{
 			if (location != null && location.GameData.MineData.DynamicMineData != null) SetInfo(location.GameData.MineData.TypeId, location.GameData.MineData.DynamicMineData.MiningSpeed);
 		}

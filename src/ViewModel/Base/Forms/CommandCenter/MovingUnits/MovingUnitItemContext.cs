@@ -34,6 +34,7 @@ using Assets.ViewModel.Forms.TroopsInfo;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Forms.CommandCenter.MovingUnits;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits
 {
