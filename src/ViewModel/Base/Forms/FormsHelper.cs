@@ -3,36 +3,22 @@ using System.Linq;
 using Assets.Dependencies.Utility;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model.Base.Common.Navigation.Definition;
-using Assets.Model.Base.Common.Requests;
-using Assets.Model.Base.Common.Times;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Realtime;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Static.GetterHelpers;
 using Assets.ViewModel.Base.Common;
 using Assets.ViewModel.Common;
 using Assets.Model.Common.Debugging;
 
 using Assets.Model.Common.Localization;
-using Assets.Model.Base.Gameplay.Common.SceneObjects.Bonuses;
-using Assets.Model.Base.Gameplay.Common.SceneObjects.Bonuses.Sources;
-using Assets.Model.Base.Gameplay.Profile.Notifications;
-using Assets.Model.Gameplay.Bonuses;
-using Assets.Model.Gameplay.Config;
-using Assets.Model.Gameplay.Config.Units;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Forms.BuildingInfo;
 using Assets.ViewModel.Forms.BuildingInfo;
-using Assets.ViewModel.Base.Forms.ManufactoryItemsList;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Base.Unions;
-using Model.Gameplay.Clans.Data;
 using UnityEngine;
 
 namespace Assets.ViewModel.Base.Forms
@@ -53,7 +39,7 @@ namespace Assets.ViewModel.Base.Forms
             var radar = user.Sector.GetBuildingByType(RadarTypeId, 0);
             if(radar == null)
             {
-                AppViewModel.Alerts.Open(PopupType.ALERT, new AlertPopupContext.State
+                AppViewModel.Alerts.Open(PopupType.AlertPopup, new AlertPopupContext.State
                     {
                         Message = Localizer.Instance.Localize("forms-radar-openRadarMissingError"),
                         IsCancellable = true,
@@ -69,7 +55,7 @@ namespace Assets.ViewModel.Base.Forms
                             {
                                 slotId = userRead.Sector.GetTargetSlot(RadarTypeId);
                             }
-                            AppViewModel.Forms.Open(FormType.BuildForm, new BuildingShop.BuildingShopContext.State()
+                            AppViewModel.Forms.Open(FormType.BuildingShopForm, new ViewModel.Forms.BuildingShop.BuildingShopContext.State()
                             {
                                 SlotId = slotId
                             });

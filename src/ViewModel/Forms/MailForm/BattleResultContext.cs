@@ -314,7 +314,7 @@ namespace Assets.ViewModel.Forms.MailForm
             // This must run before ActionPanelActivity, which reads NeedAdditionalTroops.
             this.UpdateAdditionalTroopsRequirement(br);
             this.ActionPanelActivity.Set(this.CanUseHospital.Value || this.NeedAdditionalTroops.Value);
-            MilitaryReportItemContext.Result result = AdvisersReportsItems.AdvisersReportHelper.GetWonState(message) ? MilitaryReportItemContext.Result.Win : MilitaryReportItemContext.Result.Lose;
+            MilitaryReportItemContext.Result result = AdvisersReportsItems.AdvisersReportHelper.GetWonState(message) ? MilitaryReportItemContext.Result.Positive : MilitaryReportItemContext.Result.Negative;
             this.ResultType.Set((int) result);
             this.TitleText.Set(AdvisersReportsItems.AdvisersReportHelper.GetBattleResultTypeTitle(result));
         }

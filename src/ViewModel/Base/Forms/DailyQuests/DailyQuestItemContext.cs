@@ -1,16 +1,31 @@
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Quests;
+using Assets.Model.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Shop.Commands;
+using Assets.Model.Gameplay.Shop.Commands;
 using Assets.Model.Base.Gameplay.Static.Data;
+using Assets.Model.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Forms.Boost;
+using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Base.Forms.Questinfo;
+using Assets.ViewModel.Forms.Questinfo;
 using System;
+using Assets.Model.Common.Localization;
+using Assets.Model.Common.Misc;
+using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
 
 namespace Assets.ViewModel.Base.Forms.DailyQuests
 {
@@ -337,7 +352,7 @@ namespace Assets.ViewModel.Base.Forms.DailyQuests
             // Relies on HasBoostItems and _boostCost from the last UpdateBoostInfo, which runs
             // only while the quest is InProgress with time left.
             if (HasBoostItems.Value)
-                AppViewModel.Forms.Open(FormType.Boost, new BoostContext.State { QuestStateRef = _currentQuestStateRef });
+                AppViewModel.Forms.Open(FormType.BoostForm, new BoostContext.State { QuestStateRef = _currentQuestStateRef });
             else
                 MiniBankHelper.ValidatePurchase(new MiniBankHelper.Params
                 {

@@ -500,7 +500,7 @@ namespace Assets.ViewModel.Base.Forms.DailyQuests
         protected void AlertAction()
         {
             if (CurrentState.Type == DailyQuestKind.Alliance)
-                AppViewModel.Forms.Open(FormType.Embassy, new EmbassyContext.State{TabToOpen = EmbassyContext.Tab.Alliances});
+                AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State{TabToOpen = EmbassyContext.Tab.Alliances});
             else if (CurrentState.Type == DailyQuestKind.Vip)
             {
                 using (UserReadContext user = AppModel.ReadUser())

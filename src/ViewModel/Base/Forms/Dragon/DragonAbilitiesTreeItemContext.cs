@@ -133,7 +133,7 @@ namespace Assets.ViewModel.Base.Forms.Dragon
 
         public void OnOpenCallback()
         {
-            AppViewModel.Forms.Open(FormType.DragonAbilityInfo,
+            AppViewModel.Forms.Open(FormType.DragonAbilityInfoForm,
                 new DragonAbilityInfoContext.State {TypeId = _type.Id, OpenPreviousAfterResearch = true});
         }
 

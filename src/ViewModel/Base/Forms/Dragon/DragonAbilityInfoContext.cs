@@ -29,6 +29,10 @@ using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
+using Assets.Model;
+using Assets.Model.Common.Logging;
+using Assets.Model.Common.Misc;
+using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
 
 namespace Assets.ViewModel.Base.Forms.Dragon
 {
@@ -189,7 +193,7 @@ namespace Assets.ViewModel.Base.Forms.Dragon
 			AbilityId.Set(CurrentState.TypeId);
 
 			Description.Set(abilityType.Description);
-			TreeNumber.Set(abilityType.TreeId);
+			TreeNumber.Set((int)abilityType.TreeId);
 		}
 
 		private void SetBonusData(UserReadContext user)
@@ -205,12 +209,12 @@ namespace Assets.ViewModel.Base.Forms.Dragon
 			{
 				CurrentBonus.Set(user,
 					currentLevel > 0
-						? new DragonBonusSelectionListItemContext.SelectionState()
+						? new DragonBonusSelectionListItemContext.SelectionState(0)
 						{
 							TypeId = CurrentState.TypeId,
 							LevelInfoByForce = currentLevel,
 						}
-						: new DragonBonusSelectionListItemContext.SelectionState());
+						: new DragonBonusSelectionListItemContext.SelectionState(0));
 
 				NextBonus.Set(user,
 					currentLevel < abilityType.LevelInfos.Count
@@ -341,7 +345,7 @@ namespace Assets.ViewModel.Base.Forms.Dragon
 			// Only one ability can be upgraded at a time across the whole dragon.
 			if (user.Dragon.Abilities.Any(a => a.ConstructionInfo.IsInProgress))
 			{
-				AppViewModel.Popups.Open(PopupType.AbilityConstructionAvailability, new ConstructionAvailabilityContext.State
+				AppViewModel.Popups.Open(PopupType.ConstructionAvailabilityPopup, new ConstructionAvailabilityContext.State
 				{
 					AbilityType = GetAbilityType()
 				});

@@ -32,7 +32,7 @@ namespace Assets.ViewModel.Base.Forms.Dragon
 		public void OnOpenRequired()
 		{
 			// Opens the same info form for the required ability, returning here afterwards.
-			AppViewModel.Forms.Open(FormType.TechResearchInfo, new DragonAbilityInfoContext.State
+			AppViewModel.Forms.Open(FormType.DragonAbilityInfoForm, new DragonAbilityInfoContext.State
 				{
 					TypeId = AbilityId.Value,
 					OpenPreviousAfterResearch = true,

@@ -11,6 +11,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
+using Assets.Model.Common.Logging;
 
 namespace Assets.ViewModel.Base.Forms.Dragon
 {
@@ -149,7 +150,7 @@ namespace Assets.ViewModel.Base.Forms.Dragon
 
         public void OnOpenAbility()
         {
-            AppViewModel.Forms.Open(FormType.DragonAbilityInfo, new DragonAbilityInfoContext.State
+            AppViewModel.Forms.Open(FormType.DragonAbilityInfoForm, new DragonAbilityInfoContext.State
             {
                 TypeId = AbilityId.Value
             });

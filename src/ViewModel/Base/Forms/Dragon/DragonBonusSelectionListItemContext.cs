@@ -11,6 +11,8 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using MethodBase = System.Reflection.MethodBase;
+using Assets.Model.Common.Logging;
+using Assets.Model.Gameplay.Static;
 
 namespace Assets.ViewModel.Base.Forms.Dragon
 {
@@ -105,7 +107,7 @@ namespace Assets.ViewModel.Base.Forms.Dragon
                 return;
             }
 
-            SceneObjectType objType = Model.Base.Gameplay.Static.StaticData.GetObjectType(objId);
+            SceneObjectType objType = StaticData.GetObjectType(objId);
             if (objType == null)
             {
                 Log.Error("SceneObjectType isn't found");

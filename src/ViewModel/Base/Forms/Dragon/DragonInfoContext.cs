@@ -12,6 +12,9 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
+using Assets.Model;
+using Assets.ViewModel.Stormfall.Common;
+using Assets.ViewModel.Stormfall.Forms.Dragon;
 
 namespace Assets.ViewModel.Base.Forms.Dragon
 {

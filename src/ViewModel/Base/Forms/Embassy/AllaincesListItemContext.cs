@@ -86,7 +86,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy
 		{
             // When joining is not allowed, an alert is shown and no command is sent.
             if (_canAccept)
-                new AcceptAllianceInvitationCmd(AllianceId).Execute();
+                new AcceptAllianceInvitationCmd(Invitation.Value.AllianceId).Execute();
             else
                 AppViewModel.Popups.Open(PopupType.AlertPopup, new AlertPopupContext.State
                 {

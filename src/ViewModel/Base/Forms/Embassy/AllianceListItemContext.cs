@@ -13,7 +13,10 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
-using AllianceDescriptionContex = Assets.ViewModel.Base.Forms.AllianceDescription.AllianceDescriptionContex;
+using AllianceDescriptionContex = Assets.ViewModel.Forms.AllianceDescription.AllianceDescriptionContex;
+using Assets.ViewModel.Forms.Embassy;
+using Assets.ViewModel.Forms.Embassy.Emblem;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Forms.Embassy
 {
@@ -23,7 +26,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy
     public class AllianceListItemContext : SimpleContext
     {
         public readonly AllianceNoteContext AllianceNote = new AllianceNoteContext();
-        public readonly Emblem.AllianceEmblemContext EmblemContext = new Emblem.AllianceEmblemContext();
+        public readonly AllianceEmblemContext EmblemContext = new AllianceEmblemContext();
         public readonly IntProperty ItemIndex = new IntProperty();
         public readonly Property<UserAllianceInvitation> Invitation = new Property<UserAllianceInvitation>();
         public readonly StringProperty InviterName = new StringProperty();
@@ -108,9 +111,9 @@ namespace Assets.ViewModel.Base.Forms.Embassy
                     .Execute();
             else
             {
-                AppViewModel.Popups.Open(PopupType.AlertPopup, new Popups.AlertPopupContext.State
+                AppViewModel.Popups.Open(PopupType.AlertPopup, new AlertPopupContext.State
                 {
-                    Buttons = Popups.DialogResult.Ok,
+                    Buttons = DialogResult.Ok,
                     IsCancellable = true,
                     Message = Localizer.Instance.Localize("forms-embassy-alliance-joinNewAllianceOfOld")
                 });
@@ -147,7 +150,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy
             }
             else
             {
-                AppViewModel.Forms.Open(FormType.AllianceDescription, new AllianceDescriptionContex.State { AllianceId = AllianceId });
+                AppViewModel.Forms.Open(FormType.AllianceDescriptionForm, new AllianceDescriptionContex.State { AllianceId = AllianceId });
             }
         }
 

@@ -29,6 +29,7 @@ using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using System;
 using System.Linq;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.Emitters
 {
@@ -197,7 +198,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 					return;
 				}
 			}
-			AppViewModel.Forms.Open(FormType.SendAntigenToEmmiter, new SendAntigenContext.State
+			AppViewModel.Forms.Open(FormType.SendAntigenForm, new SendAntigenContext.State
 			{
 				LocationRef = this._locationRef
 			});

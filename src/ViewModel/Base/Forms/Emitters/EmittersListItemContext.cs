@@ -38,6 +38,7 @@ using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Forms.TroopsSending;
 using Assets.ViewModel.Forms.TroopsSending;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.Emitters
 {
@@ -167,7 +168,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 		}
 		private void Send(TroopsOrderId orderId)
 		{
-			AppViewModel.Forms.Open(FormType.TroopsSending, new TroopsSendingContext.State
+			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 			{
 				FilterSettings = new TroopsFilterHelper.FilterSettings
 				{
@@ -189,7 +190,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 		{
 			if (this.ShowHiddenInfo)
 			{
-				AppViewModel.Forms.Open(FormType.EmitterInfo, new EmitterInfoContext.State
+				AppViewModel.Forms.Open(FormType.EmitterInfoForm, new EmitterInfoContext.State
 				{
 					LocationRef = this._locationRef
 				});

@@ -8,6 +8,7 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Common.Logging;
 
 namespace Assets.ViewModel.Base.Forms.Gems
 {

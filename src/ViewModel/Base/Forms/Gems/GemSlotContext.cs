@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model.Base.Common.Requests;
-using Assets.Model.Base.Common.Times;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Static.GetterHelpers;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -22,8 +19,6 @@ using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Popups.ActivategemPopup;
 using Assets.ViewModel.Base.Popups.BuyAndUseItemPopup;
 using Assets.Model.Common.Localization;
-using Assets.Model.Gameplay.Bonuses;
-using Assets.Model.Gameplay.Config;
 
 namespace Assets.ViewModel.Base.Forms.Gems
 {
@@ -128,7 +123,7 @@ namespace Assets.ViewModel.Base.Forms.Gems
         {
             if(GemInserted)
             {
-                AppViewModel.Popups.Open(PopupType.EXTRACT_GEM_POPUP, new ExtractGemPopupContext.State() {Gem = _activeGem});
+                AppViewModel.Popups.Open(PopupType.ExtractGemPopup, new ExtractGemPopupContext.State() {Gem = _activeGem});
             }
             else if(SlotLocked)
             {
@@ -137,7 +132,7 @@ namespace Assets.ViewModel.Base.Forms.Gems
                 {
                     items = BlackMarketItemsProvider.GetGemRemovalItems(user, BlackMarketItemsProvider.State.AllItems, true).Where(p => p.Item.ItemTypeId == Assets.Model.Base.Gameplay.Shop.BlackMarket.Data.BlackMarketItemTypeId.SlotActivatorItems).Select(p => new KeyValuePair<BlackMarketItemBaseContext.Parameters, Action>(p, () => new Assets.Model.Base.Gameplay.Gems.Commands.BuyGemSlotCmd(Id).Execute()));
                 }
-                AppViewModel.Popups.Open(PopupType.BUY_AND_USE_ITEM_POPUP, new BuyAndUseItemContext.CastomState()
+                AppViewModel.Popups.Open(PopupType.BuyAndUseItemPopup, new BuyAndUseItemContext.CastomState()
                 {
                     Items = items,
                     Header = Localizer.Instance.Localize("popups-gems-unlockSlotPopup-title"),

@@ -30,6 +30,8 @@ using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
 using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.ViewModel.Base.Forms.Tournaments;
+using Assets.Model;
+using Assets.Model.Common.Logging;
 
 namespace Assets.ViewModel.Base.Forms.Gems
 {

@@ -7,6 +7,8 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.AllianceMissionForm;
 using Assets.ViewModel.Base.Forms.Tournaments;
+using Assets.Model.Common.Misc;
+using Assets.ViewModel.Base.Forms.AllianceMission;
 
 namespace Assets.ViewModel.Base.Forms.GlobalEvents
 {

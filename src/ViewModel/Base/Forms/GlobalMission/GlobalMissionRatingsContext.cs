@@ -5,6 +5,7 @@ namespace Assets.ViewModel.Base.Forms.GlobalMission
 	using Assets.Dependencies.Utility;
 	using Assets.Model.Base.Common.Misc;
 	using Assets.Model.Common.Misc;
+	using Assets.Model;
 	using Assets.Model.Base.Gameplay;
 	using Assets.Model.Gameplay;
 	using Assets.Model.Base.Gameplay.Quests.Data;
@@ -62,7 +63,7 @@ namespace Assets.ViewModel.Base.Forms.GlobalMission
 
 			_userLeagueOriginalId = completion.UserLeague;
 			_userLeagueIdInList = GlobalEventsHelper.GetGlobalMissionLeagueIdInList(completion.UserLeague);
-			_leagueRatingIds = Ratings.GetGlobalMissionRatingIds(questState.PrototypeId);
+			_leagueRatingIds = AppModel.Ratings.GetGlobalMissionRatingIds(questState.PrototypeId);
 
 			// Drop-down entries must line up index for index with _leagueRatingIds, since
 			// GetSelectedRatingType maps one to the other.
@@ -132,7 +133,7 @@ namespace Assets.ViewModel.Base.Forms.GlobalMission
 			}
 
 			LeagueName.Set(GlobalEventsHelper.GetGlobalMissionLeagueName(_userLeagueOriginalId));
-			PlaceInRating.Set(GlobalEventsHelper.GetUserPlaceInRatingString(Ratings.GlobalMissionRatingPosition));
+			PlaceInRating.Set(GlobalEventsHelper.GetUserPlaceInRatingString(AppModel.Ratings.GlobalMissionRatingPosition));
 
 			var selectedLeagueRating = GetSelectedLeagueRating();
 
@@ -147,7 +148,7 @@ namespace Assets.ViewModel.Base.Forms.GlobalMission
 		private void UpdateRatingsTop()
 		{
 			var ratingId = GlobalEventsHelper.ConvertDropDownIndexIntoRatingId(LeagueDropDown.Index);
-			var ratingType = Ratings.GetGlobalMissionRatingId(_questPrototypeId, ratingId);
+			var ratingType = AppModel.Ratings.GetGlobalMissionRatingId(_questPrototypeId, ratingId);
 			var usersAmount = GlobalEventsHelper.GetLeagueTopUsersAmount(ratingType);
 
 			new GetGlobalMissionRatingCmd(ratingId, usersAmount, _questPrototypeId).IfStarting((cmd) =>
@@ -169,7 +170,7 @@ namespace Assets.ViewModel.Base.Forms.GlobalMission
 				return null;
 			}
 
-			return Ratings[RatingPeriod.AllTime, _leagueRatingType.Value];
+			return AppModel.Ratings[RatingPeriod.AllTime, _leagueRatingType.Value];
 		}
 
 		private RatingType? GetSelectedRatingType()
@@ -191,7 +192,7 @@ namespace Assets.ViewModel.Base.Forms.GlobalMission
 			// Does nothing unless the player's position falls within the loaded top of the current
 			// league.
 			if (!_leagueRatingType.HasValue || !GlobalEventsHelper.CheckUserInRatingTopPosition(_leagueRatingType.Value,
-					Ratings.GlobalMissionRatingPosition))
+					AppModel.Ratings.GlobalMissionRatingPosition))
 			{
 				return;
 			}
@@ -201,7 +202,7 @@ namespace Assets.ViewModel.Base.Forms.GlobalMission
 			LeagueDropDown.SetIndex(_userLeagueIdInList);
 			MarkAsDirty();
 
-			SelectedIndex.Set(Ratings.GlobalMissionRatingPosition);
+			SelectedIndex.Set(AppModel.Ratings.GlobalMissionRatingPosition);
 		}
 
 		public void OnClickShowTop()

@@ -26,6 +26,7 @@ using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
 using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.ViewModel.Forms.PVPQuest;
+using PvpQuestState = Assets.Model.Common.Misc.PvpQuestHelper.PvpQuestState;
 
 namespace Assets.ViewModel.Base.Forms.PVPQuest
 {

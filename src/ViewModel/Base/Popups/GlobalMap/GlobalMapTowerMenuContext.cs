@@ -19,7 +19,6 @@ using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Forms.Emitters;
-using Assets.ViewModel.Forms.Emitters;
 using Assets.ViewModel.Base.Forms.Embassy;
 using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Forms.Embassy.Emblem;

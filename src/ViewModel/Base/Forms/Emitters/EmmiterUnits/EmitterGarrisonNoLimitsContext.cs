@@ -7,6 +7,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Forms.CommandCenter.TroopsInSector;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
 {

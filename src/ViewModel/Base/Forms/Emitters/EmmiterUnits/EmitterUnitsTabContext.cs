@@ -32,6 +32,7 @@ using Assets.ViewModel.Forms.CommandCenter;
 using Assets.ViewModel.Forms.TowerTroopsPermissionsForm;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
 {
@@ -204,7 +205,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
 
         public void OnOpenReturnBackRights()
         {
-            AppViewModel.Forms.Open(FormType.TowerTroopsPermissions,
+            AppViewModel.Forms.Open(FormType.TowerTroopsPermissionsForm,
                 new TowerTroopsPermissionsContext.State {AllianceId = AllianceId, IsReturnAttackPermissions = true});
         }
 

@@ -21,6 +21,7 @@ using Assets.Model.Gameplay.Users.Notes;
 using Assets.Model.Common.Localization;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 {
@@ -62,7 +63,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 			// Only BattleResult messages go through GetWonState, which throws when BattleResult is
 			// null. Every other type falls through to Reinforcement.
 			var state = message.Body.TypeId == MessageTypeId.BattleResult
-				? (GetWonState(message) ? MilitaryReportItemContext.States.Victory : MilitaryReportItemContext.States.Defeat)
+				? (GetWonState(message) ? MilitaryReportItemContext.States.Win : MilitaryReportItemContext.States.Lose)
 				: MilitaryReportItemContext.States.Reinforcement;
 
 			string rightValue;
@@ -1136,7 +1137,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 		/// <returns>Заголовок.</returns>
 		public static string GetBattleResultTypeTitle(MilitaryReportItemContext.Result resultType)
 		{
-			string localizationKeyString = (resultType == MilitaryReportItemContext.Result.Win) ? "forms-battleResultForm-victoryTitle" : "forms-battleResultForm-defeatTitle";
+			string localizationKeyString = (resultType == MilitaryReportItemContext.Result.Positive) ? "forms-battleResultForm-victoryTitle" : "forms-battleResultForm-defeatTitle";
 
 			return Localizer.Instance.Localize(localizationKeyString);
 		}

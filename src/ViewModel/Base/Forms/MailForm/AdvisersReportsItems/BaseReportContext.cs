@@ -6,6 +6,7 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Forms.MailForm;
 
 namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 {
@@ -92,7 +93,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 
         public virtual void UpdateEditMode()
         {
-            IsInEditMode.Set(MailBaseContext.MessagesEditModeEnabled);
+            IsInEditMode.Set(MailContext.MessagesEditModeEnabled);
         }
 
         public virtual void MarkAsRead()

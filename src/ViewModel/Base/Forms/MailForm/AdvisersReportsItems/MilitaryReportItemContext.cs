@@ -23,6 +23,8 @@ using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Base.Controls.MainScene.AutoOpenQueries;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
+using Assets.Model.Common.Misc;
+using Assets.ViewModel.Forms.MailForm;
 
 namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 {
@@ -281,7 +283,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 
         private void OnCloseButtleAnimation()
         {
-            AutoFirstOpenContext.QueryQueue.Enqueue(new AutoOpenFormQuery(FormType.MailForm, 0, new MailBaseContext.State(MailBaseContext.Tab.MilitaryReports)));
+            AutoFirstOpenContext.QueryQueue.Enqueue(new AutoOpenFormQuery(FormType.MailForm, 0, new MailContext.State { Tab = MailContext.Tabs.MilitaryReports }));
         }
 
         /// <summary>
@@ -296,7 +298,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
                 // does not stack a second mail form.
                 if (AppViewModel.Forms.PreviousForm != null && AppViewModel.Forms.PreviousForm.Type == FormType.MailForm)
                     AppViewModel.Forms.RemovePrevious();
-                AppViewModel.Forms.Open(FormType.MailForm, new MailBaseContext.State(MailBaseContext.Tab.MilitaryReports));
+                AppViewModel.Forms.Open(FormType.MailForm, new MailContext.State { Tab = MailContext.Tabs.MilitaryReports });
                 // This removes the battle form left beneath the freshly opened mail form.
                 AppViewModel.Forms.RemovePrevious();
             }

@@ -16,6 +16,8 @@ using Assets.ViewModel.Base.Forms.TechInfo;
 using Assets.ViewModel.Forms.TechInfo;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
+using Assets.Model.Common.Localization;
+using Assets.Model.Gameplay.Raids.Data;
 
 namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 {
@@ -138,7 +140,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
         public override void ShowDetails()
         {
             base.ShowDetails();
-            switch (ReportType)
+            switch (ReportType.Value)
             {
                 case (int)Type.TechnologyResearched:
                 case (int)Type.DrawingPartResearched:
@@ -173,7 +175,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
         /// </summary>
         private void TryCompleteDrawingQuest()
         {
-            switch (ReportType)
+            switch (ReportType.Value)
             {
                 case (int)Type.TechnologyResearched:
                 case (int)Type.DrawingPartResearched:

@@ -12,6 +12,7 @@ using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Forms.Embassy;
 using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Forms.Embassy.EmbassyItems;
+using Assets.ViewModel.Forms.AllianceDescription;
 
 namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 {
@@ -72,7 +73,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
                 case MessageTypeId.AllianceAchievementCompleted:
                     ReportType.Set((int)Type.AllianceAchievementCompleted);
                     if (value.Message.Body.AllianceAchievementTypeId != null)
-                        AllianceAchievement.Set(value.Message.Body.AllianceAchievementTypeId.Value, value.Message.Body.AllianceAchievementLevel, _allianceId);
+                        AllianceAchievement.Set(value.Message.Body.AllianceAchievementTypeId.Value, value.Message.Body.AllianceAchievementLevel);
                     break;
                 case MessageTypeId.AllianceRemoved:
                 case MessageTypeId.AllianceMemberDeleted:
@@ -131,8 +132,8 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 
             // With no alliance id hasAlliance stays false, so the Alliances tab opens and
             // _allianceId.Value is never read on the last branch.
-            if (!hasAlliance) AppViewModel.Forms.Open(FormType.Embassy, new EmbassyContext.State { TabToOpen = EmbassyContext.Tab.Alliances });
-            else if (sameAlliance) AppViewModel.Forms.Open(FormType.Embassy, new EmbassyContext.State { TabToOpen = EmbassyContext.Tab.AllianceInfo });
+            if (!hasAlliance) AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State { TabToOpen = EmbassyContext.Tab.Alliances });
+            else if (sameAlliance) AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State { TabToOpen = EmbassyContext.Tab.AllianceInfo });
             else AppViewModel.Forms.Open(FormType.AllianceDescriptionForm, new AllianceDescriptionContex.State { AllianceId = _allianceId.Value });
         }
 
