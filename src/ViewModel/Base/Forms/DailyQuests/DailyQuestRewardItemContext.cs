@@ -1,12 +1,8 @@
 using System;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Model.Base.Common.Misc;
-using Assets.Model.Common.Misc;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 
 namespace Assets.ViewModel.Base.Forms.DailyQuests
 {

@@ -1,23 +1,15 @@
 using System;
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Dragon.Commands;
 using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.ViewModel.Base.Common;
-using Assets.ViewModel.Common;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Popups;
-using Assets.ViewModel.Popups;
 
 
 namespace Assets.ViewModel.Base.Forms.Dragon

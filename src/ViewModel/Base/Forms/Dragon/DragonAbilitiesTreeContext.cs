@@ -1,16 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
-using Assets.Model.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Forms.Dragon
 {

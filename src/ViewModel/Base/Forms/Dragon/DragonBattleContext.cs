@@ -1,21 +1,14 @@
 using System;
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Dragon.Commands;
 using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.ViewModel.Base.Common;
-using Assets.ViewModel.Common;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.Dragon
 {

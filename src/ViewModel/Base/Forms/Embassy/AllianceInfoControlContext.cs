@@ -3,27 +3,16 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Alliances;
-using Assets.Model.Gameplay.Alliances;
 using Assets.Model.Base.Gameplay.Alliances.Commands;
-using Assets.Model.Gameplay.Alliances.Commands;
 using Assets.Model.Base.Gameplay.Alliances.Data;
-using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Network.GameServer;
-using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Forms.Alliances;
-using Assets.ViewModel.Forms.Alliances;
 
 namespace Assets.ViewModel.Base.Forms.Embassy
 {

@@ -1,15 +1,9 @@
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Model.Base;
-using Assets.Model;
 using Assets.Model.Base.Common.Misc;
-using Assets.Model.Common.Misc;
 using Assets.ViewModel.Base.Controls.Wizard;
-using Assets.ViewModel.Controls.Wizard;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Gameplay;
 
 namespace Assets.ViewModel.Base.Forms.GlobalMission
 {

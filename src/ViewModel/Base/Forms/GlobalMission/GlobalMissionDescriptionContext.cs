@@ -2,25 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model;
 using Assets.Model.Base.Common.Misc;
-using Assets.Model.Common.Misc;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests;
-using Assets.Model.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Quests.Completions;
-using Assets.Model.Gameplay.Quests.Completions;
 using Assets.ViewModel.Base.Common;
-using Assets.ViewModel.Common;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Popups;
-using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Forms.GlobalMission
 {

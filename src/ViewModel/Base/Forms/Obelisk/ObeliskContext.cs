@@ -1,29 +1,17 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Skills;
-using Assets.Model.Gameplay.Skills;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
-using Assets.Model.Gameplay.Static.Data;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Gameplay.Users;
 using Assets.Model.Base.Network.GameServer;
-using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Popups;
-using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Popups.BuyAndUseItemPopup;
 
 #pragma warning disable 109

@@ -25,7 +25,6 @@ using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Forms.Obelisk;
-using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.Obelisk
 {

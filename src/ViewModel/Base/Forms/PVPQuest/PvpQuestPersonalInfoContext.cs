@@ -1,29 +1,17 @@
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model;
 using Assets.Model.Base.Common.Misc;
-using Assets.Model.Common.Misc;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Gameplay.Quests.Completions;
-using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Ratings;
-using Assets.Model.Gameplay.Ratings;
 using Assets.Model.Base.Gameplay.Ratings.PvP;
-using Assets.Model.Gameplay.Ratings.PvP;
 using Assets.Model.Base.Network.GameServer;
-using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Forms.Questinfo;
-using Assets.ViewModel.Forms.Questinfo;
 using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 
 namespace Assets.ViewModel.Base.Forms.PVPQuest

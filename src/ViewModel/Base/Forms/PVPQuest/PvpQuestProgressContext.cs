@@ -1,14 +1,9 @@
 using System.Linq;
 using Assets.Model.Base.Common.Misc;
-using Assets.Model.Common.Misc;
 using Assets.Model.Base.Gameplay.Quests.Completions;
-using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Forms.PVPQuest
 {

@@ -1,26 +1,16 @@
 using System;
 using Assets.Dependencies.Utility;
 using Assets.Model.Base;
-using Assets.Model;
 using Assets.Model.Base.Common.Misc;
-using Assets.Model.Common.Misc;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests.Completions;
-using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Ratings;
-using Assets.Model.Gameplay.Ratings;
 using Assets.Model.Base.Gameplay.Ratings.PvP;
-using Assets.Model.Gameplay.Ratings.PvP;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.DropDown;
 using Assets.ViewModel.Base.Forms.Ratings;
-using Assets.ViewModel.Forms.Ratings;
 
 namespace Assets.ViewModel.Base.Forms.PVPQuest
 {

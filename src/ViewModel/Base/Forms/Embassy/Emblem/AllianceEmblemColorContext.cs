@@ -1,7 +1,5 @@
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Common.Contextes.Core;
 using System;
 using UnityEngine;
 
