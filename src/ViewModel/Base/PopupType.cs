@@ -100,6 +100,29 @@ namespace Assets.ViewModel.Base {
     ConsumptionPerHourExceedPopup = 85,
     PasswordResetPopup = 86,
     TrainingTimeLimitExceedPopup = 87,
-    LoyaltyPopup = 88
+    LoyaltyPopup = 88,
+    UseItemConfirmationPopup = 89,
+    UnlockGemSlotPopup = 90,
+    UnlockDailyQuestsPopup = 91,
+    EffectProlongationPopup = 92,
+    BioreactorConfirmationPopup = 93,
+
+    Alert = AlertPopup,
+    ALERT = AlertPopup,
+    Ok = AlertPopup,
+    ServerSelection = ServerSelectionPopup,
+    BraredexIdAuthorization = AuthorizationPopup,
+    ConfirmAccount = ConfirmFacebookAccountPopup,
+    ViberConfirmAccountPopup = ConfirmFacebookAccountPopup,
+    ViberAccountSelectionPopup = AccountSelectionPopup,
+    ViberInvitationAlert = ViberInvitationAlertPopup,
+    MiniBank = PurchaseConfirmationPopup,
+    GiftReward = GiftRewardPopup,
+    EXTRACT_GEM_POPUP = ExtractGemPopup,
+    BUY_AND_USE_ITEM_POPUP = BuyAndUseItemPopup,
+    BlackMarketAdditionalRobberyItemBuyAndUse = BuyAndUseItemPopup,
+    AbilityConstructionAvailability = ConstructionAvailabilityPopup,
+    ConsutructionAvailability = ConstructionAvailabilityPopup,
+    InventoryKeyBuying = InventoryKeyBuyingPopup
   }
 }
