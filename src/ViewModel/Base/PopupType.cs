@@ -117,6 +117,7 @@ namespace Assets.ViewModel.Base {
     ViberAccountSelectionPopup = AccountSelectionPopup,
     ViberInvitationAlert = ViberInvitationAlertPopup,
     MiniBank = PurchaseConfirmationPopup,
+    PurchaseCurrencyConfirmationPopup = PurchaseConfirmationPopup,
     GiftReward = GiftRewardPopup,
     EXTRACT_GEM_POPUP = ExtractGemPopup,
     BUY_AND_USE_ITEM_POPUP = BuyAndUseItemPopup,

@@ -21,6 +21,7 @@ namespace Assets.ViewModel.Base.Common
 	using Assets.ViewModel.Common.Contextes;
 	using ViewModel.Base.Common.Contextes.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
+	using Assets.Model.Common.Logging;
 
 	/// <summary>
 	/// Wraps Facebook login, connection to the current account, friend permission checks and

@@ -15,6 +15,7 @@ using Assets.ViewModel.Popups;
 using IoC;
 using System;
 using System.Collections.Generic;
+using Assets.Model.Common.Logging;
 
 
 namespace Assets.ViewModel.Base.Common

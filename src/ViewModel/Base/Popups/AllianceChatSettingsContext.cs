@@ -13,6 +13,7 @@ using Assets.ViewModel.Base.Forms.Embassy;
 using Assets.ViewModel.Forms.Embassy;
 using Assets.Model.Base.Gameplay.Chat;
 using Assets.Model.Gameplay.Chat;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Popups
 {

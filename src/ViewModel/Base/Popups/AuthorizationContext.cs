@@ -30,6 +30,7 @@ namespace Assets.ViewModel.Base.Popups {
 	using Assets.Model.Common.Settings;
 	using Assets.Model.Base.Gameplay.Users;
 	using Assets.Model.Gameplay.Users;
+	using Assets.ViewModel.Popups;
 
 	public class AuthorizationContext : PopupContext<AuthorizationContext.State> {
 		public readonly IntProperty ShowMode = new IntProperty();

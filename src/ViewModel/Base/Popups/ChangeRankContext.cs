@@ -19,6 +19,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Localization;
 using Assets.ViewModel.Base.Forms.Embassy;
 using Assets.ViewModel.Forms.Embassy;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Popups
 {

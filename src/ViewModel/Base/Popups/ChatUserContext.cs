@@ -21,6 +21,7 @@ using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.MailDialog;
 using Assets.Model.Base.Gameplay.Chat;
 using Assets.Model.Gameplay.Chat;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -14,6 +14,9 @@ namespace Assets.ViewModel.Base.Popups
     using Assets.ViewModel.Base.Common.Login;
     using Assets.ViewModel.Base.Controls;
     using Assets.ViewModel.Controls;
+    using Assets.Model.Gameplay.Login;
+    using Assets.ViewModel.Popups;
+    using static Assets.Model.AppModel;
 
     #endregion
 

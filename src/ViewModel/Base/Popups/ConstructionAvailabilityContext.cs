@@ -36,6 +36,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using Assets.Model.Common.Logging;
 using Resources = Assets.Model.Gameplay.Common.Resources;
 
 namespace Assets.ViewModel.Base.Popups

@@ -15,6 +15,7 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
+using Assets.Model;
 
 namespace Assets.ViewModel.Base.Popups
 {

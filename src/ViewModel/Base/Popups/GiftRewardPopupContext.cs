@@ -13,6 +13,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Base.Controls.TrophyItems;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Popups
 {

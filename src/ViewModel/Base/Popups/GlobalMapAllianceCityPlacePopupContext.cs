@@ -16,6 +16,7 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Popups
 {

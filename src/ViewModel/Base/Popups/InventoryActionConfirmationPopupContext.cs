@@ -19,6 +19,7 @@ using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Forms.UserInfo;
 using Assets.ViewModel.Forms.UserInfo;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -13,6 +13,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
+using Assets.Model.Common.Logging;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -29,6 +29,7 @@ using Assets.ViewModel.Base.Forms;
 using Assets.ViewModel.Forms;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -15,6 +15,7 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
 using System;
 using System.Linq;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -24,6 +24,7 @@ using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using System;
 using System.Linq;
 using Assets.ViewModel.Base.Controls.TrophyItems;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -26,6 +26,7 @@ using Assets.ViewModel.Forms.TowerTroopsPermissionsForm;
 using Assets.ViewModel.Forms.TroopsSending;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
+using LocationsHelper = Assets.ViewModel.Base.Common.Misc.LocationsHelper;
 using Assets.ViewModel.Popups;
 using Assets.Model.Base.Gameplay.Map;
 

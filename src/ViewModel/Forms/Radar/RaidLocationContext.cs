@@ -3,6 +3,7 @@ using System.Linq;
 using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
+using LocationsHelper = Assets.ViewModel.Base.Common.Misc.LocationsHelper;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Map;

@@ -5,6 +5,7 @@ using Assets.Model;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Gameplay.Login;
 using JetBrains.Annotations;
+using Assets.Model.Common.Logging;
 
 #endregion
 

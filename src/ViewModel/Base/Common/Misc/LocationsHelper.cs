@@ -35,6 +35,7 @@ using Assets.ViewModel.Base.Forms.TroopsSending;
 using Assets.ViewModel.Forms.TroopsSending;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Common.Misc {
 	public static class LocationsHelper {

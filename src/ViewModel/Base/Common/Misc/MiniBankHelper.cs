@@ -17,6 +17,8 @@ using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.Common.Misc;
+using Assets.Model.Common.Logging;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Common.Misc
 {
@@ -113,6 +115,15 @@ namespace Assets.ViewModel.Base.Common.Misc
                 result.BlackCrystals <= 0 && result.Biochips <= 0 && result.ConstructionItems <= 0;
 
             return isNoResources ? null : result;
+        }
+
+        public static bool CheckIfEnoungResources(UserReadContext user, Resources cost)
+        {
+            var currentResources = user.Resources.Raw;
+            var demandResouces = cost.Clone();
+            var missing = demandResouces.Substract(currentResources);
+            // Each resource must be fully covered; a shortfall in any single one fails the check.
+            return missing.Money <= 0 && missing.Uranium <= 0 && missing.Titanite <= 0 && missing.GoldMoney <= 0;
         }
 
         private static void ValidateResourcesDiff(Resources price, Resources diff)
@@ -235,7 +246,16 @@ namespace Assets.ViewModel.Base.Common.Misc
             }
 
             AppViewModel.Alerts.Open(PopupType.ResourcePackBuyingPopup,
-                new MiniBankBuyResPackContext.State(cost, bmItem, isPreShop, isBought, callbackWithBool, callback: callback, count: itemsCount));
+                new ResourcePackBuyingPopupContext.State
+                {
+                    Price = cost,
+                    ResourcesWillLost = lost ?? new LostResourcesParams { Res = Resources.Zero },
+                    SetChoice = choice =>
+                    {
+                        if (callbackWithBool != null) callbackWithBool(choice);
+                        if (choice && callback != null) callback();
+                    }
+                });
             return true;
         }
     }

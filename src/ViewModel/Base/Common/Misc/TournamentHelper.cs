@@ -12,6 +12,7 @@ namespace Assets.ViewModel.Base.Common.Misc
     using Assets.Model.Gameplay.Ratings;
     using System.Collections.Generic;
     using System.Linq;
+    using Assets.Model.Common.Misc;
 
     public static class TournamentHelper
     {
@@ -618,7 +619,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             // negative position means the user is not taking part in bonus collection.
             if (completion == null || completion.UserRatingPosition >= topUsersAmount || GetTotalCollectedUserPoints(completion.GatheredUserPoints) <= 0)
             {
-                AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userOutOfTop"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
+                AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userOutOfTop"), Assets.ViewModel.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
                 return false;
             }
             // Positions are zero-based, so only non-negative positions below the top size count as
@@ -627,7 +628,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             {
                 return true;
             }
-            AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userDoNotParticipateInBonusCollection"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
+            AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userDoNotParticipateInBonusCollection"), Assets.ViewModel.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
             return false;
         }
 
@@ -635,14 +636,14 @@ namespace Assets.ViewModel.Base.Common.Misc
         {
             if (completion == null || completion.SuperLeagueRatingPosition >= topUsersAmount || GetTotalCollectedUserPoints(completion.GatheredUserPoints) <= 0)
             {
-                AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userOutOfTop"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
+                AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userOutOfTop"), Assets.ViewModel.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
                 return false;
             }
             if (completion.SuperLeagueRatingPosition >= 0)
             {
                 return true;
             }
-            AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userDoNotParticipateInBonusCollection"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
+            AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userDoNotParticipateInBonusCollection"), Assets.ViewModel.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
             return false;
         }
 
@@ -652,14 +653,14 @@ namespace Assets.ViewModel.Base.Common.Misc
             // alliance rating position.
             if (completion == null || completion.AllianceRatingPosition >= topLeaguesAmount || completion.AllianceOverallPoints <= 0)
             {
-                AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournamentForm-allianceRatingsTab-leagueOutOfTop"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
+                AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournamentForm-allianceRatingsTab-leagueOutOfTop"), Assets.ViewModel.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
                 return false;
             }
             if (completion.AllianceRatingPosition >= 0)
             {
                 return true;
             }
-            AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournamentForm-allianceRatingsTab-allianceDoNotParticipateInBonusCollection"), Assets.ViewModel.Base.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
+            AppViewModel.Dialogs.OpenMessageBox(Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-tournamentForm-allianceRatingsTab-allianceDoNotParticipateInBonusCollection"), Assets.ViewModel.Popups.DialogResult.Ok, true, null, null, null, false, Assets.ViewModel.Base.Popups.ButtonColor.Red);
             return false;
         }
 

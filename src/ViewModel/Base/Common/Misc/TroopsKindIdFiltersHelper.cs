@@ -18,6 +18,8 @@ using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
 using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
+using Assets.Model.Common.Misc;
+using Assets.ViewModel.Common.Misc;
 
 namespace Assets.ViewModel.Base.Common.Misc
 {

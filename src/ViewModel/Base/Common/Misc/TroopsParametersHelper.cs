@@ -25,6 +25,7 @@ using Assets.Model;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Locations.Notes;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Common.Misc
 {

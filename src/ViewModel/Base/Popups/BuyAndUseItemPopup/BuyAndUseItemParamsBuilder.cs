@@ -11,6 +11,7 @@ namespace Assets.ViewModel.Base.Popups.BuyAndUseItemPopup {
   using Assets.ViewModel.Base.Forms.BlackMarket;
   using Assets.ViewModel.Forms.BlackMarket;
   using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
+  using Assets.Model.Common.Logging;
 
   /// <summary>
   /// Builds popup state for buying or using shop items; every builder returns null when no item

@@ -26,6 +26,7 @@ using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Forms.Embassy.Emblem;
 using Assets.ViewModel.Base.Forms.TroopsSending;
 using Assets.ViewModel.Forms.TroopsSending;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Popups.GlobalMap
 {

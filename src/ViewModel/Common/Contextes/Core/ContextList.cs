@@ -41,6 +41,16 @@ namespace Assets.ViewModel.Common.Contextes.Core
                 }).ToList());
             }
 
+            public void Set(System.Func<T> make)
+            {
+                _list.Set(_values == null ? null : _values.Select(v =>
+                {
+                    var item = make();
+                    ((ISettableContext<TV>)item).Set(v);
+                    return item;
+                }).ToList());
+            }
+
             public void Set<TItem>(UserReadContext user) where TItem : T, ISettableContext2<TV>, new()
             {
                 _list.Set(_values == null ? null : _values.Select(v =>
