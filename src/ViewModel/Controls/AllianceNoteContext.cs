@@ -11,6 +11,8 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.Embassy.Emblem;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Popups;
 
 namespace Assets.ViewModel.Controls {
   /// <summary>

@@ -11,6 +11,7 @@ using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.UnitInfo;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls
 {

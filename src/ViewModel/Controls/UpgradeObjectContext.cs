@@ -22,6 +22,9 @@ using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Popups;
 using Assets.Dependencies.Logging;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Boost;
+using Assets.ViewModel.Base.Popups;
 
 namespace Assets.ViewModel.Controls
 {

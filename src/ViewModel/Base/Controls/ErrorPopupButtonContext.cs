@@ -12,6 +12,7 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
+using Assets.Model.Common.Events;
 
 
 namespace Assets.ViewModel.Base.Controls

@@ -4,6 +4,7 @@ using System.Linq;
 using Assets.Model.Gameplay.Messages.Data;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Forms.MailForm;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.MainScene
 {

@@ -1,5 +1,6 @@
 using Assets.ViewModel.Common.Contextes;
 using Assets.Model.Gameplay;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.MainScene
 {

@@ -10,6 +10,8 @@ using Assets.ViewModel.Controls.Wizard;
 using Assets.Model.Gameplay;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.ViewModel.Forms.News;
+using Assets.ViewModel.Base.Controls.MainScene;
+using Assets.ViewModel.Base.Controls.ActionPanel;
 
 namespace Assets.ViewModel.Controls.MainScene
 {
@@ -35,8 +37,12 @@ namespace Assets.ViewModel.Controls.MainScene
 		public readonly AutoReportOpeningContext AutoBattleReportOpening = new AutoReportOpeningContext();
 
 		public readonly GlobalMapContext GlobalMap = new GlobalMapContext();
-		public readonly SectorContext Sector = new SectorContext();
+		public readonly SectorContext Sector;
 		public readonly NotificationsContext Notifications = new NotificationsContext();
+		public readonly MainSceneVipContext Vip;
+		public readonly ActionPanelContext ActionPanel;
+		public readonly AutoFirstOpenContext AutoFirstOpening = new AutoFirstOpenContext();
+		public readonly Property<long?> UserAllianceId = new Property<long?>();
 
 		/// <summary>
 		/// Map and sector are left out of the generic child enable/disable so that only OpenMap and
@@ -44,8 +50,18 @@ namespace Assets.ViewModel.Controls.MainScene
 		/// </summary>
 		private readonly ContextChildren _children;
 
-		public MainSceneContext()
+		public MainSceneContext() : this(null, new MainSceneVipContext(), null)
 		{
+		}
+
+		/// <summary>
+		/// The game supplies its own sector; a null action panel leaves the scene without one.
+		/// </summary>
+		public MainSceneContext(SectorContext sector, MainSceneVipContext vip, ActionPanelContext actionPanel)
+		{
+			Sector = sector;
+			Vip = vip;
+			ActionPanel = actionPanel;
 			_children = new ContextChildren(this, EnumerateIgnoredChildrenNames());
 		}
 
@@ -78,10 +94,12 @@ namespace Assets.ViewModel.Controls.MainScene
 		protected override void Subscribe(UserReadContext user)
 		{
 			Subscriber.Enable(user.GameSettings.OnChanged);
+			Subscriber.Enable(user.Alliance.OnChanged);
 		}
 
 		protected override void Refresh(UserReadContext user)
 		{
+			UserAllianceId.Set(user.Alliance.UserAllianceId);
 			IsSoundEnabled.Set(user.GameSettings.SoundsEnabled);
 			IsMusicEnabled.Set(user.GameSettings.MusicEnabled);
 		}

@@ -17,6 +17,10 @@ using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Forms.Settings;
 using Assets.ViewModel.Forms.SideMissions;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.DailyQuests;
+using Assets.ViewModel.Base.Forms.Questinfo;
+using Assets.ViewModel.Base.Forms.Quests;
 
 namespace Assets.ViewModel.Controls.MainScene
 {

@@ -4,6 +4,7 @@ using Assets.Model.Gameplay.Vip;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.MainScene
 {

@@ -27,6 +27,8 @@ using Assets.Model.Gameplay.Alliances.Commands;
 using Assets.Model.Gameplay.Alliances.Notes;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel.Forms.BlackMarket;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.DailyQuests;
 
 namespace Assets.ViewModel.Controls.NotificationPopup
 {

@@ -9,6 +9,8 @@ using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Forms.TroopsSending;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.TroopsSending;
 
 namespace Assets.ViewModel.Controls.Wizard
 {

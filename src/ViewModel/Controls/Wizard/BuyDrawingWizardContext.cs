@@ -10,6 +10,7 @@ using Assets.ViewModel.Popups;
 using System;
 using System.Linq;
 using Assets.ViewModel.Base.Forms.TechInfo;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.Wizard {
     /// <summary>

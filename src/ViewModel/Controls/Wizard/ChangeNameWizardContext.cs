@@ -7,6 +7,7 @@ using Assets.ViewModel.Forms.Quests;
 using Assets.ViewModel.Popups;
 using UnityEngine;
 using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel.Base;
 namespace Assets.ViewModel.Controls.Wizard {
     /// <summary>
     /// Tutorial for the change-name quest. It points at the avatar, then the user info form, then

@@ -6,6 +6,7 @@ using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Forms.Quests;
 using Assets.ViewModel.Popups;
 using System;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.Wizard {
     /// <summary>

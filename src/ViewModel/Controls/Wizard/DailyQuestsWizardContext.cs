@@ -7,6 +7,7 @@ using Assets.ViewModel.Popups;
 using System;
 using Assets.Model.Common.Localization;
 using UnityEngine;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.Wizard {
     /// <summary>

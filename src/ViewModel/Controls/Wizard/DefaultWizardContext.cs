@@ -7,6 +7,8 @@ using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Forms.Quests;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Quests;
 namespace Assets.ViewModel.Controls.Wizard {
     /// <summary>
     /// Default wizard.

@@ -2,6 +2,7 @@ using Assets.ViewModel.Common.Navigation;
 using Assets.Model.Gameplay;
 using Assets.Model.Common.Localization;
 using System;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.Wizard
 {

@@ -3,6 +3,7 @@ using System;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay;
 using Assets.Model.Common.Localization;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.Wizard
 {

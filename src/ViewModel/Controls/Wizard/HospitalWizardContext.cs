@@ -4,6 +4,7 @@ using Assets.Model.Gameplay;
 using Assets.ViewModel.Common;
 using Assets.Model.Common.Localization;
 using System.Linq;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.Wizard
 {

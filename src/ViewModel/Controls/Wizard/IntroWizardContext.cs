@@ -13,6 +13,8 @@ using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.ViewModel.Forms.Quests;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Quests;
 #endregion
 
 namespace Assets.ViewModel.Controls.Wizard

@@ -4,6 +4,7 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
 #endregion
 
 namespace Assets.ViewModel.Controls.Wizard

@@ -6,6 +6,7 @@ using Assets.Model.Gameplay.Static.Data;
 using Assets.ViewModel.Popups;
 using System;
 using System.Linq;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.Wizard
 {

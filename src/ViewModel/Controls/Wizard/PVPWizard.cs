@@ -2,6 +2,7 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay;
 using Assets.ViewModel.Popups;
 using System;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.Wizard
 {

@@ -6,6 +6,7 @@ using Assets.ViewModel.Forms.MailForm;
 using Assets.ViewModel.Popups;
 using System;
 using System.Linq;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.Wizard
 {

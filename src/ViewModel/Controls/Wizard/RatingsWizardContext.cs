@@ -3,6 +3,7 @@ using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Popups;
 using System;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.Wizard
 {

@@ -7,6 +7,7 @@ using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Forms.TechInfo;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Forms.TechInfo;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.Wizard
 {

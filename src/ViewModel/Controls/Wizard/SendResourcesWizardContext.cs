@@ -4,6 +4,7 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.Wizard
 {

@@ -7,6 +7,7 @@ using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.ViewModel.Forms.BuildingShop;
 using Assets.ViewModel.Popups;
 using System.Linq;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.Wizard
 {

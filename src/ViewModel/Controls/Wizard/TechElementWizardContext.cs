@@ -5,6 +5,7 @@ using Assets.Model;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Static;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.Wizard
 {

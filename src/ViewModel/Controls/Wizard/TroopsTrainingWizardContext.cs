@@ -6,6 +6,7 @@ using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Common.Localization;
 using Assets.ViewModel.Forms.UnitInfo;
 using System.Linq;
+using Assets.ViewModel.Base;
 
 
 namespace Assets.ViewModel.Controls.Wizard

@@ -1,3 +1,4 @@
+using Assets.ViewModel.Base;
 namespace Assets.ViewModel.Controls.Wizard
 {
   using Assets.Model.Common.Localization;

@@ -1,3 +1,5 @@
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Questinfo;
 namespace Assets.ViewModel.Controls.Wizard
 {
   using Assets.Model;

@@ -2,6 +2,7 @@ using System;
 using Assets.Model;
 using Assets.Model.Gameplay;
 using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Base.Controls.Wizard;
 
 namespace Assets.ViewModel.Controls.Wizard {
 	public class WizardsProvider : RefreshableContext {

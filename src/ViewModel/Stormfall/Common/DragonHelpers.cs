@@ -18,6 +18,8 @@ using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Stormfall.Forms.Dragon;
+using Assets.Model.Common.Logging;
+using Assets.ViewModel.Base.Forms.Dragon;
 
 namespace Assets.ViewModel.Stormfall.Common
 {

@@ -20,6 +20,7 @@ using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Forms.Boost;
 using System.Linq;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel
 {

@@ -30,6 +30,7 @@ using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel
 {

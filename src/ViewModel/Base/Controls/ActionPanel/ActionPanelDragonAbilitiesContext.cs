@@ -17,6 +17,7 @@ using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Base.Forms.Dragon;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel
 {

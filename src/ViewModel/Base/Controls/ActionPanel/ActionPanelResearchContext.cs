@@ -28,6 +28,7 @@ using Assets.ViewModel.Forms.ScientificCenter;
 using Assets.ViewModel.Base.Forms.TechInfo;
 using Assets.ViewModel.Forms.TechInfo;
 using Assets.ViewModel.Forms.BuildingInfo;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel
 {

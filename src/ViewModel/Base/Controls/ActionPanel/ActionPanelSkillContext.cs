@@ -12,6 +12,7 @@ using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Base.Forms.UserInfo;
 using Assets.ViewModel.Forms.UserInfo;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel
 {

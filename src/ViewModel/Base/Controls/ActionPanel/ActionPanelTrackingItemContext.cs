@@ -1,3 +1,4 @@
+using Assets.Model.Common.Misc;
 namespace Assets.ViewModel.Base.Controls.ActionPanel
 {
 	using System;

@@ -28,6 +28,8 @@ using Assets.ViewModel.Base.Forms.TechInfo;
 using Assets.ViewModel.Forms.TechInfo;
 using Assets.ViewModel.Base.Forms.UnitShop;
 using Assets.ViewModel.Forms.UnitShop;
+using Assets.Model.Common.Misc;
+using Assets.ViewModel.Forms.BuildingInfo;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel
 {

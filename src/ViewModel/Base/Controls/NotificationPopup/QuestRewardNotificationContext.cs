@@ -28,6 +28,7 @@ using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
 using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.ViewModel.Base.Controls.TrophyItems;
+using Assets.Model.Common.Logging;
 
 namespace Assets.ViewModel.Base.Controls.NotificationPopup
 {

@@ -13,6 +13,8 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.MailFriends;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Base.Gameplay.Map.Commands;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.MainScene.Map
 {
@@ -92,6 +94,16 @@ namespace Assets.ViewModel.Controls.MainScene.Map
             {
                 CurrentTowersPosition.Set(pos);
             }
+        }
+
+        public void Enable()
+        {
+            ((IContext) this).Enable();
+        }
+
+        public void Disable()
+        {
+            ((IContext) this).Disable();
         }
 
         public void Clear()

@@ -8,6 +8,7 @@ using Assets.Model.Gameplay.Static.Data;
 using Assets.Model.Common;
 using Assets.Model.Common.Localization;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.MainScene.Map
 {

@@ -5,6 +5,7 @@ using Assets.Model.Gameplay.Static;
 using Assets.Model.Common.Localization;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls.Wizard;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.MainScene.Map
 {

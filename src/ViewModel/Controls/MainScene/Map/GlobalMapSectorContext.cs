@@ -8,6 +8,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Popups;
 using UnityEngine;
 using Assets.Model.Gameplay.Users.Notes;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.MainScene.Map
 {

@@ -5,6 +5,7 @@ using Assets.Model.Gameplay.Locations.Notes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.Embassy.Emblem;
 using Gameplay = Assets.Model.Gameplay;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.MainScene.Map
 {

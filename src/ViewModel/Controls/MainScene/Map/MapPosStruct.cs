@@ -30,6 +30,21 @@ namespace Assets.ViewModel.Controls.MainScene.Map
     }
 
     /// <summary>
+    /// A point of the global map between cells, such as a unit on its way.
+    /// </summary>
+    public struct MapPosStructFloat
+    {
+        public float X;
+        public float Y;
+
+        public MapPosStructFloat(float x, float y)
+        {
+            X = x;
+            Y = y;
+        }
+    }
+
+    /// <summary>
     /// A block of map cells from (X1, Y1) up to, not including, (X2, Y2).
     /// </summary>
     public struct MapRectStruct
@@ -47,6 +62,11 @@ namespace Assets.ViewModel.Controls.MainScene.Map
         public int Height
         {
             get { return Y2 - Y1; }
+        }
+
+        public int Square()
+        {
+            return Width * Height;
         }
 
         public bool Contains(MapPosStruct pos)

@@ -1,3 +1,4 @@
+using Assets.Model.Base.Gameplay.Map;
 using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Controls.MainScene.Map
@@ -7,6 +8,12 @@ namespace Assets.ViewModel.Controls.MainScene.Map
 	/// </summary>
 	public class MapRectProperty : Property<MapRectStruct>
 	{
+		public MapRect GetRect()
+		{
+			var value = Value;
+			return new MapRect(value.X1, value.Y1, value.X2, value.Y2);
+		}
+
 		public override bool IsValueDifferent(MapRectStruct value)
 		{
 			var current = Value;

@@ -18,6 +18,7 @@ using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Forms.Dragon;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Stormfall.Forms.Dragon
 {

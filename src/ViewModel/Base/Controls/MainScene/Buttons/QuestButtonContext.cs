@@ -7,6 +7,7 @@ using Assets.ViewModel.Base.Forms.Quests;
 using Assets.ViewModel.Forms.Quests;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Buttons
 {

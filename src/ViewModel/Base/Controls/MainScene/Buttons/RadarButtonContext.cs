@@ -5,6 +5,8 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.Radar;
 using Assets.ViewModel.Forms.Radar;
+using Assets.Model.Common.Misc;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Buttons
 {

@@ -90,6 +90,16 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector
 		public abstract void OnSectorMoveStarted();
 		public abstract void HideAllSelectors();
 
+		public void Enable()
+		{
+			((IContext) this).Enable();
+		}
+
+		public void Disable()
+		{
+			((IContext) this).Disable();
+		}
+
 		protected override void Initialize(UserReadContext user)
 		{
 			AnimationEnabled.Set(GetAnimationState());

@@ -13,6 +13,7 @@ using UnityEngine;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.ViewModel.Controls.MainScene.Sector;
+using Assets.ViewModel.Base;
 
 
 namespace Assets.ViewModel.Controls.MainScene.Sector.Buildings

@@ -18,6 +18,7 @@ using Assets.ViewModel.Forms.CommandCenter;
 using Assets.ViewModel.Forms.Radar;
 using Assets.ViewModel.Forms.ScientificCenter;
 using Assets.ViewModel.Forms.Virality;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Controls.MainScene.Sector.Buildings
 {

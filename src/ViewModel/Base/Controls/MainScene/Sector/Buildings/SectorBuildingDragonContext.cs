@@ -12,6 +12,7 @@ using Assets.ViewModel.Base.Forms.Dragon;
 using System;
 using System.Linq;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
+using Assets.ViewModel.Stormfall.Common;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
 {

@@ -5,6 +5,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Stormfall.Forms.Dragon;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
+using Assets.ViewModel.Base.Forms.Dragon;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
 {
