@@ -16,6 +16,7 @@ using Assets.Model.Gameplay.Users;
 using Assets.Model.Network.HttpServer.Caching;
 using Assets.ViewModel;
 using Assets.ViewModel.Common;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Views.Common;
 using Assets.Views.Common.Bundles;
 using Assets.Views.Common.Utils;
@@ -35,6 +36,11 @@ namespace Assets.Views
         public const string ObjectName = "_AppView";
 
         public AppConfig AppConfig;
+
+        /// <summary>
+        /// True once the view model has been started; modules that load early wait for it.
+        /// </summary>
+        public static readonly BoolProperty IsInited = new BoolProperty();
 
         public int AnimationEnableRamLimit;
 
@@ -125,6 +131,7 @@ namespace Assets.Views
             AuthenticateUtils.InitCredentials();
 
             AppViewModel.Start();
+            IsInited.Set(true);
         }
 
         public void Restart()

@@ -7,6 +7,8 @@ using Assets.Model.Network.HttpServer.Caching;
 using Assets.ViewModel;
 using UnityEngine;
 using Assets.Dependencies.Logging;
+using Assets.Model.Gameplay.Users;
+using Assets.Views.Base.Common.Misc;
 using Application = UnityEngine.Application;
 using ThreadPriority = UnityEngine.ThreadPriority;
 using Time = UnityEngine.Time;
@@ -17,13 +19,24 @@ namespace Assets.Views
     /// Singleton base: the first instance survives scene loads; later copies destroy themselves and
     /// skip Start and Update.
     /// </summary>
-    public class AppViewBase : MonoBehaviour
+    public class AppViewBase : SingletonBehavior<AppViewBase>
     {
         protected static readonly ILog Log = LogManager.GetLogger("AppView");
 
-        protected static AppViewBase Instance;
-
         public bool EnableLocalization = true;
+
+        /// <summary>
+        /// View settings read by the form and tutorial animations.
+        /// </summary>
+        public readonly ViewSettings Settings = new ViewSettings();
+
+        public class ViewSettings
+        {
+            public bool EnableFormAnimation
+            {
+                get { return AppModel.Settings.AnimationEnabled == SettingState.Enabled; }
+            }
+        }
 
         private bool _selfDestroying;
 

@@ -119,6 +119,7 @@ namespace UnityEngine
     {
         // Nothing is animated: there is no clip to play.
         public bool Play() { return false; }
+        public bool Play(string animation) { return false; }
     }
 
     public class Animator : Behaviour

@@ -9,6 +9,7 @@ using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Forms;
 using Assets.ViewModel.Popups;
 using Assets.Views.Controls.MainScene.Map;
+using Assets.Views.NGUI.Controls.MainScene.Map;
 
 namespace Assets.ViewModel.Controls
 {

@@ -2,6 +2,7 @@ using Assets.Model;
 using Assets.ViewModel;
 using Assets.ViewModel.Forms.Chat;
 using UnityEngine;
+using Assets.ViewModel.Base.Controls.MainScene;
 
 namespace Assets.Views.Controls
 {

@@ -1,4 +1,3 @@
-using NGUI.Meters;
 using Assets.Views.Common;
 using Assets.ViewModel;
 using Assets.ViewModel.Forms.BuildingShop;

@@ -1,8 +1,5 @@
 using System;
-using Assets.Model.Gameplay.Armies;
 using Assets.Model.Gameplay.Users;
-using Assets.Model.Utils;
-using NGUI.Meters;
 using Assets.ViewModel;
 using Assets.Views.Common;
 using Assets.ViewModel.Forms.UnitShop;

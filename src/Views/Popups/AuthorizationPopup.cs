@@ -1,12 +1,7 @@
 using Assets.Model;
-using Assets.Model.Server.Auth;
-using Assets.Model.Server.Client;
 using Assets.ViewModel;
 using Assets.ViewModel.Popups;
 using Assets.Views.Common;
-using FacebookConnect;
-using NGUI.System;
-using NGUI.TextAmenities;
 using Assets.Views.Base.Common;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Popups;

@@ -16,6 +16,9 @@ using UnityEngine;
 using Assets.Dependencies.Logging;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel;
+using Assets.Model;
+using Assets.ViewModel.Popups;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Popups
 {

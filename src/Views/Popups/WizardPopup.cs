@@ -5,12 +5,12 @@ using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Controls.Wizard;
 using Assets.Views.Common;
 using Assets.Views.Controls.Wizard;
-using NGUI.System;
 using System;
 using System.Collections;
 using UnityEngine;
 using Assets.Views.Base.Common;
 using Assets.ViewModel.Base;
+using Sound = Assets.Views.Base.Sound;
 using Assets.Views.Base.Controls.Wizard;
 using WizardPopupContext = Assets.ViewModel.Popups.WizardPopupContext;
 
@@ -108,13 +108,13 @@ namespace Assets.Views.Popups
             // Set before the parent check, so the UI counts as set even when there is no area to
             // highlight.
             Context.UIWasSet = true;
-            if (_params.SelectioanAreaParent == null)
+            if (_params.SelectionAreaParent == null)
             {
                 return;
             }
 
-            var width = _params.SelectioanAreaParent.width * WMultiplier;
-            var height = _params.SelectioanAreaParent.height * HMultiplier;
+            var width = _params.SelectionAreaParent.width * WMultiplier;
+            var height = _params.SelectionAreaParent.height * HMultiplier;
 
             // For sector building the area is placed by dividing position and size by the scale,
             // with 20 units of padding; other steps anchor it 5 units outside the parent widget.
@@ -126,8 +126,8 @@ namespace Assets.Views.Popups
                 
                 SelectedArea.transform.position = pos;
 
-                SelectedArea.SetDimensions((int)((_params.SelectioanAreaParent.width + 20) / sc),
-                    (int)((_params.SelectioanAreaParent.height + 20) / sc));
+                SelectedArea.SetDimensions((int)((_params.SelectionAreaParent.width + 20) / sc),
+                    (int)((_params.SelectionAreaParent.height + 20) / sc));
 
                 // Negative offsets centre the shade on the selected area; ResetAnchors applies the
                 // new anchor.
@@ -136,7 +136,7 @@ namespace Assets.Views.Popups
             }
             else
             {
-                SelectedArea.SetAnchor(_params.SelectioanAreaParent.gameObject, -5, -5, 5, 5);
+                SelectedArea.SetAnchor(_params.SelectionAreaParent.gameObject, -5, -5, 5, 5);
 
                 Shade.transform.position = SelectedArea.transform.position;
                 Shade.SetAnchor(SelectedArea.gameObject, (-1 * width) / 2, (-1 * height) / 2, (width / 2), (height / 2));

@@ -23,6 +23,7 @@ using Assets.ViewModel.Forms.TroopsSending;
 using Assets.ViewModel.Popups;
 using Assets.Views.Controls.MainScene.Map;
 using Assets.Model.Base.Gameplay.Map;
+using Assets.Views.NGUI.Controls.MainScene.Map;
 
 namespace Assets.ViewModel.Forms.Radar
 {

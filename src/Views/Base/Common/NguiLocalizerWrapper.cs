@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Reflection;
 using UnityEngine;
 using Assets.Dependencies.Logging;
+using Assets.Model;
 
 namespace Assets.Views.Base.Common
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Assets.Views.Base.Common
+namespace Assets.Views.Base.Common.Misc
 {
     /// <summary>
     /// A behaviour of which one instance lives at a time, reachable as Instance. A second one
@@ -8,7 +8,7 @@ namespace Assets.Views.Base.Common
     /// </summary>
     public abstract class SingletonBehavior<T> : MonoBehaviour where T : SingletonBehavior<T>
     {
-        public static T Instance { get; private set; }
+        public static T Instance { get; protected set; }
 
         protected virtual bool DestroyOnLoad
         {

@@ -8,6 +8,7 @@ using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
 using UnityEngine;
 using Assets.Views.Controls.MainScene;
+using Assets.Model;
 
 namespace Assets.Views.Base.Forms
 {

@@ -7,6 +7,8 @@ using Assets.Views.Base.Common;
 using Assets.Views.Base.Common.Misc.Managing;
 using UnityEngine;
 using Assets.Views.Controls.MainScene;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model;
 
 namespace Assets.Views.Base.Forms
 {

@@ -17,6 +17,10 @@ using UnityEngine;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel;
 using ButtonColor = Assets.ViewModel.Base.Popups.ButtonColor;
+using Assets.Model.Common.Logging;
+using Assets.Model;
+using Assets.ViewModel.Popups;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Base.Popups {
 	/// <summary>

@@ -8,6 +8,7 @@ using Assets.ViewModel.Base.Popups;
 using UnityEngine;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel;
+using Assets.Model;
 
 namespace Assets.Views.Base.Popups
 {

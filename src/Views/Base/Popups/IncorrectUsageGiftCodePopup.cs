@@ -5,6 +5,7 @@ using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Popups;
 using UnityEngine;
 using Assets.ViewModel;
+using Assets.Model;
 
 namespace Assets.Views.Base.Popups
 {

@@ -23,6 +23,15 @@ namespace Assets.Views.Base.Sound
 
         public int Track { get; private set; }
 
+        /// <summary>
+        /// The AudioSource on this object, added on first use, for callers that play a clip of
+        /// their own.
+        /// </summary>
+        public AudioSource AudioSource
+        {
+            get { return gameObject.GetOrAddComponent<AudioSource>(); }
+        }
+
         private SoundAsset _currentSoundAsset;
         protected IEnumerator CurrentCoroutine;
 

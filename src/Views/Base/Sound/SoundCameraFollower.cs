@@ -1,6 +1,7 @@
 using System;
 using Assets.Views.Base.Controls.MainScene;
 using UnityEngine;
+using Assets.Views.Controls.MainScene.Navigation;
 
 namespace Assets.Views.Base.Sound
 {

@@ -6,6 +6,8 @@ using Assets.Views.Base.Controls.MainScene;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel;
+using Assets.Views.Controls.MainScene.Navigation;
+using Assets.Model;
 
 namespace Assets.Views.Base.Sound
 {

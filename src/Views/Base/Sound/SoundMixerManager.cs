@@ -14,6 +14,9 @@ using UnityEngine.Audio;
 using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel;
+using Assets.Model.Common.Logging;
+using Assets.Model;
+using Assets.Model.Gameplay.Users;
 
 namespace Assets.Views.Base.Sound
 {

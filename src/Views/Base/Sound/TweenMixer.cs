@@ -2,6 +2,7 @@ using System.Reflection;
 using Assets.Dependencies.Logging;
 using UnityEngine;
 using UnityEngine.Audio;
+using Assets.Model.Common.Logging;
 
 namespace Assets.Views.Base.Sound
 {

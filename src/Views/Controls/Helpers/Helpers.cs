@@ -10,6 +10,7 @@ using Assets.Views.Controls.Wizard;
 using Assets.Views.Popups;
 
 using UnityEngine;
+using Assets.Views.Base.Controls.Wizard;
 
 namespace Assets.Views.Controls.Helpers
 {
@@ -368,7 +369,7 @@ namespace Assets.Views.Controls.Helpers
             WizardPopup.TryOpen(new WizardActiveElementHelper
                                     {
                                         SelectionPosition = transform.position,
-                                        SelectioanAreaParent = Widget,
+                                        SelectionAreaParent = Widget,
                                         Scale = 1,
                                         ExternalCallback = _callback
                                     });

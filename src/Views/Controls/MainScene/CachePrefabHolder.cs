@@ -4,6 +4,7 @@ using Assets.ViewModel.Base.Common.Navigation;
 using Assets.Model.Common.Logging;
 using UnityEngine;
 using Assets.Dependencies.Logging;
+using Assets.ViewModel.Common.Navigation;
 
 namespace Assets.Views.Controls.MainScene
 {

@@ -6,6 +6,7 @@ using UnityEngine;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Common.Settings;
 using Assets.Views.Base.Sound;
+using Assets.Views.Base.Controls.Wizard;
 
 namespace Assets.Views.Controls.Wizard
 {

@@ -1,6 +1,7 @@
 using Assets.Views.Base.Common.Animations;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
+using Assets.Views.Common.Animations;
 
 namespace Assets.Views.NGUI.Controls
 {

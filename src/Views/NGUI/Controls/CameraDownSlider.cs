@@ -9,6 +9,7 @@ using Assets.Views.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.Model.Common.Logging;
 
 namespace Assets.Views.NGUI.Controls
 {

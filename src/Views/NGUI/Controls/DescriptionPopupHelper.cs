@@ -22,6 +22,11 @@ namespace Assets.Views.NGUI.Controls
 	using UnityEngine;
 	using Assets.Views.Common.Binding.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
+	using Assets.Model.Gameplay.Quests.Data;
+	using Assets.Model.Base.Gameplay.Quests.Completions;
+	using Assets.Model.Common.Logging;
+	using Assets.Model;
+	using Assets.Model.Common.Misc;
 
 	#endregion
 

@@ -12,6 +12,8 @@ using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
 using UnityEngine;
 using Assets.Dependencies.Logging;
 using CharacterInfo = Assets.Model.Base.Gameplay.Static.Data.CharacterInfo;
+using Assets.Model.Gameplay.Static;
+using Assets.Model;
 
 namespace Assets.Views.Base.Common.Animations {
     /// <summary>

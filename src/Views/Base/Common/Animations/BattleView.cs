@@ -7,6 +7,8 @@ using Assets.Model.Base.Gameplay.Quests.Completions;
 
 using UnityEngine;
 using Assets.Views.Common;
+using Assets.Model.Gameplay.Quests;
+using Assets.Model.Gameplay.Quests.Completions;
 
 namespace Assets.Views.Base.Common.Animations
 {

@@ -6,6 +6,7 @@ using Assets.Views.Base.Popups;
 using UnityEngine;
 using Assets.Views.Popups;
 using Assets.ViewModel;
+using Assets.ViewModel.Common.Navigation;
 
 namespace Assets.Views.Base.Common.Animations
 {

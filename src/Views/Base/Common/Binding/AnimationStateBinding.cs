@@ -5,6 +5,7 @@ using Assets.Views.Common.Utils;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Views.Common.Binding.Core.Helpers;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.Views.Common.Animations;
 
 namespace Assets.Views.Base.Common.Binding
 {

@@ -6,6 +6,7 @@ using UnityEngine;
 using Assets.Views.Base.Controls.Wizard;
 using Assets.Views.Common;
 using Assets.ViewModel.Controls.Wizard;
+using Assets.Views.Controls.Wizard;
 
 namespace Assets.Views.Base.Controls.LoadingScene
 {

@@ -1,6 +1,7 @@
 using System;
 
 using Assets.Views.Common.Binding.UI.Text;
+using Label = UILabel;
 
 using UnityEngine;
 

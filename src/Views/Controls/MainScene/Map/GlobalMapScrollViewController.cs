@@ -6,6 +6,7 @@ using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.Views.Controls.MainScene.Map.Controls;
 using UnityEngine;
 using Assets.Views.Base.Controls.MainScene.Map.Controls;
+using Assets.Views.NGUI.Controls.MainScene.Map;
 
 namespace Assets.Views.Controls.MainScene.Map
 {

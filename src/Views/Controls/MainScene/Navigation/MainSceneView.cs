@@ -1,5 +1,6 @@
 using System.Collections;
 using Assets.Model.Common.Localization;
+using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Popups;
 using Assets.Views.Common;
@@ -47,7 +48,9 @@ namespace Assets.Views.Controls.MainScene.Navigation
 		protected sealed override void Awake()
 		{
 			// The context and the default view must be set before base.Awake runs.
-			Context = AppViewModel.MainScene.Context;
+			var context = GetContext();
+			Context = context;
+			AppViewModel.MainScene.SetMainSceneContext(context);
 
 			switch (DefaultView)
 			{
@@ -60,6 +63,20 @@ namespace Assets.Views.Controls.MainScene.Navigation
 			}
 
 			base.Awake();
+		}
+
+		protected override void OnDestroy()
+		{
+			base.OnDestroy();
+			AppViewModel.MainScene.Reset();
+		}
+
+		/// <summary>
+		/// Override to supply a different context; the default uses the shared main scene context.
+		/// </summary>
+		protected virtual MainSceneContext GetContext()
+		{
+			return AppViewModel.MainScene.Context;
 		}
 
 		[UsedImplicitly]

@@ -10,9 +10,10 @@ using Assets.Views.Controls.MainScene.Sector.Building;
 using Assets.Views.Controls.Wizard;
 using Assets.Views.Popups;
 using UnityEngine;
-using Assets.Views.Base.Controls.MainScene.Sector.Building;
+using Assets.Views.Stormfall.MainScene.Sector.Building;
 using Assets.Views.Stormfall.MainScene.Sector;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
+using Assets.Views.Base.Controls.Wizard;
 
 namespace Assets.Views.Controls.MainScene.Sector
 {
@@ -215,7 +216,7 @@ namespace Assets.Views.Controls.MainScene.Sector
                 WizardPopup.TryOpen(new WizardActiveElementHelper
                 {
                     SectorBuilding = true,
-                    SelectioanAreaParent = control,
+                    SelectionAreaParent = control,
                     SelectionPosition = wizardPointerPosition,
                     Scale = SectorDragCamera.SectorCamera.orthographicSize,
                 });

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Assets.Views.Base.Common.Misc.Managing;
 using UnityEngine;
 using Assets.Views.Controls.Layouts;
+using Assets.Views.Common.Utils;
 
 namespace Assets.Views.NGUI.Extensions.Swipe
 {

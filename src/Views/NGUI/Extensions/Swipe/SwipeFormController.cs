@@ -3,6 +3,7 @@ using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Navigation;
 using UnityEngine;
 using Assets.ViewModel;
+using Assets.ViewModel.Common.Navigation;
 
 namespace Assets.Views.NGUI.Extensions.Swipe
 {

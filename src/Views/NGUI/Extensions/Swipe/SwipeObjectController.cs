@@ -1,6 +1,7 @@
 using Assets.Dependencies.Logging;
 using UnityEngine;
 using Assets.Views.Base.Common.Misc.Managing;
+using Assets.Model.Common.Logging;
 
 namespace Assets.Views.NGUI.Extensions.Swipe
 {

@@ -1,6 +1,7 @@
 using System.Reflection;
 using Assets.Dependencies.Logging;
 using UnityEngine;
+using Assets.Model.Common.Logging;
 
 namespace Assets.Views.NGUI.Extensions.UI
 {

@@ -11,6 +11,7 @@ using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Sector;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel;
+using Assets.Views.Controls.MainScene.Navigation;
 
 namespace Assets.Views.Stormfall.MainScene.Sector
 {

@@ -2,6 +2,7 @@ using Assets.Views.Base.Controls.MainScene.Map;
 using Assets.Views.Base.Controls.MainScene.Map.Controls;
 using Assets.Views.Base.Controls.MainScene.Map.Rulers;
 using UnityEngine;
+using Assets.Views.Controls.MainScene.Navigation;
 
 namespace Assets.Views.Base.Controls.MainScene.Navigation
 {

@@ -6,6 +6,7 @@ using Assets.Views.Base.Controls.MainScene.Navigation;
 using UnityEngine;
 using Assets.Views.Controls.MainScene.Notification;
 using Assets.ViewModel.Common.Navigation;
+using Assets.Views.Controls.MainScene.Navigation;
 
 namespace Assets.Views.Base.Controls.MainScene.Notification
 {

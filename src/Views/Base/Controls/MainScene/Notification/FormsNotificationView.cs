@@ -5,6 +5,7 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.CompositionCollections;
 using UnityEngine;
 using Assets.Views.Controls.MainScene.Notification;
+using Assets.Views.Controls.MainScene.Navigation;
 
 namespace Assets.Views.Base.Controls.MainScene.Notification
 {

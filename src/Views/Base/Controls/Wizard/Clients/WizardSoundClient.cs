@@ -14,6 +14,8 @@ using UnityEngine;
 using Assets.ViewModel;
 using Component = UnityEngine.Component;
 using MonoBehaviour = UnityEngine.MonoBehaviour;
+using Assets.Model.Gameplay;
+using Assets.Model;
 
 namespace Assets.Views.Base.Controls.Wizard.Clients
 {

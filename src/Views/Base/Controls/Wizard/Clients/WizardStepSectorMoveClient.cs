@@ -7,6 +7,7 @@ using Assets.Views.Base.Common.Misc;
 
 using Assets.Views.Base.Common.Misc.Managing;
 using Assets.Views.Controls;
+using Assets.Views.Common.Utils;
 
 namespace Assets.Views.Base.Controls.Wizard.Clients
 {

@@ -3,6 +3,10 @@ using Assets.Views.Controls.MainScene.Map.Controls;
 using Assets.Views.Controls.Wizard;
 using Assets.Views.Popups;
 using UnityEngine;
+using Assets.Views.NGUI.Controls.MainScene.Map;
+using Assets.Views.Base.Controls.Wizard;
+using Assets.Views.Base.Controls.MainScene.Map.Controls;
+using Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Controls.MainScene.Map.Raids
 {
@@ -69,7 +73,7 @@ namespace Assets.Views.Controls.MainScene.Map.Raids
                     WizardPopup.TryOpen(new WizardActiveElementHelper()
                     {
                         SelectionPosition = transform.position,
-                        SelectioanAreaParent = Image,
+                        SelectionAreaParent = Image,
                         Scale = 1f,
                     });
                 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Assets.Views.Stormfall.MainScene.Sector;
 
 namespace Assets.Views.Controls.MainScene.Sector.Building
 {

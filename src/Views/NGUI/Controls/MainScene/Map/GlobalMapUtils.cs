@@ -9,6 +9,8 @@ using Assets.Views.Controls.MainScene.Map;
 using Assets.Model.Gameplay.Locations.Mines;
 using Assets.Views.Controls.Helpers;
 using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.Views.Base.Controls.MainScene.Map.Raids;
+using Assets.Model.Gameplay.Raids.Data;
 
 
 
@@ -197,6 +199,33 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
       // base index, and level 0 or below reads an earlier entry.
       return GlobalSpriteNamesList.GetIconsNames(list)[(int)kindId +
                                                        (kindId != MineKindId.Biochips ? 0 : level - 1)];
+    }
+
+    /// <summary>
+    /// The raid icon list entry at the type's sprite id; a destroyed site or a type without its
+    /// own sprite (id 0) gets entry 0. Null when the list has no such entry.
+    /// </summary>
+    public static string GetRaidLocationSpriteName(bool isDestroyed, int typeId, bool isStory = false, bool isAttacking = false)
+    {
+      var names = GlobalSpriteNamesList.GetIconsNames(GlobalSpriteNamesList.IconsListType.RaidLocations);
+      var index = isDestroyed || typeId < 0 ? 0 : NordsGlobalMapUtils.GetSpriteId((RaidLocationTypeId)typeId);
+      return index < names.Count ? names[index] : null;
+    }
+
+    public static void SetRaidLocationSprite(UISprite image, bool isDestroyed, int typeId, bool isStory, bool isAttacking)
+    {
+      var spriteName = GetRaidLocationSpriteName(isDestroyed, typeId, isStory, isAttacking);
+      if (spriteName == null)
+      {
+        return;
+      }
+
+      var atlas = GetMapAtlasForSprite(spriteName);
+      if (atlas != null)
+      {
+        image.atlas = atlas;
+      }
+      image.spriteName = spriteName;
     }
 
     public static UIAtlas GetMapAtlasForSprite(string spriteName)

@@ -21,6 +21,7 @@ using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Map;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.Views.Controls.MainScene.Navigation;
 
 namespace Assets.Views.NGUI.Controls.MainScene.Map
 {

@@ -4,6 +4,7 @@ using System.Text;
 using Assets.Views.Base.Common.Misc.Managing;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using Assets.Views.Common.Utils;
 
 namespace Assets.Views.NGUI.Extensions.UI.Text
 {

@@ -6,6 +6,8 @@ using Assets.Views.Base.Common;
 using UnityEngine;
 using Assets.Views.Controls.MainScene.Sector.Building;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
+using Assets.Model.Common.Logging;
+using Assets.Views.Base.Common.Animations;
 
 // ReSharper disable once CheckNamespace
 namespace Assets.Views.Stormfall.MainScene.Sector.Building

@@ -6,6 +6,9 @@ using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.Base.Sound;
 using UnityEngine;
+using Assets.Views.Controls.MainScene.Sector.Building;
+using Assets.Views.Controls;
+using Assets.Views.Controls.Helpers;
 
 #endregion
 

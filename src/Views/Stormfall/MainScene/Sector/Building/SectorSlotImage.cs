@@ -11,6 +11,8 @@ using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Sector.Building;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
 using Assets.Views.Controls.Helpers;
+using Assets.Views.Base.Common.Animations;
+using Assets.Views.Common.Utils;
 
 #endregion
 

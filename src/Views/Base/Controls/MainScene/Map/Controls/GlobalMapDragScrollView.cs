@@ -4,6 +4,8 @@ using Assets.ViewModel.Base.Controls.MainScene.Map;
 using UnityEngine;
 using Assets.Views.Controls;
 using Assets.ViewModel;
+using Assets.Views.NGUI.Controls.MainScene.Map;
+using Assets.ViewModel.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 {

@@ -8,6 +8,7 @@ using UnityEngine;
 using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Map.Controls;
 using Assets.ViewModel;
+using Assets.Views.NGUI.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 {

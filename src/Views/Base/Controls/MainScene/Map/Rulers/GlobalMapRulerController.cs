@@ -2,6 +2,8 @@ using Assets.ViewModel.Base.Controls.MainScene.Map;
 using UnityEngine;
 using Assets.Views.Controls.MainScene.Map;
 using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.Views.Controls.MainScene.Navigation;
+using Assets.Views.NGUI.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Rulers
 {

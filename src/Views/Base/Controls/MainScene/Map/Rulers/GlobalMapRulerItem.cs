@@ -1,4 +1,5 @@
 using UnityEngine;
+using Assets.Views.NGUI.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Rulers
 {

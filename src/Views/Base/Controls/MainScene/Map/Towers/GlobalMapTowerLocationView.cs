@@ -5,6 +5,7 @@ using UnityEngine;
 using Assets.Views.Controls;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel;
+using Assets.Views.NGUI.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 {

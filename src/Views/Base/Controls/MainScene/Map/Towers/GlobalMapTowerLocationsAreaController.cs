@@ -11,6 +11,7 @@ using UnityEngine;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel;
+using Assets.Model;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 {

@@ -15,6 +15,7 @@ using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Common;
 using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.Views.NGUI.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Units
 {

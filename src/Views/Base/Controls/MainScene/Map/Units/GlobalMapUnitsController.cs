@@ -8,6 +8,7 @@ using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Controls.Popups;
 using Assets.Views.Base.Controls.MainScene.Map.Controls;
 using UnityEngine;
+using Assets.ViewModel.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Units
 {

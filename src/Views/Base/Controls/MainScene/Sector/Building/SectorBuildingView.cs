@@ -9,6 +9,7 @@ using Assets.Views.Controls.MainScene.Sector.Building;
 using UnityEngine;
 using Assets.Views.Controls;
 using Assets.Views.Stormfall.MainScene.Sector.Building;
+using Assets.Views.Stormfall.MainScene.Sector;
 
 namespace Assets.Views.Base.Controls.MainScene.Sector.Building
 {
