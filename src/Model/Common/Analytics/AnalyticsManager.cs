@@ -6,6 +6,14 @@ using Assets.Dependencies.Logging;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Network.GameServer.Managers;
 
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Dependencies.Notifications;
+using Assets.Model.Base.Common.Analytics.Commands;
+using Assets.Model.Base.Common.Analytics.Data;
+using Assets.Model.Base.Gameplay;
+using Assets.Model.Base.Gameplay.Tracking;
+using Assets.Serialization;
 namespace Assets.Model.Common.Analytics
 {
     /// <summary>
@@ -63,6 +71,14 @@ namespace Assets.Model.Common.Analytics
             {
                 Log.Error("Failed to send event to Google Analytics", e);
             }
+        }
+
+        public void LogRateResult(RateType type, int mark, bool isGood)
+        {
+            new TrackRateResultCmd(type, mark, isGood).Execute();
+
+            string actionIdentifier = RateTypeHelper.GetTypeName(type);
+            LogEvent(EventCategory.Rate.ToString(), actionIdentifier);
         }
     }
 }

@@ -1,3 +1,15 @@
+using Assets.Dependencies.Utility;
+using Assets.Model.Base.Gameplay;
+using Assets.Model.Base.Gameplay.Quests;
+using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Base.Gameplay.Ratings;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Base.Forms.GlobalMission;
+using Assets.ViewModel.Base.Forms.Ratings;
+using Assets.ViewModel.Base.Popups;
 namespace Assets.Model.Common.Misc
 {
 	using System;
@@ -547,5 +559,44 @@ namespace Assets.Model.Common.Misc
 			Current,
 			Virtual,
 		}
+
+        public static bool CheckUserInRatingTopPosition(RatingType ratingType, int positionInRating)
+        {
+            var leagueTopUsersAmount = GetLeagueTopUsersAmount(ratingType);
+            // Positions are 0-based. Being at or past the prize count means the user is outside
+            // the rewarded top. With no prizes the count is 0, so any position of 0 or more hits
+            // this message. This check uses the stored global mission position, while the
+            // participation check below uses the passed-in position.
+            if (AppModel.Ratings.GlobalMissionRatingPosition >= leagueTopUsersAmount)
+            {
+                AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userOutOfTop"),
+                    DialogResult.Ok);
+                return false;
+            }
+
+            // A negative position means the user is not in the rating at all.
+            if (positionInRating >= 0)
+            {
+                return true;
+            }
+
+            AppViewModel.Dialogs.OpenMessageBox(
+                    Localizer.Instance.Localize("forms-GlobalMission-ratingsTab-userDoNotParticipateInBonusCollection"),
+                    DialogResult.Ok);
+            return false;
+        }
+
+        public static string GetTotalCollectedBonusPercentText(QuestCompletionGlobalMission completion)
+        {
+            double percent = Math.Round(((float)completion.BonusTotalCurrent / completion.BonusTotalRequired * 100), 2);
+            return string.Format(Localizer.Instance.Localize("forms-GlobalMission-totalCollectedBonusPercent"), percent);
+        }
+
+        //GlobalMission
+        public static string GetUserPlaceInRatingString(int placeInRating)
+        {
+            // The place is stored 0-based and shown 1-based.
+            return (placeInRating + 1).ToString(CultureInfo.InvariantCulture);
+        }
 	}
 }

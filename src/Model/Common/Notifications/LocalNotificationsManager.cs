@@ -45,6 +45,10 @@ namespace Assets.Model.Common.Notifications
 		private const int AggressivePackExpired = CustomFlag | 23;
 		private const int LoyaltyProgramExpired = CustomFlag | 24;
 		private const int AddedNewRaidLocations = CustomFlag | 25;
+		private const int DragonExpired = CustomFlag | 26;
+		private const int AbilityFlag = 0x01000000;
+		private const int InventoryFlag = BuildingFlag | ResearchFlag;
+		private const int EffectFlag = BuildingFlag | DailyFlag;
 
 		public LocalNotificationsManager()
 		{
@@ -103,6 +107,46 @@ namespace Assets.Model.Common.Notifications
 		{
 			// Fires one hour before the pack expires, not at expiry.
 			Schedule(NotificationTypeId.Other, AggressivePackExpired, finishTime.AddHours(-1), "notification-AggressivePackExpired");
+		}
+
+		public void ScheduleAbility(int typeId, DateTime finishTime)
+		{
+			Schedule(NotificationTypeId.Other, (typeId & IdMask) | AbilityFlag, finishTime, "notification-local-ability");
+		}
+
+		public void ScheduleDragonExpired(DateTime finishTime)
+		{
+			Schedule(NotificationTypeId.Other, DragonExpired, finishTime, "notification-DragonExpired");
+		}
+
+		public void ScheduleInventoryItemUpgraded(long itemId, DateTime finishTime)
+		{
+			Schedule(NotificationTypeId.Other, ((int)itemId & IdMask) | InventoryFlag, finishTime, "notification-local-inventoryItemUpgraded");
+		}
+
+		public void ScheduleInventoryItemPowdered(long itemId, DateTime finishTime)
+		{
+			Schedule(NotificationTypeId.Other, ((int)itemId & IdMask) | InventoryFlag, finishTime, "notification-local-inventoryItemPowdered");
+		}
+
+		public void ScheduleEffectExpiringNotification(int effectTypeId, DateTime finishTime)
+		{
+			Schedule(NotificationTypeId.Other, (effectTypeId & IdMask) | EffectFlag, finishTime, "notification-local-effectExpiring");
+		}
+
+		public void CancelAbility(int typeId)
+		{
+			Cancel((typeId & IdMask) | AbilityFlag);
+		}
+
+		public void CancelDragonExpired()
+		{
+			Cancel(DragonExpired);
+		}
+
+		public void CancelInventory(int itemId)
+		{
+			Cancel((itemId & IdMask) | InventoryFlag);
 		}
 
 		public void CancelBuilding(int buildingId)

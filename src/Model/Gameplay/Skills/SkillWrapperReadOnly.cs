@@ -8,6 +8,9 @@ using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 
+using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Users;
 namespace Assets.Model.Gameplay.Skills
 {
 	/// <summary>
@@ -122,5 +125,28 @@ namespace Assets.Model.Gameplay.Skills
 			var priceList = StaticData.Current.SkillData.PointsDiscardPriceByAttempt;
 			return attempt >= priceList.Length ? priceList.Last() : priceList[attempt];
 		}
+
+        public Skill ResearchingSkill => GetResearchingSkill();
+
+        /// <summary>
+        /// Returns the first skill with research in progress; a record with no ConstructionInfo is
+        /// treated as not researching.
+        /// </summary>
+        public Skill GetResearchingSkill()
+        {
+            if (GameData.SkillData == null || GameData.SkillData.Skills == null) return null;
+
+            foreach (var skill in GameData.SkillData.Skills)
+            {
+                var isResearching = skill.ConstructionInfo != null && skill.ConstructionInfo.IsInProgress;
+
+                if (isResearching)
+                {
+                    return skill;
+                }
+            }
+
+            return null;
+        }
 	}
 }

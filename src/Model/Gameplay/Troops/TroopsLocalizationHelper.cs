@@ -5,6 +5,12 @@ using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Gameplay.Static;
 
+using Assets.Model.Common.Localization;
+using Assets.Model.Base.Gameplay.Alliances;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Raids;
+using Assets.Model.Base.Gameplay.Static;
+using Assets.ViewModel.Base.Common.Misc;
 namespace Assets.Model.Gameplay.Troops
 {
     /// <summary>
@@ -148,6 +154,166 @@ namespace Assets.Model.Gameplay.Troops
                 default:
                     return string.Empty;
             }
+        }
+
+        /// <summary>
+        /// Same pattern with alliance city keys; unlisted orders give an empty string.
+        /// </summary>
+        public static string GetAllianceCityOrderIdTitle(UnitOrderId unitOrderId)
+        {
+            var strLocalPath = string.Empty;
+            switch (unitOrderId)
+            {
+                case UnitOrderId.Reinforcement:
+                    strLocalPath = "forms-commandCenter-movingUnitsReinforcementsToAllianceCity";
+                    break;
+                case UnitOrderId.Robbery:
+                case UnitOrderId.Occupation:
+                    strLocalPath = "forms-commandCenter-movingUnitsRaidToAllianceCity";
+                    break;
+                case UnitOrderId.Intelligence:
+                    strLocalPath = "forms-commandCenter-movingUnitsEspionageToAllianceCity";
+                    break;
+                case UnitOrderId.Return:
+                    strLocalPath = "forms-commandCenter-movingUnitsRecallFromAllianceCity";
+                    break;
+            }
+            return strLocalPath != string.Empty ? Localizer.Instance.Localize(strLocalPath) : string.Empty;
+        }
+
+        /// <summary>
+        /// Same pattern as the raid location variant, with emitter keys; unlisted orders give an
+        /// empty string.
+        /// </summary>
+        public static string GetEmmiterLocationOrderIdTitle(UnitOrderId unitOrderId)
+        {
+            var strLocalPath = string.Empty;
+            switch (unitOrderId)
+            {
+                case UnitOrderId.Reinforcement:
+                    strLocalPath = "forms-commandCenter-movingUnitsReinforcementsToEmitter";
+                    break;
+                case UnitOrderId.Robbery:
+                case UnitOrderId.Occupation:
+                    strLocalPath = "forms-commandCenter-movingUnitsRaidToEmitter";
+                    break;
+                case UnitOrderId.Intelligence:
+                    strLocalPath = "forms-commandCenter-movingUnitsEspionageToEmitter";
+                    break;
+                case UnitOrderId.Return:
+                    strLocalPath = "forms-commandCenter-movingUnitsRecallFromEmitter";
+                    break;
+            }
+            return strLocalPath != string.Empty ? Localizer.Instance.Localize(strLocalPath) : string.Empty;
+        }
+
+        /// <summary>
+        /// Returns localized text; unlisted orders return early with an empty string, which is why
+        /// strLocalPath needs no initial value.
+        /// </summary>
+        public static string GetMineLocationOrderIdTitle(UnitOrderId unitOrderId, bool isDynamicMine, TroopsOrderId order)
+        {
+            string strLocalPath;
+            switch (unitOrderId)
+            {
+                case UnitOrderId.Reinforcement:
+                    strLocalPath = isDynamicMine ? "forms-commandCenter-movingUnitsReinforcementsToDeposit-dynamicMine" : "forms-commandCenter-movingUnitsReinforcementsToDeposit";
+                    break;
+                case UnitOrderId.Robbery:
+                case UnitOrderId.Occupation:
+                    // An Attack troops order always picks the dynamic mine attack key, even when
+                    // isDynamicMine is false.
+                    strLocalPath = order == TroopsOrderId.Attack ? "forms-commandCenter-movingUnitsRaidToDeposit-dynamicMine-attack" 
+                                    : (isDynamicMine ? "forms-commandCenter-movingUnitsRaidToDeposit-dynamicMine" : "forms-commandCenter-movingUnitsRaidToDeposit");
+                    break;
+                case UnitOrderId.Intelligence:
+                    strLocalPath = isDynamicMine ? "forms-commandCenter-movingUnitsEspionageToDeposit-dynamicMine" : "forms-commandCenter-movingUnitsEspionageToDeposit";
+                    break;
+                case UnitOrderId.Return:
+                    strLocalPath = isDynamicMine ? "forms-commandCenter-movingUnitsRecallFromDeposit-dynamicMine" : "forms-commandCenter-movingUnitsRecallFromDeposit";
+                    break;
+                default:
+                    return string.Empty;
+            }
+            return Localizer.Instance.Localize(strLocalPath);
+        }
+
+        /// <summary>
+        /// Espionage reuses the deposit key because no separate location key is used here.
+        /// </summary>
+        public static string GetRaidLocationOrderIdTitle(UnitOrderId unitOrderId)
+        {
+            var strLocalPath = string.Empty;
+            switch (unitOrderId)
+            {
+                case UnitOrderId.Reinforcement:
+                    strLocalPath = "forms-commandCenter-movingUnitsReinforcementsToLocation";
+                    break;
+                case UnitOrderId.Robbery:
+                case UnitOrderId.Occupation:
+                    strLocalPath = "forms-commandCenter-movingUnitsRaidToLocation";
+                    break;
+                case UnitOrderId.Intelligence:
+                    strLocalPath = "forms-commandCenter-movingUnitsEspionageToDeposit";
+                    break;
+                case UnitOrderId.Return:
+                    strLocalPath = "forms-commandCenter-movingUnitsRecallFromLocation";
+                    break;
+            }
+            return strLocalPath != string.Empty? Localizer.Instance.Localize(strLocalPath): string.Empty;
+        }
+
+        /// <summary>
+        /// Returns localized text, or an empty string for a null unit or a unit without a trading
+        /// payload. The user parameter is not read.
+        /// </summary>
+        public static string GetTradingUnitInfoText(UserReadContext user, Unit unit, bool isCurrUserOwner)
+        {
+            if (unit == null || unit.TradingPayload == null)
+                return string.Empty;
+
+            // A returning caravan uses one key whichever user owns it.
+            if (unit.StateMovingBack != null)
+                return Localizer.Instance.Localize("forms-commandCenter-movingCaravansReturning-from");
+
+            var resPath = isCurrUserOwner ? "forms-commandCenter-movingCaravans-to" : "forms-commandCenter-movingCaravans-from";
+            return Localizer.Instance.Localize(resPath);
+        }
+
+        /// <summary>
+        /// Returns localized text, or an empty string for orders without a key, so the localizer is
+        /// never called with an empty path.
+        /// </summary>
+        public static string GetUserOrderIdTitle(UnitOrderId unitOrderId, bool isCurrentUserOwner, bool isCurrentUserTarget)
+        {
+            var strLocalPath = string.Empty;
+            switch (unitOrderId)
+            {
+                case UnitOrderId.Reinforcement:
+                    strLocalPath = isCurrentUserTarget ? "forms-commandCenter-movingUnitsReinforcementsFromUser" : "forms-commandCenter-movingUnitsReinforcementsToUser";
+                    break;
+                case UnitOrderId.Robbery:
+                case UnitOrderId.Occupation:
+                    strLocalPath = isCurrentUserTarget ? "forms-commandCenter-movingUnitsRaidFromUser" : "forms-commandCenter-movingUnitsRaidToUser";
+                    break;
+                case UnitOrderId.Intelligence:
+                    strLocalPath = "forms-commandCenter-movingUnitsEspionageToUser";
+                    break;
+                case UnitOrderId.Bunker:
+                    strLocalPath = "forms-commandCenter-movingUnitsToBunker";
+                    break;
+                case UnitOrderId.Return:
+                    // A return targeting the current user means their own troops are leaving the
+                    // bunker if they own them, and a raid on them otherwise.
+                    if (isCurrentUserOwner && isCurrentUserTarget) //возвращение своих войск из бункера
+                        strLocalPath = "forms-commandCenter-movingUnitsFromBunker";
+                    else if (!isCurrentUserOwner && isCurrentUserTarget) //ограбление игрока
+                        strLocalPath = "forms-commandCenter-movingUnitsRaidFromUser";
+                    else
+                        strLocalPath =  "forms-commandCenter-movingUnitsRecallFromUser";
+                    break;
+            }
+            return strLocalPath != string.Empty ? Localizer.Instance.Localize(strLocalPath) : string.Empty;
         }
     }
 

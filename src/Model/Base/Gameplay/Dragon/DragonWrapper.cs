@@ -320,7 +320,7 @@ namespace Assets.Model.Base.Gameplay.Dragon
 
 				var finishTime = ability.ConstructionInfo.ConstructionFinishTime.Value;
 				var newFinishTime = time.AddTicks ((long)((finishTime.Ticks - time.Ticks) * (1 / researchMultiplier)));
-				ability.ConstructionInfo.ConstructionFinishTime = newFinishTime.NormalizeTime ();
+				ability.ConstructionInfo.ConstructionFinishTime = Normalizer.NormalizeTime (newFinishTime);
 			}
 
 			DragonData.ResearchAcceleration = research;
@@ -348,7 +348,7 @@ namespace Assets.Model.Base.Gameplay.Dragon
 			// Same rescaling as research: 10 hours left at 0% become 8 hours at 25%.
 			var newFinishTime = time.AddTicks ((long)((finishTime.Ticks - time.Ticks) * (1 / refreshMultiplier)));
 
-			DragonData.HitsRefreshTime = newFinishTime.NormalizeTime ();
+			DragonData.HitsRefreshTime = Normalizer.NormalizeTime (newFinishTime);
 		} 
 
 		public void UpdateSelectedAbilities()

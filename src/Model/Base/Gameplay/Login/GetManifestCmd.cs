@@ -2,7 +2,6 @@ using Assets.Model.Network.AuthServer;
 using Assets.Model.Common.Settings;
 namespace Assets.Model.Base.Gameplay.Login
 {
-    using Bundles;
     using Assets.Build;
     using Assets.Serialization;
 

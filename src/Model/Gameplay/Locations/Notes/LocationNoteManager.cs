@@ -11,6 +11,9 @@ using Assets.Model.Gameplay.Static;
 using Assets.Serialization;
 using MapRect = Assets.Model.Base.Gameplay.Map.MapRect;
 
+using Assets.Model.Base.Gameplay.Alliances;
+using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Base.Gameplay.Static;
 namespace Assets.Model.Gameplay.Locations.Notes
 {
 	/// <summary>
@@ -50,6 +53,31 @@ namespace Assets.Model.Gameplay.Locations.Notes
 		protected override void PostUpdate()
 		{
 			OnChanged.Enqueue();
+		}
+
+		/// <summary>
+		/// After one note changed: its own event, then the general one.
+		/// </summary>
+		private void PostUpdate(long id)
+		{
+			OnNoteChanged.Enqueue(id);
+			OnChanged.Enqueue();
+		}
+
+		/// <summary>
+		/// Notes not in the cache are skipped; the change events fire after the lock is released.
+		/// </summary>
+		private void Update(long id, Action<LocationNote> action)
+		{
+			lock (Notes)
+			{
+				LocationNote note;
+				if (!Notes.TryGetValue(id, out note))
+					return;
+				action(note);
+			}
+
+			PostUpdate(id);
 		}
 
 		/// <summary>
@@ -275,5 +303,189 @@ namespace Assets.Model.Gameplay.Locations.Notes
 			var result = leftTimeHours * maxResourceHour;
 			return result;
 		}
+
+        /// <summary>
+        /// Resources are zeroed so that ValidateMine treats the dynamic mine as finalized and hides
+        /// it.
+        /// </summary>
+        public void FinalizeLocation(long id) {
+            lock (Notes) {
+                LocationNote note;
+                Notes.TryGetValue(id, out note);
+                if (note == null) {
+                    Log.WarnFormat("Location note does not finded [id: {0}]", id);
+                    return;
+                }
+
+                note.OccupantUserId = null;
+                note.Finalized = true;
+                if(note.IsDynamicMine)
+                    note.MineInfo.Resources = 0;
+
+                PostUpdate(id);
+            }
+        }
+
+        /// <summary>
+        /// Only radar-cached ids are considered, so an empty list is returned when there is no
+        /// radar cache.
+        /// </summary>
+        public List<LocationNote> GetAvailableMines() {
+            DateTime now;
+            int level;
+            long[] locationIds = null;
+            using (var userSearch = AppModel.ReadUserOrUseCurrent()) {
+                now = userSearch.Normalization.Time;
+                level = userSearch.Experience.Level;
+                if (userSearch.Locations.CachedRadarLocationsIds != null)
+                    locationIds = userSearch.Locations.CachedRadarLocationsIds.ToArray();
+            }
+            var result = new List<LocationNote>();
+            if (locationIds == null)
+                return result;
+            lock (Notes) {
+                foreach (long locationId in locationIds) {
+                    var note = this[locationId];
+                    if (note == null || !note.IsMine)
+                        continue;
+                    if (!ValidateMine(note, now, level))
+                        continue;
+                    result.Add(note);
+                }
+            }
+            return result;
+        }
+
+        public List<LocationNote> GetCitiesByMapRect(MapRect rect)
+        {
+            return GetNotesBase(note => note.IsCity && AppModel.Map.IsInRect(note.MapPos, rect));
+        }
+
+        /// <summary>
+        /// True if any of the ids is protected. Null or empty input gives false.
+        /// </summary>
+        public bool IsAllianceCitiesUnderNoviceProtection(params long[] ids)
+        {
+            if (ids == null || ids.Length == 0)
+                return false;
+            foreach (var id in ids)
+            {
+                // Indexes AppModel.LocationNotes, not this instance's own Notes.
+                if (IsAllianceCityUnderNoviceProtection(AppModel.LocationNotes[id]))
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Blocking applies only after a recorded downgrade, and the bound is inclusive, like the
+        /// protection check.
+        /// </summary>
+        public bool IsAllianceCityInDowngradeBlockingPeriod(LocationNote note)
+        {
+            if (note == null || !note.IsCity ||
+                !note.CityInfo.LastDowngradeTime.HasValue ||
+                StaticData.Current.AllianceCityData == null)
+                return false;
+
+            return (AppModel.ServerTime.UtcNow - note.CityInfo.LastDowngradeTime.Value).TotalHours <=
+                   StaticData.Current.AllianceCityData.DowngradeBlockingPeriodHours;
+        }
+
+        /// <summary>
+        /// The protection window is inclusive. With 24 protection hours, a city created 24.0 hours
+        /// ago is still protected.
+        /// </summary>
+        public bool IsAllianceCityUnderNoviceProtection(LocationNote note) {
+            if (note == null || !note.IsCity || StaticData.Current.AllianceCityData == null)
+                return false;
+            return AppModel.Settings.Features.AllianceCitiesEnabled && (AppModel.ServerTime.UtcNow - note.CityInfo.TimeCreated).TotalHours <= StaticData.Current.AllianceCityData.AllianceCityProtectionPeriodHours;
+        }
+
+        public void UpdateCityLevel(long id, int level) {
+            Update(id, (note) => {
+                if(note == null || !note.IsCity)
+                    return;
+                note.CityInfo.Level = level;
+            });
+        }
+
+        public void UpdateMapPos(long id, MapPos pos) {
+            Update(id, (note) => {
+                if(note == null)
+                    return;
+                note.MapPos = pos;
+            });
+        }
+
+        /// <summary>
+        /// A position is rejected if any note is on the exact cell, or if a city lies within
+        /// CityBlockSize on either axis, inclusive.
+        /// </summary>
+        public bool ValidateCityPos(int x, int y) {
+            if (!AppModel.Settings.Features.AllianceCitiesEnabled)
+                return false;
+
+            var blockSize = StaticData.Current.AllianceCityData.CityBlockSize;
+            MapRect rect = new MapRect(x - blockSize, y - blockSize, x + blockSize, y + blockSize);
+            lock (Notes) {
+                foreach (var kvp in Notes) {
+                    var note = kvp.Value;
+                    if (note == null || note.MapPos == null)
+                        continue;
+                    if (note.MapPos.X == x && note.MapPos.Y == y)
+                        return false;
+                    if (note.IsCity && rect.IsInside(note.MapPos))
+                        return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// A mine is hidden when expired, below the attacker's level window, or above it, unless
+        /// the current user occupies it.
+        /// </summary>
+        private static bool ValidateMine(LocationNote note, DateTime now, int level) {
+            bool isDynamicMine = note.IsDynamicMine;
+            if (isDynamicMine) {
+                var idleHours = AppModel.Settings.Features.DynamicMines.GetFreeMineInactivityTimeoutHours();
+                // Zero resources mark a finalized dynamic mine. A null Resources value never gets
+                // here, because IsDynamic requires a value.
+                bool isMineFinalized = note.MineInfo.Resources == 0;
+                //When mine update comes from alliance report, it can be pretty old. This volatility of data can cause pretty weird situations
+                bool isLongIdle = note.MineInfo.FreeFrom.HasValue && note.MineInfo.FreeFrom.Value.AddHours(idleHours) <= now;
+                //Mines don't go away while they are occupied
+                if (isMineFinalized || isLongIdle)
+                    return false;
+            }
+            else {
+                var stopTime = GetMineStopTime(note);
+                if (now >= stopTime)
+                    return false;
+            }
+
+            if (note.MineInfo.AttackersMinimalLevel.HasValue && note.MineInfo.AttackersMinimalLevel.Value > level)
+                return false;
+
+            if (note.MineInfo.AttackersMaximalLevel.HasValue && note.MineInfo.AttackersMaximalLevel.Value < level)
+                return note.OccupantUserId.HasValue && note.OccupantUserId == AppModel.UserId;
+
+            return true;
+        }
+
+        private List<LocationNote> GetNotesBase(Func<LocationNote, bool> validator)
+        {
+            var result = new List<LocationNote>();
+            lock (Notes)
+            {
+                foreach (var note in Notes.Values)
+                {
+                    if (validator(note))
+                        result.Add(note);
+                }
+            }
+            return result;
+        }
 	}
 }

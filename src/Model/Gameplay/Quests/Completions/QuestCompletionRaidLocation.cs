@@ -1,5 +1,6 @@
 using Assets.Serialization;
 
+using Assets.Model.Gameplay.Raids.Data;
 namespace Assets.Model.Gameplay.Quests.Completions
 {
     /// <summary>
@@ -21,5 +22,11 @@ namespace Assets.Model.Gameplay.Quests.Completions
 
         [Json("s")]
         public int LocationsLeft;
+
+		[Json("n")]
+		public int? LocationLevel;
+
+		[Json("l")]
+		public int MaxDemandedWonLocationLevel;
     }
 }

@@ -5,6 +5,7 @@ using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Common;
 using Assets.Serialization;
 
+using Assets.Model.Base.Gameplay.Common;
 namespace Assets.Model.Gameplay.Static.Data
 {
 	public class StaticAllianceData
@@ -91,5 +92,9 @@ namespace Assets.Model.Gameplay.Static.Data
 		{
 			return AchievementTypes.SingleOrDefault(at => at.TypeId == typeId);
 		}
+
+        [JsonAttribute("bbs")] public List<int> MissionItemIdByStep;
+
+        [JsonAttribute("sbt")] public Dictionary<int, List<double>> MissionStepsByStatsType;
 	}
 }

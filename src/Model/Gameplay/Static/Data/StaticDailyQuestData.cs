@@ -3,6 +3,7 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Serialization;
 
+using Assets.Model.Base.Gameplay.Quests.Data;
 namespace Assets.Model.Gameplay.Static.Data
 {
 	/// <summary>
@@ -25,6 +26,18 @@ namespace Assets.Model.Gameplay.Static.Data
 
 		[Json("q")]
 		public List<DailyQuestDescription> QuestDescriptions;
+
+        /// <summary>
+        /// Keyed by VIP level; each value is an array of bonuses.
+        /// </summary>
+        [Json("cl")]
+        public Dictionary<int, int[]> QuestCountBonusByVipLevel;
+
+        /// <summary>
+        /// Keyed by daily quest kind as an int.
+        /// </summary>
+        [Json("rl")]
+        public Dictionary<int, int> RefreshLimitByKind;
 	}
 
 	public class DailyQuestDescription

@@ -4,7 +4,7 @@ using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Static.Data
 {
-	public class StaticQuestData
+	public partial class StaticQuestData
 	{
 		[Json("s")]
 		public List<StatsQuestType> StatsQuestTypes;

@@ -550,6 +550,14 @@ namespace Assets.Model.Gameplay.Users.Data {
         }
 
         /// <summary>
+        /// A duration shortened by an acceleration in percent, in ticks, with the same
+        /// (100 - acceleration) / 100 coefficient as the objects' construction times.
+        /// </summary>
+        public static long GetConstructionTicks3(System.TimeSpan time, double acceleration) {
+            return ((long)(time.Ticks * ((100 - acceleration) / 100)));
+        }
+
+        /// <summary>
         /// Construction duration for the next level (ConstructionInfo.Level + 1), returned in
         /// ticks. At the last level or beyond, it returns 0. ConstructionInfo must be non-null.
         /// </summary>

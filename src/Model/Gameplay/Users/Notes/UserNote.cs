@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using Assets.Model.Base.Gameplay.Effects;
+using MapStateId = Assets.Model.Base.Gameplay.Map.MapStateId;
 using System;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Map;
@@ -75,6 +78,15 @@ namespace Assets.Model.Gameplay.Users.Notes
     [Json("si")]
     public int SectorSkinId = -1;
 
+    [Json("ms")]
+    public MapStateId MapStateId;
+
+    [Json("ct")]
+    public int CharacterTypeId;
+
+    [Json("ef")]
+    public List<LightEffectItem> EffectItems;
+
     /// <summary>
     /// The segment id is passed in, not read from the user.
     /// </summary>
@@ -100,6 +112,11 @@ namespace Assets.Model.Gameplay.Users.Notes
       AllianceId = gameData.AllianceData.AllianceId;
       AllianceRankId = gameData.AllianceData.RankId;
       LastSectorRobberyDate = gameData.WorldData.LastSectorRobberyDate;
+      MapStateId = gameData.MapStateId;
+      if (gameData.CharacterData != null)
+      {
+        CharacterTypeId = gameData.CharacterData.TypeId;
+      }
       // VIP level is only set while a VIP state is active; it is never cleared here, so an expired
       // VIP keeps its old level.
       if (gameData.VipData != null && gameData.VipData.ActiveState != null)

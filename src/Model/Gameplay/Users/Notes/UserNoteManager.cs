@@ -1,3 +1,4 @@
+using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Common;
 using Assets.Model.Common.Events;
 using Assets.Model.Gameplay.Map;
@@ -52,6 +53,22 @@ namespace Assets.Model.Gameplay.Users.Notes
       });
 
       user.Sector.OnUserInfoChanged.Enqueue();
+    }
+
+    public void Update(long id, int characterTypeId)
+    {
+      Update(id, note => note.CharacterTypeId = characterTypeId);
+    }
+
+    /// <summary>
+    /// The note keeps a light copy of the effects that are active now.
+    /// </summary>
+    public void Update(long id, List<EffectItem> effects)
+    {
+      Update(id, note => note.EffectItems = effects
+        .Where(e => e.ActiveState != null && e.ActiveState.StateOrderId == StateEffectOrderId.Active)
+        .Select(e => new LightEffectItem { OwnerUserId = e.OwnerUserId, TypeId = e.TypeId, Power = e.ActiveState.Power, Until = e.ActiveState.Until })
+        .ToList());
     }
 
     public void UpdateLevel(long id, int level)

@@ -5,7 +5,6 @@ using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Network.AuthServer;
 using Assets.Model.Network.GameServer;
 using Facebook.Unity;
-using GameServer.Auth;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {
