@@ -7,5 +7,14 @@ namespace Assets.Model.Common.Settings
     {
         public bool SellNearestNeededDrawings;
         public bool SellBlackCrystals;
+
+        /// <summary>
+        /// Experience sold for crystals: at most this many points at once, not at or past this
+        /// level (0: no limit), at this price a point and never below the minimum price.
+        /// </summary>
+        public int SaleableExperienceMaxCount;
+        public int SaleableExperienceMaxLevel;
+        public double SaleableExperienceCrystalPrice;
+        public double SaleableExperienceMinPrice;
     }
 }

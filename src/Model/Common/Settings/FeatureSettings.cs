@@ -146,6 +146,7 @@ namespace Assets.Model.Common.Settings
         public bool AllianceCitiesEnabled;
         public bool ShowBuildingLevelDetails;
         public bool TriggersEnabled;
+        public bool HideAggressivePacks;
 
         /// <summary>
         /// SignInParameters must be non-null, or the first Contains call throws.
@@ -192,6 +193,17 @@ namespace Assets.Model.Common.Settings
             AllianceCitiesEnabled = dto.SignInParameters.Contains("alliance_city_enabled");
             ShowBuildingLevelDetails = dto.SignInParameters.Contains("show_building_level_details");
             TriggersEnabled = dto.SignInParameters.Contains("trigger_events_enabled");
+            HideAggressivePacks = dto.SignInParameters.Contains("hide_aggressive_packs");
+        }
+
+        /// <summary>
+        /// The number after ':' in the parameter "key:number", 0 when it is missing or unreadable.
+        /// </summary>
+        private static double GetNumber(SignInResultDto dto, string key)
+        {
+            string parameter = dto.SignInParameters.Find(p => p != null && p.StartsWith(key + ":"));
+            double value;
+            return parameter != null && double.TryParse(parameter.Substring(key.Length + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0;
         }
 
         private static T FromParameter<T>(SignInResultDto dto, string key) where T : class, new()
@@ -234,7 +246,11 @@ namespace Assets.Model.Common.Settings
             return new BlackMarketSettings
             {
                 SellBlackCrystals = dto.SignInParameters.Contains("skill_point_black_cristal_enabled"),
-                SellNearestNeededDrawings = dto.SignInParameters.Contains("sell_nearest_needed_drawings")
+                SellNearestNeededDrawings = dto.SignInParameters.Contains("sell_nearest_needed_drawings"),
+                SaleableExperienceMaxCount = (int)GetNumber(dto, "saleable_experience_max_count"),
+                SaleableExperienceMaxLevel = (int)GetNumber(dto, "saleable_experience_max_level"),
+                SaleableExperienceCrystalPrice = GetNumber(dto, "saleable_experience_crystal_price"),
+                SaleableExperienceMinPrice = GetNumber(dto, "saleable_experience_min_price")
             };
         }
 

@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.Model.Common.Settings;
 namespace Assets.Model.Gameplay.Quests
 {
     using System;
@@ -881,5 +882,199 @@ namespace Assets.Model.Gameplay.Quests
         }
 
         #endregion
+
+        public UserEvent AggressiveStatesChanged = new UserEvent("QuestWrapper.AggressiveStatesChanged");
+
+        public IEnumerable<QuestState> GetAbilityQuests()
+        {
+            return GetQuests(QuestCategoryId.DragonAbilityResearch);
+        }
+
+        public QuestCompletionByAbility GetCompletionByAbility(QuestState questState)
+        {
+            var completion = GetCompletion(questState, c => c.ByAbility != null);
+            return completion == null ? null : completion.ByAbility;
+        }
+
+        public QuestCompletionByBattle GetCompletionByBattle(QuestState questState)
+        {
+            var completion = GetCompletion(questState, c => c.ByBattle != null);
+            return completion == null ? null : completion.ByBattle;
+        }
+
+        public QuestCompletionByBuilding GetCompletionByBuilding(QuestState questState)
+        {
+            // A building completion with nothing built yet takes priority over any other building
+            // completion.
+            var completion = GetCompletion(questState, c => c.ByBuilding != null && c.ByBuilding.CountBuilt == 0);
+            if (completion != null)
+                return completion.ByBuilding;
+
+            var anyCompletion = GetCompletion(questState, c => c.ByBuilding != null);
+            if (anyCompletion != null)
+                return anyCompletion.ByBuilding;
+
+            return null;
+        }
+
+        public QuestCompletionByClient GetCompletionByClient(QuestState questState)
+        {
+            var completion = GetCompletion(questState, c => c.ByClient != null);
+            return completion == null ? null : completion.ByClient;
+        }
+
+        public QuestCompletionByDrawingOrTechnology GetCompletionByDrawingOrTechnology(QuestState questState)
+        {
+            var completion = GetCompletion(questState, c => c.ByDrawingOrTechnology != null);
+            return completion == null ? null : completion.ByDrawingOrTechnology;
+        }
+
+        public QuestCompletionDynamicMine GetCompletionByDynamicMine(QuestState questState)
+        {
+            var completion = GetCompletion(questState, c => c.DynamicMine != null);
+            return completion == null ? null : completion.DynamicMine;
+        }
+
+        public QuestCompletionRaidLocation GetCompletionByRaidLocation(QuestState questState)
+        {
+            var completion = GetCompletion(questState, c => c.RaidLocation != null);
+            return completion == null ? null : completion.RaidLocation;
+        }
+
+        public QuestCompletionByStats GetCompletionByStats(QuestState questState)
+        {
+            var completion = GetCompletion(questState, c => c.ByStats != null);
+            return completion == null ? null : completion.ByStats;
+        }
+
+        public QuestCompletionByTechnology GetCompletionByTechnology(QuestState questState)
+        {
+            var completion = GetCompletion(questState, c => c.ByTechnology != null);
+            return completion == null ? null : completion.ByTechnology;
+        }
+
+        public QuestCompletionByTroops GetCompletionByTroops(QuestState questState)
+        {
+            var completion = GetCompletion(questState, c => c.ByTroops != null);
+            return completion == null ? null : completion.ByTroops;
+        }
+
+        public IEnumerable<QuestState> GetDynamicMineQuests(bool needCompletedState)
+        {
+            return GetQuests(QuestCategoryId.DynamicMine, needCompletedState);
+        }
+
+        public List<QuestState> GetFirstDepositStates()
+        {
+            var result = new List<QuestState>();
+            // With HideAggressivePacks on, no first-deposit states are offered while a Treasure or
+            // GiftDiscount event is active.
+            if (AppModel.Settings.Features.HideAggressivePacks)
+            {
+                if (User.GlobalEvents.Treasure != null || User.GlobalEvents.GiftDiscount != null)
+                    return result;
+            }
+            foreach (var state in OpenedStates)
+            {
+                // A null deadline means the offer never expires. Expiry is judged by normalized
+                // user time, not server UTC.
+                if (state.FirstDepositDeadline != null && state.FirstDepositDeadline < User.Normalization.Time) continue;
+                var quest = this[state.QuestId];
+                if (quest.CategoryId == QuestCategoryId.FirstDeposit)
+                    result.Add(state);
+            }
+            // Sorts ascending by first-deposit weight. States without a ByFirstDeposit completion
+            // weigh 0 and come first. List.Sort is not stable, so states with equal weight can
+            // come back in any order.
+            result.Sort((a, b) =>
+            {
+                var faQuestCompletion = GetCompletion(a, c => c.ByFirstDeposit != null);
+                var fbQuestCompletion = GetCompletion(b, c => c.ByFirstDeposit != null);
+                var faWeight = faQuestCompletion != null ? faQuestCompletion.ByFirstDeposit.Weight : 0;
+                var fbWeight = fbQuestCompletion != null ? fbQuestCompletion.ByFirstDeposit.Weight : 0;
+                return faWeight.CompareTo(fbWeight);
+            });
+            return result;
+        }
+
+        public DateTime GetNextDailyQuestsTime()
+        {
+            var currentNormalizedTime = User.Normalization.Time;
+            var staticDailyQuestData = StaticData.Current.DailyQuestData;
+            var nextRefreshTime = DailyQuestData.LastRefreshTime.AddHours(staticDailyQuestData.RefreshDelayHours);
+            // When the daily refresh limit is used up or the delay has already elapsed, the next
+            // time is midnight starting the next normalized day. Otherwise it is the last refresh
+            // plus the delay. For example, a refresh at 09:00 with a 6-hour delay, checked at
+            // 12:00, gives 15:00.
+            var canRefresh = DailyQuestData.RefreshesNumber >= staticDailyQuestData.RefreshesNumberPerDay
+                             || currentNormalizedTime > nextRefreshTime;
+            return !canRefresh ? nextRefreshTime : currentNormalizedTime.Date.AddDays(1);
+        }
+
+        public IEnumerable<QuestState> GetVariaQuests()
+        {
+            return OpenedStates.Where(state =>
+            {
+                if (!Quests.TryGetValue(state.QuestId, out var quest))
+                    return false;
+                // A state stays hidden until server UTC passes HideUntil.
+                if (state.HideUntil != null && state.HideUntil > AppModel.ServerTime.UtcNow)
+                    return false;
+                return state.StateId != QuestStateId.Completed && IsVariaCategory(state) && IsQuestCompatibleWithPlatform(quest);
+            });
+        }
+
+        public bool IsDynamicGift(QuestState state)
+        {
+            return state.PrototypeId >= GiftDynamicMinPrototypeId && state.PrototypeId <= GiftDynamicMaxPrototypeId;
+        }
+
+        public static bool IsVariaCategory(QuestState state)
+        {
+            return VariaQuestsPrototypes != null && VariaQuestsPrototypes.Contains(state.PrototypeId);
+        }
+
+        public QuestCompletion GetCompletion(QuestState state, Predicate<QuestCompletion> filter)
+        {
+            if (state == null || state.Completions == null || state.Completions.Count == 0)
+                return null;
+            var completion = state.Completions.Find(filter);
+            if (completion == null)
+                return null;
+            return completion;
+        }
+
+        protected bool IsQuestCompatibleWithPlatform(Quest quest)
+        {
+            if (quest.HideOnClient == null)
+                return true;
+            var platform = AppModel.Settings.Device.DeviceType == DeviceOSId.iOs
+                ? QuestPlatformId.Ios
+                : QuestPlatformId.Android;
+            // HideOnClient is a flag set, and any bit for the current platform hides the quest.
+            // Every non-iOS device counts as Android.
+            var notCompatible = (quest.HideOnClient & platform) > 0;
+            if (notCompatible)
+                return false;
+            return true;
+        }
+
+        /// <summary>
+        /// Inclusive bounds used by IsDynamicGift.
+        /// </summary>
+        public const int GiftDynamicMinPrototypeId = 190000;
+
+        public const int GiftDynamicMaxPrototypeId = 199999;
+
+        private static readonly int[] VariaQuestsPrototypes = new[]
+        {
+            215001, 215000, 215002,
+            80393, 80394,
+            70756,
+            220001, 220000,
+            216000, 216001, 216002, 216003, 215003,
+            70712, 70713, 70714, 70715,
+            216100, 200113, 216101, 200114, 216102, 200124, 216103, 216104
+        };
     }
 }

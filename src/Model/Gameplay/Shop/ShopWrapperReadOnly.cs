@@ -643,7 +643,7 @@ namespace Assets.Model.Gameplay.Shop
             return timeLeft < 51 ? timeLeft : (int?) null;
         }
 
-        private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly ILog Log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         private static readonly TroopsTypeId[] EarlyIncubatorUnits = new[] {
 
@@ -782,7 +782,7 @@ namespace Assets.Model.Gameplay.Shop
 
         }
 
-        private Resources GetInstantDragonAbilityBoostPrice(Dragon.Data.Ability ability) {
+        private Resources GetInstantDragonAbilityBoostPrice(Assets.Model.Base.Gameplay.Dragon.Data.Ability ability) {
 
             if (ability.ConstructionInfo.ConstructionFinishTime == null) {
                 Log.Warn("Cant get boost price: ability.ConstructionInfo.ConstructionFinishTime is null");
@@ -791,11 +791,11 @@ namespace Assets.Model.Gameplay.Shop
 
             TimeSpan leftTime = ability.ConstructionInfo.ConstructionFinishTime.Value - AppModel.ServerTime.UtcNow;
             leftTime = RemoveDragonBonusIfNeed(BoostTypeId.InstantDragonAbility, leftTime);
-            if (leftTime <= FreeBoostMinutes) {
+            if (leftTime.TotalMinutes <= FreeBoostMinutes) {
                 return Resources.FromGoldMoney(0);
             }
 
-            double leftTimeHours = (leftTime - FreeBoostMinutes).TotalHours;
+            double leftTimeHours = (leftTime - TimeSpan.FromMinutes(FreeBoostMinutes)).TotalHours;
             double gmPrice = CalcSquare(leftTimeHours);
 
             int maxPrice = StaticData.Current.BoostMaxLimit;
@@ -895,7 +895,8 @@ namespace Assets.Model.Gameplay.Shop
                 res.Scale((100.0 - User.GlobalEvents.StaticDiscounts.Gems) / 100.0);
             }
 
-            return res.Round();
+            res.Round();
+            return res;
 
         }
     }

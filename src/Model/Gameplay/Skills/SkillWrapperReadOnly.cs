@@ -148,5 +148,57 @@ namespace Assets.Model.Gameplay.Skills
 
             return null;
         }
+
+        /// <summary>
+        /// Gives 0 when no skill affects the type, since TryGetValue leaves the out value at its
+        /// default.
+        /// </summary>
+        public double GetTroopsSpeedBonus(int typeId)
+        {
+            var speedBonuses = GetTroopsSpeedBonus(new[] { typeId });
+            double speedBonus;
+
+            speedBonuses.TryGetValue(typeId, out speedBonus);
+            return speedBonus;
+        }
+
+        /// <summary>
+        /// Returns null without skill data; otherwise every requested id gets an entry, starting at
+        /// 0.
+        /// </summary>
+        public Dictionary<int, double> GetTroopsSpeedBonus(IEnumerable<int> typeIds)
+        {
+            // typeIds must not repeat, because ToDictionary throws on a duplicate key.
+            if (GameData.SkillData == null) return null;
+
+            var bonuses = typeIds.ToDictionary(typeId => typeId, typeId => 0d);
+
+            foreach (var skill in GameData.SkillData.Skills)
+            {
+                var skillType = skill.SkillType;
+                // Only learned movement speed skills that list at least one affected troop type
+                // count toward the bonus.
+                if (skill.ConstructionInfo.Level == 0 ||
+                    skillType.EffectTypeId != SkillEffectTypeId.TroopsMovementSpeed ||
+                    skillType.AffectedTypes == null || skillType.AffectedTypes.Count == 0)
+                {
+                    continue;
+                }
+
+                var effectValue =
+                    skillType.GetLevelInfo(skill.ConstructionInfo.Level).EffectValue;
+                // Bonuses from several skills add up, e.g. 0.1 and 0.05 on one type give 0.15;
+                // types that were not requested are ignored.
+                foreach (var affectedTypeId in skillType.AffectedTypes)
+                {
+                    if (bonuses.ContainsKey(affectedTypeId))
+                    {
+                        bonuses[affectedTypeId] = bonuses[affectedTypeId] + effectValue;
+                    }
+                }
+            }
+
+            return bonuses;
+        }
 	}
 }

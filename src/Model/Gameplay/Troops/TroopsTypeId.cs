@@ -62,7 +62,7 @@ namespace Assets.Model.Gameplay.Troops
         /// before it would collide with this value.
         /// </summary>
         RobotUnitGunTurrets6 = 9037, RobotUnitMissileTurrets6,
-        StrategicianUnitSeediteNenitol,
-        StrategicianUnitRawStone
+        StrategicianUnitRawStone = StrategyUnit1,
+        StrategicianUnitSeediteNenitol = StrategyUnit8
     }
 }

@@ -743,5 +743,325 @@ namespace Assets.Model.Gameplay.Units
             antigenProduction = Math.Floor(antigenProduction*(1.0 - allianceBonus - experienceBonus)*count);
             return antigenProduction;
         }
+
+        public double GetAverageDefenderPower(SceneObjectType troopType)
+        {
+            // Averages over the defence groups of the first level entry. An empty list makes this
+            // 0 divided by 0, which is NaN for doubles.
+            List<DefenseItem> defenseGroups = troopType.TroopsInfo.LevelInfos[0].BattleParameters.Defense;
+            double sum = 0;
+            int count = defenseGroups.Count;
+            for (int i = 0; i < count; ++i)
+            {
+                sum += GetDefenderPowerForGroup(troopType, defenseGroups[i].TroopsGroupId);
+            }
+
+            double average = sum / count;
+            return average;
+        }
+
+        public double GetDefenderPowerForGroup(SceneObjectType troopType, TroopsGroupId groupId)
+        {
+            var pureDefence = GetPureDefenderPowerForGroup(troopType, groupId);
+            var bonus = GetDefenderPowerBonusForGroup(troopType, groupId);
+            var total = (1 + bonus / 100) * pureDefence;
+            return total;
+        }
+
+        /// <summary>
+        /// Base values always come from level 1 of the troop type.
+        /// </summary>
+        public double GetPureAttackPower(SceneObjectType troopType)
+        {
+            TroopsLevelInfo levelInfo = troopType.TroopsInfo.GetLevelInfo(1);
+            var attack = levelInfo.BattleParameters.Attack;
+
+            return attack;
+        }
+
+        public double GetPureAverageDefenderPower(SceneObjectType troopType)
+        {
+            var average = troopType.TroopsInfo.GetLevelInfo(1).BattleParameters.GetAverageDefence();
+            return average;
+        }
+
+        public Resources GetPureConsumption(SceneObjectType troopType)
+        {
+            var consumption = troopType.TroopsInfo.GetLevelInfo(1).Resources;
+            
+            return consumption;
+        }
+
+        public double GetPureDefenderPowerForGroup(SceneObjectType troopType, TroopsGroupId groupId)
+        {
+            double defence = troopType.TroopsInfo.GetLevelInfo(1).BattleParameters.GetDefence(groupId);
+            return defence;
+        }
+
+        public double GetPureReconPower(SceneObjectType troopType)
+        {
+            TroopsLevelInfo levelInfo = troopType.TroopsInfo.GetLevelInfo(1);
+            // The base recon value is read from the fourth defence entry of level 1.
+            var surveillance = levelInfo.BattleParameters.Defense[3].Defense;
+
+            return surveillance;
+        }
+
+        public double GetPureResourcesCapacity(SceneObjectType troopType)
+        {
+            double capacity = troopType.TroopsInfo.GetLevelInfo(1).ResourcesCapacity;
+            
+            return capacity;
+        }
+
+        public Resources GetPureTroopsConsumption(Troops.Troops troops)
+        {
+            var consumption = new Resources();
+            foreach (var pair in troops.CountByType)
+            {
+                SceneObjectType objectType = StaticData.GetObjectType(pair.Key);
+                long count = pair.Value;
+                var levelInfoConsumption = GetPureConsumption(objectType);
+                // Types without consumption data add nothing to the total.
+                if (levelInfoConsumption != null)
+                {
+                    consumption.Add(Resources.Scale(levelInfoConsumption, count));
+                }
+            }
+            return consumption;
+        }
+
+        public double GetResourcesCapacity(SceneObjectType troopType)
+        {
+            var pureCapacity = GetPureResourcesCapacity(troopType);
+            var bonus = GetResourcesCapacityBonus();
+            var total = (1 + bonus / 100) * pureCapacity;
+
+            return total;
+        }
+
+        public double GetSpeed(SceneObjectType troopType, bool isDynamicMine = false)
+        {
+            var pureSpeed = GetPureSpeed(troopType);
+            var bonus = GetSpeedBonus(troopType, isDynamicMine);
+            var total = (1 + bonus / 100) * pureSpeed;
+
+            return total;
+        }
+
+        public double GetStrategyCurrentBonus(SceneObjectType strategyType, Dictionary<int, long> existingSupportGroup)
+        {
+            var currentBonus = 0.0;
+            List<SupportItem> supportItems = GetStrategySupportItems(strategyType);
+            foreach (var item in supportItems)
+            {
+                foreach (var keyValuePair in existingSupportGroup)
+                {
+                    if ((int)item.TroopsTypeId == keyValuePair.Key)
+                    {
+                        // Each matching type adds its per-unit bonus times the count placed in the
+                        // group.
+                        currentBonus += item.Bonus * keyValuePair.Value;
+                    }
+                }
+            }
+
+            return currentBonus;
+        }
+
+        public Dictionary<int, long> GetStrategyExistingSupportGroup(SceneObjectType strategyType, Dictionary<int, long> selectedTroops, long strategyCount)
+        {
+            long currentCount = 0;
+            Dictionary<int, long> existingSupportGroup = new Dictionary<int, long>();
+            List<SupportItem> supportItems = GetStrategySupportItems(strategyType);
+            // Capacity scales with the number of strategy units. For example, capacity 5 and 2
+            // units gives room for 10.
+            long maxCount = strategyType.TroopsInfo.SupportParameters.Capacity*strategyCount;
+            // Fills the group greedily, highest bonus first, so capacity goes to the strongest
+            // support types.
+            foreach (var item in supportItems.OrderByDescending(i=>i.Bonus))
+            {
+                long typeCount;
+                // Support types the player did not select are skipped.
+                if (!selectedTroops.TryGetValue((int)item.TroopsTypeId, out typeCount)) continue;
+                // The last type added is clipped to the remaining room. With room 10, selected
+                // counts of 7 and then 6 give 7 and then 3.
+                long countToAdd = (currentCount + typeCount <= maxCount) ? typeCount : (maxCount - currentCount);
+                currentCount += countToAdd;
+                // Add throws if two support items share a troop type id.
+                existingSupportGroup.Add((int)item.TroopsTypeId, countToAdd);
+                // Stops once the group is full, so lower-bonus types are left out entirely rather
+                // than added with a count of zero.
+                if (currentCount == maxCount)
+                {
+                    return existingSupportGroup;
+                }
+            }
+            return existingSupportGroup;
+        }
+
+        public double GetStrategyMaxBonus(SceneObjectType strategyType)
+        {
+            SupportParameters supportParameters = strategyType.TroopsInfo.SupportParameters;
+            switch (strategyType.TroopsInfo.KindId)
+            {
+                case TroopsKindId.Attacking:
+                    return supportParameters.MaxAttack;
+                case TroopsKindId.Defensive:
+                    return supportParameters.MaxDefence;
+                case TroopsKindId.Recon:
+                    return supportParameters.MaxIntelligence;
+            }
+            return 0;
+        }
+
+        public double GetStrategyMaxBonus(SceneObjectType strategyType, long count)
+        {
+            double bonus = GetStrategyMaxBonus(strategyType);
+            // The maximum grows linearly with the count. For example, 3 units with a maximum of 10
+            // give 30.
+            return bonus * count;
+        }
+
+        public double GetStrategySupportBonus(SceneObjectType strategyType, TroopsTypeId troopsTypeId)
+        {
+            SupportParameters supportParameters = strategyType.TroopsInfo.SupportParameters;
+            switch (strategyType.TroopsInfo.KindId)
+            {
+                case TroopsKindId.Attacking:
+                    // Single throws when the type has no matching support item or more than one.
+                    return supportParameters.Attack.Single(a => a.TroopsTypeId == troopsTypeId).Bonus;
+                case TroopsKindId.Defensive:
+                    return supportParameters.Defense.Single(a => a.TroopsTypeId == troopsTypeId).Bonus;
+                case TroopsKindId.Recon:
+                    return supportParameters.Intelligence.Single(a => a.TroopsTypeId == troopsTypeId).Bonus;
+            }
+            // Kinds other than attacking, defensive and recon give no support bonus.
+            return 0;
+        }
+
+        public List<SceneObjectType> GetStrategySupportTypes(SceneObjectType strategyType)
+        {
+            List<SupportItem> supportItems = GetStrategySupportItems(strategyType);
+            if (supportItems == null)
+            {
+                return null;
+            }
+            // Support type ids with no static object type are dropped from the list.
+            return supportItems.Select(a => StaticData.GetObjectType((int)a.TroopsTypeId)).Where(o => o != null).ToList();
+        }
+
+        public double GetTroopsResourcesCapacity(Troops.Troops troops, TroopsKindId kindId)
+        {
+            double capacity = 0;
+            foreach (var pair in troops.CountByType)
+            {
+                SceneObjectType objectType = StaticData.GetObjectType(pair.Key);
+                long count = pair.Value;
+                // TroopsKindId.All counts every troop. Otherwise only troops of the given kind
+                // count.
+                if (kindId == TroopsKindId.All || objectType.TroopsInfo.KindId == kindId)
+                {
+                    capacity += GetPureResourcesCapacity(objectType) * count;
+                }
+            }
+            var vipBonus = GetResourcesCapacityBonus();
+            // The VIP bonus is applied once to the summed capacity. For example, 1000 with a 20
+            // bonus gives 1200.
+            capacity *= 1 + vipBonus / 100;
+
+            return capacity;
+        }
+
+        public double GetDefenderPowerBonusForGroup(SceneObjectType troopType, TroopsGroupId groupId)
+        {
+            var gemBonus = User.Gem.GetTroopsBonusDefence(troopType, groupId);
+            return GetDefenderPowerBonus(troopType, gemBonus);
+        }
+
+        public double GetResourcesCapacityBonus()
+        {
+            var vipResourcesCapacityBonus = User.Vip.GetCapacityBonus();
+            var total = vipResourcesCapacityBonus;
+
+            return total;
+        }
+
+        public double GetSpeedBonus(SceneObjectType troopType, bool isDynamicMine)
+        {
+            var skillBonus = User.Skills.GetTroopsSpeedBonus(troopType.Id);
+            // For a dynamic mine, the mine speed bonus from VIP replaces the general speed bonus
+            // rather than adding to it.
+            var vipBonus = isDynamicMine ? User.Vip.GetDynamicMineSpeedBonus() : User.Vip.GetSpeedBonus();
+            var effectBonus = User.Effect.GetSpeedBonus();
+            var cityBonus = User.Alliance.City.Technology.GetSpeedBonusPercent();
+
+            var total = skillBonus + vipBonus + effectBonus + cityBonus;
+
+            return total;
+        }
+
+        private List<SupportItem> GetStrategySupportItems(SceneObjectType strategyType)
+        {
+            SupportParameters supportParameters = strategyType.TroopsInfo.SupportParameters;
+            switch (strategyType.TroopsInfo.KindId)
+            {
+                case TroopsKindId.Attacking:
+                    return supportParameters.Attack;
+                case TroopsKindId.Defensive:
+                    return supportParameters.Defense;
+                case TroopsKindId.Recon:
+                    return supportParameters.Intelligence;
+            }
+            // Returns null for any other troop kind. Callers must handle that.
+            return null;
+        }
+
+        /// <summary>
+        /// The gem bonus is passed in because it is the only part that depends on the defence
+        /// group.
+        /// </summary>
+        private double GetDefenderPowerBonus(SceneObjectType troopType, double gemBonus)
+        {
+            var technologyBonus = GetTechnologiesBonus(troopType.Id);
+            var allianceAchivementBonus = GetAllianceAchievementDefenceBonus();
+            var vipBonus = User.Vip.GetDeffenseBonus();
+            var inventoryBonus = User.Inventory.GetDefensePowerBonus(troopType.Id);
+            var effectBonus = User.Effect.GetDefensePowerBonus();
+            var cityTechBonus = User.Alliance.City.Technology.GetDefenceBonus(troopType);
+
+            var total = technologyBonus
+                        + allianceAchivementBonus
+                        + vipBonus
+                        + inventoryBonus
+                        + effectBonus
+                        + cityTechBonus
+                        + gemBonus;
+            return total;
+        }
+
+        public int GetTechnologiesBonus(int typeId)
+        {
+            int sum = 0;
+            foreach (var technologyObject in TechnologyCenter.ReasearchedTechnologies)
+            {
+                var level = technologyObject.Level;
+                // Skips technologies at level 0 and levels beyond the level table, so GetLevelInfo
+                // is only called with a level that has data.
+                if (level == 0 || technologyObject.Type.TechnologyInfo.LevelInfos.Length < level)
+                {
+                    continue; 
+                }
+                var levelInfo = technologyObject.Type.TechnologyInfo.GetLevelInfo(level);
+                int bonus;
+                // A technology without a troop bonus table, or without an entry for this type,
+                // adds nothing.
+                if (levelInfo.TroopsBonus != null && levelInfo.TroopsBonus.TryGetValue(typeId, out bonus))
+                {
+                    sum += bonus;
+                }
+            }
+            return sum;
+        }
     }
 }

@@ -61,6 +61,18 @@ namespace Assets.Model.Gameplay.Users
       get { return AccountData.Experience; }
     }
 
+    /// <summary>
+    /// Experience still needed for the next level (PointsForLevel[Level] is its threshold); 0 at
+    /// the last level.
+    /// </summary>
+    public long GetNeededExperience()
+    {
+      var points = StaticData.Current.UserLevelData.PointsForLevel;
+      if (Level >= points.Length)
+        return 0;
+      return Math.Max(0, points[Level] - Experience);
+    }
+
     public DateTime? PrevSignInTime
     {
       get { return CommonData.LastSignInTimePrev; }

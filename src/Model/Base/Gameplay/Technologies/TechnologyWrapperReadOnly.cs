@@ -168,6 +168,22 @@ namespace Assets.Model.Base.Gameplay.Technologies
             totalLeftSeconds = leftTime.TotalSeconds;
         }
 
+        /// <summary>
+        /// How much more dust powdering an item of the tier gives: 1 plus the learned technologies'
+        /// dust bonuses for it, in percent.
+        /// </summary>
+        public double GetDustBonusCoeff(int tier)
+        {
+            double bonus = 0;
+            foreach (var levelInfo in GetLearnedLevelInfos())
+            {
+                double value;
+                if (levelInfo.InventoryDustBonus != null && levelInfo.InventoryDustBonus.TryGetValue(tier, out value))
+                    bonus += value;
+            }
+            return 1 + bonus / 100;
+        }
+
         private IEnumerable<TechnologyLevelInfo> GetLearnedLevelInfos()
         {
             foreach (var technology in Data.ReasearchedTechnologies)

@@ -68,7 +68,7 @@ namespace Assets.Model.Base.Gameplay.Troops
                 {
                     // Recon troops always go to group 6. Types equal to their own mutation go into
                     // the attacking intelligence stats and the rest into intelligence stats.
-                    if ((TroopsTypeId)sot.Id == TroopsTypeIdExtensions.ToMutation((TroopsTypeId)sot.Id))
+                    if ((TroopsTypeId)sot.Id == TroopsTypeIdExtensions.ToMutant((TroopsTypeId)sot.Id))
                         AddTroopsGroupPower(stats, TroopsKindId.Recon, 6,
                                             count,
                                             GetReconPower((TroopsTypeId)sotId, count),

@@ -8,5 +8,14 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes
     {
         public long? TotalCount;
         public long? LooseCount;
+
+        /// <summary>
+        /// Counts of the same troops from two lists added up; a count not known on either side
+        /// stays unknown.
+        /// </summary>
+        public static TroopsCount operator +(TroopsCount a, TroopsCount b)
+        {
+            return new TroopsCount { TotalCount = a.TotalCount + b.TotalCount, LooseCount = a.LooseCount + b.LooseCount };
+        }
     }
 }

@@ -130,6 +130,8 @@ namespace Assets.Model.Gameplay.Common.SceneObjects
 
         public bool IsTroops { get { return TroopsInfo != null; } }
 
+        public bool IsInventoryItem { get { return InventoryItemInfo != null; } }
+
         public bool IsUpgradeable { get { return BuildingInfo != null && IsBuilt && Level != MaxLevel; } }
 
         public BuildingLevelInfo GetBuildingLevelInfo()

@@ -59,6 +59,18 @@ namespace Assets.Model.Gameplay.Quests.Data
         public bool IsWindowOpened;
 
         /// <summary>
+        /// A first-deposit offer runs until this time; null means no limit.
+        /// </summary>
+        [Json("fd")]
+        public DateTime? FirstDepositDeadline;
+
+        /// <summary>
+        /// A skipped quest stays hidden until this time.
+        /// </summary>
+        [Json("hu")]
+        public DateTime? HideUntil;
+
+        /// <summary>
         /// The JsonSkip fields are local only, so a server update never sets them.
         /// </summary>
         [JsonSkip]
@@ -82,6 +94,8 @@ namespace Assets.Model.Gameplay.Quests.Data
             TimeDeadline = other.TimeDeadline;
             Bonuses = other.Bonuses;
             IsWindowOpened = other.IsWindowOpened;
+            FirstDepositDeadline = other.FirstDepositDeadline;
+            HideUntil = other.HideUntil;
 
             // Lists and bonuses are taken by reference from the incoming state, not copied.
             Completions = other.Completions;

@@ -14,5 +14,6 @@ namespace Assets.Model.Base.Gameplay.Inventory.Data
         [Json("c")] public bool Sealed;
         [Json("a")] public double BaseAttackBonus;
         [Json("d")] public double BaseDefenseBonus;
+        [Json("u")] public int MinUserLevel;
     }
 }

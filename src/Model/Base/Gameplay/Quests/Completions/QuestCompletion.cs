@@ -41,5 +41,9 @@ namespace Assets.Model.Base.Gameplay.Quests.Completions
 		[JsonProperty("i"), CanBeNull] public QuestCompletionByFirstDeposit ByFirstDeposit;
 		
 		[JsonProperty("n"), CanBeNull] public QuestCompletionDynamicMine DynamicMine;
+
+		[JsonProperty("v"), CanBeNull] public QuestCompletionPvP PvP;
+
+		[JsonProperty("g"), CanBeNull] public QuestCompletionGlobalMission GlobalMission;
 	}
 }

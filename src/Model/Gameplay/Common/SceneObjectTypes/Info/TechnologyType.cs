@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Model.Common.Localization;
 using Assets.Serialization;
+using Resources = Assets.Model.Gameplay.Common.Resources;
 
 namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info
 {
@@ -53,6 +54,21 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info
         public MovingUnitCount UnitCountLimitBonus;
         [Json("a")]
         public ArmySize ArmySizeLimitBonus;
+
+        /// <summary>
+        /// Resources a dynamic mine yields an hour at this level.
+        /// </summary>
+        [Json("dm")]
+        public Resources DynamicResourceMiningSpeedPerHour;
+
+        /// <summary>
+        /// Inventory bonuses in percent, by item tier: faster powdering, and more dust from it.
+        /// </summary>
+        [Json("ip")]
+        public Dictionary<int, double> InventoryPowderSpeedBonus;
+
+        [Json("id")]
+        public Dictionary<int, double> InventoryDustBonus;
     }
 
     public class MovingUnitCount
