@@ -26,7 +26,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceMission
 			int integerValue = (int) currentValue;
 			this.TotalCollected.Set(integerValue);
 			this.RangeItemsList.Set(this.GetCollection(values));
-			this.ProgressValue.Set(GlobalEventsHelper.GetRangeProgressValue(values, integerValue));
+			this.ProgressValue.Set(GlobalEventsHelper.GetRangeProgressValue(values.ConvertAll(v => (long)v), integerValue));
 		}
 
 		public IEnumerable<AllianceMissionProgressItemContext.Params> GetCollection(List<double> values)

@@ -22,7 +22,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 	public class BlackMarketAdditionalRobberyItemContext : BlackMarketItemBaseContext
 	{
 
-		public readonly Common.Contextes.Core.StringProperty BuyButtonText = new Common.Contextes.Core.StringProperty();
+		public readonly Assets.ViewModel.Common.Contextes.Core.StringProperty BuyButtonText = new Assets.ViewModel.Common.Contextes.Core.StringProperty();
 
 		protected override void Refresh(UserReadContext user)
 		{

@@ -136,7 +136,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 			if (troopId != null && price != null)
 			{
 				actualPrice = price;
-				var item = StaticData.Current.BlackMarketData.TroopTypes.FirstOrDefault(t => t.TroopsTypeId == (int)troopId);
+				var item = StaticData.Current.BlackMarketData.TroopTypes.FirstOrDefault(t => (int)t.TroopsTypeId == (int)troopId);
 				// With no static price for the troop, the undiscounted price is rebuilt from gold:
 				// 80 gold at a 20% discount gives 80*100/80 = 100. A discount of 100 divides by
 				// zero.

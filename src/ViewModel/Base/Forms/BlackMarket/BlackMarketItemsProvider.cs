@@ -3,8 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.AppModel;
-using Assets.Model.Base.AppModel.Settings;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
@@ -59,7 +58,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
             var type = BlackMarketItemHelper.GetResourceBoostTypeId(item.ResourcesBoostData.Resources);
             if (type == null)
-                return Features.NewResourceBoostsEnabled ? 3 : -1;
+                return AppModel.Settings.Features.NewResourceBoostsEnabled ? 3 : -1;
 
             switch (type.Value)
             {
@@ -200,7 +199,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetGemChestItems(UserReadContext user, State state)
         {
-            if (!Features.Unit.GemsEnabled)
+            if (!AppModel.Settings.Features.Unit.GemsEnabled)
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
 
             // The buyable list uses a lower upper id bound than the other states, so some chests
@@ -247,7 +246,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetSendTroopsBoostItems(UserReadContext user, State state)
         {
-            if (!Features.MovementBoostsEnabled)
+            if (!AppModel.Settings.Features.MovementBoostsEnabled)
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
 
             return GetMergedItems(
@@ -270,7 +269,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetAllianceCityTeleportItems(UserReadContext user, State state)
         {
-            if (StaticData.Current.AllianceCityData == null || !Features.AllianceCitiesEnabled)
+            if (StaticData.Current.AllianceCityData == null || !AppModel.Settings.Features.AllianceCitiesEnabled)
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
 
             return DefaultGetter(
@@ -317,7 +316,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetCancelUnitItems(UserReadContext user, State state)
         {
-            if (!Features.CancelUnitEnabled)
+            if (!AppModel.Settings.Features.CancelUnitEnabled)
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
 
             return DefaultGetter(user, BlackMarketItemTypeId.CancelUnitItems, state);
@@ -325,7 +324,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetAutoHideItems(UserReadContext user, State state, ResourceTypeId? resType = null)
         {
-            if (!Features.UnitAutoHideEnabled)
+            if (!AppModel.Settings.Features.UnitAutoHideEnabled)
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
 
             return GetMergedItems(user,
@@ -337,7 +336,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetResetDailyItems(UserReadContext user, State state, ResourceTypeId? resType = null, DailyQuestKind? questKind = null)
         {
-            if (!Features.ResetDailyEnabled || user.Quests.DailyQuestData == null)
+            if (!AppModel.Settings.Features.ResetDailyEnabled || user.Quests.DailyQuestData == null)
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
 
             return GetMergedItems(user,
@@ -358,7 +357,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetConsumptionBoostItems(UserReadContext user, State state)
         {
-            if (!Features.NewResourceBoostsEnabled)
+            if (!AppModel.Settings.Features.NewResourceBoostsEnabled)
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
 
             return DefaultGetter(user, BlackMarketItemTypeId.ResourceConsumptionItems, state);
@@ -402,9 +401,9 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
         public static EffectTypeId[] GetIncreasePowerIds()
         {
             var list = new List<EffectTypeId>();
-            if (Features.BlackMarket.EffectAttackPowerBonusEnabled)
+            if (AppModel.Settings.Features.BlackMarket.EffectAttackPowerBonusEnabled)
                 list.Add(EffectTypeId.UserAttackPowerBonus);
-            if (Features.BlackMarket.EffectDefensePowerBonusEnabled)
+            if (AppModel.Settings.Features.BlackMarket.EffectDefensePowerBonusEnabled)
                 list.Add(EffectTypeId.UserDefensePowerBonus);
             return list.ToArray();
         }

@@ -29,7 +29,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 			this.Name.Set(BaseItem.Name);
 			ShowBuyButton.Set(!IsOwnItem.Value && BaseItemPrice != null);
 			ShowUseButton.Set(false);
-			StorageVisibility.Set(_hasInStock);
+			StorageVisibility.Set(HasInStock);
 			StorageUseButtonVisibility.Set(false);
 			BuyButtonText.Set(Localizer.Instance.Localize("forms-blackMarket-items-buttonBuy"));
 			
@@ -38,7 +38,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 		protected override void Refresh(UserReadContext user)
 		{
 			// The stock amount is set before the visibility flags that depend on it.
-			SetAmountWithFormat(user.BlackMarket.GetItemsCount(BaseItem));
+			SetAmount(user.BlackMarket.GetItemsCount(BaseItem));
 
 			Setparameters(user);
 		}

@@ -655,7 +655,7 @@ namespace Assets.ViewModel.Base.Forms.Boost
                 return TimeSpan.Zero;
             }
 
-            var time = leftTime.Value - ShopWrapperReadOnly.FreeBoostMinutes;
+            var time = leftTime.Value - TimeSpan.FromMinutes(ShopWrapperReadOnly.FreeBoostMinutes);
             return time;
         }
 

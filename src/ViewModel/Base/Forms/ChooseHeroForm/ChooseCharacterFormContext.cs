@@ -98,7 +98,7 @@ namespace Assets.ViewModel.Base.Forms.ChooseHeroForm
 
         private IEnumerable<SelectCharacterItemContext> GetCharacters(UserReadContext user)
         {
-            foreach (var v in AppModel.StaticData.CharacterData.Characters)
+            foreach (var v in Assets.Model.Gameplay.Static.StaticData.Current.CharacterData.Characters)
             {
                 var item = new SelectCharacterItemContext();
                 item.Set(v, SetCharacterInfo, _currentCharacter);

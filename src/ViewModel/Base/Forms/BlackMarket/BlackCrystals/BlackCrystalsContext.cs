@@ -139,6 +139,19 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
         }
 
         /// <summary>
+        /// A bought caravan or favourite-users boost changes the offers, so the lists are rebuilt.
+        /// </summary>
+        private void OnAddCaravansResetBoost()
+        {
+            MarkAsDirty();
+        }
+
+        private void OnAddExtraFavoriteUsers()
+        {
+            MarkAsDirty();
+        }
+
+        /// <summary>
         /// Flips help visibility; calling it twice restores the original state.
         /// </summary>
         public void OnShowHelp()

@@ -75,7 +75,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems
 
         protected override void Refresh(UserReadContext user)
         {
-            SetAmountWithFormat(user.Invitation.ConstructionBlocks);
+            SetAmount(user.Invitation.ConstructionBlocks);
             SetParameters(user);
         }
 
@@ -83,7 +83,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems
         {
             // Zero or a negative value counts as one block, so the price never shows as zero.
             _selectedAmount = ((itemsAmount > 0) ? itemsAmount : 1);
-            Price.Set(BaseItemPrice.Scale(_selectedAmount).GoldMoney);
+            ItemPrice.Price.Set((int)BaseItemPrice.Scale(_selectedAmount).GoldMoney);
         }
 
         protected override void BuyItem()

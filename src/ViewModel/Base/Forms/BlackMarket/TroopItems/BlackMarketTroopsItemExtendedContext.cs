@@ -50,7 +50,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.TroopItems
 
 			BuyContext.Set(Type.Value);
 
-			RequiredObjectsContext.Set(user, Type.Value, UnitInfo.UnitInfoContext.UnitSource.BlackMarket);
+			RequiredObjectsContext.Set(user, Type.Value, Assets.ViewModel.Forms.UnitInfo.UnitInfoContext.UnitSource.BlackMarket);
 			// Replaces the name set by the base class with the type's plain name.
 			Name.Set(Type.Value.Name);
 

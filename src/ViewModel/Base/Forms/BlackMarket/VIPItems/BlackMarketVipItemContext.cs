@@ -16,7 +16,6 @@ using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
-using Assets.ViewModel.Base.Forms.BlackMarket.BaseItems;
 using Assets.ViewModel.Base.Forms.MyItems;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
@@ -236,7 +235,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.VIPItems
                     if (result == DialogResult.Ok)
                     {
                         if (vipActivatorBonusExist)
-                            AppViewModel.Forms.Open(FormType.MyItemsForm, new Forms.MyItems.MyItemsBaseContext.State(Popups.Categories.VipItems));
+                            AppViewModel.Forms.Open(FormType.MyItemsForm, new Forms.MyItems.MyItemsBaseContext.State(Categories.VipItems));
                     }
                 }, null, submitButtonLabel, false, ButtonColor.Red);
             }
