@@ -19,7 +19,6 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
-using Assets.ViewModel.Base.Common.Popup;
 using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket
@@ -178,6 +177,16 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 				_discountExpirationTime = null;
 				ItemPrice.HasDiscount.Set(false);
 			}
+		}
+
+		/// <summary>
+		/// Resource kits skip the forced refresh on buy or use, so their card is not redrawn by
+		/// this context.
+		/// </summary>
+		protected void MarkAsDirtyIfNotResourceKit()
+		{
+			if (ItemKindId != BlackMarketItemHelper.ItemType.ResourceKit)
+				MarkAsDirty();
 		}
 
 		protected virtual void BuyItem()

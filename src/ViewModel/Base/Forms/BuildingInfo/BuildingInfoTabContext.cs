@@ -215,16 +215,14 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
 			var bInfo = so.Type.BuildingInfo;
 			if (bInfo == null) { return; }
 
-			// Kept in a field because SetStatueProgress, called from SetStateDependentInfo below,
-			// reads it. It must be set before that call.
-			_missingAchievementId = BuildingInfoHelper.GetMissingAchievementId(so);
-
-			var buildingState = BuildingInfoHelper.GetBuildingStateType(so);
+			// The missing achievement is kept in a field because SetStatueProgress, called from
+			// SetStateDependentInfo below, reads it. It must be set before that call.
+			var buildingState = BuildingInfoHelper.GetBuildingStateType(user, so, out _missingAchievementId);
 			var buildingFunction = BuildingInfoHelper.GetBuildingFunctionalType(so);
 			var mode = (Mode)BuildingModeId.Value;
 			var bLevel = BuildingInfoHelper.GetBuildingLevel(so);
 			var bLevelInfo = bInfo.GetLevelInfo(bLevel);
-			var constructionInfoType = BuildingInfoHelper.GetConstructionInfoType(so, buildingState, mode);
+			var constructionInfoType = BuildingInfoHelper.GetConstructionInfoType(so, buildingState, (BuildingInfoContext.BuildingInfoMode)mode);
 
 			SetStateDependentInfo(user, so, buildingState);
 			Characteristics.Set(user, _sceneObjectRef, buildingState);

@@ -58,7 +58,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingLevelsInfo
 			int? typeId = state.DescriptionTypeId;
 			if (!typeId.HasValue)
 			{
-				BuildingInfoHelper.BuildingStateType stateType = BuildingInfoHelper.GetBuildingStateType(state.SceneObject);
+				BuildingInfoHelper.BuildingStateType stateType = BuildingInfoHelper.GetBuildingStateType(user, state.SceneObject, out _);
 				typeId = new int?((int)BuildingInfoHelper.GetBuildingDescriptionType(state.SceneObject, state.Level, false, BuildingInfoHelper.BuildingBonusType.CurrentLevel, stateType));
 			}
 			DescriptionTypeId.Set(typeId.Value);

@@ -63,7 +63,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingLevelsInfo
             _sceneObjectRef = CurrentState.SceneObjectRef;
             SceneObject sceneObject = _sceneObjectRef.Get(user);
 
-            BuildingInfoHelper.BuildingStateType buildingStateType = BuildingInfoHelper.GetBuildingStateType(sceneObject);
+            BuildingInfoHelper.BuildingStateType buildingStateType = BuildingInfoHelper.GetBuildingStateType(user, sceneObject, out _);
             BuildingInfoHelper.BuildingDescriptionType buildingDescriptionType = BuildingInfoHelper.GetBuildingDescriptionType(
                 sceneObject, sceneObject.MaxLevel, false, BuildingInfoHelper.BuildingBonusType.CurrentLevel, buildingStateType);
             // Set before GetLevelsInfo runs, because each row copies DescriptionTypeId.Value when

@@ -29,7 +29,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.VIPItems
         {
             get
             {
-                return ItemType.VipActivatorData.DurationSeconds;
+                return BaseItem.VipActivatorData.DurationSeconds;
             }
         }
 
@@ -50,7 +50,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.VIPItems
         protected override void UseItem()
         {
             // Falls back to this item's own id when no grouped id has a count above zero.
-            var id = ItemType.Id;
+            var id = BaseItem.Id;
             using (var user = AppModel.EditUserOrUseCurrent())
             {
                 foreach (var item in Items)

@@ -13,6 +13,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
+using Assets.Model;
 
 namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations
 {
@@ -129,9 +130,9 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations
             }
             else if (LocationNote != null)
             {
-                // A note has no user-side location, so its stop time comes from the server time
-                // keeper and the progress values are not updated.
-                leftTime = AppShell.Instance.ServerTimeKeeper.GetLeftMineStopTime(LocationNote);
+                // A note has no user-side location, so its stop time comes from the location notes
+                // and the progress values are not updated.
+                leftTime = AppModel.LocationNotes.GetLeftMineStopTime(LocationNote);
             }
             StopTime.Set(ValidateTime(leftTime));
         }

@@ -83,7 +83,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits
 			_targetId = state.Unit.TargetUserId;
 			_targetTypeId = state.Unit.TargetTypeId;
 			_unitId = state.Unit.UnitId;
-			_unitOrderId = UnitHelper.GetUnitOrderIdIndex(state.Unit);
+			_unitOrderId = (UnitOrderId)UnitHelper.GetUnitOrderIdIndex(state.Unit);
 
 			// Appended, not replaced, so setting the same item again adds the handler once more
 			// and it fires repeatedly.
@@ -242,7 +242,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits
 				Filter = new TroopsFilterHelper.Filter
 				{
 					CategoryFilter = TroopsFilterCategories.Moving,
-					KindIdfilter = SceneObjectTypes.Info.TroopsKindId.All,
+					KindIdfilter = Assets.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.All,
 				},
 			    OrderId        = _orderId,
                 TurnOnDropDownFilter = false
