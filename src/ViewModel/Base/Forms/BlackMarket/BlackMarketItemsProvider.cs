@@ -297,6 +297,18 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                 BlackMarketItemTypeId.VipActivatorItems);
         }
 
+        /// <summary>
+        /// The misc items of the VIP group (sector updates, construction workers and, when
+        /// withDiscardSkills is set, skill discards), one entry per item in static data order.
+        /// </summary>
+        public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetVipItems(UserReadContext user, State state, bool withDiscardSkills)
+        {
+            return StaticData.Current.BlackMarketData.Items
+                .Where(i => i.UpdateSectorData != null || i.ConstructionWorkersData != null || (withDiscardSkills && i.DiscardSkillsData != null))
+                .Select(i => GetNewItem(i, state == State.OwnItemsOnly, user.BlackMarket.GetItemsCount(i)))
+                .Where(p => state == State.OwnItemsOnly ? p.Count > 0 : state != State.BuyableItems || p.Item.HasPrice);
+        }
+
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetVipPoints(UserReadContext user, State state)
         {
             return DefaultGetter(user, BlackMarketItemTypeId.VipPointItems, state, keySelector: i => i.VipPointsData.Points);
