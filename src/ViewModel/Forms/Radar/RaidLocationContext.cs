@@ -3,6 +3,7 @@ using System.Linq;
 using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
+using LocationsHelper = Assets.ViewModel.Base.Common.Misc.LocationsHelper;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Map;
@@ -23,6 +24,7 @@ using Assets.ViewModel.Forms.TroopsSending;
 using Assets.ViewModel.Popups;
 using Assets.Views.Controls.MainScene.Map;
 using Assets.Model.Base.Gameplay.Map;
+using Assets.Views.NGUI.Controls.MainScene.Map;
 
 namespace Assets.ViewModel.Forms.Radar
 {
