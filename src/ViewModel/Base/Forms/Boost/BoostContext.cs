@@ -35,6 +35,7 @@ using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.ViewModel.Forms.Boost;
 using Assets.Model.Common.Misc;
 using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Base.Forms.Boost
 {

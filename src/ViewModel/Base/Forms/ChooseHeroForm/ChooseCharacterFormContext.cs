@@ -19,7 +19,6 @@ using Assets.ViewModel.Base.Forms.UserInfo;
 using Assets.ViewModel.Forms.UserInfo;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
-using Assets.Model.Common.Misc;
 using AppModel = Assets.Model.AppModel;
 
 namespace Assets.ViewModel.Base.Forms.ChooseHeroForm

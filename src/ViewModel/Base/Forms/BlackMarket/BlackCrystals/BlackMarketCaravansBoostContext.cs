@@ -13,7 +13,6 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
-using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
 {

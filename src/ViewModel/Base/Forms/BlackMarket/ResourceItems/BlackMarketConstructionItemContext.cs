@@ -17,7 +17,6 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
-using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems
 {
