@@ -228,7 +228,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceCity
                 return;
             }
 
-            TechnologiesBonuses.Set(user, user.Alliance.City.Technology.Technologies.Where(technology => technology.Level > 0).Select(technology => technology.TypeId));
+            TechnologiesBonuses.GetSetter(user.Alliance.City.Technology.Technologies.Where(technology => technology.Level > 0).Select(technology => technology.TypeId)).Set<AllianceCityTechnologyBonusItemContext>(user);
         }
 
         private void SetRequirementsState(UserReadContext user)

@@ -70,13 +70,13 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 		protected override void Refresh(UserReadContext user)
 		{
 			InventoryEnabled.Set(AppModel.Settings.Features.Inventory.Enabled);
-			InventoryKeys.Set(BlackMarketItemsProvider.GetInventoryKeyItems(user, BlackMarketItemsProvider.State.BuyableItems));
+			InventoryKeys.GetSetter(BlackMarketItemsProvider.GetInventoryKeyItems(user, BlackMarketItemsProvider.State.BuyableItems)).Set<BlackMarketInventoryKeyContext>();
 
 			var artefacts = ArtefactItems.GetSetter(GetArtefactItems(user));
-			artefacts.Set(user);
+			artefacts.Set<SpecialPacksContext>(user);
 
-			SpecialItems.GetSetter(BlackMarketItemsProvider.GetVipItems(user, BlackMarketItemsProvider.State.BuyableItems, false)).Set();
-			ConstructionBlocks.GetSetter(BlackMarketItemsProvider.GetConstructionBlocksItems(user, BlackMarketItemsProvider.State.BuyableItems)).Set();
+			SpecialItems.GetSetter(BlackMarketItemsProvider.GetVipItems(user, BlackMarketItemsProvider.State.BuyableItems, false)).Set<BlackMarketVipItemContext>();
+			ConstructionBlocks.GetSetter(BlackMarketItemsProvider.GetConstructionBlocksItems(user, BlackMarketItemsProvider.State.BuyableItems)).Set<BlackMarketConstructionBlocksContext>();
 
 			// After a refresh the artefact list may have emptied; in that case the tab falls back
 			// to inventory keys.

@@ -78,13 +78,13 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
         /// </summary>
         protected override void Refresh(UserReadContext user)
         {
-            SkillPoints.Set(GetSkillPoints());
-            ResetDaily.Set(GetResetDailyItems(user));
-            AutoHideItems.Set(GetAutoHideItems(user));
-            CaravansBoosts.Set(GetCaravansBoosts(user));
-            IncreasePowerItems.Set(GetIncreasePowerItems(user));
-            ExtraFavouriteUsers.Set(GetExtraFavouriteUserItems(user));
-            Drawings.Set(user, GetDrawings(user));
+            SkillPoints.GetSetter(GetSkillPoints()).Set<BlackMarketSkillPointsContext>();
+            ResetDaily.GetSetter(GetResetDailyItems(user)).Set<BlackMarketResetDailyItemContext>();
+            AutoHideItems.GetSetter(GetAutoHideItems(user)).Set<BlackMarketAutoHideItemContext>();
+            CaravansBoosts.GetSetter(GetCaravansBoosts(user)).Set<BlackMarketCaravansBoostContext>();
+            IncreasePowerItems.GetSetter(GetIncreasePowerItems(user)).Set<BlackMarketIncreasePowerItemContext>();
+            ExtraFavouriteUsers.GetSetter(GetExtraFavouriteUserItems(user)).Set<ExtraFavouriteUsersItemContext>();
+            Drawings.GetSetter(GetDrawings(user)).Set<BlackMarketDrawingContext>(user);
         }
 
         protected virtual IEnumerable<BlackMarketCaravansBoostContext.State> GetCaravansBoosts(UserReadContext user)
