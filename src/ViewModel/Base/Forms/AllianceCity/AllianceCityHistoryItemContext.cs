@@ -21,6 +21,7 @@ using UnityEngine;
 using JetBrains.Annotations;
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Common.Logging;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.AllianceCity
 {
@@ -163,7 +164,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceCity
             var isIncome = scalarResources >= 0;
             IsIncome.Set(isIncome);
 
-            ResourceCount.Set((isIncome ? "+" : "-") + FormatHelper.FormatNumber(Mathf.Abs(scalarResources)));
+            ResourceCount.Set((isIncome ? "+" : "-") + NumbersFormatHelper.FormatNumber(Mathf.Abs(scalarResources)));
             TransactionDateTime.Set(Localizer.GetLocalDateTimeString(state.HistoryItem.Time));
         }
 

@@ -143,7 +143,7 @@ namespace Assets.ViewModel.Base.Forms.Alliances
 			ShowAreaPower.Set(isMyAlliance);
 			Influence.Set(Math.Round(ratingValue));
 			Territory.Set(allianceTerritory > 0
-					? AllianceInfoHelper.GetAllianceOccupiedTerritoryString(allianceTerritory)
+					? AllianceInfoHelper.GetAllianceOccupiedTerritoryString(allianceTerritory, false)
 					: string.Empty);
 
 			PointsForTerritory.Set(AllianceInfoHelper.GetPointsForTerrytoryString(allianceTerritory));
