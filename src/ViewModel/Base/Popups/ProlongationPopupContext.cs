@@ -7,6 +7,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
+using Assets.ViewModel.Base.Forms.BlackMarket.ForArmy;
 using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
 using Assets.Model.Gameplay;
 

@@ -11,6 +11,8 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
+using Assets.ViewModel.Base.Forms.BlackMarket.BoostItems;
+using Assets.ViewModel.Base.Forms.BlackMarket.MiscItems;
 using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
 using Assets.ViewModel.Base.Forms.BlackMarket.VIPItems;
 using State = Assets.ViewModel.Base.Forms.BlackMarket.BlackMarketItemsProvider.State;

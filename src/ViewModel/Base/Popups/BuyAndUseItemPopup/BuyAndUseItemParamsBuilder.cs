@@ -10,6 +10,8 @@ namespace Assets.ViewModel.Base.Popups.BuyAndUseItemPopup {
   using Assets.Model.Gameplay.Quests.Data;
   using Assets.ViewModel.Base.Forms.BlackMarket;
   using Assets.ViewModel.Forms.BlackMarket;
+  using Assets.ViewModel.Base.Forms.BlackMarket.ForArmy;
+  using Assets.ViewModel.Base.Forms.BlackMarket.MiscItems;
   using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
   using Assets.Model.Common.Logging;
 
