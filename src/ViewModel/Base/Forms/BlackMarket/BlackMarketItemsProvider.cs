@@ -84,7 +84,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
             foreach (var item in ItemsByType(BlackMarketItemTypeId.ResourceBoostItems))
             {
-                var count = user.BlackMarket.GetItemsCount(item);
+                var count = user.BlackMarket.GetItemsCount(item.Id);
                 var pass = GetResourceBoostIndex(item) >= 0;
 
                 switch (state)
@@ -145,7 +145,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                     if (type != item.ItemTypeId || !filter(item))
                         continue;
 
-                    AddToDictionary(dict, keySelector(item), item, state, canUseFilter(item), user.BlackMarket.GetItemsCount(item));
+                    AddToDictionary(dict, keySelector(item), item, state, canUseFilter(item), user.BlackMarket.GetItemsCount(item.Id));
                 }
             }
 
@@ -305,7 +305,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
         {
             return StaticData.Current.BlackMarketData.Items
                 .Where(i => i.UpdateSectorData != null || i.ConstructionWorkersData != null || (withDiscardSkills && i.DiscardSkillsData != null))
-                .Select(i => GetNewItem(i, state == State.OwnItemsOnly, user.BlackMarket.GetItemsCount(i)))
+                .Select(i => GetNewItem(i, state == State.OwnItemsOnly, user.BlackMarket.GetItemsCount(i.Id)))
                 .Where(p => state == State.OwnItemsOnly ? p.Count > 0 : state != State.BuyableItems || p.Item.HasPrice);
         }
 
@@ -396,7 +396,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                 return res == 0 ? l.ConstructionItems.CompareTo(r.ConstructionItems) : res;
             });
 
-            return all.Select(item => GetNewItem(item, false, user.BlackMarket.GetItemsCount(item)));
+            return all.Select(item => GetNewItem(item, false, user.BlackMarket.GetItemsCount(item.Id)));
         }
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetEffectItems(UserReadContext user, State state, ResourceTypeId? resType = null, params EffectTypeId[] ids)
@@ -489,7 +489,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
             return from item in
                        ItemsByType(BlackMarketItemTypeId.ResourceItems).OrderByDescending(item => item.ResourcesData.Resources.GetAny()) where ((ownItems || user.Shop.GetBlackMarketItemPrice(item) != null)
                            && BlackMarketItemHelper.GetResourceTypeId(item.ResourcesData.Resources) == typeId
-                           && (!ownItems || user.BlackMarket.GetItemsCount(item) > 0)) select item;
+                           && (!ownItems || user.BlackMarket.GetItemsCount(item.Id) > 0)) select item;
         }
 
         /// <summary>
@@ -527,7 +527,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                     selectedItem = dict[i];
             }
 
-            return GetNewItem(selectedItem, isOwnItem, user.BlackMarket.GetItemsCount(selectedItem));
+            return GetNewItem(selectedItem, isOwnItem, selectedItem == null ? 0 : user.BlackMarket.GetItemsCount(selectedItem.Id));
         }
 
         #endregion

@@ -38,7 +38,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 		protected override void Refresh(UserReadContext user)
 		{
 			// The stock amount is set before the visibility flags that depend on it.
-			SetAmount(user.BlackMarket.GetItemsCount(BaseItem));
+			SetAmount(user.BlackMarket.GetItemsCount(BaseItem.Id));
 
 			Setparameters(user);
 		}

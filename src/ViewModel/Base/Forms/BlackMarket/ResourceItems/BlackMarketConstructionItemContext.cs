@@ -1,6 +1,5 @@
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model.Base.Common.Extensions;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
@@ -69,7 +68,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems
             StorageVisibility.Set(user.Invitation.ConstructionBlocks > 0 && !IsOwnItem);
             // The slider needs the user to afford at least two blocks, since one block needs no
             // choice.
-            SliderVisibility.Set(MiniBankHelper.CheckIfEnoungResources(user, BaseItemPrice.Scale(2)) && StaticData.Current.GetAvailableForBuyingConstructionBlocksQuantity(user) > 1);
+            SliderVisibility.Set(MiniBankHelper.CheckIfEnoungResources(user, Resources.Scale(BaseItemPrice, 2)) && StaticData.Current.GetAvailableForBuyingConstructionBlocksQuantity(user) > 1);
         }
 
         protected override void Refresh(UserReadContext user)
@@ -82,7 +81,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems
         {
             // Zero or a negative value counts as one block, so the price never shows as zero.
             _selectedAmount = ((itemsAmount > 0) ? itemsAmount : 1);
-            ItemPrice.Price.Set((int)BaseItemPrice.Scale(_selectedAmount).GoldMoney);
+            ItemPrice.Price.Set((int)Resources.Scale(BaseItemPrice, _selectedAmount).GoldMoney);
         }
 
         protected override void BuyItem()
@@ -94,7 +93,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems
 
             // Falls back to one block when nothing was selected.
             var count = ((_selectedAmount > 0) ? _selectedAmount : 1);
-            AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup, PurchaseConfirmationContext.State.MakePurchaseConfirmation(BaseItemPrice.Scale(count), () => Buy(count)));
+            AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup, PurchaseConfirmationContext.State.MakePurchaseConfirmation(Resources.Scale(BaseItemPrice, count), () => Buy(count)));
         }
 
         private void Buy(int count)
