@@ -19,7 +19,6 @@ using Assets.ViewModel.Base.Forms.UserInfo;
 using Assets.ViewModel.Forms.UserInfo;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
-using Assets.Model.Common.Misc;
 using AppModel = Assets.Model.AppModel;
 
 namespace Assets.ViewModel.Base.Forms.ChooseHeroForm
@@ -98,7 +97,7 @@ namespace Assets.ViewModel.Base.Forms.ChooseHeroForm
 
         private IEnumerable<SelectCharacterItemContext> GetCharacters(UserReadContext user)
         {
-            foreach (var v in AppModel.StaticData.CharacterData.Characters)
+            foreach (var v in Assets.Model.Gameplay.Static.StaticData.Current.CharacterData.Characters)
             {
                 var item = new SelectCharacterItemContext();
                 item.Set(v, SetCharacterInfo, _currentCharacter);
