@@ -1,0 +1,57 @@
+using Assets.Model.Gameplay;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes.Core;
+
+namespace Assets.ViewModel.Base.Forms.Gems
+{
+    /// <summary>
+    /// Gems window with an activation tab and a crafting tab; the gem storage panel shows the
+    /// gems for the selected tab. TabIndex follows the Tab enum.
+    /// </summary>
+    public class GemsFormContext : FormContext<GemsFormContext.State>
+    {
+        public enum Tab
+        {
+            Activation = 0,
+            Crafting = 1,
+        }
+
+        public class State
+        {
+            public Tab TabToOpen;
+        }
+
+        public readonly IntProperty TabIndex = new IntProperty();
+        public readonly GemsStorageControlContext Storage = new GemsStorageControlContext();
+
+        public GemsFormContext()
+        {
+            TabIndex.OnChange += OnTabChange;
+        }
+
+        protected override void Refresh(UserReadContext user)
+        {
+            CheckEmptyState();
+            // A changed index sets the storage through OnTabChange.
+            if (!TabIndex.Set((int)CurrentState.TabToOpen))
+                SetStorage();
+        }
+
+        private void OnTabChange()
+        {
+            CheckEmptyState();
+            CurrentState.TabToOpen = (Tab)TabIndex.Value;
+            SetStorage();
+        }
+
+        private void SetStorage()
+        {
+            Storage.Set(new GemsStorageControlContext.Params
+            {
+                StorageState = CurrentState.TabToOpen == Tab.Activation
+                    ? GemsStorageControlContext.State.Activation
+                    : GemsStorageControlContext.State.Crafting
+            });
+        }
+    }
+}
