@@ -26,6 +26,7 @@ using System;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
 using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Base.Forms.DailyQuests
 {

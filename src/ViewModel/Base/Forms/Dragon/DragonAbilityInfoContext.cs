@@ -33,6 +33,7 @@ using Assets.Model;
 using Assets.Model.Common.Logging;
 using Assets.Model.Common.Misc;
 using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Base.Forms.Dragon
 {
