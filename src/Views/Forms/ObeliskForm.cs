@@ -1,5 +1,4 @@
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Forms.Obelisk;
 
 namespace Assets.Views.Forms
 {

@@ -16,10 +16,17 @@ namespace Assets.ViewModel.Common.Contextes
         object IFormContextWithState.RawState
         {
             get { return CurrentState; }
-            set { CurrentState = (TState)value; }
+            set { CurrentState = (TState)value; OnStateChanged(); }
         }
 
         public TState CurrentState { get; set; }
+
+        /// <summary>
+        /// Called after the form's opening hands in a state through RawState.
+        /// </summary>
+        protected virtual void OnStateChanged()
+        {
+        }
 
         /// <summary>
         /// CurrentState may be null until this runs. Call it before reading the state to get a
@@ -37,6 +44,7 @@ namespace Assets.ViewModel.Common.Contextes
         public readonly BoolProperty CanGoBack = new BoolProperty();
         public readonly BoolProperty CanClose = new BoolProperty();
         public readonly StringProperty TitleText = new StringProperty();
+        public readonly StringProperty HelpText = new StringProperty();
 
         protected FormContext()
         {

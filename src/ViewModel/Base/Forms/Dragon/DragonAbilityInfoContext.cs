@@ -262,7 +262,7 @@ namespace Assets.ViewModel.Base.Forms.Dragon
 				AbilityTypeLevelInfo nextLevelInfo = abilityType.LevelInfos[nextLevel];
 				TimeSpan nextLevelTime = user.Dragon.GetAbilityImprovementTime(nextLevelInfo);
 				ConstructionSeconds.Set(FormatHelper.GetDateTimeString(nextLevelTime, DateFormatModes.Short, false, false, false, false));
-				ResourcesPrice.Set(nextLevelInfo.ImprovementPrice.Resources, string.Empty, GetMissingResources(user), 0);
+				ResourcesPrice.Set(nextLevelInfo.ImprovementPrice.Resources, string.Empty, GetMissingResources(user));
 				DragonResourcesPrice.Set(nextLevelInfo.ImprovementPrice.DragonResources, string.Empty, GetMissingDragonResources(user),
 					(int)nextLevelInfo.ImprovementPrice.DragonPoints, GetMissingDragonPoints(user));
 			}

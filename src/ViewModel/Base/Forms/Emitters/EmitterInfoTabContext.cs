@@ -113,8 +113,8 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 				// resources only.
 				this._upgradeCost = Resources.Scale(towerData2.UpgradePrice[towerData.Level - 1].Clone(), 0.01);
 				this._upgradeCost.GoldMoney = 0.0;
-				this.UpgradeCost.Set(this._upgradeCost, string.Empty, null, 0);
-				this.FullUpgradeCost.Set(Resources.FromGoldMoney(ContributeResourcesCmd.GetGoldUpgradePrice(towerData)), string.Empty, null, 0);
+				this.UpgradeCost.Set(this._upgradeCost, string.Empty, null);
+				this.FullUpgradeCost.Set(Resources.FromGoldMoney(ContributeResourcesCmd.GetGoldUpgradePrice(towerData)), string.Empty, null);
 			}
 			// Progress counts how many 1% steps of money the tower holds, e.g. 1500 stored / 50
 			// per step = 30. At max level the upgrade cost is not recomputed and progress is fixed

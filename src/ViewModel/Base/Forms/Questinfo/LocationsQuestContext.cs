@@ -125,7 +125,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 					MessageId = messageId.Value
 				});
 			else
-				AppViewModel.Forms.Open(FormType.MailForm, new MailBaseContext.State(MailBaseContext.Tab.MilitaryReports));
+				AppViewModel.Forms.Open(FormType.MailForm, new MailContext.State { Tab = MailContext.Tabs.MilitaryReports });
 		}
         
 		private static void OpenEagleNest()

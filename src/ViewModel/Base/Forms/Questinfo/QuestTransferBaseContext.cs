@@ -156,7 +156,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 			// radar.
 			if (questState.StateId == QuestStateId.Completed)
 			{
-				AppViewModel.Forms.Open(FormType.MailForm, new MailForm.MailBaseContext.State(MailForm.MailBaseContext.Tab.MilitaryReports));
+				AppViewModel.Forms.Open(FormType.MailForm, new ViewModel.Forms.MailForm.MailContext.State { Tab = ViewModel.Forms.MailForm.MailContext.Tabs.MilitaryReports });
 			}
 			else
 			{
