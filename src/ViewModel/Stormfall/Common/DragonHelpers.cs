@@ -276,33 +276,5 @@ namespace Assets.ViewModel.Stormfall.Common
             }
          }
       }
-
-      /// <summary>
-      /// Sends the dragon refresh through executeRefreshing on the first check of a new server
-      /// day once all fights are used, or when hits are used up, their countdown is over, fights
-      /// remain and the monster is alive. currentDate holds the day of the last daily refresh.
-      /// </summary>
-      public static void CheckAndExecuteDragonRefreshing(UserReadContext user, ref DateTime currentDate, Action executeRefreshing)
-      {
-         var battlesExpired = user.Dragon.TodayFightsCount >= AppModel.Settings.Features.Dragon.MaxFightsPerDay;
-         if (battlesExpired && currentDate.Date != AppModel.ServerTime.UtcNow.Date)
-         {
-            currentDate = AppModel.ServerTime.UtcNow;
-            executeRefreshing();
-            return;
-         }
-
-         if (user.Dragon.HitsCount != 0 || battlesExpired)
-            return;
-
-         var hitsRefreshTime = user.Dragon.HitsRefreshTime;
-         if (hitsRefreshTime.HasValue && (hitsRefreshTime.Value - user.Normalization.Time).TotalSeconds > 0)
-            return;
-
-         if (Math.Abs(user.Dragon.GetCurrentMonsterHealth()) <= double.Epsilon)
-            return;
-
-         executeRefreshing();
-      }
    }
 }
