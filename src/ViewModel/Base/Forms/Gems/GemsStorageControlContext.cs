@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Assets.Dependencies.Logging;
-using Assets.Model.Base.AppModel.Settings;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Common.Values;
 using Assets.Model.Base.Gameplay;
@@ -162,7 +161,7 @@ namespace Assets.ViewModel.Base.Forms.Gems
             if (StorageSate.Value == (int)State.Crafting && gems != null)
             {
                 var gemsCraftPairCount = GemsHelper.GetGemsCraftPairCount(user, gems.ToList());
-                CraftAllGemsEnabled.Set(gemsCraftPairCount >= Features.AllGemsCraftPairCount);
+                CraftAllGemsEnabled.Set(gemsCraftPairCount >= AppModel.Settings.Features.AllGemsCraftPairCount);
             }
             else
                 CraftAllGemsEnabled.Set(false);

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.AppModel;
+using Assets.Model;
 using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
@@ -32,7 +32,7 @@ namespace Assets.ViewModel.Base.Forms.MyItems
                         // Shown only while the resource boost feature is on and the shop actually
                         // offers at least one resource boost; otherwise the effect appears in no
                         // group.
-                        if (Settings.Features.NewResourceBoostsEnabled && StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[BlackMarketCategoryId.ResourceBoosts].Count > 0)
+                        if (AppModel.Settings.Features.NewResourceBoostsEnabled && StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[BlackMarketCategoryId.ResourceBoosts].Count > 0)
                         {
                             yield return effect;
                         }
@@ -53,7 +53,7 @@ namespace Assets.ViewModel.Base.Forms.MyItems
                         break;
 
                     case EffectTypeId.UserAutoMoveTroopsBunker:
-                        if (Settings.Features.UnitAutoHideEnabled)
+                        if (AppModel.Settings.Features.UnitAutoHideEnabled)
                         {
                             // The feature flag alone is not enough: the sector protection category
                             // must also sell this exact effect type.
