@@ -426,7 +426,7 @@ namespace Assets.ViewModel.Base.Forms.Dragon
 			ImproveAbilityCmd cmd = new ImproveAbilityCmd(CurrentState.TypeId);
 			// Refreshes and resubscribes after the command so the normalized subscription matches
 			// the new in-progress state.
-			cmd.IfFinished(MarkAsDirtyAndResubscribe);
+			cmd.IfFinished(c => MarkAsDirtyAndResubscribe());
 			cmd.Execute();
 		}
 
@@ -473,7 +473,7 @@ namespace Assets.ViewModel.Base.Forms.Dragon
 		public void OnCancelClick()
 		{
 			CancelImproveAbilityCmd cmd = new CancelImproveAbilityCmd(CurrentState.TypeId);
-			cmd.IfFinished(MarkAsDirtyAndResubscribe);
+			cmd.IfFinished(c => MarkAsDirtyAndResubscribe());
 			cmd.Execute();
 		}
 		#endregion

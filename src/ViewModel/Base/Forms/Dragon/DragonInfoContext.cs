@@ -127,7 +127,7 @@ namespace Assets.ViewModel.Base.Forms.Dragon
                 return;
 
             var cmd = new DragonRefreshMonsterCmd();
-            cmd.IfFinished(() =>
+            cmd.IfFinished(c =>
             {
                 _isHitsOrDragonRefreshSent = false;
                 MarkAsDirtyAndResubscribe();

@@ -51,10 +51,10 @@ namespace Assets.ViewModel.Base.Forms.MyItems
             // Materialised once because each of the four getters below enumerates it again.
             var effects = user.Effect.GetAllEffects(true).ToList();
 
-            UnitsItems.Set(EffectsDataGetters.GetUnitsActiveEffects(effects));
-            SectorItems.Set(EffectsDataGetters.GetSectorActiveEffects(effects));
-            ResourcesItems.Set(EffectsDataGetters.GetResourcesActiveEffects(effects));
-            MiscItems.Set(EffectsDataGetters.GetMiscActiveEffects(effects));
+            UnitsItems.GetSetter(EffectsDataGetters.GetUnitsActiveEffects(effects)).Set<ActiveEffectItemContext>();
+            SectorItems.GetSetter(EffectsDataGetters.GetSectorActiveEffects(effects)).Set<ActiveEffectItemContext>();
+            ResourcesItems.GetSetter(EffectsDataGetters.GetResourcesActiveEffects(effects)).Set<ActiveEffectItemContext>();
+            MiscItems.GetSetter(EffectsDataGetters.GetMiscActiveEffects(effects)).Set<ActiveEffectItemContext>();
 
             AllItemsCount.Set(UnitsItems.Count + SectorItems.Count + ResourcesItems.Count + MiscItems.Count);
         }
@@ -66,7 +66,7 @@ namespace Assets.ViewModel.Base.Forms.MyItems
         public void OnHideAllExpired()
         {
             var cmd = new Model.Base.Gameplay.Effects.Commands.RemoveFinishedStatesCmd();
-            cmd.IfFinished(MarkAsDirty).Execute();
+            cmd.IfFinished(c => MarkAsDirty()).Execute();
         }
     }
 }
