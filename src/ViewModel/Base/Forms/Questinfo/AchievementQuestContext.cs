@@ -16,7 +16,7 @@ using Assets.ViewModel.Forms.MailForm;
 using Assets.ViewModel.Base.Forms.Radar;
 using Assets.ViewModel.Forms.Radar;
 using Assets.ViewModel.Forms.Questinfo;
-using Localization = Assets.Model.Common.Localization;
+using Assets.Model.Common.Localization;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
 {
@@ -53,7 +53,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 			// False, 2 NonBattle.
 			StatusId.Set((int)sotType);
 			RewardText.SetLocalizedValue(GetRewardButtonText(GetBattleQuestResultType(user, state)));
-			ProgressText.Set(Localization.Localizer.Instance.Localize("forms-questInfo-commonProgress"));
+			ProgressText.Set(Localizer.Instance.Localize("forms-questInfo-commonProgress"));
 			AvailableRobbery.Set(GetAvalilableRobberyAmount(user, state));
 		}
 
@@ -68,7 +68,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 			if(completionByBattle == null || !completionByBattle.OrderId.HasValue || completionByBattle.OrderId.Value == TroopsOrderId.Intelligence)
 				return string.Empty;
 
-			var text = Localization.Localizer.Instance.Localize("forms-quests-achievement-availableRobebry");
+			var text = Localizer.Instance.Localize("forms-quests-achievement-availableRobebry");
 			// With a resource target and an initial count, the remainder is shown, e.g. initial 5,
 			// done 2 gives 3; otherwise the user's global robbery counter is used.
 			var amount = completionByBattle.TargetResources != null && completionByBattle.InitialRobberyCount != null
@@ -138,7 +138,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 					// A failed battle quest shows the second outro and a plain OK button instead
 					// of a claim label.
 					DescriptionText.Set(quest.OutroText2);
-					RewardText.Set(Localization.Localizer.Instance.Localize("global-app_ok"));
+					RewardText.Set(Localizer.Instance.Localize("global-app_ok"));
 					break;
 				case BattleQuestResultType.True:
 				case BattleQuestResultType.NonBattle:

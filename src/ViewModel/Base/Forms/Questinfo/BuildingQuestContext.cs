@@ -13,7 +13,9 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
-using Localization = Assets.Model.Common.Localization;
+using Assets.Model.Common.Misc;
+using Assets.ViewModel.Forms.Questinfo;
+using Assets.Model.Common.Localization;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
 {
@@ -49,8 +51,8 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 			// A count of exactly one picks the singular progress string; any other count picks the
 			// plural one.
 			ProgressText.Set(completion.CountRequired == 1 
-				? Localization.Localizer.Instance.Localize("forms-questInfo-singleBuildingProgress") 
-				: Localization.Localizer.Instance.Localize("forms-questInfo-fewBuildingsProgress"));
+				? Localizer.Instance.Localize("forms-questInfo-singleBuildingProgress") 
+				: Localizer.Instance.Localize("forms-questInfo-fewBuildingsProgress"));
 		}
 		
 		protected override SceneObjectType GetRequiredSceneObjectType(UserReadContext user, QuestState questState)

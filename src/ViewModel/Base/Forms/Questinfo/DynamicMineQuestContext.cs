@@ -9,7 +9,7 @@ using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
-using Localization = Assets.Model.Common.Localization;
+using Assets.Model.Common.Localization;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
 {
@@ -40,7 +40,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 			
 			base.Refresh(user);
 			
-			ProgressText.Set(Localization.Localizer.Instance.Localize("forms-commandCenter-dynamicMine-collected"));
+			ProgressText.Set(Localizer.Instance.Localize("forms-commandCenter-dynamicMine-collected"));
 			ActionTypeId.Set((int)completion.ActionType);
 		}
 

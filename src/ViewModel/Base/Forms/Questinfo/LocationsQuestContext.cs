@@ -22,7 +22,8 @@ using Assets.ViewModel.Base.Forms.MailForm;
 using Assets.ViewModel.Forms.MailForm;
 using Assets.ViewModel.Base.Forms.Radar;
 using Assets.ViewModel.Forms.Radar;
-using Localization = Assets.Model.Common.Localization;
+using Assets.Model.Gameplay.Messages.Data;
+using Assets.Model.Common.Localization;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
 {
@@ -71,14 +72,14 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 		{
 			if (isCompleted)
 			{
-				return Localization.Localizer.Instance.Localize( "forms-questInfo-openmilitaryReports");
+				return Localizer.Instance.Localize( "forms-questInfo-openmilitaryReports");
 			}
             
 			// With locations listed no button text is shown; without them the button opens the
 			// raid radar.
 			return locationsExistance
 				? string.Empty 
-				: Localization.Localizer.Instance.Localize( "forms-questInfo-openEagleNest");
+				: Localizer.Instance.Localize( "forms-questInfo-openEagleNest");
 		}
 		/// <summary>
 		/// Empty for completed quests, missing data or a demanded level of -1; otherwise yields

@@ -12,6 +12,7 @@ using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel.Forms.Questinfo;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
 {

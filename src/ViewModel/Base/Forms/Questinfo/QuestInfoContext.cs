@@ -15,6 +15,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.Quests;
 using Assets.ViewModel.Forms.Quests;
+using Assets.ViewModel.Forms.Questinfo;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
 {

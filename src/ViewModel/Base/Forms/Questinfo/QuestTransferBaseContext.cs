@@ -160,7 +160,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 			}
 			else
 			{
-				AppViewModel.Forms.Open(FormType.RadarForm, new Radar.RadarContext.State(Radar.RadarContext.Tab.RaidLocations));
+				AppViewModel.Forms.Open(FormType.RadarForm, new ViewModel.Forms.Radar.RadarContext.State(ViewModel.Forms.Radar.RadarContext.Tab.RaidLocations));
 			}
 		}
 
@@ -329,7 +329,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 					break;
 
 				case QuestsUtils.QuestTargetType.RadarMines:
-					AppViewModel.Forms.Open(FormType.RadarForm, new Radar.RadarContext.State(Radar.RadarContext.Tab.Locations));
+					AppViewModel.Forms.Open(FormType.RadarForm, new ViewModel.Forms.Radar.RadarContext.State(ViewModel.Forms.Radar.RadarContext.Tab.Locations));
 					break;
 
 				case QuestsUtils.QuestTargetType.RadarRaidLocations:
@@ -372,9 +372,9 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 					break;
 
 				case QuestsUtils.QuestTargetType.ScientificCenter:
-					AppViewModel.Forms.Open(FormType.ScientificCenterForm, new ScientificCenter.ScientificCenterContext.State()
+					AppViewModel.Forms.Open(FormType.ScientificCenterForm, new ViewModel.Forms.ScientificCenter.ScientificCenterContext.State()
 					{
-						TabToOpen = ScientificCenter.ScientificCenterContext.Tab.TechTree
+						TabToOpen = ViewModel.Forms.ScientificCenter.ScientificCenterContext.Tab.TechTree
 					});
 					break;
 

@@ -18,6 +18,8 @@ using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
+using Assets.Model.Common.Misc;
+using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
 {

@@ -27,6 +27,7 @@ using Assets.ViewModel.Base.Forms.Radar;
 using Assets.ViewModel.Forms.Radar;
 using Assets.ViewModel.Base.Forms.UnitInfo;
 using Assets.ViewModel.Forms.UnitInfo;
+using Assets.ViewModel.Forms.Questinfo;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
 {
@@ -192,8 +193,8 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 			// Units with support parameters always open from the black market, whatever the
 			// required count.
 			var state = soType.TroopsInfo.SupportParameters != null
-				? new UnitInfoContext.State(soType, UnitInfoContext.UnitSource.BlackMarket, null, Controls.TroopsOwnerType.Own)
-				: new UnitInfoContext.State(soType, price, null, Controls.TroopsOwnerType.Own);
+				? new UnitInfoContext.State(soType, UnitInfoContext.UnitSource.BlackMarket, null, ViewModel.Controls.TroopsOwnerType.Own)
+				: new UnitInfoContext.State(soType, price, null, ViewModel.Controls.TroopsOwnerType.Own);
 
 			AppViewModel.Forms.OpenSync(FormType.UnitInfoForm, state);
 		}

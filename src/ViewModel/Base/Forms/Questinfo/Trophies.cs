@@ -15,12 +15,10 @@ using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.SharedStructure;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Static.Prototypes.FreeSlotsGift;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Base.Common;
 using Assets.ViewModel.Common;
-using Common.Bind.UpdatableValues;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo

@@ -16,6 +16,7 @@ using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Forms.Quests;
+using Assets.Model;
 
 namespace Assets.ViewModel.Base.Forms.Quests
 {
@@ -101,7 +102,7 @@ public static class QuestsFilterHelper
 	{
 		// Union drops duplicates. Story quests come first, followed by any military quests not
 		// already listed.
-		var allStates = Settings.Features.StoryRaidsEnabled
+		var allStates = AppModel.Settings.Features.StoryRaidsEnabled
 			? user.Quests.GetOpenedStoryQuests().Union(user.Quests.GetSortedMilitaryQuests())
 			: user.Quests.GetSortedMilitaryQuests();
 		var filterParams = GetQuestFilterParams(allStates, closeQuestContext, recommendedQuestId);

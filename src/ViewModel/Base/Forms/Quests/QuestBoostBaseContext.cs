@@ -18,6 +18,9 @@ using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Forms.Boost;
 using System;
 using System.Reflection;
+using Assets.Model;
+using Assets.Model.Common.Misc;
+using Assets.Model.Common.Logging;
 
 namespace Assets.ViewModel.Base.Forms.Quests {
     /// <summary>

@@ -28,6 +28,7 @@ using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Controls.DropDown;
 using Assets.ViewModel.Base.Forms.CommandCenter.Locations;
 using Assets.ViewModel.Forms.CommandCenter.Locations;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.Radar
 {

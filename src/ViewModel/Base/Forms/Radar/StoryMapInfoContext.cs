@@ -11,6 +11,7 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.SideMissions;
+using Assets.Model.Common.Logging;
 
 namespace Assets.ViewModel.Base.Forms.Radar
 {

@@ -5,8 +5,6 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.DropDown;
-using Assets.ViewModel.Base.Forms.Ratings.Contestant;
-using Assets.ViewModel.Base.Forms.Ratings.NoContestant;
 using Assets.ViewModel.Forms.Ratings;
 
 namespace Assets.ViewModel.Base.Forms.Ratings
@@ -69,7 +67,7 @@ namespace Assets.ViewModel.Base.Forms.Ratings
       TabIndex.OnChange -= TabIndexOnChange;
     }
 
-    protected override void Refresh(Model.Base.Gameplay.UserReadContext user)
+    protected override void Refresh(Model.Gameplay.UserReadContext user)
     {
       QuestCompletionByClient.TryComplete(user, QuestCompletionByClientCode.OpenRatings, 0);
       // This is set before the tab index is touched, because switching to the alliance tab passes

@@ -32,6 +32,7 @@ using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Forms.SelectAvatar;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.SelectAvatar
 {

@@ -26,6 +26,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
     using Assets.ViewModel.Base.Popups;
     using Assets.ViewModel.Popups;
     using System.Linq;
+    using Assets.Model.Common.Misc;
 
     /// <summary>
     /// View model for one blueprint part of a technology; Set fills it, OnClick decides between a

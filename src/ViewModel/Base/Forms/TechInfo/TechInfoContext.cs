@@ -34,6 +34,10 @@ using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using UnityEngine;
 using Assets.ViewModel.Forms.BuildingInfo;
+using Assets.Model;
+using Assets.Model.Common.Misc;
+using Assets.ViewModel.Base.Forms.BuildingInfo;
+using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
 
 namespace Assets.ViewModel.Base.Forms.TechInfo
 {
@@ -194,7 +198,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 		protected override void Refresh(UserReadContext user)
 		{
 			// Outside an active app model, refreshing without static data is allowed.
-			if (Model.Base.AppModel.IsActive && StaticData.Current == null)
+			if (Model.AppModel.IsActive && StaticData.Current == null)
 			{
 				throw new InvalidOperationException("Cannot init TechInfo without StaticData");
 			}
@@ -497,7 +501,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 							var bonus = currentLevelInfo.CaravanCapacityPercent;
 							current = bonus == null
 								? null
-								: (object) (Model.Base.Gameplay.Static.StaticData.Current.CaravanCapacity
+								: (object) (Model.Gameplay.Static.StaticData.Current.CaravanCapacity
 									+ bonus.Value);
 
 							if (ShowNextBonus.Value && nextLevelInfo != null)
@@ -505,7 +509,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 								var bonus2 = nextLevelInfo.CaravanCapacityPercent;
 								next = bonus2 == null
 									? null
-									: (object) (Model.Base.Gameplay.Static.StaticData.Current.CaravanCapacity
+									: (object) (Model.Gameplay.Static.StaticData.Current.CaravanCapacity
 										+ bonus2.Value);
 							}
 						}

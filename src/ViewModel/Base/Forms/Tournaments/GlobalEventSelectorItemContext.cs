@@ -14,6 +14,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.Model.Common.Misc;
+using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
 
 namespace Assets.ViewModel.Base.Forms.Tournaments
 {

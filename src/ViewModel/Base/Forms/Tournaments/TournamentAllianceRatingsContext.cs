@@ -34,6 +34,7 @@ using Assets.ViewModel.Forms.Ratings;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.Model.Common.Localization;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.Tournaments
 {

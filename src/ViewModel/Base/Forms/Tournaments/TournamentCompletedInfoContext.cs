@@ -24,6 +24,7 @@ using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.Model.Base.Common.SocialInteraction.Facebook.Sharing;
 using Assets.Model.Common.Localization;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.Tournaments
 {
@@ -125,7 +126,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 
         private void SetFacebookSharingStatus(bool personalRewardExistance)
         {
-            FacebookSharing.Set(Model.Base.AppModel.Settings.Features.FbSharingEnabled &&
+            FacebookSharing.Set(Model.AppModel.Settings.Features.FbSharingEnabled &&
                                 AppViewModel.Facebook.IsConnected &&
                                 personalRewardExistance);
         }

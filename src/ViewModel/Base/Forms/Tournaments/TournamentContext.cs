@@ -14,6 +14,7 @@ using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.Ratings;
 using Assets.ViewModel.Forms.Ratings;
 using UnityEngine;
+using Assets.Model.Base.Gameplay.Quests.Completions;
 
 namespace Assets.ViewModel.Base.Forms.Tournaments
 {

@@ -30,6 +30,7 @@ using Assets.ViewModel.Base.Controls.List;
 using Assets.ViewModel.Base.Controls.TooltipTriggers;
 using Assets.ViewModel.Base.Forms.Ratings;
 using Assets.ViewModel.Forms.Ratings;
+using Assets.Model.Common.Misc;
 using BonusScale = Assets.Model.Base.Gameplay.Quests.BonusScale;
 
 namespace Assets.ViewModel.Base.Forms.Tournaments

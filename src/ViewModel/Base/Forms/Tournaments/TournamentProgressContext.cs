@@ -21,6 +21,7 @@ using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.Embassy;
 using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Forms.Embassy.Emblem;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.Tournaments
 {

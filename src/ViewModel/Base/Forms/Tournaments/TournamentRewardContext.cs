@@ -15,6 +15,8 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Forms.Embassy.Emblem;
 using Assets.ViewModel.Base.Core.Common;
+using Assets.Model;
+using Assets.Model.Base.Gameplay.Quests.Completions;
 
 namespace Assets.ViewModel.Base.Forms.Tournaments
 {

@@ -9,6 +9,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
+using Assets.Model.Base.Gameplay.Quests.Completions;
 
 namespace Assets.ViewModel.Base.Forms.Tournaments
 {

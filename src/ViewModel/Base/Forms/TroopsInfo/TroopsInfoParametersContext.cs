@@ -18,6 +18,7 @@ using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Controls.DropDown;
+using Assets.Model.Common.Misc;
 
 #endregion
 

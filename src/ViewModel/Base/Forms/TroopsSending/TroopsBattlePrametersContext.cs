@@ -20,6 +20,7 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model;
 
 namespace Assets.ViewModel.Base.Forms.TroopsSending
 {
@@ -143,7 +144,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
             // Кол-во ресурса, который возможно унести
 
             var resourceCapacity = TroopsParametersHelper.GetTotalResCapacity(user, troops, TroopsKindId.Defensive);
-			var coeffs = Settings.Features.DynamicMines.GetDynamicMinesResourcesCoeffs();
+			var coeffs = AppModel.Settings.Features.DynamicMines.GetDynamicMinesResourcesCoeffs();
 
             //На шахту ставлять стандартную
             if (coeffs != null)
@@ -174,7 +175,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
         // 300, speed 100 gives 4 hours.
         var max = (int)Capacity <= 0
                   ? 0
-					: Settings.Features.DynamicMines.GetMiningDelayHours() + (result / division);
+					: AppModel.Settings.Features.DynamicMines.GetMiningDelayHours() + (result / division);
 
         // The hours are added to a zero DateTime, and its ticks become the span, so max must not
         // be negative. For 4 hours this is a span of 4:00.

@@ -47,6 +47,11 @@ using Assets.Model.Base.AppModel;
 using Assets.Model.Base.Gameplay.Troops.Diplomacy.Effect;
 using Assets.Model.Base.Gameplay.Troops.Diplomacy.Relations;
 using Assets.Model.Gameplay;
+using Assets.Model;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Common.Logging;
+using Assets.Model.Common.Misc;
+using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
 using FormType = Assets.ViewModel.Base.Common.Navigation.FormType;
 
 namespace Assets.ViewModel.Base.Forms.TroopsSending

@@ -25,6 +25,7 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.UnitInfo;
 using Assets.ViewModel.Forms.BuildingInfo;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.UnitInfo
 {
@@ -129,6 +130,11 @@ namespace Assets.ViewModel.Base.Forms.UnitInfo
         }
 
         public long UnitTrainingTime { get; private set; }
+
+        public long GetUnitTrainigTime()
+        {
+            return UnitTrainingTime;
+        }
 
         private void SetUnitInfo(UserReadContext user, SceneObjectType troopsType)
         {

@@ -20,6 +20,8 @@ using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Forms.Boost;
 using System.Collections.Generic;
 using Assets.ViewModel.Forms.UnitShop;
+using Assets.Model.Common.Misc;
+using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
 
 namespace Assets.ViewModel.Base.Forms.UnitShop
 {
@@ -31,7 +33,7 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 	{
 		public class State
 		{
-			public Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId TroopsGroupId;
+			public Assets.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId TroopsGroupId;
 
 			public string NameKey;
 		}
@@ -66,15 +68,15 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 
 		public readonly Collection<UnitShopInnerQueueItemContext> Queue = new Collection<UnitShopInnerQueueItemContext>();
 
-		private Assets.Model.Base.Gameplay.Troops.TroopsOrder _firstOrder;
+		private Assets.Model.Gameplay.Troops.TroopsOrder _firstOrder;
 
-		private Assets.Model.Base.Gameplay.Troops.TroopsOrder[] _orders;
+		private Assets.Model.Gameplay.Troops.TroopsOrder[] _orders;
 
 		private Resources _boostAllCost;
 
 		private Resources _boostCost;
 
-		public Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId TroopsGroupId
+		public Assets.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId TroopsGroupId
 		{
 			get;
 			private set;
@@ -86,15 +88,15 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 			Name.SetLocalizedValue(state.NameKey);
 		}
 
-		protected override void Subscribe(Assets.Model.Base.Gameplay.UserReadContext user)
+		protected override void Subscribe(Assets.Model.Gameplay.UserReadContext user)
 		{
 			Subscriber.Enable(user.Troops.Factory.OnTroopsOrderChanged);
 			Subscriber.Enable(user.Troops.OnTroopsChanged);
 			Subscriber.EnableOnNormalized(user);
-			ForceBoost.Set(!Assets.ViewModel.Base.Common.Misc.BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems, user.Normalization.Time));
+			ForceBoost.Set(!Assets.Model.Common.Misc.BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems, user.Normalization.Time));
 		}
 
-		protected override void RefreshOnNormalized(Assets.Model.Base.Gameplay.UserReadContext user)
+		protected override void RefreshOnNormalized(Assets.Model.Gameplay.UserReadContext user)
 		{
 			IsActive.Set(_firstOrder != null);
 			if (_firstOrder == null)
@@ -117,7 +119,7 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 				// shows nothing at 4/5.
 				if (leftTime.HasValue && _firstOrder.TotalCount - _firstOrder.PendingCount != _firstOrder.TotalCount - 1L)
 				{
-					empty = Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("forms-unitShop-queueTab-nextTroopTimeLeft", FormatHelper.GetDateTimeString(leftTime.Value, DateFormatModes.Short, true));
+					empty = Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-unitShop-queueTab-nextTroopTimeLeft", FormatHelper.GetDateTimeString(leftTime.Value, DateFormatModes.Short, true));
 				}
 				TotalTrainingTime.Set(FormatHelper.GetDateTimeString(ConstructionViewModelInfo.GetTotalQeueueTime(user, _orders), DateFormatModes.ThreeValues, true));
 			}
@@ -130,7 +132,7 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 			BoostCost.Set((int)_boostCost.GoldMoney);
 		}
 
-		protected override void Refresh(Assets.Model.Base.Gameplay.UserReadContext user)
+		protected override void Refresh(Assets.Model.Gameplay.UserReadContext user)
 		{
 			// Refresh fills _firstOrder and _orders, which RefreshOnNormalized reads. It must run
 			// first or RefreshOnNormalized exits at the null check.
@@ -145,7 +147,7 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 				{
 					SceneObjectType objectType = StaticData.GetObjectType(_firstOrder.TypeId);
 					FirstUnitTypeName.Set(objectType.Name);
-					UserRef<Assets.Model.Base.Gameplay.Troops.TroopsOrder> orderRef = new UserRef<Assets.Model.Base.Gameplay.Troops.TroopsOrder>(user, _firstOrder);
+					UserRef<Assets.Model.Gameplay.Troops.TroopsOrder> orderRef = new UserRef<Assets.Model.Gameplay.Troops.TroopsOrder>(user, _firstOrder);
 					FirstItem.Set(user, objectType, orderRef);
 				}
 				// Shows trained over total, for example "(3/5)" with TotalCount 5 and PendingCount
@@ -166,7 +168,7 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 
 		public void OnBoostClick()
 		{
-			if (!Assets.Model.Base.AppModel.IsActive)
+			if (!Assets.Model.AppModel.IsActive)
 			{
 				return;
 			}
@@ -213,12 +215,12 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 		/// Yields a context for every order from index 1 on. With zero or one order it yields
 		/// nothing.
 		/// </summary>
-		private static IEnumerable<UnitShopInnerQueueItemContext> GetOrdersContextsWithoutFirst(Assets.Model.Base.Gameplay.UserReadContext user, IList<Assets.Model.Base.Gameplay.Troops.TroopsOrder> orders)
+		private static IEnumerable<UnitShopInnerQueueItemContext> GetOrdersContextsWithoutFirst(Assets.Model.Gameplay.UserReadContext user, IList<Assets.Model.Gameplay.Troops.TroopsOrder> orders)
 		{
 			int index = 1;
 			while (index < orders.Count)
 			{
-				yield return new UnitShopInnerQueueItemContext().Set(user, StaticData.GetObjectType(orders[index].TypeId), new UserRef<Assets.Model.Base.Gameplay.Troops.TroopsOrder>(user, orders[index]));
+				yield return new UnitShopInnerQueueItemContext().Set(user, StaticData.GetObjectType(orders[index].TypeId), new UserRef<Assets.Model.Gameplay.Troops.TroopsOrder>(user, orders[index]));
 				index++;
 			}
 		}

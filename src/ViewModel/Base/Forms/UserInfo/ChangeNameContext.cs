@@ -28,6 +28,8 @@ using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
+using Assets.Model.Common.Misc;
+using Assets.Model.Common.ProfanityFilter;
 // ReSharper disable StringLiteralTypo
 
 namespace Assets.ViewModel.Base.Forms.UserInfo

@@ -26,6 +26,7 @@ using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Forms.Embassy.Emblem;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.UserInfo
 {

@@ -19,20 +19,20 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
             // An id that is not in these cases leaves the previous value unchanged.
             switch ((TroopsGroupId)troopsGroupId)
             {
-                case Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Infantry:
-                case Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Infantry2:
+                case Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Infantry:
+                case Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Infantry2:
                     TroopsGroupId.Set(0);
                     break;
-                case Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Armoured:
-                case Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Armoured2:
+                case Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Armoured:
+                case Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Armoured2:
                     TroopsGroupId.Set(1);
                     break;
-                case Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Artillery:
-                case Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Artillery2:
+                case Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Artillery:
+                case Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Artillery2:
                     TroopsGroupId.Set(2);
                     break;
-                case Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Aerospace:
-                case Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Aerospace2:
+                case Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Aerospace:
+                case Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Aerospace2:
                     TroopsGroupId.Set(3);
                     break;
             }

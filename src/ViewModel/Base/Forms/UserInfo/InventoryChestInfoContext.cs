@@ -19,6 +19,7 @@ namespace Assets.ViewModel.Base.Forms.UserInfo {
     using Assets.ViewModel.Common.Navigation;
     using Assets.ViewModel.Base.Popups;
     using Assets.ViewModel.Popups;
+    using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 
     /// <summary>
     /// View model for a sealed chest: fills its display properties on refresh and, while the chest

@@ -10,6 +10,7 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 
 namespace Assets.ViewModel.Base.Forms.UserInfo
 {

@@ -34,7 +34,7 @@ namespace Assets.ViewModel.Base.Forms.UserInfo {
         public InventoryItemGeneralInfoContext() {
         }
 
-        public void Set(Assets.Model.Base.Gameplay.UserReadContext user, long itemId) {
+        public void Set(Assets.Model.Gameplay.UserReadContext user, long itemId) {
             var inventoryItem = user.Inventory.GetInventoryItem(itemId);
             if (inventoryItem == null) {
                 return;

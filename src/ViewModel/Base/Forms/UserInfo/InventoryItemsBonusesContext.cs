@@ -42,7 +42,7 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
 			SetInfo(gameData);
 		}
 
-		protected override void Subscribe(Model.Base.Gameplay.UserReadContext user)
+		protected override void Subscribe(Model.Gameplay.UserReadContext user)
 		{
 			// Another user's data is a snapshot, so there is no inventory event to follow.
 			if(!_isCurrentUser)
@@ -51,7 +51,7 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
 			Subscriber.Enable(user.Inventory.OnInventoryChanged);
 		}
 
-		protected override void Refresh(Model.Base.Gameplay.UserReadContext user)
+		protected override void Refresh(Model.Gameplay.UserReadContext user)
 		{
 			if(!_isCurrentUser)
 				return;

@@ -10,7 +10,7 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
 	{
 		public readonly ContextList<InventoryChestItemContext> Chests = new ContextList<InventoryChestItemContext>();
 
-		protected override void Refresh(Model.Base.Gameplay.UserReadContext user)
+		protected override void Refresh(Model.Gameplay.UserReadContext user)
 		{
 			// Rebuilds one chest row per race index, 0 to 3.
 			Chests.Set(user, GetItems());

@@ -21,6 +21,7 @@ using UnityEngine;
 using Assets.ViewModel.Base.Forms.UnitInfo;
 using Assets.ViewModel.Forms.UnitInfo;
 using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
+using Assets.Model.Common.Misc;
 namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem
 {
     /// <summary>
@@ -209,7 +210,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem
                 // Nothing opens when the player has no such building.
                 if (!buildingRef.IsNull)
                 {
-                    var state = new BuildingInfo.BuildingInfoContext.State(buildingRef);
+                    var state = new ViewModel.Forms.BuildingInfo.BuildingInfoContext.State(buildingRef);
                     AppViewModel.Forms.Open(FormType.BuildingInfoForm, state);
                 }
             }

@@ -18,6 +18,7 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
 using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification
 {
