@@ -20,6 +20,7 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.Model.Common.Misc;
 using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
+using static Assets.Model.AppModel;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
 {

@@ -14,7 +14,6 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Forms.Embassy.Emblem;
-using Assets.ViewModel.Base.Core.Common;
 using Assets.Model;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 

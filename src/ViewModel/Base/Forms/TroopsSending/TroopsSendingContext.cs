@@ -41,9 +41,7 @@ using Assets.ViewModel.Forms.TroopsInfo.TroopsClassification;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Popups.BuyAndUseItemPopup;
-using Assets.ViewModel.Base.Tutorial.Steps.DynamicMinesStepTree.Sectors.Arrow;
 using Assets.Model.Common.Localization;
-using Assets.Model.Base.AppModel;
 using Assets.Model.Base.Gameplay.Troops.Diplomacy.Effect;
 using Assets.Model.Base.Gameplay.Troops.Diplomacy.Relations;
 using Assets.Model.Gameplay;
@@ -52,7 +50,7 @@ using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Common.Logging;
 using Assets.Model.Common.Misc;
 using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
-using FormType = Assets.ViewModel.Base.Common.Navigation.FormType;
+using FormType = Assets.ViewModel.Base.FormType;
 
 namespace Assets.ViewModel.Base.Forms.TroopsSending
 {

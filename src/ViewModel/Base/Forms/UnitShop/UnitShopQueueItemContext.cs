@@ -187,7 +187,7 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 				int typeId = default(int);
 				// The read context is disposed right after the type id is taken, before the form
 				// opens.
-				using (Assets.Model.Base.Gameplay.UserReadContext userReadContext = Assets.Model.Base.AppModel.ReadUser())
+				using (Assets.Model.Gameplay.UserReadContext userReadContext = Assets.Model.AppModel.ReadUser())
 				{
 					typeId = FirstItem.OrderRef.Get(userReadContext).TypeId;
 				}
