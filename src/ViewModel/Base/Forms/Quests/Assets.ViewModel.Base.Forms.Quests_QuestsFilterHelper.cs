@@ -17,6 +17,7 @@ using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Forms.Quests;
 using Assets.Model;
+using static Assets.Model.AppModel;
 
 namespace Assets.ViewModel.Base.Forms.Quests
 {

@@ -21,6 +21,7 @@ using System.Reflection;
 using Assets.Model;
 using Assets.Model.Common.Misc;
 using Assets.Model.Common.Logging;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Base.Forms.Quests {
     /// <summary>

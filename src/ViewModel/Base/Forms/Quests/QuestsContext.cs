@@ -20,6 +20,7 @@ using Assets.ViewModel.Forms.Questinfo;
 using Assets.Model.Base.Common;
 using Assets.Model.Common;
 using Assets.ViewModel.Forms.Quests;
+using static Assets.Model.AppModel;
 
 namespace Assets.ViewModel.Base.Forms.Quests
 {

@@ -33,6 +33,7 @@ using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Forms.SelectAvatar;
 using Assets.Model.Common.Misc;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Base.Forms.SelectAvatar
 {

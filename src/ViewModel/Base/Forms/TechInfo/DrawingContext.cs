@@ -27,6 +27,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
     using Assets.ViewModel.Popups;
     using System.Linq;
     using Assets.Model.Common.Misc;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
     /// <summary>
     /// View model for one blueprint part of a technology; Set fills it, OnClick decides between a

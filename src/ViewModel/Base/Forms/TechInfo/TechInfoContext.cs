@@ -38,6 +38,7 @@ using Assets.Model;
 using Assets.Model.Common.Misc;
 using Assets.ViewModel.Base.Forms.BuildingInfo;
 using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Base.Forms.TechInfo
 {

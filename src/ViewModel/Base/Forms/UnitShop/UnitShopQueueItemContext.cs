@@ -22,6 +22,7 @@ using System.Collections.Generic;
 using Assets.ViewModel.Forms.UnitShop;
 using Assets.Model.Common.Misc;
 using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Base.Forms.UnitShop
 {

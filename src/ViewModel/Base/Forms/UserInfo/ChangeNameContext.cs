@@ -30,6 +30,7 @@ using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.Model.Common.Misc;
 using Assets.Model.Common.ProfanityFilter;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 // ReSharper disable StringLiteralTypo
 
 namespace Assets.ViewModel.Base.Forms.UserInfo

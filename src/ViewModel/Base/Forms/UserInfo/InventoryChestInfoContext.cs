@@ -29,7 +29,7 @@ namespace Assets.ViewModel.Base.Forms.UserInfo {
         private long _artifactId;
         private int _keyId;
         private bool _inited;
-        private UserRef<Assets.Model.Base.Gameplay.Common.SceneObjects.SceneObject> _item;
+        private UserRef<Assets.Model.Gameplay.Common.SceneObjects.SceneObject> _item;
         private System.Action _onActionFinished;
         public readonly BoolProperty ShowOpenButton = new BoolProperty();
         public readonly BoolProperty ShowByButton = new BoolProperty();
