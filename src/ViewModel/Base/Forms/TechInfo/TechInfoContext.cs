@@ -63,14 +63,14 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 			public State(UserReadContext user, SceneObject so)
 				: this(new UserRef<SceneObject>(
 					user: user, 
-					entity: so))
+					obj: so))
 			{
 			}
 
 			public State(UserReadContext user, SceneObjectType type)
 				: this(new UserRef<SceneObject>(
 					user: user,
-					entity: user.Technologies[type.Id]))
+					obj: user.Technologies[type.Id]))
 			{
 			}
 
@@ -939,8 +939,8 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 			{
 				var context = new DrawingContext().Set(
 					type: so.Type, 
-					hasDrawing: tech != null && tech.DrawingInfo.DrawingParts[i] > 0,
-					drawingPart: i + 1);
+					isCollected: tech != null && tech.DrawingInfo.DrawingParts[i] > 0,
+					partNumber: i + 1);
 
 				list.Add(context);
 			}
