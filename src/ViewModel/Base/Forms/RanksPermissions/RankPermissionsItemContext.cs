@@ -30,10 +30,10 @@ namespace Assets.ViewModel.Base.Forms.RanksPermissions
             RankId.Set((int)data.RankId);
             RankIndex = data.Index;
             // RankSprites is indexed by the numeric rank id, so every rank id must have an entry.
-            SpriteName.Set(AllianceRankIconHelper.RankSprites[RankId.Value]);
+            SpriteName.Set(AllianceRankIconHelper.RankSprites[(AllianceMemberRankId)RankId.Value]);
             // The localization key is built from the sprite name in lower case, so renaming a
             // sprite changes the key.
-            Rank.SetLocalizedValue(string.Format("ranks-{0}", AllianceRankIconHelper.RankSprites[RankId].ToLower()));
+            Rank.SetLocalizedValue(string.Format("ranks-{0}", AllianceRankIconHelper.RankSprites[(AllianceMemberRankId)RankId.Value].ToLower()));
 
             ShowPermissions.Set(data.ShowPermissions);
 

@@ -85,7 +85,7 @@ namespace Assets.ViewModel.Base.Forms.RanksPermissions
 
         public void SaveChanges()
         {
-            var ranks = new Dictionary<int, int>();
+            var ranks = new Dictionary<AllianceMemberRankId, AlliancePermissionType>();
             
             foreach (var item in PermissionsItems)
             {
@@ -120,7 +120,7 @@ namespace Assets.ViewModel.Base.Forms.RanksPermissions
                 // Add throws on a duplicate key, so each rank may appear only once in
                 // PermissionsItems; the map goes from rank id to a bit mask of the permissions
                 // that are on.
-                ranks.Add((int)item.RankId, (int)perms);
+                ranks.Add((AllianceMemberRankId)item.RankId.Value, perms);
             }
 
             var saveCmd = new SaveAlliancePermissionsCmd(ranks);

@@ -112,7 +112,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
             Text.Set(TournamentHelper.GetAutroTournamentText(bonusScalesExists, quest, tournament.AllianceUserPoints,
                                                              allianceBonusScales != null));
             MultipierDescriptionText.Set(TournamentHelper.GetRewardMultiplierText(bonusScalesExists, bonusScalesCoeff > 1));
-            ButtonText.Set(GlobalEventsHelper.GetStartMissionButtonText(questState.StateId, bonusScalesExists));
+            ButtonText.Set(PvpQuestHelper.GetStartMissionButtonText(questState.StateId, bonusScalesExists));
 
             SetFacebookSharingStatus(PersonalRewards.Count > 0);
         }
