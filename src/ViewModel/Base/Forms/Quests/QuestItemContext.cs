@@ -5,10 +5,12 @@ using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Base.Controls.TrophyItems;
 using Assets.ViewModel.Base.Forms.Questinfo;
-using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using System;
 using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.ViewModel.Base.Forms.SideMissions;
 using JetBrains.Annotations;
 
 namespace Assets.ViewModel.Base.Forms.Quests {

@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Base.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Base.Forms.SideMissions;
 using Assets.ViewModel.Base.Popups;
 
 namespace Assets.ViewModel.Base.Forms.Radar

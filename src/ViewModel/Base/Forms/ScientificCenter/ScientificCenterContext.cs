@@ -1,5 +1,6 @@
 using System;
 using Assets.Model.Base;
+using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;

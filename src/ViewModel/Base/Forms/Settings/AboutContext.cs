@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using Assets.Build;
+using Assets.Dependencies.Build;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Settings;
 using Assets.ViewModel.Base.Common.Contextes;

@@ -2,6 +2,8 @@ using Assets.Dependencies.Kayako;
 using Assets.Dependencies.Utility;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Analytics.Data;
+using Assets.Model.Base.Common.Localization;
+using Assets.Model.Base.Common.Purchasing;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.ViewModel.Base.Common.Contextes;

@@ -3,12 +3,14 @@
 using System;
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Base.Gameplay.Locations.Towers.Commands;
 using Assets.Model.Base.Gameplay.Troops;
+using Assets.Model.Base.Gameplay.Troops.Order;
 using Assets.Model.Base.Gameplay.Units;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;

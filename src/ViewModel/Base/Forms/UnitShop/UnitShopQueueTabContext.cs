@@ -22,39 +22,39 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 			}
 		}
 
-		protected override void Initialize(Assets.Model.Gameplay.UserReadContext user)
+		protected override void Initialize(Assets.Model.Base.Gameplay.UserReadContext user)
 		{
 			Queues.Set(new UnitShopQueueItemContext.State[4]
 			{
 				new UnitShopQueueItemContext.State
 				{
-					TroopsGroupId = Assets.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Infantry,
+					TroopsGroupId = Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Infantry,
 					NameKey = "forms-unitShop-queueTab-infantryBlock"
 				},
 				new UnitShopQueueItemContext.State
 				{
-					TroopsGroupId = Assets.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Armoured,
+					TroopsGroupId = Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Armoured,
 					NameKey = "forms-unitShop-queueTab-armouredBlock"
 				},
 				new UnitShopQueueItemContext.State
 				{
-					TroopsGroupId = Assets.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Artillery,
+					TroopsGroupId = Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Artillery,
 					NameKey = "forms-unitShop-queueTab-artilleryBlock"
 				},
 				new UnitShopQueueItemContext.State
 				{
-					TroopsGroupId = Assets.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Aerospace,
+					TroopsGroupId = Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Aerospace,
 					NameKey = "forms-unitShop-queueTab-aerospaceBlock"
 				}
 			});
 		}
 
-		protected override void Subscribe(Assets.Model.Gameplay.UserReadContext user)
+		protected override void Subscribe(Assets.Model.Base.Gameplay.UserReadContext user)
 		{
 			Subscriber.Enable(user.Troops.OnTroopsChanged);
 		}
 
-		protected override void Refresh(Assets.Model.Gameplay.UserReadContext user)
+		protected override void Refresh(Assets.Model.Base.Gameplay.UserReadContext user)
 		{
 			IsEmptyQueue.Set(IsEmpty(user));
 		}
@@ -63,7 +63,7 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 		/// The tab counts as empty only when no group has a first order. This is also true when
 		/// Queues holds no entries.
 		/// </summary>
-		private bool IsEmpty(Assets.Model.Gameplay.UserReadContext user)
+		private bool IsEmpty(Assets.Model.Base.Gameplay.UserReadContext user)
 		{
 			foreach (UnitShopQueueItemContext queue in Queues)
 			{

@@ -1,9 +1,11 @@
 using Assets.Model.Base.Common;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Base.Gameplay.Common.Extentions;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
+using Assets.Model.Base.Gameplay.Users.Buying;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using System.Collections.Generic;
@@ -41,24 +43,24 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 		/// <summary>
 		/// Tabs outside the four troop tabs fall back to Infantry.
 		/// </summary>
-		protected Assets.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId CurrentGroupId
+		protected Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId CurrentGroupId
 		{
 			get
 			{
-				Assets.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId result = Assets.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Infantry;
+				Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId result = Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Infantry;
 				switch (_tab)
 				{
 				case UnitShopBaseContext.Tab.Infantry:
-					result = Assets.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Infantry;
+					result = Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Infantry;
 					break;
 				case UnitShopBaseContext.Tab.Armoured:
-					result = Assets.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Armoured;
+					result = Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Armoured;
 					break;
 				case UnitShopBaseContext.Tab.Artillery:
-					result = Assets.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Artillery;
+					result = Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Artillery;
 					break;
 				case UnitShopBaseContext.Tab.Aerospace:
-					result = Assets.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Aerospace;
+					result = Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId.Aerospace;
 					break;
 				}
 				return result;

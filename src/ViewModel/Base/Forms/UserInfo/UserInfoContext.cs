@@ -1,5 +1,6 @@
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Base.Lobby;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
