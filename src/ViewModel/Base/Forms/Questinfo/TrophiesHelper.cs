@@ -3,6 +3,7 @@ using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Dragon;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Troops;
@@ -34,46 +35,10 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 
         public static List<Trophies.Parameters> GetTrophyItemContexts(UserReadContext user, UserPrize prize, MakerParams makerParams = null)
         {
-            var result = new List<Trophies.Parameters>();
-            if (prize == null) return result;
+            if (prize == null) return new List<Trophies.Parameters>();
             makerParams = makerParams ?? new MakerParams();
-
-            if (prize.Experience != 0)
-                result.Add(Make(Trophies.Types.Experience, prize.Experience, makerParams));
-
-            if (prize.Troops != null && prize.Troops.CountByType != null)
-            {
-                foreach (var troop in prize.Troops.CountByType)
-                {
-                    if (troop.Value == 0) continue;
-                    var trophy = Make(Trophies.Types.Troops, troop.Value, makerParams);
-                    trophy.Troop = (TroopsTypeId)troop.Key;
-                    result.Add(trophy);
-                }
-            }
-
-            if (prize.SkillPoints > 0)
-                result.Add(Make(Trophies.Types.SkillPoints, prize.SkillPoints, makerParams));
-
-            if (prize.VipPoints > 0)
-                result.Add(Make(Trophies.Types.VipPoints, prize.VipPoints, makerParams));
-
-            if (prize.BlackMarketItems != null)
-            {
-                foreach (var item in prize.BlackMarketItems)
-                {
-                    var data = StaticData.Current.BlackMarketData.GetType(item.Key);
-                    // Ids missing from static data are skipped.
-                    if (data == null) continue;
-                    result.AddRange(GetTrophiesContexts(data, user, item.Value, makerParams));
-                }
-            }
-
-            if (prize.Resources != null)
-                AddResources(result, prize.Resources, 0, makerParams);
-
-            if (prize.ConstructionWorkers != 0)
-                result.Add(Make(Trophies.Types.Worker, prize.ConstructionWorkers, makerParams));
+            var result = GetCommonTrophies(user, prize.Experience, prize.Troops, prize.SkillPoints, prize.VipPoints,
+                prize.BlackMarketItems, prize.Resources, prize.ConstructionWorkers, makerParams);
 
             if (prize.ConstructionBlocks > 0)
                 result.Add(Make(Trophies.Types.ConstructionBlocks, prize.ConstructionBlocks, makerParams));
@@ -104,6 +69,59 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
             if (prize.DragonPoints.HasValue && prize.DragonPoints.Value > 0)
                 result.Add(Make(Trophies.Types.DragonPoints, prize.DragonPoints.Value, makerParams));
 
+            return result;
+        }
+
+        /// <summary>
+        /// Quest bonuses hold the prize kinds that come first in a prize, in the same order.
+        /// </summary>
+        public static List<Trophies.Parameters> GetTrophyItemContexts(UserReadContext user, QuestBonuses bonuses, MakerParams makerParams = null)
+        {
+            if (bonuses == null) return new List<Trophies.Parameters>();
+            return GetCommonTrophies(user, bonuses.Experience, bonuses.Troops, bonuses.SkillPoints, bonuses.VipPoints,
+                bonuses.BlackMarketItems, bonuses.Resources, bonuses.ConstructionWorkers, makerParams ?? new MakerParams());
+        }
+
+        private static List<Trophies.Parameters> GetCommonTrophies(UserReadContext user, long experience, Troops troops, int skillPoints,
+            int vipPoints, Dictionary<int, int> blackMarketItems, Resources resources, int constructionWorkers, MakerParams makerParams)
+        {
+            var result = new List<Trophies.Parameters>();
+            if (experience != 0)
+                result.Add(Make(Trophies.Types.Experience, experience, makerParams));
+
+            if (troops != null && troops.CountByType != null)
+            {
+                foreach (var troop in troops.CountByType)
+                {
+                    if (troop.Value == 0) continue;
+                    var trophy = Make(Trophies.Types.Troops, troop.Value, makerParams);
+                    trophy.Troop = (TroopsTypeId)troop.Key;
+                    result.Add(trophy);
+                }
+            }
+
+            if (skillPoints > 0)
+                result.Add(Make(Trophies.Types.SkillPoints, skillPoints, makerParams));
+
+            if (vipPoints > 0)
+                result.Add(Make(Trophies.Types.VipPoints, vipPoints, makerParams));
+
+            if (blackMarketItems != null)
+            {
+                foreach (var item in blackMarketItems)
+                {
+                    var data = StaticData.Current.BlackMarketData.GetType(item.Key);
+                    // Ids missing from static data are skipped.
+                    if (data == null) continue;
+                    result.AddRange(GetTrophiesContexts(data, user, item.Value, makerParams));
+                }
+            }
+
+            if (resources != null)
+                AddResources(result, resources, 0, makerParams);
+
+            if (constructionWorkers != 0)
+                result.Add(Make(Trophies.Types.Worker, constructionWorkers, makerParams));
             return result;
         }
 
