@@ -153,7 +153,7 @@ namespace Assets.ViewModel.Base
                     forms.OpenSync(FormType.BunkerForm, new BunkerContext.State{TabToOpen = BunkerContext.Tab.TroopsInfo});
                     return;
                 case 110:
-                    forms.OpenSync(FormType.CommandCenter, new Forms.CommandCenter.CommandCenterContext.State());
+                    forms.OpenSync(FormType.CommandCenter, new Assets.ViewModel.Forms.CommandCenter.CommandCenterContext.State());
                     return;
                 case 152:
                     forms.OpenSync(FormType.HospitalForm);
@@ -178,7 +178,7 @@ namespace Assets.ViewModel.Base
                                 forms.OpenSync(FormType.GemsForm, new GemsFormContext.State{TabToOpen = GemsFormContext.Tab.Activation});
                                 return;
                             case 138:
-                                forms.OpenSync(FormType.RadarForm, new Forms.Radar.RadarContext.State());
+                                forms.OpenSync(FormType.RadarForm, new Assets.ViewModel.Forms.Radar.RadarContext.State());
                                 return;
                             case 144:
                                 forms.OpenSync(FormType.ObeliskForm);

@@ -16,6 +16,7 @@ namespace Assets.ViewModel.Base.Popups {
 	using Assets.ViewModel.Base.Common.Contextes.Core;
 	using Assets.ViewModel.Common.Contextes.Core;
 	using Assets.ViewModel.Base.Common.Login;
+	using AuthOption = Assets.ViewModel.Base.Common.Login.AuthOption;
 	using Assets.ViewModel.Base.Common.Navigation;
 	using Assets.ViewModel.Common.Navigation;
 	using Assets.ViewModel.Base.Controls;

@@ -6,6 +6,7 @@ using System.Linq;
 using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
+using TroopsItemHelper = Assets.ViewModel.Base.Common.Misc.TroopsItemHelper;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;

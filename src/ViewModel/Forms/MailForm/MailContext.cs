@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Assets.Model;
 using Assets.Model.Common.Misc;
+using MailHelper = Assets.ViewModel.Base.Common.Misc.MailHelper;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Messages;

@@ -7,6 +7,7 @@ namespace Assets.ViewModel.Base.Common.Login {
     ClearLogin = 1,
     InteractionRequired = 2,
     ForceLogin = 3,
-    Support = 4
+    Support = 4,
+    AllowLoginWithState = 5
   }
 }

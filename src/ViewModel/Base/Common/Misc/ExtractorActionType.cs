@@ -12,6 +12,7 @@ namespace Assets.ViewModel.Base.Common.Misc {
     Extract = 0,
     GoToMarket = 1,
     Destroy = 2,
-    FreeExtract = 3
+    FreeExtract = 3,
+    BuyAndExtract = GoToMarket
   }
 }

@@ -117,6 +117,28 @@ namespace Assets.ViewModel.Base.Common.Misc
             return isNoResources ? null : result;
         }
 
+        public static bool CheckAndOpen(UserReadContext user, Resources cost)
+        {
+            var currentResources = user.Resources.Raw;
+            // Cloned so subtracting does not alter the caller's cost.
+            var demandResources = cost.Clone();
+            var missing = demandResources.Substract(currentResources);
+
+            // Enough resources is decided again here; the missing amount computed above is only
+            // used to fill the popup.
+            var result = CheckIfEnoungResources(user, cost);
+            if (!result)
+            {
+                AppViewModel.Popups.Open(PopupType.MissingGoldMoneyPopup,
+                    new MissingGoldMoneyContext.State()
+                    {
+                        MissingResources = missing
+
+                    });
+            }
+            return result;
+        }
+
         public static bool CheckIfEnoungResources(UserReadContext user, Resources cost)
         {
             var currentResources = user.Resources.Raw;

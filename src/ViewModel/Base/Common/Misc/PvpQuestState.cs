@@ -16,6 +16,8 @@ namespace Assets.ViewModel.Base.Common.Misc {
     /// </summary>
     InProgress = 0,
     Won = 1,
-    Lost = 2
+    Lost = 2,
+    Completed = Won,
+    Failed = Lost
   }
 }

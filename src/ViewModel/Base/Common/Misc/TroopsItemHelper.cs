@@ -13,6 +13,21 @@ namespace Assets.ViewModel.Base.Common.Misc
 {
 	public static class TroopsItemHelper
     {
+        public enum TroopType
+        {
+            Empty,
+            Regular,
+            Strategy,
+            SupportGroup
+        }
+
+        public static string GetCapacityText(long currSupportTroopsCount, long maxCapacity)
+        {
+            var formatStr = Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-troopsSending-strategyTroop-group");
+            // The leading and trailing tokens are color markup for the label text.
+            return string.Format("[FFF6D4]{0} {1}[-]/{2}", formatStr, currSupportTroopsCount, maxCapacity);
+        }
+
         /// <summary>
         /// Shows loose/total. Both unknown gives "???". Only the total known gives the plain total.
         /// An unknown total beside a known loose count shows as "??".

@@ -30,7 +30,7 @@ namespace Assets.ViewModel.Base.Popups.BuyAndUseItemPopup {
     {
       // The user proxy is disposed at the end of this block, but Items stays a deferred query, so
       // its filters run later, when the popup enumerates them.
-      using (var userProxy = Model.Base.AppModel.ReadUserOrUseCurrent()) {
+      using (var userProxy = Model.AppModel.ReadUserOrUseCurrent()) {
         BuyAndUseItemContext.State state;
         switch(effect) {
         case EffectTypeId.UserAttackPowerBonus:
@@ -146,7 +146,7 @@ namespace Assets.ViewModel.Base.Popups.BuyAndUseItemPopup {
       IEnumerable<BlackMarketItemBaseContext.Parameters> items;
       // Items are read inside the using block, but the Where stays deferred and is evaluated after
       // the proxy is disposed.
-      using (var userProxy = Model.Base.AppModel.ReadUserOrUseCurrent()) {
+      using (var userProxy = Model.AppModel.ReadUserOrUseCurrent()) {
         items = BlackMarketItemsProvider.GetResetDailyItems(
           userProxy,
           BlackMarketItemsProvider.State.AllItems,
@@ -173,7 +173,7 @@ namespace Assets.ViewModel.Base.Popups.BuyAndUseItemPopup {
       DateTime? deadline = null)
     {
       IEnumerable<BlackMarketItemBaseContext.Parameters> items;
-      using (var userProxy = Model.Base.AppModel.ReadUserOrUseCurrent()) {
+      using (var userProxy = Model.AppModel.ReadUserOrUseCurrent()) {
         // ToList runs the query while the user proxy is still open, unlike the other builders.
         items = BlackMarketItemsProvider.GetVipItems(
           userProxy,

@@ -122,7 +122,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
 						{
 							OwnerId = AppModel.UserId,
 							TargetId = -NoteId,
-							MapObjTypeId = Model.Base.Gameplay.Units.MapObjectTypeId.UserOrLocation
+							MapObjTypeId = Model.Gameplay.Units.MapObjectTypeId.UserOrLocation
 						},
 						Filter = new TroopsFilterHelper.Filter
 						{

@@ -245,22 +245,22 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
 
 		public void OnAttack()
 		{
-			DoAction(Model.Base.Gameplay.Troops.TroopsOrderId.Occupation);
+			DoAction(Model.Gameplay.Troops.TroopsOrderId.Occupation);
 		}
 
 		public void OnRaid()
 		{
-			DoAction(Model.Base.Gameplay.Troops.TroopsOrderId.Attack);
+			DoAction(Model.Gameplay.Troops.TroopsOrderId.Attack);
 		}
 
 		public void OnReinforcement()
 		{
-			DoAction(Model.Base.Gameplay.Troops.TroopsOrderId.Reinforcement);
+			DoAction(Model.Gameplay.Troops.TroopsOrderId.Reinforcement);
 		}
 
 		public void OnIntelligence()
 		{
-			DoAction(Model.Base.Gameplay.Troops.TroopsOrderId.Intelligence);
+			DoAction(Model.Gameplay.Troops.TroopsOrderId.Intelligence);
 		}
 
 		public void DoAction(TroopsOrderId orderId)
@@ -278,7 +278,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
 						{
 							OwnerId = AppModel.UserId,
 							TargetId = -NoteId,
-							MapObjTypeId = Model.Base.Gameplay.Units.MapObjectTypeId.UserOrLocation
+							MapObjTypeId = Model.Gameplay.Units.MapObjectTypeId.UserOrLocation
 						},
 					Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserAll },
 					OrderId = orderId,

@@ -73,7 +73,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
                         },
                         Filter = new Model.Gameplay.Troops.TroopsFilterHelper.Filter
                         {
-                            CategoryFilter = Model.Base.Gameplay.Troops.TroopsFilterCategories.Moving,
+                            CategoryFilter = Model.Gameplay.Troops.TroopsFilterCategories.Moving,
                             KindIdfilter = Model.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.All
                         },
                         OrderId = state.CurrentStaticState.Value.TroopsOrderId,

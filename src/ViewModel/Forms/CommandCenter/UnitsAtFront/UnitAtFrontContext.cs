@@ -1,6 +1,7 @@
 using System;
 using Assets.Model;
 using Assets.Model.Common.Misc;
+using UnitHelper = Assets.ViewModel.Base.Common.Misc.UnitHelper;
 using Assets.Model.Gameplay.Locations;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Map;

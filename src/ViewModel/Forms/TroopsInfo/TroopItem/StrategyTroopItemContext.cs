@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
+using TroopsItemHelper = Assets.ViewModel.Base.Common.Misc.TroopsItemHelper;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Common.Contextes;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
+using UnitHelper = Assets.ViewModel.Base.Common.Misc.UnitHelper;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;

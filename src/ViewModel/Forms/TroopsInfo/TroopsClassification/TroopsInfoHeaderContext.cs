@@ -2,6 +2,7 @@ using System;
 using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
+using UnitHelper = Assets.ViewModel.Base.Common.Misc.UnitHelper;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Locations.Notes;
