@@ -12,7 +12,6 @@ using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
-using IoC;
 using System;
 using System.Collections.Generic;
 using Assets.Model.Common.Logging;

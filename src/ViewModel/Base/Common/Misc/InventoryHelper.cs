@@ -1,3 +1,9 @@
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Model.Base.Gameplay.Inventory;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Static;
+using Assets.ViewModel.Base.Forms.UserInfo;
 using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Quests.Data;
@@ -68,6 +74,33 @@ namespace Assets.ViewModel.Base.Common.Misc {
 		/// </summary>
 		public static string GetEffectTitle(bool attackBonusExistance) {
 			return Localizer.Instance.Localize(attackBonusExistance ? "forms-troopsInfo-filterAttack" : "forms-unitInfo-troopsKindDefensice");
+		}
+
+		/// <summary>
+		/// One row a troops group the item affects, with the bonus the item gives (attack when it
+		/// has a base attack bonus, else defence). With showNextLevel the new value is the bonus at
+		/// the next level while there is one; otherwise it repeats the current value.
+		/// </summary>
+		public static List<InventoryItemBonusListItem.Params> GetBonuses(SceneObject item, bool showNextLevel) {
+			var info = item.Type.InventoryItemInfo;
+			var current = InventoryWrapperReadOnly.GetInventoryItemPowerBonus(item);
+			var next = showNextLevel && info.LevelInfos != null && item.Level + 1 < info.LevelInfos.Count
+				? InventoryWrapperReadOnly.GetInventoryItemPowerBonus(item, item.Level + 1)
+				: current;
+			var isAttacking = item.InventoryItemInfo.BaseAttackBonus > 0;
+
+			return (info.AffectedTroopsTypeIds ?? new List<int>())
+				.Select(id => StaticData.GetObjectType(id))
+				.Where(type => type != null && type.TroopsInfo != null)
+				.Select(type => type.TroopsInfo.GroupId)
+				.Distinct()
+				.Select(group => new InventoryItemBonusListItem.Params {
+					Group = group,
+					IsAttacking = isAttacking,
+					BonusValue = isAttacking ? current.AttackBonus : current.DefenseBonus,
+					NewValue = isAttacking ? next.AttackBonus : next.DefenseBonus
+				})
+				.ToList();
 		}
 	}
 }
