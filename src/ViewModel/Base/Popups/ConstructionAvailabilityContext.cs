@@ -426,7 +426,7 @@ namespace Assets.ViewModel.Base.Popups
             ClosePopup();
             // The not-enough-workers trigger is passed as a callback only while triggers are
             // enabled.
-            Action constructionNotEnoughWorkers = Triggers.Enabled ? Triggers.NotEnoughConstructionWorkers : (Action)null;
+            Action constructionNotEnoughWorkers = AppModel.Triggers.Enabled ? AppModel.Triggers.NotEnoughConstructionWorkers : (Action)null;
             ConstructionWorkerHelper.BuyAndUseWorker(false, -1, constructionNotEnoughWorkers);
         }
 
@@ -494,17 +494,17 @@ namespace Assets.ViewModel.Base.Popups
         {
             base.OnClosed();
             // Triggers fire only when the popup was opened for a scene object.
-            if (_sceneObject == null || !Triggers.Enabled)
+            if (_sceneObject == null || !AppModel.Triggers.Enabled)
             {
                 return;
             }
             if (_sceneObject.IsBuilding && _isHasDisabledWorker)
             {
-                Triggers.NotEnoughConstructionWorkers();
+                AppModel.Triggers.NotEnoughConstructionWorkers();
             }
             if (_sceneObject.IsTechnology)
             {
-                Triggers.OtherTechIsInProgress();
+                AppModel.Triggers.OtherTechIsInProgress();
             }
         }
 

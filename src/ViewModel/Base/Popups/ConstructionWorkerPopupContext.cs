@@ -11,6 +11,7 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.AggressivePackItems;
 using System;
+using static Assets.Model.AppModel;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -62,9 +62,9 @@ namespace Assets.ViewModel.Base.Popups
             }
 
             OfferInfo.Deactivated += OnOfferDeactivated;
-            // Only active promotions are marked as read, and any error from that is kept quiet so
+            // Only new promotions are marked as read, and any error from that is kept quiet so
             // it does not open a second popup over this one.
-            if (CurrentState.State != PromotionState.Active)
+            if (CurrentState.State != TriggerPromotionStateId.New)
             {
                 return;
             }
