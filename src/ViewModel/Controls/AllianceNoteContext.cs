@@ -98,6 +98,23 @@ namespace Assets.ViewModel.Controls {
     public void OnNoteAddClick() {
     }
 
+    public enum ButtonType {
+      JoinAcademy,
+      SendRequest
+    }
+
+    /// <summary>
+    /// Takes the join button away, as a pending join does.
+    /// </summary>
+    public void LockJoinAllianceButton() {
+      _waitJoinCommand = true;
+      ShowJoinAllianceButton.Set(false);
+    }
+
+    public void LockSendRequestButton() {
+      ShowSendRequestButton.Set(false);
+    }
+
     public void OnSendRequest() {
       new AddAllianceRequestCmd(_allianceId)
         .IfOk(cmd => {

@@ -69,7 +69,7 @@ namespace Assets.ViewModel.Controls
 		{
 			// Must be stored before the shared Set call, since the group params read it.
 			_ownerType = TroopsOwnerType.Foreigh;
-			var troopsAll = TroopsFilterHelper.ConvertTroopsList(total == null ? null : total.CountByType, null);
+			var troopsAll = TroopsFilterHelper.ConvertTroopsList(total == null ? null : total.CountByType, null, false);
 			// The caller passes a localization key here, not display text.
 			Set(user, troopsAll, emptyText.Localize(), null, TroopMutationType.Forbidden, null);
 		}
@@ -79,7 +79,7 @@ namespace Assets.ViewModel.Controls
 			_ownerType = ownerType;
 			// Uses the usage type from the last SetFilter call.
 			var emptyText = TroopsInfoHelper.GetTroopslistEmptyText(_troopsUsageType, filter, isIntelligence);
-			var troopsAll = TroopsFilterHelper.ConvertTroopsList(troops, null); 
+			var troopsAll = TroopsFilterHelper.ConvertTroopsList(troops, null, false);
 			Set(user, troopsAll, emptyText.Localize(), null, TroopMutationType.Forbidden, bunkerTroops);
 
 			// Set after the groups are filled, so it is read later when the bunker placeholder row

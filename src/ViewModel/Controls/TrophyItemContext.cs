@@ -256,7 +256,7 @@ namespace Assets.ViewModel.Controls
                 return;
 
             var unitType = StaticData.GetObjectType(TroopsType.Value);
-            AppViewModel.Forms.Open(FormType.UnitInfoForm, new UnitInfoContext.State(unitType, UnitInfoContext.UnitSource.NonBuyingSource));
+            AppViewModel.Forms.Open(FormType.UnitInfoForm, new UnitInfoContext.State(unitType, UnitInfoContext.UnitSource.NonBuyingSource, null, TroopsOwnerType.Own));
         }
 
         public enum RatingTypes

@@ -51,6 +51,7 @@ namespace Assets.ViewModel.Controls
         /// </summary>
         private Int64 _userId = -1;
         private Int32? _activeVipLevel;
+        private UserNote _staticNote;
 
         #endregion
         #region Methods
@@ -100,6 +101,7 @@ namespace Assets.ViewModel.Controls
 
         public void Set(Int64 userId)
         {
+            _staticNote = null;
             // Setting the same id again is a no-op, so repeated binds do not cause extra
             // refreshes.
             if (_userId == userId) return;
@@ -113,13 +115,26 @@ namespace Assets.ViewModel.Controls
         /// </summary>
         public void Set(UserNote note)
         {
+            _staticNote = null;
             if (_userId == note.Id) return;
             _userId = note.Id;
             MarkAsDirty();
         }
 
+        /// <summary>
+        /// Shows a note the model does not hold, such as the account of another cluster; it is
+        /// shown as given and follows no model change.
+        /// </summary>
+        public void SetStatic(UserNote note, long clusterId)
+        {
+            _staticNote = note;
+            _userId = note == null ? 0 : note.Id;
+            MarkAsDirty();
+        }
+
         protected override void Subscribe(UserReadContext user)
         {
+            if (_staticNote != null) return;
             // The local player's card follows live model events (position, experience, level,
             // sector info), while another player's card only follows note and favourite-list
             // changes. An id of 0 subscribes to nothing.
@@ -161,7 +176,7 @@ namespace Assets.ViewModel.Controls
 
         protected override void Refresh(UserReadContext user)
         {
-            UserNote note = AppModel.UserNotes[_userId];
+            UserNote note = _staticNote ?? AppModel.UserNotes[_userId];
             // With no note for this id, placeholders are shown and the method returns early, so
             // level, experience, alliance and VIP level keep their previous values.
             if (note == null)

@@ -20,7 +20,6 @@ using Assets.Views.Common.Misc;
 using Assets.Views.Base.Controls.Wizard;
 using Assets.Views.Controls.Wizard;
 using Assets.ViewModel.Common.Contextes;
-using Assets.ViewModel.Controls.Wizard;
 using Assets.Views.Base.Common;
 
 namespace Assets.ViewModel.Base.Controls

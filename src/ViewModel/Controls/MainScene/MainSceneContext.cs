@@ -42,6 +42,7 @@ namespace Assets.ViewModel.Controls.MainScene
 		public readonly MainSceneVipContext Vip;
 		public readonly ActionPanelContext ActionPanel;
 		public readonly AutoFirstOpenContext AutoFirstOpening = new AutoFirstOpenContext();
+		public readonly MainSceneChatContext Chat = new MainSceneChatContext();
 		public readonly Property<long?> UserAllianceId = new Property<long?>();
 
 		/// <summary>

@@ -18,6 +18,16 @@ namespace Assets.ViewModel.Controls.Wizard
     {
         public PopupParams Parameters;
         public UserRef<QuestState> State;
+
+        /// <summary>
+        /// The quest state under the name the later wizards use.
+        /// </summary>
+        public UserRef<QuestState> RefState
+        {
+            get { return State; }
+            set { State = value; }
+        }
+
         public Int32 ScrollIndex = 0;
         public Int32 TypeId;
         public Int32 SlotId;
@@ -121,5 +131,13 @@ namespace Assets.ViewModel.Controls.Wizard
         }
 
         public Action OnFinished = null;
+
+        protected void RaiseOnFinished()
+        {
+            if (OnFinished != null)
+            {
+                OnFinished.Invoke();
+            }
+        }
     }
 }

@@ -1,5 +1,7 @@
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.Questinfo;
+using Assets.ViewModel.Base.Controls.Wizard;
+using Assets.ViewModel.Base.Forms.AllianceMission;
 namespace Assets.ViewModel.Controls.Wizard
 {
   using Assets.Model;
@@ -27,7 +29,7 @@ namespace Assets.ViewModel.Controls.Wizard
   public class WizardManager : RefreshableContext
   {
     private WizardUtils _utils;
-    public readonly Dictionary<WizardType, BaseWizardContext> Wizards = new Dictionary<WizardType, BaseWizardContext>();
+    public readonly Dictionary<WizardType, BaseWizardContext> CachedWizards = new Dictionary<WizardType, BaseWizardContext>();
     public readonly WizardsProvider WizardsProvider = new WizardsProvider();
     public readonly WizardUImanager UImanager = new WizardUImanager();
     /// <summary>
@@ -95,6 +97,11 @@ namespace Assets.ViewModel.Controls.Wizard
     public WizardUtils Utils => this._utils ?? (this._utils = new WizardUtils(this));
 
     public bool Initialized { get; private set; }
+
+    /// <summary>
+    /// The main scene's current wizard, for callers that hold no manager.
+    /// </summary>
+    public static WizardProviderBase Wizards => AppViewModel.Wizard.WizardsProvider;
 
     public BaseWizardContext ActiveWizard { get; private set; }
 
@@ -175,7 +182,7 @@ namespace Assets.ViewModel.Controls.Wizard
     {
       // With nothing cached, only the active wizard, if any, is enabled. Otherwise every cached
       // wizard except the active type is disabled.
-      if (this.Wizards.Count == 0)
+      if (this.CachedWizards.Count == 0)
       {
         if (this.ActiveWizard == null)
           return;
@@ -184,11 +191,11 @@ namespace Assets.ViewModel.Controls.Wizard
       }
       else
       {
-        foreach (WizardType key in this.Wizards.Keys)
+        foreach (WizardType key in this.CachedWizards.Keys)
         {
           if (key == this.ActiveWizardType)
           {
-            this.ActiveWizard = this.Wizards[key];
+            this.ActiveWizard = this.CachedWizards[key];
             if (!this.ActiveWizard.Enabled)
             {
               this._wizardContext = this.ActiveWizard;
@@ -197,7 +204,7 @@ namespace Assets.ViewModel.Controls.Wizard
           }
           else
           {
-            this._wizardContext = this.Wizards[key];
+            this._wizardContext = this.CachedWizards[key];
             this._wizardContext.Disable();
           }
         }
@@ -206,7 +213,7 @@ namespace Assets.ViewModel.Controls.Wizard
 
     protected override void DisableChildren()
     {
-      if (this.Wizards.Count == 0)
+      if (this.CachedWizards.Count == 0)
       {
         if (this.ActiveWizard == null)
           return;
@@ -216,9 +223,9 @@ namespace Assets.ViewModel.Controls.Wizard
       {
         // This leaves ActiveWizard pointing at whichever wizard the dictionary lists last, not at
         // ActiveWizardType.
-        foreach (WizardType key in this.Wizards.Keys)
+        foreach (WizardType key in this.CachedWizards.Keys)
         {
-          this.ActiveWizard = this.Wizards[key];
+          this.ActiveWizard = this.CachedWizards[key];
           ((IContext) this.ActiveWizard).Disable();
         }
       }
@@ -233,6 +240,18 @@ namespace Assets.ViewModel.Controls.Wizard
         AppViewModel.Popups.Open(PopupType.WizardPopup, null);
       else
         this.RaiseOnRefresh();
+    }
+
+    public void ClosePopup()
+    {
+      AppViewModel.Popups.CloseSync(PopupType.WizardPopup);
+    }
+
+    /// <summary>
+    /// No tutorial runs on the alliance mission form, so its tabs switch freely.
+    /// </summary>
+    public static void HandleAllianceMissionTab(AllianceMissionContext.Tab tab)
+    {
     }
 
     public bool CheckIfWizardIsShown()
@@ -265,9 +284,10 @@ namespace Assets.ViewModel.Controls.Wizard
         this._wizardContext.Disable();
         this.RaiseOnRefresh();
         // ActiveWizardType is kept while any cached wizard is still enabled.
-        if (this.Wizards.Count<KeyValuePair<WizardType, BaseWizardContext>>(w => w.Value.Enabled) != 0)
+        if (this.CachedWizards.Count<KeyValuePair<WizardType, BaseWizardContext>>(w => w.Value.Enabled) != 0)
           return;
         this.ActiveWizardType = WizardType.None;
+        this.WizardsProvider.ResetCurrentType();
       }
     }
 
@@ -276,10 +296,11 @@ namespace Assets.ViewModel.Controls.Wizard
       AppViewModel.Forms.OnFormStateChanged -= new Action<IFormState>(this.CheckOpenedForm);
       AppViewModel.MainScene.Context.SectorActive.OnChange -= new NotifyPropertyChanged(this.CheckGlobalMapState);
       this._utils = null;
-      this.Wizards.Clear();
+      this.CachedWizards.Clear();
       this.Initialized = false;
       this.ActiveWizard = null;
       this.ActiveWizardType = WizardType.None;
+      this.WizardsProvider.ResetCurrentType();
     }
 
     public void RequestActionPanelState(bool opened)
@@ -298,20 +319,21 @@ namespace Assets.ViewModel.Controls.Wizard
     {
       this.DisableCurrentWizard();
       this.ActiveWizardType = type;
-      if (!this.Wizards.ContainsKey(this.ActiveWizardType))
+      if (!this.CachedWizards.ContainsKey(this.ActiveWizardType))
       {
         BaseWizardContext wizard = this.WizardsProvider.GetWizard(user, type);
         if (wizard == null)
           return;
-        this.Wizards.Add(this.ActiveWizardType, wizard);
+        this.CachedWizards.Add(this.ActiveWizardType, wizard);
         this.ActiveWizard = wizard;
         this.ActiveWizard.OnFinished += new Action(this.DisableCurrentWizard);
       }
       else
       {
-        this.ActiveWizard = this.Wizards[type];
+        this.ActiveWizard = this.CachedWizards[type];
         this.ActiveWizard.OnFinished += new Action(this.DisableCurrentWizard);
       }
+      this.WizardsProvider.SetCurrent(type, this.ActiveWizard);
       if (this.ActiveWizard.Enabled)
         return;
       ((IContext) this.ActiveWizard).Enable();

@@ -5,7 +5,7 @@ namespace Assets.ViewModel.Controls.Wizard
         // Обычные
         FirstIntro = 1,
         /// <summary>
-        /// Follows FirstIntro implicitly, so SecondIntro is 2 up to FinalStep at 10.
+        /// Follows FirstIntro implicitly, so SecondIntro is 2 up to FinalStep at 10 and SectorTrainingBuilding at 11.
         /// </summary>
         SecondIntro,
         SectorBuilding,
@@ -16,6 +16,7 @@ namespace Assets.ViewModel.Controls.Wizard
         SectorActionPanelBoost,
         Outro,
         FinalStep,
+        SectorTrainingBuilding,
 
         // Отдельные формы
         UnitShopAssistantOnly = 101,
@@ -106,12 +107,16 @@ namespace Assets.ViewModel.Controls.Wizard
         RaidAttackInProgress = 807,
 
         MilitaryReport = 808,
+        TroopsSendFormNotSelectAttackingTroops = 809,
+        TroopsSendFormNotSelectDefensiveTroops = 810,
 
         AllianceInfoMemebers = 901,
         AllianceMember = 902,
         AllianceMemberSend = 903,
         SendResourcesButton = 904,
         ResourceUnitOnMap = 905,
+        SelectAllyMember = 906,
+        AlliancingistInviteMember = 907,
 
         /// <summary>
         /// 302 falls in the tech tree range though listed late; values, not order, decide identity.

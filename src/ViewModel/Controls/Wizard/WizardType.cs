@@ -28,8 +28,10 @@ namespace Assets.ViewModel.Controls.Wizard
         GlobalMission = 23,
         VIP = 24,
         /// <summary>
-        /// None is 25, the last value, not zero; a default WizardType is Intro.
+        /// None is 25, not zero; a default WizardType is Intro.
         /// </summary>
-        None = 25
+        None = 25,
+        Reinforcements = 26,
+        MapNavigation = 27
     }
 }

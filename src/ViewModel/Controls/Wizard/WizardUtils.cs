@@ -52,7 +52,7 @@ namespace Assets.ViewModel.Controls.Wizard
 		public void CheckBunkerTab(BunkerContext.Tab tab)
 		{
 			if (!BunkerWizardActive) return;
-			if (tab == BunkerContext.Tab.ResourcesInfo)
+			if (tab == BunkerContext.Tab.BuildingInfo)
 			{
 				// Remember the step before moving to the info tab, so that leaving the tab can
 				// restore it below.
@@ -114,9 +114,9 @@ namespace Assets.ViewModel.Controls.Wizard
 		public void SettingsCheckTab(SettingsContext.Tab tab)
 		{
 			if (!HelpWizardActive) return;
-			// Any tab other than Personal puts the wizard on HelpTab. Returning to Personal does
+			// Any tab other than Profile puts the wizard on HelpTab. Returning to Profile does
 			// not change the step.
-			if (tab != SettingsContext.Tab.Personal)
+			if (tab != SettingsContext.Tab.Profile)
 				_wizard.ActiveWizard.SetWizardStep(WizardStep.HelpTab);
 		}
 

@@ -5,9 +5,25 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Controls.Wizard;
 
 namespace Assets.ViewModel.Controls.Wizard {
-	public class WizardsProvider : RefreshableContext {
+	public class WizardsProvider : WizardProviderBase {
 		public WizardsProvider() {
         }
+
+		/// <summary>
+		/// Records the wizard the manager made active, so that Current and the Active flags follow it.
+		/// </summary>
+		public void SetCurrent(WizardType type, BaseWizardContext wizard) {
+			_currentWizard = wizard;
+			_wType = type;
+		}
+
+		/// <summary>
+		/// Clears the type alone; Current keeps its context, and it still counts for IsActive and
+		/// GetByType.
+		/// </summary>
+		public void ResetCurrentType() {
+			_wType = WizardType.None;
+		}
 
 		/// <summary>
 		/// Returns a fresh context on every call. Obelisk is the only type created here that has no

@@ -169,6 +169,21 @@ namespace Assets.ViewModel.Stormfall.Common
       }
 
       /// <summary>
+      /// Asks for fresh dragon data once the server day has changed since currentDate (the daily
+      /// battles start again at midnight UTC) or once the hits wait is over; currentDate then holds
+      /// the server day seen.
+      /// </summary>
+      public static void CheckAndExecuteDragonRefreshing(UserReadContext user, ref DateTime currentDate, Action refresh)
+      {
+         var today = AppModel.ServerTime.UtcNow.Date;
+         var dayChanged = currentDate != default(DateTime) && currentDate != today;
+         currentDate = today;
+         var hitsBack = user.Dragon.HitsRefreshTime.HasValue && user.Dragon.GetLeftHitsRefreshSeconds() <= 0;
+         if (dayChanged || hitsBack)
+            refresh();
+      }
+
+      /// <summary>
       /// Opens the selection form only when at least one activable ability exists; otherwise it
       /// offers to jump to the ability tree.
       /// </summary>

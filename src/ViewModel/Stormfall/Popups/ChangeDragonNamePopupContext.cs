@@ -29,9 +29,9 @@ namespace Assets.ViewModel.Stormfall.Popups
         {
             // The command checks the name and the money; the popup closes only on success.
             new DragonRenameCmd(NewName.Value)
-                .IfStarting(() => AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked))
-                .IfFinished(() => AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked))
-                .IfOk(ClosePopup)
+                .IfStarting(_ => AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked))
+                .IfFinished(_ => AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked))
+                .IfOk(_ => ClosePopup())
                 .Execute();
         }
     }

@@ -168,7 +168,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 
         public override void SetWizardInitialStep()
         {
-            Parameters = new WizardPopupParams
+            Parameters = new PopupParams
                          {
                              Text = string.Empty
                          };
@@ -200,7 +200,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 
         private void SetQuestInfoStep()
         {
-            Parameters = new WizardPopupParams
+            Parameters = new PopupParams
             {
                 ShowNavigation = true,
                 NavArrowType = WizardPopupContext.ArrowType.Top,
@@ -212,7 +212,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 
         private void SetSectorNavigationBlackMarketStep()
         {
-            Parameters = new WizardPopupParams
+            Parameters = new PopupParams
             {
                 ShowNavigation = true,
                 NavArrowType = WizardPopupContext.ArrowType.Top,
@@ -224,7 +224,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 
         private void SetBlackMarketFormStep()
         {
-            Parameters = new WizardPopupParams
+            Parameters = new PopupParams
             {
                 ShowClickableBlocker2 = true,
                 ShowFullShade = true,
@@ -241,7 +241,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 
         private void SetQuestsStep()
         {
-            Parameters = new WizardPopupParams
+            Parameters = new PopupParams
             {
                 ShowNavigation = true,
                 NavArrowType = WizardPopupContext.ArrowType.Right,

@@ -30,7 +30,12 @@ namespace Assets.ViewModel.Controls.MainScene.Map
         public enum GlobalMapStates
         {
             Normal,
-            Towers
+            Towers,
+            /// <summary>
+            /// Later names of the plain global map.
+            /// </summary>
+            Common = Normal,
+            WorldMap = Normal
         }
 #endregion
 
@@ -61,6 +66,11 @@ namespace Assets.ViewModel.Controls.MainScene.Map
         public readonly Property<GlobalMapStates> GlobalMapMode = new Property<GlobalMapStates>(GlobalMapStates.Normal);
         public readonly MapPosProperty MapCoordinates = new MapPosProperty();
         private bool _mapDirty;
+
+        /// <summary>
+        /// Raised with each answer to a towers map request.
+        /// </summary>
+        public event System.Action<GetTowersMapCmd> TowersLocationUpdated;
 
         public GlobalMapContext()
         {
@@ -276,6 +286,9 @@ namespace Assets.ViewModel.Controls.MainScene.Map
             // The mode is checked again because the response may arrive after the user has
             // switched back to Normal.
             TowerLocationsArea.Set(GlobalMapMode.Value == GlobalMapStates.Towers ? areasTl : null);
+            var towersLocationUpdated = TowersLocationUpdated;
+            if (towersLocationUpdated != null)
+                towersLocationUpdated((GetTowersMapCmd) c);
         }
 
         private void OnChangeCurrentPosition()

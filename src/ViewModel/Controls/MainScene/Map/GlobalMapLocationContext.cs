@@ -22,6 +22,11 @@ namespace Assets.ViewModel.Controls.MainScene.Map
 
         }
 
+        public bool IsDynamicMine
+        {
+            get { return Note != null && Note.IsDynamicMine; }
+        }
+
         protected override void OnRefresh(UserReadContext user)
         {
             // The position is updated on every refresh; the view below is rebuilt only when the

@@ -23,6 +23,10 @@ namespace Assets.ViewModel.Controls.MainScene.Map
 		// User  
 		//////////////////////////////////////////////////////////////////////
 		public readonly Property<GlobalMapSectorsHelper.SectorSkins> Skin = new Property<GlobalMapSectorsHelper.SectorSkins>();
+		/// <summary>
+		/// The custom skin type, -1 for none.
+		/// </summary>
+		public readonly IntProperty SectorSkinId = new IntProperty(-1);
 		public readonly UserNoteContext User = new UserNoteContext();
 
 		public readonly IntProperty NotesTypeId = new IntProperty();
@@ -91,6 +95,7 @@ namespace Assets.ViewModel.Controls.MainScene.Map
 			// The local player's skin comes from the live user state, so a skin change shows
 			// before the note catches up.
 			Skin.Set(IsMe ? GlobalMapSectorsHelper.GetMySectorSkin(user) : GlobalMapSectorsHelper.GetSectorSkin(Note));
+			SectorSkinId.Set(!IsMe ? Note.SectorSkinId : user.Sector.SkinData != null ? user.Sector.SkinData.CurrentSkinTypeId : -1);
 
 			var favoriteUserData = user.KnownUsers.GetFavoriteUser(User.UserId);
 

@@ -49,6 +49,21 @@ namespace Assets.ViewModel.Controls.MainScene.Map
             return GetSectorSkin(note.Level);
         }
 
+        /// <summary>
+        /// The map opens only once the player has a place on it; otherwise the player is told so.
+        /// </summary>
+        public static bool CheckIsMapAllowed()
+        {
+            bool allowed;
+            using (var user = AppModel.ReadUserOrUseCurrent())
+                allowed = user.MapPos != null;
+            if (!allowed)
+                AppViewModel.Dialogs.OpenMessageBox(
+                    Model.Common.Localization.Localizer.Instance.Localize("controls-messageBox-youCantGoToMapNow"),
+                    Popups.DialogResult.Ok);
+            return allowed;
+        }
+
         public static SectorSkins GetMySectorSkin(Gameplay.UserReadContext user)
         {
             if (user.Sector.SkinData != null && user.Sector.SkinData.CurrentSkinTypeId != -1)

@@ -78,6 +78,24 @@ namespace Assets.ViewModel.Controls.MainScene.Map
 			get { return UnitId; }
 		}
 
+		public long OwnerUserId
+		{
+			get { return _unit == null ? -1 : _unit.OwnerUserId; }
+		}
+
+		/// <summary>
+		/// The target user, or minus the location id when the target is a location.
+		/// </summary>
+		public long TargetId
+		{
+			get { return _unit == null ? -1 : _unit.TargetUserId; }
+		}
+
+		public MapObjectTypeId TargetTypeId
+		{
+			get { return _unit == null ? default(MapObjectTypeId) : _unit.TargetTypeId; }
+		}
+
 		public void Set(Unit value)
 		{
 			_unit = value;
@@ -93,6 +111,22 @@ namespace Assets.ViewModel.Controls.MainScene.Map
 		{
 			if (ShowInfo != null)
 				ShowInfo();
+		}
+
+		/// <summary>
+		/// Moves the map to where the unit is heading.
+		/// </summary>
+		public void OnShowTarget()
+		{
+			AppViewModel.MainScene.Context.GlobalMap.SetPosition(CurrentStaticState.Value.ToMapPos);
+		}
+
+		/// <summary>
+		/// Moves the map to the sector the unit came from.
+		/// </summary>
+		public void OnShowEnemy()
+		{
+			AppViewModel.MainScene.Context.GlobalMap.SetPosition(CurrentStaticState.Value.FromMapPos);
 		}
 
 		protected override void OnRefresh(UserReadContext user)

@@ -178,9 +178,9 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
          }
 
          new SaveAbilitiesCmd(abilities)
-            .IfStarting(() => { _saveCommandSent = true; })
-            .IfOk(() => { AppViewModel.Forms.OpenPrevious(); })
-            .IfFinished(() => { _saveCommandSent = false; })
+            .IfStarting(_ => { _saveCommandSent = true; })
+            .IfOk(_ => { AppViewModel.Forms.OpenPrevious(); })
+            .IfFinished(_ => { _saveCommandSent = false; })
             .Execute();
       }
 

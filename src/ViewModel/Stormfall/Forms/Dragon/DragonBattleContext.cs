@@ -242,7 +242,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
             }
 
             var command = new DragonRefreshMonsterCmd();
-            command.IfFinished(() =>
+            command.IfFinished(_ =>
             {
                 _isHitsOrDragonRefreshSent = false;
                 MarkAsDirtyAndResubscribe();
@@ -257,7 +257,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
         private void ExecuteHitsBuying()
         {
             var command = new DragonBuyHitsCmd();
-            command.IfFinished(MarkAsDirtyAndResubscribe);
+            command.IfFinished(_ => MarkAsDirtyAndResubscribe());
 
             command.Execute();
         }

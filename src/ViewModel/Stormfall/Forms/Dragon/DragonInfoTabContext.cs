@@ -303,7 +303,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
             var cmd = new ActivateAbilitiesCmd();
             // After the command finishes, the tab is rebuilt so the new active state and timer
             // subscription take effect.
-            cmd.IfFinished(MarkAsDirtyAndResubscribe).Execute();
+            cmd.IfFinished(_ => MarkAsDirtyAndResubscribe()).Execute();
         }
     }
 

@@ -114,7 +114,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
 			{
 				return;
 			}
-			new DragonRefreshMonsterCmd().IfFinished(() =>
+			new DragonRefreshMonsterCmd().IfFinished(_ =>
 			{
 				_isHitsOrDragonRefreshSent = false;
 				MarkAsDirtyAndResubscribe();
