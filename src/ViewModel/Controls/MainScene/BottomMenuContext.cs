@@ -197,7 +197,7 @@ namespace Assets.ViewModel.Controls.MainScene
       Log.Debug("OnShowAllianceClick");
       AppViewModel.Forms.Open(FormType.EmbassyForm, new Forms.Embassy.EmbassyContext.State(allianceCenter)
         {
-          TabToOpen = (inAlliance ? EmbassyTab.Alliance : EmbassyTab.Controls),
+          TabToOpen = (inAlliance ? EmbassyTab.AllianceInfo : EmbassyTab.Alliances),
           AlliancesTab = Forms.Embassy.AlliancesSubTabsContext.Tab.EnterToAlliance
         });
     }

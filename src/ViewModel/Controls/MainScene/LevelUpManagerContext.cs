@@ -74,7 +74,7 @@ namespace Assets.ViewModel.Controls.MainScene
 				if (user.Quests.GetFirstDepositState() == null)
 					return false;
 			}
-			AppViewModel.Forms.Open(FormType.AggressivePackItemsForm, new Assets.ViewModel.Forms.AggressivePackItems.AggressivePackFormContext.State());
+			AppViewModel.Forms.Open(FormType.AggressivePackItemsForm, new Assets.ViewModel.Base.Forms.AggressivePackItems.AggressivePackFormContext.State());
 			return true;
 		}
 

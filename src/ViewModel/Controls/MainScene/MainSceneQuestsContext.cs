@@ -363,7 +363,7 @@ namespace Assets.ViewModel.Controls.MainScene
 		public void OnAggressivePackClick()
 		{
 			AppViewModel.Forms.Open(FormType.AggressivePackItemsForm, 
-			                        new Assets.ViewModel.Forms.AggressivePackItems.AggressivePackFormContext.State {ShowBackButton = true});
+			                        new Assets.ViewModel.Base.Forms.AggressivePackItems.AggressivePackFormContext.State {ShowBackButton = true});
 		}
 
 		public void OnTreasureBoxOpenHandler()

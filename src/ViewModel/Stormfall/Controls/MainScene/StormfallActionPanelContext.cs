@@ -62,7 +62,7 @@ namespace Assets.ViewModel.Stormfall.Controls.MainScene
 		{
 			// Dragon abilities count only with the feature on and an active building of type 1000
 			// (arguments 1, 1 as passed).
-			IsDragonAbilityExists.Set(Assets.Model.Base.AppModel.Settings.Features.Dragon.Enabled && user.Sector.HasActiveBuilding(1000, 1, 1));
+			IsDragonAbilityExists.Set(Assets.Model.AppModel.Settings.Features.Dragon.Enabled && user.Sector.HasActiveBuilding(1000, 1, 1));
 			_bageTailResearch = IsDragonAbilityExists ? "/2" : "/1";
 		}
 

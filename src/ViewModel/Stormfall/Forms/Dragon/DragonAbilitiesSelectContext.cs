@@ -87,7 +87,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
 
          SimpleAbilities.Set(user, allAbilities
                                       .Where(ability => ability.AbilityType.GroupId != AbilityGroupId.Vip)
-                                      .Select(ability => new DragonBonusSelectionListItemContext.SelectionState
+                                      .Select((ability, index) => new DragonBonusSelectionListItemContext.SelectionState(index)
                                                          {
                                                             TypeId = ability.TypeId,
                                                             OnSelect = OnSimpleSelect
@@ -95,7 +95,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
 
          VipAbilities.Set(user, allAbilities
                                    .Where(ability => ability.AbilityType.GroupId == AbilityGroupId.Vip)
-                                   .Select(ability => new DragonBonusSelectionListItemContext.SelectionState
+                                   .Select((ability, index) => new DragonBonusSelectionListItemContext.SelectionState(index)
                                                       {
                                                          TypeId = ability.TypeId,
                                                          OnSelect = OnVipSelect
@@ -140,7 +140,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
          if (!item.IsLocked)
             item.IsSelected.Set(!item.IsSelected);
 
-         using (var user = Model.Base.AppModel.ReadUserOrUseCurrent())
+         using (var user = Model.AppModel.ReadUserOrUseCurrent())
          {
             CalculateSelectedCount(user);
          }
@@ -156,7 +156,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
             foreach (DragonBonusSelectionListItemContext context in VipAbilities)
                context.IsSelected.Set(context == item);
 
-         using (var user = Model.Base.AppModel.ReadUserOrUseCurrent())
+         using (var user = Model.AppModel.ReadUserOrUseCurrent())
          {
             CalculateSelectedCount(user);
          }

@@ -285,7 +285,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
                 {
                     if (resultHit.Damage > 0)
                     {
-                        _animationContext.Hit(user);
+                        _animationContext.Hit(user.Dragon.GetCurrentMonsterHealth(), resultHit.Damage, resultHit.Points);
                     }
                     else
                     {

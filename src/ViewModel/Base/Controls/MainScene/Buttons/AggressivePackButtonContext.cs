@@ -125,7 +125,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Buttons
                 return;
 
             bool statesCountMoreThenOne;
-            using (var user = Model.Base.AppModel.ReadUser())
+            using (var user = Model.AppModel.ReadUser())
             {
                 // The user is read only inside the using block; the count is copied out before any
                 // form opens.

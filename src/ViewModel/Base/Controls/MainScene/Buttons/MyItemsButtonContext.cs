@@ -115,7 +115,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Buttons
         public override void OnClick()
         {
             bool hasActiveItems;
-            using (var user = Model.Base.AppModel.ReadUser())
+            using (var user = Model.AppModel.ReadUser())
             {
                 hasActiveItems = user.Effect.GetAllActiveEffects(false).Any();
             }
