@@ -300,7 +300,7 @@ namespace Assets.ViewModel.Controls
                     return;
                 }
 
-                DurationText.Set(leftTime.Value.GetDateTimeString(DateFormatModes.Full));
+                DurationText.Set(DateFormatHelper.GetDateTimeString(leftTime.Value, DateFormatModes.Full));
 
                 if (_state == State.InProgressNonCancelableNonBoostable)
                 {

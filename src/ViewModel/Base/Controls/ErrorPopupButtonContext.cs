@@ -63,7 +63,7 @@ namespace Assets.ViewModel.Base.Controls
 			{
 				// The timer fires on a thread-pool thread, so the UI update is queued to the main
 				// thread.
-				EventQueue.Enqueue("ErrorPopupContext.Timer", UpdateButton);
+				AppModel.MainThread.EventQueue.Enqueue("ErrorPopupContext.Timer", UpdateButton);
 				if (DateTime.UtcNow <= _allowTime.Value)
 				{
 					// Reschedules once per second until the unlock time passes, then disposes

@@ -31,6 +31,8 @@ using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
 using Assets.Model.Common.Misc;
+using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel
 {

@@ -18,6 +18,7 @@ using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Base.Forms.Dragon;
 using Assets.Model.Common.Misc;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel
 {

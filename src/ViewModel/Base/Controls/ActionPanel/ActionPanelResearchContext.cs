@@ -29,6 +29,8 @@ using Assets.ViewModel.Base.Forms.TechInfo;
 using Assets.ViewModel.Forms.TechInfo;
 using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.Model.Common.Misc;
+using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel
 {

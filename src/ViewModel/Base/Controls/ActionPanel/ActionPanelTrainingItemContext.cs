@@ -30,6 +30,8 @@ using Assets.ViewModel.Base.Forms.UnitShop;
 using Assets.ViewModel.Forms.UnitShop;
 using Assets.Model.Common.Misc;
 using Assets.ViewModel.Forms.BuildingInfo;
+using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel
 {

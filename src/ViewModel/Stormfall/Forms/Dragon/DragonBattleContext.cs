@@ -19,6 +19,8 @@ using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Forms.Dragon;
 using Assets.Model.Common.Misc;
+using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
+using MiniBankHelper = Assets.Model.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Stormfall.Forms.Dragon
 {
