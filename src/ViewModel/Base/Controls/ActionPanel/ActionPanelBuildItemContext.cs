@@ -295,7 +295,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
             new BuildingShopContext.State
             {
               SlotId = freeSlot.Id,
-              TabToOpen = openWorkersTab ? BuildingShopContext.Tabs.Workers : BuildingShopContext.Tabs.Buildings
+              TabToOpen = openWorkersTab ? BuildingShopContext.Tabs.Workers : BuildingShopContext.Tabs.RegularBuildings
             });
         }
       }

@@ -242,7 +242,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
 			}
 
 			// The enemy row counts only military units; the other rows take every unit type.
-			var processedUnits = user.Units.GetUnits((this._state == States.Enemies ? UnitFilterTypeId.Military : UnitFilterTypeId.Any), unitFilterStateId, unitFilterOwnerId, TroopsOrderId.All);
+			var processedUnits = user.Units.GetUnits((this._state == States.Enemies ? UnitFilterTypeId.Troops : UnitFilterTypeId.Any), unitFilterStateId, unitFilterOwnerId, TroopsOrderId.All);
 			var nearestTime = default(TimeSpan);
 			this._nearestUnit = null;
 			for (var i = 0; i < processedUnits.Count; i++)

@@ -174,7 +174,7 @@ namespace Assets.ViewModel.Stormfall.Controls.MainScene.Sector
 
 		private void HideAllPointers(LayerId layerId, bool isActive)
 		{
-			if (layerId == LayerId.DefaultUILayer && isActive == false)
+			if (layerId == LayerId.Ground && isActive == false)
 			{
 				_moveToSlotId = -1;
 				HideAllSelectors();
