@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using Assets.Model;
+using Assets.Model.Common;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Logging;
@@ -14,6 +15,8 @@ using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Controls.Wizard;
 using Assets.Views;
 using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Common;
+using Assets.ViewModel.Base.Common.Login;
 using Assets.Dependencies.Logging;
 
 namespace Assets.ViewModel
@@ -47,6 +50,11 @@ namespace Assets.ViewModel
 		public static WaitingViewManager WaitingView { get; private set; }
 		public static SupportManager Support { get; private set; }
 		public static ConfigManager Config { get; private set; }
+		public static KayakoSupport KayakoSupport { get; private set; }
+		public static LoginManager Login { get; private set; }
+		public static FacebookHelper Facebook { get; private set; }
+		public static ViberHelper Viber { get; private set; }
+		public static DeepLinkManager DeepLink { get; private set; }
 
 		public static WizardManager Wizard
 		{
@@ -83,6 +91,11 @@ namespace Assets.ViewModel
 				WaitingView = new WaitingViewManager();
 				Support = new SupportManager();
 				Config = new ConfigManager();
+				KayakoSupport = new KayakoSupport();
+				Login = new LoginManager();
+				Facebook = new FacebookHelper();
+				Viber = new ViberHelper();
+				DeepLink = new DeepLinkManager();
 				ErrorPopupManager.Init();
 			}
 			Config.Apply(config);
@@ -133,6 +146,14 @@ namespace Assets.ViewModel
 			Log.Info("Restart");
 			Stop();
 			Start();
+		}
+
+		/// <summary>
+		/// Restarts with the login the user chose (a new game, another account).
+		/// </summary>
+		public static void RestartAndContinue(LoginParams loginParams)
+		{
+			Login.RequestRestart(loginParams);
 		}
 
 		public static void Suspend()

@@ -12,6 +12,7 @@ using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Popups;
 using UnityEngine;
 using Assets.Dependencies.Logging;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Common
 {

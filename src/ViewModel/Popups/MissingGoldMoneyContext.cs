@@ -8,6 +8,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms;
 using Assets.ViewModel.Forms.BlackMarket;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Popups
 {

@@ -5,6 +5,7 @@ using Assets.ViewModel.Common;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Popups
 {

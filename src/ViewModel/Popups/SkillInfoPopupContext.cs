@@ -15,6 +15,7 @@ using Assets.Model.Gameplay.Static.Data;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Popups
 {

@@ -7,6 +7,7 @@ using Assets.ViewModel.Common;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.BuildingInfo;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Popups
 {

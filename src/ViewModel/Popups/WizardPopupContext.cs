@@ -5,6 +5,7 @@ using Assets.Model.Gameplay;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls.Wizard;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Popups
 {

@@ -11,7 +11,7 @@ namespace Assets.Model.Common.Misc
         private const int WithoutSecondsFormatConst = 5;
         private const int ThreeValuesConst = 4;
 
-        public static string GetDateTimeString(TimeSpan time, DateFormatModes mode, bool shortFormat = false, bool shortLocalization = false)
+        public static string GetDateTimeString(this TimeSpan time, DateFormatModes mode, bool shortFormat = false, bool shortLocalization = false)
         {
             switch (mode)
             {

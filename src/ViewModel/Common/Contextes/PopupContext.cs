@@ -86,7 +86,7 @@ namespace Assets.ViewModel.Common.Contextes
             _closeAction = action;
         }
 
-        public void Close(bool sync)
+        public void Close(bool sync = false)
         {
             if (_closeAction != null)
                 _closeAction(sync);
@@ -119,7 +119,7 @@ namespace Assets.ViewModel.Common.Contextes
             _closeAction = action;
         }
 
-        public void Close(bool sync)
+        public void Close(bool sync = false)
         {
             if (_closeAction != null)
                 _closeAction(sync);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.Model.Common.Events;
+using Assets.Model;
 using Assets.Model.Gameplay;
 using UserEvent = Assets.Model.Common.Events.UserEvent;
 
@@ -17,6 +18,7 @@ namespace Assets.ViewModel.Common.Contextes
 		private readonly Action _markAsDirtyOnOther;
 		private readonly EventSubscriber _subscriber;
 		private UserEvent _onUserNormalized;
+		private Action _removePlainEvents = () => { };
 
 		public RefreshableContextSubscriber(Action<RefreshableMask> markAsDirty)
 		{
@@ -33,6 +35,9 @@ namespace Assets.ViewModel.Common.Contextes
 		public void Unsubscribe()
 		{
 			_subscriber.Unsubscribe();
+			var remove = _removePlainEvents;
+			_removePlainEvents = () => { };
+			remove();
 			// The normalization subscription is held apart from _subscriber, so it must be
 			// released separately.
 			DisableOnNormalized();
@@ -75,6 +80,15 @@ namespace Assets.ViewModel.Common.Contextes
 		public void Enable(EventNoExcept e)
 		{
 			_subscriber.Subscribe(e, () => _markAsDirtyOnOther());
+		}
+
+		/// <summary>
+		/// A plain event (a drop-down's OnItemSelected): add and remove attach and detach the handler.
+		/// </summary>
+		public void Enable(Action<Action> add, Action<Action> remove)
+		{
+			add(_markAsDirtyOnOther);
+			_removePlainEvents += () => remove(_markAsDirtyOnOther);
 		}
 
 		public void Enable<TArg0>(EventNoExcept<TArg0> e)

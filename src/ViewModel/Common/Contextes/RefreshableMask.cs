@@ -5,6 +5,7 @@ namespace Assets.ViewModel.Common.Contextes
     [Flags]
     public enum RefreshableMask
     {
+        None = 0,
         EventA = 1 << 0,
         EventB = 1 << 1,
         EventC = 1 << 2,

@@ -30,6 +30,8 @@ using Assets.ViewModel.Popups;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
 using Core = Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.TechInfo;
 
 #endregion
 

@@ -5,6 +5,7 @@ namespace Assets.ViewModel.Common.Navigation
 {
 	using System;
 	using Assets.Model;
+	using Assets.ViewModel.Base;
 
 	/// <summary>
 	/// Opens message boxes through the alerts popup manager, or through the platform's native

@@ -149,7 +149,7 @@ namespace Assets.ViewModel.Common.Navigation
 			}
 
 			_openedForms.Add(form);
-			form.Form.Open(form.Form.IsPage ? FormOpenMethod.FirstPage : FormOpenMethod.Clean, state);
+			form.Form.Open(form.Form.IsPage ? FormOpenMethod.NextPage : FormOpenMethod.Clean, state);
 			
 			if (OnFormStateChanged != null)
 				OnFormStateChanged(form.Form);

@@ -9,6 +9,7 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Forms.MailDialog;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.AllianceDescription
 {
@@ -60,7 +61,7 @@ namespace Assets.ViewModel.Forms.AllianceDescription
                 ShowRequestButton.Set(false);
             }
 
-            AllianceInfoControl.Set(user, CurrentState.AllianceId);
+            AllianceInfoControl.Set(user, CurrentState.AllianceId, false, false);
         }
 
         public void OnSendRequest()

@@ -10,6 +10,8 @@ using Assets.ViewModel.Common;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Popups;
 
 namespace Assets.ViewModel.Forms.AllianceSettings
 {

@@ -52,15 +52,15 @@ namespace Assets.ViewModel.Forms.AllianceStatistics
 		protected override void OnEnabled()
 		{
 			this.TabIndex.OnChange += this.TabIndexOnOnChange;
-			this.TroopsType.OnItemSelected.Subscribe(this.MarkAsDirty);
-			this.SortType.OnItemSelected.Subscribe(this.MarkAsDirty);
+			this.TroopsType.OnItemSelected += this.MarkAsDirty;
+			this.SortType.OnItemSelected += this.MarkAsDirty;
 		}
 
 		protected override void OnDisabled()
 		{
 			this.TabIndex.OnChange -= this.TabIndexOnOnChange;
-			this.TroopsType.OnItemSelected.Unsubscribe(this.MarkAsDirty);
-			this.SortType.OnItemSelected.Unsubscribe(this.MarkAsDirty);
+			this.TroopsType.OnItemSelected -= this.MarkAsDirty;
+			this.SortType.OnItemSelected -= this.MarkAsDirty;
 		}
 
 		protected void TabIndexOnOnChange()

@@ -14,6 +14,7 @@ using Assets.ViewModel.Base.Forms.AggressivePackItems;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Popups;
 using Assets.Dependencies.Logging;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.Bank
 {

@@ -10,6 +10,7 @@ using Assets.ViewModel.Controls;
 using Assets.ViewModel.Popups;
 using Assets.Model;
 using Assets.Model.Common.Localization;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.Bioreactor
 {

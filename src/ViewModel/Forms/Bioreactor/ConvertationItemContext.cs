@@ -12,6 +12,7 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.Bioreactor
 {

@@ -10,6 +10,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Base.Controls;
+using Assets.Model.Base.Gameplay.Quests.Completions;
 
 namespace Assets.ViewModel.Forms.BlackMarket
 {

@@ -14,6 +14,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Popups;
 using System.Linq;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.BlackMarket
 {
@@ -159,9 +160,7 @@ namespace Assets.ViewModel.Forms.BlackMarket
 			this._isBoughtItem = data.IsBoughtItem;
 			this.Item = data.Item;
 			this.Id = this.Item.Id;
-			// Wrapping in a nullable means the null check below never stops this method; every
-			// later step runs for any item that is not null.
-			this.ItemType = new BlackMarketItemHelper.ItemType?(BlackMarketItemHelper.GetItemType(data.Item));
+			this.ItemType = BlackMarketItemHelper.GetItemType(data.Item);
 			if (this.ItemType == null)
 			{
 				return;

@@ -18,6 +18,8 @@ using Assets.ViewModel.Forms;
 using Assets.ViewModel.Forms.TechInfo;
 using Assets.ViewModel.Popups;
 using UnityEngine;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.TechInfo;
 
 namespace Assets.ViewModel.Forms.BlackMarket
 {
@@ -128,7 +130,7 @@ namespace Assets.ViewModel.Forms.BlackMarket
 			{
 			case ItemType.CaravansBoost:
 				name = localizator.Localize("forms-blackMarket-protoCrystals-caravanBoost");
-				crystalsCount = _caravanBoostType.Price.BlackCrystals;
+				crystalsCount = (long)_caravanBoostType.Price.BlackCrystals;
 				description = string.Format("+{0}%", _caravanBoostType.BoostValue);
 				itemSpriteIndex = 0;
 				buttonText = localizator.Localize("forms-blackMarket-items-buttonBuyAndUse");
@@ -136,7 +138,7 @@ namespace Assets.ViewModel.Forms.BlackMarket
 				break;
 			case ItemType.ExtraFavouriteUsers:
 				name = localizator.Localize("forms-blackMarket-protoCrystals-extraFavouriteUsers", StaticData.Current.KnownUsersData.MaxExtraFavoriteUsersLimit);
-				crystalsCount = _extraFavouriteUsersType.Price.BlackCrystals;
+				crystalsCount = (long)_extraFavouriteUsersType.Price.BlackCrystals;
 				description = string.Format("+{0}", _extraFavouriteUsersType.BoostValue);
 				itemSpriteIndex = 1;
 				buttonText = localizator.Localize("forms-blackMarket-items-buttonBuyAndUse");
@@ -196,7 +198,7 @@ namespace Assets.ViewModel.Forms.BlackMarket
 				partsCount = drawingType.DrawingInfo.PartsCount;
 
 				name = techType.Name;
-				crystalsCount = drawingType.DrawingInfo.PricePerPart.BlackCrystals;
+				crystalsCount = (long)drawingType.DrawingInfo.PricePerPart.BlackCrystals;
 				description = localizator.Localize("forms-blackMarket-protoCrystals-part", _partNumber);
 				itemSpriteIndex = 0;
 				buttonText = localizator.Localize("forms-blackMarket-items-buttonBuy");

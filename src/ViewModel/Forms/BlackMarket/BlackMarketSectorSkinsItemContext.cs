@@ -9,6 +9,7 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.BlackMarket
 {
@@ -43,7 +44,7 @@ namespace Assets.ViewModel.Forms.BlackMarket
 		protected override void Refresh(UserReadContext user)
 		{
 			// The displayed id comes from the map helper rather than straight from the skin type.
-			TypeId.Set(GlobalMapSectorsHelper.GetCustomSectorSkin(Type.Value.Id));
+			TypeId.Set((int)GlobalMapSectorsHelper.GetCustomSectorSkin(Type.Value.Id));
 
 			Name.Set(Type.Value.NameLocalized);
 			// Skins without a defence bonus keep whatever DefenceBonus already held.

@@ -8,6 +8,7 @@ using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.UnitInfo;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.BlackMarket
 {

@@ -120,7 +120,7 @@ namespace Assets.ViewModel.Forms.BlackMarket
 
       public void OnOpenCallback()
       {
-         AppViewModel.Forms.Open(FormType.UnitInfoForm, new UnitInfoContext.State(Type.Value, UnitInfoContext.UnitSource.BlackMarket));
+         AppViewModel.Forms.Open(FormType.UnitInfoForm, new UnitInfoContext.State(Type.Value, UnitInfoContext.UnitSource.BlackMarket, null, TroopsOwnerType.Own));
       }
    }
 }

@@ -71,7 +71,7 @@ namespace Assets.ViewModel.Forms.Boost
             AccelerationIconId.Set(Assets.Model.Common.Misc.BoostsHelper.GetAccelerationBoostIconId(_currentState.Item));
             AmountInStock.Set(Localizer.Instance.Localize("forms-blackMarket-items-inStock", state.Count));
             Name.Set(Localizer.Instance.Localize("forms-blackMarket-items-constructionBoostHeader"));
-            AccelerationValue.Set(Localizer.Instance.Localize("forms-blackMarket-items-constructionBoostAcceleration", Assets.Model.Common.Misc.DateFormatHelper.GetDateTimeString(TimeSpan.FromSeconds(_currentState.Item.BoostData.TimeSeconds))));
+            AccelerationValue.Set(Localizer.Instance.Localize("forms-blackMarket-items-constructionBoostAcceleration", Assets.Model.Common.Misc.DateFormatHelper.GetDateTimeString(TimeSpan.FromSeconds(_currentState.Item.BoostData.TimeSeconds), Assets.Model.Common.Misc.DateFormatModes.Full)));
             // This is raw seconds, kept beside the formatted AccelerationValue text, for callers
             // that need the number.
             AccelerationSeconds = _currentState.Item.BoostData.TimeSeconds;

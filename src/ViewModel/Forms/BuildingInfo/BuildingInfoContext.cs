@@ -96,7 +96,7 @@ namespace Assets.ViewModel.Forms.BuildingInfo
 
             // The tab is configured before the subscriptions, so its own Subscribe sees the new
             // reference.
-            BuildingInfo.Set(CurrentState.ObjectRef, CurrentState.SlotId, CurrentState.CurrentSotRef, CurrentState.Mode);
+            BuildingInfo.Set(CurrentState.ObjectRef, TitleText, CurrentState.SlotId, CurrentState.CurrentSotRef, (BuildingInfoTabContext.Mode)CurrentState.Mode);
 
             var sceneObject = CurrentState.ObjectRef.Get(user);
 

@@ -12,6 +12,7 @@ using Assets.Model.Gameplay.Users;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Common.Contextes;
+using Assets.Model.Gameplay.Static;
 
 namespace Assets.ViewModel.Forms.BuildingShop
 {
@@ -157,7 +158,7 @@ namespace Assets.ViewModel.Forms.BuildingShop
             {
                 SceneObject robot = CurrentState.CurrentRobotRef.Get(user);
                 BuildingLevelInfo sotRobotlevelInfo = robot.Type.BuildingInfo.GetLevelInfo(1);
-                sceneObjectTypes = user.Buying.ShopTabs[(ShopTab) _openedTab].Where(sot =>
+                sceneObjectTypes = user.Buying.ShopTabs[(int)(ShopTab)_openedTab].Where(sot =>
                 {
                     var levelInfo = sot.BuildingInfo.GetLevelInfo(1);
                     return levelInfo.DefenceBonusPoints != null && sotRobotlevelInfo.DefenceBonusPoints != null &&
@@ -165,7 +166,7 @@ namespace Assets.ViewModel.Forms.BuildingShop
                 }).ToList();
             }
             else
-                sceneObjectTypes = user.Buying.ShopTabs[(ShopTab)_openedTab];
+                sceneObjectTypes = user.Buying.ShopTabs[(int)(ShopTab)_openedTab];
             var slotKind = GetCurrentSlotKind();
 
             // Lock state is computed once per type so the sort comparison does not call Buyable

@@ -78,15 +78,15 @@ namespace Assets.ViewModel.Forms.BuildingShop
 			// before that is not, and disabled when both before it are free. For example, with
 			// Busy, Busy, Free, Free, index 2 is Normal and index 3 is Next. Indexes 0 and 1 are
 			// always Normal.
-			if (worker.State == WorkerState.Free && _workerIndex > 1)
+			if (worker.State == WorkerState.Disabled && _workerIndex > 1)
 			{
 				var prevWorkerInfo = user.Workers.Workers[_workerIndex - 1];
 				var prevprevWorkerInfo = user.Workers.Workers[_workerIndex - 2];
-				if (prevWorkerInfo.State == WorkerState.Free && prevprevWorkerInfo.State != WorkerState.Free)
+				if (prevWorkerInfo.State == WorkerState.Disabled && prevprevWorkerInfo.State != WorkerState.Disabled)
 				{
 					VisibleState.Set((int)State.Next);
 				}
-				else if (prevWorkerInfo.State == WorkerState.Free && prevprevWorkerInfo.State == WorkerState.Free)
+				else if (prevWorkerInfo.State == WorkerState.Disabled && prevprevWorkerInfo.State == WorkerState.Disabled)
 				{
 					VisibleState.Set((int)State.Disabled);
 				}
@@ -128,7 +128,7 @@ namespace Assets.ViewModel.Forms.BuildingShop
 				BuildingTypeId.Set(-1);
 				BuildingLevel.Set(0);
 			}
-			else if (worker.State == WorkerState.Free)
+			else if (worker.State == WorkerState.Disabled)
 			{
 				IsWorkerBought.Set(false);
 				IsReadyForWork.Set(false);

@@ -14,6 +14,8 @@ using Assets.ViewModel.Forms.TroopsInfo.TroopsClassification;
 using Assets.ViewModel.Forms.TroopsSending;
 using Assets.ViewModel.Base.Forms.BuildingInfo;
 using Assets.ViewModel.Base.Controls.DropDown;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.TroopsSending;
 
 
 namespace Assets.ViewModel.Forms.Bunker
@@ -89,7 +91,7 @@ namespace Assets.ViewModel.Forms.Bunker
 
 		protected override void Subscribe(UserReadContext user)
 		{
-			Subscriber.Enable(KindIdDropDown.OnItemSelected);
+			Subscriber.Enable(h => KindIdDropDown.OnItemSelected += h, h => KindIdDropDown.OnItemSelected -= h);
 			Subscriber.Enable<Unit>(user.Units.OnUnitStateChanged);
 		}
 
@@ -167,7 +169,7 @@ namespace Assets.ViewModel.Forms.Bunker
 				{
 					if (_inBuildingInfo)
 					{
-						BuildingInfo.Set(CurrentState.ObjectRef, CurrentState.SlotId);
+						BuildingInfo.Set(CurrentState.ObjectRef, TitleText, CurrentState.SlotId);
 						_currentTab = BuildingInfo;
 						_inBuildingInfo = false;
 						_inTroopsInfo = true;
@@ -194,12 +196,12 @@ namespace Assets.ViewModel.Forms.Bunker
 
 		public void OnClickSendToBunker()
 		{
-			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State() {TargetId = _userId, FilterCategory = TroopsFilterCategories.ThisUserAll, OrderId = TroopsOrderId.Bunker});
+			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State() { FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = AppModel.UserId, TargetId = _userId }, Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserAll }, OrderId = TroopsOrderId.Bunker });
 		}
 
 		public void OnClickReturnFromBunker()
 		{
-			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State() {TargetId = _userId, FilterCategory = TroopsFilterCategories.ThisUserInBunker, OrderId = TroopsOrderId.Return});
+			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State() { FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = AppModel.UserId, TargetId = _userId }, Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserInBunker }, OrderId = TroopsOrderId.Return });
 		}
 
 		public enum Tab

@@ -20,6 +20,9 @@ using Assets.Dependencies.Logging;
 namespace Assets.ViewModel.Forms.Chat
 {
 	using System.Linq;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Controls.MainScene;
+using Assets.ViewModel.Base.Popups;
 
 
 	/// <summary>

@@ -17,6 +17,7 @@ using Assets.ViewModel.Forms.CommandCenter.TroopsInSector;
 using Assets.ViewModel.Forms.CommandCenter.UnitsAtFront;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Base.Forms.BuildingInfo;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.CommandCenter
 {
@@ -179,7 +180,7 @@ namespace Assets.ViewModel.Forms.CommandCenter
                 case Tab.Info:
                     // The info tab is re-bound to the current object and slot each time it is
                     // opened.
-                    BuildingInfo.Set(CurrentState.ObjectRef, CurrentState.SlotId);
+                    BuildingInfo.Set(CurrentState.ObjectRef, TitleText, CurrentState.SlotId);
                     return BuildingInfo;
                 case Tab.TroopsInSector:
                     return TroopsInSector;

@@ -12,6 +12,9 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Forms.Boost;
+using Assets.ViewModel.Base;
+using Assets.Model.Base.Gameplay.Quests;
+using Assets.ViewModel.Base.Forms.Boost;
 
 namespace Assets.ViewModel.Forms.DailyQuests
 {

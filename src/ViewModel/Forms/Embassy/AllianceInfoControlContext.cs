@@ -19,6 +19,9 @@ namespace Assets.ViewModel.Forms.Embassy
     using Assets.ViewModel.Forms.Embassy.EmbassyItems;
     using Assets.ViewModel.Forms.Ratings;
     using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
+using AllianceInfoContext = Assets.ViewModel.Base.Forms.Alliances.AllianceInfoContext;
+using Assets.ViewModel.Base.Forms.Embassy;
 
     #endregion
 
@@ -140,7 +143,7 @@ namespace Assets.ViewModel.Forms.Embassy
             // shorter than the static type list.
             foreach (
                 AllianceAchievementType achievementType in StaticData.Current.AllianceData.AchievementTypes.Where(
-                    t => t != null && !IsAchievemntDisabled(t.TypeId)))
+                    t => t != null && !IsAchievemntDisabled((int)t.TypeId)))
             {
                 var achievementContext = new AchieveItemContext();
                 AllianceAchievement achievement = achievementData.Achievements.FirstOrDefault(a => a.TypeId == achievementType.TypeId);

@@ -15,6 +15,7 @@ namespace Assets.ViewModel.Forms.Embassy
     using Assets.ViewModel.Common.Contextes.Core;
     using Assets.ViewModel.Forms.Embassy.Emblem;
     using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
 
     #endregion
 

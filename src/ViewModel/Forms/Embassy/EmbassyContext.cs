@@ -12,6 +12,7 @@ namespace Assets.ViewModel.Forms.Embassy
     using Assets.ViewModel.Common.Contextes;
     using Assets.ViewModel.Common.Contextes.Core;
     using Assets.ViewModel.Forms.AllianceSettings;
+using Assets.ViewModel.Base;
 
     #endregion
 
@@ -72,7 +73,7 @@ namespace Assets.ViewModel.Forms.Embassy
         {
             CheckEmptyState();
             TitleText.SetLocalizedValue("forms-embassy-header");
-            BuildingInfo.Set(CurrentState.ObjectRef, CurrentState.SlotId);
+            BuildingInfo.Set(CurrentState.ObjectRef, TitleText, CurrentState.SlotId);
             TabIndex.OnChange += OnChange;
         }
 
@@ -187,7 +188,7 @@ namespace Assets.ViewModel.Forms.Embassy
             switch (tab)
             {
                 case Tab.BuildingInfo:
-                    BuildingInfo.Set(CurrentState.ObjectRef, CurrentState.SlotId);
+                    BuildingInfo.Set(CurrentState.ObjectRef, TitleText, CurrentState.SlotId);
                     _currentTab = BuildingInfo;
                     break;
                 case Tab.AllianceInfo:

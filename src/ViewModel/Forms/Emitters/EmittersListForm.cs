@@ -28,6 +28,9 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
 using Assets.ViewModel.Popups;
 using Assets.Model.Base.Gameplay.Map;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Emitters;
+using Assets.ViewModel.Base.Forms.TroopsSending;
 
 namespace Assets.ViewModel.Forms.Emitters
 {
@@ -123,7 +126,7 @@ namespace Assets.ViewModel.Forms.Emitters
             AntigenCount.Set(string.Format("[{2}]{0}[-]/{1}", towerData.Antigen, staticTowerData.AntigenLimitByLevel[towerData.Level - 1], "FF0000"));
             // AntigenLimitByLevel is indexed by level minus one, like the images, so it needs one
             // entry per level including the max level.
-            AntigenOccupancy.Set((float)towerData.Antigen / staticTowerData.AntigenLimitByLevel[towerData.Level - 1]);
+            AntigenOccupancy.Set((float)(towerData.Antigen / staticTowerData.AntigenLimitByLevel[towerData.Level - 1]));
             // Only the leader or a deputy is shown the send-antigen button.
             ShowSendAntigenButton.Set(user.Alliance.UserRankId == AllianceMemberRankId.Leader ||
                                       user.Alliance.UserRankId == AllianceMemberRankId.Deputy);
@@ -340,9 +343,9 @@ namespace Assets.ViewModel.Forms.Emitters
         {
             AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
             {
-                FilterCategory = TroopsFilterCategories.ThisUserAll,
-                OrderId = TroopsOrderId.Occupation,
-                TargetId = -_note.Id
+                FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = AppModel.UserId, TargetId = -_note.Id },
+                Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserAll },
+                OrderId = TroopsOrderId.Occupation
             });
         }
 
@@ -350,9 +353,9 @@ namespace Assets.ViewModel.Forms.Emitters
         {
             AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
             {
-                FilterCategory = TroopsFilterCategories.ThisUserAll,
-                OrderId = TroopsOrderId.Intelligence,
-                TargetId = -_note.Id
+                FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = AppModel.UserId, TargetId = -_note.Id },
+                Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserAll },
+                OrderId = TroopsOrderId.Intelligence
             });
         }
         #endregion

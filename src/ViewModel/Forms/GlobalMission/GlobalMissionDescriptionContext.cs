@@ -10,6 +10,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
 using Assets.Model.Network.GameServer;
+using Assets.Model.Base.Gameplay.Quests;
 
 namespace Assets.ViewModel.Forms.GlobalMission
 {

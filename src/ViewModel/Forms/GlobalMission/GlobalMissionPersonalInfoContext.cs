@@ -11,6 +11,8 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.Radar;
 using Assets.ViewModel.Forms.Questinfo;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Questinfo;
 
 namespace Assets.ViewModel.Forms.GlobalMission
 {

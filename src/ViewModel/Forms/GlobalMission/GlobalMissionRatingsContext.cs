@@ -92,7 +92,7 @@ namespace Assets.ViewModel.Forms.GlobalMission
 			_currentLeagueIndex = -1;
 
 			Subscriber.Enable(user.Quests.QuestStateChanged, user.GlobalEvents.GlobalMission);
-			Subscriber.Enable(LeagueDropDown.OnItemSelected);
+			Subscriber.Enable(h => LeagueDropDown.OnItemSelected += h, h => LeagueDropDown.OnItemSelected -= h);
 		}
 
 		protected override void Refresh(UserReadContext user)

@@ -89,7 +89,7 @@ namespace Assets.ViewModel.Forms.HospitalForm
 			switch (tab)
 			{
 				case Tab.BuildingInfo:
-					BuildingInfo.Set(_buildingRef);
+					BuildingInfo.Set(_buildingRef, TitleText);
 					_context = BuildingInfo;
 					break;
 				case Tab.Hospital:

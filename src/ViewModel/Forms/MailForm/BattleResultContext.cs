@@ -21,6 +21,9 @@ namespace Assets.ViewModel.Forms.MailForm
     using System;
     using System.Collections.Generic;
     using System.Linq;
+using Assets.ViewModel.Base;
+using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.ViewModel.Base.Forms.TroopsSending;
 
     /// <summary>
     /// Form context for one mail report, keyed by State.MessageId. It fills the battle sides,
@@ -65,7 +68,8 @@ namespace Assets.ViewModel.Forms.MailForm
         public void AdditionalTroopsCallback()
         {
             TroopsSendingContext.State state = new TroopsSendingContext.State {
-                OwnerId = AppModel.UserId
+                FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = AppModel.UserId },
+                Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserAll }
             };
             RaidLocation raidLocation = null;
             LocationNote locationNote = null;
@@ -106,26 +110,26 @@ namespace Assets.ViewModel.Forms.MailForm
             }
             if (raidLocation != null)
             {
-                state.MapObjectType = MapObjectTypeId.RaidLocation;
-                state.TargetId = raidLocation.Id;
+                state.FilterSettings.MapObjTypeId = MapObjectTypeId.RaidLocation;
+                state.FilterSettings.TargetId = raidLocation.Id;
                 // Medusa raid locations take a different order from every other raid location
                 // kind.
                 state.OrderId = (raidLocation.KindId == RaidLocationKindId.Medusa) ? TroopsOrderId.ColonyGunFire : TroopsOrderId.NotAVirus;
             }
             else if (locationNote != null)
             {
-                state.MapObjectType = MapObjectTypeId.UserOrLocation;
+                state.FilterSettings.MapObjTypeId = MapObjectTypeId.UserOrLocation;
                 // The id is negated back, so the target id stays negative like the SectorUserId it
                 // came from.
-                state.TargetId = -locationNote.Id;
+                state.FilterSettings.TargetId = -locationNote.Id;
                 // After a failed scouting of a location, the follow-up is a reinforcement.
                 // Otherwise it is a raid.
                 state.OrderId = ((attackerTroopsOrder == TroopsOrderId.Intelligence) && !attackerWon) ? TroopsOrderId.Reinforcement : TroopsOrderId.Raid;
             }
             else if (userNote != null)
             {
-                state.MapObjectType = MapObjectTypeId.UserOrLocation;
-                state.TargetId = userNote.Id;
+                state.FilterSettings.MapObjTypeId = MapObjectTypeId.UserOrLocation;
+                state.FilterSettings.TargetId = userNote.Id;
                 state.OrderId = TroopsOrderId.Robbery;
             }
             else
@@ -171,7 +175,7 @@ namespace Assets.ViewModel.Forms.MailForm
                     context.Messages.MarkMessageAsRead(message1.Header.Id);
                 }
             }
-            this.ReportItemContext.Set(message1);
+            this.ReportItemContext.Set(new BaseReportContext.Parameters { Message = message1 });
             this.ReportItemContext.IsRead.Set(true);
             switch (message1.Body.TypeId)
             {
@@ -220,7 +224,7 @@ namespace Assets.ViewModel.Forms.MailForm
         /// Priority is player note, then location note, then raid location. With none of them the
         /// side is shown as Morgana.
         /// </summary>
-        private static void UpdateNote(NoteContext noteContext, AdvisersReportsItems.AdvisersReportHelper.Notes notes)
+        private static void UpdateNote(NoteContext noteContext, AdvisersReportHelper.Notes notes)
         {
             if (notes.UserNote != null)
             {
@@ -253,8 +257,8 @@ namespace Assets.ViewModel.Forms.MailForm
             // logged-in user is used.
             long userId = message.Header.RefUserId ?? AppModel.UserId;
             bool isIntelligence = br.AttackerTroopsOrder == TroopsOrderId.Intelligence;
-            AdvisersReportsItems.AdvisersReportHelper.Notes attackerNotes = AdvisersReportsItems.AdvisersReportHelper.GetAttackerNotes(user, message);
-            AdvisersReportsItems.AdvisersReportHelper.Notes defenderNotes = AdvisersReportsItems.AdvisersReportHelper.GetDefenderNotes(user, message);
+            AdvisersReportHelper.Notes attackerNotes = AdvisersReportHelper.GetAttackerNotes(user, message);
+            AdvisersReportHelper.Notes defenderNotes = AdvisersReportHelper.GetDefenderNotes(user, message);
             if ((br.AttackerUserId == userId) && !attackerNotes.IsMorgana)
             {
                 UpdateNote(this.FirstNote, attackerNotes);
@@ -282,7 +286,7 @@ namespace Assets.ViewModel.Forms.MailForm
                     this.IsIntelligentSuccess.Set(br.AttackerWon);
                     if (br.IntelligenceResult != null)
                     {
-                        this.ShowIntelligentResources.Set(AdvisersReportsItems.AdvisersReportHelper.IsUserSector(br));
+                        this.ShowIntelligentResources.Set(AdvisersReportHelper.IsUserSector(br));
                         this.IsIntelligentResourcesEmpty.Set(br.IntelligenceResult.Resources.IsEmpty());
                         this.IsIntelligentTroopEmpty.Set(br.IntelligenceResult.Troops == null);
                         this.IntelligentSectorResources.Set(br.IntelligenceResult.Resources, string.Empty, null, null);
@@ -314,9 +318,9 @@ namespace Assets.ViewModel.Forms.MailForm
             // This must run before ActionPanelActivity, which reads NeedAdditionalTroops.
             this.UpdateAdditionalTroopsRequirement(br);
             this.ActionPanelActivity.Set(this.CanUseHospital.Value || this.NeedAdditionalTroops.Value);
-            MilitaryReportItemContext.Result result = AdvisersReportsItems.AdvisersReportHelper.GetWonState(message) ? MilitaryReportItemContext.Result.Win : MilitaryReportItemContext.Result.Lose;
+            MilitaryReportItemContext.Result result = AdvisersReportHelper.GetWonState(message) ? MilitaryReportItemContext.Result.Win : MilitaryReportItemContext.Result.Lose;
             this.ResultType.Set((int) result);
-            this.TitleText.Set(AdvisersReportsItems.AdvisersReportHelper.GetBattleResultTypeTitle(result));
+            this.TitleText.Set(AdvisersReportHelper.GetBattleResultTypeTitle(result));
         }
 
         /// <summary>

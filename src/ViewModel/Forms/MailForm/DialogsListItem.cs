@@ -7,6 +7,7 @@ namespace Assets.ViewModel.Forms.MailForm
     using Assets.ViewModel.Common.Contextes.Core;
     using Assets.ViewModel.Controls;
     using Assets.ViewModel.Forms.MailDialog;
+using Assets.ViewModel.Base;
 
     /// <summary>
     /// One row in the private conversation list.

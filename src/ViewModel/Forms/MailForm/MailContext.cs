@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Model;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
@@ -12,6 +13,7 @@ using Assets.ViewModel.Forms.MailDialog;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Controls.DropDown;
 using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.MailForm
 {
@@ -240,12 +242,12 @@ namespace Assets.ViewModel.Forms.MailForm
         protected override void Subscribe(UserReadContext user)
         {
             Subscriber.Enable(user.Messages.OnMessagesChanged);
-            Subscriber.Enable(DropDown.OnItemSelected);
+            Subscriber.Enable(h => DropDown.OnItemSelected += h, h => DropDown.OnItemSelected -= h);
         }
 
         protected override void Refresh(UserReadContext user)
         {
-            Reports.Set(MailHelper.GetMilitaryReports(user, (MailHelper.MilitaryReportsTypes)DropDown.Index));
+            Reports.Set(MailHelper.GetMilitaryReports(user, (MailHelper.MilitaryReportsTypes)DropDown.Index).Select(m => new BaseReportContext.Parameters { Message = m }));
         }
 
         public void UpdateEditMode()
@@ -299,12 +301,12 @@ namespace Assets.ViewModel.Forms.MailForm
         protected override void Subscribe(UserReadContext user)
         {
             Subscriber.Enable(user.Messages.OnMessagesChanged);
-            Subscriber.Enable(DropDown.OnItemSelected);
+            Subscriber.Enable(h => DropDown.OnItemSelected += h, h => DropDown.OnItemSelected -= h);
         }
 
         protected override void Refresh(UserReadContext user)
         {
-            Reports.Set(MailHelper.GetScientificMessagesList(user, (MailHelper.ScientificReportsTypes)DropDown.Index));
+            Reports.Set(MailHelper.GetScientificMessagesList(user, (MailHelper.ScientificReportsTypes)DropDown.Index).Select(m => new BaseReportContext.Parameters { Message = m }));
         }
 
         public void UpdateEditMode()
@@ -352,12 +354,12 @@ namespace Assets.ViewModel.Forms.MailForm
         protected override void Subscribe(UserReadContext user)
         {
             Subscriber.Enable(user.Messages.OnMessagesChanged);
-            Subscriber.Enable(DropDown.OnItemSelected);
+            Subscriber.Enable(h => DropDown.OnItemSelected += h, h => DropDown.OnItemSelected -= h);
         }
 
         protected override void Refresh(UserReadContext user)
         {
-            Reports.Set(MailHelper.GetSocialReports(user, (MailHelper.SocialReportsTypes)DropDown.Index));
+            Reports.Set(MailHelper.GetSocialReports(user, (MailHelper.SocialReportsTypes)DropDown.Index).Select(m => new BaseReportContext.Parameters { Message = m }));
         }
 
         public void UpdateEditMode()

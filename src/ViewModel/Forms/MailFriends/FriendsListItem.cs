@@ -11,6 +11,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.MailDialog;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.MailFriends
 {

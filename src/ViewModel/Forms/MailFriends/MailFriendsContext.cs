@@ -8,6 +8,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.CommandCenter.Contacts;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Controls.DropDown;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.MailFriends
 {
@@ -54,7 +55,7 @@ namespace Assets.ViewModel.Forms.MailFriends
         {
             // Every time the form subscribes, the favourites-only switch is turned off.
             FavoritesFilterOn.Set(false);
-            Subscriber.Enable(DropDownMenu.OnItemSelected);
+            Subscriber.Enable(h => DropDownMenu.OnItemSelected += h, h => DropDownMenu.OnItemSelected -= h);
             Subscriber.Enable(user.KnownUsers.OnContactsChanged);
             Subscriber.Enable(user.KnownUsers.OnFavoriteUsersChanged);
         }

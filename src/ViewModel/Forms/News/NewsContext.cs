@@ -12,6 +12,8 @@ using Assets.ViewModel.Forms.ScientificCenter;
 using Assets.ViewModel.Forms.UnitShop;
 using Assets.ViewModel.Forms.Questinfo;
 using UnityEngine;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Questinfo;
 
 namespace Assets.ViewModel.Forms.News
 {

@@ -14,6 +14,8 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Boost;
 
 namespace Assets.ViewModel.Forms.Obelisk
 {

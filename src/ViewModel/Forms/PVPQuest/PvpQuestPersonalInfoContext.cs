@@ -13,6 +13,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.MailFriends;
 using Assets.ViewModel.Forms.Questinfo;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.PVPQuest
 {

@@ -91,7 +91,7 @@ namespace Assets.ViewModel.Forms.PVPQuest
             _currentLeagueIndex = -1;
 
             Subscriber.Enable(user.Quests.QuestStateChanged, user.GlobalEvents.PvP);
-            Subscriber.Enable(LeagueDropDown.OnItemSelected);
+            Subscriber.Enable(h => LeagueDropDown.OnItemSelected += h, h => LeagueDropDown.OnItemSelected -= h);
         }
 
 

@@ -10,6 +10,8 @@ using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Popups;
 
 namespace Assets.ViewModel.Forms.Questinfo
 {

@@ -16,6 +16,9 @@ using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Forms.SideMissions;
 using Assets.Model.Base.Gameplay.Quests;
+using Assets.ViewModel.Base;
+using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.ViewModel.Base.Forms.Questinfo;
 
 namespace Assets.ViewModel.Forms.Quests
 {

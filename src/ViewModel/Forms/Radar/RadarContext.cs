@@ -93,9 +93,8 @@ namespace Assets.ViewModel.Forms.Radar
       TabIndex.OnChange += TabIndexOnChange;
       
       TitleText.SetLocalizedValue("forms-radar-header");
-      BuildingInfo.Set(CurrentState.ObjectRef);
-      RaidLocations.Set(CurrentState.ObjectRef);
-      Locations.Set(CurrentState.ObjectRef);
+      BuildingInfo.Set(CurrentState.ObjectRef, TitleText);
+      Locations.Set();
       SideMissionTabShow.Set(AppModel.Settings.Features.StoryRaidsEnabled);
 
       // While the app is inactive the form is marked dirty so that Refresh runs again later.
@@ -152,7 +151,7 @@ namespace Assets.ViewModel.Forms.Radar
       switch (tab)
       {
         case Tab.BuildingInfo:
-          BuildingInfo.Set(CurrentState.ObjectRef);
+          BuildingInfo.Set(CurrentState.ObjectRef, TitleText);
           _currentTab = BuildingInfo;
           break;
         case Tab.RaidLocations:

@@ -70,8 +70,8 @@ namespace Assets.ViewModel.Forms.Radar
       Subscriber.Enable(user.Locations.LocationsChanged);
       if (_dataRecieved)
       {
-        Subscriber.Enable(DropDownMenuState.OnItemSelected);
-        Subscriber.Enable(DropDownMenuTypes.OnItemSelected);
+        Subscriber.Enable(h => DropDownMenuState.OnItemSelected += h, h => DropDownMenuState.OnItemSelected -= h);
+        Subscriber.Enable(h => DropDownMenuTypes.OnItemSelected += h, h => DropDownMenuTypes.OnItemSelected -= h);
       }
     }
 

@@ -23,6 +23,9 @@ using Assets.ViewModel.Forms.TroopsSending;
 using Assets.ViewModel.Popups;
 using Assets.Views.Controls.MainScene.Map;
 using Assets.Model.Base.Gameplay.Map;
+using Assets.ViewModel.Base;
+using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.ViewModel.Base.Forms.TroopsSending;
 
 namespace Assets.ViewModel.Forms.Radar
 {
@@ -180,9 +183,8 @@ namespace Assets.ViewModel.Forms.Radar
 				{
 					AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 					{
-						OwnerId = AppModel.UserId,
-						TargetId = this._raidLocationId,
-						MapObjectType = MapObjectTypeId.RaidLocation,
+						FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = AppModel.UserId, TargetId = this._raidLocationId, MapObjTypeId = MapObjectTypeId.RaidLocation },
+						Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserAll },
 						OrderId = (this.IsAttacking ? TroopsOrderId.MergeRaids : TroopsOrderId.TransferResources)
 					});
 				}

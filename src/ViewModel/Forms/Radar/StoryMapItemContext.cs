@@ -12,6 +12,8 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Forms.SideMissions;
+using Assets.ViewModel.Base;
+using Assets.Model.Base.Gameplay.Quests.Completions;
 
 namespace Assets.ViewModel.Forms.Radar
 {

@@ -5,6 +5,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Model;
 using Assets.Model.Gameplay.Ratings;
 using Assets.ViewModel.Base.Controls.DropDown;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.Ratings
 {
@@ -70,8 +71,8 @@ namespace Assets.ViewModel.Forms.Ratings
         {
             // Starts from an empty list so entries left from the previous opening are not kept.
             RatingItems.Set(null);
-            RatingTypeDropDownItems.OnItemSelected.Subscribe(OnRatingTypeClick, null);
-            RatingPeriodDropDownItems.OnItemSelected.Subscribe(OnRatingPeriodClick, null);
+            RatingTypeDropDownItems.OnItemSelected += OnRatingTypeClick;
+            RatingPeriodDropDownItems.OnItemSelected += OnRatingPeriodClick;
             LastScrollPosition.OnChange += LoadRatings;
 
             _period = RatingPeriod.AllTime;
@@ -80,8 +81,8 @@ namespace Assets.ViewModel.Forms.Ratings
 
         protected override void OnDisabled()
         {
-            RatingTypeDropDownItems.OnItemSelected.Unsubscribe(OnRatingTypeClick);
-            RatingPeriodDropDownItems.OnItemSelected.Unsubscribe(OnRatingPeriodClick);
+            RatingTypeDropDownItems.OnItemSelected -= OnRatingTypeClick;
+            RatingPeriodDropDownItems.OnItemSelected -= OnRatingPeriodClick;
             LastScrollPosition.OnChange -= LoadRatings;
             LastScrollPosition.Set(0);
             ResetFlags();

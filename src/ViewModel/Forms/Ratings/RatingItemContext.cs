@@ -14,6 +14,7 @@ using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Forms.Embassy.Emblem;
 using Assets.ViewModel.Forms.Embassy.EmbassyItems;
 using Assets.ViewModel.Forms.Questinfo;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.Ratings
 {

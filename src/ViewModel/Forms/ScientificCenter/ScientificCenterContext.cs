@@ -105,7 +105,7 @@ namespace Assets.ViewModel.Forms.ScientificCenter
             {
                 case Tab.Info:
                     TitleText.SetLocalizedValue("forms-scientificCenter-header");
-                    BuildingInfo.Set(CurrentState.ObjectRef);
+                    BuildingInfo.Set(CurrentState.ObjectRef, TitleText);
                     _currentTab = BuildingInfo;
                     break;
                 case Tab.TechTree:

@@ -6,6 +6,7 @@ using Assets.Model.Gameplay.Quests.Completions;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using UnityEngine;
+using Assets.Model.Base.Gameplay.Quests.Completions;
 
 namespace Assets.ViewModel.Forms.Settings
 {

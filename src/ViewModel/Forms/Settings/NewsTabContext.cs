@@ -4,6 +4,7 @@ using Assets.Model;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Messages.Data;
 using Assets.ViewModel.Forms.News;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.Settings
 {

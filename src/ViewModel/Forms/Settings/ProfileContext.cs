@@ -9,6 +9,8 @@ using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Forms.Authorization;
 using Assets.ViewModel.Popups;
 using UnityEngine;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Authorization;
 
 namespace Assets.ViewModel.Forms.Settings
 {

@@ -15,6 +15,8 @@ using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.Radar;
 using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
+using Assets.Model.Base.Gameplay.Quests;
 
 namespace Assets.ViewModel.Forms.SideMissions
 {

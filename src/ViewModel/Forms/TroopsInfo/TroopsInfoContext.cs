@@ -13,6 +13,8 @@ using Assets.ViewModel.Forms.TroopsInfo.TroopsClassification;
 using Assets.ViewModel.Forms.TroopsSending;
 using System;
 using Assets.ViewModel.Base.Controls.DropDown;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.TroopsSending;
 
 namespace Assets.ViewModel.Forms.TroopsInfo
 {
@@ -77,8 +79,8 @@ namespace Assets.ViewModel.Forms.TroopsInfo
 
 		protected override void Subscribe(UserReadContext user)
 		{
-			Subscriber.Enable(OwnerDropDown.OnItemSelected);
-			Subscriber.Enable(KindIdDropDown.OnItemSelected);
+			Subscriber.Enable(h => OwnerDropDown.OnItemSelected += h, h => OwnerDropDown.OnItemSelected -= h);
+			Subscriber.Enable(h => KindIdDropDown.OnItemSelected += h, h => KindIdDropDown.OnItemSelected -= h);
 		}
 
 		protected override void Refresh(UserReadContext user)
@@ -174,9 +176,8 @@ namespace Assets.ViewModel.Forms.TroopsInfo
 
 			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 			{
-				OwnerId = CurrentState.OwnerId.Value,
-				TargetId = CurrentState.TargetId,
-				FilterCategory = TroopsFilterCategories.ThisUserAll,
+				FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = CurrentState.OwnerId.Value, TargetId = CurrentState.TargetId },
+				Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserAll },
 				OrderId = TroopsOrderId.Bunker
 			});
 		}
@@ -190,9 +191,8 @@ namespace Assets.ViewModel.Forms.TroopsInfo
 
 			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 			{
-				OwnerId = CurrentState.OwnerId.Value,
-				TargetId = CurrentState.TargetId,
-				FilterCategory = TroopsFilterCategories.ThisUserAll,
+				FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = CurrentState.OwnerId.Value, TargetId = CurrentState.TargetId },
+				Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserAll },
 				OrderId = CurrentState.OrderId
 			});
 		}
@@ -227,9 +227,8 @@ namespace Assets.ViewModel.Forms.TroopsInfo
 
 			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 			{
-				OwnerId = ownerId,
-				TargetId = CurrentState.TargetId,
-				FilterCategory = TroopsFilterCategories.ThisUserAll,
+				FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = ownerId, TargetId = CurrentState.TargetId },
+				Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserAll },
 				OrderId = orderId
 			});
 		}
@@ -248,11 +247,9 @@ namespace Assets.ViewModel.Forms.TroopsInfo
 
 			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 			{
-				OwnerId = ownerId,
-				TargetId = targetId,
-				FilterCategory = CurrentState.FilterCategory,
-				OrderId = TroopsOrderId.Return,
-				UnitId = CurrentState.UnitId
+				FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = ownerId, TargetId = targetId, UnitId = CurrentState.UnitId },
+				Filter = new TroopsFilterHelper.Filter { CategoryFilter = CurrentState.FilterCategory },
+				OrderId = TroopsOrderId.Return
 			});
 		}
 	}

@@ -5,6 +5,8 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.TechInfo;
 using Assets.ViewModel.Forms.UnitInfo;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.TechInfo;
 
 namespace Assets.ViewModel.Forms.UnitInfo{
   public class UnitDescriptionContext : SimpleContext

@@ -13,6 +13,7 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.UnitInfo{
   /// <summary>

@@ -14,6 +14,7 @@ using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.UnitInfo;
 using Assets.ViewModel.Popups;
 using System.Collections.Generic;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.UnitInfo{
   /// <summary>

@@ -96,7 +96,7 @@ namespace Assets.ViewModel.Forms.UnitInfo{
       if (CurrentState.UnitType.IsTroop)
         _isStrategist = CurrentState.UnitType.TroopsInfo.SupportParameters != null;
 
-      if (CurrentState.OwnerType == TroopsOwnerType.Player)
+      if (CurrentState.OwnerType == TroopsOwnerType.Own)
       {
         TitleText.Set(TroopsHelper.GetTroopNameString(user, type));
         troopLevel = TroopsHelper.GetTroopTechLevel(user, type);
@@ -112,7 +112,7 @@ namespace Assets.ViewModel.Forms.UnitInfo{
 
       // Only player troops other than robots go through the requirement check; everything else is
       // shown as not buyable, with parameters as a foreign owner.
-      if (CurrentState.OwnerType == TroopsOwnerType.Player && type.TroopsInfo.GroupId != TroopsGroupId.Robots)
+      if (CurrentState.OwnerType == TroopsOwnerType.Own && type.TroopsInfo.GroupId != TroopsGroupId.Robots)
       {
         RequiredObjectsContext.Set(user, type, CurrentState.Source, _isStrategist);
         _viewMode = RequiredObjectsContext.Mode;

@@ -18,6 +18,7 @@ namespace Assets.ViewModel.Forms.UnitInfo
     using ViewModel.Controls;
     using ViewModel.Forms.UnitShop;
     using ViewModel.Popups;
+using Assets.ViewModel.Base;
 
     public class UnitInfoDefaultContext : UnitInfoBaseContext
     {
@@ -68,7 +69,7 @@ namespace Assets.ViewModel.Forms.UnitInfo
 
             // Cost, time and target building are filled only for player troops outside the Robots
             // group. Otherwise they keep the values set in OnEnabled.
-            if (_troopsOwnerType == TroopsOwnerType.Player && CurrentUnitType.TroopsInfo.GroupId != TroopsGroupId.Robots)
+            if (_troopsOwnerType == TroopsOwnerType.Own && CurrentUnitType.TroopsInfo.GroupId != TroopsGroupId.Robots)
             {
                 var buyingTroops = user.Buying.GetBuyingObject(CurrentUnitType);
                 if (buyingTroops != null && buyingTroops.SaleableInfo != null)

@@ -7,6 +7,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.UnitInfo;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Controls;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.UnitShop
 {

@@ -13,6 +13,7 @@ using Assets.ViewModel.Controls.Wizard;
 using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Forms.UnitInfo;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.UnitShop
 {

@@ -28,14 +28,10 @@ namespace Assets.ViewModel.Forms.UnitShop
 		/// </summary>
 		protected override void Initialize(UserReadContext user)
 		{
-			InfantryQueue.Name.SetLocalizedValue("forms-unitShop-queueTab-infantryBlock");
-			ArmouredQueue.Name.SetLocalizedValue("forms-unitShop-queueTab-armouredBlock");
-			ArtilleryQueue.Name.SetLocalizedValue("forms-unitShop-queueTab-artilleryBlock");
-			AerospaceQueue.Name.SetLocalizedValue("forms-unitShop-queueTab-aerospaceBlock");
-			InfantryQueue.Set(TroopsGroupId.Infantry);
-			ArmouredQueue.Set(TroopsGroupId.Armoured);
-			ArtilleryQueue.Set(TroopsGroupId.Artillery);
-			AerospaceQueue.Set(TroopsGroupId.Aerospace);
+			InfantryQueue.Set(new UnitShopQueueItemContext.State { TroopsGroupId = TroopsGroupId.Infantry, NameKey = "forms-unitShop-queueTab-infantryBlock" });
+			ArmouredQueue.Set(new UnitShopQueueItemContext.State { TroopsGroupId = TroopsGroupId.Armoured, NameKey = "forms-unitShop-queueTab-armouredBlock" });
+			ArtilleryQueue.Set(new UnitShopQueueItemContext.State { TroopsGroupId = TroopsGroupId.Artillery, NameKey = "forms-unitShop-queueTab-artilleryBlock" });
+			AerospaceQueue.Set(new UnitShopQueueItemContext.State { TroopsGroupId = TroopsGroupId.Aerospace, NameKey = "forms-unitShop-queueTab-aerospaceBlock" });
 		}
 
 		/// <summary>

@@ -27,6 +27,7 @@ using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Forms.Ratings;
 using Assets.ViewModel.Popups;
 using Assets.Model.Base.Gameplay.Map;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.UserInfo
 {

@@ -11,6 +11,7 @@ namespace Assets.ViewModel.Forms.VipStatus
     using System;
     using System.Collections.Generic;
     using System.Linq;
+using Assets.ViewModel.Base;
 
     /// <summary>
     /// View model for the membership tab: current tier, points, progress toward the next tier and

@@ -6,6 +6,7 @@ namespace Assets.ViewModel.Forms.VipStatus
     using Assets.ViewModel.Common.Contextes;
     using Assets.ViewModel.Common.Contextes.Core;
     using Assets.Model.Gameplay.Static.Data;
+using Assets.ViewModel.Base;
 
     /// <summary>
     /// Popup shown on reaching a tier: the tier number, its threshold and the list of bonuses it

@@ -10,6 +10,7 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.VipStatus
 {

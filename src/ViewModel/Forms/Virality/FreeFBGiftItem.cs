@@ -10,6 +10,7 @@ using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
+using Assets.Model;
 
 namespace Assets.ViewModel.Forms.Virality
 {

@@ -13,6 +13,8 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.MailDialog;
 using Assets.ViewModel.Forms.TroopsSending;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.TroopsSending;
 
 namespace Assets.ViewModel.Forms.Virality
 {
@@ -95,9 +97,9 @@ namespace Assets.ViewModel.Forms.Virality
 		{
 			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 			                        {
-			                        	FilterCategory = TroopsFilterCategories.ThisUserAll,
-			                        	OrderId = TroopsOrderId.Reinforcement,
-			                        	TargetId = UserNote.UserId,
+			                        	FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = AppModel.UserId, TargetId = UserNote.UserId },
+			                        	Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserAll },
+			                        	OrderId = TroopsOrderId.Reinforcement
 			                        });
 		}
 	}

@@ -120,7 +120,7 @@ namespace Assets.ViewModel.Forms.Virality {
                 case Tab.BuildingInfo:
                     // The building tab is re-pointed at the state's object each time, so it
                     // reflects the object the form was opened for.
-                    BuildingInfo.Set(CurrentState.ObjectRef);
+                    BuildingInfo.Set(CurrentState.ObjectRef, TitleText);
                     _currentTab = BuildingInfo;
                     break;
                 case Tab.ViralityInfo:

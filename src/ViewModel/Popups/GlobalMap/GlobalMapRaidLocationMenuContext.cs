@@ -13,6 +13,8 @@ using Assets.ViewModel.Controls;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Forms.SideMissions;
 using Assets.ViewModel.Forms.TroopsSending;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.TroopsSending;
 
 namespace Assets.ViewModel.Popups.GlobalMap{
 	/// <summary>
@@ -98,10 +100,10 @@ namespace Assets.ViewModel.Popups.GlobalMap{
 				return;
 
 			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State{
-				OwnerId = AppModel.UserId,
-				TargetId = NoteId,
-				MapObjectType = MapObjectTypeId.RaidLocation,
-				OrderId = View.Value.IsAttacking ? TroopsOrderId.Attack : TroopsOrderId.Intelligence, FromGlobalMap = true
+				FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = AppModel.UserId, TargetId = NoteId, MapObjTypeId = MapObjectTypeId.RaidLocation },
+				Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserAll },
+				OrderId = View.Value.IsAttacking ? TroopsOrderId.Attack : TroopsOrderId.Intelligence,
+				FromGlobalMap = true
 			});
 		}
 

@@ -22,6 +22,8 @@ using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Base.Forms.SendResources;
 using Assets.ViewModel.Forms.TroopsSending;
 using Assets.ViewModel.Forms.UserInfo;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.TroopsSending;
 
 namespace Assets.ViewModel.Popups.GlobalMap
 {
@@ -139,11 +141,10 @@ namespace Assets.ViewModel.Popups.GlobalMap
 			TroopsSendingHelper.CheckAndWarnNewbie(AppModel.UserNotes[User.UserId], orderId, () =>
 				AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 				{
-					OwnerId = AppModel.UserId,
-					TargetId = User.UserId,
-					FilterCategory = TroopsFilterCategories.ThisUserAll,
+					FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = AppModel.UserId, TargetId = User.UserId },
+					Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserAll },
 					OrderId = orderId,
-					FromGlobalMap = true,
+					FromGlobalMap = true
 				}));
 		}
 

@@ -12,6 +12,7 @@ using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.BlackMarket.Hospital
 {

@@ -11,6 +11,7 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.UnitInfo;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.BlackMarket.Hospital
 {
@@ -144,7 +145,7 @@ namespace Assets.ViewModel.Forms.BlackMarket.Hospital
 
       public void OnOpenUnitInfo()
       {
-         AppViewModel.Forms.Open(FormType.UnitInfoForm, new UnitInfoContext.State(UnitType.Value, UnitInfoContext.UnitSource.NonBuyingSource));
+         AppViewModel.Forms.Open(FormType.UnitInfoForm, new UnitInfoContext.State(UnitType.Value, UnitInfoContext.UnitSource.NonBuyingSource, null, TroopsOwnerType.Own));
       }
    }
 }

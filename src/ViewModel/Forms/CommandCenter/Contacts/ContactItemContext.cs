@@ -13,6 +13,8 @@ using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.MailDialog;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Controls.DropDown;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.TroopsSending;
 
 namespace Assets.ViewModel.Forms.CommandCenter.Contacts
 {
@@ -98,11 +100,10 @@ namespace Assets.ViewModel.Forms.CommandCenter.Contacts
             // The form opens only through the callback, so the newbie check can stop or delay it.
             TroopsSendingHelper.CheckAndWarnNewbie(userNote, orderId, () =>
             {
-                AppViewModel.Forms.Open(FormType.TroopsSendingForm, new Forms.TroopsSending.TroopsSendingContext.State
+                AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
                 {
-                    OwnerId = AppModel.UserId,
-                    TargetId = _userId,
-                    FilterCategory = TroopsFilterCategories.ThisUserAll,
+                    FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = AppModel.UserId, TargetId = _userId },
+                    Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserAll },
                     OrderId = orderId
                 });
             });

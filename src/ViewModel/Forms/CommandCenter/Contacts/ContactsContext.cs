@@ -39,7 +39,7 @@ namespace Assets.ViewModel.Forms.CommandCenter.Contacts
         {
             // The favourites filter is switched off each time the context subscribes.
             FavoritesFilterOn.Set(false);
-            Subscriber.Enable(DropDownMenu.OnItemSelected);
+            Subscriber.Enable(h => DropDownMenu.OnItemSelected += h, h => DropDownMenu.OnItemSelected -= h);
             Subscriber.Enable(user.KnownUsers.OnContactsChanged);
             Subscriber.Enable(user.KnownUsers.OnFavoriteUsersChanged);
         }

@@ -19,6 +19,8 @@ using Assets.ViewModel.Forms.TroopsInfo;
 using Assets.ViewModel.Forms.TroopsSending;
 using Assets.ViewModel.Popups;
 using Assets.Model.Base.Gameplay.Map;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.TroopsSending;
 
 namespace Assets.ViewModel.Forms.CommandCenter.Locations
 {
@@ -278,9 +280,9 @@ namespace Assets.ViewModel.Forms.CommandCenter.Locations
             var locationId = Location != null ? Location.Id : LocationNote.Id;
             AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
                                                            {
-                                                               FilterCategory = TroopsFilterCategories.ThisUserAll,
-                                                               OrderId = orderId,
-                                                               TargetId = -locationId
+                                                               FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = AppModel.UserId, TargetId = -locationId },
+                                                               Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserAll },
+                                                               OrderId = orderId
                                                            });
         }
         

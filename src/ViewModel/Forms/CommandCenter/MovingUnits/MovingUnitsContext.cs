@@ -9,6 +9,7 @@ using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits;
+using Assets.Model.Base.Gameplay.Map.Commands;
 
 namespace Assets.ViewModel.Forms.CommandCenter.MovingUnits
 {
@@ -68,7 +69,7 @@ namespace Assets.ViewModel.Forms.CommandCenter.MovingUnits
 			foreach (var unit in units)
 			{
 				var item = new MovingUnitItemContext();
-				item.Set(user, unit);
+				item.Set(user, new MovingUnitItemContext.State { Unit = unit });
 				// Rows whose location notes are missing call back here so the list can fetch
 				// locations once and redraw.
 				item.AddOLoadLocationsHandler(LoadLocations);

@@ -10,6 +10,8 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Boost;
 
 namespace Assets.ViewModel.Forms.CommandCenter.MovingUnits
 {

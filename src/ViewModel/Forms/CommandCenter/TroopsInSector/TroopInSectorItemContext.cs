@@ -8,6 +8,7 @@ using Assets.ViewModel.Forms.TroopsInfo;
 using Assets.ViewModel.Controls;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Users.Notes;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.CommandCenter.TroopsInSector
 {

@@ -15,6 +15,9 @@ using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.TroopsInfo;
 using Assets.ViewModel.Forms.TroopsSending;
+using Assets.ViewModel.Base;
+using Assets.Model.Base.Gameplay.Map;
+using Assets.ViewModel.Base.Forms.TroopsSending;
 
 namespace Assets.ViewModel.Forms.CommandCenter.UnitsAtFront
 {
@@ -154,12 +157,9 @@ namespace Assets.ViewModel.Forms.CommandCenter.UnitsAtFront
     {
       AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
       {
-        OwnerId = userId,
-        TargetId = targetUserId,
-        UnitId = unitId,
-        FilterCategory = Assets.Model.Gameplay.Troops.TroopsFilterCategories.ThisUserInOtherSector,
-        OrderId = orderId,
-        IsEmitter = _isEmitterSquad,
+        FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = userId, TargetId = targetUserId, UnitId = unitId },
+        Filter = new TroopsFilterHelper.Filter { CategoryFilter = Assets.Model.Gameplay.Troops.TroopsFilterCategories.ThisUserInOtherSector },
+        OrderId = orderId
       });
     }
   }

@@ -8,6 +8,7 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.TroopsInfo;
 using Assets.ViewModel.Forms.TroopsSending;
+using Assets.Model.Base.Gameplay.Map.Commands;
 
 namespace Assets.ViewModel.Forms.CommandCenter.UnitsAtFront
 {

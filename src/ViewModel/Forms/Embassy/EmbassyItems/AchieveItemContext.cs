@@ -7,6 +7,7 @@ using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.Embassy.EmbassyItems
 {

@@ -8,6 +8,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.AllianceDescription;
 using UnityEngine;
 using System.Linq;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.Embassy.Emblem
 {

@@ -153,11 +153,10 @@ namespace Assets.ViewModel.Forms.Emitters.EmmiterUnits
 
         public void OnReturnYoursTroops()
         {
-            AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSending.TroopsSendingContext.State
+            AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
             {
-                OwnerId = AppModel.UserId,
-                TargetId = _locationId,
-                FilterCategory = Model.Gameplay.Troops.TroopsFilterCategories.ThisUserInOtherSector,
+                FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = AppModel.UserId, TargetId = _locationId },
+                Filter = new TroopsFilterHelper.Filter { CategoryFilter = Model.Gameplay.Troops.TroopsFilterCategories.ThisUserInOtherSector },
                 OrderId = Model.Gameplay.Troops.TroopsOrderId.Return
             });
         }
@@ -202,11 +201,10 @@ namespace Assets.ViewModel.Forms.Emitters.EmmiterUnits
 
         public void OnSendTroops()
         {
-            AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSending.TroopsSendingContext.State
+            AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
             {
-                OwnerId = AppModel.UserId,
-                TargetId = _locationId,
-                FilterCategory = Model.Gameplay.Troops.TroopsFilterCategories.ThisUserAll,
+                FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = AppModel.UserId, TargetId = _locationId },
+                Filter = new TroopsFilterHelper.Filter { CategoryFilter = Model.Gameplay.Troops.TroopsFilterCategories.ThisUserAll },
                 OrderId = Model.Gameplay.Troops.TroopsOrderId.Reinforcement
             });
         }

@@ -16,6 +16,8 @@ using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
+using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Base.Gameplay.Map.Commands;
 
 namespace Assets.ViewModel.Forms.TroopsInfo.TroopsClassification
 {
@@ -110,7 +112,7 @@ namespace Assets.ViewModel.Forms.TroopsInfo.TroopsClassification
             TotalTroopsAmount = user.Troops.GetTroopsAmount(_filteredTroops);
             // Troops count as the player's own only when the owner is the current user; a null
             // owner counts as emitter troops.
-            var ownerType = _ownerId == AppModel.UserId ? TroopsOwnerType.UserTroops : TroopsOwnerType.EmitterTroops;
+            var ownerType = _ownerId == AppModel.UserId ? TroopsOwnerType.Own : TroopsOwnerType.Foreigh;
             Troops.Set(user, _filteredTroops, _filter.CategoryFilter, ownerType, _filter.KindIdfilter == TroopsKindId.Recon);
             // Falls back to the stored order id when no unit id is set or the unit is no longer
             // found.

@@ -14,6 +14,7 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
+using Assets.Model.Base.Gameplay.Map;
 
 namespace Assets.ViewModel.Forms.TroopsInfo.TroopsClassification
 {

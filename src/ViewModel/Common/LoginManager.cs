@@ -1,0 +1,50 @@
+using System;
+using Assets.Model;
+using Assets.Model.Gameplay.Login;
+using Assets.ViewModel.Base.Common.Login;
+
+namespace Assets.ViewModel.Common
+{
+	/// <summary>
+	/// Carries a login chosen on a screen into the model's login: the auth option (by name) and
+	/// the explicit account or cluster go into the auth settings, then the app restarts, or the
+	/// login started from the intro scene goes on.
+	/// </summary>
+	public class LoginManager
+	{
+		public void RequestRestart(LoginParams loginParams)
+		{
+			Apply(loginParams);
+			AppViewModel.Restart();
+		}
+
+		public void ContinueLogin(LoginParams loginParams)
+		{
+			Apply(loginParams);
+			AppViewModel.ExecuteLoginCmd();
+		}
+
+		private static void Apply(LoginParams loginParams)
+		{
+			AuthenticateUtils.AuthOption option;
+			AuthenticateUtils.Option = Enum.TryParse(loginParams.Option.ToString(), out option)
+				? option
+				: AuthenticateUtils.AuthOption.Default;
+
+			var login = loginParams.ExplicitLogin;
+			if (login == null)
+				return;
+			var auth = AppModel.Settings.AuthServer;
+			if (login.GlobalCredentials != null)
+				auth.Credentials = new AuthServerUserCredentials
+				{
+					Email = login.GlobalCredentials.Email,
+					Password = login.GlobalCredentials.Password
+				};
+			else if (login.NewGuest || auth.Credentials == null)
+				auth.Credentials = new AuthServerUserCredentials();
+			if (login.ClusterId != null)
+				auth.Credentials.ClusterId = login.ClusterId;
+		}
+	}
+}
