@@ -318,7 +318,7 @@ using Assets.ViewModel.Base.Forms.TroopsSending;
             // This must run before ActionPanelActivity, which reads NeedAdditionalTroops.
             this.UpdateAdditionalTroopsRequirement(br);
             this.ActionPanelActivity.Set(this.CanUseHospital.Value || this.NeedAdditionalTroops.Value);
-            MilitaryReportItemContext.Result result = AdvisersReportHelper.GetWonState(message) ? MilitaryReportItemContext.Result.Win : MilitaryReportItemContext.Result.Lose;
+            MilitaryReportItemContext.Result result = AdvisersReportHelper.GetWonState(message) ? MilitaryReportItemContext.Result.Positive : MilitaryReportItemContext.Result.Negative;
             this.ResultType.Set((int) result);
             this.TitleText.Set(AdvisersReportHelper.GetBattleResultTypeTitle(result));
         }

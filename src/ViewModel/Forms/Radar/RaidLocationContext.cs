@@ -3,6 +3,7 @@ using System.Linq;
 using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
+using LocationsHelper = Assets.ViewModel.Base.Common.Misc.LocationsHelper;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Map;
@@ -26,6 +27,7 @@ using Assets.Model.Base.Gameplay.Map;
 using Assets.ViewModel.Base;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.ViewModel.Base.Forms.TroopsSending;
+using Assets.Views.NGUI.Controls.MainScene.Map;
 
 namespace Assets.ViewModel.Forms.Radar
 {
