@@ -1,6 +1,9 @@
 using Assets.Dependencies.Helpers;
 using Assets.Model;
 using Assets.Model.Common.Settings;
+using Assets.Model.Gameplay.Login;
+using Assets.Model.Network.GameServer.Utils;
+using Assets.ViewModel.Base.Common.Login;
 using Assets.Views;
 
 namespace Assets.ViewModel.Common
@@ -38,6 +41,60 @@ namespace Assets.ViewModel.Common
             _config.AuthUrl = _config.AuthUrls[index];
             Apply(_config);
             AppViewModel.Restart();
+        }
+
+        /// <summary>
+        /// An account entered by hand in the development popup's force-login form.
+        /// </summary>
+        public class ForceLoginData
+        {
+            public string SocialId;
+            public bool PassIsMd5;
+            public string Password;
+            public string AuthSecurityKey;
+            public string Email;
+            public int ClusterId;
+
+            /// <summary>
+            /// The login goes to the entered cluster; null without one.
+            /// </summary>
+            public LoginParams TryGetLoginParams()
+            {
+                return ClusterId > 0 ? LoginParams.Cluster(ClusterId) : null;
+            }
+        }
+
+        public readonly ForceLoginData ForceLoginConfig = new ForceLoginData();
+
+        /// <summary>
+        /// True once the force-login account has been put into the auth settings.
+        /// </summary>
+        public bool ForceLoggedIn { get; private set; }
+
+        /// <summary>
+        /// Puts the force-login account into the auth settings when it names one (a numeric social
+        /// id or an e-mail, and a password or an auth key); false when it names none.
+        /// </summary>
+        public bool ApplyForceLoginIfRequired()
+        {
+            var data = ForceLoginConfig;
+            long socialId;
+            var hasSocialId = long.TryParse(data.SocialId, out socialId);
+            if (!hasSocialId && string.IsNullOrEmpty(data.Email))
+                return false;
+            if (string.IsNullOrEmpty(data.Password) && string.IsNullOrEmpty(data.AuthSecurityKey))
+                return false;
+
+            AppModel.Settings.AuthServer.Credentials = new AuthServerUserCredentials
+            {
+                SocialId = hasSocialId ? socialId : (long?)null,
+                Email = string.IsNullOrEmpty(data.Email) ? null : data.Email,
+                Password = string.IsNullOrEmpty(data.Password) ? null : data.PassIsMd5 ? data.Password : data.Password.GetMd5Hash(),
+                AuthSecurityKey = string.IsNullOrEmpty(data.AuthSecurityKey) ? null : data.AuthSecurityKey,
+                ClusterId = data.ClusterId > 0 ? data.ClusterId : (int?)null
+            };
+            ForceLoggedIn = true;
+            return true;
         }
 
         private static DeviceData CreateDeviceData()

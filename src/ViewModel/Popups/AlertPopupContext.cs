@@ -6,6 +6,7 @@ using Assets.Model.Common.Localization;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Navigation;
+using ButtonColor = Assets.ViewModel.Base.Popups.ButtonColor;
 
 namespace Assets.ViewModel.Popups
 {        
@@ -26,6 +27,7 @@ namespace Assets.ViewModel.Popups
             public int TimeoutMs;
             public bool IsCancellable;
             public Action<DialogResult> OnDialogResult;
+            public ButtonColor ButtonColor;
         }
 
         private static readonly Dictionary<DialogResult, string> ButtonsText = new Dictionary<DialogResult, string>();
@@ -43,6 +45,7 @@ namespace Assets.ViewModel.Popups
         public readonly StringProperty SecondButtonText = new StringProperty();
         public readonly StringProperty ThirdButtonText = new StringProperty();
         public readonly StringProperty ErrorData = new StringProperty();
+        public readonly IntProperty ButtonColorIndex = new IntProperty();
 
         private DialogResult[] _currentButtons;
 
@@ -53,6 +56,7 @@ namespace Assets.ViewModel.Popups
             Message.Set(CurrentState.Message);
             ErrorData.Set(CurrentState.ErrorData);
             Steps.Set(CurrentState.Steps);
+            ButtonColorIndex.Set((int)CurrentState.ButtonColor);
             // A one-shot timer fires every second, re-arming itself, and redraws the buttons on
             // the main thread so the countdown text updates; it disposes itself once the allow
             // time has passed.

@@ -40,6 +40,16 @@ namespace Assets.ViewModel.Common.Misc
     public static class TroopsSendingHelper
     {
         #region Constants
+        /// <summary>
+        /// Типы заказов атаки
+        /// </summary>
+        public static readonly TroopsOrderId[] AttackOrderType =
+        {
+            TroopsOrderId.Robbery,
+            TroopsOrderId.Occupation,
+            TroopsOrderId.Attack
+        };
+
         private static readonly List<TroopsKindId> AttackingTroopsSelectionOrder = new List<TroopsKindId>()
         {
             TroopsKindId.Attacking,
@@ -719,14 +729,15 @@ namespace Assets.ViewModel.Common.Misc
         /// Collects the full available count of each item on the given side whose selected amount
         /// differs from its available count.
         /// </summary>
-        public static Dictionary<int, long> GetUnselectedTroops(IEnumerable<TroopItemContext> troops, bool markedAsBunker)
+        public static Dictionary<int, long> GetUnselectedTroops(this IEnumerable<TroopItemContext> troops, bool? markedAsBunker = null)
         {
             if (troops == null)
                 return null; ;
             var troopDictionary = new Dictionary<int, long>();
             foreach (var troopItem in troops)
             {
-                if (troopItem.MarkedAsBunker == markedAsBunker)
+                // Without a side, the items of both sides count.
+                if (markedAsBunker == null || troopItem.MarkedAsBunker == markedAsBunker)
                 {
                     // The value stored is the whole available count, not the unselected remainder.
                     if (troopItem.SendTroop.Count.Value != troopItem.SendTroop.InputSelectorValue.Value)
@@ -735,6 +746,25 @@ namespace Assets.ViewModel.Common.Misc
                 }
             }
             return troopDictionary;
+        }
+
+        public static Dictionary<int, long> GetTroopsDictionary(this IEnumerable<TroopItemContext> troops, bool needBunkerTroops)
+        {
+            var troopsCountByType = new Dictionary<int, long>();
+
+            if (troops == null)
+            {
+                return troopsCountByType;
+            }
+
+            foreach (var troop in troops.Where(troop => troop.SceneObjType != null && (needBunkerTroops || !troop.MarkedAsBunker)))
+            {
+                if (troopsCountByType.ContainsKey(troop.Id))
+                    troopsCountByType[troop.Id] += troop.SendTroop.Count;
+                else
+                    troopsCountByType.Add(troop.Id, (long)troop.SendTroop.Count);
+            }
+            return troopsCountByType;
         }
 
         public static Dictionary<int, long> GetSelectedTroops(IEnumerable<TroopItemContext> troops)

@@ -6,6 +6,7 @@ namespace Assets.ViewModel.Common.Navigation
 	using System;
 	using Assets.Model;
 	using Assets.ViewModel.Base;
+	using ButtonColor = Assets.ViewModel.Base.Popups.ButtonColor;
 
 	/// <summary>
 	/// Opens message boxes through the alerts popup manager, or through the platform's native
@@ -13,7 +14,7 @@ namespace Assets.ViewModel.Common.Navigation
 	/// </summary>
 	public class DialogManager
 	{
-		public void OpenMessageBox(string message, DialogResult buttons = DialogResult.Ok, bool isCancelable = true, Action<DialogResult> callback = null, string secondButtonText = null, int timeoutMs = 0, string firstButtonText = null)
+		public void OpenMessageBox(string message, DialogResult buttons, bool isCancelable, Action<DialogResult> callback, string secondButtonText, int timeoutMs, string firstButtonText = null)
 		{
 			AppViewModel.Alerts.Open(PopupType.AlertPopup,
 				new AlertPopupContext.State
@@ -26,6 +27,24 @@ namespace Assets.ViewModel.Common.Navigation
 					TimeoutMs = timeoutMs,
 					FirstButtonText = firstButtonText
 				});
+		}
+
+		/// <summary>
+		/// A priority box goes ahead of the alerts already waiting behind a modal one.
+		/// </summary>
+		public void OpenMessageBox(string message, DialogResult buttons = DialogResult.Ok, bool isCancellable = true, Action<DialogResult> callback = null, string secondButtonText = null, string firstButtonText = null, bool priority = false, ButtonColor buttonColor = ButtonColor.Default)
+		{
+			AppViewModel.Alerts.Open(PopupType.AlertPopup,
+				new AlertPopupContext.State
+				{
+					Message = message,
+					Buttons = buttons,
+					IsCancellable = isCancellable,
+					OnDialogResult = callback,
+					SecondButtonText = secondButtonText,
+					FirstButtonText = firstButtonText,
+					ButtonColor = buttonColor
+				}, priority);
 		}
 
 		public void OpenNativeMessageBox(string caption, string message, DialogResult buttons = DialogResult.Ok, Action<DialogResult> onCloseCallback = null)

@@ -47,6 +47,17 @@ namespace Assets.ViewModel.Common.Navigation
 			AppViewModel.OnMemoryWarning += OnMemoryWarning;
 		}
 
+		/// <summary>
+		/// Form transitions: Animating is true while a form animates open or closed. Forms here
+		/// open and close at once, so it stays false.
+		/// </summary>
+		public class AnimationState
+		{
+			public readonly BoolProperty Animating = new BoolProperty();
+		}
+
+		public readonly AnimationState Controller = new AnimationState();
+
 		public ReadProperty<bool> FormsChainOpened
 		{
 			get { return FormsChainOpenedProperty; }

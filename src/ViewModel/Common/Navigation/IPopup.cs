@@ -5,14 +5,8 @@ using Assets.ViewModel;
 
 namespace Assets.ViewModel.Common.Navigation
 {
-    public interface IPopup
+    public interface IPopup : Base.Common.Navigation.IPopupState
     {
-        PopupType Type { get; }
-
-        bool IsModal { get; }
-
-        bool IsOpened { get; }
-
         /// <summary>
         /// The close callback receives the popup type and a bool result.
         /// </summary>

@@ -115,6 +115,17 @@ namespace Assets.ViewModel.Common.Navigation
 		}
 
 		/// <summary>
+		/// Plays the battle of a report; onClosed runs when the replay ends. No replay scene is
+		/// built here, so it ends at once.
+		/// </summary>
+		public void OpenBattle(long messageId, System.Action onClosed)
+		{
+			UnityEngine.Debug.Log("OpenBattle " + messageId + ": no battle replay");
+			if (onClosed != null)
+				onClosed();
+		}
+
+		/// <summary>
 		/// The wizard manager is reset before its context is discarded.
 		/// </summary>
 		public void Reset()

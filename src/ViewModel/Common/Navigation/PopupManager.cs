@@ -31,6 +31,11 @@ namespace Assets.ViewModel.Common.Navigation
 
 		public PopupType? OpenedPopupType { get; private set; }
 
+		/// <summary>
+		/// Raised after a popup of this layer opens or closes.
+		/// </summary>
+		public event Action<Base.Common.Navigation.IPopupState> PopupChanged;
+
 		private bool _modalMode;
 
 		private readonly Dictionary<PopupType, PopupState> _popups = new Dictionary<PopupType, PopupState>();
@@ -48,9 +53,12 @@ namespace Assets.ViewModel.Common.Navigation
 			AppViewModel.OnSceneLoaded += OnSceneLoaded;
 		}
 
-		public void Open(PopupType type, object state = null)
+		public void Open(PopupType type, object state = null, bool priority = false)
 		{
-			AppViewModel.CallOnNextFrame(OpenSync, type, state, "Popups.Open");
+			if (priority)
+				AppViewModel.CallOnNextFrame(() => OpenSync(type, state, true), "Popups.Open");
+			else
+				AppViewModel.CallOnNextFrame(OpenSync, type, state, "Popups.Open");
 		}
 
 		public void Close(PopupType type)
@@ -65,12 +73,24 @@ namespace Assets.ViewModel.Common.Navigation
 
 		public void OpenSync(PopupType type, object state = null)
 		{
+			OpenSync(type, state, false);
+		}
+
+		/// <summary>
+		/// Behind an open modal popup the open waits in the queue; a priority one goes first.
+		/// </summary>
+		public void OpenSync(PopupType type, object state, bool priority)
+		{
 			// Set before the modal check, so a queued popup already counts as the opened type.
 			OpenedPopupType = type;
 
 			if (_modalMode)
 			{
-				_modalQueue.Add(new KeyValuePair<PopupType, object>(type, state));
+				var queued = new KeyValuePair<PopupType, object>(type, state);
+				if (priority)
+					_modalQueue.Insert(0, queued);
+				else
+					_modalQueue.Add(queued);
 				return;
 			}
 
@@ -89,6 +109,8 @@ namespace Assets.ViewModel.Common.Navigation
 			}
 
 			pState.Popup.Open(state, CloseCallback);
+			if (PopupChanged != null)
+				PopupChanged(pState.Popup);
 		}
 
 		public void CloseSync(PopupType type)
@@ -116,6 +138,8 @@ namespace Assets.ViewModel.Common.Navigation
 			if (DisableCache)
 				DestroyClosedPopups ();
 			OpenedPopupType = null;
+			if (popupExist && PopupChanged != null)
+				PopupChanged(pState.Popup);
 		}
 		
 		public void TryCancelSync (PopupType type)

@@ -58,7 +58,8 @@ namespace Assets.ViewModel.Forms.Radar
       BuildingInfo,
       RaidLocations,
       SideMissions,
-      Locations
+      Locations,
+      DynamicMines
     }
 
     #endregion

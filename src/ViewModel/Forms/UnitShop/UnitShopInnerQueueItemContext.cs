@@ -30,6 +30,17 @@ namespace Assets.ViewModel.Forms.UnitShop
 			}
 		}
 
+		/// <summary>
+		/// The order as a reference into the user, for the queue row that reads it again later.
+		/// </summary>
+		public UserRef<TroopsOrder> OrderRef { get; private set; }
+
+		public UnitShopInnerQueueItemContext Set(UserReadContext user, SceneObjectType sot, UserRef<TroopsOrder> orderRef)
+		{
+			OrderRef = orderRef;
+			return Set(sot, orderRef.Get(user));
+		}
+
 		public UnitShopInnerQueueItemContext Set(SceneObjectType sot, TroopsOrder order)
 		{
 			// A null type never clears an already shown type.

@@ -165,7 +165,7 @@ namespace Assets.ViewModel.Forms.UserInfo
 			Subscriber.Enable(user.Troops.OnLossesChanged);
 			Subscriber.Enable(user.Construction.ResourceMiningBoostsChanged);
 
-			Subscriber.Enable(GooglePlay.OnLoginStatusChaged);
+			Subscriber.Enable(AppModel.Social.GooglePlay.OnLoginStatusChaged);
 		}
 
 		protected override void Refresh(UserReadContext user)
@@ -455,8 +455,8 @@ namespace Assets.ViewModel.Forms.UserInfo
 			Allies.Set(localizator.Localize("forms-userInfo-allies", user.KnownUsers.FilterContacts(KnownUserWrapperReadOnly.ContactsFilter.Friends).AotCount()));
 			Enemies.Set(localizator.Localize("forms-userInfo-enemies", user.KnownUsers.FilterContacts(KnownUserWrapperReadOnly.ContactsFilter.Enemies).AotCount()));
 
-			IsGooglePlayAchievementsAvaliable.Set(GooglePlay.IsSupported);
-			IsGooglePlayAuthenticated.Set(GooglePlay.IsAuthenticated);
+			IsGooglePlayAchievementsAvaliable.Set(AppModel.Social.GooglePlay.IsSupported);
+			IsGooglePlayAuthenticated.Set(AppModel.Social.GooglePlay.IsAuthenticated);
 
 			// update resources, boosts and vip
 			SetDynamicData(user);
@@ -595,7 +595,7 @@ namespace Assets.ViewModel.Forms.UserInfo
 		{
 			// Achievements are processed only after a successful login. A failure shows a message,
 			// and the flag stays false.
-			GooglePlay.ForceLogin(success =>
+			AppModel.Social.GooglePlay.ForceLogin(success =>
 			{
 				IsGooglePlayAuthenticated.Set(success);
 
@@ -615,7 +615,7 @@ namespace Assets.ViewModel.Forms.UserInfo
 
 		public void OnGooglePlayAchievementsClick()
 		{
-			GooglePlay.ShowAchievements();
+			AppModel.Social.GooglePlay.ShowAchievements();
 		}
 	}
 }

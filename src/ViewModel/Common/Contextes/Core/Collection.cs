@@ -32,6 +32,11 @@ namespace Assets.ViewModel.Common.Contextes.Core
 
         public abstract int Count { get; }
 
+        public bool HasItems
+        {
+            get { return Count > 0; }
+        }
+
         public abstract Context GetBaseItem(int index);
 
         public IContext this[int index]

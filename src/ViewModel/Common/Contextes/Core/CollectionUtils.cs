@@ -72,7 +72,7 @@ namespace Assets.ViewModel.Common.Contextes.Core
         }
 
         public static void Set<T, TV>(this Collection<T> collection, Model.Gameplay.UserReadContext user, IEnumerable<TV> values)
-            where T : SimpleContext, ISettableContext2<TV>, new()
+            where T : Context, ISettableContext2<TV>, new()
         {
             collection.Set(values, v => ContextUtils.Make<T, TV>(user, v));
         }

@@ -22,7 +22,7 @@ namespace Assets.ViewModel.Common.Contextes.Core
             return result;
         }
 
-        public static T Make<T, TV>(Model.Gameplay.UserReadContext user, TV value) where T : SimpleContext, ISettableContext2<TV>, new()
+        public static T Make<T, TV>(Model.Gameplay.UserReadContext user, TV value) where T : Context, ISettableContext2<TV>, new()
         {
             T result = new T();
             result.Set(user, value);

@@ -183,6 +183,19 @@ namespace Assets.ViewModel.Common.Contextes.Core
         }
 
         /// <summary>
+        /// The text is localized again on every call, as the arguments may change.
+        /// </summary>
+        public bool SetLocalizedValue(string key, params object[] args)
+        {
+            return Set(Localizer.Instance.Localize(key, args));
+        }
+
+        public bool SetWithFormat(string format, params object[] args)
+        {
+            return Set(string.Format(format, args));
+        }
+
+        /// <summary>
         /// Invariant culture keeps the text the same on every locale. For example, 1.5 always
         /// becomes "1.5", never "1,5".
         /// </summary>

@@ -25,6 +25,24 @@ namespace Assets.ViewModel.Common.Contextes.Core
             get { return _value; }
         }
 
+        /// <summary>
+        /// The value, under the names the newer contexts and views read it by.
+        /// </summary>
+        public T Get()
+        {
+            return _value;
+        }
+
+        public T Read()
+        {
+            return _value;
+        }
+
+        public T ReadValue()
+        {
+            return _value;
+        }
+
         public virtual bool IsValueDifferent(T value)
         {
             return !EqualityComparer<T>.Default.Equals(_value, value);

@@ -21,6 +21,14 @@ namespace Assets.ViewModel.Common.Contextes.Core
         }
 
         /// <summary>
+        /// Forgets the bindings without updating them, before a view swaps the child's template.
+        /// </summary>
+        public void ClearBindingDependencies()
+        {
+            _dependencies.Clear();
+        }
+
+        /// <summary>
         /// Returns the bindings to update and forgets them; they register again when they rebind.
         /// </summary>
         protected IBinding[] GetDependenciesAndCleanup()

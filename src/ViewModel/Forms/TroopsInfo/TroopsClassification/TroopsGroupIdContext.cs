@@ -95,7 +95,7 @@ namespace Assets.ViewModel.Forms.TroopsInfo.TroopsClassification
             bool isVisible, TroopsGroupId groupId, string groupTitle)
         {
 	        var first = troops.First();
-	        first.SendTroop.SetGroupTitle(true, groupTitle);
+	        first.SendTroop.SetGroupTitle(true, groupTitle, false);
 
 	        var last = troops.Last();
 	        last.SendTroop.SetStrikeVisibility(true);

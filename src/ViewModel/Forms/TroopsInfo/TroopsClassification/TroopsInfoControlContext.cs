@@ -113,7 +113,7 @@ namespace Assets.ViewModel.Forms.TroopsInfo.TroopsClassification
             // Troops count as the player's own only when the owner is the current user; a null
             // owner counts as emitter troops.
             var ownerType = _ownerId == AppModel.UserId ? TroopsOwnerType.Own : TroopsOwnerType.Foreigh;
-            Troops.Set(user, _filteredTroops, _filter.CategoryFilter, ownerType, _filter.KindIdfilter == TroopsKindId.Recon);
+            Troops.Set(user, _filteredTroops, _filter.CategoryFilter, ownerType, _filter.KindIdfilter == TroopsKindId.Recon, null);
             // Falls back to the stored order id when no unit id is set or the unit is no longer
             // found.
             _unit = _unitId != null ? user.Units.GetUnit((long) _unitId) : null;
