@@ -30,6 +30,14 @@ namespace Assets.ViewModel.Popups
                 ButtonText = Localizer.Instance.Localize("popups-purchaseConformationPopup-button-confirm");
                 Text = Localizer.Instance.Localize("popup-purchaseConformation-generalDescription");
             }
+
+            /// <summary>
+            /// The general confirmation of paying the price; onOk buys.
+            /// </summary>
+            public static State MakePurchaseConfirmation(Resources price, Action onOk)
+            {
+                return new State { Resources = price, OnOkClick = onOk };
+            }
         }
 
         public readonly ResourcesContext MissingResources = new ResourcesContext();

@@ -125,7 +125,7 @@ namespace Assets.ViewModel.Forms.BuildingShop
             using (var user = AppModel.ReadUserOrUseCurrent())
                 ChangeTab(user);
 
-            MainScene.Context.Wizard.Utils.BuildingShopCheckTab((Tabs)TabIndex.Value);
+            AppViewModel.MainScene.Context.Wizard.Utils.BuildingShopCheckTab((Tabs)TabIndex.Value);
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace Assets.ViewModel.Forms.BuildingShop
 			Name.Set(data.Type.Name);
 			Description.Set(data.Type.Description);
 			BuildingTypeId.Set(data.Type.Id);
-			Level.Set(data.Type.GetBuildingPreviewLevel(0));
+			Level.Set(BuildingFormatHelper.GetBuildingPreviewLevel(data.Type, 0));
 			// Defence shown is the level 1 bonus, with 0 when that level has no bonus set.
 			DefenseValue.Set((data.Type.BuildingInfo.GetLevelInfo(1)).DefenceBonusPoints ?? 0);
 			_slotId = data.SlotId;
@@ -125,6 +125,7 @@ namespace Assets.ViewModel.Forms.BuildingShop
 			public int? SlotId;
 			public bool IsLocked;
 			public UserRef<SceneObject> CurrentRobotRef;
+			public int? ScrollToSceneObjectTypeId;
 		}
 	}
 }

@@ -115,7 +115,7 @@ namespace Assets.ViewModel.Forms.BuildingShop
 				// built.
 				ObjectName.Set(Localizer.Instance.Localize("forms-buildingShop-workers_objectName", building.Type.Name, building.ConstructionInfo.Level + 1));
 				BuildingTypeId.Set(building.Type.Id);
-				BuildingLevel.Set(building.GetBuildingPreviewLevel());
+				BuildingLevel.Set(BuildingFormatHelper.GetBuildingPreviewLevel(building));
 				UpgradeObject.SetSceneObjectForUpgrade(new UserRef<SceneObject>(user, building));
 			}
 			else if (worker.State == WorkerState.Ready)

@@ -86,7 +86,7 @@ namespace Assets.ViewModel.Forms.Radar
 				int num;
 				int num2;
 				bool flag = false;
-				UserStoryInfo userStoryInfo;
+				UserStoryInfo userStoryInfo = null;
 				bool flag2 = SideMissionContext.GetCurrentStory(out num, out num2) && user.Raids.StoryData.StoryInfoById.TryGetValue(num, out userStoryInfo);
 				if (flag2)
 				{
@@ -176,7 +176,7 @@ namespace Assets.ViewModel.Forms.Radar
 					bool flag3;
 					using (UserReadContext userReadContext = AppModel.ReadUser())
 					{
-						QuestState questState = userReadContext.Quests.OpenedStates.FirstOrDefault((QuestState state) => state.Completions != null && AotFixes.AotAny<QuestCompletion>(state.Completions.Where((QuestCompletion completion) => completion.RaidLocation != null && completion.RaidLocation.StoryId == this.StoryId && completion.RaidLocation.StepId == this.StepId)));
+						QuestState questState = userReadContext.Quests.OpenedStates.FirstOrDefault((QuestState state) => state.Completions != null && AotFixes.AotAny(state.Completions.Where((QuestCompletion completion) => completion.RaidLocation != null && completion.RaidLocation.StoryId == this.StoryId && completion.RaidLocation.StepId == this.StepId)));
 						flag = (questState != null && questState.Bonuses != null);
 						RaidLocation raidLocation = this._storyAttackingLocationRef.Get(userReadContext);
 						RaidLocation raidLocation2 = this._storyDefensiveLocationRef.Get(userReadContext);
