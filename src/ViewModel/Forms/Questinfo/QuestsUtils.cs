@@ -34,6 +34,11 @@ namespace Assets.ViewModel.Forms.Questinfo
         public static int? RecommendedQuestBuildingTypeId { get; set; }
 
         /// <summary>
+        /// The technology the opened quest asks for; the technology trees mark it.
+        /// </summary>
+        public static int? QuestTechTypeId { get; set; }
+
+        /// <summary>
         /// Looks only at the first completion. A null list counts as an achievement, but an empty
         /// list throws on the index. A completion that matches no branch throws. The order of the
         /// checks decides which type a mixed completion gets.
@@ -77,9 +82,14 @@ namespace Assets.ViewModel.Forms.Questinfo
         /// </summary>
         public static string SetGoToText(UserReadContext user, bool isAchievement, UserRef<QuestState> state, SceneObjectType type)
         {
+            return GetGoToText(GetQuestTarget(user, isAchievement, state, type));
+        }
+
+        public static string GetGoToText(QuestTargetType target)
+        {
             var res = string.Format("{0} ", Localizer.Instance.Localize("forms-questInfo-transferToQuestObjectInfo"));
 
-            switch (GetQuestTarget(user, isAchievement, state, type))
+            switch (target)
             {
                 case QuestTargetType.Building:
                     return res + Localizer.Instance.Localize("controls-questActionButton-buildingQuestAction");
@@ -132,7 +142,11 @@ namespace Assets.ViewModel.Forms.Questinfo
         /// </summary>
         public static QuestTargetType GetQuestTarget(UserReadContext user, bool isAchieveQuest, UserRef<QuestState> state, SceneObjectType type)
         {
-            var questState = state.Get(user);
+            return GetQuestTarget(isAchieveQuest, state.Get(user), type);
+        }
+
+        public static QuestTargetType GetQuestTarget(bool isAchieveQuest, QuestState questState, SceneObjectType type)
+        {
             // These prototype ids take priority over both the scene object type and the completion
             // data.
             if (questState.PrototypeId == 215000 || questState.PrototypeId == 215001)
