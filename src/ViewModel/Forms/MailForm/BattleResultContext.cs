@@ -156,6 +156,17 @@ using Assets.ViewModel.Base.Forms.TroopsSending;
         /// Throws if the message is missing, or if its type is not a battle result, returned troops
         /// or arrived reinforcement.
         /// </summary>
+        /// <summary>
+        /// The form opens only for a report the user still has.
+        /// </summary>
+        public static bool ValidateOpend(State state)
+        {
+            if (state == null)
+                return false;
+            using (var user = AppModel.ReadUserOrUseCurrent())
+                return user.Messages.Messages.Any(m => m.Header.Id == state.MessageId);
+        }
+
         protected override void Refresh(UserReadContext user)
         {
             base.CheckEmptyState();

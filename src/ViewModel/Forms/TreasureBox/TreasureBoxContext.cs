@@ -62,6 +62,14 @@ namespace Assets.ViewModel.Forms.TreasureBox
 			SpecialOfferTime.Set(value);
 		}
 
+		/// <summary>
+		/// The form has something to show only with a treasure event or a gift discount.
+		/// </summary>
+		public static bool IsTreasureExists(UserReadContext user)
+		{
+			return user.GlobalEvents.Treasure != null || user.GlobalEvents.GiftDiscount != null;
+		}
+
 		protected override void Refresh(UserReadContext user)
 		{
 			// With neither a treasure event nor a gift discount there is nothing to show, so the
