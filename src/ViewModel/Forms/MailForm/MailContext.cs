@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Model;
 using Assets.Model.Common.Misc;
 using MailHelper = Assets.ViewModel.Base.Common.Misc.MailHelper;
@@ -13,6 +14,7 @@ using Assets.ViewModel.Forms.MailDialog;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Controls.DropDown;
 using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.MailForm
 {
@@ -241,12 +243,12 @@ namespace Assets.ViewModel.Forms.MailForm
         protected override void Subscribe(UserReadContext user)
         {
             Subscriber.Enable(user.Messages.OnMessagesChanged);
-            Subscriber.Enable(DropDown.OnItemSelected);
+            Subscriber.Enable(h => DropDown.OnItemSelected += h, h => DropDown.OnItemSelected -= h);
         }
 
         protected override void Refresh(UserReadContext user)
         {
-            Reports.Set(MailHelper.GetMilitaryReports(user, (MailHelper.MilitaryReportsTypes)DropDown.Index));
+            Reports.Set(MailHelper.GetMilitaryReports(user, (MailHelper.MilitaryReportsTypes)DropDown.Index).Select(m => new BaseReportContext.Parameters { Message = m }));
         }
 
         public void UpdateEditMode()
@@ -300,12 +302,12 @@ namespace Assets.ViewModel.Forms.MailForm
         protected override void Subscribe(UserReadContext user)
         {
             Subscriber.Enable(user.Messages.OnMessagesChanged);
-            Subscriber.Enable(DropDown.OnItemSelected);
+            Subscriber.Enable(h => DropDown.OnItemSelected += h, h => DropDown.OnItemSelected -= h);
         }
 
         protected override void Refresh(UserReadContext user)
         {
-            Reports.Set(MailHelper.GetScientificMessagesList(user, (MailHelper.ScientificReportsTypes)DropDown.Index));
+            Reports.Set(MailHelper.GetScientificMessagesList(user, (MailHelper.ScientificReportsTypes)DropDown.Index).Select(m => new BaseReportContext.Parameters { Message = m }));
         }
 
         public void UpdateEditMode()
@@ -353,12 +355,12 @@ namespace Assets.ViewModel.Forms.MailForm
         protected override void Subscribe(UserReadContext user)
         {
             Subscriber.Enable(user.Messages.OnMessagesChanged);
-            Subscriber.Enable(DropDown.OnItemSelected);
+            Subscriber.Enable(h => DropDown.OnItemSelected += h, h => DropDown.OnItemSelected -= h);
         }
 
         protected override void Refresh(UserReadContext user)
         {
-            Reports.Set(MailHelper.GetSocialReports(user, (MailHelper.SocialReportsTypes)DropDown.Index));
+            Reports.Set(MailHelper.GetSocialReports(user, (MailHelper.SocialReportsTypes)DropDown.Index).Select(m => new BaseReportContext.Parameters { Message = m }));
         }
 
         public void UpdateEditMode()

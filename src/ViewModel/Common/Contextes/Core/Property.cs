@@ -183,7 +183,7 @@ namespace Assets.ViewModel.Common.Contextes.Core
         }
 
         /// <summary>
-        /// Localizes the key with its arguments each time, since the text depends on them.
+        /// The text is localized again on every call, as the arguments may change.
         /// </summary>
         public bool SetLocalizedValue(string key, params object[] args)
         {
