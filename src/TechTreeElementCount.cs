@@ -1,5 +1,6 @@
 using UnityEngine;
 using Assets.Model;
+using Model = Assets.Model;
 
 /// <summary>
 /// Records how far an NGUI panel is scrolled and how many rows its tree has, counted from the

@@ -24,6 +24,7 @@ using Assets.Views.Controls.Wizard;
 using UnityEngine;
 using Assets.ViewModel.Base;
 using Debug = UnityEngine.Debug;
+using System.Linq;
 
 namespace Assets.Views
 {
@@ -330,7 +331,7 @@ namespace Assets.Views
             }
             // Any previous manager is disposed first so reinitialising after a new authentication
             // does not leave two managers holding bundles.
-            _bundles = new BundleManager(Instance, AppModel.Settings.Bundles.Manifest, null, GetDisableBundleGroups());
+            _bundles = new BundleManager(Instance, AppModel.Settings.Bundles.Manifest, null, GetDisableBundleGroups().Select(g => (int)g));
         }
 
         public void UpdateBundleManagerSettings(CultureInfo culture)

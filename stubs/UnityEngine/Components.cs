@@ -54,6 +54,7 @@ namespace UnityEngine
     {
         public float orthographicSize { get; set; } = 5f;
         public bool orthographic { get; set; }
+        public float depth { get; set; }
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
@@ -192,6 +193,8 @@ namespace UnityEngine
         public void Play() { }
         public void PlayOneShot(AudioClip clip) { }
         public void Stop() { }
+        public void Pause() { }
+        public bool ignoreListenerPause { get; set; }
     }
 
     public class AudioListener : Behaviour

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using Assets.ViewModel;
 using Assets.ViewModel.Common.Navigation;
-using Assets.ViewModel.Controls.ActionPanel;
 using Assets.Views.Common;
 using Assets.Views.Controls.MainScene.Navigation;
 

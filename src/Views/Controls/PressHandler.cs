@@ -1,6 +1,5 @@
 using System;
 using Assets.Views.Controls.Helpers;
-using Assets.Views.Sound;
 using UnityEngine;
 
 namespace Assets.Views.Controls

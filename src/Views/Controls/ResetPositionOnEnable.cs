@@ -19,7 +19,7 @@ namespace Assets.Views.Controls
             _scrollView = GetComponent<UIScrollView>();
             // Falls back to the project's own ScrollView, which the assignment treats as a
             // UIScrollView.
-            _scrollView = _scrollView ?? GetComponent<Assets.Views.Common.UI.ScrollView>();
+            _scrollView = _scrollView ?? GetComponent<Assets.Views.Controls.ScrollView>();
 
             if (_scrollView == null)
                 throw new System.NullReferenceException("ResetPositionOnEnable: Cant find UIScrollView on GameObject");

@@ -5,7 +5,6 @@ namespace Assets.Views.Forms
 {
     using Assets.Views.Base.Common;
 
-    using Common.Initialization.ResourceLoaders;
     using Assets.ViewModel.Forms.MailForm;
 
     /// <summary>

@@ -6,7 +6,6 @@ namespace Assets.Views.Forms
 {
     using Assets.Views.Base.Common;
 
-    using Common.Initialization.ResourceLoaders;
 
     /// <summary>
     /// The bioreactor form, bound to BioreactorContext.

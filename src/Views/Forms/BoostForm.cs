@@ -5,7 +5,6 @@ namespace Assets.Views.Forms
 {
     using Assets.Views.Base.Common;
 
-    using ViewModel.Base.Building;
 
     /// <summary>
     /// The boost form, bound to BoostContext.

@@ -6,7 +6,6 @@ namespace Assets.Views.Forms
 {
     using Assets.Views.Base.Common;
 
-    using Common.Initialization.ResourceLoaders;
 
     /// <summary>
     /// The bunker form, bound to BunkerContext.

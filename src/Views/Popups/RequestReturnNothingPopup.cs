@@ -7,7 +7,7 @@ namespace Assets.Views.Popups
     /// <summary>
     /// Popup view for RequestReturnNothingPopupContext, identified by its PopupType.
     /// </summary>
-    public class RequestReturnNothingPopup : Common.Popup<ViewModel.Popups.RequestReturnNothingPopupContext>
+    public class RequestReturnNothingPopup : Base.Common.Popup<ViewModel.Popups.RequestReturnNothingPopupContext>
     {
         public override PopupType Type
         {

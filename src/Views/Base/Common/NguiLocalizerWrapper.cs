@@ -92,6 +92,20 @@ namespace Assets.Views.Base.Common
             global::Localization.Set(csvFileName, dict);
         }
 
+        /// <summary>
+        /// Takes strings already read elsewhere, as Init does after reading its text asset.
+        /// </summary>
+        public void Init(string locale, Dictionary<string, string> keyValueDict)
+        {
+            lock (_locker)
+            {
+                Locale = locale;
+                _dictionary = keyValueDict;
+            }
+
+            global::Localization.Set(locale, keyValueDict);
+        }
+
         public string Localize(string key)
         {
             CheckInited();

@@ -1,7 +1,6 @@
 using System;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Gameplay.RandomMapObjects;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Popups;

@@ -56,7 +56,7 @@ namespace Assets.Views.Base.Sound
 				// context may not be available.
 				return AppModel.IsActive
 					? GetIsSoundEnabled()
-					: AppModel.Settings.SoundEnabledLocal != Model.Base.Gameplay.Users.SettingState.Disabled;
+					: AppModel.Settings.SoundEnabledLocal != Model.Gameplay.Users.SettingState.Disabled;
 			}
 		}
 
@@ -66,7 +66,7 @@ namespace Assets.Views.Base.Sound
 			{
 				return AppModel.IsActive
 					? GetIsMusicEnabled()
-					: AppModel.Settings.MusicEnabledLocal != Model.Base.Gameplay.Users.SettingState.Disabled;
+					: AppModel.Settings.MusicEnabledLocal != Model.Gameplay.Users.SettingState.Disabled;
 			}
 		}
 		

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Src.App;
 using Json;
 using UnityEngine;
-using Assets.Src.ResourceScripts;
-using Assets.Dependencies.JSONProtocols.Factories;
-using Assets.Src.Common;
 using Assets.Views.NGUI.Extensions.Animations.Sprites;
 using Assets.Serialization;
 

@@ -123,7 +123,7 @@ namespace Assets.Views.Controls.Layouts
 		/// Return children and global index of the children
 		/// in array of all parent's children on all layouts levels.
 		/// </summary>
-		protected IEnumerable<UIWidget> GetChildren()
+		public IEnumerable<UIWidget> GetChildren()
 		{
 			if (!_childrenValidated)
 			{

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Model.Base.Common.Exceptions;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Gameplay.Raids.Data;
 using System.Linq;

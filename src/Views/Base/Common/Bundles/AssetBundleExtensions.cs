@@ -1,4 +1,3 @@
-using Assets.Model.Base.Gameplay.Login.Bundles.Asset;
 using UnityEngine;
 
 namespace Assets.Views.Base.Common.Bundles {

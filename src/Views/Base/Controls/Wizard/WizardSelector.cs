@@ -16,7 +16,7 @@ using Assets.ViewModel.Base.ListHelpers;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Forms;
 using UnityEngine;
-using AppView = Assets.Views.Base.AppView;
+using AppView = Assets.Views.AppView;
 
 
 namespace Assets.Views.Base.Controls.Wizard

@@ -50,7 +50,7 @@ namespace Assets.Views.Common.Binding.UI
         {
             if (SpriteNameIndex == null) return;
 
-            int id = SpriteNameIndex.Get();
+            int id = SpriteNameIndex.Value;
             _uiSprite.spriteName = GetSpriteName(id);
 
             base.OnChange();

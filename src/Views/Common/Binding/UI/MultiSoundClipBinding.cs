@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Views.Common.Binding.Core;
-using Assets.Views.Sound;
 using UnityEngine;
 
 namespace Assets.Views.Common.Binding.UI

@@ -341,7 +341,7 @@ namespace Assets.Views.Controls.MainScene.Map
                     targetRect.X2 = targetRect.X1 + xStep;
                     targetRect.Y2 = targetRect.Y1 + yStep;
                     
-                    for (var i = 0; i < GlobalMapUtils.EmptinessPositions.Count; i++)
+                    for (var i = 0; i < GlobalMapUtils.EmptinessPositions.Length; i++)
                     {
                         var pos = GlobalMapUtils.EmptinessPositions[i];
                         // Only pattern positions inside the current slice of the 30-cell tile are

@@ -2,7 +2,6 @@ using Assets.Views.Controls.MainScene.Map;
 using Assets.Views.Controls.MainScene.Notification;
 using Assets.Views.Controls.MainScene.Sector;
 using Assets.Views.Base.Controls.MainScene.Navigation;
-using Assets.Views.Base.Controls.MainScene.Notification;
 using Assets.Views.NGUI.Controls.MainScene.Map;
 using Assets.Views.Stormfall.MainScene.Sector;
 

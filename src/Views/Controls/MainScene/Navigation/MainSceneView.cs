@@ -6,7 +6,6 @@ using Assets.ViewModel.Popups;
 using Assets.Views.Common;
 using Assets.Views.Controls.MainScene.Sector;
 using JetBrains.Annotations;
-using Assets.Views.Controls.MainScene.Map.Rulers;
 using Assets.Views.Controls.MainScene.Map.Controls;
 using UnityEngine;
 using Assets.ViewModel.Common.Contextes.Core;

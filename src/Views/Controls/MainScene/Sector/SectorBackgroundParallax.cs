@@ -1,4 +1,3 @@
-using Assets.ViewModel.AppViewModel.InstanceServerHolding;
 using Assets.ViewModel.Controls.MainScene.Sector;
 using Assets.Views.Controls.MainScene.Sector;
 using Assets.Views.Popups;

@@ -23,7 +23,7 @@ namespace Assets.Views.NGUI.Extensions.Swipe
                 SwipeHandler = GetComponent<SwipeHandler>();
             }
 
-            SwipeHandler.OnSwipeDone += OnSwipe;
+            SwipeHandler.Swiped += OnSwipe;
         }
 
         private void OnSwipe()
@@ -49,7 +49,7 @@ namespace Assets.Views.NGUI.Extensions.Swipe
             trace.transform.localEulerAngles = angle;
 
             var cam = UICamera.currentCamera;
-            var pos = (SwipeHandler.PressPosition + SwipeHandler.ReleasePosition)/2f;
+            var pos = (SwipeHandler.DownPosition + SwipeHandler.UpPosition)/2f;
             var wPos = cam.ScreenToWorldPoint(pos);
             trace.transform.position = wPos;
 
@@ -86,7 +86,7 @@ namespace Assets.Views.NGUI.Extensions.Swipe
 
         private int GetTraceWidth()
         {
-            var dist = (int) (SwipeHandler.ReleasePosition - SwipeHandler.PressPosition).magnitude;
+            var dist = (int) (SwipeHandler.UpPosition - SwipeHandler.DownPosition).magnitude;
             if (MaxTraceWidth <= 0)
             {
                 MaxTraceWidth = Mathf.Max(UICamera.currentCamera.pixelWidth, UICamera.currentCamera.pixelHeight);

@@ -50,7 +50,7 @@ namespace Assets.Views.Stormfall.MainScene.Sector
             // Registers before base.Awake so other modules can find the sector as soon as this
             // view exists.
             MainSceneView.Modules.Sector = this.Sector;
-            var mainSceneContext = Assets.ViewModel.Base.AppViewModel.MainScene.Context;
+            var mainSceneContext = Assets.ViewModel.AppViewModel.MainScene.Context;
             Context = mainSceneContext.Sector as StormfallSectorContext;
             // The typed Context is also assigned to the base property, so both return the same
             // object.

@@ -1,4 +1,3 @@
-using Assets.ViewModel.Base.Controls.SectorSkin;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Common.Binding.UI.Text;
 using Assets.Views.Base.Controls;

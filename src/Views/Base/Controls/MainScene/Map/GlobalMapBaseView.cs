@@ -1,4 +1,3 @@
-using Assets.Controls;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Views.Base.Common;

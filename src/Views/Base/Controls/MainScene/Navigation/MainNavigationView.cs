@@ -1,9 +1,4 @@
-using Assets.Model.Serialized.Gameplay.TimedObjects;
-using Assets.Scripts.Helpers.Utils;
-using Assets.ViewModel.Base.Common.Constants;
-using Assets.ViewModel.Base.Common.Constants.Animation;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Base.Common.Contextes.CompositionCollections;
 using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.Views.Base.Common;
 using Assets.Views.Common;

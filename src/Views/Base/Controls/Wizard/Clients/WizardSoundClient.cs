@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Model.Base.AppSettings.Profiles;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Common.Settings;
 using Assets.Model.Base.Gameplay;

@@ -3,7 +3,6 @@ using Assets.Views.Common.Binding.Core;
 using Assets.Views.Base.Common.Misc;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Popups;
 using UnityEngine;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel;

@@ -8,7 +8,6 @@ using UnityEngine;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Views.Base.Controls.MainScene.Map.Raids;
-using Assets.Views.Controls.MainScene.Map.Raids;
 
 namespace Assets.Views.Base.Controls.Wizard.Helpers
 {

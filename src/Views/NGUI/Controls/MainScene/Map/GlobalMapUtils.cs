@@ -275,7 +275,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
       MapPosStruct mapPos,
       MineKindId kindId,
       int level,
-      bool isDynamicMIne)
+      bool isDynamicMIne = false)
     {
       var spriteName = GetMineLocationSpriteName(kindId, level, isDynamicMIne);
       if (spriteName == null)

@@ -8,6 +8,7 @@ using Assets.Views.Base.Sound;
 using Assets.Views.Base.Common.Misc.Managing;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
 using Object = UnityEngine.Object;
+using LoaderBase = Assets.Views.Base.Common.Misc.Managing.ModuleLoader;
 
 #endregion
 
@@ -72,11 +73,11 @@ namespace Assets.Views.Stormfall.MainScene.Sector.Building
 
             _currentName = spriteName;
 
-            if (Assets.Views.Base.AppView.Bundles.CanGetBundleForGameObject(spriteName))
+            if (Assets.Views.AppView.Bundles.CanGetBundleForGameObject(spriteName))
             {
                 // On the first load, when only the target has a bundle, the local default model is
                 // loaded first and the bundle load is deferred until it finishes.
-                if (!_previousInstance && !Loader.Instance && !Assets.Views.Base.AppView.Bundles.CanGetBundleForGameObject(defaultSprName))
+                if (!_previousInstance && !Loader.Instance && !Assets.Views.AppView.Bundles.CanGetBundleForGameObject(defaultSprName))
                 {
                     Loader.LoadSource = LoaderBase.LoadSources.LocalResource;
                     Loader.BundleObjectName = LocalResourcesPath + defaultSprName;

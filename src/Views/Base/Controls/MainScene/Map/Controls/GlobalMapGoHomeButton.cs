@@ -1,4 +1,3 @@
-using Assets.Controls;
 using Assets.Views.Base.Common;
 using System;
 using System.Collections;

@@ -304,7 +304,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 			}
 		}
 
-		public void MoveScrollViewToPos(MapPosStruct pos, Vector3 offset, Action callback)
+		public void MoveScrollViewToPos(MapPosStruct pos, Vector3 offset, Action callback = null)
 		{
 			var scrollViewLocalPosition = CurrentScrollView.MapPosToScrollViewPosition(pos);
 			CurrentScrollView.View.MoveCameraWithTweener(scrollViewLocalPosition + offset, callback);

@@ -2,6 +2,8 @@ using Assets.Views.Base.Controls.MainScene.Map.Controls;
 using UnityEngine;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Controls.Wizard;
+using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.Views.NGUI.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Raids {
     /// <summary>

@@ -8,7 +8,6 @@ using Assets.Views.Base.Controls.Wizard;
 using Assets.Views.Base.Popups;
 using UnityEngine;
 using Assets.Views.Popups;
-using Assets.Views.Controls.MainScene.Map.Raids;
 using Assets.ViewModel.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Raids {

@@ -392,14 +392,14 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 					if (ds.AllianceId != myAllianceId)
 						continue;
 
-					if (ds.TypeId == Model.Base.Gameplay.Alliances.Data.DiplomaticStatusTypeId.Ally)
+					if (ds.TypeId == Model.Gameplay.Alliances.Data.DiplomaticStatusTypeId.Ally)
 					{
 						rgbColor = ColorHsb.ToRgb(GetAllyRandomHue(occupantAllianceId));
 						_colorLookUptable[occupantAllianceId] = rgbColor;
 						return rgbColor;
 					}
 
-					if (ds.TypeId == Model.Base.Gameplay.Alliances.Data.DiplomaticStatusTypeId.Enemy)
+					if (ds.TypeId == Model.Gameplay.Alliances.Data.DiplomaticStatusTypeId.Enemy)
 					{
 						rgbColor = ColorHsb.ToRgb(GetEnemyRandomHue(occupantAllianceId));
 						_colorLookUptable[occupantAllianceId] = rgbColor;

@@ -1,6 +1,4 @@
-using Assets.Model.Base.Gameplay.Locations.Data;
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Controls.MainScene.Cities.Data;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Views.Base.Controls.MainScene.Map.Controls;
 using Assets.Views.Controls.MainScene.Map;

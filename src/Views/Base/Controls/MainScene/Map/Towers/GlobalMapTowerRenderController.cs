@@ -72,8 +72,8 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 
 		private void CopyCamZoom()
 		{
-			var zoom = TowerRenderCamera.GetComponent<Common.Cameras.CameraZoom>();
-			var mainZoom = MainCamera.GetComponent<Common.Cameras.CameraZoom>();
+			var zoom = TowerRenderCamera.GetComponent<Assets.Views.Controls.CameraZoom>();
+			var mainZoom = MainCamera.GetComponent<Assets.Views.Controls.CameraZoom>();
 			if (!zoom || !mainZoom)
 				return;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Gameplay.Attack;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Gameplay.Units;
@@ -266,8 +265,8 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Units
         {
             // Compares level-1 stats times squad count: attack for Robbery and Occupation, average
             // defense for Reinforcement and Return. Ties go to the second squad.
-            var typeFirst = Model.Base.Gameplay.Static.StaticData.GetObjectType(first.Key);
-            var typeTwo = Model.Base.Gameplay.Static.StaticData.GetObjectType(second.Key);
+            var typeFirst = Model.Gameplay.Static.StaticData.GetObjectType(first.Key);
+            var typeTwo = Model.Gameplay.Static.StaticData.GetObjectType(second.Key);
             var typeInfoFirst = typeFirst.TroopsInfo.GetLevelInfo<TroopsLevelInfo>(1);
             var typeInfoTwo = typeTwo.TroopsInfo.GetLevelInfo<TroopsLevelInfo>(1);
 
