@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Json;
 using UnityEngine;
 using Assets.Views.NGUI.Extensions.Animations.Sprites;
 using Assets.Serialization;
+using JsonMain = Assets.Serialization.JsonC;
 
 namespace Assets.Views.Common.Animations
 {

@@ -20,7 +20,7 @@ namespace Assets.Views.Common.Animations
         {
             _deferred = false;
             State = state;
-            var anim = GetComponent<Animation>();
+            var anim = GetComponent<UnityEngine.Animation>();
             foreach (var key in Keys)
             {
                 if (Equals(key.State, state))

@@ -27,6 +27,7 @@ namespace Assets.Views.NGUI.Controls
 	using Assets.Model.Common.Logging;
 	using Assets.Model;
 	using Assets.Model.Common.Misc;
+	using Types = Assets.ViewModel.Base.Forms.Questinfo.Trophies.Types;
 
 	#endregion
 

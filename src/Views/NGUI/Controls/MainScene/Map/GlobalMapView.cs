@@ -344,7 +344,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
 
       // Any camera move in progress is stopped before jumping, so it does not override the new
       // position.
-      Controller.View.StopMoveCamera();
+      Controller.View.StopSmoothMove();
       if (IsTowersMode)
       {
         ControllerTowers.CurrentPosition = Context.CurrentTowersPosition;

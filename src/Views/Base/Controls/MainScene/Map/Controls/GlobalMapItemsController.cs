@@ -8,6 +8,7 @@ using UnityEngine;
 using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Map;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.Views.NGUI.Controls.MainScene.Map;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 {
@@ -306,8 +307,8 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 
 		public void MoveScrollViewToPos(MapPosStruct pos, Vector3 offset, Action callback = null)
 		{
-			var scrollViewLocalPosition = CurrentScrollView.MapPosToScrollViewPosition(pos);
-			CurrentScrollView.View.MoveCameraWithTweener(scrollViewLocalPosition + offset, callback);
+			var scrollViewLocalPosition = GlobalMapScrollViewController.MapPosToScrollViewPosition(pos, GlobalMapUtils.CellSize);
+			CurrentScrollView.View.MoveSmoothByTweener(scrollViewLocalPosition, offset, null, callback);
 		}
 
 		protected abstract void ReactivateShowing();

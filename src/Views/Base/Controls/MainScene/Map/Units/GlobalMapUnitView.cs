@@ -15,6 +15,7 @@ using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Common;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.Views.NGUI.Controls.MainScene.Map;
+using Assets.Model.Gameplay.Locations.Mines;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Units
 {
@@ -378,7 +379,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Units
                 case GlobalMapUnitContext.MapTargetType.Tower:
                     return GlobalMapUtils.GetTowerOffset(pos, dynamicState.Level);
                 case GlobalMapUnitContext.MapTargetType.Location:
-                    return GlobalMapUtils.GetLocationOffset(pos, staticState.MineKindId, dynamicState.Level);
+                    return GlobalMapUtils.GetLocationOffset(pos, (MineKindId)staticState.MineKindId, dynamicState.Level);
                 case GlobalMapUnitContext.MapTargetType.RaidLocation:
                     return GlobalMapUtils.GetRaidLocationOffset(pos, dynamicState.IsDestroyedRaidLocation, (int)staticState.RaidLocationTypeId, staticState.IsStoryMission, staticState.IsAttacking);
                 case GlobalMapUnitContext.MapTargetType.OtherUser:
