@@ -7,6 +7,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.UnitInfo;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Controls;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Forms.UnitShop
 {
@@ -27,6 +28,17 @@ namespace Assets.ViewModel.Forms.UnitShop
 			{
 				return _order;
 			}
+		}
+
+		/// <summary>
+		/// The order as a reference into the user, for the queue row that reads it again later.
+		/// </summary>
+		public UserRef<TroopsOrder> OrderRef { get; private set; }
+
+		public UnitShopInnerQueueItemContext Set(UserReadContext user, SceneObjectType sot, UserRef<TroopsOrder> orderRef)
+		{
+			OrderRef = orderRef;
+			return Set(sot, orderRef.Get(user));
 		}
 
 		public UnitShopInnerQueueItemContext Set(SceneObjectType sot, TroopsOrder order)

@@ -31,6 +31,8 @@ using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
 using Assets.Model.Common.Misc;
+using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel
 {
@@ -293,7 +295,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
             new BuildingShopContext.State
             {
               SlotId = freeSlot.Id,
-              TabToOpen = openWorkersTab ? BuildingShopContext.Tabs.Workers : BuildingShopContext.Tabs.Buildings
+              TabToOpen = openWorkersTab ? BuildingShopContext.Tabs.Workers : BuildingShopContext.Tabs.RegularBuildings
             });
         }
       }

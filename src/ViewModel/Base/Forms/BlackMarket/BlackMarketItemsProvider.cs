@@ -3,8 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.AppModel;
-using Assets.Model.Base.AppModel.Settings;
+using Assets.Model;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
@@ -59,7 +58,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
             var type = BlackMarketItemHelper.GetResourceBoostTypeId(item.ResourcesBoostData.Resources);
             if (type == null)
-                return Features.NewResourceBoostsEnabled ? 3 : -1;
+                return AppModel.Settings.Features.NewResourceBoostsEnabled ? 3 : -1;
 
             switch (type.Value)
             {
@@ -85,7 +84,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
             foreach (var item in ItemsByType(BlackMarketItemTypeId.ResourceBoostItems))
             {
-                var count = user.BlackMarket.GetItemsCount(item);
+                var count = user.BlackMarket.GetItemsCount(item.Id);
                 var pass = GetResourceBoostIndex(item) >= 0;
 
                 switch (state)
@@ -146,7 +145,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                     if (type != item.ItemTypeId || !filter(item))
                         continue;
 
-                    AddToDictionary(dict, keySelector(item), item, state, canUseFilter(item), user.BlackMarket.GetItemsCount(item));
+                    AddToDictionary(dict, keySelector(item), item, state, canUseFilter(item), user.BlackMarket.GetItemsCount(item.Id));
                 }
             }
 
@@ -200,7 +199,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetGemChestItems(UserReadContext user, State state)
         {
-            if (!Features.Unit.GemsEnabled)
+            if (!AppModel.Settings.Features.Unit.GemsEnabled)
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
 
             // The buyable list uses a lower upper id bound than the other states, so some chests
@@ -247,7 +246,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetSendTroopsBoostItems(UserReadContext user, State state)
         {
-            if (!Features.MovementBoostsEnabled)
+            if (!AppModel.Settings.Features.MovementBoostsEnabled)
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
 
             return GetMergedItems(
@@ -270,7 +269,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetAllianceCityTeleportItems(UserReadContext user, State state)
         {
-            if (StaticData.Current.AllianceCityData == null || !Features.AllianceCitiesEnabled)
+            if (StaticData.Current.AllianceCityData == null || !AppModel.Settings.Features.AllianceCitiesEnabled)
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
 
             return DefaultGetter(
@@ -298,6 +297,18 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                 BlackMarketItemTypeId.VipActivatorItems);
         }
 
+        /// <summary>
+        /// The misc items of the VIP group (sector updates, construction workers and, when
+        /// withDiscardSkills is set, skill discards), one entry per item in static data order.
+        /// </summary>
+        public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetVipItems(UserReadContext user, State state, bool withDiscardSkills)
+        {
+            return StaticData.Current.BlackMarketData.Items
+                .Where(i => i.UpdateSectorData != null || i.ConstructionWorkersData != null || (withDiscardSkills && i.DiscardSkillsData != null))
+                .Select(i => GetNewItem(i, state == State.OwnItemsOnly, user.BlackMarket.GetItemsCount(i.Id)))
+                .Where(p => state == State.OwnItemsOnly ? p.Count > 0 : state != State.BuyableItems || p.Item.HasPrice);
+        }
+
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetVipPoints(UserReadContext user, State state)
         {
             return DefaultGetter(user, BlackMarketItemTypeId.VipPointItems, state, keySelector: i => i.VipPointsData.Points);
@@ -317,7 +328,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetCancelUnitItems(UserReadContext user, State state)
         {
-            if (!Features.CancelUnitEnabled)
+            if (!AppModel.Settings.Features.CancelUnitEnabled)
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
 
             return DefaultGetter(user, BlackMarketItemTypeId.CancelUnitItems, state);
@@ -325,7 +336,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetAutoHideItems(UserReadContext user, State state, ResourceTypeId? resType = null)
         {
-            if (!Features.UnitAutoHideEnabled)
+            if (!AppModel.Settings.Features.UnitAutoHideEnabled)
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
 
             return GetMergedItems(user,
@@ -337,7 +348,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetResetDailyItems(UserReadContext user, State state, ResourceTypeId? resType = null, DailyQuestKind? questKind = null)
         {
-            if (!Features.ResetDailyEnabled || user.Quests.DailyQuestData == null)
+            if (!AppModel.Settings.Features.ResetDailyEnabled || user.Quests.DailyQuestData == null)
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
 
             return GetMergedItems(user,
@@ -358,7 +369,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetConsumptionBoostItems(UserReadContext user, State state)
         {
-            if (!Features.NewResourceBoostsEnabled)
+            if (!AppModel.Settings.Features.NewResourceBoostsEnabled)
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
 
             return DefaultGetter(user, BlackMarketItemTypeId.ResourceConsumptionItems, state);
@@ -385,7 +396,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                 return res == 0 ? l.ConstructionItems.CompareTo(r.ConstructionItems) : res;
             });
 
-            return all.Select(item => GetNewItem(item, false, user.BlackMarket.GetItemsCount(item)));
+            return all.Select(item => GetNewItem(item, false, user.BlackMarket.GetItemsCount(item.Id)));
         }
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetEffectItems(UserReadContext user, State state, ResourceTypeId? resType = null, params EffectTypeId[] ids)
@@ -402,9 +413,9 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
         public static EffectTypeId[] GetIncreasePowerIds()
         {
             var list = new List<EffectTypeId>();
-            if (Features.BlackMarket.EffectAttackPowerBonusEnabled)
+            if (AppModel.Settings.Features.BlackMarket.EffectAttackPowerBonusEnabled)
                 list.Add(EffectTypeId.UserAttackPowerBonus);
-            if (Features.BlackMarket.EffectDefensePowerBonusEnabled)
+            if (AppModel.Settings.Features.BlackMarket.EffectDefensePowerBonusEnabled)
                 list.Add(EffectTypeId.UserDefensePowerBonus);
             return list.ToArray();
         }
@@ -478,7 +489,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
             return from item in
                        ItemsByType(BlackMarketItemTypeId.ResourceItems).OrderByDescending(item => item.ResourcesData.Resources.GetAny()) where ((ownItems || user.Shop.GetBlackMarketItemPrice(item) != null)
                            && BlackMarketItemHelper.GetResourceTypeId(item.ResourcesData.Resources) == typeId
-                           && (!ownItems || user.BlackMarket.GetItemsCount(item) > 0)) select item;
+                           && (!ownItems || user.BlackMarket.GetItemsCount(item.Id) > 0)) select item;
         }
 
         /// <summary>
@@ -516,7 +527,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                     selectedItem = dict[i];
             }
 
-            return GetNewItem(selectedItem, isOwnItem, user.BlackMarket.GetItemsCount(selectedItem));
+            return GetNewItem(selectedItem, isOwnItem, selectedItem == null ? 0 : user.BlackMarket.GetItemsCount(selectedItem.Id));
         }
 
         #endregion

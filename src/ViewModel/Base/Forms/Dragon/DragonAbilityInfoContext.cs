@@ -33,6 +33,7 @@ using Assets.Model;
 using Assets.Model.Common.Logging;
 using Assets.Model.Common.Misc;
 using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Base.Forms.Dragon
 {
@@ -261,7 +262,7 @@ namespace Assets.ViewModel.Base.Forms.Dragon
 				AbilityTypeLevelInfo nextLevelInfo = abilityType.LevelInfos[nextLevel];
 				TimeSpan nextLevelTime = user.Dragon.GetAbilityImprovementTime(nextLevelInfo);
 				ConstructionSeconds.Set(FormatHelper.GetDateTimeString(nextLevelTime, DateFormatModes.Short, false, false, false, false));
-				ResourcesPrice.Set(nextLevelInfo.ImprovementPrice.Resources, string.Empty, GetMissingResources(user), 0);
+				ResourcesPrice.Set(nextLevelInfo.ImprovementPrice.Resources, string.Empty, GetMissingResources(user));
 				DragonResourcesPrice.Set(nextLevelInfo.ImprovementPrice.DragonResources, string.Empty, GetMissingDragonResources(user),
 					(int)nextLevelInfo.ImprovementPrice.DragonPoints, GetMissingDragonPoints(user));
 			}
@@ -425,7 +426,7 @@ namespace Assets.ViewModel.Base.Forms.Dragon
 			ImproveAbilityCmd cmd = new ImproveAbilityCmd(CurrentState.TypeId);
 			// Refreshes and resubscribes after the command so the normalized subscription matches
 			// the new in-progress state.
-			cmd.IfFinished(MarkAsDirtyAndResubscribe);
+			cmd.IfFinished(c => MarkAsDirtyAndResubscribe());
 			cmd.Execute();
 		}
 
@@ -472,7 +473,7 @@ namespace Assets.ViewModel.Base.Forms.Dragon
 		public void OnCancelClick()
 		{
 			CancelImproveAbilityCmd cmd = new CancelImproveAbilityCmd(CurrentState.TypeId);
-			cmd.IfFinished(MarkAsDirtyAndResubscribe);
+			cmd.IfFinished(c => MarkAsDirtyAndResubscribe());
 			cmd.Execute();
 		}
 		#endregion

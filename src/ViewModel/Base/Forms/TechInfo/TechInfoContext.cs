@@ -34,6 +34,11 @@ using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using UnityEngine;
 using Assets.ViewModel.Forms.BuildingInfo;
+using Assets.Model;
+using Assets.Model.Common.Misc;
+using Assets.ViewModel.Base.Forms.BuildingInfo;
+using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Base.Forms.TechInfo
 {
@@ -58,14 +63,14 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 			public State(UserReadContext user, SceneObject so)
 				: this(new UserRef<SceneObject>(
 					user: user, 
-					entity: so))
+					obj: so))
 			{
 			}
 
 			public State(UserReadContext user, SceneObjectType type)
 				: this(new UserRef<SceneObject>(
 					user: user,
-					entity: user.Technologies[type.Id]))
+					obj: user.Technologies[type.Id]))
 			{
 			}
 
@@ -194,7 +199,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 		protected override void Refresh(UserReadContext user)
 		{
 			// Outside an active app model, refreshing without static data is allowed.
-			if (Model.Base.AppModel.IsActive && StaticData.Current == null)
+			if (Model.AppModel.IsActive && StaticData.Current == null)
 			{
 				throw new InvalidOperationException("Cannot init TechInfo without StaticData");
 			}
@@ -497,7 +502,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 							var bonus = currentLevelInfo.CaravanCapacityPercent;
 							current = bonus == null
 								? null
-								: (object) (Model.Base.Gameplay.Static.StaticData.Current.CaravanCapacity
+								: (object) (Model.Gameplay.Static.StaticData.Current.CaravanCapacity
 									+ bonus.Value);
 
 							if (ShowNextBonus.Value && nextLevelInfo != null)
@@ -505,7 +510,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 								var bonus2 = nextLevelInfo.CaravanCapacityPercent;
 								next = bonus2 == null
 									? null
-									: (object) (Model.Base.Gameplay.Static.StaticData.Current.CaravanCapacity
+									: (object) (Model.Gameplay.Static.StaticData.Current.CaravanCapacity
 										+ bonus2.Value);
 							}
 						}
@@ -934,8 +939,8 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 			{
 				var context = new DrawingContext().Set(
 					type: so.Type, 
-					hasDrawing: tech != null && tech.DrawingInfo.DrawingParts[i] > 0,
-					drawingPart: i + 1);
+					isCollected: tech != null && tech.DrawingInfo.DrawingParts[i] > 0,
+					partNumber: i + 1);
 
 				list.Add(context);
 			}

@@ -15,7 +15,6 @@ using Assets.Model.Base.Gameplay.Ratings.Tournaments;
 using Assets.Model.Base.Gameplay.Ratings.Tournaments.SperLeague;
 using Assets.Model.Base.Gameplay.Ratings.Tournaments.UserGroups;
 using Assets.Model.Base.Gameplay.Ratings.Tournaments.User;
-using Assets.Model.Base.Misc.Builders;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
@@ -23,13 +22,10 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
-using Assets.ViewModel.Base.Common.SoundManager;
-using Assets.ViewModel.Base.Common.UI.Buttons;
 using Assets.ViewModel.Base.Controls.DropDown;
-using Assets.ViewModel.Base.Controls.List;
-using Assets.ViewModel.Base.Controls.TooltipTriggers;
 using Assets.ViewModel.Base.Forms.Ratings;
 using Assets.ViewModel.Forms.Ratings;
+using Assets.Model.Common.Misc;
 using BonusScale = Assets.Model.Base.Gameplay.Quests.BonusScale;
 
 namespace Assets.ViewModel.Base.Forms.Tournaments

@@ -2,6 +2,7 @@ using System;
 using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
+using UnitHelper = Assets.ViewModel.Base.Common.Misc.UnitHelper;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Units;
@@ -10,6 +11,8 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.Boost;
 using Assets.ViewModel.Popups;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Boost;
 
 namespace Assets.ViewModel.Forms.CommandCenter.MovingUnits
 {

@@ -19,6 +19,8 @@ using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Forms.Dragon;
 using Assets.Model.Common.Misc;
+using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
+using MiniBankHelper = Assets.Model.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Stormfall.Forms.Dragon
 {
@@ -242,7 +244,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
             }
 
             var command = new DragonRefreshMonsterCmd();
-            command.IfFinished(() =>
+            command.IfFinished(_ =>
             {
                 _isHitsOrDragonRefreshSent = false;
                 MarkAsDirtyAndResubscribe();
@@ -257,7 +259,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
         private void ExecuteHitsBuying()
         {
             var command = new DragonBuyHitsCmd();
-            command.IfFinished(MarkAsDirtyAndResubscribe);
+            command.IfFinished(_ => MarkAsDirtyAndResubscribe());
 
             command.Execute();
         }
@@ -285,7 +287,7 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
                 {
                     if (resultHit.Damage > 0)
                     {
-                        _animationContext.Hit(user);
+                        _animationContext.Hit(user.Dragon.GetCurrentMonsterHealth(), resultHit.Damage, resultHit.Points);
                     }
                     else
                     {
