@@ -557,6 +557,13 @@ namespace Assets.Model.Gameplay.Misc
                     "ui-notification-AvatarChanged");
         }
 
+        public void CharacterChanged()
+        {
+            EnqueueNotification(
+                    UiNotificationTypeId.CharacterChanged,
+                    "ui-notification-CharacterChanged");
+        }
+
         public void LoyalityPrizeObtained(long itemId)
         {
             EnqueueNotification(

@@ -113,6 +113,7 @@ namespace Assets.Model.Gameplay.Misc
 		TournamentAwardReceived,
 		SessionChestReceived,
 		AllianceMissionChestReceived,
-		AllianceAchievementBonusReceived
+		AllianceAchievementBonusReceived,
+		CharacterChanged
 	}
 }

@@ -15,7 +15,7 @@ namespace Assets.Model.Gameplay.Alliances.Data
         Antigen = 4,
         AllianceBoard = 8,
         All = Diplomatic | Statistics | Antigen | AllianceBoard,
-        ChatModerator,
-        AllianceCity
+        ChatModerator = 16,
+        AllianceCity = 32
     }
 }

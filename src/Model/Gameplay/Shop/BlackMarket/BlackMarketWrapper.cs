@@ -1,3 +1,4 @@
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using System;
 using System.Collections.Generic;
 using Assets.Model.Common.Errors;
@@ -114,6 +115,21 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket
                 }
             }
             return c;
+        }
+
+        public bool HasItems(int id)
+        {
+            return GetItemsCount(id) > 0;
+        }
+
+        public bool HasItems(BlackMarketItemId id)
+        {
+            return HasItems((int)id);
+        }
+
+        public bool HasItems(BlackMarketItem item)
+        {
+            return HasItems(item.Id);
         }
 
         /// <summary>
@@ -411,6 +427,60 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket
             }
 
             ItemsChanged.Enqueue();
+        }
+
+        /// <summary>
+        /// One owned copy of the item more; the result lets the caller take it back.
+        /// </summary>
+        public UserBmiData AddItem(int typeId)
+        {
+            AddItems(typeId);
+            return new UserBmiData(typeId, null);
+        }
+
+        public UserBmiData AddItem(BlackMarketItem item)
+        {
+            return AddItem(item.Id);
+        }
+
+        public void AddItem(UserBmiData data)
+        {
+            AddItems(data.TypeId);
+        }
+
+        /// <summary>
+        /// Uses up one owned copy of the item; throws when the user has none.
+        /// </summary>
+        public UserBmiData RemoveActiveItem(int typeId)
+        {
+            if (!HasItems(typeId))
+                throw new ArgumentException("Not found");
+
+            RemoveItems(typeId);
+            return new UserBmiData(typeId, null);
+        }
+
+        public UserBmiData RemoveActiveItem(BlackMarketItemId typeId)
+        {
+            return RemoveActiveItem((int)typeId);
+        }
+
+        public void RemoveActiveItem(UserBmiData data)
+        {
+            RemoveItems(data.TypeId);
+        }
+
+        public void RemoveItem(UserBmiData data)
+        {
+            RemoveItems(data.TypeId);
+        }
+
+        /// <summary>
+        /// Owned items here carry no end time, so none has run out.
+        /// </summary>
+        public List<UserBmiData> RemoveAllExpiredItems()
+        {
+            return new List<UserBmiData>();
         }
 
         /// <summary>

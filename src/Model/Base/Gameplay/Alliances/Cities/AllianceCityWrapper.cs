@@ -114,8 +114,8 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities
                         OnChanged.Enqueue();
                     }
                 })
-                .IfFinished(() => _cmd = null);
-            _cmd.Execute();
+                .IfFinished(_ => _cmd = null);
+            getAllianceCityCmd.Execute();
 	    }
 
 		#endregion
@@ -346,7 +346,7 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities
                     NormalizationTime = regTime,
                     WorldData = new Assets.Model.Gameplay.Locations.World.LocationWorldData
                     {
-                        Units = new List<Units.Unit>()
+                        Units = new List<Assets.Model.Gameplay.Units.Unit>()
                     },
                     MapPos = pos,
                     OccupantAllianceId = allianceId,

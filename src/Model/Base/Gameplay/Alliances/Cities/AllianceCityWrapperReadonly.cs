@@ -69,11 +69,11 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities {
             // A user with no rank has no city permissions.
             if(rank == null) return false;
             
-            int rankPermission;
-            var hasPermissions = permissions.TryGetValue((int)rank, out rankPermission);
+            AlliancePermissionType rankPermission;
+            var hasPermissions = permissions.TryGetValue(rank.Value, out rankPermission);
             if(!hasPermissions) return false;
             
-            return (rankPermission & 32) > 0;
+            return (rankPermission & AlliancePermissionType.AllianceCity) > 0;
         }
         
         public List<Unit> GetUnits() {

@@ -208,7 +208,7 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
                     Unit unit = user.Units.FindOrCreateInBunkerUnit();
                     unit.MergeTroopsPayload(troops);
                 }
-                user.Troops.OnTroopsChanged.Enqueue();
+                user.Troops.OnTroopsChanged.Enqueue(troops);
             }
         }
 
@@ -229,7 +229,7 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
                     Unit unit = user.Units.FindOrCreateInBunkerUnit();
                     unit.TroopsPayload.Troops.RemoveTroops(troops);
                 }
-                user.Troops.OnTroopsChanged.Enqueue();
+                user.Troops.OnTroopsChanged.Enqueue(troops);
             }
         }
 
@@ -273,7 +273,7 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
         private static Resources GetInstantResourcesBonuses(AbilityEffectTypeId effectTypeId, double effectValue)
         {
             // One of money, uranium or titanite gets the effect value; all other slots stay 0.
-            return new Resources(0.0, (effectTypeId == AbilityEffectTypeId.MoneyInstantly) ? effectValue : 0.0, (effectTypeId == AbilityEffectTypeId.UraniumInstantly) ? effectValue : 0.0, (effectTypeId == AbilityEffectTypeId.TitaniteInstantly) ? effectValue : 0.0, 0.0, 0.0, 0.0);
+            return new Resources(0.0, (effectTypeId == AbilityEffectTypeId.MoneyInstantly) ? effectValue : 0.0, (effectTypeId == AbilityEffectTypeId.UraniumInstantly) ? effectValue : 0.0, (effectTypeId == AbilityEffectTypeId.TitaniteInstantly) ? effectValue : 0.0, 0.0, 0.0);
         }
 
         /// <summary>

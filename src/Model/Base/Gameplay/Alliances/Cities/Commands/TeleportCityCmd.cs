@@ -65,7 +65,7 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
                 throw new ClientLogicException(ErrorCode.AllianceCity_InvalidPosition, "Invalid position");
 
             
-            BlackMarketItem item = StaticData.Current.BlackMarketData.GetType(BlackMarketItemId.CityTeleporting);
+            BlackMarketItem item = StaticData.Current.BlackMarketData.GetType((int)BlackMarketItemId.CityTeleporting);
             if (item == null)
                 throw new ClientLogicException(ErrorCode.BlackMarket_CannotFindItem, "Item not found!");
             if (!user.BlackMarket.HasItems(item))
