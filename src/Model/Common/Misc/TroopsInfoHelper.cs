@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
@@ -13,6 +14,10 @@ using Assets.Model.Gameplay.Static;
 using Assets.Model.Common.Localization;
 
 using Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification;
+using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Gameplay.Raids.Data;
+using Assets.Model.Gameplay.Units;
+using Assets.Model.Gameplay.Users.Notes;
 namespace Assets.Model.Common.Misc
 {
     public static class TroopsInfoHelper
@@ -153,6 +158,30 @@ namespace Assets.Model.Common.Misc
                 TroopMutationType = troopMutationType,
                 BunkerTroops = data.BunkerTroops
             };
+        }
+
+        public static MapPos GetMapPos(UserReadContext user, MapObjectTypeId mapObjTypeId, long id)
+        {
+            switch (mapObjTypeId)
+            {
+                case MapObjectTypeId.UserOrLocation:
+                    // Negative ids name locations, keyed by the absolute value; others are users.
+                    if (id < 0)
+                    {
+                        var note = AppModel.LocationNotes[Math.Abs(id)];
+                        return note != null ? note.MapPos : null;
+                    }
+                    else
+                    {
+                        UserNote note = AppModel.UserNotes[id];
+                        return note == null ? null : note.MapPos;
+                    }
+                case MapObjectTypeId.RaidLocation:
+                    RaidLocation loc = user.Raids[id];
+                    return loc == null ? null : loc.MapPos;
+                default:
+                    return null;
+            }
         }
     }
 }

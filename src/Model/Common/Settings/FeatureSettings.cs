@@ -147,6 +147,11 @@ namespace Assets.Model.Common.Settings
         public bool ShowBuildingLevelDetails;
         public bool TriggersEnabled;
         public bool HideAggressivePacks;
+        public bool NewResourceBoostsEnabled;
+        public bool UnitAutoHideEnabled;
+        public bool MovementBoostsEnabled;
+        public bool FbSharingEnabled;
+        public int AllGemsCraftPairCount;
 
         /// <summary>
         /// SignInParameters must be non-null, or the first Contains call throws.
@@ -194,6 +199,11 @@ namespace Assets.Model.Common.Settings
             ShowBuildingLevelDetails = dto.SignInParameters.Contains("show_building_level_details");
             TriggersEnabled = dto.SignInParameters.Contains("trigger_events_enabled");
             HideAggressivePacks = dto.SignInParameters.Contains("hide_aggressive_packs");
+            NewResourceBoostsEnabled = dto.SignInParameters.Contains("new_resource_boosts_enabled");
+            UnitAutoHideEnabled = dto.SignInParameters.Contains("unit_autohide_enabled");
+            MovementBoostsEnabled = dto.SignInParameters.Contains("movement_boosts_enabled");
+            FbSharingEnabled = !dto.SignInParameters.Contains("disable_fb_sharing");
+            AllGemsCraftPairCount = GetAllGemsCraftPairCount(dto);
         }
 
         /// <summary>
@@ -204,6 +214,20 @@ namespace Assets.Model.Common.Settings
             string parameter = dto.SignInParameters.Find(p => p != null && p.StartsWith(key + ":"));
             double value;
             return parameter != null && double.TryParse(parameter.Substring(key.Length + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0;
+        }
+
+        private static int GetAllGemsCraftPairCount(SignInResultDto dto)
+        {
+            var parameter = dto.SignInParameters.Find(p => p != null && p.Contains("all_gems_craft_pair_count"));
+            if (parameter == null)
+            {
+                return 5;
+            }
+
+            var str = parameter.Split(new[] { ':' })[1];
+            int resultValue;
+            bool parseResult = Int32.TryParse(str, out resultValue);
+            return parseResult ? resultValue : 5;
         }
 
         private static T FromParameter<T>(SignInResultDto dto, string key) where T : class, new()

@@ -391,5 +391,14 @@ namespace Assets.Model.Gameplay.Locations
 
             RadarLocationLoaded.Enqueue();
         }
+
+	public List<Location> GetByIds(ICollection<long> ids)
+	{
+		if (ids == null || ids.Count == 0)
+			return new List<Location>();
+		// Ids not in the cache are dropped, so the result can be shorter than the input; null or
+		// empty input gives an empty list.
+		return ids.Select(id => this[id]).Where(location => location != null).ToList();
+	}
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using MapPos = Assets.Model.Base.Gameplay.Map.MapPos;
 using System.Collections.Generic;
 using Assets.Model.Common.Events;
 using Assets.Model.Gameplay.Achievements;
@@ -132,5 +133,17 @@ namespace Assets.Model.Gameplay.Messages.Data
         public int? QuestPrototypeId;
 	    [Json("e")]
 	    public Dictionary<int, int> BlackMarketItems;
+
+        [Json("ac")]
+        public AllianceCityMessageInfo AllianceCityMessageInfo;
+
+        /// <summary>
+        /// Where a teleport went from and to.
+        /// </summary>
+        [Json("fm")]
+        public MapPos FromMapPos;
+
+        [Json("tm")]
+        public MapPos ToMapPos;
     }
 }

@@ -28,5 +28,11 @@ namespace Assets.Model.Gameplay.Quests.Data
 
         [Assets.Serialization.Json("d")]
         public DateTime LastTimeActivatorGiven;
+
+        /// <summary>
+        /// How many daily resets bought in the black market were used.
+        /// </summary>
+        [Assets.Serialization.Json("br")]
+        public int UsedBlackMarketItemResetDailyCount;
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using System;
 using System.Collections.Generic;
@@ -117,6 +118,28 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket
             return c;
         }
 
+        public int GetAllItemsCount()
+        {
+            return BoughtItems == null ? 0 : BoughtItems.Count;
+        }
+
+        public bool HasVipActivatorItem()
+        {
+            return BoughtVipActivatorExist();
+        }
+
+        /// <summary>
+        /// True if an owned item is a boost that speeds troops up.
+        /// </summary>
+        public bool HasSendingTroopsBoostItem()
+        {
+            return BoughtItems != null && BoughtItems.Any(item =>
+            {
+                var type = StaticData.Current.BlackMarketData.GetType((int)item.Id);
+                return type != null && type.BoostData != null && type.BoostData.SpeedUpCoeficient > 0.0;
+            });
+        }
+
         public bool HasItems(int id)
         {
             return GetItemsCount(id) > 0;
@@ -160,6 +183,27 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket
             return false;
         }
         #endregion
+
+        public int ResetDailyQuestCount
+        {
+            get
+            {
+				// Quest data and daily data may each be absent; either case reads as zero resets
+				// used.
+				if (GameData.QuestData == null)
+				{
+					return 0;
+				}
+
+                var dailyData = GameData.QuestData.DailyData;
+                if (dailyData == null)
+                {
+                    return 0;
+                }
+
+                return dailyData.UsedBlackMarketItemResetDailyCount;
+            }
+        }
     }
 
     public class BlackMarketWrapper : BlackMarketWrapperReadOnly
