@@ -10,6 +10,7 @@ using Assets.Model.Gameplay.Static;
 using Assets.Model.Network.GameServer;
 
 
+using Assets.Model.Gameplay.Users;
 namespace Assets.Model.Gameplay.Shop.Commands
 {
     /// <summary>
@@ -59,7 +60,7 @@ namespace Assets.Model.Gameplay.Shop.Commands
 
             // Checked last, so data and type mismatches are reported ahead of a plain cannot-buy
             // status.
-            if (newObject.Buyable.Status != BuyingStatus.Ok)
+            if (newObject.Buyable.Status != BuyableStatus.CanBeBought)
             {
                 throw new ClientLogicException(ErrorCode.Shop_ObjectCannotBeBought, "Buy validation failed (error {0})", newObject.Buyable.Status);
             }
