@@ -95,7 +95,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
             Resources missingResources;
             if (!currentRobotRef.IsNull)
             {
-                Resources curRobotPrice = user.Shop.GetPrice(currentRobotRef.Get(user).Type);
+                Resources curRobotPrice = user.Shop.GetPrice(currentRobotRef.Get(user).Type, 1);
                 supplement = string.Format(" ({0} - {1})", upgradeCost.GoldMoney, curRobotPrice.GoldMoney);
                 upgradeCost = Resources.Substract(upgradeCost, curRobotPrice);
                 // With a robot trade-in, the missing amount is recomputed from the reduced cost

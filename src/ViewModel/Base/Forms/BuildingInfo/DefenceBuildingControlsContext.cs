@@ -17,6 +17,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Forms.BuildingShop;
+using Assets.Model.Gameplay.Users;
 
 #endregion
 
@@ -68,7 +69,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
         {
             List<SceneObjectType> typesList;
             SceneObjectType currLastRobotType = null;
-            if (user.Buying.ShopTabs.TryGetValue((int)BuildingTab.Tower_Troops, out typesList))
+            if (user.Buying.ShopTabs.TryGetValue((int)ShopTab.DefensiveBuildings, out typesList))
             {
                 if (typesList.Count == 0)
                 {

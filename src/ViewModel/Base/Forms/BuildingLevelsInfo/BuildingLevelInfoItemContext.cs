@@ -59,7 +59,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingLevelsInfo
 			if (!typeId.HasValue)
 			{
 				BuildingInfoHelper.BuildingStateType stateType = BuildingInfoHelper.GetBuildingStateType(user, state.SceneObject, out _);
-				typeId = new int?((int)BuildingInfoHelper.GetBuildingDescriptionType(state.SceneObject, state.Level, false, BuildingInfoHelper.BuildingBonusType.CurrentLevel, stateType));
+				typeId = new int?((int)BuildingInfoHelper.GetBuildingDescriptionType(state.SceneObject, state.Level, BuildingInfoHelper.BuildingBonusType.CurrentLevel, false, BuildingInfoHelper.GetBuildingFunctionalType(state.SceneObject), stateType));
 			}
 			DescriptionTypeId.Set(typeId.Value);
 			LevelText.Set((long)Level);
@@ -77,7 +77,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingLevelsInfo
 		public virtual void SetBonuses(UserReadContext user)
 		{
 			SceneObject sceneObject = SceneObjectRef.Get(user);
-			BuildingBonus bonus = BuildingBonus.GetBonus(sceneObject.Type, Level, null, null);
+			BuildingBonus bonus = BuildingBonus.GetBonus(sceneObject.Type, Level);
 			Bonuses.Set(sceneObject, Level, bonus, BuildingInfoHelper.BuildingBonusType.CurrentLevel);
 		}
 

@@ -65,7 +65,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingLevelsInfo
 
             BuildingInfoHelper.BuildingStateType buildingStateType = BuildingInfoHelper.GetBuildingStateType(user, sceneObject, out _);
             BuildingInfoHelper.BuildingDescriptionType buildingDescriptionType = BuildingInfoHelper.GetBuildingDescriptionType(
-                sceneObject, sceneObject.MaxLevel, false, BuildingInfoHelper.BuildingBonusType.CurrentLevel, buildingStateType);
+                sceneObject, sceneObject.MaxLevel, BuildingInfoHelper.BuildingBonusType.CurrentLevel, false, BuildingInfoHelper.GetBuildingFunctionalType(sceneObject), buildingStateType);
             // Set before GetLevelsInfo runs, because each row copies DescriptionTypeId.Value when
             // the sequence is enumerated.
             DescriptionTypeId.Set((int) buildingDescriptionType);
