@@ -210,7 +210,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceCity
         private void LoadOccupiedTowersIfNeeded(UserReadContext user)
         {
             var occupiedTowerIds = user.Alliance.Towers.OccupiedTowerIds;
-            if (occupiedTowerIds == null || occupiedTowerIds.Count == 0) return;
+            if (occupiedTowerIds == null || !occupiedTowerIds.Any()) return;
 
             // Only towers whose locations are not yet known locally are requested; the command
             // still runs when every tower is already loaded, with an empty id list.
@@ -339,7 +339,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceCity
         {
             var cmd = new BoostCityUpgradeCmd();
             cmd
-                .IfFinished(MarkAsDirtyAndResubscribe)
+                .IfFinished(c => MarkAsDirtyAndResubscribe())
                 .Execute();
         }
 
@@ -441,7 +441,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceCity
 
                 var cmd = new UpgradeCityCmd();
                 cmd
-                    .IfFinished(MarkAsDirtyAndResubscribe)
+                    .IfFinished(c => MarkAsDirtyAndResubscribe())
                     .Execute();
             }
         }

@@ -85,7 +85,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 		{
 			var cmd = new BuyBlackMarketItemCmd(BaseItem.Id, false, 1);
 			// Activation is chained on IfOk, so a failed purchase never triggers a use attempt.
-			cmd.IfStarting((cmd2) => MarkAsDirty()).IfOk(ActivateItem).Execute();
+			cmd.IfStarting((cmd2) => MarkAsDirty()).IfOk(c => ActivateItem()).Execute();
 		}
 	}
 }

@@ -37,7 +37,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations
 
 		public SettlementsContext()
 		{
-			Tabs = new TabsContext(new MinesContext(), new DynamicMinesContext());
+			Tabs = new TabsContext(new IContext[] { new MinesContext(), new DynamicMinesContext() });
 			// Computed once at construction; feature switches changing later are not picked up by
 			// this instance.
 			State.Set((int)GetState());

@@ -114,7 +114,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits
 			DirectionTypeId.Set(UnitHelper.GetUnitDirectionType(state.Unit) == true ? 0 : 1);
 			UnitOrderIdIndex.Set((int)_unitOrderId);
 			CurrUser.Set(state.Unit.OwnerUserId);
-			MoveProgress.Set(user, state.Unit);
+			MoveProgress.Set(state.Unit);
 		    IsCurrentUserATartget.Set(UnitHelper.CheckIfCurrentUserIsATarrget(state.Unit));
         }
 
