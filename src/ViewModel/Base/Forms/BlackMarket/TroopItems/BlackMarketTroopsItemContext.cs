@@ -162,7 +162,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.TroopItems
 
 		public void OnOpenCallback()
 		{
-			AppViewModel.Forms.Open(FormType.UnitInfoForm, new Assets.ViewModel.Forms.UnitInfo.UnitInfoContext.State(Type, Assets.ViewModel.Forms.UnitInfo.UnitInfoContext.UnitSource.BlackMarket));
+			AppViewModel.Forms.Open(FormType.UnitInfoForm, new Assets.ViewModel.Forms.UnitInfo.UnitInfoContext.State(Type.Value, Assets.ViewModel.Forms.UnitInfo.UnitInfoContext.UnitSource.BlackMarket, null, TroopsOwnerType.Own));
 		}
 
 	}
