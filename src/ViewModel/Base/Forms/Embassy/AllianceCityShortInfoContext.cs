@@ -105,7 +105,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy
 			Distance.Set(user.MapPos != null ? MapHelper.GetDistanceString(user.MapPos, allianceCityNote.MapPos) : string.Empty);
 		}
 
-		private static bool CanInteractWithCities(UserReadContext user, INote<long> note)
+		private static bool CanInteractWithCities(UserReadContext user, INote note)
 		{
 			// A missing own city id is passed as 0 to the novice protection check.
 			return user.Alliance.City.HasAllianceCity && 

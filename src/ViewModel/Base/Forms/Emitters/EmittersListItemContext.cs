@@ -141,7 +141,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 				// Same max-level test and 1%-step progress as EmitterInfoTabContext; at max level
 				// no cost exists and progress is 100.
 				bool flag2 = towerData.Level - 1 == towerData2.UpgradePrice.Length;
-				Assets.Model.Base.Gameplay.Common.Resources resources = flag2 ? null : Assets.Model.Base.Gameplay.Common.Resources.Scale(towerData2.UpgradePrice[towerData.Level - 1].Clone(), 0.01);
+				Assets.Model.Gameplay.Common.Resources resources = flag2 ? null : Assets.Model.Gameplay.Common.Resources.Scale(towerData2.UpgradePrice[towerData.Level - 1].Clone(), 0.01);
 				int value = flag2 ? 100 : ((int)Math.Round(towerData.Resources.Money / resources.Money));
 				this.AntigenCount.Set((int)towerData.Antigen);
 				this.AntigenTotal.Set((int)towerData2.AntigenLimitByLevel[towerData.Level - 1]);

@@ -26,6 +26,7 @@ using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 
 using KayakoRestApi.Core.Tickets.Extension;
+using Assets.Model.Common.Localization;
 
 namespace Assets.ViewModel.Base.Forms.Faq
 {
@@ -158,7 +159,7 @@ namespace Assets.ViewModel.Base.Forms.Faq
             }
             else
             {
-                AppViewModel.Dialogs.OpenMessageBox(Model.Base.Common.Localization.Localizer.Instance.Localize("forms-supportTicketsManagerForm-cantCreateNewTicket"), DialogResult.Ok, true, null, null, null, false, Popups.ButtonColor.Red);
+                AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-supportTicketsManagerForm-cantCreateNewTicket"), DialogResult.Ok, true, null, null, null, false, Popups.ButtonColor.Red);
             }
         }
 
@@ -167,7 +168,7 @@ namespace Assets.ViewModel.Base.Forms.Faq
             // The callback runs only when the device refuses access to pick an image.
             AppViewModel.KayakoSupport.ChooseAttachment(() =>
             {
-                AppViewModel.Dialogs.OpenMessageBox(Model.Base.Common.Localization.Localizer.Instance.Localize("forms-supportDialogForm-permissionsNotGranted"), DialogResult.Ok, true, null, null, null, false, Popups.ButtonColor.Red);
+                AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-supportDialogForm-permissionsNotGranted"), DialogResult.Ok, true, null, null, null, false, Popups.ButtonColor.Red);
             });
 
         }

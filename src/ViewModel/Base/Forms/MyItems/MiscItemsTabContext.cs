@@ -14,7 +14,6 @@ using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.BlackMarket.BoostItems;
 using Assets.ViewModel.Base.Forms.BlackMarket.GemChestRemoval;
 using Assets.ViewModel.Base.Forms.BlackMarket.MiscItems;
-using Assets.ViewModel.Base.Forms.BlackMarket.OwnItems;
 using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
 using Assets.ViewModel.Base.Forms.BlackMarket.VIPItems;
 using System;

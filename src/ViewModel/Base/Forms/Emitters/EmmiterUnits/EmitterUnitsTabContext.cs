@@ -33,6 +33,7 @@ using Assets.ViewModel.Forms.TowerTroopsPermissionsForm;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.Model.Common.Misc;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 
 namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
 {
@@ -190,7 +191,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
                     .Where(u => (u.StateInTargetSector != null) &&
                                 u.TroopsPayload.Troops.CountByType.Any(
                                     p =>
-                                        StaticData.GetObjectType(p.Key).TroopsInfo.KindId == SceneObjectTypes.Info.TroopsKindId.Attacking))
+                                        StaticData.GetObjectType(p.Key).TroopsInfo.KindId == TroopsKindId.Attacking))
                     .ToList();
 
                 if (anyAttackingTroops.Count == 0)
