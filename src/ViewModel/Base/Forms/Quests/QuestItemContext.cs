@@ -1,16 +1,25 @@
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Quests;
+using Assets.Model.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls.TrophyItems;
 using Assets.ViewModel.Base.Forms.Questinfo;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using Assets.ViewModel.Forms.Questinfo;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using System;
 using Assets.Model.Base.Gameplay.Quests.Completions;
-using Assets.ViewModel.Base.Forms.SideMissions;
+using Assets.Model.Gameplay.Quests.Completions;
+using Assets.ViewModel.Forms.SideMissions;
+using Assets.ViewModel.Forms.Quests;
+using Assets.Model;
 using JetBrains.Annotations;
 
 namespace Assets.ViewModel.Base.Forms.Quests {
