@@ -28,6 +28,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
         public readonly BoolProperty UserPointsExistance = new BoolProperty();
         public readonly BoolProperty AlliancePointsExistance = new BoolProperty();
         public readonly BoolProperty AllianceMembersRankingActivity = new BoolProperty();
+        public readonly StringProperty ExtraHelpText = new StringProperty();
 
         public TournamentContext()
         {
