@@ -306,7 +306,7 @@ namespace Assets.ViewModel.Base.Popups {
 							this.LoginWithNewUser(cluster.Id);
 						}
 					}, 
-					choiceColor : choiceColor);
+					buttonColor : choiceColor);
 			} else {
 				this.LoginWithNewUser(cluster.Id);
 			}

@@ -10,6 +10,7 @@ using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.BlackMarket.ForArmy;
 using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
 using Assets.Model.Gameplay;
+using Assets.Model.Base.Gameplay.Effects;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -84,7 +84,7 @@ namespace Assets.ViewModel.Base.Common.Misc {
 		public static List<InventoryItemBonusListItem.Params> GetBonuses(SceneObject item, bool showNextLevel) {
 			var info = item.Type.InventoryItemInfo;
 			var current = InventoryWrapperReadOnly.GetInventoryItemPowerBonus(item);
-			var next = showNextLevel && info.LevelInfos != null && item.Level + 1 < info.LevelInfos.Count
+			var next = showNextLevel && info.LevelInfos != null && item.Level + 1 < info.LevelInfos.Length
 				? InventoryWrapperReadOnly.GetInventoryItemPowerBonus(item, item.Level + 1)
 				: current;
 			var isAttacking = item.InventoryItemInfo.BaseAttackBonus > 0;

@@ -171,7 +171,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 return true;
             }
             AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popups-teleportAction-newTeleportationUnavailable-currentSectorIsMoving"),
-                DialogResult.Ok, true, onOkAction: null, okButtonColor: ButtonColor.Red);
+                DialogResult.Ok, true, callback: null, buttonColor: ButtonColor.Red);
             
             return false;
 

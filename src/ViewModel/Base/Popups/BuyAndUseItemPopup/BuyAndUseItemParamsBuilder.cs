@@ -14,6 +14,7 @@ namespace Assets.ViewModel.Base.Popups.BuyAndUseItemPopup {
   using Assets.ViewModel.Base.Forms.BlackMarket.MiscItems;
   using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
   using Assets.Model.Common.Logging;
+  using Assets.Model.Base.Gameplay.Effects;
 
   /// <summary>
   /// Builds popup state for buying or using shop items; every builder returns null when no item
