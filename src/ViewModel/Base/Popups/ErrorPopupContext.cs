@@ -62,7 +62,7 @@ namespace Assets.ViewModel.Base.Popups
 				var result = _currentButtons[i];
 				var errorPopupButtonContext = new ErrorPopupButtonContext();
 				// The first button is yellow and all the rest are simple.
-				var buttonType = (i != 0) ? ButtonState.Simple : ButtonState.Yellow;
+				var buttonType = (i != 0) ? ButtonState.Regular : ButtonState.Recommended;
 				// Every button gets the same timeout from the state.
 				errorPopupButtonContext.Set(buttonType, result, CurrentState.TimeoutMs);
 				errorPopupButtonContext.OnClick += PerfomDialogResult;
