@@ -2,6 +2,7 @@ using UnityEngine;
 
 using Assets.Model.Base;
 using Assets.Model;
+using Assets.Model.Gameplay.Static;
 
 namespace Assets.ViewModel.Base.Controls
 {
@@ -39,7 +40,7 @@ namespace Assets.ViewModel.Base.Controls
             float max = 0;
             if (TreeType == "TechTree")
             {
-                foreach (var te in AppModel.Model.TechnologyTreeData)
+                foreach (var te in StaticData.Current.TechnologyTreeData)
                 {
                     // The height is the largest node Y, not the number of nodes.
                     if (te.Y > max) max = ElementCount = te.Y;
@@ -47,7 +48,7 @@ namespace Assets.ViewModel.Base.Controls
             }
             else if (TreeType == "SkillTree")
             {
-                foreach (var te in AppModel.Model.SkillTreeData)
+                foreach (var te in StaticData.Current.SkillTreeData)
                 {
                     if (te.Y > max) max = ElementCount = te.Y;
                 }
