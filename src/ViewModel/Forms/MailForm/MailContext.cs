@@ -122,7 +122,7 @@ namespace Assets.ViewModel.Forms.MailForm
             // The OpenAdviser completion is attempted only when the user has no reinforcement
             // report.
             if (!MailHelper.ContainsReinforcementReport(user))
-                Model.Gameplay.Quests.Completions.QuestCompletionByClient.TryComplete(user, Model.Gameplay.Quests.Completions.QuestCompletionByClientCode.OpenAdviser, 1);
+                Model.Base.Gameplay.Quests.Completions.QuestCompletionByClient.TryComplete(user, Model.Gameplay.Quests.Completions.QuestCompletionByClientCode.OpenAdviser, 1);
         }
 
         private void TabIndexOnChange()
@@ -155,7 +155,7 @@ namespace Assets.ViewModel.Forms.MailForm
                 switch(CurrentState.Tab)
                 {
                     case Tabs.Mail:
-                        Model.Gameplay.Quests.Completions.QuestCompletionByClient.TryComplete(user, Model.Gameplay.Quests.Completions.QuestCompletionByClientCode.OpenMail, 0);
+                        Model.Base.Gameplay.Quests.Completions.QuestCompletionByClient.TryComplete(user, Model.Gameplay.Quests.Completions.QuestCompletionByClientCode.OpenMail, 0);
                         break;
                 }
             }
@@ -248,7 +248,7 @@ namespace Assets.ViewModel.Forms.MailForm
 
         protected override void Refresh(UserReadContext user)
         {
-            Reports.Set(MailHelper.GetMilitaryReports(user, (MailHelper.MilitaryReportsTypes)DropDown.Index).Select(m => new BaseReportContext.Parameters { Message = m }));
+            Reports.Set(MailHelper.GetMilitaryReports(user, (MailHelper.MilitaryReportsTypes)DropDown.Index));
         }
 
         public void UpdateEditMode()
@@ -307,7 +307,7 @@ namespace Assets.ViewModel.Forms.MailForm
 
         protected override void Refresh(UserReadContext user)
         {
-            Reports.Set(MailHelper.GetScientificMessagesList(user, (MailHelper.ScientificReportsTypes)DropDown.Index).Select(m => new BaseReportContext.Parameters { Message = m }));
+            Reports.Set(MailHelper.GetScientificMessagesList(user, (MailHelper.ScientificReportsTypes)DropDown.Index));
         }
 
         public void UpdateEditMode()
@@ -360,7 +360,7 @@ namespace Assets.ViewModel.Forms.MailForm
 
         protected override void Refresh(UserReadContext user)
         {
-            Reports.Set(MailHelper.GetSocialReports(user, (MailHelper.SocialReportsTypes)DropDown.Index).Select(m => new BaseReportContext.Parameters { Message = m }));
+            Reports.Set(MailHelper.GetSocialReports(user, (MailHelper.SocialReportsTypes)DropDown.Index));
         }
 
         public void UpdateEditMode()

@@ -59,7 +59,7 @@ namespace Assets.ViewModel.Forms.CommandCenter.UnitsAtFront
       IsMineLocation.Set(targetId < 0);
       SetInfo(targetId);
       User.Set(targetId);
-      OrderId.Set(UnitHelper.GetOrderIdIndex(orderId));
+      OrderId.Set((int)UnitHelper.GetOrderIdIndex(orderId));
     }
 
     public UnitAtFrontContext AddOLoadLocationsHandler(Action handler)

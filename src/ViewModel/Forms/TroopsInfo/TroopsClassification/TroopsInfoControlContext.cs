@@ -118,9 +118,9 @@ namespace Assets.ViewModel.Forms.TroopsInfo.TroopsClassification
             // Falls back to the stored order id when no unit id is set or the unit is no longer
             // found.
             _unit = _unitId != null ? user.Units.GetUnit((long) _unitId) : null;
-            TroopsOrderIdIndex.Set(_unit != null
+            TroopsOrderIdIndex.Set((int)(_unit != null
                 ? UnitHelper.GetUnitOrderIdIndex(_unit)
-                : UnitHelper.GetOrderIdIndex(_orderId));
+                : UnitHelper.GetOrderIdIndex(_orderId)));
 
             if (OnFinishRefresh != null)
             {

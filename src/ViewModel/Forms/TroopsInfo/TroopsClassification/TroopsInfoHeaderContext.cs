@@ -41,9 +41,9 @@ namespace Assets.ViewModel.Forms.TroopsInfo.TroopsClassification
             // Owner text is hidden while sending troops and shown otherwise.
             OwnerTextVisibility.Set(!data.IsTroopsSending);
             var unit = data.UnitId != null ? user.Units.GetUnit((long)data.UnitId) : null;
-            TroopsOrderIdIndex.Set(unit != null
+            TroopsOrderIdIndex.Set((int)(unit != null
                 ? UnitHelper.GetUnitOrderIdIndex(unit)
-                : UnitHelper.GetOrderIdIndex(data.OrderId));
+                : UnitHelper.GetOrderIdIndex(data.OrderId)));
         }
 
         private void SetHeaderInfo(UserReadContext user, MapObjectTypeId mapObjTypeId, long id, Action loadLocations)
