@@ -95,6 +95,11 @@ namespace Assets.ViewModel.Forms.Questinfo
 		}
 		#endregion
 
+		public static SceneObject GetRequiredSceneObject(UserReadContext user, QuestState questState)
+		{
+			return GetRequiredSceneObject(user, new UserRef<QuestState>(user, questState));
+		}
+
 		public static SceneObject GetRequiredSceneObject(UserReadContext user, UserRef<QuestState> questState)
 		{
 			var state = questState.Get(user);

@@ -1,5 +1,4 @@
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Common.Contextes;
@@ -7,11 +6,18 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls.TrophyItems;
 using Assets.ViewModel.Base.Forms.Questinfo;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using System;
 using Assets.Model.Base.Gameplay.Quests.Completions;
-using Assets.ViewModel.Base.Forms.SideMissions;
 using JetBrains.Annotations;
+using Assets.Model;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.ViewModel.Common.Contextes;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Forms.Questinfo;
+using Assets.ViewModel.Forms.Quests;
+using Assets.ViewModel.Forms.SideMissions;
 
 namespace Assets.ViewModel.Base.Forms.Quests {
     /// <summary>
