@@ -109,13 +109,13 @@ namespace Assets.Views.Base.Popups {
 		[UIMethod]
 		public void ForceLogin() {
 			// Closes itself first, then opens the login form as an alert.
-			Close();
+			Close(false);
 			AppViewModel.Alerts.Open(PopupType.ForceLoginPopup);
 		}
 
 		[UIMethod]
 		public void RateUs() {
-			Close();
+			Close(false);
 			AppViewModel.Alerts.Open(PopupType.AppRatePopup);
 		}
 		[UIMethod]

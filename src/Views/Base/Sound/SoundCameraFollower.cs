@@ -36,7 +36,7 @@ namespace Assets.Views.Base.Sound
         private static Transform SectorTransform
         {
             // Null while the sector module is not loaded, leaving the position unchanged.
-            get { return MainSceneView.Modules.Sector != null ? MainSceneView.Modules.Sector.DragCamera.Camera.transform : null; }
+            get { return MainSceneView.Modules.Sector != null ? MainSceneView.Modules.Sector.DragCamera.SectorCamera.transform : null; }
         }
 
         private static Transform MapTransform

@@ -34,7 +34,7 @@ namespace Assets.Views.Base.Sound
 			{
 				// Null while the base module is not loaded, so the base camera is not tracked
 				// then.
-				return MainSceneView.Modules.Sector == null ? null : MainSceneView.Modules.Sector.DragCamera.Camera.transform;
+				return MainSceneView.Modules.Sector == null ? null : MainSceneView.Modules.Sector.DragCamera.SectorCamera.transform;
 			}
 		}
 

@@ -4,6 +4,8 @@ using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Controls.MainScene.Sector;
 using Assets.Views.Common;
 using UnityEngine;
+using Assets.ViewModel.Base.Controls.MainScene.Sector;
+using Assets.Views.Controls.MainScene.Navigation;
 
 namespace Assets.Views.Controls.MainScene.Sector
 {
@@ -19,6 +21,14 @@ namespace Assets.Views.Controls.MainScene.Sector
         public float AllowedCameraGap = 200.0f;
 
         public SectorContext Context { get; private set; }
+
+        /// <summary>
+        /// The camera drag of the sector, held by its binding.
+        /// </summary>
+        public DragCamera DragCamera
+        {
+            get { return Sector == null ? null : Sector.SectorDragCamera; }
+        }
 
         public bool GentlyDisabled { get; private set; }
 
@@ -39,7 +49,7 @@ namespace Assets.Views.Controls.MainScene.Sector
 
         protected override void Awake()
         {
-            Modules.Sector = this;
+            MainSceneView.Modules.Sector = this;
             // Context is taken from the main scene in Awake so it exists before base.Awake and
             // before SectorBinding.Bind reads it.
             base.Context = Context = Assets.ViewModel.AppViewModel.MainScene.Context.Sector;
@@ -109,7 +119,7 @@ namespace Assets.Views.Controls.MainScene.Sector
 
         protected override void OnDestroy()
         {
-            Modules.Sector = null;
+            MainSceneView.Modules.Sector = null;
             base.OnDestroy();
         }
     }

@@ -126,7 +126,7 @@ namespace Assets.Views.Base.Controls.Wizard.Clients
 
         protected Vector3 GetPosition()
         {
-            Vector3 pos = SectorDragCamera.Camera.transform.position;
+            Vector3 pos = SectorDragCamera.SectorCamera.transform.position;
             // Offset of the target from the camera in world space, e.g. target (5,3,0) and camera
             // (2,1,-10) give (3,2,10).
             return TargetObject.transform.position - pos;

@@ -2,6 +2,7 @@ using Assets.Model.Common.Logging;
 using Assets.Dependencies.Logging;
 using System.Reflection;
 using UnityEngine;
+using Assets.Views.Stormfall.MainScene.Sector.Building;
 
 namespace Assets.Views.Controls.MainScene.Sector.Building
 {

@@ -3,6 +3,8 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls.MainScene.Sector;
 using Assets.Views.Controls.Helpers;
 using UnityEngine;
+using Assets.Views.Stormfall.MainScene.Sector.Building;
+using SectorSlotPos = Assets.ViewModel.Base.Controls.MainScene.Sector.SectorSlotPos;
 
 namespace Assets.Views.Controls.MainScene.Sector.Building
 {

@@ -1,6 +1,7 @@
 using System;
 using Assets.ViewModel.Controls.MainScene.Sector;
 using UnityEngine;
+using Assets.ViewModel.Base.Controls.MainScene.Sector;
 
 namespace Assets.Views.Controls.MainScene.Sector.Building
 {

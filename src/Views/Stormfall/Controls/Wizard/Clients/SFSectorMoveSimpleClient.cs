@@ -2,6 +2,7 @@ using System;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.Views.Stormfall.MainScene.Sector;
 using UnityEngine;
+using Assets.Views.Controls.MainScene.Sector;
 
 namespace Assets.Views.Stormfall.Controls.Wizard.Clients
 {

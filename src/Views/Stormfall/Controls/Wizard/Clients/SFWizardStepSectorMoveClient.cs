@@ -6,6 +6,8 @@ using Assets.Views.Stormfall.MainScene.Sector.Building;
 using UnityEngine;
 using Assets.Views.Popups;
 using Assets.Views.Controls;
+using Assets.Views.Controls.MainScene.Sector;
+using Assets.Views.Controls.MainScene.Sector.Building;
 
 namespace Assets.Views.Stormfall.Controls.Wizard.Clients
 {
@@ -75,7 +77,7 @@ namespace Assets.Views.Stormfall.Controls.Wizard.Clients
             WizardPopup.SetTarget(
                 TargetObject,
                 GetPosition(),
-                SectorDragCamera.Camera.orthographicSize);
+                SectorDragCamera.SectorCamera.orthographicSize);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Assets.Views.Stormfall.MainScene.Sector.Building
             return (int)(h - pos.Y);
         }
 
-        public static void SetChildrenDepth(Transform target, int depth, int delta)
+        public static void SetChildrenDepth(Transform target, int depth, int delta = 1)
         {
             if (target.childCount <= 0)
             {
