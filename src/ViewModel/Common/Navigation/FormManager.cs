@@ -47,6 +47,17 @@ namespace Assets.ViewModel.Common.Navigation
 			AppViewModel.OnMemoryWarning += OnMemoryWarning;
 		}
 
+		/// <summary>
+		/// Form transitions: Animating is true while a form animates open or closed. Forms here
+		/// open and close at once, so it stays false.
+		/// </summary>
+		public class AnimationState
+		{
+			public readonly BoolProperty Animating = new BoolProperty();
+		}
+
+		public readonly AnimationState Controller = new AnimationState();
+
 		public ReadProperty<bool> FormsChainOpened
 		{
 			get { return FormsChainOpenedProperty; }
@@ -149,7 +160,7 @@ namespace Assets.ViewModel.Common.Navigation
 			}
 
 			_openedForms.Add(form);
-			form.Form.Open(form.Form.IsPage ? FormOpenMethod.FirstPage : FormOpenMethod.Clean, state);
+			form.Form.Open(form.Form.IsPage ? FormOpenMethod.NextPage : FormOpenMethod.Clean, state);
 			
 			if (OnFormStateChanged != null)
 				OnFormStateChanged(form.Form);

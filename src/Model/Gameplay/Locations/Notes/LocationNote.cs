@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using Assets.Model.Base.Gameplay.Effects;
+using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Gameplay.Misc;
 using Assets.Serialization;
@@ -10,7 +13,7 @@ namespace Assets.Model.Gameplay.Locations.Notes
     /// Short summary of a location. Exactly which kind it is depends on which of MineInfo or
     /// TowerInfo is set.
     /// </summary>
-    public class LocationNote : INote
+    public partial class LocationNote : INote
     {
         [Json("i")]
         public long Id { get; set; }
@@ -57,5 +60,19 @@ namespace Assets.Model.Gameplay.Locations.Notes
         {
             get { return TowerInfo != null; }
         }
+
+		[Json("f")]
+		public bool Finalized;
+
+		[Json("l")]
+		public LocationNoteCityData CityInfo;
+
+		[Json("el")]
+		public List<LightEffectItem> EffectItems;
+
+		public bool IsDynamicMine { get { return IsMine && MineInfo.IsDynamic; } }
+
+		public bool IsCity { get { return CityInfo != null; } }
+
     }
 }

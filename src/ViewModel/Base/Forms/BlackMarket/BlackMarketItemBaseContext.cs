@@ -19,8 +19,8 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
-using Assets.ViewModel.Base.Common.Popup;
 using Assets.Model.Common.Misc;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket
 {
@@ -136,7 +136,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 			if (troopId != null && price != null)
 			{
 				actualPrice = price;
-				var item = StaticData.Current.BlackMarketData.TroopTypes.FirstOrDefault(t => t.TroopsTypeId == (int)troopId);
+				var item = StaticData.Current.BlackMarketData.TroopTypes.FirstOrDefault(t => (int)t.TroopsTypeId == (int)troopId);
 				// With no static price for the troop, the undiscounted price is rebuilt from gold:
 				// 80 gold at a 20% discount gives 80*100/80 = 100. A discount of 100 divides by
 				// zero.
@@ -178,6 +178,16 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 				_discountExpirationTime = null;
 				ItemPrice.HasDiscount.Set(false);
 			}
+		}
+
+		/// <summary>
+		/// Resource kits skip the forced refresh on buy or use, so their card is not redrawn by
+		/// this context.
+		/// </summary>
+		protected void MarkAsDirtyIfNotResourceKit()
+		{
+			if (ItemKindId != BlackMarketItemHelper.ItemType.ResourceKit)
+				MarkAsDirty();
 		}
 
 		protected virtual void BuyItem()

@@ -18,6 +18,10 @@ using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Forms.Boost;
 using System;
 using System.Reflection;
+using Assets.Model;
+using Assets.Model.Common.Misc;
+using Assets.Model.Common.Logging;
+using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
 namespace Assets.ViewModel.Base.Forms.Quests {
     /// <summary>

@@ -24,6 +24,7 @@ using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.Model.Base.Common.SocialInteraction.Facebook.Sharing;
 using Assets.Model.Common.Localization;
+using Assets.Model.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.Tournaments
 {
@@ -111,7 +112,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
             Text.Set(TournamentHelper.GetAutroTournamentText(bonusScalesExists, quest, tournament.AllianceUserPoints,
                                                              allianceBonusScales != null));
             MultipierDescriptionText.Set(TournamentHelper.GetRewardMultiplierText(bonusScalesExists, bonusScalesCoeff > 1));
-            ButtonText.Set(GlobalEventsHelper.GetStartMissionButtonText(questState.StateId, bonusScalesExists));
+            ButtonText.Set(PvpQuestHelper.GetStartMissionButtonText(questState.StateId, bonusScalesExists));
 
             SetFacebookSharingStatus(PersonalRewards.Count > 0);
         }
@@ -125,7 +126,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 
         private void SetFacebookSharingStatus(bool personalRewardExistance)
         {
-            FacebookSharing.Set(Model.Base.AppModel.Settings.Features.FbSharingEnabled &&
+            FacebookSharing.Set(Model.AppModel.Settings.Features.FbSharingEnabled &&
                                 AppViewModel.Facebook.IsConnected &&
                                 personalRewardExistance);
         }

@@ -17,10 +17,8 @@ using Assets.Model.Gameplay.Locations.Towers.Commands;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Map.Commands;
-using Assets.Model.Base.Gameplay.Tasks;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Gameplay.Troops;
-using Assets.Model.Base.Gameplay.Troops.Diplomacy;
 using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Units.Payloads;
 using Assets.Model.Network.GameServer;
@@ -41,13 +39,14 @@ using Assets.ViewModel.Forms.TroopsInfo.TroopsClassification;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Popups.BuyAndUseItemPopup;
-using Assets.ViewModel.Base.Tutorial.Steps.DynamicMinesStepTree.Sectors.Arrow;
 using Assets.Model.Common.Localization;
-using Assets.Model.Base.AppModel;
-using Assets.Model.Base.Gameplay.Troops.Diplomacy.Effect;
-using Assets.Model.Base.Gameplay.Troops.Diplomacy.Relations;
 using Assets.Model.Gameplay;
-using FormType = Assets.ViewModel.Base.Common.Navigation.FormType;
+using Assets.Model;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Common.Logging;
+using Assets.Model.Common.Misc;
+using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
+using FormType = Assets.ViewModel.Base.FormType;
 
 namespace Assets.ViewModel.Base.Forms.TroopsSending
 {

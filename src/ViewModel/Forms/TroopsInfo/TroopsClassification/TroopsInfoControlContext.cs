@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
+using UnitHelper = Assets.ViewModel.Base.Common.Misc.UnitHelper;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
@@ -16,6 +17,8 @@ using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
+using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Base.Gameplay.Map.Commands;
 
 namespace Assets.ViewModel.Forms.TroopsInfo.TroopsClassification
 {
@@ -110,8 +113,8 @@ namespace Assets.ViewModel.Forms.TroopsInfo.TroopsClassification
             TotalTroopsAmount = user.Troops.GetTroopsAmount(_filteredTroops);
             // Troops count as the player's own only when the owner is the current user; a null
             // owner counts as emitter troops.
-            var ownerType = _ownerId == AppModel.UserId ? TroopsOwnerType.UserTroops : TroopsOwnerType.EmitterTroops;
-            Troops.Set(user, _filteredTroops, _filter.CategoryFilter, ownerType, _filter.KindIdfilter == TroopsKindId.Recon);
+            var ownerType = _ownerId == AppModel.UserId ? TroopsOwnerType.Own : TroopsOwnerType.Foreigh;
+            Troops.Set(user, _filteredTroops, _filter.CategoryFilter, ownerType, _filter.KindIdfilter == TroopsKindId.Recon, null);
             // Falls back to the stored order id when no unit id is set or the unit is no longer
             // found.
             _unit = _unitId != null ? user.Units.GetUnit((long) _unitId) : null;

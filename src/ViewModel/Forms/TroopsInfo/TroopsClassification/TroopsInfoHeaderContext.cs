@@ -2,6 +2,7 @@ using System;
 using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
+using UnitHelper = Assets.ViewModel.Base.Common.Misc.UnitHelper;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Locations.Notes;
@@ -14,6 +15,7 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
+using Assets.Model.Base.Gameplay.Map;
 
 namespace Assets.ViewModel.Forms.TroopsInfo.TroopsClassification
 {
