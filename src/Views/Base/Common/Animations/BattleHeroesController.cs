@@ -3,6 +3,7 @@ using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Gameplay.Raids.Data;
 using System.Linq;
 using UnityEngine;
+using CharacterInfo = Assets.Model.Base.Gameplay.Static.Data.CharacterInfo;
 
 namespace Assets.Views.Base.Common.Animations
 {
