@@ -75,7 +75,7 @@ namespace Assets.ViewModel.Base.Popups
                                     Message = Localizer.Instance.Localize("popups-globalMapAllianceCityPlacePopupContext-buildAlert"),
                                     Buttons = DialogResult.Ok,
                                     IsCancellable = true,
-                                    FirstButtonColor = ButtonColor.Red
+                                    ButtonColor = ButtonColor.Red
                                 });
                             })
                             .Execute();
