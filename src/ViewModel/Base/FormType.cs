@@ -119,6 +119,7 @@ namespace Assets.ViewModel.Base {
     EmitterInfo = EmitterInfoForm,
     BuildingLevelsInfo = BuildingLevelsInfoForm,
     SendAntigenToEmmiter = SendAntigenForm,
+    SideMissionInfoForm = SideMissionForm,
     
     None = 0
   }
