@@ -35,6 +35,11 @@ namespace Assets.Model.Common.Advertising
             public const string DayOneRetention = "day_1_retention";
             public const string DaySevenRetention = "day_7_retention";
             public const string CompleteTutorial = "complete_tutorial";
+            public const string WelcomeScreen = "welcome_screen";
+            public const string FacebookLogin = "facebook_login";
+            public const string DeepLinkLaunch = "deeplink_launch";
+            public const string LoginScreen = "login_screen";
+            public const string FirstLoginFromAccount = "firstLoginFromAccount";
         }
 
         private static readonly ILog Log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
@@ -49,6 +54,47 @@ namespace Assets.Model.Common.Advertising
         public void SetCrittercismBreadcrumbEnabled(bool isEnabled)
         {
             _isBreadcrumbsEnabled = isEnabled;
+        }
+
+        public void Logout()
+        {
+            LocalSettings localSettings = AppModel.Settings.Local;
+
+            string settingKey = EventKeyPrefix + AdvertisingEvents.FirstLoginFromAccount;
+            bool keyExist = localSettings.IsExist(settingKey);
+
+            if (keyExist)
+            {
+                localSettings.DeleteKey(settingKey);
+            }
+
+            localSettings.Save();
+        }
+
+        public void ReportIntroScreen()
+        {
+            TrackEvent(AdvertisingEvents.WelcomeScreen);
+        }
+
+        public void ReportLoginScreen()
+        {
+            TrackEvent(AdvertisingEvents.LoginScreen);
+        }
+
+        public void ReportFacebookLogin()
+        {
+            AppModel.MainThread.DispatchOrEnqueue("Facebook login tracking", () =>
+            {
+                TrackEvent(AdvertisingEvents.FacebookLogin, true);
+            });
+        }
+
+        public void ReportDeeplinkLaunch()
+        {
+            AppModel.MainThread.DispatchOrEnqueue("Deeplink tracking", () =>
+            {
+                TrackEvent(AdvertisingEvents.DeepLinkLaunch);
+            });
         }
 
         public void ReportAppStart()

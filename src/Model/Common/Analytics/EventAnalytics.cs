@@ -20,7 +20,7 @@ namespace Assets.Model.Common.Analytics
             where TRequest : GameRequest
             where TResponse : GameResponse, new()
         {
-            if (cmd.Category == CmdCategories.None)
+            if (cmd.Category == EventCategory.None)
             {
                 return;
             }

@@ -44,5 +44,20 @@ namespace Assets.Model.Common.Localization
             var local = time.ToLocalTime();
             return local.ToString(string.IsNullOrEmpty(dayFormat) ? "d" : dayFormat) + " " + local.ToString("t");
         }
+
+        public static string GetLocalDateString(System.DateTime time)
+        {
+            return time.ToLocalTime().ToString("d");
+        }
+
+        public static string GetLocalTimeString(System.DateTime time)
+        {
+            return time.ToLocalTime().ToString("t");
+        }
+
+        public static string Localize(this string key)
+        {
+            return Instance.Localize(key);
+        }
     }
 }

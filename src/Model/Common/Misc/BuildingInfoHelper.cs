@@ -190,10 +190,10 @@ namespace Assets.Model.Common.Misc
             }
             switch (sceneObject.TypeId)
             {
-                case 150L:
+                case 150:
                     return Localizer.Instance.Localize("forms-buildingInfo-bunkerRecommendation");
 
-                case 850L:
+                case 850:
                     return Localizer.Instance.Localize("forms-buildingInfo-logisticCenterExtraText");
 
                 default:

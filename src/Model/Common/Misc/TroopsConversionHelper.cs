@@ -6,6 +6,7 @@ using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Forms.TroopsInfo.TroopItem;
+using Assets.ViewModel;
 using Assets.ViewModel.Popups;
 using System.Collections.Generic;
 using System.Linq;
@@ -107,7 +108,7 @@ namespace Assets.Model.Common.Misc
             // An empty selection shows a message box as a side effect and then returns false.
             if (selectedTroops.IsEmpty)
             {
-                Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-emitter-convertionTab-noTroopsWereSelected"), DialogResult.Ok, true, null, null, 0, null);
+                AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-emitter-convertionTab-noTroopsWereSelected"), DialogResult.Ok, true, null, null, 0, null);
             }
 
             return !selectedTroops.IsEmpty;

@@ -15,6 +15,32 @@ namespace Assets.Model.Common.Misc
 {
     public static class TroopsSortingHelper
     {
+        public static Dictionary<SceneObjectType, TroopsCount> FilterTroopsByType(
+            Dictionary<SceneObjectType, TroopsCount> troops,
+            Assets.ViewModel.Base.Common.Misc.TroopType troopType)
+        {
+            // Strategy keeps every unit; any other type keeps only units without SupportParameters.
+            // Throws if troops is null.
+            return troops.Where(troop => troopType == Assets.ViewModel.Base.Common.Misc.TroopType.Strategy || troop.Key.TroopsInfo.SupportParameters == null).ToDictionary(troop => troop.Key, troop => troop.Value);
+        }
+
+        /// <summary>
+        /// Collects the group ids each support unit supports, in iteration order; duplicates are kept,
+        /// and units without SupportParameters add nothing.
+        /// </summary>
+        public static List<int> GetStrategySupportGroupTroops(
+            Dictionary<SceneObjectType, TroopsCount> strategyTroops)
+        {
+            List<int> intList = new List<int>();
+            foreach (KeyValuePair<SceneObjectType, TroopsCount> strategyTroop in strategyTroops)
+            {
+                SupportParameters supportParameters = strategyTroop.Key.TroopsInfo.SupportParameters;
+                if (supportParameters != null)
+                    intList.AddRange(supportParameters.GetSupportedGroup(strategyTroop.Key.TroopsInfo.KindId));
+            }
+            return intList;
+        }
+
         /// <summary>
         /// Splits troops into five lists by group, merging each paired group id into one list;
         /// other groups are dropped. Null input gives five empty lists.

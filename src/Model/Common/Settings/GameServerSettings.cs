@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay.Login;
 using Assets.Serialization;
 
@@ -13,6 +14,37 @@ namespace Assets.Model.Common.Settings
         [Json("i")] public int Id;
         [Json("c")] public string Locale;
         [Json("s")] public System.Collections.Generic.List<string> SegmentAddresses;
+        [Json("d")] public ClusterDetails Details;
+
+        public class ClusterDetails
+        {
+            [Json("p")] public int Population;
+            [Json("l")] public string Locale;
+            [Json("n")] public string Name;
+        }
+    }
+
+    public static class ClusterDetailsExtentions
+    {
+        public static string GetLocalizedPopulation(this GameCluster.ClusterDetails details)
+        {
+            if (details == null)
+            {
+                return String.Empty;
+            }
+
+            switch (details.Population)
+            {
+                case 0:
+                    return Localizer.Instance.Localize("forms-settings-serverSelection-serverPopulation-low");
+                case 1:
+                    return Localizer.Instance.Localize("forms-settings-serverSelection-serverPopulation-medium");
+                case 2:
+                    return Localizer.Instance.Localize("forms-settings-serverSelection-serverPopulation-height");
+                default:
+                    return String.Empty;
+            }
+        }
     }
 
     public class GameServerSettings

@@ -83,6 +83,7 @@ namespace Assets.Model.Network.GameServer
         /// </summary>
         private int _userSession;
         private bool _ignoreUserSession;
+        private bool _errorPopupDisabled;
 
         protected readonly CmdNotifier<IGameCmd> Notifier;
         protected EventCategory EventCategory;
@@ -124,6 +125,15 @@ namespace Assets.Model.Network.GameServer
         public BaseGameCmd<TRequest, TResponse> IgnoreUserSession()
         {
             _ignoreUserSession = true;
+            return this;
+        }
+
+        /// <summary>
+        /// A failure of this command then shows a popup only when a relogin is needed.
+        /// </summary>
+        public BaseGameCmd<TRequest, TResponse> DisableErrorPopup()
+        {
+            _errorPopupDisabled = true;
             return this;
         }
 
@@ -196,7 +206,7 @@ namespace Assets.Model.Network.GameServer
                 isSilent = faultDto.ErrorCode != ErrorCode.AnotherUserSessionIsActive;
             }
 
-            if (!handleIfReloginOnly || needRelogin)
+            if (!(handleIfReloginOnly || _errorPopupDisabled) || needRelogin)
             {
                 StaticEvent.DispatchEnqueue(new GlobalEventGameCmdError
                     {
@@ -334,6 +344,61 @@ namespace Assets.Model.Network.GameServer
             }
 
             Notifier.OnFinished();
+        }
+    }
+}
+
+namespace Assets
+{
+    using Assets.Model.Network.GameServer;
+
+    /// <summary>
+    /// Subscriptions for handlers that take no command. Being extensions, they are chosen only
+    /// when no instance overload fits, so a parameterless anonymous method still binds there.
+    /// </summary>
+    public static class GameCmdHandlerExtensions
+    {
+        public static BaseGameCmd<TRequest, TResponse> IfStarting<TRequest, TResponse>(this BaseGameCmd<TRequest, TResponse> cmd, Action handler)
+            where TRequest : GameRequest
+            where TResponse : GameResponse, new()
+        {
+            return cmd.IfStarting(c => handler());
+        }
+
+        public static BaseGameCmd<TRequest, TResponse> IfOk<TRequest, TResponse>(this BaseGameCmd<TRequest, TResponse> cmd, Action handler)
+            where TRequest : GameRequest
+            where TResponse : GameResponse, new()
+        {
+            return cmd.IfOk(c => handler());
+        }
+
+        public static BaseGameCmd<TRequest, TResponse> IfError<TRequest, TResponse>(this BaseGameCmd<TRequest, TResponse> cmd, Action handler)
+            where TRequest : GameRequest
+            where TResponse : GameResponse, new()
+        {
+            return cmd.IfError(c => handler());
+        }
+
+        public static BaseGameCmd<TRequest, TResponse> IfFinished<TRequest, TResponse>(this BaseGameCmd<TRequest, TResponse> cmd, Action handler)
+            where TRequest : GameRequest
+            where TResponse : GameResponse, new()
+        {
+            return cmd.IfFinished(c => handler());
+        }
+
+        public static WrapperCmd<TOutput> IfOk<TOutput>(this WrapperCmd<TOutput> cmd, Action handler)
+        {
+            return cmd.IfOk(c => handler());
+        }
+
+        public static WrapperCmd<TOutput> IfError<TOutput>(this WrapperCmd<TOutput> cmd, Action handler)
+        {
+            return cmd.IfError(c => handler());
+        }
+
+        public static WrapperCmd<TOutput> IfFinished<TOutput>(this WrapperCmd<TOutput> cmd, Action handler)
+        {
+            return cmd.IfFinished(c => handler());
         }
     }
 }

@@ -65,7 +65,7 @@ namespace Assets.Model.Common.Errors.Handlers
 
 			// The logic code comes first and is followed directly by the message, with no
 			// separator between them.
-			if ( faultDto.Code != CmdResultCode.OK )
+			if ( faultDto.Code != 0 )
 			{
 				logicCode += string.Format( "LogicCode:{0}", faultDto.Code );
 			}

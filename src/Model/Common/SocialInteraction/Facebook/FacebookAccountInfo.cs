@@ -13,6 +13,9 @@ namespace Assets.Model.Common.SocialInteraction.Facebook
         [Json("name")]
         public string Name;
 
+        [Json("email")]
+        public string Email;
+
         [Json("first_name")]
         public string FirstName;
 
@@ -31,6 +34,9 @@ namespace Assets.Model.Common.SocialInteraction.Facebook
         [Json("gender")]
         public string Gender;
 
+        [Json("picture")]
+        public FacebookPicture Picture;
+
         [Json("permissions")]
         public FacebookPermissions Permissions;
 
@@ -48,5 +54,20 @@ namespace Assets.Model.Common.SocialInteraction.Facebook
                 return string.IsNullOrEmpty(Gender) || !Gender.Equals("female");
             }
         }
+    }
+
+    /// <summary>
+    /// The Graph "picture" field: {"data": {"url": ...}}.
+    /// </summary>
+    public class FacebookPicture
+    {
+        [Json("data")]
+        public FacebookPictureData Data;
+    }
+
+    public class FacebookPictureData
+    {
+        [Json("url")]
+        public string Url;
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using Assets.Model.Common.Events;
 using Assets.Model.Common.Logging;
 using Assets.Dependencies.Logging;
 using Assets.Model.Gameplay.Login;
@@ -53,6 +54,68 @@ namespace Assets.Model.Common.SocialInteraction.Facebook
 		
 		#endregion
 		
+		public readonly EventNoExcept OnLogInOut = new EventNoExcept("FacebookManager.LogInOutEvent");
+		public readonly EventNoExcept OnInfoUpdate = new EventNoExcept("FacebookManager.OnInfoUpdateEvent");
+
+		public bool CanUse;
+		private bool _loginState = FB.IsLoggedIn;
+
+		/// <summary>
+		/// OnLogInOut is queued only when the state really changes. Repeated calls with the same
+		/// value do nothing.
+		/// </summary>
+		public void SetLoginState(bool loggedIn)
+		{
+			if (_loginState == loggedIn)
+			{
+				return;
+			}
+
+			_loginState = loggedIn;
+			OnLogInOut.Enqueue();
+		}
+
+		public bool CanUseFacebook()
+		{
+			return true;
+		}
+
+		/// <summary>
+		/// Success depends only on the error text. A response that fails to parse still reports
+		/// success, with null info, as does an empty response.
+		/// </summary>
+		public static void ProcessApiResponce<T>(global::Facebook.Unity.IGraphResult result, string actionName, Action<bool, T, string> callback) where T : class
+		{
+			T info = null;
+			var success = true;
+			if (!string.IsNullOrEmpty(result.Error))
+			{
+				Log.WarnFormat("Action [{0}] error: [{1}]", actionName, result.Error);
+				success = false;
+			}
+			else if (!string.IsNullOrEmpty(result.RawResult))
+			{
+				Log.InfoFormat("Action [{0}] successful: [{1}]", actionName, result.RawResult);
+				try
+				{
+					info = result.RawResult.FromJsonStr<T>();
+				}
+				catch (Exception e)
+				{
+					Log.Error(string.Format("Failed to parse responce [Type={0}]", typeof(T).Name), e);
+				}
+			}
+			else
+			{
+				Log.InfoFormat("Action [{0}] finished with empty response", actionName);
+			}
+
+			if (callback != null)
+			{
+				callback(success, info, result.Error);
+			}
+		}
+
 		#region Properties
 		
 		public bool IsLoggedIn
@@ -310,6 +373,31 @@ namespace Assets.Model.Common.SocialInteraction.Facebook
 			Clear();
 		}
 		
+		public void UpdateAccount(FacebookAccountInfo info)
+		{
+			AccountInfo = info;
+			Notes.Update(info);
+		}
+
+		/// <summary>
+		/// A null argument is ignored, so existing permissions are never wiped here. If no account
+		/// info exists yet, an empty one is created to hold the permissions.
+		/// </summary>
+		public void SetPermissions(FacebookPermissions permissions)
+		{
+			if (permissions == null)
+			{
+				return;
+			}
+
+			if (AccountInfo == null)
+			{
+				AccountInfo = new FacebookAccountInfo();
+			}
+
+			AccountInfo.Permissions = permissions;
+		}
+
 		/// <summary>
 		/// Chain: account info, then notes, then friends, then incoming requests. A null or
 		/// unparsable response stops the chain silently.
