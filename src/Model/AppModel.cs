@@ -126,6 +126,11 @@ namespace Assets.Model
             return Settings.GetDeviceLocale();
         }
 
+        public static Gameplay.Alliances.Data.AllianceLanguage GetCurrentLanguage()
+        {
+            return Base.Common.Settings.LanguageHelper.GetLanguage(GetCurrentCulture().Name);
+        }
+
         public static UserReadContext ReadUser()
         {
             return new UserReadContext(_userWrapper);

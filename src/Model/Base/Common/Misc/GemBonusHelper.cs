@@ -180,7 +180,7 @@ namespace Assets.Model.Base.Common.Misc
         // example " Infantry Armoured".
         affectedTypesString += " " +
                                Localizer.Instance.Localize(
-                                 TroopsLocalizationHelper.GetTroopsGroupIdTitle(groupId));
+                                 TroopsLocalizationHelper.GetTroopsGroupIdTitle((TroopsGroupId)groupId));
       }
 
       // The value colour opens before the template, and the argument closes it with "[-]" so the
