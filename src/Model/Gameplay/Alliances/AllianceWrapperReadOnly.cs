@@ -104,6 +104,11 @@ namespace Assets.Model.Gameplay.Alliances
 
         public long Revision { get { return Alliance.GameData.Revision; } }
         public bool DeletionInProgress { get { return Alliance.GameData.DeletionInProgress; } }
+
+        /// <summary>
+        /// The user is a member of a loaded alliance that is not being deleted.
+        /// </summary>
+        public bool IsActive { get { return UserInAlliance && HasAlliance && !DeletionInProgress; } }
         public DateTime? DeletionTime { get { return Alliance.GameData.DeletionTime; } }
         public IEnumerable<UserAllianceRequest> UserAllainceRequests { get { return UserAllianceData.Requests.AsReadOnly();} }
         public IEnumerable<UserAllianceInvitation> UserAllainceInvitations { get { return UserAllianceData.Invitations.AsReadOnly();} }

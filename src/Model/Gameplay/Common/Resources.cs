@@ -110,6 +110,44 @@ namespace Assets.Model.Gameplay.Common
         }
         
         /// <summary>
+        /// The amount of one resource; 0 for a type this bundle does not hold.
+        /// </summary>
+        public double FromType(ResourceTypeId typeId)
+        {
+            switch (typeId)
+            {
+                case ResourceTypeId.GoldMoney:
+                    return this.GoldMoney;
+                case ResourceTypeId.Money:
+                    return this.Money;
+                case ResourceTypeId.Uranium:
+                    return this.Uranium;
+                case ResourceTypeId.Titanite:
+                    return this.Titanite;
+                case ResourceTypeId.Biochips:
+                    return this.Biochips;
+                case ResourceTypeId.BlackCrystals:
+                    return this.BlackCrystals;
+                default:
+                    return 0;
+            }
+        }
+
+        /// <summary>
+        /// True when more than one field is positive.
+        /// </summary>
+        public bool MoreThenOneResource()
+        {
+            var count = 0;
+            foreach (var value in new[] { this.GoldMoney, this.Money, this.Uranium, this.Titanite, this.Biochips, this.BlackCrystals })
+            {
+                if (value > 0)
+                    count++;
+            }
+            return count > 1;
+        }
+
+        /// <summary>
         /// Returns the first positive field in gold, money, uranium, titanite, biochips, crystals
         /// order. Throws when none is positive, including for an all-zero bundle.
         /// </summary>
@@ -494,6 +532,16 @@ namespace Assets.Model.Gameplay.Common
         /// <summary>
         ///     Round all values except gold money to nearest integer.
         /// </summary>
+        public void Floor()
+        {
+            this.GoldMoney = Math.Floor(this.GoldMoney);
+            this.Money = Math.Floor(this.Money);
+            this.Uranium = Math.Floor(this.Uranium);
+            this.Titanite = Math.Floor(this.Titanite);
+            this.Biochips = Math.Floor(this.Biochips);
+            this.BlackCrystals = Math.Floor(this.BlackCrystals);
+        }
+
         public void Round()
         {
             // Gold money is left unrounded on purpose, so fractional gold survives. Math.Round

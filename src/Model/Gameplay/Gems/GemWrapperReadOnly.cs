@@ -4,6 +4,8 @@ using Assets.Model.Gameplay.Users;
 using System.Collections.Generic;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Users.Data;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 
 namespace Assets.Model.Gameplay.Gems
 {
@@ -54,6 +56,47 @@ namespace Assets.Model.Gameplay.Gems
                     return 0;
                 return GameData.GemData.ActiveGemsCount;
             }
+        }
+
+        /// <summary>
+        /// Sum of the defence bonuses, against the given group, of the active gems that affect the
+        /// troop type.
+        /// </summary>
+        public double GetTroopsBonusDefence(SceneObjectType troopType, TroopsGroupId groupId)
+        {
+            if (!HasData || ActiveGems == null)
+                return 0;
+            double total = 0;
+            foreach (var gem in ActiveGems)
+            {
+                var info = gem.Type.GemInfo;
+                if (info == null || info.AffectedTypes == null || !info.AffectedTypes.Contains(troopType.Id))
+                    continue;
+                var levelInfo = info.GetLevelInfo(gem.Level);
+                if (levelInfo == null || levelInfo.Bonus == null)
+                    continue;
+                var bonus = levelInfo.Bonus;
+                switch (groupId)
+                {
+                    case TroopsGroupId.Infantry:
+                    case TroopsGroupId.Infantry2:
+                        total += bonus.DefenceInfantryBonus;
+                        break;
+                    case TroopsGroupId.Armoured:
+                    case TroopsGroupId.Armoured2:
+                        total += bonus.DefenceArmouredBonus;
+                        break;
+                    case TroopsGroupId.Artillery:
+                    case TroopsGroupId.Artillery2:
+                        total += bonus.DefenceArtilleryBonus;
+                        break;
+                    case TroopsGroupId.Aerospace:
+                    case TroopsGroupId.Aerospace2:
+                        total += bonus.DefenceAerospaceBonus;
+                        break;
+                }
+            }
+            return total;
         }
     }
 }

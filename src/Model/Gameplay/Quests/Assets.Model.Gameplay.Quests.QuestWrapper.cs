@@ -337,6 +337,20 @@ namespace Assets.Model.Gameplay.Quests
         }
 
         /// <summary>
+        /// Applies the change to every opened state the filter accepts; raising StatesChanged is
+        /// left to the caller.
+        /// </summary>
+        public void UpdateState(Func<QuestState, bool> filter, Action<QuestState> update)
+        {
+            if (QuestData == null || QuestData.OpenedStateById == null)
+                return;
+            foreach (var state in QuestData.OpenedStateById.Values.Where(filter))
+            {
+                update(state);
+            }
+        }
+
+        /// <summary>
         /// Sends a command for the first in-progress completion accepted by the predicate, then
         /// stops, so at most one command is sent per call.
         /// </summary>

@@ -111,9 +111,9 @@ namespace Assets.Model.Gameplay.SectorScene
             return Scene.SceneObjects.Any(so => typeIds.Contains(so.TypeId));
         }
 
-        public bool HasActiveBuilding(int typeId, int level)
+        public bool HasActiveBuilding(int typeId, int level, int count = 1)
         {
-            return Scene.SceneObjects.Any(so => so.TypeId == typeId && so.ConstructionInfo.Level >= level);
+            return Scene.SceneObjects.Count(so => so.TypeId == typeId && so.ConstructionInfo.Level >= level) >= count;
         }
 
         public bool HasDefensiveBuilding(DefensiveKind kind)
@@ -155,6 +155,12 @@ namespace Assets.Model.Gameplay.SectorScene
             }
 
             return result[0];
+        }
+
+        public List<DateTime> GetBuildingFinishTimes(bool exceptReparing)
+        {
+            return GetBuildingInConstructionProgress(exceptReparing).Where(so => so.ConstructionInfo.ConstructionFinishTime.HasValue)
+                .Select(so => so.ConstructionInfo.ConstructionFinishTime.Value).ToList();
         }
 
         public SceneObject GetBuildingOfSameGroupInProgress(SceneObjectType sot)

@@ -374,9 +374,9 @@ namespace Assets.Model.Gameplay.Shop
         /// Total price equals the interpolated per-hour rate times the hours, clamped and rounded
         /// by NormalizePrice.
         /// </summary>
-        public double CalcSquare(double timeInHours)
+        public double CalcSquare(double timeInHours, bool upperBoundOff = false)
         {
-            return NormalizePrice(CalcPricePerHourSquare(timeInHours)*timeInHours);
+            return NormalizePrice(CalcPricePerHourSquare(timeInHours)*timeInHours, upperBoundOff);
         }
 
         /// <summary>
@@ -446,9 +446,9 @@ namespace Assets.Model.Gameplay.Shop
         /// Clamps to the static min and max. Values in range round up to a multiple of 5. For
         /// example, 123 becomes 125.
         /// </summary>
-        public double NormalizePrice(double price)
+        public double NormalizePrice(double price, bool upperBoundOff = false)
         {
-            double maxPrice = StaticData.Current.InstantObjectMaxPrice;
+            double maxPrice = upperBoundOff ? double.MaxValue : StaticData.Current.InstantObjectMaxPrice;
             double minPrice = StaticData.Current.InstantObjectMinPrice;
             if (price < minPrice)
             {

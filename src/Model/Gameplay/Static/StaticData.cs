@@ -99,6 +99,9 @@ namespace Assets.Model.Gameplay.Static
         [Json("xp")]
         public double InstantObjectMaxPrice;
 
+        [Json("bl")]
+        public int BoostMaxLimit;
+
         [Json("ph")]
         public double[] InstantObjectPricePerHour;
 

@@ -4,6 +4,7 @@ using Assets.Model.Common.Events;
 using Assets.Model.Common.Logging;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.SectorScene;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Users.Data;

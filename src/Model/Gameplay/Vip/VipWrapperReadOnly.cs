@@ -89,6 +89,12 @@ namespace Assets.Model.Gameplay.Vip
             return StaticData.Current.VipData.GetVipLevelInfo(GameData.VipData.VipLevel).SpeedBonus;
         }
 
+        public double GetDynamicMineSpeedBonus()
+        {
+            if (!HasData || ActiveState == null) return 0;
+            return StaticData.Current.VipData.GetVipLevelInfo(GameData.VipData.VipLevel).DynamicMineSpeedBonus;
+        }
+
         public double GetRaidSpeedBonus()
         {
             if (!HasData || ActiveState == null) return 0;

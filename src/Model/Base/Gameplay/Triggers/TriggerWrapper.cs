@@ -90,7 +90,7 @@ namespace Assets.Model.Base.Gameplay.Triggers
             }
 
             var getPackCmd = new GetTriggerPacksCmd();
-            var cmd = getPackCmd.IfOk(OnChanged.Enqueue);
+            var cmd = getPackCmd.IfOk(_ => OnChanged.Enqueue());
             // Stamped before Execute, so a failed request also waits out the 5 seconds.
             _lastRequestTime = now;
             cmd.Execute();

@@ -565,9 +565,9 @@ namespace Assets.Model.Base.Gameplay.Users
             int? emitterMinLevel = info.RequiredEmittersMinLevel;
             var awt = _user.Alliance.Towers;
             var count = 0;
-            if (awt.OccupiedTowerIds != null && awt.OccupiedTowerIds.Count > 0)
+            if (awt.OccupiedTowerIds != null && awt.OccupiedTowerIds.Any())
             {
-			IEnumerable<Assets.Model.Gameplay.Locations.Location> enumerable = _user.Locations.GetByIds(awt.OccupiedTowerIds);
+			IEnumerable<Assets.Model.Gameplay.Locations.Location> enumerable = _user.Locations.GetByIds(awt.OccupiedTowerIds.ToList());
                 count = enumerable.Count(n => n.GameData.TowerData != null 
                                               && ((emitterMinLevel.HasValue && n.GameData.TowerData.Level >= emitterMinLevel.Value) || !emitterMinLevel.HasValue ));
             }

@@ -2,6 +2,7 @@ using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Alliances.Notes;
 using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
@@ -42,7 +43,7 @@ namespace Assets.Model.Gameplay.Alliances.Commands
             if (user.Experience.Level < StaticData.Current.AllianceData.MinimumOwnerLevel)
                 throw new ClientLogicException(ErrorCode.Generic_InsufficientUserLevel, "Insufficient user level to create alliance");
 
-            if (!user.Sector.HasActiveBuilding(BuildingFamilyId.Consulate))
+            if (!user.Sector.HasActiveBuilding(BuildingTypeId.BuildingIdConsulate, 1))
                 throw new ClientLogicException(ErrorCode.Generic_ObjectNotFound, "User should have consulate to create alliance");
 
             // Creating an alliance is only allowed when the user belongs to none.

@@ -58,5 +58,15 @@ namespace Assets.Model.Gameplay.Common.SceneObjects
                 ConstructionInfo = new ConstructionObjInfo()
             };
         }
+
+        public static Assets.Model.Base.Gameplay.Alliances.Cities.Data.AllianceCityTechnology MakeAllianceTechnology(int typeId)
+        {
+            return new Assets.Model.Base.Gameplay.Alliances.Cities.Data.AllianceCityTechnology
+            {
+                Id = -1,
+                TypeId = typeId,
+                ConstructionObjInfo = new ConstructionObjInfo()
+            };
+        }
     }
 }

@@ -60,6 +60,9 @@ namespace Assets.Model.Gameplay.Static.Data
         [Json("r")]
         public double RaidSpeedBonus;
 
+        [Json("dm")]
+        public double DynamicMineSpeedBonus;
+
         [Json("c")]
         public double CapacityBonus;
 

@@ -62,6 +62,9 @@ namespace Assets.Model.Gameplay.Users.Data {
         [Assets.Serialization.Json("w")]
         public int ConstructionWorkersCount;
 
+        [Assets.Serialization.Json("aw")]
+        public System.Collections.Generic.List<DateTime> AdditionalWorkersExpireDateTimes;
+
         [Assets.Serialization.Json("y")]
         public int ActiveRepairingRobotsCount;
 
@@ -154,6 +157,7 @@ namespace Assets.Model.Gameplay.Users.Data {
             this.ConsumptionBonusPercent = other.ConsumptionBonusPercent;
             this.FreeTechnologiesResearched = other.FreeTechnologiesResearched;
             this.ConstructionWorkersCount = other.ConstructionWorkersCount;
+            this.AdditionalWorkersExpireDateTimes = other.AdditionalWorkersExpireDateTimes;
             this.ResourceMiningBoosts = other.ResourceMiningBoosts;
             this.ResourceConsumptionBonusBoosts = other.ResourceConsumptionBonusBoosts;
             this.TroopsAcceleration = other.TroopsAcceleration;

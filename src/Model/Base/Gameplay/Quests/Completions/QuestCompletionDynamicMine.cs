@@ -38,7 +38,7 @@ namespace Assets.Model.Base.Gameplay.Quests.Completions
 		/// </summary>
 		public static void Collected(UserWrapper user, Resources resources)
 		{
-			var typeId = resources.GetResourceTypeId();
+			var typeId = resources.ToResourcesType();
 			user.Quests.UpdateState(s => IsCaptureAndCollect(s, typeId),
 			                        s =>
 			                        	{

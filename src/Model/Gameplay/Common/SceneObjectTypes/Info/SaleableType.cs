@@ -34,6 +34,9 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info
         [Json("p")]
         public Resources Price;
 
+        [Json("ip")]
+        public Resources InstantPrice;
+
         [Json("c")]
         public long ConstructionSeconds;
 
@@ -64,5 +67,8 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info
 
         [Json("l")]
         public int Level;
+
+        [Json("c")]
+        public int Count;
     }
 }
