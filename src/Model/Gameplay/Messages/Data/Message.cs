@@ -29,6 +29,11 @@ namespace Assets.Model.Gameplay.Messages.Data
         /// <summary>
         /// Header and Body references are replaced, not merged field by field.
         /// </summary>
+        public bool HasBattleResultData
+        {
+            get { return Body != null && Body.BattleResult != null; }
+        }
+
         public void Update(UserEditContext user, Message other)
         {
             Header = other.Header;

@@ -48,6 +48,11 @@ namespace Assets.Model.Gameplay.Raids.Data
 		/// <summary>
 		/// Gets RaidLocationType
 		/// </summary>
+		public bool IsStoryLocation
+		{
+			get { return StoryInfo != null; }
+		}
+
 		public RaidLocationType Type
 		{
 			get { return StaticData.GetRaidLocationType(TypeId); }

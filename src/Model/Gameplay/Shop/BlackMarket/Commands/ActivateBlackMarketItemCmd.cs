@@ -20,6 +20,7 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket.Commands
         public class Input
         {
             [Json("i")] public int Id;
+            [Json("c")] public int? Count;
         }
         public class Output
         {
@@ -38,19 +39,24 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket.Commands
         }
 
         private BlackMarketItem _item;
-        private ItemActivationState _activationState;
+        private readonly List<ItemActivationState> _activationStates = new List<ItemActivationState>();
+        private int _count;
 
-        public ActivateBlackMarketItemCmd(int id)
+        /// <summary>
+        /// Activates count items of the type at once; Validate rejects a count of zero or below.
+        /// </summary>
+        public ActivateBlackMarketItemCmd(int id, int count = 1)
         {
             EventCategory = EventCategory.Shop;
-            Init("BlackMarket.ActivateItem", new Input { Id = id });
+            Init("BlackMarket.ActivateItem", new Input { Id = id, Count = count });
         }
 
         protected override void Validate(UserReadContext user, Input input)
         {
             // Checks ownership before the static lookup, so an unowned id reports the
             // missing-bought-item error even when the type also does not exist.
-            if (user.BlackMarket.GetItemsCount(input.Id) < 1)
+            _count = input.Count ?? 1;
+            if (_count <= 0 || user.BlackMarket.GetItemsCount(input.Id) < _count)
                 throw new ClientLogicException(ErrorCode.BlackMarket_CannotFindBoughtItem, "Threre is no item with such id");
 
             _item = StaticData.Current.BlackMarketData.GetType(input.Id);
@@ -61,8 +67,10 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket.Commands
         protected override void PreEdit(UserEditContext user, Input input)
         {
             // The returned state is kept so Undo can reverse exactly this activation.
-            _activationState = user.BlackMarket.ActivateItem(_item);
-            user.BlackMarket.RemoveItems(_item.Id, 1);
+            _activationStates.Clear();
+            for (int i = 0; i < _count; i++)
+                _activationStates.Add(user.BlackMarket.ActivateItem(_item));
+            user.BlackMarket.RemoveItems(_item.Id, _count);
         }
 
         protected override void Edit(UserEditContext user, Input input, Output output)
@@ -87,8 +95,9 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket.Commands
         protected override void Undo(UserEditContext user, Input input)
         {
             // Restores in the reverse order of PreEdit: activation first, then the item count.
-            user.BlackMarket.UndoActivate(_activationState);
-            user.BlackMarket.AddItems(_item.Id, 1, true);
+            for (int i = _activationStates.Count - 1; i >= 0; i--)
+                user.BlackMarket.UndoActivate(_activationStates[i]);
+            user.BlackMarket.AddItems(_item.Id, _count, true);
         }
     }
 }

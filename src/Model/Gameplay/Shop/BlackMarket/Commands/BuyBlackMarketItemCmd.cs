@@ -23,6 +23,8 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket.Commands
             public int Id;
             [Json("b")]
             public bool Activate;
+            [Json("c")]
+            public int? Count;
         }
         public class Output
         {
@@ -53,12 +55,17 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket.Commands
         }
 
         private BlackMarketItem _item;
-        private ItemActivationState _activationState;
+        private readonly List<ItemActivationState> _activationStates = new List<ItemActivationState>();
+        private int _count;
+        private Resources _price;
 
-        public BuyBlackMarketItemCmd(int itemId, bool activate = false)
+        /// <summary>
+        /// Buys count items of the type at once; Validate rejects a count of zero or below.
+        /// </summary>
+        public BuyBlackMarketItemCmd(int itemId, bool activate = false, int count = 1)
         {
             EventCategory = EventCategory.Shop;
-            Init("BlackMarket.BuyItem", new Input { Id = itemId, Activate = activate });
+            Init("BlackMarket.BuyItem", new Input { Id = itemId, Activate = activate, Count = count });
         }
 
         protected override void Validate(UserReadContext user, Input input)
@@ -66,22 +73,28 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket.Commands
             _item = StaticData.Current.BlackMarketData.GetType(input.Id);
             if(_item == null)
                 throw new ClientLogicException(ErrorCode.BlackMarket_CannotFindItem, "Invalid item type");
+            _count = input.Count ?? 1;
+            if (_count <= 0)
+                throw new ClientLogicException(ErrorCode.BlackMarket_CannotFindItem, "Invalid item count");
+            _price = Resources.Scale(_item.Price, _count);
         }
 
         protected override void PreEdit(UserEditContext user, Input input)
         {
             // Charges the static price up front; Edit later refunds any difference from the price
             // the server reports.
-            user.Resources.Substract(_item.Price);
-            user.BlackMarket.IncrementResourcePacksIfNeed(_item);
-
-            if (input.Activate)
+            user.Resources.Substract(_price);
+            _activationStates.Clear();
+            for (int i = 0; i < _count; i++)
             {
-                _activationState = user.BlackMarket.ActivateItem(_item);
+                user.BlackMarket.IncrementResourcePacksIfNeed(_item);
+                if (input.Activate)
+                    _activationStates.Add(user.BlackMarket.ActivateItem(_item));
             }
-            else
+
+            if (!input.Activate)
             {
-                user.BlackMarket.AddItems(_item, 1);
+                user.BlackMarket.AddItems(_item, _count);
             }
 
             user.Buying.Update(true, false);
@@ -108,8 +121,8 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket.Commands
 
             // Refunds static price minus server price; e.g. static 100 and server 80 adds back 20,
             // leaving the user charged 80.
-            if (_item.Price.NotEquals(output.Price))
-                user.Resources.Add(_item.Price.Substract(output.Price));
+            if (_price.NotEquals(output.Price))
+                user.Resources.Add(_price.Clone().Substract(output.Price));
         }
 
         /// <summary>
@@ -125,16 +138,15 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket.Commands
         {
             // Mirrors PreEdit step by step so an undone purchase leaves counts, packs and
             // resources as before.
-            user.Resources.Add(_item.Price);
-            user.BlackMarket.DecrementResourcePacksIfNeed(_item);
+            user.Resources.Add(_price);
+            for (int i = _activationStates.Count - 1; i >= 0; i--)
+                user.BlackMarket.UndoActivate(_activationStates[i]);
+            for (int i = 0; i < _count; i++)
+                user.BlackMarket.DecrementResourcePacksIfNeed(_item);
 
-            if (input.Activate)
+            if (!input.Activate)
             {
-                user.BlackMarket.UndoActivate(_activationState);
-            }
-            else
-            {
-                user.BlackMarket.RemoveItems(_item.Id, 1);
+                user.BlackMarket.RemoveItems(_item.Id, _count);
             }
 
             user.Buying.Update(true, false);
