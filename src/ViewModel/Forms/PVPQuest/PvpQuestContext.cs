@@ -192,7 +192,7 @@ namespace Assets.ViewModel.Forms.PVPQuest
             switch (tab)
             {
             case Tab.Description:
-                DescriptionInfo.OnGlobalMissionStart();
+                DescriptionInfo.OnPvpStart();
                 break;
             case Tab.PersonalInfo:
                 PersonalInfo.OnClickOpenNotes();

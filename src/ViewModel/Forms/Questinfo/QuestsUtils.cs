@@ -473,6 +473,10 @@ namespace Assets.ViewModel.Forms.Questinfo
             ConstractionTroops,
 
             RaidAndSimpleLocations,
+
+            Ability,
+
+            DynamicMine,
         }
     }
 }

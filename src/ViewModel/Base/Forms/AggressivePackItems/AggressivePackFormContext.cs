@@ -60,7 +60,7 @@ namespace Assets.ViewModel.Base.Forms.AggressivePackItems
                 return;
             }
 
-            AggressivePack.Set(user, UserRef.Make(user, state), true, AppViewModel.Forms.Close, CurrentState.Discount, false, CurrentState.CreatedAsSpecialOffer);
+            AggressivePack.Set(user, state, true);
         }
     }
 }

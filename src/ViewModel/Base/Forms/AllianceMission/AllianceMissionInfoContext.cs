@@ -36,7 +36,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceMission
 		{
 			// A missing mission or missing step table leaves every property as it was from the
 			// last refresh.
-			AllianceMission allianceMission = user.Alliance.Missions.GetAllianceMission(this._missionId);
+			Assets.Model.Base.Gameplay.Alliances.Data.AllianceMission allianceMission = user.Alliance.Missions.GetAllianceMission(this._missionId);
 			if (allianceMission == null)
 			{
 				return;

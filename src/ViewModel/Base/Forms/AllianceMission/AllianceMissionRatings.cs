@@ -58,7 +58,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceMission
 			{
 				return;
 			}
-			AllianceMission mission = user.Alliance.Missions.GetAllianceMission(this._missionId);
+			Assets.Model.Base.Gameplay.Alliances.Data.AllianceMission mission = user.Alliance.Missions.GetAllianceMission(this._missionId);
 			if (mission == null)
 			{
 				return;
@@ -117,7 +117,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceMission
 			this._missionId = id;
 		}
 
-		private IEnumerable<AllianceMissionRatingItemContext> GetRatingsList(UserReadContext user, AllianceMission mission)
+		private IEnumerable<AllianceMissionRatingItemContext> GetRatingsList(UserReadContext user, Assets.Model.Base.Gameplay.Alliances.Data.AllianceMission mission)
 		{
 			foreach (var member in user.Alliance.Membership.Members)
 			{

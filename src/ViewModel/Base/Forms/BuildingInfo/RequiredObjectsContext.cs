@@ -1,8 +1,11 @@
 #region
 
+using System.Collections.Generic;
+using System.Linq;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -30,6 +33,11 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
         {
             RequiredObjectsList.Set(BuildingInfoHelper.GetRequiredObjList(so.Buyable.MissingObjects, so.TypeId));
             RequiredObjectsTitle.SetLocalizedValue(BuildingInfoHelper.GetRequiredObjectsTitle(so));
+        }
+
+        public static IEnumerable<RelatedObjItemContext.State> GetRequiredObjList(IEnumerable<RequiredObject> requiredObjects, bool showSeparator)
+        {
+            return requiredObjects.Select(item => new RelatedObjItemContext.State { RequiredObject = item, ShowSeparator = showSeparator });
         }
     }
 }

@@ -22,5 +22,10 @@ namespace Assets.ViewModel.Base.Forms.DailyQuests
             var trophiesContext = TrophiesHelper.GetTrophiesContexts(BaseItem, user, Count).FirstOrDefault();
             ItemContext.Set(user, trophiesContext);
         }
+
+        public void SetIsLast(bool isLast)
+        {
+            IsLastInList.Set(isLast);
+        }
     }
 }

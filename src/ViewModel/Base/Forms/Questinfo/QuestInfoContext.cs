@@ -102,10 +102,18 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
         public class State
         {
             public UserRef<QuestState> QuestState;
+            public Quest CurrentQuest;
+
+            public UserRef<QuestState> CurrentQuestState { get { return QuestState; } }
 
             public State(UserRef<QuestState> qs)
             {
                 QuestState = qs;
+            }
+
+            public State(UserRef<QuestState> qs, Quest quest) : this(qs)
+            {
+                CurrentQuest = quest;
             }
 
             /// <summary>

@@ -125,6 +125,20 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
             return completedAmount == 0 ? QuestsCounterType.NoCompleted : QuestsCounterType.Completed;
         }
 
+        /// <summary>
+        /// The user argument is not read; only whether the count is zero matters.
+        /// </summary>
+        public static QuestsCounterType GetQuestCounterType(UserReadContext user, int completedAmount)
+        {
+            return GetQuestCounterType(completedAmount);
+        }
+
+        public static string GetQuestCounterText(int completedAmount)
+        {
+            // When there are no completed quests the counter shows "!" instead of "0".
+            return completedAmount > 0 ? completedAmount.ToString(CultureInfo.InvariantCulture) : "!";
+        }
+
         public static string GetQuestSteps(Quest quest)
         {
             if (quest == null)

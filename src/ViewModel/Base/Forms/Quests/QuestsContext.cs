@@ -29,6 +29,7 @@ namespace Assets.ViewModel.Base.Forms.Quests
         public class State
 		{
 			public bool RememberScrollPosition;
+			public int SelectedListItemIndex;
 			public UnityEngine.Vector3 ScrollPosition;
 		}
 

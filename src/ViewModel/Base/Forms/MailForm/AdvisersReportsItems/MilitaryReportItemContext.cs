@@ -62,6 +62,19 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
         #region Properties
 
         public readonly IntProperty ResultType = new IntProperty();
+
+		public void SetFake()
+		{
+			// Preview data: each random range spans every enum value, so the view's handling of
+			// all types can be checked.
+			IsRead.Set(UnityEngine.Random.value > 0.5f);
+			IsInEditMode.Set(false);
+			DateTime.Set(System.DateTime.Now.ToString(Localizer.Instance.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + Localizer.Instance.CurrentCulture.DateTimeFormat.ShortTimePattern));
+			Message.Set("КОРОЛЬ АРТУР, НА НАС НАПАЛИ!");
+			ReportType.Set(UnityEngine.Random.Range(0, Enum.GetNames(typeof(ActionType)).Length));
+			ResultType.Set(UnityEngine.Random.Range(0, Enum.GetNames(typeof(Result)).Length));
+		}
+
         public readonly AvatarExtendedContext Avatar = new AvatarExtendedContext();
         /// <summary>
         /// Are "previous report" button should be shown
