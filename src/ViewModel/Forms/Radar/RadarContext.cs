@@ -47,6 +47,11 @@ namespace Assets.ViewModel.Forms.Radar
       {
         this.ObjectRef = sceneObjectRef;
       }
+
+      public State(Tab tabToOpen)
+      {
+        this.TabToOpen = tabToOpen;
+      }
     }
 
     /// <summary>

@@ -64,7 +64,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 		
 		protected override SceneObject GetRequiredSceneObject(UserReadContext user, QuestState questState)
 		{
-			return RequiredSceneObjectHelper.GetConstructionQuestSceneObject(user, questState);
+			return RequiredSceneObjectHelper.GetConstructionQuestSceneObject(user, new UserRef<QuestState>(user, questState));
 		}
 	}
 }

@@ -114,7 +114,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 			// constructors take the user or a reference created from it.
 			using (var user = AppModel.ReadUser())
 			{
-				var technologyQuestSceneObject = RequiredSceneObjectHelper.GetTechnologyQuestSceneObject(user, state);
+				var technologyQuestSceneObject = RequiredSceneObjectHelper.GetTechnologyQuestSceneObject(user, new UserRef<QuestState>(user, state));
 				// A technology object tied to the quest state takes priority; otherwise the form
 				// opens on the required type itself.
 				needOpenTech = technologyQuestSceneObject != null 
@@ -209,7 +209,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 				// Resolution order: the subclass slot first, then the slot of the construction
 				// object tied to the quest, then a slot the sector picks for that object's type.
 				targetSlot = GetTargetSlot(user, state.PrototypeId, sot.Id);
-				var constructionQuestSceneObject = RequiredSceneObjectHelper.GetConstructionQuestSceneObject(user, state);
+				var constructionQuestSceneObject = RequiredSceneObjectHelper.GetConstructionQuestSceneObject(user, new UserRef<QuestState>(user, state));
 				// A SlotId of 0 means the construction object has no assigned slot yet.
 				targetSlot = targetSlot ??
 				             (constructionQuestSceneObject.GraphicsInfo.SlotId != 0

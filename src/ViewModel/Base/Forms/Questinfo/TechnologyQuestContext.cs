@@ -46,7 +46,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 
 		protected override SceneObject GetRequiredSceneObject(UserReadContext user, QuestState questState)
 		{
-			return RequiredSceneObjectHelper.GetTechnologyQuestSceneObject(user, questState);
+			return RequiredSceneObjectHelper.GetTechnologyQuestSceneObject(user, new UserRef<QuestState>(user, questState));
 		}
 	}
 }
