@@ -49,7 +49,7 @@ namespace Assets.ViewModel.Base.Forms.AggressivePackItems
                 var context = new AggressivePackContext();
                 // Each item's callback marks this form dirty, so acting on one offer rebuilds the
                 // whole list rather than closing the form.
-                context.Set(user, UserRef.Make(user, item), false, MarkAsDirty, null, false, false);
+                context.Set(user, item, false);
                 return context;
             }));
         }
