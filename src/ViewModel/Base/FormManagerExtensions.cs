@@ -162,7 +162,7 @@ namespace Assets.ViewModel.Base
                     // Goes through the global form manager with the deferred Open rather than the
                     // passed manager's OpenSync. Members of an alliance land on the visit tab,
                     // others on the invite tab.
-                    AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State{TabToOpen = userHasAlliance ? EmbassyContext.Tab.VisitAlliance : EmbassyContext.Tab.Invite});
+                    AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State{TabToOpen = userHasAlliance ? EmbassyContext.Tab.AllianceInfo : EmbassyContext.Tab.Alliances});
                     return;
                 default:
                     // These buildings get their own form only once built; at level 0 they show
@@ -211,7 +211,7 @@ namespace Assets.ViewModel.Base
         {
             if(type.IsBuilding)
             {
-                forms.Open(FormType.BuildingInfoForm, new BuildingInfoContext.State(type));
+                forms.Open(FormType.BuildingInfoForm, new BuildingInfoContext.State(type, null));
             }    
             else if (type.IsTechnology)
             {
@@ -227,8 +227,8 @@ namespace Assets.ViewModel.Base
                              || type.Id == 56
                              || type.Id == 57
                              || type.Id == 58
-                    ? TroopsOwnerType.EnemyTroops
-                    : TroopsOwnerType.OwnTroops;
+                    ? TroopsOwnerType.Foreigh
+                    : TroopsOwnerType.Own;
                 
                 forms.Open(FormType.UnitInfoForm, new UnitInfoContext.State(type, UnitInfoContext.UnitSource.NonBuyingSource, null, source));
             }

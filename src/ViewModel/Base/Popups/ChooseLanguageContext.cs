@@ -13,6 +13,7 @@ using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Forms.AllianceSettings;
 using System.Collections.Generic;
+using Language = Assets.Model.Gameplay.Alliances.Data.AllianceLanguage;
 
 namespace Assets.ViewModel.Base.Popups
 {

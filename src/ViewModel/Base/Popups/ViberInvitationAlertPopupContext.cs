@@ -48,7 +48,7 @@ namespace Assets.ViewModel.Base.Popups
             {
                 // Remaining wait, e.g. allowed at 100 with the current time at 40 gives 60
                 // seconds.
-                var diffTime = ((TimeNormalizedData) CurrentState.UserNote.NextInvitationAvaliable - user.Normalization.Time);
+                var diffTime = ((System.DateTime) CurrentState.UserNote.NextInvitationAvaliable - user.Normalization.Time);
                 if (diffTime.TotalSeconds <= 0)
                 {
                     // Stops the ticks before closing so the popup does not try to close again.

@@ -16,7 +16,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 		/// allows up to n-1 units. Colon format applies only under one day and then caps at 4, for
 		/// example 02 :05 :09.
 		/// </summary>
-		public static string GetDateTimeString(TimeSpan time, DateFormatModes mode, bool colonFormat = false, bool isLongLocalizationStr = false, bool ignoreWeeks = false, bool showEmptyValues = false)
+		public static string GetDateTimeString(this TimeSpan time, DateFormatModes mode = DateFormatModes.Full, bool colonFormat = false, bool isLongLocalizationStr = false, bool ignoreWeeks = false, bool showEmptyValues = false)
 		{
 			return GetTime((int)mode, time, colonFormat, isLongLocalizationStr, ignoreWeeks, showEmptyValues);
 		}
