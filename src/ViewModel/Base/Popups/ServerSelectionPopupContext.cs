@@ -146,7 +146,7 @@ namespace Assets.ViewModel.Base.Popups
 				FaultDto = faultDto,
 				Message = AppModel.Errors.GetMessage(faultDto, Model.Common.Errors.ErrorSource.Auth),
 				NativePopup = AppModel.Errors.NeedNativePopup(faultDto, Model.Common.Errors.ErrorSource.Auth),
-				Buttons = ErrorDialogResult.Ok,
+				Buttons = Assets.ViewModel.Popups.DialogResult.Ok,
 				ResultProcessingAction = r => OnCancel()
 			};
 			StaticEvent.DispatchEnqueue(errorData);

@@ -6,6 +6,14 @@ namespace Assets.ViewModel.Base.Common.Misc {
     Short = 3,
     ThreeValues = 4,
     WithoutSeconds = 5,
-    Full = 6
+    Full = 6,
+    /// <summary>
+    /// The two largest units shown, e.g. days and hours.
+    /// </summary>
+    DaysHours = Short,
+    /// <summary>
+    /// The three largest units shown, e.g. hours, minutes and seconds under a day.
+    /// </summary>
+    SecondsHoursMinutes = ThreeValues
   }
 }

@@ -115,7 +115,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 			return (stringBuilder.ToString()).TrimStart('0').TrimEnd();
 		}
 
-		public static string FormatNumber(double count, int rangeValue)
+		public static string FormatNumber(double count, int rangeValue = 10000)
 		{
 			// At or above rangeValue, the count is shown in thousands with at most one decimal.
 			// For example, 12345 gives 12.3 plus the thousand suffix. Below it, invariant culture

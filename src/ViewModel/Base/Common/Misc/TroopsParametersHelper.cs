@@ -163,7 +163,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 
                     // The user's own troops use powers that include the user's modifiers; other
                     // owners use the Pure variants.
-                    if (ownerType == TroopsOwnerType.Me)
+                    if (ownerType == TroopsOwnerType.Own)
                     {
                         attack += user.Troops.GetAttackPower(t.Key) * count;
                         deffense += user.Troops.GetAverageDefenderPower(t.Key) * count;

@@ -40,7 +40,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             // The && binds tighter than the ||. So the troops count as the user's own when the
             // owner id matches the current user, or when the filter is one of the own-troops
             // categories, whatever the owner is.
-            return ownerId != null && ownerId == AppModel.UserId || OwnTroopsFilers.Contains(filter) ? TroopsOwnerType.This : TroopsOwnerType.Foreigh;
+            return ownerId != null && ownerId == AppModel.UserId || OwnTroopsFilers.Contains(filter) ? TroopsOwnerType.Own : TroopsOwnerType.Foreigh;
         }
 
         /// <summary>
@@ -390,7 +390,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 var troops = TroopsFilterHelper.GetFilteredTroops(user, category, new TroopsFilterHelper.FilterSettings());
                 // Only the bunker category is shown as the user's own troops. Every other category
                 // is treated as foreign.
-                var ownerType = category == TroopsFilterCategories.ThisUserInBunker ? TroopsOwnerType.This : TroopsOwnerType.Foreigh;
+                var ownerType = category == TroopsFilterCategories.ThisUserInBunker ? TroopsOwnerType.Own : TroopsOwnerType.Foreigh;
                 item.SetGeneralTroopsParameters(user, troops, category, ownerType);
                 yield return item;
             }
