@@ -3,6 +3,11 @@ namespace Assets.ViewModel.Controls
     public enum TroopsOwnerType
     {
         Own,
-        Foreigh
+        Foreigh,
+        Ally,
+        Mine = Own,
+        Enemy = Foreigh,
+        OwnTroops = Own,
+        EnemyTroops = Foreigh
     }
 }

@@ -28,6 +28,11 @@ namespace Assets.Model.Common.Localization
             return key;
         }
 
+        public static string Localize(this string key)
+        {
+            return _localizator.Localize(key);
+        }
+
         public static bool IsEnglish
         {
             // False until Init is called; the match is the exact string "en", so a regional code

@@ -568,7 +568,7 @@ namespace Assets.ViewModel.Controls.NotificationPopup
 
 		private void SetQuestIcon(UserReadContext user, QuestState questState)
 		{
-			List<Model.Gameplay.Quests.Completions.QuestCompletion> completions = questState.Completions;
+			List<Model.Base.Gameplay.Quests.Completions.QuestCompletion> completions = questState.Completions;
 			// Only the first completion decides the icon: with no building, troop or technology
 			// requirement the quest icon is shown; otherwise the icon id is used as an object type
 			// id and drawn as that object.

@@ -350,14 +350,16 @@ namespace Assets.ViewModel.Controls.Wizard
             break;
           if (!(state.GetRootContextState() is QuestInfoContext.State state1))
             break;
-          WizardType wizardTypeByQuest = this.GetWizardTypeByQuest(state1.CurrentQuest.PrototypeId);
-          if (wizardTypeByQuest == WizardType.None)
-            break;
+          WizardType wizardTypeByQuest;
           using (UserReadContext user = AppModel.ReadUser())
-            this.SetWizard(user, wizardTypeByQuest);
+          {
+            wizardTypeByQuest = this.GetWizardTypeByQuest(state1.QuestState.Get(user).PrototypeId);
+            if (wizardTypeByQuest != WizardType.None)
+              this.SetWizard(user, wizardTypeByQuest);
+          }
           if (wizardTypeByQuest == WizardType.None)
             break;
-          this.ActiveWizard.SetQuestState(state1.CurrentQuestState);
+          this.ActiveWizard.SetQuestState(state1.QuestState);
           break;
         case FormType.BlackMarketForm:
           if (!state.IsOpened || this.ActiveWizardType == WizardType.BlackMarket)
@@ -408,7 +410,7 @@ namespace Assets.ViewModel.Controls.Wizard
           bool active;
           using (UserReadContext user = AppModel.ReadUser())
           {
-            active = user.Technologies.HasActiveTechnology((TechnologyId) 1058, (ushort) 1);
+            active = user.Technologies.HasActiveTechnology(1058, (ushort) 1);
             if (!active)
               this.SetWizard(user, WizardType.Scientific);
           }

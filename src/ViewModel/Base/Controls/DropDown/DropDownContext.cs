@@ -46,7 +46,9 @@ namespace Assets.ViewModel.Base.Controls.DropDown
 			SmartIEnumerable<string> dropDownItems, 
 			int index = 0, 
 			bool useLocalization = true, 
-			bool useIndexAsDefault = true)
+			bool useIndexAsDefault = true,
+			bool useEmptyItem = false,
+			bool expanded = false)
 		{
 			// Empty or null input returns early and keeps the previous items and selection.
 			dropDownItems.ForceIfNotCasted();
@@ -56,10 +58,13 @@ namespace Assets.ViewModel.Base.Controls.DropDown
 
 			_defaultIndex = index;
 			_useIndexAsDefault = useIndexAsDefault;
-			DropDownList.Set(GetItems(dropDownItems, useLocalization));
+			DropDownList.Set(GetItems(dropDownItems, useLocalization, useEmptyItem));
 			// Falls back to the first listed item when the default index was skipped for an empty
 			// value.
 			SetIndexImpl(_defaultIndex, true);
+			// An expanded drop-down shows its list right away.
+			if (expanded)
+				DropDownVisibility.Set(true);
 		}
 
 		public void Set(SortedDictionary<int, string> dropDownItems, int index = 0, bool useLocalization = true, bool useIndexAsDefault = true)
@@ -83,14 +88,14 @@ namespace Assets.ViewModel.Base.Controls.DropDown
 			DropDownVisibility.Set(false);
 		}
 
-		private IEnumerable<DropDownItemContext> GetItems(SmartIEnumerable<string> dropDownItems, bool useLocalization)
+		private IEnumerable<DropDownItemContext> GetItems(SmartIEnumerable<string> dropDownItems, bool useLocalization, bool useEmptyItem)
 		{
 			// Item indices are the source positions, so skipped empty entries leave gaps rather
-			// than renumbering.
+			// than renumbering; with useEmptyItem empty entries are listed too.
 			for (int i = 0; i < dropDownItems.Count; i++)
 			{
 				var value = dropDownItems[i];
-				if (!string.IsNullOrEmpty(value))
+				if (useEmptyItem || !string.IsNullOrEmpty(value))
 				{
 					yield return GetNewItem(i, value, useLocalization);
 				}

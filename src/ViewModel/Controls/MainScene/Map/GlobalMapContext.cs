@@ -173,7 +173,7 @@ namespace Assets.ViewModel.Controls.MainScene.Map
         /// Requests the map for the active mode's rect. Only one request runs at a time, and
         /// changes that arrive meanwhile are merged into a single follow-up request.
         /// </summary>
-        protected void RefreshMap()
+        public void RefreshMap()
         {
             // No request is made while the app or this context is inactive. OnEnabled calls
             // RefreshMap again, so nothing is lost.

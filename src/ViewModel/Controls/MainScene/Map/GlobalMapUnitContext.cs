@@ -62,9 +62,9 @@ namespace Assets.ViewModel.Controls.MainScene.Map
 		public readonly Property<UnitDynamicState> CurrentDynamicState = new Property<UnitDynamicState>();
 
 		/// <summary>
-		/// Asks the unit's view to show its details.
+		/// Asks the unit's view to show its details, with the menu on the left or the right side.
 		/// </summary>
-		public event Action ShowInfo;
+		public event Action<bool> ShowInfo;
 
 		private Unit _unit;
 
@@ -107,10 +107,10 @@ namespace Assets.ViewModel.Controls.MainScene.Map
 			AppViewModel.Popups.Open(PopupType.GlobalMapUnitMenuPopup, this);
 		}
 
-		public void OnShowInfo()
+		public void OnShowInfo(bool left)
 		{
 			if (ShowInfo != null)
-				ShowInfo();
+				ShowInfo(left);
 		}
 
 		/// <summary>

@@ -38,6 +38,16 @@ namespace Assets.ViewModel.Controls.MainScene.Sector.Buildings
         protected long? _buildingId;
         protected UserRef<SceneObject> _building;
 
+        /// <summary>
+        /// Building state the views animate; None is never passed to an animation.
+        /// </summary>
+        public enum BuildingState
+        {
+            None,
+            Normal,
+            Broken
+        }
+
         public readonly Property<SectorBuildingInfo> Building = new Property<SectorBuildingInfo>();
         public readonly Property<SectorSlotInfo> Slot = new Property<SectorSlotInfo>();
         public readonly BoolProperty ShowSelection = new BoolProperty();
