@@ -87,6 +87,15 @@ namespace Assets.ViewModel.Controls
 			EmptyBunkerText.Set(TroopsInfoHelper.GetBunkerTroopslistEmptyText(isIntelligence));
 		}
 
+		/// <summary>
+		/// The sending form's form of Set: kind filter and usage type come with the call.
+		/// </summary>
+		public void Set(UserReadContext user, Dictionary<int, long> troops, TroopsFilterHelper.Filter filter, TroopsOwnerType ownerType, Dictionary<int, long> bunkerTroops, TroopsUsageType troopsUsageType)
+		{
+			SetFilter(filter.KindIdfilter, troopsUsageType);
+			Set(user, troops, filter.CategoryFilter, ownerType, false, bunkerTroops);
+		}
+
 		public void Set(UserReadContext user, Dictionary<SceneObjectType, TroopsCount> value, string emptyMessage, int? emitterLevel, TroopMutationType troopMutationType, Dictionary<int, long> bunkerTroops)
 		{
 			Dictionary<SceneObjectType, TroopsCount>
@@ -197,6 +206,15 @@ namespace Assets.ViewModel.Controls
 				SetTroopItemUiDetails(user, bunker, onChangeCount, isEmitter, headerVisibility, true);
 
 			return notBunker.Union(bunker).ToList();
+		}
+
+		/// <summary>
+		/// Sector troops, then bunker troops when useBunker is set, of the given kinds in turn;
+		/// an emitter level marks the list as an emitter's.
+		/// </summary>
+		public List<TroopItemContext> GetSectorAndBunkerTroopsList(UserReadContext user, Action<UserReadContext> onChangeCount, int? emitterLevel, bool useBunker, TroopsKindId[] kindIds)
+		{
+			return kindIds.SelectMany(kindId => GetTroopsList(user, kindId, (u, count) => onChangeCount(u), useBunker, emitterLevel.HasValue, useBunker)).ToList();
 		}
 
 		private void SetTroopItemUiDetails(UserReadContext user, ICollection<TroopItemContext> troops, Action<UserReadContext, int> onChangeCount, bool isEmitter, bool headerVisibility, bool isBunker)

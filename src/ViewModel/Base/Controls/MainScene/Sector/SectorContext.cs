@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Assets.Model.Base;
 using Assets.Model;
@@ -78,6 +79,22 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector
 	    public readonly SectorClickersContext Clickers = new SectorClickersContext();
 
 		public readonly BoolProperty AnimationEnabled = new BoolProperty();
+
+		/// <summary>
+		/// Asks the sector view to move the camera to a slot position; the int is the slot id.
+		/// </summary>
+		public event Action<SectorSlotPos, int> OnMoveToPosition;
+
+		/// <summary>
+		/// Returns false when no view listens yet, so the caller can keep the move queued.
+		/// </summary>
+		protected bool MoveToPosition(SectorSlotPos position, int slotId)
+		{
+			if (OnMoveToPosition == null)
+				return false;
+			OnMoveToPosition(position, slotId);
+			return true;
+		}
 
 		protected abstract SectorBuildingContext GetTargetBuildingBySceneObject(long soId);
 		protected abstract SectorBuildingContext GetTargetBuildingBySlot(int slotId);

@@ -62,7 +62,6 @@ namespace Assets.ViewModel.Stormfall.Controls.MainScene.Sector
 		private int _moveToSlotId = -1;
 		private long _moveToBuildingId = -1;
 		private SectorSlotPos? _moveToPosition;
-		public event Action<SectorSlotPos, int> OnMoveToPosition;
 
 		protected override void Initialize(UserReadContext user)
 		{
@@ -85,11 +84,8 @@ namespace Assets.ViewModel.Stormfall.Controls.MainScene.Sector
 		{
 			// The move is delivered once and then cleared; with no subscriber it stays queued for
 			// a later Refresh.
-			if (_moveToPosition.HasValue && OnMoveToPosition != null)
-			{
-				OnMoveToPosition(_moveToPosition.Value, _moveToSlotId);
+			if (_moveToPosition.HasValue && MoveToPosition(_moveToPosition.Value, _moveToSlotId))
 				_moveToPosition = null;
-			}
 			HasDragonBuilding.Set(IsDragonBuildingOnSector(user));
 		}
 
