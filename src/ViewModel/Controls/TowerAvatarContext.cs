@@ -1,4 +1,5 @@
 using Assets.Model.Common.Localization;
+using Assets.Model.Gameplay.Locations;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
@@ -22,6 +23,18 @@ namespace Assets.ViewModel.Controls
 				return;
 			_locationNote = locationNote;
 			Level.Set(locationNote.TowerInfo.Level);
+		}
+
+		/// <summary>
+		/// From a loaded location: its note is made the way the notes list makes one.
+		/// </summary>
+		public void Set(Location location)
+		{
+			if (location == null)
+				return;
+			var note = new LocationNote();
+			note.Update(location);
+			Set(note);
 		}
 
 		public void OnAvatarClick()
