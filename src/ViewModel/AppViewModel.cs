@@ -87,6 +87,8 @@ namespace Assets.ViewModel
 				Alerts = new PopupManager(LayerId.Alerts);
 				ErrorAlerts = new PopupManager(LayerId.ErrorAlerts);
 				Dialogs = new DialogManager();
+				// The main scene's auto-open queue reads DeepLink when it is made.
+				DeepLink = new DeepLinkManager();
 				MainScene = new MainSceneManager();
 				WaitingView = new WaitingViewManager();
 				Support = new SupportManager();
@@ -95,7 +97,6 @@ namespace Assets.ViewModel
 				Login = new LoginManager();
 				Facebook = new FacebookHelper();
 				Viber = new ViberHelper();
-				DeepLink = new DeepLinkManager();
 				ErrorPopupManager.Init();
 			}
 			Config.Apply(config);

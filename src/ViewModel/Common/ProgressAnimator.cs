@@ -11,6 +11,10 @@ namespace Assets.ViewModel.Common
 	{
 		protected UISlider UiSliderReceiver;
 		public BindingPath LeftTimePath;
+		/// <summary>
+		/// The unit's animation that moves along with the progress; null when none is shown.
+		/// </summary>
+		public UnityEngine.Animation AnimatedObject;
 		protected Property<float> LeftTime;
 		protected Property<float> CurrentValue;
 		protected float NormalizationDeltaTime = 1.0f;

@@ -3,6 +3,8 @@ namespace Assets.ViewModel.Controls
     public enum TroopsUsageType
     {
         Info,
-        Selectable
+        Selectable,
+        Standart,
+        ShowOnly
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using Assets.ViewModel.Common.Contextes.Core;
 
@@ -9,7 +10,7 @@ namespace Assets.ViewModel.Common.Contextes
 	/// are. Index changes raise OnTabIndexChange, and those the user makes also
 	/// OnTabIndexChangeByUser.
 	/// </summary>
-	public class TabsContext : SimpleContext
+	public class TabsContext : SimpleContext, IEnumerable<IContext>
 	{
 		public readonly IntProperty SelectedIndex = new IntProperty();
 
@@ -18,7 +19,7 @@ namespace Assets.ViewModel.Common.Contextes
 
 		private readonly IContext[] _tabs;
 
-		public TabsContext(IContext[] tabs)
+		public TabsContext(params IContext[] tabs)
 		{
 			_tabs = tabs;
 		}
@@ -35,6 +36,16 @@ namespace Assets.ViewModel.Common.Contextes
 		public IContext this[int index]
 		{
 			get { return _tabs[index]; }
+		}
+
+		public IEnumerator<IContext> GetEnumerator()
+		{
+			return ((IEnumerable<IContext>)_tabs).GetEnumerator();
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return GetEnumerator();
 		}
 
 		public int Index

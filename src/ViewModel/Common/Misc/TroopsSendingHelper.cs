@@ -121,6 +121,21 @@ namespace Assets.ViewModel.Common.Misc
                        : Localizer.Instance.Localize("forms-troopsSending-troopsAmount");
         }
 
+        public static double GetCapabilityValue(UserReadContext user, TroopsOrderId orderId, MapObjectTypeId mapObjectTypeId, long targetId, Troops troops)
+        {
+            return GetShowCapacityFlag(orderId, mapObjectTypeId, targetId)
+                ? Assets.ViewModel.Base.Common.Misc.TroopsParametersHelper.GetTotalResCapacity(user, troops, TroopsKindId.All)
+                : Assets.ViewModel.Base.Common.Misc.TroopsParametersHelper.GetTotalTroopsAmount(troops);
+        }
+
+        /// <summary>
+        /// This flag determines what exactly will be shown: troops amount or capacity
+        /// </summary>
+        public static bool GetShowCapacityFlag(TroopsOrderId orderId, MapObjectTypeId mapObjectTypeId, long targetId)
+        {
+            return orderId == TroopsOrderId.Robbery && mapObjectTypeId == default(MapObjectTypeId) && targetId > 0;
+        }
+
         /// <summary>
         /// Метод возвращает время перемещения войск по картиnb
         /// </summary>
@@ -371,7 +386,7 @@ namespace Assets.ViewModel.Common.Misc
                 return null;
 
             if (!sectorTroopsPayload.Troops.IsEmpty && !bunkerTroopsPayload.Troops.IsEmpty)
-                return troopsPayloadForSpeed.Troops.AddTroopsSequence(bunkerTroopsPayload.Troops.CountByType);
+                return Troops.AddTroops(troopsPayloadForSpeed.Troops, bunkerTroopsPayload.Troops);
             if (!sectorTroopsPayload.Troops.IsEmpty && bunkerTroopsPayload.Troops.IsEmpty)
                 return troopsPayloadForSpeed.Troops;
             return sectorTroopsPayload.Troops.IsEmpty && !bunkerTroopsPayload.Troops.IsEmpty

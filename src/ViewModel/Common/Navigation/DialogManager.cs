@@ -30,10 +30,18 @@ namespace Assets.ViewModel.Common.Navigation
 		}
 
 		/// <summary>
-		/// A priority box goes ahead of the alerts already waiting behind a modal one.
+		/// A priority box goes ahead of the alerts already waiting behind a modal one. The later
+		/// version's callers name the callback customAction, the first button buttonOkText and the
+		/// colour color. restorePrevious is taken but not acted on: nothing keeps the closed
+		/// popup's state.
 		/// </summary>
-		public void OpenMessageBox(string message, DialogResult buttons = DialogResult.Ok, bool isCancellable = true, Action<DialogResult> callback = null, string secondButtonText = null, string firstButtonText = null, bool priority = false, ButtonColor buttonColor = ButtonColor.Default)
+		public void OpenMessageBox(string message, DialogResult buttons = DialogResult.Ok, bool isCancellable = true, Action<DialogResult> callback = null, string secondButtonText = null, string firstButtonText = null, bool priority = false, ButtonColor buttonColor = ButtonColor.Default,
+			Action<DialogResult> customAction = null, ButtonColor color = ButtonColor.Default, string buttonOkText = null, bool restorePrevious = false)
 		{
+			callback = callback ?? customAction;
+			firstButtonText = firstButtonText ?? buttonOkText;
+			if (buttonColor == ButtonColor.Default)
+				buttonColor = color;
 			AppViewModel.Alerts.Open(PopupType.AlertPopup,
 				new AlertPopupContext.State
 				{

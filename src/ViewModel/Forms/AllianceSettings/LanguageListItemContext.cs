@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.Model.Gameplay.Alliances.Data;
+using Assets.ViewModel.Common;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 
@@ -9,8 +10,21 @@ namespace Assets.ViewModel.Forms.AllianceSettings
     /// <summary>
     /// One row in the language picker showing the language's own name and its flag sprite.
     /// </summary>
-    public class LanguageListItemContext : SimpleContext
+    public class LanguageListItemContext : SimpleContext, ISettableContext<LanguageListItemContext.State>
     {
+        public class State
+        {
+            public AllianceLanguage Language;
+            public bool Selected;
+            public Action<AllianceLanguage> OnItemClick;
+        }
+
+        public void Set(State state)
+        {
+            OnItemClick = state.OnItemClick;
+            Set(state.Language, LanguageSpriteHelper.CountriesSprites[state.Language], state.Selected);
+        }
+
         public Action<AllianceLanguage> OnItemClick;
         public AllianceLanguage LanguageValue { get; private set; }
 

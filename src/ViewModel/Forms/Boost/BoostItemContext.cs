@@ -40,6 +40,12 @@ namespace Assets.ViewModel.Forms.Boost
             public UserRef<TroopsOrder> OrderRef;
             public UserRef<Skill> SkillRef;
             public UserRef<Unit> Units;
+            public UserRef<Assets.Model.Base.Gameplay.Dragon.Data.Ability> AbilityRef;
+            public bool IsTroopsGoingBack;
+            /// <summary>
+            /// The owned item to spend; it may differ from Item.Id when several items share a row.
+            /// </summary>
+            public int? IdToUse;
             /// <summary>
             /// OnStart and OnFinish are enqueued from the command callbacks, so listeners find out
             /// when the server request starts and when it completes.
@@ -54,6 +60,7 @@ namespace Assets.ViewModel.Forms.Boost
         public readonly StringProperty AmountInStock = new StringProperty();
         public readonly StringProperty UseButtonText = new StringProperty();
         public double AccelerationSeconds { get; private set; }
+        public double AccelerationCoefficient { get; private set; }
         private State _currentState;
         /// <summary>
         /// The state is stored before the null-item check, so a later OnUseItem still sees it and
@@ -75,6 +82,12 @@ namespace Assets.ViewModel.Forms.Boost
             // This is raw seconds, kept beside the formatted AccelerationValue text, for callers
             // that need the number.
             AccelerationSeconds = _currentState.Item.BoostData.TimeSeconds;
+            AccelerationCoefficient = _currentState.Item.BoostData.SpeedUpCoeficient;
+        }
+
+        private int ItemIdToUse
+        {
+            get { return _currentState.IdToUse ?? _currentState.Item.Id; }
         }
 
         public void OnUseItem()
@@ -91,13 +104,13 @@ namespace Assets.ViewModel.Forms.Boost
                     case BoostTypeId.InstantBuilding:
                     case BoostTypeId.InstantTechnology:
                         // Buildings and technologies are both keyed by the scene object reference.
-                        new BuyBoostCmd(_currentState.BoostTypeId.Value, _currentState.SoRef, _currentState.Item.Id)
+                        new BuyBoostCmd(_currentState.BoostTypeId.Value, _currentState.SoRef, ItemIdToUse)
                             .IfStarting(cmd => _currentState.OnStart.Enqueue())
                             .IfFinished(cmd => _currentState.OnFinish.Enqueue())
                             .Execute();
                         break;
                     case BoostTypeId.InstantSkill:
-                        new BuyBoostCmd(_currentState.BoostTypeId.Value, _currentState.SkillRef, _currentState.Item.Id)
+                        new BuyBoostCmd(_currentState.BoostTypeId.Value, _currentState.SkillRef, ItemIdToUse)
                             .IfStarting(cmd => _currentState.OnStart.Enqueue())
                             .IfFinished(cmd => _currentState.OnFinish.Enqueue())
                             .Execute();
@@ -111,7 +124,7 @@ namespace Assets.ViewModel.Forms.Boost
                             orderId = _currentState.OrderRef.Get(user).Id;
                         }
 
-                        new BuyBoostCmd(BoostTypeId.InstantTroopsOrder, orderId, _currentState.Item.Id)
+                        new BuyBoostCmd(BoostTypeId.InstantTroopsOrder, orderId, ItemIdToUse)
                             .IfStarting(cmd => _currentState.OnStart.Enqueue())
                             .IfFinished(cmd => _currentState.OnFinish.Enqueue())
                             .Execute();
@@ -121,7 +134,7 @@ namespace Assets.ViewModel.Forms.Boost
                         // fires.
                         if (_currentState.TroopsGroupId != null)
                             new BuyBoostCmd(BoostTypeId.InstantTroopsQueue, (int) _currentState.TroopsGroupId.Value,
-                                _currentState.Item.Id)
+                                ItemIdToUse)
                                 .IfStarting(cmd => _currentState.OnStart.Enqueue())
                                 .IfFinished(cmd => _currentState.OnFinish.Enqueue())
                                 .Execute();
@@ -135,7 +148,7 @@ namespace Assets.ViewModel.Forms.Boost
                             questId = _currentState.QuestStateRef.Get(user).QuestId;
                         }
 
-                        new BuyBoostCmd(BoostTypeId.DailyQuest, questId, _currentState.Item.Id)
+                        new BuyBoostCmd(BoostTypeId.DailyQuest, questId, ItemIdToUse)
                             .IfStarting(cmd => _currentState.OnStart.Enqueue())
                             .IfFinished(cmd => _currentState.OnFinish.Enqueue())
                             .Execute();
@@ -146,7 +159,7 @@ namespace Assets.ViewModel.Forms.Boost
             {
                 // Units fallback: used only when no BoostTypeId is set and a Units reference is
                 // bound.
-                new UnitReturnBoostCmd(_currentState.Units, _currentState.Item.Id)
+                new UnitReturnBoostCmd(_currentState.Units, ItemIdToUse)
                     .IfStarting(cmd => _currentState.OnStart.Enqueue())
                     .IfFinished(cmd => _currentState.OnFinish.Enqueue())
                     .Execute();

@@ -3,6 +3,7 @@ using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Units;
@@ -99,7 +100,7 @@ namespace Assets.ViewModel.Forms.Bunker
 		{
 			// While a quest highlights the bunker, the building info tab is forced open. Otherwise
 			// the tab saved in the state is reopened.
-			if (QuestsUtils.CheckTargetBuilding(QuestHighlightObject.Bunker))
+			if (QuestsUtils.CheckTargetBuilding(BuildingTypeId.BuildingIdBunker))
 			{
 				if (TabIndex != (int)Tab.BuildingInfo)
 				{

@@ -41,6 +41,7 @@ namespace Assets.ViewModel.Forms.Chat
 			public bool IsAllianceMessage;
 			public ChatMessage Message;
 			public Action<long, String> OnClick;
+			public string RoomId;
 		}
 
 		public Action<long, string> OnClickEvent;

@@ -18,6 +18,10 @@ namespace Assets.ViewModel.Forms.MailDialog
 
         public readonly BoolProperty ColorIndex = new BoolProperty();
 
+        public readonly BoolProperty IsNpcMessage = new BoolProperty();
+
+        public readonly StringProperty MessageTime = new StringProperty();
+
         public readonly AllianceEmblemContext AllianceEmblem = new AllianceEmblemContext();
 
         public MessageListItem()

@@ -227,6 +227,10 @@ namespace Assets.ViewModel.Forms.MailForm
     public class MilitaryMailContext : RefreshableContext
     {
         public readonly Collection<MilitaryReportItemContext> Reports = new Collection<MilitaryReportItemContext>();
+        /// <summary>
+        /// The filter last shown, so a report opened from the list can step to its neighbours.
+        /// </summary>
+        public static MailHelper.MilitaryReportsTypes MilitaryType;
         public readonly DropDownContext DropDown = new DropDownContext();
 
         protected override void Initialize(UserReadContext user)
@@ -248,7 +252,8 @@ namespace Assets.ViewModel.Forms.MailForm
 
         protected override void Refresh(UserReadContext user)
         {
-            Reports.Set(MailHelper.GetMilitaryReports(user, (MailHelper.MilitaryReportsTypes)DropDown.Index));
+            MilitaryType = (MailHelper.MilitaryReportsTypes)DropDown.Index;
+            Reports.Set(MailHelper.GetMilitaryReports(user, MilitaryType));
         }
 
         public void UpdateEditMode()

@@ -331,7 +331,7 @@ namespace Assets.ViewModel.Forms.Questinfo
         /// The preferred slot is used while it is empty. Once a building stands on it, the sector
         /// supplies a slot based on sotId instead.
         /// </summary>
-        private static int? SetSlotForWizard(UserReadContext user, int targetSlot, int sotId)
+        public static int? SetSlotForWizard(UserReadContext user, int targetSlot, int sotId)
         {
             var building = user.Sector.GetBuildingOnSlot(targetSlot);
             if (building != null)
@@ -460,6 +460,9 @@ namespace Assets.ViewModel.Forms.Questinfo
             CreateAlliance,
 
             None,
+
+            OpenAllianceCity, SendAllianceCityReinforcement, UpgradeKeep, HeroInventory, ChangeHero, ScientificCenter,
+            ViralityForm, ActivateGem, CraftGem, DragonAbilityInfo, DragonBattle, DragonInfo, AllianceCityMap, DynamicMine,
         }
 
         public enum QuestType
@@ -473,6 +476,10 @@ namespace Assets.ViewModel.Forms.Questinfo
             ConstractionTroops,
 
             RaidAndSimpleLocations,
+
+            Ability,
+
+            DynamicMine,
         }
     }
 }

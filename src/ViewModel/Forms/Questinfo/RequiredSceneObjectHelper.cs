@@ -100,6 +100,16 @@ namespace Assets.ViewModel.Forms.Questinfo
 			return GetRequiredSceneObject(user, new UserRef<QuestState>(user, questState));
 		}
 
+		public static SceneObject GetConstructionQuestSceneObject(UserReadContext user, QuestState questState)
+		{
+			return GetConstructionQuestSceneObject(user, new UserRef<QuestState>(user, questState));
+		}
+
+		public static SceneObject GetTechnologyQuestSceneObject(UserReadContext user, QuestState questState)
+		{
+			return GetTechnologyQuestSceneObject(user, new UserRef<QuestState>(user, questState));
+		}
+
 		public static SceneObject GetRequiredSceneObject(UserReadContext user, UserRef<QuestState> questState)
 		{
 			var state = questState.Get(user);

@@ -16,9 +16,20 @@ namespace Assets.ViewModel.Forms.Questinfo
 	public class TroopsQuestContext : QuestBaseContext
 	{
 		public readonly QuestProgressContext UpgradeContext = new QuestProgressContext();
+		public readonly BoolProperty ShowProgress = new BoolProperty();
+		public readonly BoolProperty Completed = new BoolProperty();
+		public readonly BoolProperty ShowDescriptionText = new BoolProperty();
+		public readonly IntProperty RewardButtonStateIndex = new IntProperty();
 
-		public TroopsQuestContext()
+		public TroopsQuestContext(UserRef<QuestState> state) : base(state)
 		{
+		}
+
+		// The base refresh takes the required object from here.
+		protected override SceneObject GetRequiredSceneObject(UserReadContext user, QuestState questState)
+		{
+			return RequiredSceneObjectHelper.GetTroopsQuestSceneObject(user,
+				StaticData.GetObjectType((int)questState.Completions[0].ByTroops.TroopsTypeId));
 		}
 
 		protected override void Initialize(UserReadContext user)
@@ -26,7 +37,7 @@ namespace Assets.ViewModel.Forms.Questinfo
 			var building = RequiredSceneObjectHelper.GetTroopsQuestSceneObject(user,
 			                                                                   StaticData.GetObjectType(
 				                                                                   (int)
-				                                                                   CurrentQuestState.Get(user)
+				                                                                   QuestStateRef.Get(user)
 				                                                                      .Completions[0].ByTroops
 				                                                                      .TroopsTypeId));
 
@@ -37,7 +48,7 @@ namespace Assets.ViewModel.Forms.Questinfo
 		{
 			base.Refresh(user);
 
-			var questState = CurrentQuestState.Get(user);
+			var questState = QuestStateRef.Get(user);
 
 			// A single troop gets its own progress text; larger counts use the common one.
 			ProgressText.Set(questState.Completions[0].ByTroops.CountRequired == 1
@@ -46,7 +57,7 @@ namespace Assets.ViewModel.Forms.Questinfo
 
 			CheckForComplition(user, questState.StateId);
 
-			UpgradeContext.Set(CurrentQuestState);
+			UpgradeContext.Set(QuestStateRef);
 			UpgradeContext.SetRequiredObject(RequiredObjRef);
 
 			var troopsInt = questState.Completions[0].ByTroops;
@@ -64,11 +75,9 @@ namespace Assets.ViewModel.Forms.Questinfo
 		/// state 2 and is not marked completed; only matching counts show state 0 and the outro
 		/// text.
 		/// </summary>
-		public override void CheckForComplition(UserReadContext user, QuestStateId stateId)
+		public virtual void CheckForComplition(UserReadContext user, QuestStateId stateId)
 		{
-			base.CheckForComplition(user, stateId);
-
-			var questState = CurrentQuestState.Get(user);
+			var questState = QuestStateRef.Get(user);
 
 			if(stateId == QuestStateId.Completed)
 			{
@@ -80,7 +89,7 @@ namespace Assets.ViewModel.Forms.Questinfo
 				{
 					RewardButtonStateIndex.Set(0);
 					Completed.Set(true);
-					DescriptionText.Set(CurrentQuest.OutroText ?? string.Empty);
+					DescriptionText.Set(user.Quests[questState.QuestId].OutroText ?? string.Empty);
 					// The Completed check is always true inside this branch, so only the emptiness
 					// of the text matters.
 					ShowDescriptionText.Set(stateId == QuestStateId.Completed && !string.IsNullOrEmpty(DescriptionText));

@@ -71,6 +71,7 @@ namespace Assets.ViewModel.Forms.TowerTroopsPermissionsForm
 		public class State
 		{
 			public long? AllianceId = null;
+			public bool IsReturnAttackPermissions;
 		}
 	}
 }

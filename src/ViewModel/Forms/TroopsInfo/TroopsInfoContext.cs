@@ -37,6 +37,19 @@ namespace Assets.ViewModel.Forms.TroopsInfo
 			public MapObjectTypeId MapObjectType;
 
 			public bool IsEmitter;
+
+			// The later version's callers give the target and filter as two structs.
+			public TroopsFilterHelper.FilterSettings FilterSettings
+			{
+				get { return new TroopsFilterHelper.FilterSettings { OwnerId = OwnerId, UnitId = UnitId, TargetId = TargetId, MapObjTypeId = MapObjectType }; }
+				set { OwnerId = value.OwnerId; UnitId = value.UnitId; TargetId = value.TargetId ?? 0; MapObjectType = value.MapObjTypeId; }
+			}
+
+			public TroopsFilterHelper.Filter Filter
+			{
+				get { return new TroopsFilterHelper.Filter { CategoryFilter = FilterCategory }; }
+				set { FilterCategory = value.CategoryFilter; }
+			}
 		}
 
 		private TroopsFilterCategories _filter;

@@ -26,7 +26,9 @@ namespace Assets.ViewModel.Forms.UnitInfo{
       Default,
       BlackMarket,
       Quest,        
-      NonBuyingSource
+      NonBuyingSource,
+      Training,
+      Bunker
     }
 
     public enum UnitInfoFormMode

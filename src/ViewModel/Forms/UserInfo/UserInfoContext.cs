@@ -36,6 +36,23 @@ namespace Assets.ViewModel.Forms.UserInfo
 		public class State
 		{
 			public long UserId = 0;
+			public Tab TabToOpen;
+
+			public State()
+			{
+			}
+
+			public State(Tab tab)
+			{
+				TabToOpen = tab;
+			}
+		}
+
+		public enum Tab
+		{
+			Inventory,
+			Skills,
+			Profile
 		}
 
 		public readonly BoolProperty IsCurrentUser = new BoolProperty();
@@ -355,9 +372,9 @@ namespace Assets.ViewModel.Forms.UserInfo
 			TotalMoneySpeed.Set(localizator.Localize(patternPerHour, Math.Round(user.Resources.ResourcesPerHour.Money)));
 
 			// bonuses
-			var baseResManager = user.Sector.GetBuildingByType(BuildingTypeId.ResourcesManager);
-			var prospector = user.Sector.GetBuildingByType(BuildingTypeId.Prospector);
-			var refinery = user.Sector.GetBuildingByType(BuildingTypeId.Refinery);
+			var baseResManager = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdIndustrialSyndicate);
+			var prospector = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdUraniumPreparationFactory);
+			var refinery = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdMetallurgicalComplex);
 
 			var bonusRigUranium = baseResManager != null ? baseResManager.Type.BuildingInfo
 					.GetLevelInfo<BuildingLevelInfo>(baseResManager.Level)
@@ -470,7 +487,7 @@ namespace Assets.ViewModel.Forms.UserInfo
 		{
 			var result = Resources.Zero;
 
-			var logisticCenter = user.Sector.Buildings.FirstOrDefault(b => b.TypeId == BuildingTypeId.LogisticCenter);
+			var logisticCenter = user.Sector.Buildings.FirstOrDefault(b => b.TypeId == BuildingTypeId.BuildingIdLogisticsCenter);
 			if (logisticCenter != null)
 			{
 				var levelInfo = logisticCenter.Type.BuildingInfo.GetLevelInfo<BuildingLevelInfo>(logisticCenter.Level);

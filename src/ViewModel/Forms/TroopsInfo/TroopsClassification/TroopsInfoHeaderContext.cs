@@ -37,6 +37,13 @@ namespace Assets.ViewModel.Forms.TroopsInfo.TroopsClassification
 
         public void Set(UserReadContext user, Params data)
         {
+            // Callers of the later version pass the target as TroopsData.
+            if (data.TroopsData.TargetId.HasValue)
+            {
+                data.MapObjype = data.TroopsData.MapObjTypeId;
+                data.TargetId = data.TroopsData.TargetId.Value;
+                data.UnitId = data.TroopsData.UnitId;
+            }
             SetHeaderInfo(user, data.MapObjype, data.TargetId, data.LoadLocations);
             // Owner text is hidden while sending troops and shown otherwise.
             OwnerTextVisibility.Set(!data.IsTroopsSending);
@@ -102,6 +109,7 @@ namespace Assets.ViewModel.Forms.TroopsInfo.TroopsClassification
 
         public struct Params
         {
+            public TroopsFilterHelper.FilterSettings TroopsData;
             public MapObjectTypeId MapObjype;
             public long TargetId;
             public TroopsOrderId OrderId;
