@@ -236,7 +236,7 @@ namespace Assets.ViewModel.Common.Misc
         /// Returns true when any troop is selected. Otherwise it warns the player and, under a
         /// wizard, sends the wizard back to the troop-choice step.
         /// </summary>
-        public static bool CheckTroopsSelection(TroopsPayload sectorTroopspayload, TroopsPayload bunkerTroopspayload)
+        public static bool CheckTroopsSelection(TroopsPayload sectorTroopspayload, TroopsPayload bunkerTroopspayload = null)
         {
             var nothingSelected = CheckIfNoTroopsWereSelected(sectorTroopspayload,
                                                               bunkerTroopspayload);
@@ -1092,7 +1092,7 @@ namespace Assets.ViewModel.Common.Misc
             return !troop.Equals(default(KeyValuePair<int, long>));
         }
 
-        public static Dictionary<int, long> GetSelectedTroopsDictionary(IEnumerable<TroopItemContext> troops, bool needSectorTroops)
+        public static Dictionary<int, long> GetSelectedTroopsDictionary(IEnumerable<TroopItemContext> troops, bool? needSectorTroops = null)
         {
             if (troops == null)
                 return null; ;
@@ -1100,7 +1100,7 @@ namespace Assets.ViewModel.Common.Misc
             foreach (var troopItemInfo in troops)
             {
                 // Sector items are those not marked as bunker when needSectorTroops is true, and
-                // bunker items when it is false.
+                // bunker items when it is false; with null every item counts.
                 if (troopItemInfo.MarkedAsBunker != needSectorTroops)
                     if (troopItemInfo.SendTroop.InputSelectorValue.Value > 0)
                         selectedTroopDictionary.Add(troopItemInfo.Id,

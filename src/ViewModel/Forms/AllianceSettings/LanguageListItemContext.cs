@@ -16,12 +16,14 @@ namespace Assets.ViewModel.Forms.AllianceSettings
         {
             public AllianceLanguage Language;
             public bool Selected;
+            public bool Banned;
             public Action<AllianceLanguage> OnItemClick;
         }
 
         public void Set(State state)
         {
             OnItemClick = state.OnItemClick;
+            IsBanned.Set(state.Banned);
             Set(state.Language, LanguageSpriteHelper.CountriesSprites[state.Language], state.Selected);
         }
 
@@ -29,6 +31,7 @@ namespace Assets.ViewModel.Forms.AllianceSettings
         public AllianceLanguage LanguageValue { get; private set; }
 
         public readonly BoolProperty ItemSelected = new BoolProperty();
+        public readonly BoolProperty IsBanned = new BoolProperty();
         public readonly StringProperty Language = new StringProperty();
         public readonly StringProperty Sprite = new StringProperty();
 
