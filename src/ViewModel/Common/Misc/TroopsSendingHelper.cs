@@ -121,6 +121,21 @@ namespace Assets.ViewModel.Common.Misc
                        : Localizer.Instance.Localize("forms-troopsSending-troopsAmount");
         }
 
+        public static double GetCapabilityValue(UserReadContext user, TroopsOrderId orderId, MapObjectTypeId mapObjectTypeId, long targetId, Troops troops)
+        {
+            return GetShowCapacityFlag(orderId, mapObjectTypeId, targetId)
+                ? Assets.ViewModel.Base.Common.Misc.TroopsParametersHelper.GetTotalResCapacity(user, troops, TroopsKindId.All)
+                : Assets.ViewModel.Base.Common.Misc.TroopsParametersHelper.GetTotalTroopsAmount(troops);
+        }
+
+        /// <summary>
+        /// This flag determines what exactly will be shown: troops amount or capacity
+        /// </summary>
+        public static bool GetShowCapacityFlag(TroopsOrderId orderId, MapObjectTypeId mapObjectTypeId, long targetId)
+        {
+            return orderId == TroopsOrderId.Robbery && mapObjectTypeId == default(MapObjectTypeId) && targetId > 0;
+        }
+
         /// <summary>
         /// Метод возвращает время перемещения войск по картиnb
         /// </summary>
@@ -221,7 +236,7 @@ namespace Assets.ViewModel.Common.Misc
         /// Returns true when any troop is selected. Otherwise it warns the player and, under a
         /// wizard, sends the wizard back to the troop-choice step.
         /// </summary>
-        public static bool CheckTroopsSelection(TroopsPayload sectorTroopspayload, TroopsPayload bunkerTroopspayload)
+        public static bool CheckTroopsSelection(TroopsPayload sectorTroopspayload, TroopsPayload bunkerTroopspayload = null)
         {
             var nothingSelected = CheckIfNoTroopsWereSelected(sectorTroopspayload,
                                                               bunkerTroopspayload);
@@ -371,7 +386,7 @@ namespace Assets.ViewModel.Common.Misc
                 return null;
 
             if (!sectorTroopsPayload.Troops.IsEmpty && !bunkerTroopsPayload.Troops.IsEmpty)
-                return troopsPayloadForSpeed.Troops.AddTroopsSequence(bunkerTroopsPayload.Troops.CountByType);
+                return Troops.AddTroops(troopsPayloadForSpeed.Troops, bunkerTroopsPayload.Troops);
             if (!sectorTroopsPayload.Troops.IsEmpty && bunkerTroopsPayload.Troops.IsEmpty)
                 return troopsPayloadForSpeed.Troops;
             return sectorTroopsPayload.Troops.IsEmpty && !bunkerTroopsPayload.Troops.IsEmpty
@@ -1077,7 +1092,7 @@ namespace Assets.ViewModel.Common.Misc
             return !troop.Equals(default(KeyValuePair<int, long>));
         }
 
-        public static Dictionary<int, long> GetSelectedTroopsDictionary(IEnumerable<TroopItemContext> troops, bool needSectorTroops)
+        public static Dictionary<int, long> GetSelectedTroopsDictionary(IEnumerable<TroopItemContext> troops, bool? needSectorTroops = null)
         {
             if (troops == null)
                 return null; ;
@@ -1085,7 +1100,7 @@ namespace Assets.ViewModel.Common.Misc
             foreach (var troopItemInfo in troops)
             {
                 // Sector items are those not marked as bunker when needSectorTroops is true, and
-                // bunker items when it is false.
+                // bunker items when it is false; with null every item counts.
                 if (troopItemInfo.MarkedAsBunker != needSectorTroops)
                     if (troopItemInfo.SendTroop.InputSelectorValue.Value > 0)
                         selectedTroopDictionary.Add(troopItemInfo.Id,

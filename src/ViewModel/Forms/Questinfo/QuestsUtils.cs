@@ -460,6 +460,9 @@ namespace Assets.ViewModel.Forms.Questinfo
             CreateAlliance,
 
             None,
+
+            OpenAllianceCity, SendAllianceCityReinforcement, UpgradeKeep, HeroInventory, ChangeHero, ScientificCenter,
+            ViralityForm, ActivateGem, CraftGem, DragonAbilityInfo, DragonBattle, DragonInfo, AllianceCityMap, DynamicMine,
         }
 
         public enum QuestType
