@@ -6,7 +6,7 @@ namespace Assets.Views.Base.Forms
 	/// <summary>
 	/// Radar screen that shows Background only while the open animation plays.
 	/// </summary>
-	public class RadarForm : Form<Assets.ViewModel.Base.Forms.Radar.RadarContext>
+	public class RadarForm : Form<Assets.ViewModel.Forms.Radar.RadarContext>
 	{
 		//Show fade stub only if animation enabled
 		public GameObject Background;
@@ -24,7 +24,7 @@ namespace Assets.Views.Base.Forms
 		/// </summary>
 		protected override void OnOpened()
 		{
-			if (!Assets.ViewModel.Base.Common.Navigation.FormsController.EnableFormAnimation)
+			if (!Assets.Views.AppViewBase.Instance.Settings.EnableFormAnimation)
 				HideStub();
 		}
 

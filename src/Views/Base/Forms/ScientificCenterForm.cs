@@ -6,7 +6,7 @@ namespace Assets.Views.Base.Forms
 	/// Scientific center screen bound to ScientificCenterContext; reports the ScientificCenterForm
 	/// type.
 	/// </summary>
-	public class ScientificCenterForm : Form<Assets.ViewModel.Base.Forms.ScientificCenter.ScientificCenterContext>
+	public class ScientificCenterForm : Form<Assets.ViewModel.Forms.ScientificCenter.ScientificCenterContext>
 	{
 		public override Assets.ViewModel.Base.FormType Type
 		{

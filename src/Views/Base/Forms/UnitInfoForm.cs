@@ -5,7 +5,7 @@ namespace Assets.Views.Base.Forms
 	/// <summary>
 	/// Unit info screen bound to UnitInfoContext; reports the UnitInfoForm type to navigation.
 	/// </summary>
-	public class UnitInfoForm : Form<Assets.ViewModel.Base.Forms.UnitInfo.UnitInfoContext>
+	public class UnitInfoForm : Form<Assets.ViewModel.Forms.UnitInfo.UnitInfoContext>
 	{
 		public override Assets.ViewModel.Base.FormType Type
 		{

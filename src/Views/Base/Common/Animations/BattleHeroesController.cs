@@ -144,19 +144,19 @@ namespace Assets.Views.Base.Common.Animations
         }
 
         /// <summary>
-        /// Exactly one side plays Die: the left loses when _rightWinner is true, otherwise the
+        /// Exactly one side plays Fail: the left loses when _rightWinner is true, otherwise the
         /// right.
         /// </summary>
         public void PlayEnding()
         {
             if (_leftHero)
             {
-                _leftHero.SetState(_rightWinner ? BattleHeroAnimationController.AnimationState.Die : BattleHeroAnimationController.AnimationState.Win);
+                _leftHero.SetState(_rightWinner ? BattleHeroAnimationController.AnimationState.Fail : BattleHeroAnimationController.AnimationState.Win);
             }
 
             if (_rightHero)
             {
-                _rightHero.SetState(_rightWinner ? BattleHeroAnimationController.AnimationState.Win : BattleHeroAnimationController.AnimationState.Die);
+                _rightHero.SetState(_rightWinner ? BattleHeroAnimationController.AnimationState.Win : BattleHeroAnimationController.AnimationState.Fail);
             }
         }
     }

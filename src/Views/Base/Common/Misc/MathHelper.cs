@@ -9,7 +9,7 @@ namespace Assets.Views.Base.Common.Misc
     {
         public const double Epsilon = 1e-6;
 
-        public static bool IsZero(double value)
+        public static bool IsZero(this double value)
         {
             return Math.Abs(value) < Epsilon;
         }

@@ -34,18 +34,18 @@ namespace Assets.Views.Base.Controls.LoadingScene
 				Context.ShowLanguageChooser.Set(false);
 		}
 
-		private void SetSoundClip(WizardStep step)
+		private void SetSoundClip(string track)
 		{
 			if (Player == null) return;
 
 			// Stopping first means a step without a clip silences the previous one.
 			Player.AudioSource.Stop();
 
-			var clip = WizardSoundLoader.GetAudioClip(step);
+			var clip = WizardSoundLoader.GetAudioClip(track, true);
 			if (clip == null)
 				return;
 
-			Player.AudioSource.clip = clip;
+			Player.AudioSource.clip = clip.Clip;
 			Player.AudioSource.Play();
 		}
 	}

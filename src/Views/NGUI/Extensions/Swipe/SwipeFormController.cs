@@ -30,7 +30,7 @@ namespace Assets.Views.NGUI.Extensions.Swipe
 
         public void Update()
         {
-            if (!FormsController.EnableFormAnimation)
+            if (!Assets.Views.AppViewBase.Instance.Settings.EnableFormAnimation)
             {
                 return;
             }
