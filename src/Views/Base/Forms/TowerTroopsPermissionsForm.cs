@@ -6,7 +6,7 @@ namespace Assets.Views.Base.Forms
 	/// Screen for tower troop permissions, bound to TowerTroopsPermissionsContext; reports the
 	/// matching form type.
 	/// </summary>
-	public class TowerTroopsPermissionsForm :Form<Assets.ViewModel.Base.Forms.TowerTroopsPermissionsForm.TowerTroopsPermissionsContext>
+	public class TowerTroopsPermissionsForm :Form<Assets.ViewModel.Forms.TowerTroopsPermissionsForm.TowerTroopsPermissionsContext>
 	{
 		public override Assets.ViewModel.Base.FormType Type
 		{

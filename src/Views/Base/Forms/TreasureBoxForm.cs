@@ -5,7 +5,7 @@ namespace Assets.Views.Base.Forms
 	/// <summary>
 	/// Treasure box screen bound to TreasureBoxContext; reports the TreasureBoxForm type.
 	/// </summary>
-	public class TreasureBoxForm : Form<Assets.ViewModel.Base.Forms.TreasureBox.TreasureBoxContext>
+	public class TreasureBoxForm : Form<Assets.ViewModel.Forms.TreasureBox.TreasureBoxContext>
 	{
 		public override Assets.ViewModel.Base.FormType Type
 		{

@@ -6,7 +6,7 @@ namespace Assets.Views.Base.Forms
 	/// Screen explaining VIP status, bound to VipStatusExplanationContext; reports the matching
 	/// form type.
 	/// </summary>
-	public class VipStatusExplanationForm : Form<Assets.ViewModel.Base.Forms.VipStatus.VipStatusExplanationContext>
+	public class VipStatusExplanationForm : Form<Assets.ViewModel.Forms.VipStatus.VipStatusExplanationContext>
 	{
 		public override Assets.ViewModel.Base.FormType Type
 		{

@@ -6,7 +6,7 @@ namespace Assets.Views.Base.Popups
 	/// Modal alert popup; a cancel attempt is passed to the context rather than closing the popup
 	/// directly.
 	/// </summary>
-	public class AlertPopup : Popup<Assets.ViewModel.Base.Popups.AlertPopupContext>
+	public class AlertPopup : Popup<Assets.ViewModel.Popups.AlertPopupContext>
 	{
 		public override Assets.ViewModel.Base.PopupType Type
 		{

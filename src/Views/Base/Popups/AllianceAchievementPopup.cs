@@ -6,7 +6,7 @@ namespace Assets.Views.Base.Popups
 	/// Popup for an alliance achievement, bound to AllianceAchievementPopupContext; reports its
 	/// popup type.
 	/// </summary>
-	public class AllianceAchievementPopup : Popup<Assets.ViewModel.Base.Popups.AllianceAchievementPopupContext>
+	public class AllianceAchievementPopup : Popup<Assets.ViewModel.Popups.AllianceAchievementPopupContext>
 	{
 		public override Assets.ViewModel.Base.PopupType Type
 		{

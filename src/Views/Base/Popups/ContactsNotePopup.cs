@@ -5,7 +5,7 @@ namespace Assets.Views.Base.Popups
 	/// <summary>
 	/// Popup for a contact note, bound to ContactsNoteContext; reports the ContactsNotePopup type.
 	/// </summary>
-	public class ContactsNotePopup : Popup<Assets.ViewModel.Base.Popups.ContactsNoteContext>
+	public class ContactsNotePopup : Popup<Assets.ViewModel.Popups.ContactsNoteContext>
 	{
 		public override Assets.ViewModel.Base.PopupType Type
 		{

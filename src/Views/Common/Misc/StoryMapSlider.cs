@@ -95,7 +95,7 @@ namespace Assets.Views.Common.Misc
         private IEnumerator FocusOnItem()
         {
             _partsAmount = StoryMapHelper.PrefabIndexesUsage.Count;
-            var itemIndex = View.Context.GetLastLevelUpUnlockedItem();
+            var itemIndex = View.Context.LastUnlockedItem;
             // Indices 17 to 24 map to part 2, and anything at 121 or above maps to part 14.
             var partIndex = GetStartPrefabIndex(itemIndex);
             if (!_loadedItemsParts.Any() &&

@@ -9,7 +9,7 @@ namespace Assets.Views.NGUI.Controls.Bindings
 		protected override ReadOnlyCollection<StoryMapItemContext> GetContext(StoryMapContext parentContext)
 		{
 			// Story items bind to the side missions list of the parent context.
-			return parentContext.SideMissions;
+			return new ReadOnlyCollection<StoryMapItemContext>(parentContext.SideMissions.Items);
 		}
 	}
 }

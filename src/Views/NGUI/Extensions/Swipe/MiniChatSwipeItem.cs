@@ -27,7 +27,7 @@ namespace Assets.Views.NGUI.Extensions.Swipe
                 throw new Exception("MultiSwipeMoveController not found");
             }
 
-            var bind = GetComponent<DataContext>().Context as BottomChatItemContext;
+            var bind = GetComponent<NguiDataContext>().Context as BottomChatItemContext;
             if (bind != null)
             {
                 _currentTab = bind.Tab;
