@@ -59,10 +59,5 @@ namespace Assets.Model.Common.Localization
         {
             return time.ToLocalTime().ToString("t");
         }
-
-        public static string Localize(this string key)
-        {
-            return Instance.Localize(key);
-        }
     }
 }
