@@ -5,6 +5,7 @@ using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Base.Controls.TechTreeControl;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Forms.Dragon
