@@ -70,6 +70,9 @@ namespace Assets.Model
         public static readonly AllianceMemberRankManager AllianceMemberRank = new AllianceMemberRankManager();
         public static readonly TriggerManager Triggers = new TriggerManager();
 
+        public static readonly Base.Gameplay.Login.AuthManager Auth = new Base.Gameplay.Login.AuthManager();
+        public static readonly Base.Common.AbTests.AbTestManager AbTest = new Base.Common.AbTests.AbTestManager();
+
         private static UserWrapper _userWrapper;
         private static UserThread _userThread;
 
@@ -272,6 +275,7 @@ namespace Assets.Model
             Map.Clear();
 
             Social.Clear();
+            AbTest.Clear();
 
             Log.Info("Stopped");
         }

@@ -16,5 +16,14 @@ namespace Assets.Model.Common.Settings
         public int SaleableExperienceMaxLevel;
         public double SaleableExperienceCrystalPrice;
         public double SaleableExperienceMinPrice;
+
+        public bool SaleableExperienceEnabled;
+        public bool EffectAttackPowerBonusEnabled;
+        public bool EffectDefensePowerBonusEnabled;
+
+        /// <summary>
+        /// How many times a day the daily quests can be reset with a black market item.
+        /// </summary>
+        public int UsedBlackMarketItemResetDailyLimit;
     }
 }

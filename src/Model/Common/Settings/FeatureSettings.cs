@@ -151,6 +151,7 @@ namespace Assets.Model.Common.Settings
         public bool UnitAutoHideEnabled;
         public bool MovementBoostsEnabled;
         public bool FbSharingEnabled;
+        public bool ViberLoginEnabled;
         public int AllGemsCraftPairCount;
 
         /// <summary>
@@ -203,6 +204,7 @@ namespace Assets.Model.Common.Settings
             UnitAutoHideEnabled = dto.SignInParameters.Contains("unit_autohide_enabled");
             MovementBoostsEnabled = dto.SignInParameters.Contains("movement_boosts_enabled");
             FbSharingEnabled = !dto.SignInParameters.Contains("disable_fb_sharing");
+            ViberLoginEnabled = !dto.SignInParameters.Contains("viber_login_disabled");
             AllGemsCraftPairCount = GetAllGemsCraftPairCount(dto);
         }
 
@@ -274,7 +276,12 @@ namespace Assets.Model.Common.Settings
                 SaleableExperienceMaxCount = (int)GetNumber(dto, "saleable_experience_max_count"),
                 SaleableExperienceMaxLevel = (int)GetNumber(dto, "saleable_experience_max_level"),
                 SaleableExperienceCrystalPrice = GetNumber(dto, "saleable_experience_crystal_price"),
-                SaleableExperienceMinPrice = GetNumber(dto, "saleable_experience_min_price")
+                SaleableExperienceMinPrice = GetNumber(dto, "saleable_experience_min_price"),
+                // The parameter names below are this build's choice (no copy holds them).
+                SaleableExperienceEnabled = dto.SignInParameters.Contains("saleable_experience_enabled"),
+                EffectAttackPowerBonusEnabled = dto.SignInParameters.Contains("bm_attack_power_bonus_enabled"),
+                EffectDefensePowerBonusEnabled = dto.SignInParameters.Contains("bm_defense_power_bonus_enabled"),
+                UsedBlackMarketItemResetDailyLimit = (int)GetNumber(dto, "bm_reset_daily_limit")
             };
         }
 

@@ -144,6 +144,7 @@ namespace Assets.Model.Common.Settings
         {
             GameServer.Update(dto);
             Features = new FeatureSettings(dto);
+            AppModel.AbTest.Update(dto);
         }
 
         /// <summary>

@@ -67,6 +67,30 @@ namespace Assets.Model.Common.Settings
 
         [Json("h")]
         public bool LowLevelGemsExtractEnabled;
+
+        // The keys of the next three are this build's choice (no copy holds them).
+        /// <summary>
+        /// Gems up to this level can be extracted cheaply.
+        /// </summary>
+        [Json("r")]
+        public int LowGemsExtractLevel;
+
+        /// <summary>
+        /// How long after departure a moving unit can still be called back.
+        /// </summary>
+        [Json("k")]
+        public int CancelationPeriodSec;
+
+        public System.TimeSpan CancelationPeriod
+        {
+            get { return System.TimeSpan.FromSeconds(CancelationPeriodSec); }
+        }
+
+        /// <summary>
+        /// A trading unit can be called back only with an item.
+        /// </summary>
+        [Json("o")]
+        public bool TradingCancelationForItemOnly;
     }
 
     /// <summary>

@@ -27,12 +27,14 @@ namespace Assets.Model.Common.SocialInteraction
 		public readonly GameCenterManager GameCenter = new GameCenterManager();
 		public readonly GooglePlayManager GooglePlay = new GooglePlayManager();
 		public readonly FacebookManager Facebook = new FacebookManager();
+		public readonly Base.Common.SocialInteraction.Viber.ViberManager Viber = new Base.Common.SocialInteraction.Viber.ViberManager();
 
 		public void Init()
 		{
-			// Game Center needs no init step. Only Google Play and Facebook are initialized here.
+			// Game Center needs no init step.
 			GooglePlay.Init();
 			Facebook.Init();
+			Viber.Init();
 		}
 
 		public void Login()
@@ -94,6 +96,7 @@ namespace Assets.Model.Common.SocialInteraction
 			GameCenter.Clear();
 			GooglePlay.Clear();
 			Facebook.Clear();
+			Viber.Clear();
 		}
 
 		private static readonly Assets.Dependencies.Logging.ILog Log = Assets.Model.Common.Logging.LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);

@@ -64,6 +64,7 @@ namespace Assets.Model.Gameplay.Login
 			AppModel.Settings.AuthServer.Update(Response.Dto);
 
 			var credentials = AppModel.Settings.AuthServer.Credentials;
+			AppModel.Auth.Update(Response.Dto, credentials);
 			// The account type is chosen after the update, because guest status is taken from the
 			// stored credentials.
 			var accountType = credentials.IsGuest ? AuthenticateUtils.AccountType.Guest : AuthenticateUtils.AccountType.Authorized;

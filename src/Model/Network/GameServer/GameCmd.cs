@@ -129,6 +129,25 @@ namespace Assets.Model.Network.GameServer
         }
 
         /// <summary>
+        /// Sends the request to a segment of the given cluster (from AppModel.Auth) instead of the
+        /// current segment; an unknown cluster leaves the address as it is.
+        /// </summary>
+        public BaseGameCmd<TRequest, TResponse> SetCluster(int clusterId)
+        {
+            var clusters = AppModel.Auth.GetClusters();
+            var cluster = clusters == null ? null : clusters.Find(c => c.Id == clusterId);
+            if (cluster != null && cluster.SegmentAddresses != null && cluster.SegmentAddresses.Count > 0)
+            {
+                Request.SetAddress(cluster.SegmentAddresses[new Random().Next(cluster.SegmentAddresses.Count)]);
+            }
+            else
+            {
+                Log.WarnFormat("{0}: no segment known for cluster {1}", Request.Tag, clusterId);
+            }
+            return this;
+        }
+
+        /// <summary>
         /// A failure of this command then shows a popup only when a relogin is needed.
         /// </summary>
         public BaseGameCmd<TRequest, TResponse> DisableErrorPopup()

@@ -36,8 +36,9 @@ namespace Assets.Model.Network.GameServer
         public GameRequest(string method)
         {
             // Defaults to the current segment; SetAddress or SetSegment can override it before the
-            // build.
-            Url = AppModel.Settings.GameServer.Segments.CurrentUrl;
+            // build. Before the first authentication there is no segment yet (see SetCluster).
+            var segments = AppModel.Settings.GameServer.Segments;
+            Url = segments != null ? segments.CurrentUrl : null;
             HttpMethod = "POST";
             Tag = method;
             ServerMethod = method;

@@ -6,6 +6,8 @@ using Assets.Model.Common.Events;
 using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Gameplay.Login;
+using Assets.Model.Base.Common.SocialInteraction.Viber;
+using Assets.Model.Base.Common.SocialInteraction.Viber.Commands;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;

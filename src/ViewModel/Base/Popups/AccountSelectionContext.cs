@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Common.SocialInteraction.Facebook.Commands;
 using Assets.Model.Gameplay.Login;
+using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Common.Contextes;

@@ -130,7 +130,7 @@ namespace Assets.ViewModel.Base.Popups {
 		public void OnForgotPassword() {
 			GetActionLinkCmd linkAction = new GetActionLinkCmd(GetActionLinkCmd.LinkAction.ForgotPassword);
 			linkAction.IfOk(
-				delegate(WrapperCmd<string> cmd) {
+				delegate {
 					Application.OpenURL(linkAction.Link);
 				})
 				.Execute();
@@ -264,7 +264,7 @@ namespace Assets.ViewModel.Base.Popups {
 			var deviceUser = block.GetUserByPriority();
 			var getNoteCmd = new UserGetNotesCmd(new[] {AuthManager.CreateSocialId(deviceUser.Credentials.Id)}, false);
 
-			getNoteCmd.SetCluster(block.Cluster.Id).IgnoreSession().DisableErrorPopup()
+			getNoteCmd.SetCluster(block.Cluster.Id).IgnoreUserSession().DisableErrorPopup()
 				.IfStarting(
 					delegate(IGameCmd cmd) {
 						this.IsContinueBlockUserInLoading.Set(true);

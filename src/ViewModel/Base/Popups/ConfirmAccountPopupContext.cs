@@ -6,6 +6,7 @@ namespace Assets.ViewModel.Base.Popups
     using Assets.Model;
     using Assets.Model.Common.Localization;
     using Assets.Model.Base.Common.SocialInteraction.Facebook.Commands;
+    using Assets.Model.Base.Common.SocialInteraction.Viber.Commands;
     using Assets.Model.Gameplay.Users.Notes;
     using Assets.ViewModel.Base.Common.Contextes;
     using Assets.ViewModel.Common.Contextes;

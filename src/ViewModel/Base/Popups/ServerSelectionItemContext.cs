@@ -1,6 +1,6 @@
 using System;
 using Assets.Model.Common.Settings;
-using Assets.Model.Gameplay.Login;
+using Assets.Model.Base.Gameplay.Login;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 

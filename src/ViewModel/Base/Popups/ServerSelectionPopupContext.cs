@@ -8,6 +8,7 @@ using Assets.Model.Base.Common.Settings;
 using Assets.Model.Common.Settings;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Gameplay.Login;
+using Assets.Model.Base.Gameplay.Login.Commands;
 using Assets.Model.Network.GameServer;
 using Assets.Model.Network.GameServer.Dto;
 using Assets.Model.Network.GameServer.Utils;

@@ -30,9 +30,21 @@ namespace Assets.Model.Gameplay.Users.Notes
           });
     }
 
+    /// <summary>
+    /// With updateNotes false the notes are only handed to the caller (for a user of another
+    /// cluster or session), not put in the shared cache.
+    /// </summary>
+    public UserGetNotesCmd(IEnumerable<string> userSocialIds, bool updateNotes)
+      : this(userSocialIds)
+    {
+      _updateNotes = updateNotes;
+    }
+
+    private readonly bool _updateNotes = true;
+
     protected override void OnOk(Output result)
     {
-      if (result != null && result.Notes != null)
+      if (_updateNotes && result != null && result.Notes != null)
       {
         AppModel.UserNotes.Update(result.Notes);
       }

@@ -20,8 +20,23 @@ namespace Assets.Model.Network.GameServer.Utils
    {
       public IAuthCmd Command;
 
-      public string Tag { get { return Command == null ? null : Command.Tag; } }
-      public FaultDto FaultDto { get { return Command == null || Command.Response == null ? null : Command.Response.FaultDto; } }
+      private string _tag;
+      private FaultDto _faultDto;
+
+      /// <summary>
+      /// Set directly when the error comes from a wrapper command that holds no auth command.
+      /// </summary>
+      public string Tag
+      {
+         get { return _tag ?? (Command == null ? null : Command.Tag); }
+         set { _tag = value; }
+      }
+
+      public FaultDto FaultDto
+      {
+         get { return _faultDto ?? (Command == null || Command.Response == null ? null : Command.Response.FaultDto); }
+         set { _faultDto = value; }
+      }
    }
 
    public class GlobalEventGameCmdError : GlobalEventCmdError

@@ -15,6 +15,7 @@ using UnityEngine;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Login;
+using Assets.Model.Base.Gameplay.Login.Commands;
 
 namespace Assets.ViewModel.Base.Forms.Authorization
 {

@@ -17,7 +17,7 @@ namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 		private readonly bool _publishPermission;
 		private readonly IEnumerable<string> _permission;
 
-		public FacebookLoginCmd(IEnumerable<string> permission, bool publishPermissions) : base("FacebookLoginCmd")
+		public FacebookLoginCmd(IEnumerable<string> permission, bool publishPermissions = false) : base("FacebookLoginCmd")
 		{
 			_publishPermission = publishPermissions;
 			_permission = permission;

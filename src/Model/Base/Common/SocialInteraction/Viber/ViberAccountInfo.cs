@@ -1,0 +1,8 @@
+namespace Assets.Model.Base.Common.SocialInteraction.Viber
+{
+    public class ViberAccountInfo
+    {
+        public string Id;
+        public string Name;
+    }
+}
