@@ -9,6 +9,7 @@ namespace Facebook
     public enum HttpMethod
     {
         GET,
+        POST,
         DELETE
     }
 

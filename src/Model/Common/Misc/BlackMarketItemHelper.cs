@@ -6,7 +6,7 @@ using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 
 namespace Assets.Model.Common.Misc
 {
-    public static class BlackMarketItemHelper
+    public static partial class BlackMarketItemHelper
     {
         public enum ItemType
         {
@@ -258,6 +258,20 @@ namespace Assets.Model.Common.Misc
         {
             // Only a null item is guarded; BoostData must be set.
             return item != null ? DateFormatHelper.GetDateTimeString(TimeSpan.FromSeconds(item.BoostData.TimeSeconds), DateFormatModes.Full, false, true) : string.Empty;
+        }
+
+        /// <summary>
+        /// The resource a boost item raises, or null when it names none.
+        /// </summary>
+        public static ResourceTypeId? GetResourceBoostTypeId(Resources resources)
+        {
+            var typeId = resources == null ? ResourceTypeId.Undefined : GetResourceTypeId(resources);
+            return typeId == ResourceTypeId.Undefined ? (ResourceTypeId?) null : typeId;
+        }
+
+        public static string GetUsualPeriodString(TimeSpan period)
+        {
+            return period.GetDateTimeString(DateFormatModes.Full);
         }
     }
 }

@@ -287,5 +287,15 @@ namespace Assets.Model.Common.Misc
             LockedRequireAchievement,
             Build
         }
+
+        /// <summary>
+        /// Instant upgrade needs the feature and a building that can be bought instantly
+        /// (BuyingWrapper.CheckIfInstantUpgradeIsAvailable).
+        /// </summary>
+        public static bool IsInstantUpgradeAvailable(UserReadContext user, SceneObject so)
+        {
+            return AppModel.Settings.Features.InstantBuyingEnabled
+                && Assets.Model.Base.Gameplay.Users.BuyingWrapper.CheckIfInstantUpgradeIsAvailable(so);
+        }
     }
 }

@@ -552,6 +552,22 @@ namespace Assets.Model.Common.Misc
 		{
 			Regular,
 			Dynamic,
+			/// <summary>
+			/// A slot with one bonus, chosen without asking.
+			/// </summary>
+			TypeSingleBonus = Regular,
+		}
+
+		/// <summary>
+		/// The kinds of global event in the event list; the numbers are this build's choice (no
+		/// copy holds them).
+		/// </summary>
+		public enum EventType
+		{
+			Tournament = 0,
+			Discount = 1,
+			AllianceMission = 2,
+			PersonalEvent = 3,
 		}
 		
 		public enum GlobalMissionBonusExistanceType

@@ -30,5 +30,14 @@ namespace Assets.Model.Common.Misc
             var targetSkill = user.Skills[typeId];
             return targetSkill != null && targetSkill.ConstructionInfo.IsInProgress;
         }
+
+        /// <summary>
+        /// A skill's icon index is its icon name, a number; 0 when it is not one.
+        /// </summary>
+        public static int GetSkillIconIndex(this SkillType type)
+        {
+            int index;
+            return type != null && int.TryParse(type.IconUrl, out index) ? index : 0;
+        }
     }
 }

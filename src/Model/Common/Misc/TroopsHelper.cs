@@ -5,7 +5,11 @@ using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Troops;
+using Assets.Model.Gameplay.Units;
+using Assets.ViewModel.Controls;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Assets.Model.Common.Misc
 {
@@ -138,6 +142,45 @@ namespace Assets.Model.Common.Misc
         {
             var troopTech = GetTroopTech(user, unitType);
             return (troopTech == null) ? null : (int?) troopTech.Level;
+        }
+
+        /// <summary>
+        /// The user's troops give these strings (TroopsWrapperReadOnly); the helper hands on to them.
+        /// </summary>
+        public static string GetAttackString(UserReadContext user, SceneObjectType type, TroopsOwnerType ownerType = TroopsOwnerType.Own, bool round = false)
+        {
+            return user.Troops.GetAttackString(user, type, ownerType, round);
+        }
+
+        public static string GetDefenderString(UserReadContext user, SceneObjectType type, bool round = false)
+        {
+            return user.Troops.GetDefenderString(user, type, round);
+        }
+
+        public static string GetReconString(UserReadContext user, SceneObjectType type, TroopsOwnerType ownerType = TroopsOwnerType.Own, bool round = false)
+        {
+            return user.Troops.GetReconString(type, ownerType, round);
+        }
+
+        /// <summary>
+        /// The training time of one unit; another player's is not shown.
+        /// </summary>
+        public static string GetTrainingTimeString(UserReadContext user, int typeId, long trainingSeconds, TroopsOwnerType ownerType)
+        {
+            return ownerType == TroopsOwnerType.Own
+                ? TimeSpan.FromSeconds(trainingSeconds).GetDateTimeString(DateFormatModes.Full, true)
+                : "??";
+        }
+
+        /// <summary>
+        /// The troops these units carry that belong to the player (UnitWrapperReadOnly.UnitsToTroops).
+        /// </summary>
+        public static Troops UnitsToTroops(IEnumerable<Unit> units)
+        {
+            using (var user = AppModel.ReadUserOrUseCurrent())
+            {
+                return user.Units.UnitsToTroops(user, units.ToList());
+            }
         }
     }
 }

@@ -127,6 +127,25 @@ namespace Assets.Model.Common.ProfanityFilter
             return true && ProfanityManager.Check(text);
         }
 
+        /// <summary>
+        /// A chat room name: not empty, no leading space and no bad words.
+        /// </summary>
+        public static bool CheckChatName(string text)
+        {
+            if (string.IsNullOrEmpty(text) || text[0] == ' ')
+                return false;
+
+            return Check(text);
+        }
+
+        /// <summary>
+        /// An alliance city is named under the alliance name rules.
+        /// </summary>
+        public static bool CheckAllianceCityName(string text)
+        {
+            return CheckAllianceName(text);
+        }
+
         public static bool CheckAllianceShortName(string text)
         {
             // Only 2 or 3 characters are allowed. The && binds tighter than ||, so this reads as

@@ -28,7 +28,8 @@ namespace Assets.Model.Gameplay.Login
 				DeviceData = AppModel.Settings.Device,
 				UserCredentials = AppModel.Settings.AuthServer.Credentials,
 				IsTokenSetted = !string.IsNullOrEmpty(AppModel.Settings.Device.PushNotificationsToken),
-				FacebookCredentials = fbCredentials
+				FacebookCredentials = fbCredentials,
+				ViberCredentials = AppModel.Social.Viber.CreateCredentials()
 			};
 
 			Init("Authenticate", dto);
@@ -64,7 +65,7 @@ namespace Assets.Model.Gameplay.Login
 			AppModel.Settings.AuthServer.Update(Response.Dto);
 
 			var credentials = AppModel.Settings.AuthServer.Credentials;
-			AppModel.Auth.Update(Response.Dto, credentials);
+			AppModel.Auth.Update(Response.Dto, credentials, Request.Dto.ViberCredentials);
 			// The account type is chosen after the update, because guest status is taken from the
 			// stored credentials.
 			var accountType = credentials.IsGuest ? AuthenticateUtils.AccountType.Guest : AuthenticateUtils.AccountType.Authorized;
@@ -86,6 +87,8 @@ namespace Assets.Model.Gameplay.Login
 			[Json("dd")] public DeviceData DeviceData;
 			[JsonSkip] 	public bool IsTokenSetted;
 			[Json("fb")] public FacebookCredentials FacebookCredentials;
+			// The key is this build's choice (no copy holds it); null unless logged in to Viber.
+			[Json("vb")] public Base.Gameplay.Login.ViberCredentials ViberCredentials;
 		}
 
 		public class NotificationOptions

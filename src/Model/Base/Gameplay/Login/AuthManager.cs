@@ -141,9 +141,9 @@ namespace Assets.Model.Base.Gameplay.Login
 
         /// <summary>
         /// After a full authentication: the clusters, and the signed-in account with what the
-        /// server and the stored credentials tell of it.
+        /// server, the stored credentials and the Viber login sent with it tell of it.
         /// </summary>
-        public void Update(AuthenticateCmd.Output dto, AuthServerUserCredentials credentials)
+        public void Update(AuthenticateCmd.Output dto, AuthServerUserCredentials credentials, ViberCredentials viberCredentials)
         {
             lock (_sync)
             {
@@ -161,6 +161,10 @@ namespace Assets.Model.Base.Gameplay.Login
                 if (!string.IsNullOrEmpty(dto.FacebookUserId))
                 {
                     user.FacebookCredentials = new FacebookCredentials {UserId = dto.FacebookUserId};
+                }
+                if (viberCredentials != null)
+                {
+                    user.ViberCredentials = new ViberCredentials {UserId = viberCredentials.UserId};
                 }
 
                 Put(state, user);

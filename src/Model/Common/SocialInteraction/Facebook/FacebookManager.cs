@@ -311,6 +311,38 @@ namespace Assets.Model.Common.SocialInteraction.Facebook
 		/// Re-runs FB.Login with the extra scope, then reloads /me/permissions so HasPermission
 		/// reflects what was actually granted. An empty scope returns without calling back.
 		/// </summary>
+		/// <summary>
+		/// Posts the shared story when logged in and sharing is on; missing permissions are asked
+		/// for first, and the story is posted only once they are granted.
+		/// </summary>
+		public void Share(Assets.Model.Base.Common.SocialInteraction.Facebook.Sharing.IShareAction shareAction)
+		{
+			if (!FB.IsLoggedIn || !AppModel.Settings.Features.FbSharingEnabled)
+			{
+				return;
+			}
+
+			var action = shareAction.GetShareAction();
+			var missing = shareAction.RequiredPermissions.Where(p => !HasPermission(p)).ToArray();
+			if (missing.Length == 0)
+			{
+				action();
+				return;
+			}
+
+			RequestAdditionalPermissions(string.Join(",", missing), (success, error) =>
+			{
+				if (success && missing.All(HasPermission))
+				{
+					action();
+				}
+				else
+				{
+					Log.WarnFormat("Share: required permissions not granted: {0}", error);
+				}
+			});
+		}
+
 		public void RequestAdditionalPermissions(string permissons, Action<bool, string> callback)
 		{
 			if (!FB.IsInitialized)

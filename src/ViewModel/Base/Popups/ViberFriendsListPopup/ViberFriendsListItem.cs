@@ -3,6 +3,8 @@ using Assets.Model.Base;
 using Assets.Model;
 using Assets.Model.Common.Errors;
 using Assets.Model.Common.Localization;
+using Assets.Model.Base.Common.SocialInteraction.Viber;
+using Assets.Model.Base.Common.SocialInteraction.Viber.Commands;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.ViewModel.Base.Common.Contextes;

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Dependencies.Social.Viber;
 using Assets.Dependencies.Social.Viber.Data;
 using Assets.Model.Base.Gameplay.Login;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Invitation;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Viber
 {
@@ -140,11 +143,28 @@ namespace Assets.Model.Base.Common.SocialInteraction.Viber
         {
             ViberPlugin.GetFriends(friends => AppModel.MainThread.DispatchOrEnqueue("ViberManager.UpdateFriends", () =>
             {
-                foreach (var friend in friends)
+                using (var user = AppModel.TryReadUser())
                 {
-                    Notes.Update(new ViberNote {Id = friend.Id, Name = friend.Name});
+                    foreach (var friend in friends)
+                    {
+                        Notes.Update(new ViberNote {Id = friend.Id, Name = friend.Name, NextInvitationAvaliable = GetNextInvitationTime(user, friend.Id)});
+                    }
                 }
             }));
+        }
+
+        /// <summary>
+        /// A friend invited before can be invited again once the invitation timeout has passed.
+        /// </summary>
+        private static DateTime? GetNextInvitationTime(UserReadContext user, string viberId)
+        {
+            if (user == null)
+            {
+                return null;
+            }
+
+            var sent = user.Invitation.SentInvitations.FirstOrDefault(i => i.UserSocialId == viberId);
+            return sent == null || sent.Date == null ? (DateTime?) null : sent.Date.Value + InvitationWrapperReadOnly.SendInviteToSamePersonTimeout;
         }
 
         public void Clear()

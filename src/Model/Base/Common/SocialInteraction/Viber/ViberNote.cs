@@ -47,7 +47,7 @@ namespace Assets.Model.Base.Common.SocialInteraction.Viber
         }
 
         /// <summary>
-        /// A known friend keeps the game data of the old note and takes the new name.
+        /// A known friend keeps its game account and takes the new name and invitation time.
         /// </summary>
         public void Update(ViberNote note)
         {
@@ -57,6 +57,7 @@ namespace Assets.Model.Base.Common.SocialInteraction.Viber
                 if (_notes.TryGetValue(note.Id, out known))
                 {
                     known.Name = note.Name;
+                    known.NextInvitationAvaliable = note.NextInvitationAvaliable ?? known.NextInvitationAvaliable;
                     return;
                 }
 

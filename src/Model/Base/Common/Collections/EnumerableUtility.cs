@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace Assets.Model.Base.Common.Collections
 {
-    public static class CollectionExtensions
+    public static class EnumerableUtility
     {
         /// <summary>
         /// True for a null collection as well as an empty one.
