@@ -1,4 +1,9 @@
 using Assets.Model.Base.Gameplay.Inventory;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Model.Base.Gameplay.Gifts;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Static.Data;
 using System;
 using System.Threading;
 using Assets.Model.Gameplay.Alliances;
@@ -162,6 +167,17 @@ namespace Assets.Model.Gameplay
         public DragonWrapperReadOnly Dragon { get { return Wrapper.Dragon; } }
         public BluelightWrapperReadOnly Bluelight { get { return Wrapper.Bluelight; } }
         public InventoryWrapperReadOnly Inventory { get { return Wrapper.Inventory; } }
+        public GiftsWrapperReadOnly Gifts { get { return Wrapper.Gifts; } }
+
+        public IEnumerable<CaravansCapacityBoostType> CaravansCapacityBoosts
+        {
+            get { return RawGameData.CaravansCapacityBoosts ?? Enumerable.Empty<CaravansCapacityBoostType>(); }
+        }
+
+        public IEnumerable<ExtraFavoriteUsersBoostType> ExtraFavoritePlayersBoosts
+        {
+            get { return RawGameData.ExtraFavoritePlayersBoosts ?? Enumerable.Empty<ExtraFavoriteUsersBoostType>(); }
+        }
 
         /// <summary>
         /// Leaves the user's lock; a second call does nothing.

@@ -7,6 +7,8 @@ using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay.Alliances.Cities;
 using Assets.Model.Gameplay.Alliances.Commands;
 using Assets.Model.Gameplay.Alliances.Data;
+using Assets.Model.Base.Gameplay.Alliances;
+using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Alliances.Notes;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Stats;
@@ -41,6 +43,7 @@ namespace Assets.Model.Gameplay.Alliances
             Permissions = new AlliancePermissionWrapper();
             Towers = new AllianceTowerWrapper();
             City = new AllianceCityWrapper(user, wrapper);
+            Missions = new AllianceMissionWrapper(UserAllianceData);
         }
 
         /// <summary>
@@ -54,6 +57,7 @@ namespace Assets.Model.Gameplay.Alliances
             ((IAllianceWrapper)Permissions).UpdateImpl(alliance);
             ((IAllianceWrapper)Towers).UpdateImpl(alliance);
             ((IAllianceWrapper)City).UpdateImpl(alliance);
+            ((IAllianceWrapper)Missions).UpdateImpl(alliance);
             OnChanged.Enqueue();
         }
 
@@ -72,6 +76,7 @@ namespace Assets.Model.Gameplay.Alliances
         public AlliancePermissionWrapperReadOnly Permissions { get; private set; }
         public AllianceTowerWrapperReadOnly Towers { get; private set; }
         public AllianceCityWrapperReadonly City { get; private set; }
+        public AllianceMissionWrapper Missions { get; private set; }
 
         public int SegmentId { get { return Alliance.SegmentId; } }
         /// <summary>
@@ -96,6 +101,17 @@ namespace Assets.Model.Gameplay.Alliances
         public long? UserAllianceId { get { return UserAllianceData.AllianceId; } }
         public int TowerUpdatesToday { get { return UserAllianceData.TowerUpdatesToday; } }
         public DateTime? UserJoinDate { get { return UserAllianceData.JoinDate; } }
+
+        /// <summary>
+        /// When the user's trial in the alliance ends (or ended): the join date plus the trial
+        /// period. Null without a join date.
+        /// </summary>
+        public DateTime? UserTrialFinishExpectedDate
+        {
+            get { return UserJoinDate.HasValue ? UserJoinDate.Value.AddDays(StaticData.AllianceTrialDaysPeriod) : (DateTime?)null; }
+        }
+
+        public AllianceMembershipData Data { get { return Alliance.GameData.MembershipData; } }
         public string Name { get { return Alliance.Name; } }
         public string ShortName { get { return Alliance.GameData.AppearanceData.ShortName; } }
         public AllianceMemberRankId? UserRankId { get { return UserAllianceData.RankId; } }

@@ -1,4 +1,5 @@
 using System;
+using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 using System.Collections.Generic;
@@ -33,5 +34,13 @@ namespace Assets.Model.Gameplay.Invitation
         public bool InvitedByLink { get { return GameData.InvitationData.InvitedByLink; } }
 
         public int ConstructionBlocks { get { return GameData.InvitationData.ConstructionBlockCount; } }
+
+        /// <summary>
+        /// How many more construction blocks the user may hold, up to the friend hut's total.
+        /// </summary>
+        public int GetLeftConstructionBlocks()
+        {
+            return Math.Max(0, StaticData.Current.MaxConstructionBlocks - ConstructionBlocks);
+        }
     }
 }

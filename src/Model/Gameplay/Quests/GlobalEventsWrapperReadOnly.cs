@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
@@ -24,6 +25,13 @@ namespace Assets.Model.Gameplay.Quests
         public QuestState PvP { get; protected set; }
         public QuestState Treasure { get; protected set; }
         public QuestState GiftDiscount { get; protected set; }
+
+        /// <summary>
+        /// The running tournaments; null until one is cached.
+        /// </summary>
+        public List<QuestState> Tournaments { get; protected set; }
+
+        public readonly StaticDiscounts StaticDiscounts = new StaticDiscounts();
 
         /// <summary>
         /// Returns null when there are no completions, no global mission, or nothing collected yet;

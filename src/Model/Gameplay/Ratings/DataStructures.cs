@@ -1,4 +1,6 @@
 using UserPrize = Assets.Model.Base.Gameplay.Common.UserPrize;
+using BonusScale = Assets.Model.Base.Gameplay.Quests.BonusScale;
+using TournamentPrize = Assets.Model.Base.Gameplay.Ratings.Tournaments.TournamentPrize;
 namespace Assets.Model.Gameplay.Ratings
 {
   using Assets.Model.Gameplay.Alliances.Notes;
@@ -33,6 +35,8 @@ namespace Assets.Model.Gameplay.Ratings
     private readonly Dictionary<RatingPeriod, Dictionary<long, UserRatings>> _userRatings;
 
     private readonly Dictionary<RatingType, List<UserPrize>> _prizes;
+
+    private readonly Dictionary<int, TournamentPrize> _tournamentPrizes = new Dictionary<int, TournamentPrize>();
 
     /// <summary>
     /// Age after which a cached UserRatings entry is meant to be refreshed; compare against
@@ -281,6 +285,9 @@ namespace Assets.Model.Gameplay.Ratings
 
       lock (_prizes)
         _prizes.Clear();
+
+      lock (_tournamentPrizes)
+        _tournamentPrizes.Clear();
     }
 
     /// <summary>
@@ -308,6 +315,84 @@ namespace Assets.Model.Gameplay.Ratings
         result[i] = GetGlobalMissionRatingId(prototypeId, i + 1);
 
       return result;
+    }
+
+    /// <summary>
+    /// A tournament's personal leagues are numbered like the global mission's, 1 to 6.
+    /// </summary>
+    public RatingType[] GetUserLeagueRatingIds(int prototypeId)
+    {
+      return GetGlobalMissionRatingIds(prototypeId);
+    }
+
+    // The offsets below (alliance leagues +10, group leagues +20, super league +30, one alliance's
+    // members +40) are this build's choice; no copy holds them.
+    public RatingType[] GetTournamentsAllianceRatingIds(int prototypeId)
+    {
+      var result = new RatingType[LeaguesCount];
+      for (int i = 0; i < LeaguesCount; ++i)
+        result[i] = GetGlobalMissionRatingId(prototypeId, 10 + i + 1);
+      return result;
+    }
+
+    public int GetUserGroupLeagueRatingId(int prototypeId, int leagueId)
+    {
+      return prototypeId * 100 + 20 + leagueId;
+    }
+
+    public int GetSuperLeagueRatingId(int prototypeId)
+    {
+      return prototypeId * 100 + 30;
+    }
+
+    /// <summary>
+    /// The members of the user's own alliance; only that alliance's top is ever asked for.
+    /// </summary>
+    public int GetAllianceUsersRatingId(int prototypeId, long allianceId)
+    {
+      return prototypeId * 100 + 40;
+    }
+
+    public void UpdateTournamentPrize(int prototypeId, TournamentPrize prize)
+    {
+      lock (_tournamentPrizes)
+        _tournamentPrizes[prototypeId] = prize;
+    }
+
+    /// <summary>
+    /// The bonuses of a one-based personal league, or null before GetTournamentRatingBonusesCmd
+    /// has brought them.
+    /// </summary>
+    public BonusScale GetTournamentUserPrize(int prototypeId, int leagueId)
+    {
+      var prize = GetTournamentPrize(prototypeId);
+      return prize != null ? GetByOneBasedId(prize.UserRatingToBonuses, leagueId) : null;
+    }
+
+    public BonusScale GetTournamentAlliancePrize(int prototypeId, int leagueId)
+    {
+      var prize = GetTournamentPrize(prototypeId);
+      return prize != null ? GetByOneBasedId(prize.AllianceRatingToBonuses, leagueId) : null;
+    }
+
+    public BonusScale GetTournamentGroupPrize(int prototypeId, int groupId)
+    {
+      var prize = GetTournamentPrize(prototypeId);
+      var group = prize != null ? GetByOneBasedId(prize.GroupRatingBonuses, groupId) : null;
+      return group != null ? group.Bonuses : null;
+    }
+
+    private TournamentPrize GetTournamentPrize(int prototypeId)
+    {
+      TournamentPrize prize;
+      lock (_tournamentPrizes)
+        _tournamentPrizes.TryGetValue(prototypeId, out prize);
+      return prize;
+    }
+
+    private static T GetByOneBasedId<T>(List<T> items, int id) where T : class
+    {
+      return items != null && id >= 1 && id <= items.Count ? items[id - 1] : null;
     }
 
     /// <summary>

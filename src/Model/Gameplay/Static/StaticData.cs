@@ -7,6 +7,7 @@ using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Gameplay.SectorScene;
 using Assets.Model.Gameplay.Skills;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Static.Data;
 using Assets.Model.Gameplay.Troops;
 using Assets.Serialization;
@@ -340,6 +341,13 @@ namespace Assets.Model.Gameplay.Static
         [Json("ru")]
         public int[] RobotUpgradeList;
 
+        // Keys chosen in the style of the sibling keys; no copy shows them.
+        [Json("mal")]
+        public int MaxActiveLocations;
+
+        [Json("tpc")]
+        public int TechnologiesProtoCrystalsPrice;
+
         #endregion
 
         #region Cashes
@@ -363,6 +371,35 @@ namespace Assets.Model.Gameplay.Static
         public Dictionary<int, List<SkillDependecy>> SkillsDependencies { get; private set; }
 
         public Dictionary<int, int> TroopsUpgradeTechnologiesIds { get; private set; }
+
+        /// <summary>
+        /// For each troop type, the buildings that train it at some level.
+        /// </summary>
+        public Dictionary<int, List<int>> TroopsTypeIdToBuildingTypeIds { get; private set; }
+
+        public CaravansCapacityBoostType CaravanBoost1 { get { return GetCaravanBoost(CaravansCapacityBoostTypeId.BoostValue1); } }
+        public CaravansCapacityBoostType CaravanBoost2 { get { return GetCaravanBoost(CaravansCapacityBoostTypeId.BoostValue2); } }
+        public CaravansCapacityBoostType CaravanBoost3 { get { return GetCaravanBoost(CaravansCapacityBoostTypeId.BoostValue3); } }
+
+        /// <summary>
+        /// The black market's favorite-users boosts, first and second in its list.
+        /// </summary>
+        public ExtraFavoriteUsersBoostType ExtraFavoriteUsers1 { get { return BlackMarketData.ExtraFavoriteUsersBoosts.ElementAtOrDefault(0); } }
+        public ExtraFavoriteUsersBoostType ExtraFavoriteUsers2 { get { return BlackMarketData.ExtraFavoriteUsersBoosts.ElementAtOrDefault(1); } }
+
+        private CaravansCapacityBoostType GetCaravanBoost(CaravansCapacityBoostTypeId typeId)
+        {
+            return BlackMarketData.CaravansCapacityBoosts.FirstOrDefault(boost => boost.TypeId == typeId);
+        }
+
+        /// <summary>
+        /// Construction blocks the user may still buy: the friend hut's total less what the user
+        /// holds.
+        /// </summary>
+        public int GetAvailableForBuyingConstructionBlocksQuantity(UserReadContext user)
+        {
+            return user.Invitation.GetLeftConstructionBlocks();
+        }
 
         /// <summary>
         /// Builds every derived value once per load. The id dictionary is filled first because the
@@ -428,6 +465,20 @@ namespace Assets.Model.Gameplay.Static
 
                 foreach (var troopId in sot.TechnologyInfo.LevelInfos[0].TroopsBonus.Keys)
                     TroopsUpgradeTechnologiesIds.Add(troopId, sot.Id);
+            }
+
+            TroopsTypeIdToBuildingTypeIds = new Dictionary<int, List<int>>();
+            foreach (var sot in SceneObjectTypes)
+            {
+                if (!sot.IsBuilding || sot.BuildingInfo.LevelInfos == null)
+                    continue;
+                foreach (var troopsTypeId in sot.BuildingInfo.LevelInfos.Where(l => l.TroopsTypeId.HasValue).Select(l => l.TroopsTypeId.Value).Distinct())
+                {
+                    List<int> buildings;
+                    if (!TroopsTypeIdToBuildingTypeIds.TryGetValue(troopsTypeId, out buildings))
+                        TroopsTypeIdToBuildingTypeIds.Add(troopsTypeId, buildings = new List<int>());
+                    buildings.Add(sot.Id);
+                }
             }
 
             // Story location types are gathered from every story that has any, so

@@ -43,6 +43,25 @@ namespace Assets.Model.Gameplay.Stats
             get { return CommonData.LastSignInTime; }
         }
 
+        public DateTime? LastSignInTimePrev
+        {
+            get { return CommonData.LastSignInTimePrev; }
+        }
+
+        public DateTime RegistratinTime
+        {
+            get { return CommonData.RegistrationTime; }
+        }
+
+        /// <summary>
+        /// True when this sign-in is the first of its day: there was no earlier sign-in or it fell
+        /// on an earlier date.
+        /// </summary>
+        public bool IsFirstSignInToday
+        {
+            get { return LastSignInTimePrev == null || LastSignInTimePrev.Value.Date < LastSignInTime.Date; }
+        }
+
         public IEnumerable<int> BoughtTroopKitIds
         {
             get { return CommonData.BoughtTroopKitIds != null ? CommonData.BoughtTroopKitIds.AsReadOnly() : Enumerable.Empty<int>(); }

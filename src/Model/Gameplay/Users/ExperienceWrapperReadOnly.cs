@@ -224,6 +224,11 @@ namespace Assets.Model.Gameplay.Users
       return (int)GetBonus(SkillEffectTypeId.AdditionalRobberyCount);
     }
 
+    public int GetAdditionalOccupiedLocationsBonus()
+    {
+      return (int)GetBonus(SkillEffectTypeId.OccupiedLocationsLimit);
+    }
+
     /// <summary>
     /// Sums the effect of every skill with this effect type; level 0 skills add nothing, and level
     /// N reads LevelInfos[N - 1].

@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay.Inventory;
+using Assets.Model.Base.Gameplay.Gifts;
 using System.Collections.Generic;
 using Assets.Model.Gameplay.Alliances;
 using Assets.Model.Gameplay.Gems;
@@ -76,6 +77,7 @@ namespace Assets.Model.Gameplay.Users
         public DragonWrapper Dragon { get; private set; }
         public BluelightWrapper Bluelight { get; private set; }
         public InventoryWrapper Inventory { get; private set; }
+        public GiftsWrapperReadOnly Gifts { get; private set; }
 
         /// <summary>
         /// The friend list comes with the sign-in result rather than in the game data.
@@ -125,6 +127,7 @@ namespace Assets.Model.Gameplay.Users
             Dragon = new DragonWrapper(user, Effect, Resources, GlobalEvents);
             Bluelight = new BluelightWrapper(user);
             Inventory = new InventoryWrapper(user, Technologies);
+            Gifts = new GiftsWrapperReadOnly(user);
         }
     }
 }

@@ -32,10 +32,15 @@ namespace Assets.Model.Gameplay.Users
         public void Update()
         {
             var count = Workers.Length;
-            var available = ConstructionData.ConstructionWorkersCount;
+            // Additional workers take the slots after the regular ones, each until its expiry.
+            var additional = ConstructionData.AdditionalWorkersExpireDateTimes;
+            var regular = ConstructionData.ConstructionWorkersCount;
+            var available = Math.Min(count, regular + (additional != null ? additional.Count : 0));
+            for (var i = 0; i < count; i++)
+                Workers[i].Until = i >= regular && i < available ? additional[i - regular] : (DateTime?)null;
             // Every disabled slot shows the same price, the cost of the next worker after the
             // current count.
-            var nextWorkerPrice = StaticData.Current.ConstructionData.GetWorkerNextPrice(available);
+            var nextWorkerPrice = StaticData.Current.ConstructionData.GetWorkerNextPrice(regular);
 
             for (var i = available; i < count; i++)
             {

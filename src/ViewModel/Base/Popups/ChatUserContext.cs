@@ -76,7 +76,7 @@ namespace Assets.ViewModel.Base.Popups
 
         protected override void Subscribe(UserReadContext user)
         {
-            Subscriber.Enable(AppModel.UserNotes.NotesChanged);
+            Subscriber.Enable(AppModel.UserNotes.UserNotesChanged);
             Subscriber.EnableOnNormalized(user);
         }
 

@@ -25,6 +25,35 @@ namespace Assets.Model.Base.Gameplay.Quests
         }
 
         /// <summary>
+        /// The value of the greatest point at or below the given one, or defaultValue when none is.
+        /// </summary>
+        public TValue GetPrev(TKey point, TValue defaultValue = default(TValue))
+        {
+            var result = defaultValue;
+            if (Items == null)
+                return result;
+            foreach (var item in Items)
+            {
+                if (Comparer<TKey>.Default.Compare(item.Key, point) > 0)
+                    break;
+                result = item.Value;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The value of the least point at or above the given one, or defaultValue when none is.
+        /// </summary>
+        public TValue GetNext(TKey point, TValue defaultValue = default(TValue))
+        {
+            if (Items != null)
+                foreach (var item in Items)
+                    if (Comparer<TKey>.Default.Compare(item.Key, point) >= 0)
+                        return item.Value;
+            return defaultValue;
+        }
+
+        /// <summary>
         /// Copies the table; the values themselves are shared.
         /// </summary>
         public T Clone<T>() where T : Scale<TKey, TValue>, new()

@@ -1,4 +1,6 @@
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
+using System.Collections.Generic;
+using AllianceMission = Assets.Model.Base.Gameplay.Alliances.Data.AllianceMission;
 using System;
 using Assets.Serialization;
 
@@ -24,6 +26,8 @@ namespace Assets.Model.Gameplay.Alliances.Data {
         [Json("p")] public AlliancePermissionData PermissionData;
         [Json("l")] public DateTime? LastTimeRenamed;
         [Json("ac")] public AllianceCityData AllianceCityData;
+        // Key chosen in the style of the sibling keys; no copy shows it.
+        [Json("ms")] public List<AllianceMission> Missions;
 
         public void Update(UserEditContext user, AllianceGameData other) {
             Revision = other.Revision;
@@ -39,6 +43,7 @@ namespace Assets.Model.Gameplay.Alliances.Data {
             MessageData = other.MessageData;
             AcademyData = other.AcademyData;
             EventData = other.EventData;
+            Missions = other.Missions;
             // These four parts are merged in place through their own Update methods.
             UpdatableUtils.Update(user, ref MembershipData, other.MembershipData);
             UpdatableUtils.Update(user, ref KnownAllianceData, other.KnownAllianceData);

@@ -27,6 +27,8 @@ namespace Assets.Model.Gameplay.Alliances.Data
 		[Json("u")] public int TowerUpdatesToday;
 		[Json("v")] public DateTime? LeavingDate;
 		[Json("hp")] public DateTime? LastHistoryProcessedDate;
+		// Key chosen in the style of the sibling keys; no copy shows it.
+		[Json("ms")] public List<Assets.Model.Base.Gameplay.Alliances.Data.AllianceMissionForUser> Missions;
 		public UserAllianceData() {}
 
 		/// <summary>
@@ -51,6 +53,7 @@ namespace Assets.Model.Gameplay.Alliances.Data
 			Requests = other.Requests;
 			Invitations = other.Invitations;
 			BoughtExtensions = other.BoughtExtensions;
+			Missions = other.Missions;
 		}
 
 		/// <summary>

@@ -32,5 +32,7 @@ namespace Assets.Model.Gameplay.Alliances.Notes
 		[Json("b")] public System.DateTime? CreationTime;
 		[Json("h")] public System.DateTime? DeletionTime;
 		[Json("s")] public string ShortName;
+		// Key chosen in the style of the sibling keys; no copy shows it.
+		[Json("ci")] public long? AllianceCityId;
 	}
 }

@@ -150,5 +150,12 @@ namespace Assets.Model.Gameplay.Messages.Data
 
         [Json("tm")]
         public MapPos ToMapPos;
+
+        // Keys chosen in the style of the sibling keys; no copy shows them.
+        [Json("ti")]
+        public TournamentMessageInfo TournamentInfo;
+
+        [Json("br")]
+        public string BanReason;
     }
 }

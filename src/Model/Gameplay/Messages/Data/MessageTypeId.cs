@@ -103,6 +103,11 @@ namespace Assets.Model.Gameplay.Messages.Data
 		TeleportationFailed,
 		DynamicMineResourcesArrived,
 		AllianceCityUnitsMoveBack,
-		AllianceCityDeleted
+		AllianceCityDeleted,
+
+		// The numbers below are this build's choice; no copy holds them.
+		AllianceCityBuyResourcesResult = 150,
+		AllianceCityUpgradeStart = 151,
+		AllianceCityTechnologyUpgradeStart = 152
 	}
 }

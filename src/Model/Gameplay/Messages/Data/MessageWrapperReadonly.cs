@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using Assets.Model.Base.Gameplay.Messages;
 using Assets.Model.Common.Events;
 using Assets.Model.Gameplay.Messages.Commands;
 using Assets.Model.Gameplay.Technologies;
@@ -15,7 +16,7 @@ namespace Assets.Model.Gameplay.Messages.Data
     /// Read-side view over the user's message data. Read, deleted and read-global ids gather here
     /// until they are purged.
     /// </summary>
-    public abstract class MessageWrapperReadonly
+    public abstract class MessageWrapperReadonly : IMessagesRepository
     {
         public UserEvent OnMessagesAdded = new UserEvent("Messages.OnMessageAdded");
         public UserEvent OnMessagesChanged = new UserEvent("Messages.OnMessagesChanged");
@@ -41,6 +42,37 @@ namespace Assets.Model.Gameplay.Messages.Data
         public ReadOnlyCollection<Message> Messages
         {
             get { return Data.Messages.AsReadOnly(); }
+        }
+
+        /// <summary>
+        /// The messages are kept in the user's own data, so this wrapper is their repository.
+        /// </summary>
+        public IMessagesRepository Repository
+        {
+            get { return this; }
+        }
+
+        IEnumerable<Message> IMessagesRepository.Messages
+        {
+            get { return Messages; }
+        }
+
+        IEnumerable<MessageDialog> IMessagesRepository.Dialogs
+        {
+            get { return Dialogs; }
+        }
+
+        public Message GetMessage(long messageId)
+        {
+            return Data.Messages.Find(message => message.Header.Id == messageId);
+        }
+
+        /// <summary>
+        /// Reports of any of the given advisers, newest first like GetAdviserReports.
+        /// </summary>
+        public IEnumerable<Message> GetReports(params AdviserTypeId[] adviserTypes)
+        {
+            return GetAdviserReports(adviserTypes.Aggregate(AdviserTypeId.None, (mask, type) => mask | type));
         }
 
         public ReadOnlyCollection<long> BlackList

@@ -159,6 +159,12 @@ namespace Assets.Model.Gameplay.Quests.Data
 		[Json("sw"), CanBeNull]
 		public System.Collections.Generic.List<TournamentStatisticsItem> StatisticsWeights;
 
+		/// <summary>
+		/// Set on a discount event quest: what it discounts and by how much.
+		/// </summary>
+		// Key chosen in the style of the sibling keys; no copy shows it.
+		[Json("sdd"), CanBeNull] public GlobalEventStaticDiscountData GlobalEventStaticDiscountData;
+
 		[Json("al"), CanBeNull] public int[] TournamentAlliancesPerLeague;
 
 		[Json("ti"), CanBeNull] public int TournamentColorIndex;

@@ -16,5 +16,14 @@ namespace Assets.Model.Gameplay.Static.Data
 
 		[Json("b")]
 		public int BoostValue;
+
+		public CaravansCapacityBoostTypeId Id { get { return TypeId; } }
+
+		/// <summary>
+		/// The boost as a fraction: BoostValue is in percent.
+		/// </summary>
+		public double Coefficient { get { return BoostValue / 100.0; } }
+
+		public int ProtoCrystalsPrice { get { return (int)Price.BlackCrystals; } }
 	}
 }

@@ -599,6 +599,15 @@ namespace Assets.Model.Gameplay.Users.Data {
         }
 
         /// <summary>
+        /// Time to powder an inventory item, in ticks: the destruction seconds of the item's next
+        /// level (the level its dust is counted from), 0 past the last level.
+        /// </summary>
+        public long GetDestructionTicks(Assets.Model.Gameplay.Normalization.INConstructible c) {
+            Assets.Model.Gameplay.Common.SceneObjectTypes.Info.SaleableLevelInfo levelInfo = Assets.Model.Gameplay.Common.SceneObjectTypes.Info.LeveledTypeInfoExtensions.GetLevelInfo<Assets.Model.Gameplay.Common.SceneObjectTypes.Info.SaleableLevelInfo>(c.Type.SaleableInfo, (c.ConstructionInfo.Level + 1));
+            return levelInfo == null ? 0 : System.TimeSpan.FromSeconds(levelInfo.DestructionSeconds).Ticks;
+        }
+
+        /// <summary>
         /// Returns null when there is no start time or no next level, which leaves the finish time
         /// unset.
         /// </summary>

@@ -36,6 +36,9 @@ using Assets.Model.Base.Gameplay.Character.Data;
 using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Triggers.Data;
+using Assets.Model.Base.Gameplay.Gifts;
+using Assets.Model.Gameplay.Static.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using TechnologyCenter = Assets.Model.Base.Gameplay.Technologies.TechnologyCenter;
 
 namespace Assets.Model.Gameplay.Users.Data
@@ -168,6 +171,19 @@ namespace Assets.Model.Gameplay.Users.Data
         [Json("iv")]
         public UserInventoryData InventoryData;
 
+        // Keys chosen in the style of the sibling keys; no copy shows them.
+        [Json("gf")]
+        public UserGiftData GiftData;
+
+        /// <summary>
+        /// The caravan capacity and favorite-users boosts the user has bought.
+        /// </summary>
+        [Json("cbb")]
+        public List<CaravansCapacityBoostType> CaravansCapacityBoosts;
+
+        [Json("efb")]
+        public List<ExtraFavoriteUsersBoostType> ExtraFavoritePlayersBoosts;
+
         #endregion
 
         /// <summary>
@@ -274,6 +290,9 @@ namespace Assets.Model.Gameplay.Users.Data
             UnityNotificationData = other.UnityNotificationData;
             UserChatSettings = other.UserChatSettings;
             VipData = other.VipData;
+            GiftData = other.GiftData;
+            CaravansCapacityBoosts = other.CaravansCapacityBoosts;
+            ExtraFavoritePlayersBoosts = other.ExtraFavoritePlayersBoosts;
             // Both VIP events are queued on every full update, whether or not the VIP data
             // changed.
             user.Vip.VipLevelChanged.Enqueue();

@@ -34,6 +34,16 @@ namespace Assets.Model.Gameplay.Users.Data
         [Json("a")]
         public bool IsApproved { get; set; }
 
+        // Keys chosen in the style of the sibling keys; no copy shows them.
+        [Json("p")]
+        public string ProfileUrl { get; set; }
+
+        [Json("e")]
+        public string FacebookEmail { get; set; }
+
+        [Json("m")]
+        public bool IncognitoMode { get; set; }
+
         /// <summary>
         /// Debug text; it leaves out the platform ids, locale and custom data.
         /// </summary>

@@ -274,7 +274,7 @@ namespace Assets.ViewModel.Base.Common.Misc {
 
 			var allyFilterCategory = isEmitter ? TroopsFilterCategories.EmitterGarrisonYoursAllyTroopFilter : TroopsFilterCategories.AllianceCityGarrisonOwnersTroopFilter;
 			var yourFilterCategory = isEmitter ? TroopsFilterCategories.EmitterGarrisonYoursTroopFilter : TroopsFilterCategories.AllianceCityGarrisonYoursTroopFilter;
-			bool isLowRank = user.Alliance.HasOneOfThreeLowRangs;
+			bool isLowRank = user.Alliance.HasLowRang;
 			IEnumerable<TroopInSectorItemContext> allUnitsContexts = CreateAllyUnitsContexts(user, units, isLowRank, allyFilterCategory, loadLocation);
 			IEnumerable<TroopInSectorItemContext> generalUnitsContext = UnitHelper.GetEmitterGeneralTroopsCategories(user, units, locationId, isLowRank, yourFilterCategory);
 			// Low-rank members get only the ally rows; others see the general troop categories

@@ -94,7 +94,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             }
         }
 
-        public static Resources GetMissingResources(UserReadContext user, Resources cost)
+        public static Resources GetMissingResources(this UserReadContext user, Resources cost)
         {
             if (cost == null) return null;
 

@@ -670,7 +670,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             {
                 var currMember = user.Alliance.Data.Members.Find(m => m.UserId == item.EntityId);
                 // Rated entities that are no longer alliance members get rank 0.
-                int rank = currMember != null ? (int)currMember.Rank : 0;
+                int rank = currMember != null ? (int)currMember.RankId : 0;
                 var context = new Assets.ViewModel.Base.Forms.AllianceMissionForm.AllianceMissionRatingItemContext();
                 context.Set(user, item, rank);
                 yield return context;
@@ -688,7 +688,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                     {
                         EntityId = currMember.UserId,
                         Points = 0
-                    }, (int)currMember.Rank);
+                    }, (int)currMember.RankId);
                     yield return context;
                 }
             }

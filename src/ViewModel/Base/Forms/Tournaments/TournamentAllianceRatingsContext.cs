@@ -11,7 +11,6 @@ using Assets.Model.Base.Gameplay.Ratings;
 using Assets.Model.Gameplay.Ratings;
 using Assets.Model.Base.Gameplay.Ratings.Tournaments;
 using Assets.Model.Base.Gameplay.Ratings.Tournaments.Alliance;
-using Assets.Model.Base.Gameplay.Ratings.Tournaments.Personal;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;

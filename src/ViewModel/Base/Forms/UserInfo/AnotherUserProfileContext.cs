@@ -52,7 +52,7 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
 			if (_userId.HasValue)
 			{
 				// Only changes to this user's note trigger a refresh.
-				Subscriber.Enable(AppModel.UserNotes.NoteChanged, (long id) => _userId == id);
+				Subscriber.Enable(AppModel.UserNotes.UserNoteChanged, (long id) => _userId == id);
 			}
 		}
 

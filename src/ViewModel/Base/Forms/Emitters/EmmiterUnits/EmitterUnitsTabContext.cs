@@ -88,7 +88,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
             // LocationId holds the negated location id; every server command takes Math.Abs of it,
             // while LocationsHelper.Send receives the negated value as it stands.
             LocationId = -location.Id;
-            IsLowRang = user.Alliance.HasOneOfThreeLowRangs;
+            IsLowRang = user.Alliance.HasLowRang;
             AllianceId = user.Alliance.Id;
 
             CanBeReturned.Set(LocationsHelper.GetAllyTroopsInEmitterAmount(location, true) != 0);
