@@ -72,6 +72,10 @@ namespace Assets.Model.Common.Settings
     public class GlobalMessageShowModeSettings
     {
         [Json("d")] public bool DisablePromoIfMessageExist;
+        // Keys chosen in the style of the sibling keys; no copy shows them.
+        [Json("i")] public Assets.Model.Gameplay.Messages.Data.GlobalMessageShowModeId Id;
+        [Json("l")] public int MinLevel;
+        [Json("r")] public int DaysAfterRegistration;
     }
 
     public class TechnologySettings

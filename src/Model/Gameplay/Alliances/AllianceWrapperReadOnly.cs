@@ -44,6 +44,7 @@ namespace Assets.Model.Gameplay.Alliances
             Towers = new AllianceTowerWrapper();
             City = new AllianceCityWrapper(user, wrapper);
             Missions = new AllianceMissionWrapper(UserAllianceData);
+            Chat = new AllianceChatWrapper();
         }
 
         /// <summary>
@@ -58,6 +59,7 @@ namespace Assets.Model.Gameplay.Alliances
             ((IAllianceWrapper)Towers).UpdateImpl(alliance);
             ((IAllianceWrapper)City).UpdateImpl(alliance);
             ((IAllianceWrapper)Missions).UpdateImpl(alliance);
+            ((IAllianceWrapper)Chat).UpdateImpl(alliance);
             OnChanged.Enqueue();
         }
 
@@ -77,6 +79,7 @@ namespace Assets.Model.Gameplay.Alliances
         public AllianceTowerWrapperReadOnly Towers { get; private set; }
         public AllianceCityWrapperReadonly City { get; private set; }
         public AllianceMissionWrapper Missions { get; private set; }
+        public AllianceChatWrapper Chat { get; private set; }
 
         public int SegmentId { get { return Alliance.SegmentId; } }
         /// <summary>

@@ -26,8 +26,9 @@ namespace Assets.Model.Gameplay.Alliances.Data {
         [Json("p")] public AlliancePermissionData PermissionData;
         [Json("l")] public DateTime? LastTimeRenamed;
         [Json("ac")] public AllianceCityData AllianceCityData;
-        // Key chosen in the style of the sibling keys; no copy shows it.
+        // Keys chosen in the style of the sibling keys; no copy shows them.
         [Json("ms")] public List<AllianceMission> Missions;
+        [Json("cr")] public Dictionary<int, Assets.Model.Base.Gameplay.Chat.AllianceChatRoomData> ChatRooms;
 
         public void Update(UserEditContext user, AllianceGameData other) {
             Revision = other.Revision;
@@ -44,6 +45,7 @@ namespace Assets.Model.Gameplay.Alliances.Data {
             AcademyData = other.AcademyData;
             EventData = other.EventData;
             Missions = other.Missions;
+            ChatRooms = other.ChatRooms;
             // These four parts are merged in place through their own Update methods.
             UpdatableUtils.Update(user, ref MembershipData, other.MembershipData);
             UpdatableUtils.Update(user, ref KnownAllianceData, other.KnownAllianceData);

@@ -35,6 +35,43 @@ namespace Assets.Model.Gameplay.Messages.Data
 
         [Json("d")]
         public DiscussionAction Discussion;
+
+        /// <summary>
+        /// When the message opens by itself at sign-in.
+        /// </summary>
+        // Key chosen in the style of the sibling keys; no copy shows it.
+        [Json("m")]
+        public ShowOnLoginMode ShowMode;
+    }
+
+    // The numbers of both enums are this build's choice; no copy holds them. A message with no
+    // show mode (0) never opens by itself.
+    public enum ShowOnLoginMode
+    {
+        Show = 1,
+        ShowIfNotRead = 2,
+        ShowOnFirst = 3,
+        ShowOnFirstIfNotRead = 4
+    }
+
+    /// <summary>
+    /// How the sign-in picks the announcement to open: by each message's own show mode, once a
+    /// day, or by the user's group of the News test.
+    /// </summary>
+    public enum GlobalMessageShowModeId
+    {
+        ByMessage = 1,
+        OnceADay = 2,
+        AbTest = 3
+    }
+
+    /// <summary>
+    /// An announcement with its position in the wrapper's GlobalMessages.
+    /// </summary>
+    public class MessagePair
+    {
+        public int Index;
+        public GlobalMessage Message;
     }
 
     public class ClientAction

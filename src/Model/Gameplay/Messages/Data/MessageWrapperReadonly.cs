@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using Assets.Model.Base.Common.AbTests;
 using Assets.Model.Base.Gameplay.Messages;
+using Assets.Model.Common.Settings;
 using Assets.Model.Common.Events;
 using Assets.Model.Gameplay.Messages.Commands;
 using Assets.Model.Gameplay.Technologies;
@@ -191,6 +193,135 @@ namespace Assets.Model.Gameplay.Messages.Data
             if (GameData.GlobalMessagesData == null)
                 return true;
             return !GameData.GlobalMessagesData.UnreadMessageIds.Contains(message.Id);
+        }
+
+        public MessagePair GetShowingMessage()
+        {
+            GlobalMessageShowModeSettings settings = AppModel.Settings.Features.GlobalMessageShowMode;
+
+            GlobalMessageShowModeId id = settings.Id;
+            // In AbTest mode the user's News group decides between per-message rules and the
+            // once-a-day rule.
+            if (id == GlobalMessageShowModeId.AbTest)
+                id = AppModel.AbTest.IsUserInGroup(AbTestGroupId.News)
+                         ? GlobalMessageShowModeId.ByMessage
+                         : GlobalMessageShowModeId.OnceADay;
+
+            switch (id)
+            {
+                case GlobalMessageShowModeId.ByMessage:
+                    return ByMessage();
+                case GlobalMessageShowModeId.OnceADay:
+                    return OnceADay(settings.MinLevel, settings.DaysAfterRegistration);
+
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// Scans newest first (highest Id) and returns the first message whose own show mode allows
+        /// it now. Index keeps the position in the original GlobalMessages list.
+        /// </summary>
+        private MessagePair ByMessage()
+        {
+            List<MessagePair> messagePairs = GlobalMessages.Select((m, i) => new MessagePair
+                                                                       {
+                                                                           Index = i,
+                                                                           Message = m
+                                                                       }).OrderByDescending(p => p.Message.Id).ToList();
+
+            foreach (MessagePair messagePair in messagePairs)
+            {
+                bool firstSignIn = UserReadContext.Current.Stats.IsFirstSignInToday;
+                bool isRead = IsRead(messagePair.Message);
+
+                switch (messagePair.Message.ShowMode)
+                {
+                    case ShowOnLoginMode.Show:
+                        return messagePair;
+
+                    case ShowOnLoginMode.ShowIfNotRead:
+                        if (!isRead)
+                            return messagePair;
+                        break;
+
+                    case ShowOnLoginMode.ShowOnFirst:
+                        if (firstSignIn)
+                            return messagePair;
+                        break;
+
+                    case ShowOnLoginMode.ShowOnFirstIfNotRead:
+                        if (firstSignIn && !isRead)
+                            return messagePair;
+                        break;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// If everything is already read, it falls back to the per-message rules, so Show messages
+        /// can still appear. Otherwise it shows the oldest unread message, only on the first
+        /// sign-in of the day and only once the level and account-age limits are met.
+        /// </summary>
+        private MessagePair OnceADay(int minLevel, int daysAfterRegistration)
+        {
+            MessagePair notReadMessage = GetNotReadMessage();
+            if (notReadMessage == null)
+                return ByMessage();
+
+            if (!UserReadContext.Current.Stats.IsFirstSignInToday)
+                return null;
+
+            int level = GameData.Account.Level;
+            TimeSpan difference = AppModel.ServerTime.UtcNow - UserReadContext.Current.Stats.RegistratinTime;
+
+            // TimeSpan.Days truncates, so with daysAfterRegistration = 3, 3 days 23 hours counts
+            // as 3 and passes, while 2 days 23 hours counts as 2 and fails.
+            if (level < minLevel || difference.Days < daysAfterRegistration)
+                return null;
+
+            return notReadMessage;
+        }
+
+        /// <summary>
+        /// Picks the unread message with the lowest Id, that is the oldest. On equal Ids the first
+        /// one in the list wins, because only a strictly smaller Id replaces it.
+        /// </summary>
+        private MessagePair GetNotReadMessage()
+        {
+            int index = 0;
+            GlobalMessage globalMessage = null;
+            int i;
+
+            for (i = 0; i < GlobalMessages.Count; i++)
+            {
+                GlobalMessage message = GlobalMessages[i];
+                if (IsRead(message))
+                    continue;;
+
+                if (globalMessage == null)
+                {
+                    index = i;
+                    globalMessage = message;
+                }
+                else if (globalMessage.Id > message.Id)
+                {
+                    index = i;
+                    globalMessage = message;
+                }
+            }
+
+            if (globalMessage == null)
+                return null;
+
+            return new MessagePair
+                       {
+                           Index = index,
+                           Message = globalMessage
+                       };
         }
 
         public void ProcessBattle(Message message)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
 
@@ -30,9 +31,33 @@ namespace Assets.Model.Gameplay.Users.Notes
           });
     }
 
+    /// <summary>
+    /// Without updateNotes the notes only come back in the response and the shared cache keeps
+    /// its own, as for users of another cluster.
+    /// </summary>
+    public UserGetNotesCmd(IEnumerable<string> userSocialIds, bool updateNotes)
+      : this(userSocialIds)
+    {
+      _updateNotes = updateNotes;
+    }
+
+    private readonly bool _updateNotes = true;
+
+    /// <summary>
+    /// Sends the request to the first segment of the given cluster instead of the current one.
+    /// </summary>
+    public UserGetNotesCmd SetCluster(int clusterId)
+    {
+      var clusters = AppModel.Settings.AuthServer.Clusters;
+      var cluster = clusters != null ? clusters.FirstOrDefault(c => c.Id == clusterId) : null;
+      if (cluster != null && cluster.SegmentAddresses != null && cluster.SegmentAddresses.Count > 0)
+        Request.SetAddress(cluster.SegmentAddresses[0]);
+      return this;
+    }
+
     protected override void OnOk(Output result)
     {
-      if (result != null && result.Notes != null)
+      if (_updateNotes && result != null && result.Notes != null)
       {
         AppModel.UserNotes.Update(result.Notes);
       }
