@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using Assets.Model.Base.Gameplay.Chat;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Localization;
 using Assets.Model.Common.ProfanityFilter;
@@ -30,6 +31,11 @@ namespace Assets.Model.Gameplay.Chat
         private long _knownMessageId;
 
         private readonly Dictionary<string, ChatRoom> _rooms = new Dictionary<string, ChatRoom>();
+
+        public static readonly TimeSpan BanInfoTimeout = TimeSpan.FromMinutes(1);
+
+        private readonly object _syncObject = new object();
+        private readonly Dictionary<string, BanRoomInfo> _roomBanInfos = new Dictionary<string, BanRoomInfo>(StringComparer.OrdinalIgnoreCase);
 
         public EventNoExcept OnChatUpdated = new EventNoExcept(null);
 
@@ -452,5 +458,41 @@ namespace Assets.Model.Gameplay.Chat
         {
             return room == null ? 0 : room.NewMessagesCount;
         }
+
+        #region Ban management
+
+        public BanRoomInfo GetBanInfo(string id)
+        {
+            if (string.IsNullOrEmpty(id))
+            {
+                return null;
+            }
+
+            lock (_syncObject)
+            {
+                BanRoomInfo result;
+                return _roomBanInfos.TryGetValue(id, out result) ? result : null;
+            }
+        }
+
+        public void UpdateBanInfos(Dictionary<string, BanRoomInfo> infos)
+        {
+            if (infos == null)
+            {
+                return;
+            }
+
+            lock (_syncObject)
+            {
+                foreach (var pair in infos)
+                {
+                    var roomId = pair.Key;
+                    var info = pair.Value;
+                    _roomBanInfos[roomId] = info;
+                }
+            }
+        }
+
+        #endregion
     }
 }

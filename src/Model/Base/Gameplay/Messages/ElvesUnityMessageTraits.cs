@@ -21,7 +21,7 @@ namespace Assets.Model.Base.Gameplay.Messages
         ///  Collaboration:   3
         ///  Miscellaneous:   4
         /// </summary>
-        public int GetGroupId(Data.Message message)
+        public int GetGroupId(Message message)
         {
             long? refUserId = message.Header.RefUserId;
             MessageTypeId messageTypeId = message.Body.TypeId;
