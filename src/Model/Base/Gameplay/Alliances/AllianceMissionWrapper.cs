@@ -67,6 +67,13 @@ namespace Assets.Model.Base.Gameplay.Alliances
             return mission.UsersProgress != null && mission.UsersProgress.TryGetValue(userId, out points) ? points : 0;
         }
 
+        public void RemoveUserAllianceMission(long allianceId, long id)
+        {
+            if (_userAllianceData.Missions != null)
+                _userAllianceData.Missions.RemoveAll(m => m.AllianceId == allianceId && m.Id == id);
+            OnChanged.Enqueue();
+        }
+
         public AllianceMissionForUser GetUserAllianceMission(long allianceId, long id)
         {
             return _userAllianceData.Missions == null
