@@ -1,6 +1,7 @@
 using System.Linq;
 using JetBrains.Annotations;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using Assets.Model.Gameplay.Alliances.Data;
 
 namespace Assets.Model.Gameplay.Alliances
@@ -57,13 +58,16 @@ namespace Assets.Model.Gameplay.Alliances
             }
         }
 
-        public IEnumerable<long> OccupiedTowerIds
+        /// <summary>
+        /// A read-only list, empty when there is no tower data.
+        /// </summary>
+        public ReadOnlyCollection<long> OccupiedTowerIds
         {
             get
             {
-                return GameData.TowerData == null
-                    ? Enumerable.Empty<long>()
-                    : GetCollection(GameData.TowerData.OccupiedTowerIds);
+                return GameData.TowerData == null || GameData.TowerData.OccupiedTowerIds == null
+                    ? new List<long>().AsReadOnly()
+                    : GameData.TowerData.OccupiedTowerIds.AsReadOnly();
             }
         }
 

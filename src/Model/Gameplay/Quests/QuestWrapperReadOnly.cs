@@ -517,6 +517,40 @@ namespace Assets.Model.Gameplay.Quests
                                             });
         }
 
+        /// <summary>
+        /// The categories that have their own place and never count as temporary quests.
+        /// </summary>
+        private static readonly QuestCategoryId[] IgnoredCategories = new[]
+        {
+            QuestCategoryId.Daily,
+            QuestCategoryId.FirstDeposit,
+            QuestCategoryId.GlobalMission,
+            QuestCategoryId.PvP,
+            QuestCategoryId.GiftBoxes,
+            QuestCategoryId.Treasure,
+            QuestCategoryId.GiftDiscount,
+            QuestCategoryId.DynamicMine
+        };
+
+        public IEnumerable<QuestState> GetTemporaryQuests(bool considerCompleted)
+        {
+            return OpenedStates.Where(state =>
+            {
+                if (state.TimeDeadline == null)
+                    return false;
+                if (!considerCompleted && state.StateId == QuestStateId.Completed)
+                    return false;
+                Quest quest;
+                if (!Quests.TryGetValue(state.QuestId, out quest))
+                    return false;
+                // Varia prototypes are kept out of the temporary list even when they have a
+                // deadline.
+                if (IsVariaCategory(state))
+                    return false;
+                return !IgnoredCategories.Contains(quest.CategoryId) && IsQuestCompatibleWithPlatform(quest);
+            });
+        }
+
         public IEnumerable<QuestState> GetTutorialQuests()
         {
             return GetQuests(QuestCategoryId.Tutorial);
@@ -648,7 +682,7 @@ namespace Assets.Model.Gameplay.Quests
             return minQuestAchievement;
         }
 
-        private StatsTypeId? GetAchievementType(QuestState state)
+        public StatsTypeId? GetAchievementType(QuestState state)
         {
             if (state.Completions == null || state.Completions.Count <= 0)
                 return null;

@@ -98,7 +98,7 @@ namespace Assets.Model.Gameplay.Users
     /// With forNextLevel the points are for the next level to be built, one further if a level is
     /// already in progress; past the last saleable level it returns 0.
     /// </summary>
-    public int GetPoints(SceneObject sceneObject, bool forNextLevel)
+    public int GetPoints(SceneObject sceneObject, bool forNextLevel = true)
     {
       if (sceneObject == null)
       {
