@@ -13,9 +13,21 @@ namespace Assets.Model.Gameplay.Alliances.Notes
 			Init("GetAllianceNotes", ids);
 		}
 
+		/// <summary>
+		/// Without updateNotes the notes only come back in the response, as UserGetNotesCmd does.
+		/// </summary>
+		public AllianceGetNotesCmd(List<long> ids, bool updateNotes)
+			: this(ids)
+		{
+			_updateNotes = updateNotes;
+		}
+
+		private readonly bool _updateNotes = true;
+
 		protected override void OnOk(List<AllianceNote> result)
 		{
-			AppModel.AllianceNotes.Update(result);
+			if (_updateNotes)
+				AppModel.AllianceNotes.Update(result);
 		}
 	}
 }
