@@ -497,10 +497,15 @@ namespace Assets.Model.Gameplay.Quests
 
         public IEnumerable<QuestState> GetTemporaryQuests()
         {
+            return GetTemporaryQuests(false);
+        }
+
+        public IEnumerable<QuestState> GetTemporaryQuests(bool considerCompleted)
+        {
             return OpenedStates.Where(state =>
                                             {
                                                 Quest quest;
-                                                if (state.TimeDeadline != null && state.StateId != QuestStateId.Completed)
+                                                if (state.TimeDeadline != null && (considerCompleted || state.StateId != QuestStateId.Completed))
                                                 {
                                                     if (Quests.TryGetValue(state.QuestId, out quest))
                                                     {
@@ -515,40 +520,6 @@ namespace Assets.Model.Gameplay.Quests
                                                 }
                                                 return false;
                                             });
-        }
-
-        /// <summary>
-        /// The categories that have their own place and never count as temporary quests.
-        /// </summary>
-        private static readonly QuestCategoryId[] IgnoredCategories = new[]
-        {
-            QuestCategoryId.Daily,
-            QuestCategoryId.FirstDeposit,
-            QuestCategoryId.GlobalMission,
-            QuestCategoryId.PvP,
-            QuestCategoryId.GiftBoxes,
-            QuestCategoryId.Treasure,
-            QuestCategoryId.GiftDiscount,
-            QuestCategoryId.DynamicMine
-        };
-
-        public IEnumerable<QuestState> GetTemporaryQuests(bool considerCompleted)
-        {
-            return OpenedStates.Where(state =>
-            {
-                if (state.TimeDeadline == null)
-                    return false;
-                if (!considerCompleted && state.StateId == QuestStateId.Completed)
-                    return false;
-                Quest quest;
-                if (!Quests.TryGetValue(state.QuestId, out quest))
-                    return false;
-                // Varia prototypes are kept out of the temporary list even when they have a
-                // deadline.
-                if (IsVariaCategory(state))
-                    return false;
-                return !IgnoredCategories.Contains(quest.CategoryId) && IsQuestCompatibleWithPlatform(quest);
-            });
         }
 
         public IEnumerable<QuestState> GetTutorialQuests()

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using Assets.Model.Network.GameServer;
 using Assets.Serialization;
 
@@ -32,8 +31,8 @@ namespace Assets.Model.Gameplay.Users.Notes
     }
 
     /// <summary>
-    /// Without updateNotes the notes only come back in the response and the shared cache keeps
-    /// its own, as for users of another cluster.
+    /// With updateNotes false the notes are only handed to the caller (for a user of another
+    /// cluster or session), not put in the shared cache.
     /// </summary>
     public UserGetNotesCmd(IEnumerable<string> userSocialIds, bool updateNotes)
       : this(userSocialIds)
@@ -42,18 +41,6 @@ namespace Assets.Model.Gameplay.Users.Notes
     }
 
     private readonly bool _updateNotes = true;
-
-    /// <summary>
-    /// Sends the request to the first segment of the given cluster instead of the current one.
-    /// </summary>
-    public UserGetNotesCmd SetCluster(int clusterId)
-    {
-      var clusters = AppModel.Settings.AuthServer.Clusters;
-      var cluster = clusters != null ? clusters.FirstOrDefault(c => c.Id == clusterId) : null;
-      if (cluster != null && cluster.SegmentAddresses != null && cluster.SegmentAddresses.Count > 0)
-        Request.SetAddress(cluster.SegmentAddresses[0]);
-      return this;
-    }
 
     protected override void OnOk(Output result)
     {
