@@ -1,16 +1,10 @@
 using System;
 using System.Collections.Generic;
+using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Serialization;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Data
 {
-    // The numbers are this build's choice; no copy holds them.
-    public enum AllianceMissionState
-    {
-        InProgress = 1,
-        Completed = 2
-    }
-
     /// <summary>
     /// A mission the whole alliance works on: its members gather points of one kind until DateTo;
     /// each step of the static step table reached is a reward.
