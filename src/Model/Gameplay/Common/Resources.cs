@@ -8,7 +8,7 @@ namespace Assets.Model.Gameplay.Common
     using UnityEngine;
 
     /// <summary>
-    /// A mutable bundle of six resource amounts. Instance methods change the object in place, while
+    /// A mutable bundle of seven resource amounts. Instance methods change the object in place, while
     /// the static overloads work on a clone.
     /// </summary>
     public class Resources
@@ -43,6 +43,10 @@ namespace Assets.Model.Gameplay.Common
 
         [Json("b")]
         public double BlackCrystals;
+
+        // The key "ci" is this build's choice (no copy holds it).
+        [Json("ci")]
+        public double ConstructionItems;
 
         public Resources()
         {
@@ -104,6 +108,8 @@ namespace Assets.Model.Gameplay.Common
                     return FromBiochips(amount);
                 case ResourceTypeId.BlackCrystals:
                     return FromBlackCrystals(amount);
+                case ResourceTypeId.ConstructionItems:
+                    return new Resources { ConstructionItems = amount };
                 default:
                     throw new ArgumentOutOfRangeException("typeId");
             }
@@ -128,6 +134,8 @@ namespace Assets.Model.Gameplay.Common
                     return this.Biochips;
                 case ResourceTypeId.BlackCrystals:
                     return this.BlackCrystals;
+                case ResourceTypeId.ConstructionItems:
+                    return this.ConstructionItems;
                 default:
                     return 0;
             }
@@ -139,7 +147,7 @@ namespace Assets.Model.Gameplay.Common
         public bool MoreThenOneResource()
         {
             var count = 0;
-            foreach (var value in new[] { this.GoldMoney, this.Money, this.Uranium, this.Titanite, this.Biochips, this.BlackCrystals })
+            foreach (var value in new[] { this.GoldMoney, this.Money, this.Uranium, this.Titanite, this.Biochips, this.BlackCrystals, this.ConstructionItems })
             {
                 if (value > 0)
                     count++;
@@ -183,6 +191,11 @@ namespace Assets.Model.Gameplay.Common
                 return ResourceTypeId.BlackCrystals;
             }
 
+            if (this.ConstructionItems > 0)
+            {
+                return ResourceTypeId.ConstructionItems;
+            }
+
             throw new ArgumentOutOfRangeException("typeId");
         }
 
@@ -214,7 +227,7 @@ namespace Assets.Model.Gameplay.Common
                 this.Uranium, 
                 this.Titanite, 
                 this.Biochips, 
-                this.BlackCrystals);
+                this.BlackCrystals) { ConstructionItems = this.ConstructionItems };
         }
 
         public override string ToString()
@@ -306,6 +319,11 @@ namespace Assets.Model.Gameplay.Common
                 return this.BlackCrystals;
             }
 
+            if (this.ConstructionItems > 0)
+            {
+                return this.ConstructionItems;
+            }
+
             return 0;
         }
 
@@ -318,7 +336,8 @@ namespace Assets.Model.Gameplay.Common
             return this.GoldMoney.Equals(other.GoldMoney)
                    && this.Money.Equals(other.Money)
                    && this.Uranium.Equals(other.Uranium) && this.Titanite.Equals(other.Titanite) 
-                   && this.Biochips.Equals(other.Biochips) && this.BlackCrystals.Equals(other.BlackCrystals);
+                   && this.Biochips.Equals(other.Biochips) && this.BlackCrystals.Equals(other.BlackCrystals)
+                   && this.ConstructionItems.Equals(other.ConstructionItems);
         }
 
         public bool NotEquals(Resources other)
@@ -354,7 +373,8 @@ namespace Assets.Model.Gameplay.Common
                    && (Math.Abs(r.Titanite) < double.Epsilon || this.Titanite >= r.Titanite)
                    && (Math.Abs(r.Money) < double.Epsilon || this.Money >= r.Money)
                    && (Math.Abs(r.Biochips) < double.Epsilon || this.Biochips >= r.Biochips) 
-                   && (Math.Abs(r.BlackCrystals) < double.Epsilon || this.BlackCrystals >= r.BlackCrystals);
+                   && (Math.Abs(r.BlackCrystals) < double.Epsilon || this.BlackCrystals >= r.BlackCrystals)
+                   && (Math.Abs(r.ConstructionItems) < double.Epsilon || this.ConstructionItems >= r.ConstructionItems);
         }
         
         /// <summary>
@@ -431,6 +451,7 @@ namespace Assets.Model.Gameplay.Common
             this.Titanite += sign * r.Titanite;
             this.Biochips += sign * r.Biochips;
             this.BlackCrystals += sign * r.BlackCrystals;
+            this.ConstructionItems += sign * r.ConstructionItems;
 
             return this;
         }
@@ -510,6 +531,7 @@ namespace Assets.Model.Gameplay.Common
             this.Titanite *= k;
             this.Biochips *= k;
             this.BlackCrystals *= k;
+            this.ConstructionItems *= k;
         }
 
         /// <summary>
@@ -540,6 +562,7 @@ namespace Assets.Model.Gameplay.Common
             this.Titanite = Math.Floor(this.Titanite);
             this.Biochips = Math.Floor(this.Biochips);
             this.BlackCrystals = Math.Floor(this.BlackCrystals);
+            this.ConstructionItems = Math.Floor(this.ConstructionItems);
         }
 
         public void Round()
@@ -551,6 +574,7 @@ namespace Assets.Model.Gameplay.Common
             this.Titanite = Math.Round(this.Titanite);
             this.Biochips = Math.Round(this.Biochips);
             this.BlackCrystals = Math.Round(this.BlackCrystals);
+            this.ConstructionItems = Math.Round(this.ConstructionItems);
         }
 
         /// <summary>
@@ -622,7 +646,7 @@ namespace Assets.Model.Gameplay.Common
         /// </summary>
         public double Capacity()
         {
-            return this.GoldMoney + this.Money + this.Uranium + this.Titanite + this.Biochips + this.BlackCrystals;
+            return this.GoldMoney + this.Money + this.Uranium + this.Titanite + this.Biochips + this.BlackCrystals + this.ConstructionItems;
         }
 
         public bool IsInvalid()
@@ -633,7 +657,8 @@ namespace Assets.Model.Gameplay.Common
         public bool IsNaN()
         {
             return double.IsNaN(this.GoldMoney) || double.IsNaN(this.Money) || double.IsNaN(this.Titanite)
-                   || double.IsNaN(this.Uranium) || double.IsNaN(this.Biochips) || double.IsNaN(this.BlackCrystals);
+                   || double.IsNaN(this.Uranium) || double.IsNaN(this.Biochips) || double.IsNaN(this.BlackCrystals)
+                   || double.IsNaN(this.ConstructionItems);
         }
 
         /// <summary>
@@ -654,7 +679,7 @@ namespace Assets.Model.Gameplay.Common
         {
             // Gold and money are not checked, so a negative amount of either still counts as
             // valid.
-            return this.Uranium < 0 || this.Titanite < 0 || this.Biochips < 0 || this.BlackCrystals < 0;
+            return this.Uranium < 0 || this.Titanite < 0 || this.Biochips < 0 || this.BlackCrystals < 0 || this.ConstructionItems < 0;
         }
 
         public bool IsEmpty()
@@ -687,7 +712,7 @@ namespace Assets.Model.Gameplay.Common
 
         public override int GetHashCode()
         {
-            // Combines the same six fields as Equals, so equal bundles hash equally. The objects
+            // Combines the same seven fields as Equals, so equal bundles hash equally. The objects
             // are mutable, so don't change one while it is a dictionary key.
             int hashCode = this.GoldMoney.GetHashCode();
             hashCode = (hashCode * 397) ^ this.Money.GetHashCode();
@@ -695,6 +720,7 @@ namespace Assets.Model.Gameplay.Common
             hashCode = (hashCode * 397) ^ this.Titanite.GetHashCode();
             hashCode = (hashCode * 397) ^ this.Biochips.GetHashCode();
             hashCode = (hashCode * 397) ^ this.BlackCrystals.GetHashCode();
+            hashCode = (hashCode * 397) ^ this.ConstructionItems.GetHashCode();
             return hashCode;
         }
     }

@@ -32,6 +32,9 @@ namespace Assets.Model.Gameplay.Gems
         
         public List<SceneObject> Gems => GameData.GemData.Gems;
         public List<SceneObject> ActiveGems => GameData.GemData.ActiveGems;
+
+        /// <summary>Slots opened for gems; null when the server keeps no list.</summary>
+        public List<int> ActivatedSlots => HasData ? GameData.GemData.ActivatedSlots : null;
         
         /// <summary>
         /// Searches the inventory only; use GetActive for slotted gems. Returns null when the id is

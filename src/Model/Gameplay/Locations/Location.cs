@@ -34,6 +34,11 @@ namespace Assets.Model.Gameplay.Locations
             return 0;
         }
 
+        public bool IsMine
+        {
+            get { return GameData != null && GameData.MineData != null; }
+        }
+
         public bool IsDinamicMine
         {
             get { return GameData != null && GameData.MineData != null && GameData.MineData.DynamicMineData != null; }

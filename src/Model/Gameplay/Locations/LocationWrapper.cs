@@ -1,11 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Model.Common.Errors;
 using Assets.Model.Common.Events;
+using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Locations.Mines;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Gameplay.SectorScene;
 using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Troops;
+using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Users.Notes;
@@ -23,18 +28,20 @@ namespace Assets.Model.Gameplay.Locations
         public List<Location> CachedLocations { get; private set; }
         public int CachedRadarLevel { get; protected set; }
         public List<long> CachedRadarLocationsIds { get; protected set; }
-        public DateTime LastUpdate { get; protected set; }
+        public DateTime RadarLocationsLastUpdate { get; protected set; }
 
         public UserEvent RadarLocationLoaded = new UserEvent("LocationWrapper.RadarLocationLoaded");
         public UserEvent LocationsChanged = new UserEvent("LocationWrapper.LocationsChanged");
 
         protected UserAccount AccountData;
+        protected UserGameData GameData;
         protected SectorWrapper Sector;
 
         protected LocationWrapperReadOnly(User user, SectorWrapper sector)
         {
             CachedLocations = new List<Location>();
             CachedRadarLevel = 0;
+            GameData = user.GameData.MustBeUpdatable();
             AccountData = user.GameData.Account.MustBeUpdatable();
             Sector = sector;
         }
@@ -351,6 +358,168 @@ namespace Assets.Model.Gameplay.Locations
             var penalty = baseDistancePenalty + levelDifference;
             return penalty;
         }
+
+        #region Dynamic mines
+
+        public bool CheckDynamicMine(long locationId)
+        {
+            var location = this[locationId];
+            if (location == null || !CheckDynamicMine(location))
+                return false;
+            return true;
+        }
+
+        public bool CheckDynamicMine(Location location)
+        {
+            // Finalized mines never count as dynamic, even when dynamic data is present.
+            if (location.GameData.Finalized)
+                return false;
+            if (location.GameData.MineData == null || location.GameData.MineData.DynamicMineData == null)
+                return false;
+            return true;
+        }
+
+        public bool CheckDynamicMine(LocationNote location)
+        {
+            if (location.Finalized)
+                return false;
+            if (location.MineInfo == null ||!location.MineInfo.IsDynamic)
+                return false;
+            return true;
+        }
+
+        public double GetDynamicMineSpped(Location location)
+        {
+            if (!CheckDynamicMine(location))
+                return 0;
+
+            return location.GameData.MineData.DynamicMineData.MiningSpeed;
+        }
+
+        public double GetDynamicMineMaxCollectedCapacity(Location location)
+        {
+            return GetDynamicMineMaxCollectedCapacity(location, GetOccupiedDynamicMineUnit(location));
+        }
+
+        public double GetDynamicMineMaxCollectedCapacity(Location location, Unit occupantUnit)
+        {
+            if (occupantUnit == null)
+                return 0;
+
+            var resourceAmount = location.GameData.MineData.DynamicMineData.Resources;
+            var bonusByTroopsType = location.GameData.MineData.DynamicMineData.CapacityBonusByTroopsTypeId;
+            var coeffs = AppModel.Settings.Features.DynamicMines.GetDynamicMinesResourcesCoeffs();
+
+            if (occupantUnit.TroopsPayload == null || occupantUnit.TroopsPayload.Troops == null)
+                return 0;
+
+            var troops = occupantUnit.TroopsPayload.Troops;
+
+            // Capacity is what the occupant's troops can carry, with Money used when the resource type
+            // is missing, then capped at what the mine still holds.
+            var capacityAndResootceTypeId = troops.GetTroopsCapacity(
+                bonusByTroopsType, location.GameData.MineData.ResourceTypeId ?? ResourceTypeId.Money, coeffs);
+            return Math.Min(capacityAndResootceTypeId, resourceAmount);
+        }
+
+        public double GetDynamicMineCollectedResources(Location location)
+        {
+            if (!CheckDynamicMine(location))
+                return 0;
+
+            var occupantUnit = GetOccupiedDynamicMineUnit(location);
+            if (occupantUnit == null)
+                return 0;
+
+            var speed = GetDynamicMineSpped(location);
+            // A dynamic mine with zero speed is treated as bad data and throws.
+            if (speed == 0)
+                throw new ClientLogicException("Mining speed is 0");
+
+            // Uses the user's normalization time rather than the live server clock, so the figure
+            // matches the last normalized state.
+            var serverNowTime = GameData.NormalizationTime;
+            var miningDelay = AppModel.Settings.Features.DynamicMines.GetMiningDelayHours();
+            var occupationTime = location.GameData.OccupationStartTime ?? default(DateTime);
+
+            // Nothing is mined during the configured delay after occupation starts.
+            if (serverNowTime - occupationTime <= TimeSpan.FromHours(miningDelay))
+                return 0;
+
+            var maxCollectedCapacity = GetDynamicMineMaxCollectedCapacity(location, occupantUnit);
+            var passedHours = (serverNowTime - occupationTime - TimeSpan.FromHours(miningDelay)).TotalHours;
+
+            // Floored to whole units and capped at the capacity, e.g. 10.5 hours at 3 per hour with
+            // capacity 40 gives 31.
+            return Math.Floor(Math.Min(maxCollectedCapacity, passedHours * speed));
+        }
+
+        public Unit GetOccupiedDynamicMineUnit(Location location)
+        {
+            if (!CheckDynamicMine(location) || !location.GameData.OccupantUserId.HasValue)
+                return null;
+
+            var occupantUserId = location.GameData.OccupantUserId.Value;
+
+            // The occupant unit is looked up in this user's own world data.
+            var occupantUnit = GameData.WorldData.Units.FirstOrDefault(u =>
+                u.StateInTargetSector != null && u.OwnerUserId == occupantUserId && u.TargetLocationId == location.Id);
+
+            return occupantUnit;
+        }
+
+        public DateTime? GetDynamicMineCollectionStopTime(Location location, out Resources collectedResources, out bool exhausted)
+        {
+            if (!CheckDynamicMine(location))
+            {
+                collectedResources = null;
+                exhausted = false;
+                return null;
+            }
+
+            var mineData = location.GameData.MineData;
+            var occupantUnit = GetOccupiedDynamicMineUnit(location);
+            if (occupantUnit == null || occupantUnit.TroopsPayload == null || occupantUnit.TroopsPayload.Troops == null)
+            {
+                collectedResources = null;
+                // Without an occupying unit, the mine counts as exhausted only when its resources are
+                // exactly zero.
+                exhausted = location.GameData.MineData.DynamicMineData.Resources == 0;
+                return null;
+            }
+
+            var troops = occupantUnit.TroopsPayload.Troops;
+
+            double resources = mineData.DynamicMineData.Resources;
+            var speed = location.GameData.MineData.DynamicMineData.MiningSpeed;
+            if (speed == 0)
+                throw new ClientLogicException("Mining speed is zero");
+
+            var troopsBonus = location.GameData.MineData.DynamicMineData.CapacityBonusByTroopsTypeId;
+            var currentCapacity = Math.Floor(Math.Min(
+                troops.GetTroopsCapacity(troopsBonus, mineData.ResourceTypeId ?? ResourceTypeId.Money, AppModel.Settings.Features.DynamicMines.GetDynamicMinesResourcesCoeffs()), resources
+            ));
+
+            collectedResources = Resources.FromType(mineData.ResourceTypeId ?? ResourceTypeId.Money, currentCapacity);
+
+            // Exhausted when the troops can carry everything left in the mine.
+            exhausted = resources == currentCapacity;
+
+            // With no capacity there is nothing to mine, so the stop time is the occupation start,
+            // which may be null.
+            if (currentCapacity == 0)
+                return location.GameData.OccupationStartTime;
+
+            var miningTime = currentCapacity / speed;
+            var miningDelay = AppModel.Settings.Features.DynamicMines.GetMiningDelayHours();
+            var occupationTime = location.GameData.OccupationStartTime ?? default(DateTime);
+
+            // Stop time is occupation start plus the delay plus capacity over speed, e.g. 30 units at
+            // 3 per hour with a 2-hour delay gives start + 12 hours.
+            return occupationTime.AddHours(miningTime + miningDelay);
+        }
+
+        #endregion
     }
 
     public class LocationWrapper : LocationWrapperReadOnly
@@ -377,17 +546,20 @@ namespace Assets.Model.Gameplay.Locations
             LocationsChanged.Enqueue();
         }
 
-        public void UpdateRadarLocations(int radarLevel, MapOutput mapOutput)
+        public void UpdateRadarLocations(int radarLevel, MapOutput mapOutput, bool fromCache = false)
         {
             // The notes are updated before the event fires, so listeners see the new notes.
             AppModel.LocationNotes.Update(mapOutput.LocationNotes);
             AppModel.UserNotes.Update(mapOutput.UserNotes);
 
-            var locationIds = mapOutput.LocationNotes.Select(l => l.Id).ToList();
-
-            CachedRadarLevel = radarLevel;
-            CachedRadarLocationsIds = locationIds;
-            LastUpdate = AppModel.ServerTime.UtcNow;
+            // Cached replies still refresh the notes but keep the radar level, id list and update
+            // time unchanged.
+            if (!fromCache)
+            {
+                CachedRadarLevel = radarLevel;
+                CachedRadarLocationsIds = mapOutput.LocationNotes.Select(l => l.Id).ToList();
+                RadarLocationsLastUpdate = AppModel.ServerTime.UtcNow;
+            }
 
             RadarLocationLoaded.Enqueue();
         }

@@ -586,6 +586,13 @@ namespace Assets.Model.Gameplay.Misc
                     "ui-notification-AntigenSent");
         }
 
+        public void TradingUnitSent()
+        {
+            EnqueueNotification(
+                    UiNotificationTypeId.TradingUnitSent,
+                    "ui-notification-TradingUnitSent");
+        }
+
         public void MineResourcesCollected() {
             EnqueueNotification(
                     UiNotificationTypeId.MineResourcesCollected,

@@ -114,6 +114,7 @@ namespace Assets.Model.Gameplay.Misc
 		SessionChestReceived,
 		AllianceMissionChestReceived,
 		AllianceAchievementBonusReceived,
-		CharacterChanged
+		CharacterChanged,
+		TradingUnitSent
 	}
 }

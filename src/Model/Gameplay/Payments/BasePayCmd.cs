@@ -121,6 +121,9 @@ namespace Assets.Model.Gameplay.Payments
 		[Json("i")]
 		public string ProductId;
 
+		[Json("z")]
+		public int PricePackId;
+
 		[Json("g")]
 		public long GoldMoney;
 

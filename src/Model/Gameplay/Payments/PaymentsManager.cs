@@ -39,6 +39,14 @@ namespace Assets.Model.Gameplay.Payments
         }
 
         /// <summary>
+        /// The products the bank shows to this user.
+        /// </summary>
+        public List<IapProduct> GetVisibleProducts(UserReadContext user)
+        {
+            return VisibleProducts;
+        }
+
+        /// <summary>
         /// Takes the products the game server sells, as sign-in returns them.
         /// </summary>
         public void LoadStore(List<IapProduct> products)

@@ -53,6 +53,14 @@ namespace Assets.Model.Gameplay.Raids
       }
     }
 
+    /// <summary>
+    /// Raid locations on the map that are not closed yet.
+    /// </summary>
+    public int GetActiveRaidLocationsCount()
+    {
+      return Locations == null ? 0 : Locations.Count(l => !l.Closed);
+    }
+
     public int MaxWonLevel
     {
       get { return GameData.RaidData == null ? 0 : GameData.RaidData.MaxWonLevel; }

@@ -1,8 +1,11 @@
 namespace Assets.Model.Gameplay.ResourcesConversion
 {
+  using System;
   using System.Diagnostics.CodeAnalysis;
+  using Assets.Model.Base.Gameplay.Effects;
   using Assets.Model.Common.Events;
   using Assets.Model.Gameplay.Misc;
+  using Assets.Model.Gameplay.Normalization;
   using Assets.Model.Gameplay.ResourcesConversion.Data;
   using Assets.Model.Gameplay.Users;
   using Assets.Model.Gameplay.Users.Data;
@@ -12,6 +15,7 @@ namespace Assets.Model.Gameplay.ResourcesConversion
     protected UserGameData GameData;
     protected NotificationsWrapper Notifications;
     protected ResourceWrapper Resources;
+    protected EffectWrapperReadonly Effect;
 
     /// <summary>
     /// Any event can occur
@@ -20,13 +24,14 @@ namespace Assets.Model.Gameplay.ResourcesConversion
       new UserEvent("ResourcesConversionJob.ResourcesConversionJobChanged");
 
     protected ResourcesConversionWrapperReadOnly(User user, ResourceWrapper resources,
-                                                 NotificationsWrapper notifications)
+                                                 NotificationsWrapper notifications, EffectWrapperReadonly effect)
     {
       // Keeps the user's game data, which must be updatable because the writable wrapper assigns
       // through it.
       GameData = user.GameData.MustBeUpdatable();
       Notifications = notifications;
       Resources = resources;
+      Effect = effect;
     }
 
     public bool HasData
@@ -44,8 +49,8 @@ namespace Assets.Model.Gameplay.ResourcesConversion
   public class ResourcesConversionWrapper : ResourcesConversionWrapperReadOnly
   {
     public ResourcesConversionWrapper(User user, ResourceWrapper resources,
-                                      NotificationsWrapper notifications)
-      : base(user, resources, notifications) {}
+                                      NotificationsWrapper notifications, EffectWrapperReadonly effect)
+      : base(user, resources, notifications, effect) {}
 
     public new ResourcesConversionJob CurrentJob
     {
@@ -84,6 +89,30 @@ namespace Assets.Model.Gameplay.ResourcesConversion
     {
       Resources.Substract(job.OutResources);
       GameData.ResourcesConversionData.CurrentJob = job;
+    }
+
+    public void UpdateJobsAcceleration(DateTime time)
+    {
+      if (!AppModel.Settings.Features.Dragon.Enabled)
+        return;
+      double oldAcceleration = GameData.ResourcesConversionData.CurrentAcceleration;
+      double newAcceleration = Effect.GetPowerEffect(EffectTypeId.DragonBiochipConversionSpeed);
+      if (newAcceleration == oldAcceleration)
+        return;
+      // Remaining time scales by (100 + old) / (100 + new). For example, going from 0 to 25
+      // gives a ratio of 1.25, so 100 s left becomes 80 s.
+      var diff = (100 + newAcceleration) / (100 + oldAcceleration);
+      var job = GameData.ResourcesConversionData.CurrentJob;
+      if (job != null && job.ConversionFinishTime != null)
+      {
+        var remainingTime = job.ConversionFinishTime.Value;
+        // Only the span after the given time is rescaled.
+        var newRemainingTime = time.AddTicks((long)((remainingTime.Ticks - time.Ticks) * (1 / diff)));
+        job.ConversionFinishTime = Normalizer.NormalizeTime(newRemainingTime);
+      }
+      // Stored after rescaling, so the next change compares against the rate the finish
+      // time now reflects.
+      GameData.ResourcesConversionData.CurrentAcceleration = newAcceleration;
     }
   }
 }

@@ -95,6 +95,25 @@ namespace Assets.Model.Gameplay.SectorScene
 		}
 
 		/// <summary>
+		/// Collects a resource building that has something in its store. False when there is
+		/// nothing to collect; true with null resources when the user's storage is full.
+		/// </summary>
+		public bool TryClickResourceBuilding(SceneObject building, out Resources resources)
+		{
+			resources = null;
+			if (!CanClickResourceBuilding(building))
+				return false;
+			resources = ClickResourceBuilding(building);
+			return true;
+		}
+
+		public bool TryClickResourceBuilding(SceneObject building)
+		{
+			Resources resources;
+			return TryClickResourceBuilding(building, out resources);
+		}
+
+		/// <summary>
 		/// At most one entry per building: repeat clicks add to the collected total and keep the
 		/// first click id.
 		/// </summary>

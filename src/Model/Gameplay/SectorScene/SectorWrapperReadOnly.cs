@@ -74,6 +74,15 @@ namespace Assets.Model.Gameplay.SectorScene
 
         #region buildings
 
+        /// <summary>
+        /// A building whose own store holds resources that a click can collect.
+        /// </summary>
+        public bool CanClickResourceBuilding(SceneObject so)
+        {
+            return so != null && so.IsBuilding && so.BuildingInfo.LocalStorage != null
+                   && so.BuildingInfo.LocalStorage.GetAny() > 0;
+        }
+
         public SceneObject GetBuilding(long id)
         {
             return Scene.SceneObjects.FirstOrDefault(o => o.Id == id);
@@ -89,6 +98,12 @@ namespace Assets.Model.Gameplay.SectorScene
         public SceneObject GetBuildingByType(int typeId)
         {
             return Scene.SceneObjects.FirstOrDefault(o => o.TypeId == typeId);
+        }
+
+        /// <summary>The first building of the type at minLevel or higher; null when none is.</summary>
+        public SceneObject GetBuildingByType(int typeId, int minLevel)
+        {
+            return GetBuildings(typeId, minLevel).FirstOrDefault();
         }
 
         public IEnumerable<SceneObject> GetBuildings(int typeId, int minLevel)

@@ -19,6 +19,7 @@ namespace Assets.Model.Gameplay.Skills
 	public abstract class SkillWrapperReadOnly
 	{
 		protected readonly UserGameData GameData;
+		public readonly Dictionary<int, int> SkillsToDiscard = new Dictionary<int, int>();
 
 		public readonly UserEvent<Skill> OnChanged = new UserEvent<Skill>("Skills.OnChanged");
 

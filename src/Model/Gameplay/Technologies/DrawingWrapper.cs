@@ -32,6 +32,11 @@ namespace Assets.Model.Gameplay.Technologies
             return Data.Drawings.FirstOrDefault(so => so.TypeId == typeId);
         }
 
+        public SceneObject Get(int typeId)
+        {
+            return GetDrawing(typeId);
+        }
+
         public bool HasCompleteDrawing(int typeId)
         {
             return Data.Drawings.Any(drawing => drawing.TypeId == typeId && drawing.Level == 1);

@@ -15,6 +15,12 @@ namespace Assets.Model.Gameplay.Troops
         AllUnitsInAllianceCity = 10,
         AllyUnitInAllianceCity = 11,
         None,
-        LowRangUnitsInEmitter
+        LowRangUnitsInEmitter,
+
+        // Names the later garrison lists use for the categories above.
+        EmitterGarrisonYoursAllyTroopFilter = AllyUnitInEmitter,
+        EmitterGarrisonYoursTroopFilter = AllUnitsInEmitter,
+        AllianceCityGarrisonOwnersTroopFilter = AllyUnitInAllianceCity,
+        AllianceCityGarrisonYoursTroopFilter = AllUnitsInAllianceCity
     }
 }

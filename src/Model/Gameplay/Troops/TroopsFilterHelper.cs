@@ -25,6 +25,7 @@ namespace Assets.Model.Gameplay.Troops
             public long? UnitId;
             public long? TargetId;
             public MapObjectTypeId MapObjTypeId;
+            public int? TowerUnitSlotId;
         }
 
         public struct Filter

@@ -162,6 +162,11 @@ namespace Assets.Model.Gameplay.Troops
             return type == typeId;
         }
 
+        public static bool IsRed(this TroopsTypeId typeId)
+        {
+            return typeId >= TroopsTypeId.RedUnit1 && typeId <= TroopsTypeId.RedUnit6;
+        }
+
         public static bool IsRegular(this TroopsTypeId typeId)
         {
             TroopsTypeId type = ToRegular(typeId);

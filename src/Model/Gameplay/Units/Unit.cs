@@ -37,6 +37,12 @@ namespace Assets.Model.Gameplay.Units
             get { return TargetUserId < 0; }
         }
 
+        /// <summary>The id of the targeted map location, or null when the target is a player.</summary>
+        public long? TargetLocationId
+        {
+            get { return TargetIsLocation ? -TargetUserId : (long?)null; }
+        }
+
         /// <summary>
         /// Copies the server copy of the unit over this one; the arrival checks must run before the
         /// states are overwritten, because they compare the old state with the new one.

@@ -574,6 +574,44 @@ namespace Assets.Model.Gameplay.Units
                                                    (u.StateMovingForward != null || u.StateCanceling != null));
         }
 
+        /// <summary>
+        /// Other players' reinforcements on their way to this user (the incoming ally troops).
+        /// </summary>
+        public int GetMovingReinforcementCount()
+        {
+            return GetUnits(UnitFilterTypeId.Troops, UnitFilterStateId.Incoming, UnitFilterOwnerId.Ally, TroopsOrderId.Reinforcement).Count;
+        }
+
+        /// <summary>
+        /// Other players' caravans on their way to this user.
+        /// </summary>
+        public int GetForeignCaravansCount()
+        {
+            return GetUnits(UnitFilterTypeId.Trading, UnitFilterStateId.Incoming, UnitFilterOwnerId.Ally).Count;
+        }
+
+        /// <summary>
+        /// How many mines this user's occupation troops hold or are heading to; with
+        /// exceptLocation the given mine is not counted.
+        /// </summary>
+        public int GetOccupationMineTargetsCount(long locationId, bool exceptLocation)
+        {
+            return this.WorldData.Units
+                .Where(u => u.OwnerUserId == AppModel.UserId && u.TargetIsLocation && u.TroopsPayload != null
+                            && u.TroopsPayload.Order == TroopsOrderId.Occupation
+                            && (u.StateInTargetSector != null || u.StateMovingForward != null))
+                .Select(u => u.TargetLocationId.Value)
+                .Where(id => !exceptLocation || id != locationId)
+                .Distinct()
+                .Count();
+        }
+
+        public bool IsCancelable(long unitId)
+        {
+            var unit = GetUnit(unitId);
+            return unit != null && unit.IsCancelable;
+        }
+
         public int GetMovingReconCount()
         {
             return this.GetMovingRecon().Count();

@@ -111,7 +111,8 @@ namespace Assets.Model.Gameplay.Users
             GameSettings = new GameSettingsWrapper(user);
             Notifications = new NotificationsWrapper(user, this);
             LoyalityProgram = new LoyalityProgramWrapper(user, this);
-            ResourcesConversion = new ResourcesConversionWrapper(user, Resources, Notifications);
+            Effect = new EffectWrapper(user);
+            ResourcesConversion = new ResourcesConversionWrapper(user, Resources, Notifications, Effect);
             Vip = new VipWrapper(user, this);
             Invitation = new InvitationWrapper(user);
             Gem = new GemWrapper(user);
@@ -121,7 +122,6 @@ namespace Assets.Model.Gameplay.Users
             Map = new MapWrapper(user);
             Character = new CharacterWrapper(user);
             Triggers = new TriggerWrapper(user);
-            Effect = new EffectWrapper(user);
             Dragon = new DragonWrapper(user, Effect, Resources, GlobalEvents);
             Bluelight = new BluelightWrapper(user);
             Inventory = new InventoryWrapper(user, Technologies);

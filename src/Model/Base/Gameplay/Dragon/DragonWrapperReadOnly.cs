@@ -243,6 +243,11 @@ namespace Assets.Model.Base.Gameplay.Dragon
             return DragonData.Resources.CanSubstract(resources);
         }
 
+        public bool IsEnoughResources(DragonResources resources)
+        {
+            return IsEnough(resources);
+        }
+
         public bool IsActive()
         {
             // Active only while the finish time is later than the game data's normalization time,

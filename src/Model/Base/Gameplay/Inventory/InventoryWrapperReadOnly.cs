@@ -18,6 +18,7 @@ using Assets.Model.Gameplay.Users;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Inventory.Data;
 using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 namespace Assets.Model.Base.Gameplay.Inventory
 {
     public abstract class InventoryWrapperReadOnly
@@ -59,6 +60,19 @@ namespace Assets.Model.Base.Gameplay.Inventory
         {
             // Returns null rather than an empty sequence when there is no data.
             get { return HasData ? Inventory.InventoryItemsById.Values : null; }
+        }
+
+        /// <summary>
+        /// The black market items the user owns that belong to the inventory: keys and chests.
+        /// </summary>
+        public IEnumerable<BlackMarketItem> GetInventoryItemsBlackMarket()
+        {
+            var blackMarketData = GameData.BlackMarketData;
+            if (blackMarketData == null || blackMarketData.BlackMarketItems == null)
+                return Enumerable.Empty<BlackMarketItem>();
+            return blackMarketData.BlackMarketItems
+                .Select(item => StaticData.Current.BlackMarketData.GetType((int)item.Id))
+                .Where(type => type != null && (type.InventoryKeyData != null || type.IsInventoryChestItem));
         }
 
         public SealedInventoryItemData GetSealedDataById(Int64 id)

@@ -65,6 +65,14 @@ namespace Assets.Model.Base.Gameplay.Map
             return (X * 397) ^ Y;
         }
 
+        /// <summary>Straight-line distance in map cells.</summary>
+        public double GetDistance(MapPos other)
+        {
+            double a = other.X - X;
+            double b = other.Y - Y;
+            return Math.Sqrt(a * a + b * b);
+        }
+
         public override string ToString()
         {
             return string.Format("X: {0}, Y: {1}", X, Y);

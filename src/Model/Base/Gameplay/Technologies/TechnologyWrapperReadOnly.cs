@@ -4,6 +4,7 @@ using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.Model.Common.Events;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
@@ -140,6 +141,7 @@ namespace Assets.Model.Base.Gameplay.Technologies
                 if (bonus == null) continue;
                 result.SingleLimit += bonus.SingleLimit;
                 result.CooperativeMineLimit += bonus.CooperativeMineLimit;
+                result.AllianceCityLimit += bonus.AllianceCityLimit;
                 if (bonus.EmitterLimits == null) continue;
                 if (bonus.EmitterLimits.Length > result.EmitterLimits.Length)
                     System.Array.Resize(ref result.EmitterLimits, bonus.EmitterLimits.Length);
@@ -182,6 +184,24 @@ namespace Assets.Model.Base.Gameplay.Technologies
                     bonus += value;
             }
             return 1 + bonus / 100;
+        }
+
+        /// <summary>
+        /// What a dynamic mine yields an hour for this user: the learned technologies' mining
+        /// speeds for the mine's resource (money when the mine names none).
+        /// </summary>
+        public double GetDynamicMineMiningSpeed(Assets.Model.Gameplay.Locations.Notes.LocationNote note)
+        {
+            var typeId = note.MineInfo == null || note.MineInfo.ResourceTypeId == null
+                ? ResourceTypeId.Money
+                : note.MineInfo.ResourceTypeId.Value;
+            double speed = 0;
+            foreach (var levelInfo in GetLearnedLevelInfos())
+            {
+                if (levelInfo.DynamicResourceMiningSpeedPerHour != null)
+                    speed += levelInfo.DynamicResourceMiningSpeedPerHour.FromType(typeId);
+            }
+            return speed;
         }
 
         private IEnumerable<TechnologyLevelInfo> GetLearnedLevelInfos()

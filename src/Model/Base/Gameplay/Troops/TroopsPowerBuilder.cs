@@ -5,7 +5,7 @@ using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Static;
-using TroopsStatsByGroupDictionary = System.Collections.Generic.Dictionary<int, Assets.Model.Gameplay.Alliances.Data.TroopsStats>;
+using TroopsStatsByGroupDictionary = System.Collections.Generic.Dictionary<Assets.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId, Assets.Model.Gameplay.Alliances.Data.TroopsStats>;
 
 namespace Assets.Model.Base.Gameplay.Troops
 {
@@ -155,14 +155,15 @@ namespace Assets.Model.Base.Gameplay.Troops
                                             (stats.IntelligencePowerByGroup = new TroopsStatsByGroupDictionary()) :
                                             throw new ArgumentException(
                                                 string.Format("Unknow troops kind {0}", kind))));
-            if (!byGroupStats.ContainsKey(groupId))
+            var group = (TroopsGroupId)groupId;
+            if (!byGroupStats.ContainsKey(group))
             {
-                byGroupStats.Add(groupId, new TroopsStats { Count = count, Power = power });
+                byGroupStats.Add(group, new TroopsStats { Count = count, Power = power });
             }
             else
             {
-                byGroupStats[groupId].Count += count;
-                byGroupStats[groupId].Power += power;
+                byGroupStats[group].Count += count;
+                byGroupStats[group].Power += power;
             }
         }
 
@@ -207,7 +208,7 @@ namespace Assets.Model.Base.Gameplay.Troops
         private static TroopsStatsByGroupDictionary NewPowerStatsByGroups()
         {
             return new TroopsStatsByGroupDictionary
-                       { { 0, new TroopsStats() }, { 4, new TroopsStats() }, { 2, new TroopsStats() }, { 6, new TroopsStats() } };
+                       { { (TroopsGroupId)0, new TroopsStats() }, { (TroopsGroupId)4, new TroopsStats() }, { (TroopsGroupId)2, new TroopsStats() }, { (TroopsGroupId)6, new TroopsStats() } };
         }
 
         #endregion

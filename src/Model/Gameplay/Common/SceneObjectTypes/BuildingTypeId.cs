@@ -344,6 +344,8 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes
         public const int SiderisLab = BuildingIdGunTurrets;
         public const int Warehouse = BuildingIdWarehouse;
         public const int Bank = BuildingIdBank;
+        public const int CommandCenter = BuildingIdCommandCenter;
+        public const int SpecialObject_00Radar = BuildingIdIndustrialRadar;
 
         #endregion
 

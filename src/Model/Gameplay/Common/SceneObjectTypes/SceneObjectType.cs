@@ -5,7 +5,7 @@ using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Common.SceneObjectTypes
 {
-    public class SceneObjectType
+    public partial class SceneObjectType
     {
         public bool IsTechnology { get { return TechnologyInfo != null; } }
 
@@ -14,6 +14,8 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes
         public bool IsTroop { get { return TroopsInfo != null; } }
 
         public bool IsGem { get { return GemInfo != null; } }
+
+        public bool IsInventoryItem { get { return InventoryItemInfo != null; } }
 
         [Json("i")]
         public int Id;

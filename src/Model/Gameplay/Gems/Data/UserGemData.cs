@@ -21,6 +21,9 @@ namespace Assets.Model.Gameplay.Gems.Data
         [Json("s")]
         public int? ActiveGemsCount;
 
+        [Json("l")]
+        public List<int> ActivatedSlots;
+
         public UserGemData() { }
 
         /// <summary>
@@ -33,6 +36,7 @@ namespace Assets.Model.Gameplay.Gems.Data
             UpdatableUtils.Update(user, ref ActiveGems, other.ActiveGems, (t, o) => t.Id == o.Id);
             NextObjectId = other.NextObjectId;
             ActiveGemsCount = other.ActiveGemsCount;
+            ActivatedSlots = other.ActivatedSlots;
             user.Gem.OnChanged.Enqueue();
         }
 
@@ -44,6 +48,7 @@ namespace Assets.Model.Gameplay.Gems.Data
             hash = hash * 397 ^ ActiveGems.CalcHash(g => g.CalcHash());
             // A null slot count contributes 0.
             hash = hash * 397 ^ (ActiveGemsCount.HasValue ? ActiveGemsCount.GetHashCode() : 0);
+            hash = hash * 397 ^ (ActivatedSlots == null ? 0 : ActivatedSlots.CalcHash(i => i));
             return hash;
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Model.Gameplay.Alliances;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Static;
@@ -35,6 +36,15 @@ namespace Assets.Model.Gameplay.Locations.Towers
 		[Json("o")] public List<TroopsTransfer> TroopsTransferHistory;
 
 		[Json("n")] public long Number;
+
+		// The key "us" is this build's choice (no copy holds it).
+		[Json("us")] public List<TowerUnitSlot> UnitSlots;
+
+		/// <summary>Null when the tower has no slot with this id.</summary>
+		public TowerUnitSlot GetUnitSlot(int slotId)
+		{
+			return UnitSlots == null ? null : UnitSlots.FirstOrDefault(s => s.SlotId == slotId);
+		}
 
 		/// <summary>
 		/// Newest entry first. Only the newest ResourceTransferHistoryMaxCount entries are kept;

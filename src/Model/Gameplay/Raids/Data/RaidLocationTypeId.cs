@@ -128,6 +128,13 @@ namespace Assets.Model.Gameplay.Raids.Data
 
 		AttackingLocation24,
 
-		DefensiveLocation24
+		DefensiveLocation24,
+
+		// The numbers are this build's choice (no copy holds them), above DefensiveLocation24 (60).
+		Defensive5 = 100,
+
+		Defensive6,
+
+		Defensive7
 	}
 }

@@ -62,6 +62,9 @@ namespace Assets.Model.Gameplay.ResourcesConversion.Data
     [Json("i")]
     public long NextJobId;
 
+    [Json("a")]
+    public double CurrentAcceleration;
+
     [Json("c")]
     public ResourcesConversionJob CurrentJob;
 
@@ -72,6 +75,7 @@ namespace Assets.Model.Gameplay.ResourcesConversion.Data
     public void Update(UserEditContext user, UserResourcesConversionData other)
     {
       NextJobId = other.NextJobId;
+      CurrentAcceleration = other.CurrentAcceleration;
 
       if (CurrentJob == null && other.CurrentJob != null || CurrentJob != null && other.CurrentJob == null)
       {
@@ -86,6 +90,7 @@ namespace Assets.Model.Gameplay.ResourcesConversion.Data
       unchecked
       {
         int hashCode = NextJobId.GetHashCode();
+        hashCode = (hashCode * 397) ^ CurrentAcceleration.GetHashCode();
         hashCode = (hashCode * 397) ^ (CurrentJob != null ? CurrentJob.GetHashCode() : 0);
         return hashCode;
       }

@@ -204,6 +204,20 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket
                 return dailyData.UsedBlackMarketItemResetDailyCount;
             }
         }
+
+        public int GetPackItemsCount(BlackMarketPackType typeId)
+        {
+            UserBlackMarketData blackMarketData = GameData.BlackMarketData;
+            if (blackMarketData == null || blackMarketData.CountByBlackMarketPackType == null)
+            {
+                return 0;
+            }
+            int value;
+            // On a missing key TryGetValue leaves value at 0, so an unknown pack type reads as
+            // zero stock.
+            blackMarketData.CountByBlackMarketPackType.TryGetValue((int)typeId, out value);
+            return value;
+        }
     }
 
     public class BlackMarketWrapper : BlackMarketWrapperReadOnly

@@ -30,6 +30,10 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket
         [Json("by")]
         public List<UserBlackMarketItem> BlackMarketItems;
 
+        // Owned pack items by BlackMarketPackType; the key "pk" is this build's choice (no copy holds it).
+        [Json("pk")]
+        public Dictionary<int, int> CountByBlackMarketPackType;
+
         public void Update(UserEditContext user, UserBlackMarketData other)
         {
             StrategyTroopsPurchasesCount = other.StrategyTroopsPurchasesCount;
@@ -40,6 +44,7 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket
             // The collections are shared by reference with the incoming object.
             BoughtCountBySceneObjectTypeId = other.BoughtCountBySceneObjectTypeId;
             BlackMarketItems = other.BlackMarketItems;
+            CountByBlackMarketPackType = other.CountByBlackMarketPackType;
             // Listeners are notified even when nothing changed.
             user.BlackMarket.ItemsChanged.Enqueue();
         }
@@ -58,6 +63,7 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket
             result = result*397 ^ CaravansCapacityPurchasesCount;
             result = result * 397 ^ UpdatableUtils.CalcHash(BoughtCountBySceneObjectTypeId, kvp => (kvp.Key*397) ^ kvp.Value);
             result = result * 397 ^ UpdatableUtils.CalcHash(BlackMarketItems, item => item.GetHashCode());
+            result = result * 397 ^ UpdatableUtils.CalcHash(CountByBlackMarketPackType, kvp => (kvp.Key*397) ^ kvp.Value);
 
             return result;
         }

@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.Linq;
 using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Locations.Towers;
 using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Static.Data
@@ -35,5 +38,27 @@ namespace Assets.Model.Gameplay.Static.Data
 
 		[Json("z")]
 		public double AntigenTransferPenaltyPerTowerLevel;
+
+		/// <summary>
+		/// Defender slots for each tower level, indexed by level - 1. The key "us" is this build's
+		/// choice (no copy holds it).
+		/// </summary>
+		[Json("us")]
+		public List<TowerUnitSlotInfo>[] TowerUnitSlotsByLevel;
+
+		public TowerUnitSlotInfo GetUnitSlot(int levelId, int slotId)
+		{
+			if (TowerUnitSlotsByLevel == null || levelId < 0 || levelId >= TowerUnitSlotsByLevel.Length
+			    || TowerUnitSlotsByLevel[levelId] == null)
+				return null;
+			return TowerUnitSlotsByLevel[levelId].FirstOrDefault(s => s.Id == slotId);
+		}
+
+		public TowerUnitSlotInfo GetUnitSlotById(int slotId)
+		{
+			if (TowerUnitSlotsByLevel == null)
+				return null;
+			return TowerUnitSlotsByLevel.Where(l => l != null).SelectMany(l => l).FirstOrDefault(s => s.Id == slotId);
+		}
 	}
 }

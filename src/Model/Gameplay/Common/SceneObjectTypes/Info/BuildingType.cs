@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Serialization;
 
 namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info
@@ -62,6 +63,18 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info
         public bool IsResource
         {
             get { return GroupId == BuildingGroupId.Resource; }
+        }
+
+        /// <summary>
+        /// A resource building that keeps what it mines in its own store until collected.
+        /// </summary>
+        public bool IsMine
+        {
+            get
+            {
+                return IsResource && LevelInfos != null
+                    && LevelInfos.Any(l => l.LocalStorageLimit != null && l.LocalStorageLimit.GetAny() > 0);
+            }
         }
 
         public bool IsAdministrative
@@ -179,6 +192,19 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info
         // Какой процент юнитов будет возрожден при атаке на хомяка
         [Json("u")]
         public double? FreeLossesResurrectionPercent;
+
+        // The later client names the percent above for attacks, beside one for defence.
+        public double? FreeLossesResurrectionPercentAttack { get { return FreeLossesResurrectionPercent; } }
+
+        // The keys "ud" and "mb" are this build's choice (no copy holds them).
+        [Json("ud")]
+        public double? FreeLossesResurrectionPercentDefence;
+
+        /// <summary>
+        /// Troop type ids that go to the bunker once this level finishes producing them.
+        /// </summary>
+        [Json("mb")]
+        public List<int> TroopsMovedToBunkerAfterFinished;
 
         // Бонус к количеству ограблений
         [Json("m")]

@@ -69,6 +69,22 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info
 
         [Json("id")]
         public Dictionary<int, double> InventoryDustBonus;
+
+        // The keys "rp", "qr" and "qg" are this build's choice (no copy holds them).
+        /// <summary>
+        /// Extra resources an hour that this level adds to production.
+        /// </summary>
+        [Json("rp")]
+        public Resources ResourceProductionBonusPerHour;
+
+        /// <summary>
+        /// Bonus to daily quest resource rewards and gem drop rate, as fractions (0.25 is 25%).
+        /// </summary>
+        [Json("qr")]
+        public double DailyQuestsResourceBonuses;
+
+        [Json("qg")]
+        public double DailyQuestsGemDropRate;
     }
 
     public class MovingUnitCount
@@ -90,5 +106,9 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info
 
         [Json("e")]
         public int[] EmitterLimits;
+
+        // The key "a" is this build's choice (no copy holds it).
+        [Json("a")]
+        public int AllianceCityLimit;
     }
 }

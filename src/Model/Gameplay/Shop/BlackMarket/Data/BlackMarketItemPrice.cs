@@ -2,12 +2,21 @@ using Assets.Model.Gameplay.Common;
 
 namespace Assets.Model.Gameplay.Shop.BlackMarket.Data
 {
-    public static class BlackMarketItemPrice
+    public partial class BlackMarketItem
     {
         /// <summary>The price for this user, with the running discounts applied.</summary>
-        public static Resources GetPrice(this BlackMarketItem item, UserReadContext user)
+        public Resources GetPrice(UserReadContext user)
         {
-            return user.Shop.GetBlackMarketItemPrice(item);
+            return user.Shop.GetBlackMarketItemPrice(this);
+        }
+
+        /// <summary>The price for the signed-in user.</summary>
+        public Resources GetPrice()
+        {
+            using (var user = AppModel.ReadUserOrUseCurrent())
+            {
+                return GetPrice(user);
+            }
         }
     }
 }

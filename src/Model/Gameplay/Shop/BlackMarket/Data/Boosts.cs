@@ -255,6 +255,12 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket.Data
         /// <summary>Величина буста</summary>
         [Json("b")]
         public int BoostValue;
+
+        public ExtraFavoriteUsersBoostTypeId Id { get { return TypeId; } }
+
+        public int Amount { get { return BoostValue; } }
+
+        public int ProtoCrystalsPrice { get { return (int)Price.BlackCrystals; } }
     }
     
     /// <summary>
@@ -267,6 +273,11 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket.Data
         
         [Json("p")]
         public bool IsBought;
+
+        // The later client reads the item id under these names.
+        public int Key { get { return (int)Id; } }
+
+        public BlackMarketItemId TypeId { get { return Id; } }
 
         public UserBlackMarketItem(int id, bool isBought)
         {
