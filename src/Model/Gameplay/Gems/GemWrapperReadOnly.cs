@@ -62,6 +62,26 @@ namespace Assets.Model.Gameplay.Gems
         }
 
         /// <summary>
+        /// Sum of the attack bonuses of the active gems that affect the troop type.
+        /// </summary>
+        public double GetTroopsBonusAttack(SceneObjectType troopType)
+        {
+            if (!HasData || ActiveGems == null)
+                return 0;
+            double total = 0;
+            foreach (var gem in ActiveGems)
+            {
+                var info = gem.Type.GemInfo;
+                if (info == null || info.AffectedTypes == null || !info.AffectedTypes.Contains(troopType.Id))
+                    continue;
+                var levelInfo = info.GetLevelInfo(gem.Level);
+                if (levelInfo != null && levelInfo.Bonus != null)
+                    total += levelInfo.Bonus.AttackBonus;
+            }
+            return total;
+        }
+
+        /// <summary>
         /// Sum of the defence bonuses, against the given group, of the active gems that affect the
         /// troop type.
         /// </summary>

@@ -643,6 +643,21 @@ namespace Assets.Model.Gameplay.Shop
             return timeLeft < 51 ? timeLeft : (int?) null;
         }
 
+        public int? GetCancelTimeLeftSeconds(Assets.Model.Base.Gameplay.Dragon.Data.Ability obj)
+        {
+            if (obj == null || obj.ConstructionInfo == null || !obj.ConstructionInfo.IsInProgress)
+            {
+                return null;
+            }
+            if (obj.ConstructionInfo.ConstructionStartTime == null)
+            {
+                throw new ArgumentNullException("obj", "obj.ConstructionInfo.ConstructionStartTime == null");
+            }
+
+            int diff = (int)(AppModel.ServerTime.UtcNow - obj.ConstructionInfo.ConstructionStartTime.Value).TotalSeconds;
+            return diff < 60 ? (int?)diff : null;
+        }
+
         private static readonly ILog Log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         private static readonly TroopsTypeId[] EarlyIncubatorUnits = new[] {

@@ -744,6 +744,38 @@ namespace Assets.Model.Gameplay.Units
             return antigenProduction;
         }
 
+        public double GetAttackPower(SceneObjectType troopType)
+        {
+            var pureAttack = GetPureAttackPower(troopType);
+            double bonus = GetAttackPowerBonus(troopType);
+            // Bonuses are percentages added to a base of 100%. For example, base attack 40 with a
+            // 25 bonus gives 1.25 * 40 = 50.
+            var total = (1 + bonus / 100) * pureAttack;
+
+            return total;
+        }
+
+        public double GetAttackPowerBonus(SceneObjectType troopType)
+        {
+            var technologyBonus = GetTechnologiesBonus(troopType.Id);
+            var allianceAchivementBonus = GetAllianceAchievementAttackBonus();
+            var vipBonus = User.Vip.GetAttackBonus();
+            var gemBonus = User.Gem.GetTroopsBonusAttack(troopType);
+            var inventoryBonus = User.Inventory.GetAttackPowerBonus(troopType.Id);
+            var effectBonus = User.Effect.GetAttackPowerBonus();
+            var cityTechBonus = User.Alliance.City.Technology.GetAttackBonuses(troopType);
+
+            // All bonus sources are summed flat, so none of them multiplies another.
+            var total = technologyBonus
+                        + allianceAchivementBonus
+                        + vipBonus
+                        + gemBonus
+                        + inventoryBonus
+                        + effectBonus
+                        + cityTechBonus;
+            return total;
+        }
+
         public double GetAverageDefenderPower(SceneObjectType troopType)
         {
             // Averages over the defence groups of the first level entry. An empty list makes this

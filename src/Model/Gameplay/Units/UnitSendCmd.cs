@@ -54,7 +54,7 @@ namespace Assets.Model.Gameplay.Units
 
         private Unit _unit;
 
-        public UnitSendCmd(long ownerUserId, long targetUserId, TradingPayload tradingPayload, TroopsPayload troopsPayload, MapObjectTypeId targetTypeId = MapObjectTypeId.UserOrLocation, Troops.Troops bunkerTroops = null)
+        public UnitSendCmd(long ownerUserId, long targetUserId, TradingPayload tradingPayload, TroopsPayload troopsPayload = null, MapObjectTypeId targetTypeId = MapObjectTypeId.UserOrLocation, Troops.Troops bunkerTroops = null)
         {
             EventCategory = EventCategory.Units;
             // Ids of zero only log an error here. The command is still built.

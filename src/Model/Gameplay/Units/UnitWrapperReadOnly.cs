@@ -318,7 +318,7 @@ namespace Assets.Model.Gameplay.Units
         /// reinforcement or a return, and the target is a friend or, when this user ranks below
         /// officer, an alliance member who also ranks below officer.
         /// </summary>
-        public TimeSpan GetTimeSpan(Payloads.TroopsPayload payload, long targetId, MapObjectTypeId targetTypeId, MapPos from, MapPos to, bool includingBunkerTroops = false)
+        public TimeSpan GetTimeSpan(Payloads.TroopsPayload payload, long targetId, MapObjectTypeId targetTypeId, MapPos from, MapPos to, bool includingBunkerTroops = false, bool isDynamicMine = false)
         {
             bool fastMoving = false;
             if (targetTypeId == MapObjectTypeId.RaidLocation)
@@ -357,17 +357,17 @@ namespace Assets.Model.Gameplay.Units
                 }
             }
 
-            return this.GetTimeSpan(payload, from, to, fastMoving, includingBunkerTroops);
+            return this.GetTimeSpan(payload, from, to, fastMoving, includingBunkerTroops, isDynamicMine);
         }
 
-        public TimeSpan GetTimeSpan(Payloads.TradingPayload payload, MapPos from, MapPos to, bool fastMoving, bool includingBunkerTroops)
+        public TimeSpan GetTimeSpan(Payloads.TradingPayload payload, MapPos from, MapPos to, bool fastMoving = false, bool includingBunkerTroops = false)
         {
             return this.GetTimeSpan(from, to, payload.CaravanSpeed, fastMoving, includingBunkerTroops);
         }
 
-        private TimeSpan GetTimeSpan(Payloads.TroopsPayload payload, MapPos from, MapPos to, bool fastMoving, bool includingBunkerTroops)
+        private TimeSpan GetTimeSpan(Payloads.TroopsPayload payload, MapPos from, MapPos to, bool fastMoving, bool includingBunkerTroops, bool isDynamicMine)
         {
-            double speed = this.GetSpeed(payload);
+            double speed = this.GetSpeed(payload, isDynamicMine);
             return this.GetTimeSpan(from, to, speed, fastMoving, includingBunkerTroops);
         }
 
@@ -426,15 +426,35 @@ namespace Assets.Model.Gameplay.Units
         /// The main troops and every support contingent are folded into one minimum, so the whole
         /// payload moves at its slowest unit's speed.
         /// </summary>
-        public double GetSpeed(Payloads.TroopsPayload payload)
+        public double GetSpeed(Payloads.TroopsPayload payload, bool isDynamicMine = false)
         {
-            double speed = this.GetSpeed(payload.Troops);
+            double speed = this.GetSpeed(payload.Troops, isDynamicMine);
             if (payload.SupportTroops != null)
             {
                 foreach (Payloads.SupportTroops supportTroops in payload.SupportTroops)
                 {
-                    speed = this.GetSpeed(supportTroops.Troops, speed);
+                    speed = Math.Min(speed, this.GetSpeed(supportTroops.Troops, isDynamicMine));
                 }
+            }
+
+            return speed;
+        }
+
+        /// <summary>
+        /// The slowest member's speed. On the way to a dynamic mine each type moves at its speed
+        /// with the mine bonuses (TroopsWrapperReadOnly.GetSpeed).
+        /// </summary>
+        public double GetSpeed(Troops.Troops troops, bool isDynamicMine)
+        {
+            if (!isDynamicMine)
+            {
+                return this.GetSpeed(troops);
+            }
+
+            double speed = Double.MaxValue;
+            foreach (int troopsTypeId in troops.CountByType.Keys)
+            {
+                speed = Math.Min(speed, this.User.Troops.GetSpeed(StaticData.GetObjectType(troopsTypeId), true));
             }
 
             return speed;
@@ -675,6 +695,11 @@ namespace Assets.Model.Gameplay.Units
         /// is below -L. An upkeep that rounds to zero is never over the limit. A limit of 0 means
         /// no limit. Negative targets are locations looked up by their positive id.
         /// </summary>
+        public bool TroopsLimitIsReached(UserReadContext user, int target, Payloads.TroopsPayload payload, Troops.Troops bunkerTroops = null)
+        {
+            return TroopsLimitIsReached(target, payload, bunkerTroops);
+        }
+
         public bool TroopsLimitIsReached(int target, Payloads.TroopsPayload payload, Troops.Troops bunkerTroops = null)
         {
             LocationNote location = null;

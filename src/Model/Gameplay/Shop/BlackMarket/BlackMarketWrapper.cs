@@ -96,6 +96,11 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket
             get { return GameData.BlackMarketData == null ? null : GameData.BlackMarketData.BlackMarketItems; }
         }
 
+        public int GetItemsCount(BlackMarketItem item)
+        {
+            return GetItemsCount(item.Id);
+        }
+
         /// <summary>
         /// Counts owned copies of one item id. Returns 0 when no data exists.
         /// </summary>
