@@ -2,6 +2,7 @@ using Assets.Model.Common.Events;
 using Assets.Model.Gameplay.Gems.Data;
 using Assets.Model.Gameplay.Users;
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
@@ -66,19 +67,7 @@ namespace Assets.Model.Gameplay.Gems
         /// </summary>
         public double GetTroopsBonusAttack(SceneObjectType troopType)
         {
-            if (!HasData || ActiveGems == null)
-                return 0;
-            double total = 0;
-            foreach (var gem in ActiveGems)
-            {
-                var info = gem.Type.GemInfo;
-                if (info == null || info.AffectedTypes == null || !info.AffectedTypes.Contains(troopType.Id))
-                    continue;
-                var levelInfo = info.GetLevelInfo(gem.Level);
-                if (levelInfo != null && levelInfo.Bonus != null)
-                    total += levelInfo.Bonus.AttackBonus;
-            }
-            return total;
+            return GetActiveGemBonuses(troopType).Sum(bonus => bonus.AttackBonus);
         }
 
         /// <summary>
@@ -87,18 +76,9 @@ namespace Assets.Model.Gameplay.Gems
         /// </summary>
         public double GetTroopsBonusDefence(SceneObjectType troopType, TroopsGroupId groupId)
         {
-            if (!HasData || ActiveGems == null)
-                return 0;
             double total = 0;
-            foreach (var gem in ActiveGems)
+            foreach (var bonus in GetActiveGemBonuses(troopType))
             {
-                var info = gem.Type.GemInfo;
-                if (info == null || info.AffectedTypes == null || !info.AffectedTypes.Contains(troopType.Id))
-                    continue;
-                var levelInfo = info.GetLevelInfo(gem.Level);
-                if (levelInfo == null || levelInfo.Bonus == null)
-                    continue;
-                var bonus = levelInfo.Bonus;
                 switch (groupId)
                 {
                     case TroopsGroupId.Infantry:
@@ -120,6 +100,24 @@ namespace Assets.Model.Gameplay.Gems
                 }
             }
             return total;
+        }
+
+        /// <summary>
+        /// The bonuses, at their current level, of the active gems that affect the troop type.
+        /// </summary>
+        private IEnumerable<GemBonus> GetActiveGemBonuses(SceneObjectType troopType)
+        {
+            if (!HasData || ActiveGems == null)
+                yield break;
+            foreach (var gem in ActiveGems)
+            {
+                var info = gem.Type.GemInfo;
+                if (info == null || info.AffectedTypes == null || !info.AffectedTypes.Contains(troopType.Id))
+                    continue;
+                var levelInfo = info.GetLevelInfo(gem.Level);
+                if (levelInfo != null && levelInfo.Bonus != null)
+                    yield return levelInfo.Bonus;
+            }
         }
     }
 }

@@ -32,6 +32,14 @@ namespace Assets.Model.Gameplay.Skills.Commands
                     "Not enough resources to pay for points discard");
             }
 
+            ValidatePoints(user, input);
+        }
+
+        /// <summary>
+        /// The points must name skills that exist, are not improving and have that many levels.
+        /// </summary>
+        internal static void ValidatePoints(UserReadContext user, Input input)
+        {
             // Basic validation
             if (input.PointsBySkillTypeId.Count == 0)
             {
@@ -69,17 +77,7 @@ namespace Assets.Model.Gameplay.Skills.Commands
 
         protected override void PreEdit(UserEditContext user, Input input)
         {
-            int discardPoints = 0;
-            foreach (var pair in input.PointsBySkillTypeId)
-            {
-                Skill skill = user.Skills[pair.Key];
-                // Each skill's level drops by the points taken, and the points return to the free
-                // pool.
-                skill.ConstructionInfo.Level -= pair.Value;
-                discardPoints += pair.Value;
-            }
-
-            user.Skills.Points += discardPoints;
+            DiscardLevels(user, input, 1);
             user.Resources.Substract(_price);
             // The discard count increments after the price is charged. The price for the next
             // discard can depend on this count.
@@ -104,19 +102,28 @@ namespace Assets.Model.Gameplay.Skills.Commands
         /// </summary>
         protected override void Undo(UserEditContext user, Input input)
         {
-            int discardPoints = 0;
-            foreach (var pair in input.PointsBySkillTypeId)
-            {
-                Skill skill = user.Skills[pair.Key];
-                skill.ConstructionInfo.Level += pair.Value;
-                discardPoints += pair.Value;
-            }
-
-            user.Skills.Points -= discardPoints;
+            DiscardLevels(user, input, -1);
             user.Resources.Add(_price);
             user.Skills.PointDiscardsCount--;
 
             user.ConstructionData.UpdateAcceleration(user, user.Normalization.Time);
+        }
+
+        /// <summary>
+        /// Each skill's level drops by the points taken, and the points return to the free pool;
+        /// a sign of -1 gives them back.
+        /// </summary>
+        internal static void DiscardLevels(UserEditContext user, Input input, int sign)
+        {
+            int discardPoints = 0;
+            foreach (var pair in input.PointsBySkillTypeId)
+            {
+                Skill skill = user.Skills[pair.Key];
+                skill.ConstructionInfo.Level -= sign * pair.Value;
+                discardPoints += pair.Value;
+            }
+
+            user.Skills.Points += sign * discardPoints;
         }
 
         public class Input
