@@ -96,6 +96,11 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket
             get { return GameData.BlackMarketData == null ? null : GameData.BlackMarketData.BlackMarketItems; }
         }
 
+        public int GetItemsCount(BlackMarketItem item)
+        {
+            return GetItemsCount(item.Id);
+        }
+
         /// <summary>
         /// Counts owned copies of one item id. Returns 0 when no data exists.
         /// </summary>
@@ -203,6 +208,20 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket
 
                 return dailyData.UsedBlackMarketItemResetDailyCount;
             }
+        }
+
+        public int GetPackItemsCount(BlackMarketPackType typeId)
+        {
+            UserBlackMarketData blackMarketData = GameData.BlackMarketData;
+            if (blackMarketData == null || blackMarketData.CountByBlackMarketPackType == null)
+            {
+                return 0;
+            }
+            int value;
+            // On a missing key TryGetValue leaves value at 0, so an unknown pack type reads as
+            // zero stock.
+            blackMarketData.CountByBlackMarketPackType.TryGetValue((int)typeId, out value);
+            return value;
         }
     }
 
