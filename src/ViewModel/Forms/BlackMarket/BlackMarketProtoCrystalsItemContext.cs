@@ -20,6 +20,7 @@ using Assets.ViewModel.Popups;
 using UnityEngine;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.TechInfo;
+using Assets.ViewModel.Base.Forms.BlackMarket;
 
 namespace Assets.ViewModel.Forms.BlackMarket
 {
@@ -27,14 +28,17 @@ namespace Assets.ViewModel.Forms.BlackMarket
 	/// View model for one black-market offer paid in black crystals; exactly one of the Set methods
 	/// picks which offer it shows, and the last one called wins.
 	/// </summary>
-	public class BlackMarketProtoCrystalsItemContext : RefreshableContext
+	public class BlackMarketProtoCrystalsItemContext : RefreshableContext, ISettableContext<BlackMarketProtoCrystalsContext.ProtoCrystallsParameters>
 	{
-		private enum ItemType
+		public enum ItemType
 		{
 			CaravansBoost,
 			ExtraFavouriteUsers,
 			SkillPoints,
 			Drawing,
+			// The later list names the first two kinds so.
+			Caravan = CaravansBoost,
+			FavoriteUsers = ExtraFavouriteUsers,
 		}
 
 
@@ -57,6 +61,7 @@ namespace Assets.ViewModel.Forms.BlackMarket
 		private ExtraFavoriteUsersBoostType        _extraFavouriteUsersType;
 		private int                                _extraSkills;
 		private int                                _price;
+		private Action                             _cmdOkCallback;
 
 		
 		public BlackMarketProtoCrystalsItemContext()
@@ -111,6 +116,30 @@ namespace Assets.ViewModel.Forms.BlackMarket
 			_itemType = ItemType.Drawing;
 			MarkAsDirty();
 			return this;
+		}
+
+		/// <summary>
+		/// One offer row of the later list: the kind picks which Set runs; a drawing keeps the
+		/// callback to run once its part is bought.
+		/// </summary>
+		public void Set(BlackMarketProtoCrystalsContext.ProtoCrystallsParameters parameters)
+		{
+			_cmdOkCallback = parameters.CmdOkCallback;
+			switch (parameters.Type)
+			{
+			case ItemType.CaravansBoost:
+				SetCaravansBoost(parameters.CaravanBoost);
+				break;
+			case ItemType.ExtraFavouriteUsers:
+				SetExtraFavouriteUsers(parameters.FavoriteUsersBoost);
+				break;
+			case ItemType.SkillPoints:
+				SetSkillPoints(parameters.Count, parameters.Price);
+				break;
+			case ItemType.Drawing:
+				SetDrawing(parameters.TechId);
+				break;
+			}
 		}
 
 		protected override void Refresh(UserReadContext user)
@@ -315,6 +344,11 @@ namespace Assets.ViewModel.Forms.BlackMarket
 			new BuyBlackMarketOfferCmd(_drawingTypeId, _partNumber - 1)
 				.IfCancelledOrError(cmd => MarkAsDirty())
 				.IfStarting(command => MarkAsDirty())
+				.IfOk(cmd =>
+				{
+					if (_cmdOkCallback != null)
+						_cmdOkCallback();
+				})
 				.Execute();
 		}
 	}

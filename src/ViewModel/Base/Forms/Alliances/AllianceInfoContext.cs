@@ -201,7 +201,7 @@ namespace Assets.ViewModel.Base.Forms.Alliances
 				return;
 			}
 
-			var prevLevel = city.CityInfo.Level == AllianceCityLevel.Unavailable ? 0 : (int)city.CityInfo.Level - 1;
+			var prevLevel = city.CityInfo.Level == 0 ? 0 : city.CityInfo.Level - 1;
 
 			if (StaticData.Current.AllianceCityData == null || StaticData.Current.AllianceCityData.CityLevelInfos.Count <= prevLevel)
 			{

@@ -415,11 +415,10 @@ namespace Assets.ViewModel.Base.Forms.Boost
                     case BoostTypeId.InstantDragonAbility:
                         break;
                     case BoostTypeId.InstantTroopsQueue:
-                        // The queue total is formatted with the time zone handled, unlike the
-                        // short countdown below.
+                        // The queue total is shown in full, unlike the short countdown below.
                         var timeSpan = CurrentState.GetConstructionInfo(user).GetTotalQeueueTime(user);
                         TotalTrainingTime.Set(FormatHelper.GetDateTimeString(timeSpan,
-                            DateFormatModes.Full, handleTimeZone: true));
+                            DateFormatModes.Full));
                         return;
                     default:
                         return;

@@ -17,6 +17,7 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Base.Controls.TrophyItems;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Forms.Boost;
@@ -304,7 +305,7 @@ namespace Assets.ViewModel.Base.Forms.DailyQuests
         {
             // Owned time boosts take precedence. The gold price is fetched only when none are
             // owned, so _boostCost is set only on that path.
-            var hasTimeBoostItems = BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems, user.Normalization.Time);
+            var hasTimeBoostItems = BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems);
             if (hasTimeBoostItems)
             {
                 HasBoostItems.Set(true);

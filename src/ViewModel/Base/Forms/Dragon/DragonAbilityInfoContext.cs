@@ -280,7 +280,7 @@ namespace Assets.ViewModel.Base.Forms.Dragon
 				BoostCost.Set((int)boostCost.GoldMoney);
 				// Gold is offered directly only when the price has gold and the player owns no
 				// time boost items; otherwise the boost form is opened.
-				GoldMoneyBoost.Set(boostCost.GoldMoney > 0 && !BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems, user.Normalization.Time));
+				GoldMoneyBoost.Set(boostCost.GoldMoney > 0 && !BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems));
 			}
 			else
 			{

@@ -79,7 +79,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy
 					_isDirty = false;
 
 					var ownTowerIds = user.Alliance.Towers.OccupiedTowerIds;
-					if (ownTowerIds != null && ownTowerIds.Count > 0)
+					if (ownTowerIds != null && ownTowerIds.Count() > 0)
 					{
 						var cmd = new GetOwnLocationsCmd(ownTowerIds);
 						cmd.IfStarting(cmd1 =>
@@ -138,7 +138,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy
 				// Other alliances' towers come from notes already held on the client, so no load
 				// is needed.
 				_isDirty = false;
-				var locations = AppModel.LocationNotes.Get(l => l.TowerInfo != null && l.OccupantAllianceId == CurrentState.AllianceId);
+				var locations = AppModel.LocationNotes.Get().Where(l => l.TowerInfo != null && l.OccupantAllianceId == CurrentState.AllianceId).ToList();
 
 				ShowList.Set(locations.Count > 0);
 				EnemyNotHasEmitters.Set(!ShowList);

@@ -184,7 +184,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 			}
 			using (UserReadContext userReadContext = AppModel.ReadUserOrUseCurrent())
 			{
-				System.Collections.ObjectModel.ReadOnlyCollection<long> occupiedTowerIds = userReadContext.Alliance.Towers.OccupiedTowerIds;
+				System.Collections.Generic.IEnumerable<long> occupiedTowerIds = userReadContext.Alliance.Towers.OccupiedTowerIds;
 				// Emitters occupied by the alliance that are also in the user's cached locations.
 				// A null id list counts as none.
 				var enumerable = (occupiedTowerIds == null) ? null : from location in userReadContext.Locations.CachedLocations

@@ -69,7 +69,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters
             var loc = CurrentState.LocationRef.Get(user);
 
             var enitersIds = user.Alliance.Towers.OccupiedTowerIds;
-            if (enitersIds == null || enitersIds.Count == 0)
+            if (enitersIds == null || enitersIds.Count() == 0)
                 Emitters.Set(null);
             else
                 Emitters.Set(enitersIds.Where(l => (loc.Id != l) && user.Locations.CachedLocations.Any(location => location.Id == l && location.GameData.TowerData != null))

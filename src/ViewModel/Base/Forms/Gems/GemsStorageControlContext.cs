@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using Assets.Dependencies.Logging;
 using Assets.Model.Common.Localization;
-using Assets.Model.Base.Common.Values;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
@@ -12,7 +11,6 @@ using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Base.Gameplay.Shop.CookingShop;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
@@ -142,7 +140,7 @@ namespace Assets.ViewModel.Base.Forms.Gems
             if (StorageSate.Value == (int)State.None)
                 return;
 
-            var gemWorkshopBuilding = user.Sector.GetBuildingByType((int)ConstructionsOld.GemWorkshop);
+            var gemWorkshopBuilding = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab);
             if (gemWorkshopBuilding == null)
                 return;
             // Cached because the filter and list-building steps read the lab level without
@@ -173,10 +171,10 @@ namespace Assets.ViewModel.Base.Forms.Gems
 
             var activationTime = user.Normalization.Time;
 
-            // Keeps only gem chest ids inside the ChestOfGems to ChestOfAncientGems range that
+            // Keeps only gem chest ids inside the Gem2ChestsLvl1 to Gem2ChestsLvl3To5 range that
             // still have a nonzero active count at the current normalized time.
             var chestsKvps = user.BlackMarket.BoughtItems
-                .Where(kvp => kvp.Key >= (int)GemWorkshop.GemChestsIds.ChestOfGems && kvp.Key <= (int)GemWorkshop.GemChestsIds.ChestOfAncientGems )
+                .Where(kvp => kvp.Key >= (int)BlackMarketItemId.Gem2ChestsLvl1 && kvp.Key <= (int)BlackMarketItemId.Gem2ChestsLvl3To5)
                 .Where(kvp => kvp.Value.GetAciveCount(activationTime) > 0);
 
             chests = chestsKvps.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);

@@ -121,7 +121,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.TroopItems
 			switch (unitKind)
 			{
 				case TroopsKindId.Attacking:
-					var attackPower = (int)user.Troops.GetAttackPower(Type);
+					var attackPower = (int)user.Troops.GetAttackPower(user, Type);
 					MinValue.Set(attackPower);
 					MaxValue.Set(attackPower + (int)supportParameters.MaxAttack);
 					break;

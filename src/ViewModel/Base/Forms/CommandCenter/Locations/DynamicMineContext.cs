@@ -153,15 +153,13 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations
                     var payload = homePayload;
                     var target = mapPos;
 
-                    // The source is passed as the negated location id, and the target is the
-                    // user's own map position.
+                    // The source is passed as the negated location id; the troops return to the
+                    // user's own sector.
                     var cmd = new UnitSendCmd(AppModel.UserId,
                                               -LocationId,
                                               null,
                                               payload,
                                               MapObjectTypeId.UserOrLocation,
-                                              null,
-                                              target,
                                               null);
 
                     cmd.IfOk(c =>

@@ -101,7 +101,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations
 
 		protected virtual void SetLocations(UserReadContext user, Dictionary<long, Unit> occupiedLocations)
 		{
-			Locations.GetSetter(GetLocations(user, occupiedLocations)).Set(user);
+			Locations.GetSetter(GetLocations(user, occupiedLocations)).Set<LocationItemContext>(user);
 		}
 
 		/// <summary>
