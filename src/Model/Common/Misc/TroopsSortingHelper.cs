@@ -205,7 +205,7 @@ namespace Assets.Model.Common.Misc
             return outDictionary;
         }
 
-        public static void SelectKindIdTroops(Collection<TroopItemContext> troopsCollection, Troops troopsLimit)
+        public static void SelectKindIdTroops(IEnumerable<TroopItemContext> troopsCollection, Troops troopsLimit)
         {
             foreach (var troop in troopsCollection)
             {
@@ -223,7 +223,7 @@ namespace Assets.Model.Common.Misc
             }
         }
 
-        public static void UnSelectKindIdTroops(Collection<TroopItemContext> troopsCollection)
+        public static void UnSelectKindIdTroops(IEnumerable<TroopItemContext> troopsCollection)
         {
             foreach (var troop in troopsCollection)
             {

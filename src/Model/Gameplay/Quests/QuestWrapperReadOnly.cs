@@ -497,10 +497,15 @@ namespace Assets.Model.Gameplay.Quests
 
         public IEnumerable<QuestState> GetTemporaryQuests()
         {
+            return GetTemporaryQuests(false);
+        }
+
+        public IEnumerable<QuestState> GetTemporaryQuests(bool considerCompleted)
+        {
             return OpenedStates.Where(state =>
                                             {
                                                 Quest quest;
-                                                if (state.TimeDeadline != null && state.StateId != QuestStateId.Completed)
+                                                if (state.TimeDeadline != null && (considerCompleted || state.StateId != QuestStateId.Completed))
                                                 {
                                                     if (Quests.TryGetValue(state.QuestId, out quest))
                                                     {
@@ -648,7 +653,7 @@ namespace Assets.Model.Gameplay.Quests
             return minQuestAchievement;
         }
 
-        private StatsTypeId? GetAchievementType(QuestState state)
+        public StatsTypeId? GetAchievementType(QuestState state)
         {
             if (state.Completions == null || state.Completions.Count <= 0)
                 return null;

@@ -36,7 +36,7 @@ namespace Assets.ViewModel.Base.Forms
         /// </summary>
         public static bool RadarValidateOpend(UserReadContext user)
         {
-            var radar = user.Sector.GetBuildingByType(RadarTypeId, 0);
+            var radar = user.Sector.GetBuildingByType(RadarTypeId);
             if(radar == null)
             {
                 AppViewModel.Alerts.Open(PopupType.AlertPopup, new AlertPopupContext.State
@@ -105,7 +105,7 @@ namespace Assets.ViewModel.Base.Forms
             int? targetSlot;
             using (var user = AppModel.ReadUser())
             {
-                building = user.Sector.GetBuildingByType(buildingTypeId, 0);
+                building = user.Sector.GetBuildingByType(buildingTypeId);
                 targetSlot = user.Sector.GetTargetSlot(buildingTypeId);
             }
             if(building == null)

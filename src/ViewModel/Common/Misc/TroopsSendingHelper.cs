@@ -114,6 +114,30 @@ namespace Assets.ViewModel.Common.Misc
             return directionType == TroopsDirectionType.Back ? "forms-common-buttonReturnTroops" : "forms-common-buttonSendTroops";
         }
 
+        /// <summary>
+        /// Returns localization keys rather than text. The two known form states ignore forward.
+        /// </summary>
+        public static string GetSendButtonText(bool forward, Assets.ViewModel.Base.Forms.TroopsSending.TroopsSendingContext.FormStates state)
+        {
+            switch (state)
+            {
+                case Assets.ViewModel.Base.Forms.TroopsSending.TroopsSendingContext.FormStates.SecondState: return "forms-common-buttonSendTroops";
+                case Assets.ViewModel.Base.Forms.TroopsSending.TroopsSendingContext.FormStates.FirstState: return "forms-troopsSending-firstState-buttonText";
+            }
+
+            return forward ? "forms-common-buttonSendTroops" : "forms-common-buttonReturnTroops";
+        }
+
+        public static string GetCapabilityText(TroopsOrderId orderId, MapObjectTypeId mapObjectTypeId, long targetId)
+        {
+            return Localizer.Instance.Localize
+            (
+                GetShowCapacityFlag(orderId, mapObjectTypeId, targetId)
+                    ? "forms-troopsSending-resourceCapacity"
+                    : "forms-troopsSending-troopsAmount"
+            );
+        }
+
         public static string GetCapabilityText(TroopsOrderId orderId)
         {
             return orderId == TroopsOrderId.Robbery
@@ -619,7 +643,11 @@ namespace Assets.ViewModel.Common.Misc
             // sent.
             return filter == TroopsFilterCategories.ThisUserInOtherSector ||
                    filter == TroopsFilterCategories.ThisUserInBunker ||
-                   filter == TroopsFilterCategories.AllyUnit
+                   filter == TroopsFilterCategories.AllyUnit ||
+                   filter == TroopsFilterCategories.AllyUnitInEmitter ||
+                   filter == TroopsFilterCategories.AllUnitsInEmitter ||
+                   filter == TroopsFilterCategories.AllUnitsInAllianceCity ||
+                   filter == TroopsFilterCategories.AllyUnitInAllianceCity
                        ? TroopsDirectionType.Back
                        : TroopsDirectionType.Forvard;
         }
@@ -638,6 +666,33 @@ namespace Assets.ViewModel.Common.Misc
         {
             return (filter == TroopsFilterCategories.None ||
                     filter == TroopsFilterCategories.ThisUserAll) && (targetId != AppModel.UserId);
+        }
+
+        public static bool AreBunkerTroopsNecessaryToShow(TroopsFilterCategories filter, TroopsOrderId troopsOrderId)
+        {
+            return (filter == TroopsFilterCategories.None || filter == TroopsFilterCategories.ThisUserAll) && troopsOrderId != TroopsOrderId.Bunker && troopsOrderId != TroopsOrderId.Return;
+        }
+
+        public static TroopsPayload GetSelectedTroopsPayload(IEnumerable<TroopItemContext> troops,
+            bool? needSectorTroops, TroopsOrderId orderId, int? towerUnitSlotId)
+        {
+            Dictionary<int, long> troopsCountByType = GetSelectedTroopsDictionary(troops, needSectorTroops);
+            TroopsPayload troopsPayloadForSelection = CreateSelectedTroopsPayload(troopsCountByType, orderId, towerUnitSlotId);
+            return troopsPayloadForSelection;
+        }
+
+        private static TroopsPayload CreateSelectedTroopsPayload(Dictionary<int, long> troopsCountByType, TroopsOrderId orderId, int? towerUnitSlotId)
+        {
+            // A null count map gives a null payload, which CheckTroopsSelection treats as nothing
+            // selected.
+            if (troopsCountByType == null)
+            {
+                return null;
+            }
+
+            Troops result = GetTroops(troopsCountByType);
+            TroopsPayload troopsPayload = new TroopsPayload { Order = orderId, Troops = result, SlotId = towerUnitSlotId };
+            return troopsPayload;
         }
 
         public static TroopsPayload CreateSelectedTroopsPayload(Dictionary<int, long> troopsCountByType, TroopsOrderId orderId)
@@ -969,6 +1024,33 @@ namespace Assets.ViewModel.Common.Misc
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Splits each selected count into the part covered by existing and the excess. For
+        /// example, selected {5: 10} with existing {5: 4} gives res {5: 4} and substruction {5: 6}.
+        /// A key missing from existing gets no res entry, and its full count goes to substruction.
+        /// Zero excess adds nothing to substruction.
+        /// </summary>
+        public static void MergeDictionary(Dictionary<int, long> selected, Dictionary<int, long> existing, out Dictionary<int, long> res, out Dictionary<int, long> substruction)
+        {
+            res = new Dictionary<int, long>();
+            substruction = new Dictionary<int, long>();
+            foreach (var pair in selected)
+            {
+                long assigned = 0;
+                if (existing.ContainsKey(pair.Key))
+                {
+                    var ex = existing[pair.Key];
+                    assigned = pair.Value <= ex ? pair.Value : ex;
+                    res.Add(pair.Key, assigned);
+                }
+                var wasNotAssigned = pair.Value - assigned;
+                if (wasNotAssigned > 0)
+                {
+                    substruction.Add(pair.Key, wasNotAssigned);
+                }
+            }
         }
 
         /// <summary>

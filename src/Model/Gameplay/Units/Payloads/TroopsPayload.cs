@@ -18,6 +18,9 @@ namespace Assets.Model.Gameplay.Units.Payloads
 
         [Json("r")] public Resources Resources;
 
+        /// <summary>The tower slot the troops are sent to; null for any other target.</summary>
+        [Json("l")] public int? SlotId;
+
         /// <summary>
         /// Shallow copy: Troops, SupportTroops and Resources stay shared with the original.
         /// </summary>

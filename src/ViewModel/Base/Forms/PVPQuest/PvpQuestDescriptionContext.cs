@@ -111,7 +111,7 @@ namespace Assets.ViewModel.Base.Forms.PVPQuest
 			TimeSpan? missionTime = PvpQuestHelper.GetMissionTime(user);
 			if (missionTime.HasValue && missionTime.Value.TotalSeconds > 0.0)
 			{
-				Duration.Set(DateFormatHelper.GetDateTimeString(missionTime.Value, DateFormatModes.Full, true, false, false, false));
+				Duration.Set(DateFormatHelper.GetDateTimeString(missionTime.Value, DateFormatModes.Full, true, false));
 				return;
 			}
 			Subscriber.DisableOnNormalized();
@@ -134,7 +134,7 @@ namespace Assets.ViewModel.Base.Forms.PVPQuest
 						QuestBonuses pvpQuestReward = PvpQuestHelper.GetPvpQuestReward(completion);
 						if (pvpQuestReward != null)
 						{
-							RewardsList.Set(TrophiesHelper.GetTrophyItemContexts(pvpQuestReward, default(SourceDependedParameters)));
+							RewardsList.Set(QuestRewardHelper.CreateTrophyItemContextList(pvpQuestReward));
 						}
 					}
 				}
@@ -171,7 +171,7 @@ namespace Assets.ViewModel.Base.Forms.PVPQuest
 			TimeSpan? missionTime = PvpQuestHelper.GetMissionTime(user);
 			if (missionTime.HasValue && missionTime.Value.TotalSeconds > 0.0)
 			{
-				Duration.Set(DateFormatHelper.GetDateTimeString(missionTime.Value, DateFormatModes.Full, true, false, false, false));
+				Duration.Set(DateFormatHelper.GetDateTimeString(missionTime.Value, DateFormatModes.Full, true, false));
 			}
 		}
 

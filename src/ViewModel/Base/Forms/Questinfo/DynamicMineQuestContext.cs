@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
@@ -58,9 +59,9 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 			return null;
 		}
 		
-		protected override UserPrize GetQuestBonuses(UserReadContext user, QuestState questState, Quest quest)
+		protected override List<Trophies.Parameters> GetQuestBonuses(UserReadContext user, QuestState questState, Quest quest)
 		{
-			return QuestsHelper.GetDynamicMineQuestBonuses(user, questState);
+			return TrophiesHelper.GetTrophyItemContexts(user, QuestsHelper.GetDynamicMineQuestBonuses(user, questState));
 		}
 	}
 }

@@ -55,7 +55,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 			if (completion == null)
 				return;
 
-			RaidLocations.Set(user, GetLocationContexts(user, state, completion));
+			RaidLocations.Set(GetLocationContexts(user, state, completion), l => new RaidLocationContext().Set(user, l));
 			_demandedWonLocationLevel = completion.MaxDemandedWonLocationLevel;
 			_locationsExistence = RaidLocations != null && RaidLocations.Count > 0;
 			if (_locationsExistence)

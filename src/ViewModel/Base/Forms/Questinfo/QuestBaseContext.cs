@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
@@ -104,7 +105,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
             int? iconIndex = GetIconIndex(user, state, quest, requiredSceneObjectType);
             if (iconIndex != null) 
                 IconIndex.Set((int) iconIndex);
-            QuestReward.Set(user, TrophiesHelper.GetTrophyItemContexts(user, GetQuestBonuses(user, state, quest)));
+            QuestReward.Set(user, GetQuestBonuses(user, state, quest));
             Progress.Set(QuestStateRef);
             Text.Set(GetTitle(quest, state, requiredSceneObjectType));
             IntroText.Set(GetIntroText(quest, state));
@@ -164,11 +165,11 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
             return quest.IntroText;
         }
 
-        protected virtual UserPrize GetQuestBonuses(UserReadContext user, QuestState questState, Quest quest)
+        protected virtual List<Trophies.Parameters> GetQuestBonuses(UserReadContext user, QuestState questState, Quest quest)
         {
-            // Per-state bonuses take priority over the quest's own bonuses; null when neither
-            // exists.
-            return questState.Bonuses ?? quest.Bonuses ?? null;
+            // Per-state bonuses take priority over the quest's own bonuses; an empty list when
+            // neither exists.
+            return TrophiesHelper.GetTrophyItemContexts(user, questState.Bonuses ?? quest.Bonuses);
         }
 
         public void OnGetRewardClick()

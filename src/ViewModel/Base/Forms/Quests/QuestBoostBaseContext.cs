@@ -8,6 +8,7 @@ using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Shop.Commands;
 using Assets.Model.Gameplay.Shop.Commands;
+using BuyBoostCmd = Assets.Model.Base.Gameplay.Shop.Commands.BuyBoostCmd;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -153,7 +154,7 @@ namespace Assets.ViewModel.Base.Forms.Quests {
             // A paid boost is forced, bought directly, only when the player owns no time-boost
             // items at the current normalized time; otherwise the boost form opens so those items
             // can be used.
-            return !isFreeBoost && !BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems, user.Normalization.Time);
+            return !isFreeBoost && !BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems);
         }
 
         private void CallPaidBoost(Resources boostPrice, bool isForceBoost, BoostTypeId boostTypeId) {

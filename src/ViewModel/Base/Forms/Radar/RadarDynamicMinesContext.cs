@@ -42,7 +42,7 @@ namespace Assets.ViewModel.Base.Forms.Radar
 
         protected override void SetCollection(UserReadContext user)
         {
-            Collection.GetSetter<LocationItemContext, LocationItemContext>(GetMines(user)).Set<DynamicMineContext>(user);
+            Collection.GetSetter<LocationItemContext>(GetMines(user)).Set<DynamicMineContext>(user);
         }
 
         protected override IEnumerable<string> GetAdditionalStates(UserReadContext user)

@@ -96,7 +96,7 @@ namespace Assets.ViewModel.Base.Forms.Radar
 		{
 			// The radar is looked up by building type id 138; without it the form cannot open, so
 			// Initialize throws.
-			SceneObject radar = user.Sector.GetBuildingByType(138, 0);
+			SceneObject radar = user.Sector.GetBuildingByType(138);
 			if (radar == null)
 				throw new System.NullReferenceException(
 					"Radar building os not present on the sector. Cannot open radar form.");
@@ -357,9 +357,9 @@ namespace Assets.ViewModel.Base.Forms.Radar
 			// Locations not in the player's location list, or without an occupying unit, are built
 			// from the note alone; otherwise the item opens that unit.
 			if (location == null || !ocuppedtedUnits.ContainsKey(location.Id))
-				return ContextUtils.Make<LocationItemContext>(user, note);
+				return ContextUtils.Make<LocationItemContext, LocationNote>(user, note);
 
-			return ContextUtils.Make<LocationItemContext>(user, location).SetUnitIdToOpen(ocuppedtedUnits[location.Id].UnitId);
+			return ContextUtils.Make<LocationItemContext, Location>(user, location).SetUnitIdToOpen(ocuppedtedUnits[location.Id].UnitId);
 		}
 
 		#endregion

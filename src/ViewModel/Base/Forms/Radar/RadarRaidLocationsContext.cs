@@ -109,7 +109,7 @@ namespace Assets.ViewModel.Base.Forms.Radar
 
 		protected override void Initialize(UserReadContext user)
 		{
-			var radar = user.Sector.GetBuildingByType(138, 0);
+			var radar = user.Sector.GetBuildingByType(138);
 			if (radar == null)
 				throw new NullReferenceException(
 					"Radar building os not present on the sector. Cannot open radar form.");
@@ -184,7 +184,7 @@ namespace Assets.ViewModel.Base.Forms.Radar
 			// unchanged.
 			SearchRadius.SetLocalizedValue("forms-radar-rangeValue", info.MineRadarRadius ?? 0);
 			int foundCount;
-			Collection.Set(user, GetLocations(user, out foundCount));
+			Collection.Set(GetLocations(user, out foundCount), l => new RaidLocationContext().Set(user, l));
 
 			FoundCount.Set(foundCount);
 			FilteredCount.Set(Collection.Count);

@@ -41,7 +41,7 @@ namespace Assets.ViewModel.Base.Forms.Radar
             int currentStoryId;
             int currentStepId;
 
-            SideMissionContext.GetCurrentStory(user, out currentStoryId, out currentStepId);
+            SideMissionContext.GetCurrentStory(out currentStoryId, out currentStepId);
 
             // Only the story the user is currently on is counted; if it is absent from static data
             // the counts keep their previous values.

@@ -158,7 +158,7 @@ namespace Assets.ViewModel.Base.Forms.Radar
             var isCompleted = false;
             UserStoryInfo storyInfo;
 
-            if (SideMissionContext.GetCurrentStory(user, out userStoryId, out userStepId) &&
+            if (SideMissionContext.GetCurrentStory(out userStoryId, out userStepId) &&
                 user.Raids.StoryData != null && user.Raids.StoryData.StoryInfoById.TryGetValue(userStoryId, out storyInfo))
             {
                 isCompleted = storyInfo.CompletedStep == userStepId;

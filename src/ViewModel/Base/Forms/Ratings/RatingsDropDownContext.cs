@@ -20,7 +20,7 @@ namespace Assets.ViewModel.Base.Forms.Ratings
       set { Index = value.ToDropDownIndex(); }
     }
 
-    public override void Set(SmartIEnumerable<string> dropDownItems, int index = 0, bool useLocalization = true, bool useIndexAsDefault = true)
+    public override void Set(SmartIEnumerable<string> dropDownItems, int index = 0, bool useLocalization = true, bool useIndexAsDefault = true, bool useEmptyItem = false, bool expanded = false)
     {
       throw new System.NotSupportedException("Use overload");
     }

@@ -16,6 +16,7 @@ using Assets.Model.Base.Gameplay.SectorScene;
 using Assets.Model.Gameplay.SectorScene;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket;
 using Assets.Model.Gameplay.Shop.BlackMarket;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
@@ -133,7 +134,7 @@ namespace Assets.ViewModel.Base.Forms.SelectAvatar
 
             Price.Set((long)item.GetPrice(user).GoldMoney);
             Name.Set(item.Name);
-            var count = user.BlackMarket.GetItemsCount(item);
+            var count = user.BlackMarket.GetItemsCount(item.Id);
 
             // The form shows a localized "in stock" label; the hero variant shows the bare count.
             if (IsForm)
@@ -179,9 +180,12 @@ namespace Assets.ViewModel.Base.Forms.SelectAvatar
                 return;
             }
 
+            Assets.Model.Gameplay.Common.Resources price;
+            using (var user = AppModel.ReadUserOrUseCurrent())
+                price = item.GetPrice(user);
             MiniBankHelper.ValidatePurchase(new MiniBankHelper.Params
             {
-                Price = item.GetPrice(),
+                Price = price,
                 OnOkCallback = UseItem
             });
         }

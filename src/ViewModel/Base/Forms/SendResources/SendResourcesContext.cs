@@ -145,7 +145,7 @@ namespace Assets.ViewModel.Base.Forms.SendResources
                     // Only the id is needed, so the read context is released before the command
                     // runs; the using block disposes it again afterwards.
                     user.Dispose();
-                    var cmd = new UnitSendCmd(userId, CurrentState.TargetUserId, _payload);
+                    var cmd = new UnitSendCmd(userId, CurrentState.TargetUserId, _payload, null);
                     cmd.IfStarting(cmd1 =>
                     {
                         _sent = true;
@@ -263,7 +263,7 @@ namespace Assets.ViewModel.Base.Forms.SendResources
                 var targetPos = member.MapPos;
 
                 DeliveryTime.Set(FormatHelper.GetDateTimeString(
-                                 user.Units.GetTimeSpan(_payload, mapPos, targetPos),
+                                 user.Units.GetTimeSpan(_payload, mapPos, targetPos, false, false),
                                  DateFormatModes.Full));
             }
         }

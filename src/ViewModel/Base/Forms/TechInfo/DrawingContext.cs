@@ -133,7 +133,7 @@ using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
             // If the price cannot be covered, the missing-resources popup replaces the
             // confirmation popup and nothing is bought.
             if (MiniBankHelper.TryOpenMissingResourcesPopup(_price,
-                missingResourcesMode: MissingResourcesMode.VariaResourcesInfo))
+                mode: MissingResourcesMode.VariaResourcesInfo))
             {
                 AppViewModel.Popups.Close(PopupType.ResourceSpecifiedPurchaseConfirmationPopup);
 

@@ -777,7 +777,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 			FreeBoost.Set(Math.Abs(cost) < 0.01);
 			// Forcing a direct gold boost only when the user owns no time-boost items at the
 			// current normalization time and the boost is not free.
-			ForceBoost.Set(!BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems, user.Normalization.Time) && !FreeBoost);
+			ForceBoost.Set(!BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems) && !FreeBoost);
 			BoostText.SetLocalizedValue(!FreeBoost ? "forms-techInfo-boost" : "forms-techInfo-freeBoost");
 		}
 
@@ -792,7 +792,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 		{
 			// The command is built first so the same Execute can be passed as a popup callback or
 			// called directly below.
-			var buyCommand = new BuyTechnologyCmd(CurrentState.SceneObjectRef, false);
+			var buyCommand = new BuyTechnologyCmd(CurrentState.SceneObjectRef);
 
 			Action callback = buyCommand.Execute;
 
@@ -841,7 +841,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 					}
 					var additionalResources = AdditionalResources.GetAdditionalResources((BlackMarketPackType)blackMarketMissingObject.TypeId, missingCount);
 
-					MiniBankHelper.OpenMissingResourcesPopup(null, additionalResources, null, 0, MissingResourcesMode.VariaResourcesInfo, text: localizedDescription, onOkCallback: onOkCallback);
+					MiniBankHelper.OpenMissingResourcesPopup(null, additionalResources, null, 0, MissingResourcesMode.VariaResourcesInfo, descriptionText: localizedDescription, onOkCallback: onOkCallback);
 
 					return false;
 				}
@@ -955,7 +955,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 
 		private void SetDependedData(SceneObject so)
 		{
-			var technologiesRequired = StaticData.GetDepenedRequireds(so.Type, true);
+			var technologiesRequired = StaticData.GetDepenedRequireds(so.Type);
 			var technologiesRequiredList = technologiesRequired as List<RequiredObject> ?? technologiesRequired.ToList();
 
 			// The prerequisites list is only shown for an unresearched technology that has

@@ -47,7 +47,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
             {
                 using (UserReadContext user = AppModel.ReadUser())
                 {
-                    Experience.Set(user.Experience.GetPoints(sceneObject));
+                    Experience.Set(user.Experience.GetPoints(sceneObject, true));
                 }
             }
         }

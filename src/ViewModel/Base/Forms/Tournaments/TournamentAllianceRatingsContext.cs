@@ -100,7 +100,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 		                                                                tournamentInfo.AllianceLeague);
 		    LeagueDropDown.Set(GlobalEventsHelper.LeaguesNames, _allianceLeagueIdInList, true, true);
 
-		    if (EnumerableUtility.IsNullOrEmpty(quest.TournamentGroupRatingBonuses))
+		    if (quest.TournamentGroupRatingBonuses.IsNullOrEmpty())
 		        LeagueName.Set(GlobalEventsHelper.GetGlobalMissionLeagueName(_allianceLeagueOriginalId));
 
 		    MarkAsDirtyAndResubscribe();

@@ -60,7 +60,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo
 
         public void Set(UserReadContext user, Dictionary<int, long> troops, TroopsFilterCategories troopsPlaceType, TroopsOwnerType ownerType)
         {
-            var dictionary = TroopsFilterHelper.ConvertTroopsList(troops);
+            var dictionary = TroopsFilterHelper.ConvertTroopsList(troops, null, false);
             double attack;
             double defense;
             double intelligence;

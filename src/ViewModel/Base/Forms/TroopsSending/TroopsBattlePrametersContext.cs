@@ -147,11 +147,12 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
 			var coeffs = AppModel.Settings.Features.DynamicMines.GetDynamicMinesResourcesCoeffs();
 
             //На шахту ставлять стандартную
-            if (coeffs != null)
+            double coeff;
+            if (coeffs != null && coeffs.TryGetValue(data.ResourceType, out coeff))
             {
 				// The carry amount is scaled by the coefficient for the target's resource type;
 				// with no coefficients it stays unscaled.
-				resourceCapacity *= coeffs.FromType(data.ResourceType);
+				resourceCapacity *= coeff;
             }
             
             // The cast to int truncates any fractional capacity.

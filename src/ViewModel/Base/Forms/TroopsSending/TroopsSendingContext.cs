@@ -277,7 +277,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
                              CurrentState.OrderId == TroopsOrderId.Return);
 
             SetBonusInfo(user);
-            _directionForward = TroopsSendingHelper.GetDirectionType(CurrentState.Filter.CategoryFilter);
+            _directionForward = TroopsSendingHelper.GetDirectionType(CurrentState.Filter.CategoryFilter) == TroopsSendingHelper.TroopsDirectionType.Forvard;
             // Bunker functionality both disables the consumption limit and stops the bunker
             // selection from being written back in GetSelectedTroops.
             _ignoreConsumptionLimit =
@@ -447,7 +447,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
             {
                 return _consumptionLimit - _selectedTroopsConsumption < 0;
             }
-            return user.Units.TroopsLimitIsReached(user, (int)CurrentState.FilterSettings.TargetId.Value,
+            return user.Units.TroopsLimitIsReached((int)CurrentState.FilterSettings.TargetId.Value,
                 ((CurrentState.SelectedSectorTroopsPayload == null) ?
                     new TroopsPayload() : CurrentState.SelectedSectorTroopsPayload), CurrentState.SelectedBunkerTroops);
         }
@@ -472,7 +472,8 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
             {
                 return true;
             }
-            return TroopsSendingHelper.OnConsumptionLimitWasReached(user);
+            TroopsSendingHelper.OnConsumptionLimitWasReached(user);
+            return false;
         }
 
         private double GetSuitableTroopsConsumption(UserReadContext user, TroopsKindId kindId, double spareConsumption, bool baseOnCurrSelection)
@@ -500,7 +501,8 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
             {
                 return true;
             }
-            return TroopsSendingHelper.OnConsumptionLimitWasReached(user);
+            TroopsSendingHelper.OnConsumptionLimitWasReached(user);
+            return false;
         }
 
         private void SelectConsumptionAvailableTroops(UserReadContext user, TroopsKindId kindId,
@@ -536,7 +538,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
             }
             if (selectedTroopsDict.Count > 0)
             {
-                TroopsSendingHelper.SelectCustomTroops(TroopsList, selectedTroopsDict);
+                TroopsSendingHelper.SelectCustomTroops(TroopsList, selectedTroopsDict, true);
             }
         }
 
@@ -622,7 +624,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
             }
             if (bunkerTroops != null)
             {
-                TroopsSendingHelper.SelectCustomTroops(TroopsList, bunkerTroops.CountByType);
+                TroopsSendingHelper.SelectCustomTroops(TroopsList, bunkerTroops.CountByType, true);
             }
         }
 
@@ -807,13 +809,6 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
                     .Execute();
                 return;
             }
-            MapPos pos;
-            using (var user = AppModel.ReadUser())
-            {
-                pos = TroopsInfoHelper.GetMapPos(user, CurrentState.FilterSettings.MapObjTypeId,
-                                                       CurrentState.FilterSettings.TargetId.Value);
-            }
-
             if (CurrentState.FilterSettings.OwnerId == null)
             {
                 Log.Error("TroopsSendingContext.SendTroops: Unable to send troops because required data missing - CurrentState.FilterSettings.OwnerId!");
@@ -827,8 +822,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
                             null,
                             troopsPayload,
                             CurrentState.FilterSettings.MapObjTypeId,
-                            bunkerTroops,
-                            pos)
+                            bunkerTroops)
                 .IfOk(cmd =>
                     {
                         UnSelectTroops(TroopsKindId.All);
@@ -855,13 +849,11 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
             // After a successful send the form stays locked until OnEnabled clears the flag.
             _unitSuccessfullySent = true;
             LockSendButton.Set(true);
-            // The payload is read before it is cleared just below.
-            var isReturn = CurrentState.SelectedSectorTroopsPayload.Order == TroopsOrderId.Return;
             CurrentState.SelectedBunkerTroops = null;
             CurrentState.SelectedSectorTroopsPayload = null;
-            TroopsSendingHelper.OnUnitSuccesfullySend(_ignoreConsumptionLimit,
+            TroopsSendingHelper.OnUnitSuccesfullySend(null, _ignoreConsumptionLimit,
                                                       CurrentState.FilterSettings.OwnerId == AppModel.UserId,
-                                                      _commandCenterRef, CurrentState.FromGlobalMap, isReturn);
+                                                      _commandCenterRef, CurrentState.FromGlobalMap);
         }
 
         private void OnFinishedSendTroopsActions()

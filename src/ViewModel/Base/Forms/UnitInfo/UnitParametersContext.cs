@@ -253,7 +253,7 @@ namespace Assets.ViewModel.Base.Forms.UnitInfo
         private void GetUnitParams(UserReadContext user, SceneObjectType troopType)
         {
             TroopsWrapperReadOnly wrapper = user.Troops;
-            _attack = wrapper.GetAttackPower(troopType);
+            _attack = wrapper.GetAttackPower(user, troopType);
             _recon = wrapper.GetReconPower(troopType);
             _infantryDef = wrapper.GetDefenderPowerForGroup(troopType, TroopsGroupId.Infantry);
             _armouredDef = wrapper.GetDefenderPowerForGroup(troopType, TroopsGroupId.Armoured);

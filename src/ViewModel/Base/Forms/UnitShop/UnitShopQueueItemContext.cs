@@ -19,6 +19,7 @@ using Assets.ViewModel.Common.Misc;
 using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Forms.Boost;
 using System.Collections.Generic;
+using System.Linq;
 using Assets.ViewModel.Forms.UnitShop;
 using Assets.Model.Common.Misc;
 using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
@@ -94,7 +95,7 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 			Subscriber.Enable(user.Troops.Factory.OnTroopsOrderChanged);
 			Subscriber.Enable(user.Troops.OnTroopsChanged);
 			Subscriber.EnableOnNormalized(user);
-			ForceBoost.Set(!Assets.Model.Common.Misc.BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems, user.Normalization.Time));
+			ForceBoost.Set(!Assets.Model.Common.Misc.BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems));
 		}
 
 		protected override void RefreshOnNormalized(Assets.Model.Gameplay.UserReadContext user)
@@ -122,7 +123,7 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 				{
 					empty = Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-unitShop-queueTab-nextTroopTimeLeft", FormatHelper.GetDateTimeString(leftTime.Value, DateFormatModes.Short, true));
 				}
-				TotalTrainingTime.Set(FormatHelper.GetDateTimeString(ConstructionViewModelInfo.GetTotalQeueueTime(user, _orders), DateFormatModes.ThreeValues, true));
+				TotalTrainingTime.Set(FormatHelper.GetDateTimeString(System.TimeSpan.FromTicks(_orders.Sum(o => (user.Troops.Factory.GetOrderTotalTimeLeft(o) ?? System.TimeSpan.Zero).Ticks)), DateFormatModes.ThreeValues, true));
 			}
 			NextUnitTimeLeft.Set(empty);
 			// Prices are recomputed on every normalized refresh, so the gold shown follows the
@@ -154,7 +155,7 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 				// Shows trained over total, for example "(3/5)" with TotalCount 5 and PendingCount
 				// 2.
 				FirstUnitsCount.Set(string.Format("({0}/{1})", _firstOrder.TotalCount - _firstOrder.PendingCount, _firstOrder.TotalCount));
-				int? orderTotalProgress = user.Troops.Factory.GetOrderTotalProgress(_firstOrder);
+				int? orderTotalProgress = (int)(user.Troops.Factory.GetOrderTotalProgress(_firstOrder) * 100);
 				System.TimeSpan? orderTotalTimeLeft = user.Troops.Factory.GetOrderTotalTimeLeft(_firstOrder);
 				// Progress arrives as a percentage and becomes a 0 to 1 fraction, so 40 gives
 				// 0.4f. A missing value starts at 0.

@@ -66,7 +66,7 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
 				{
 					AvatarContext.Set(userNote);
 					Name.Set(userNote.SectorName);
-					SectorSkinId.Set(GlobalMapSectorsHelper.GetSectorSkin(userNote));
+					SectorSkinId.Set((int)GlobalMapSectorsHelper.GetSectorSkin(userNote));
 					OweRaitingContext.Set(_userId.Value, RatingPeriod.AllTime);
 					RankString.Set((!userNote.AllianceRankId.HasValue) ? string.Empty : userNote.AllianceRankId.ToString());
 					// MapPos is only overwritten when the note has a position, so an earlier value
@@ -89,7 +89,7 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
 			// A missing note makes the click do nothing.
 			if (userNote != null)
 			{
-				AppViewModel.MainScene.OpenMap(userNote);
+				AppViewModel.MainScene.OpenMap(userNote.MapPos);
 			}
 		}
 	}

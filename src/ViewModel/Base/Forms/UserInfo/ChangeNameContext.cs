@@ -85,7 +85,7 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
 			
 			Price.Set((long) _item.GetPrice(user).GoldMoney);
 			Name.Set(_item.Name);
-			int temp = user.BlackMarket.GetItemsCount(_item);
+			int temp = user.BlackMarket.GetItemsCount(_item.Id);
 			// The popup shows the bare count in invariant culture, while the form shows a
 			// localized "in stock" string built from the same count.
 			string amount = !_isForm ? temp.ToString(CultureInfo.InvariantCulture) : Localizer.Instance.Localize("forms-blackMarket-items-inStock", temp);
@@ -212,7 +212,10 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
 			// price.
 			if (!IsBought)
 			{
-				MiniBankHelper.ValidatePurchase(new MiniBankHelper.Params {Price = _item.GetPrice(), OnOkCallback = UseItem});
+				Assets.Model.Gameplay.Common.Resources price;
+				using (var user = AppModel.ReadUserOrUseCurrent())
+					price = _item.GetPrice(user);
+				MiniBankHelper.ValidatePurchase(new MiniBankHelper.Params {Price = price, OnOkCallback = UseItem});
 				return;
 			}
 
@@ -222,7 +225,10 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
 		public void OnBuyButtonClick()
 		{
 			if (_item == null) return;
-			BuyItem(_item.GetPrice(), _item.Id, MarkAsDirty);
+			Assets.Model.Gameplay.Common.Resources price;
+			using (var user = AppModel.ReadUserOrUseCurrent())
+				price = _item.GetPrice(user);
+			BuyItem(price, _item.Id, MarkAsDirty);
 		}
 	}
 }

@@ -280,7 +280,7 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
                 // time-boost item.
                 FreeBoostindicator.Set((int) _boostCost.GoldMoney == 0 ? 1 : 0);
                 ForceBoost.Set(
-                    !BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems, user.Normalization.Time) &&
+                    !BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems) &&
                     !(FreeBoostindicator == 1));
                 BoostCost.Set(_boostCost.GoldMoney.ToString("F0"));
                 if ((int) _boostCost.GoldMoney == 0)

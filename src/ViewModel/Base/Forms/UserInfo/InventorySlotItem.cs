@@ -69,7 +69,7 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
 			case InventorySlotKind.Active:
 				// Active slots show their first item group plus one, so 0 means the slot has no
 				// group.
-				var type = state.SlotInfo.InventoryItemGroups.Count == 0 ? 0 : state.SlotInfo.InventoryItemGroups[0] + 1;
+				var type = state.SlotInfo.InventoryItemGroups.Count == 0 ? 0 : (int)state.SlotInfo.InventoryItemGroups[0] + 1;
 				SlotType.Set(type);
 				break;
 			case InventorySlotKind.Storage:
@@ -165,7 +165,7 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
 				{
 					Timer.Set(FormatHelper.GetDateTimeString(time.Value, DateFormatModes.Short));
 					// 1 when the remaining time is within the free boost window.
-					FreeBoost.Set(time.Value <= ShopWrapperReadOnly.FreeBoostMinutes ? 1 : 0);
+					FreeBoost.Set(time.Value.TotalMinutes <= ShopWrapperReadOnly.FreeBoostMinutes ? 1 : 0);
 				}
 			}
 			else

@@ -729,7 +729,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 			// one, base level-1 parameters are used.
 			var result = user != null
 				? troops.CountByType.Keys.Sum(id => (isAttackerTroops 
-					? user.Troops.GetAttackPower(StaticData.GetObjectType(id)) : user.Troops.GetAverageDefenderPower(StaticData.GetObjectType(id))) * troops.CountByType[id])
+					? user.Troops.GetAttackPower(user, StaticData.GetObjectType(id)) : user.Troops.GetAverageDefenderPower(StaticData.GetObjectType(id))) * troops.CountByType[id])
 				: troops.CountByType.Keys.Sum(id => (isAttackerTroops
 					? StaticData.GetObjectType(id).TroopsInfo.GetLevelInfo(1).BattleParameters.Attack : StaticData.GetObjectType(id).TroopsInfo.GetLevelInfo(1).BattleParameters.GetAverageDefence()) * troops.CountByType[id]);
 

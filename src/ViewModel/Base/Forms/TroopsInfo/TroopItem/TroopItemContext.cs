@@ -95,7 +95,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem
                 return;
             var count = data.Count.TotalCount.HasValue ? data.Count.TotalCount.Value : 0;
             var mutationIsForbidden = data.MutationType == TroopMutationType.Forbidden;
-            SendTroop.Set(user, data.Sot, count, mutationIsForbidden, data.IsRefresh, data.TroopsOwnerType);
+            SendTroop.Set(user, data.Sot, count, mutationIsForbidden, data.IsRefresh);
             // Regular troops stop here; only non-regular troops get the support-group change
             // callback.
             if (data.TroopType == TroopType.Regular)
