@@ -112,7 +112,7 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
 				}
 			}
 
-			if (ProfanityFilter.ProfanityManager.CheckUserName(NewName))
+			if (ProfanityManager.CheckUserName(NewName))
 				return true;
 			ShowWrongNamePopup();
 			return false;
