@@ -4,7 +4,6 @@ using Assets.Dependencies.Utility;
 using Assets.Model.Base;
 using Assets.Model;
 using Assets.Model.Base.Common.Collections;
-using Assets.Model.Base.Common.Extentions;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Ratings;
@@ -17,7 +16,6 @@ using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Quests.Completions;
-using Assets.Model.Base.Gameplay.User.Alliances;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Base;
 using Assets.ViewModel;
@@ -99,7 +97,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 		                                                                tournamentInfo.AllianceLeague);
 		    LeagueDropDown.Set(GlobalEventsHelper.LeaguesNames, _allianceLeagueIdInList, true, true);
 
-		    if (EnumerableUtility.IsNullOrEmpty(quest.TournamentGroupRatingBonuses))
+		    if (quest.TournamentGroupRatingBonuses.IsNullOrEmpty())
 		        LeagueName.Set(GlobalEventsHelper.GetGlobalMissionLeagueName(_allianceLeagueOriginalId));
 
 		    MarkAsDirtyAndResubscribe();
