@@ -26,7 +26,7 @@ namespace Assets.ViewModel.Base.Popups {
 		public readonly StringProperty RightAliveTroops = new StringProperty();
 		public readonly StringProperty RightTotalTroops = new StringProperty();
 
-		public readonly Collection<TrophyItemBattlegroundContext> Trophies = new Collection<TrophyItemBattlegroundContext>();
+		public readonly Collection<Assets.ViewModel.Controls.TrophyItemContext> Trophies = new Collection<Assets.ViewModel.Controls.TrophyItemContext>();
 
 		public event Action OnCloseAction;
 
@@ -56,7 +56,7 @@ namespace Assets.ViewModel.Base.Popups {
 				this.RightAliveTroops.Set(rightInitial <= 0 ? "??" : rightAlive.ToString());
 				this.RightTotalTroops.Set(rightInitial <= 0 ? "??" : rightInitial.ToString());
 
-				this.Trophies.Set(user, BattleResultContext.GetTrophiesContexts(user, message.Body));
+				this.Trophies.Set(BattleResultContext.GetTrophiesContexts(user, result));
 			}
 		}
 

@@ -29,7 +29,6 @@ namespace Assets.ViewModel.Base.Popups {
 	using Assets.ViewModel.Forms.Questinfo;
 	using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 
-	using CompleteDailyCrystalChestLootCmd = Assets.Model.Base.Gameplay.Popups.Commands.CompleteDailyCrystalChestLootCmd;
 	using Assets.Model.Base.Gameplay.Login;
 	using Assets.Model.Gameplay.Login;
 	using Assets.ViewModel.Base.Forms.Authorization;

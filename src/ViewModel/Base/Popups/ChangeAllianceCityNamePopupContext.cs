@@ -84,9 +84,9 @@ namespace Assets.ViewModel.Base.Popups
             // If resources are missing, this popup closes and the missing-resources popup takes
             // over. Returning false stops the direct Execute so the command does not run twice.
             var onCloseAction = action;
-            var isMissingMoney = MiniBankHelper.TryOpenMissingResourcesPopup(user, discountedPrice: StaticData.Current.AllianceCityData.RenamePrice,
+            var isMissingMoney = MiniBankHelper.TryOpenMissingResourcesPopup(user, price: StaticData.Current.AllianceCityData.RenamePrice,
                 mode: MissingResourcesMode.VariaResourcesInfo, 
-                onClose: onCloseAction);
+                onOkCallback: onCloseAction);
 
             if (isMissingMoney)
                 ClosePopup();

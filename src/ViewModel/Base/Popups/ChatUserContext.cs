@@ -138,7 +138,7 @@ namespace Assets.ViewModel.Base.Popups
 					CloseAlert();
 					AppViewModel.Forms.Close();
 
-					AppViewModel.MainScene.OpenMap(userNote);
+					AppViewModel.MainScene.OpenMap(userNote.MapPos);
 
 				}, null, null, false, ButtonColor.Red);
         }

@@ -38,6 +38,7 @@ using System.Reflection;
 using UnityEngine;
 using Assets.Model.Common.Logging;
 using Resources = Assets.Model.Gameplay.Common.Resources;
+using BuyBoostCmd = Assets.Model.Base.Gameplay.Shop.Commands.BuyBoostCmd;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -346,7 +346,7 @@ namespace Assets.ViewModel.Base.Popups
             switch (kindIds)
             {
                 case KindIds.ConstructionBlocks:
-                    var bmiTtpe = StaticData.Current.BlackMarketData.GetType(BlackMarketItemId.ConstructionPoints);
+                    var bmiTtpe = StaticData.Current.BlackMarketData.GetType((int)BlackMarketItemId.ConstructionPoints);
                     return bmiTtpe != null && user.BlackMarket.HasItems(bmiTtpe);
                 case KindIds.Resources:
                 case KindIds.Biochips:

@@ -143,7 +143,8 @@ namespace Assets.ViewModel.Base.Popups
 
             AvailablePurchasing.Set(item.HasPrice);
             Name.Set(item.Name);
-            Resources.Set(item.GetPrice());
+            using (var user = AppModel.ReadUserOrUseCurrent())
+                Resources.Set(item.GetPrice(user));
         }
 
         protected override void Subscribe(UserReadContext user)

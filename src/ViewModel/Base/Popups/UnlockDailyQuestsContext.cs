@@ -84,9 +84,9 @@ namespace Assets.ViewModel.Base.Popups
             {
                 new BlackMarketItemBaseContext.Parameters(user.BlackMarket.GetItemsCount(_blackMarketItemId))
                 {
-                    UserItemId = _blackMarketItemId,
+                    ItemId = _blackMarketItemId,
                     Item = StaticData.Current.BlackMarketData.GetType(_blackMarketItemId),
-                    ApplyCallback = delegate
+                    StateChangedCallback = delegate
                     {
                         AppViewModel.Popups.Close(PopupType.UnlockDailyQuestsPopup);
                     }
@@ -117,9 +117,9 @@ namespace Assets.ViewModel.Base.Popups
             {
                 result.Add(new BlackMarketItemBaseContext.Parameters(secondItemsCount)
                 {
-                    UserItemId = secondItem.Id,
+                    ItemId = secondItem.Id,
                     Item = secondItem,
-                    ApplyCallback = delegate
+                    StateChangedCallback = delegate
                     {
                         // Closes synchronously, unlike the first item's callback.
                         AppViewModel.Popups.CloseSync(PopupType.UnlockDailyQuestsPopup);

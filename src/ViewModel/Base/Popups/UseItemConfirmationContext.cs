@@ -38,8 +38,7 @@ namespace Assets.ViewModel.Base.Popups
         private int _blackMarketItemId;
 
         /// <summary>
-        /// Deadline is passed on to the purchase confirmation so both popups share the same time
-        /// limit.
+        /// Deadline closes this popup once the server time reaches it.
         /// </summary>
         public class State : IDeadlineState
         {
@@ -99,7 +98,7 @@ namespace Assets.ViewModel.Base.Popups
                     new BuyBlackMarketItemCmd(_blackMarketItemId)
                         .IfOk(_useItemAction)
                         .Execute();
-                }, CurrentState.Deadline);
+                });
             AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup, state);
             ClosePopup();
         }

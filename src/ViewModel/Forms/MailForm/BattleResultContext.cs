@@ -363,7 +363,7 @@ using Assets.ViewModel.Base.Forms.TroopsSending;
         /// Only positive gains are listed. Rating changes are the exception and appear whenever
         /// they are non-zero, so losses show too.
         /// </summary>
-        private static IEnumerable<TrophyItemContext> GetTrophiesContexts(UserReadContext user, BattleResult br)
+        internal static IEnumerable<TrophyItemContext> GetTrophiesContexts(UserReadContext user, BattleResult br)
         {
             List<TrophyItemContext> list = new List<TrophyItemContext>();
             if (br.NewExperience > 0L)

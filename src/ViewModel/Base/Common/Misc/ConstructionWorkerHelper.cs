@@ -71,7 +71,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 			var approveButtonText = Localizer.Instance.Localize("popups-purchaseConformationPopup-button-confirm");
 
 			Action buyCommand = isAdditionalWorker
-				? (Action) new BuyBlackMarketItemCmd(id, asCurrency: true, count: 1).BlockUi().IfError(ifError).Execute
+				? (Action) new BuyBlackMarketItemCmd(id, activate: true, count: 1).BlockUi().IfError(ifError).Execute
 				: new BuyConstructionWorkerCmd().BlockUi().IfError(ifError).Execute;
 
 			var confirmState = new MiniBankPurchaseConfirmationContext.State(price, buyCommand, approveMessage, approveButtonText);

@@ -493,7 +493,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             var groups = string.Empty;
             foreach (var v in affectedGroups)
             {
-                groups = Localizer.Instance.Localize(TroopsLocalizationHelper.GetTroopsGroupIdTitle(v));
+                groups = Localizer.Instance.Localize(TroopsLocalizationHelper.GetTroopsGroupIdTitle((TroopsGroupId)v));
             }
             return groups;
         }

@@ -122,7 +122,7 @@ namespace Assets.ViewModel.Base.Common.Misc {
 
 				// The target id is passed negated, and the order is Return, so the command recalls
 				// the whole stack found at this location.
-				UnitSendCmd cmd = new UnitSendCmd(AppModel.UserId, -locationId, null, troopsPayload, MapObjectTypeId.UserOrLocation, null, mapPos, null);
+				UnitSendCmd cmd = new UnitSendCmd(AppModel.UserId, -locationId, null, troopsPayload, MapObjectTypeId.UserOrLocation);
 				// onOkAction runs only when the command reports success.
 				cmd.IfOk(cmd1 => {
 					if(onOkAction != null) {

@@ -14,7 +14,6 @@ using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Forms.MailForm;
 using Assets.ViewModel.Forms.MailForm;
 using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
-using Assets.ViewModel.Forms.MailForm.AdvisersReportsItems;
 using Assets.Model.Base.Gameplay.Alliances.Cities.Data;
 using Assets.Model.Gameplay.Alliances.Notes;
 using System;

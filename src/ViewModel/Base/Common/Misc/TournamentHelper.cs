@@ -672,7 +672,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 // Rated entities that are no longer alliance members get rank 0.
                 int rank = currMember != null ? (int)currMember.Rank : 0;
                 var context = new Assets.ViewModel.Base.Forms.AllianceMissionForm.AllianceMissionRatingItemContext();
-                context.Set(user, item, rank);
+                context.Set(item.EntityId, item.Points, (Assets.Model.Gameplay.Alliances.Data.AllianceMemberRankId)rank, item.EntityId == user.Id);
                 yield return context;
             }
             // Alliance members missing from the top are appended with zero points after the ranked
@@ -684,11 +684,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                     var item = top.Items.Find(m => m.EntityId == currMember.UserId);
                     if (item != null) continue;
                     var context = new Assets.ViewModel.Base.Forms.AllianceMissionForm.AllianceMissionRatingItemContext();
-                    context.Set(user, new RatingItem()
-                    {
-                        EntityId = currMember.UserId,
-                        Points = 0
-                    }, (int)currMember.Rank);
+                    context.Set(currMember.UserId, 0, (Assets.Model.Gameplay.Alliances.Data.AllianceMemberRankId)(int)currMember.Rank, currMember.UserId == user.Id);
                     yield return context;
                 }
             }
@@ -706,7 +702,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 
         public static IEnumerable<Assets.ViewModel.Forms.Ratings.RatingItemContext> GetTournamentRatingList(UserReadContext userCtx, RatingTop ratingTop, BonusScale leagueBonuses)
         {
-            var items = new List<Assets.ViewModel.Base.Forms.Ratings.RatingItemContext>();
+            var items = new List<Assets.ViewModel.Forms.Ratings.RatingItemContext>();
             if (ratingTop == null || ratingTop.Items == null) return items;
 
             var counter = 0;
@@ -717,7 +713,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 .Where(r => r.Points > 0);
             foreach (var item in ratingItems)
             {
-                var context = new Assets.ViewModel.Base.Forms.Ratings.RatingItemContext();
+                var context = new Assets.ViewModel.Forms.Ratings.RatingItemContext();
                 var prize = GetTournamentRatingPrize(leagueBonuses, counter + 1);
                 context.Set(userCtx, item, counter + 1, prize);
                 items.Add(context);
@@ -744,7 +740,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 {
                     continue;
                 }
-                var item = new Assets.ViewModel.Base.Forms.Ratings.RatingItemContext();
+                var item = new Assets.ViewModel.Forms.Ratings.RatingItemContext();
                 var bonuses = GetTournamentRatingPrize(leagueBonuses, counter);
                 item.Set(user, member, note, counter, member.Points, bonuses);
                 yield return item;
@@ -810,7 +806,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         public static int GetGroupTopUsersAmount(List<TournamentUserGroup> tournamentGroupRatingBonuses, int groupId)
         {
             var listID = groupId - 1;
-            if (Assets.Model.Base.Common.Collections.EnumerableUtility.IsNullOrEmpty(tournamentGroupRatingBonuses) || listID < 0 || listID >= tournamentGroupRatingBonuses.Count) return 0;
+            if (Assets.Model.Base.Common.Collections.CollectionExtensions.IsNullOrEmpty(tournamentGroupRatingBonuses) || listID < 0 || listID >= tournamentGroupRatingBonuses.Count) return 0;
             var bonuse = tournamentGroupRatingBonuses[listID];
             var allKeys = bonuse.Bonuses.Items.Keys;
             return (int)allKeys[allKeys.Count - 1];

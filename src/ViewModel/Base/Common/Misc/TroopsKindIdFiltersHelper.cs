@@ -442,7 +442,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             var result = new Dictionary<int, long>();
             foreach (var troopItemContext in troops)
             {
-                if (troopItemContext.KindId != kindId || troopItemContext.SendTroop.InputSelectorValue <= 0)
+                if (troopItemContext.KindId != (int)kindId || troopItemContext.SendTroop.InputSelectorValue <= 0)
                 {
                     continue;
                 }

@@ -11,6 +11,8 @@ namespace Assets.ViewModel.Base.Common.Misc {
     Intelligence = 3,
     Return = 4,
     Bunker = 5,
-    Traiding = 6
+    Traiding = 6,
+    // The number is this build's choice: no copy holds it.
+    ReturnFriendly = 7
   }
 }

@@ -82,6 +82,32 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
                 bonuses.BlackMarketItems, bonuses.Resources, bonuses.ConstructionWorkers, makerParams ?? new MakerParams());
         }
 
+        /// <summary>
+        /// A quest state's rewards: the fixed bonuses (the state's own, else the quest's), then one
+        /// group a selectable slot, whose options carry their bonus id in SelectableId.
+        /// </summary>
+        public static List<Trophies.Parameters> GetTrophyItemContexts(UserReadContext user, QuestState state, MakerParams makerParams = null)
+        {
+            var quest = user.Quests[state.QuestId];
+            var result = GetTrophyItemContexts(user, state.Bonuses ?? (quest != null ? quest.Bonuses : null), makerParams);
+            if (quest == null || quest.SelectableBonuses == null) return result;
+            foreach (var slot in quest.SelectableBonuses)
+            {
+                var options = new List<Trophies.Parameters>();
+                foreach (var bonuses in slot.Bonuses)
+                {
+                    foreach (var option in GetTrophyItemContexts(user, bonuses, makerParams))
+                    {
+                        option.SelectableId = bonuses.BonusesId;
+                        options.Add(option);
+                    }
+                }
+                if (options.Count > 0)
+                    result.Add(new Trophies.Parameters { Selectable = options });
+            }
+            return result;
+        }
+
         private static List<Trophies.Parameters> GetCommonTrophies(UserReadContext user, long experience, Troops troops, int skillPoints,
             int vipPoints, Dictionary<int, int> blackMarketItems, Resources resources, int constructionWorkers, MakerParams makerParams)
         {

@@ -29,6 +29,7 @@ using Assets.ViewModel.Controls;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Popups.GlobalMap;
+using LocationProgressContext = Assets.ViewModel.Base.Forms.CommandCenter.Locations.LocationProgressContext;
 
 namespace Assets.ViewModel.Base.Popups.GlobalMap
 {
@@ -229,7 +230,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
 				{
 					Kind = mineType.Kind,
 					LocationName = Note.IsDynamicMine ? mineType.TypeName : Note.Name,
-					Level = mineType.Level,
+					Level = mineType.Level.ToString(System.Globalization.CultureInfo.InvariantCulture),
 					MapPos = LocationsHelper.GetMapPosString(Note.MapPos)
 				});
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Model.Base;
 using Assets.Model;
 using Assets.Model.Common.Localization;
@@ -105,7 +106,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
                 var towerIds = user.Alliance.Towers.OccupiedTowerIds;
                 // The Embassy tab opens only when the user's alliance occupies this tower. In
                 // every other case OtherEmbassy opens.
-                isInTower = user.Alliance != null && user.Alliance.HasAlliance && towerIds != null && towerIds.Count > 0 && towerIds.Contains(Note.Id);
+                isInTower = user.Alliance != null && user.Alliance.HasAlliance && towerIds != null && towerIds.Any() && towerIds.Contains(Note.Id);
             }
 
             return new EmbassyContext.State { TabToOpen = isInTower ? EmbassyContext.Tab.Embassy : EmbassyContext.Tab.OtherEmbassy };

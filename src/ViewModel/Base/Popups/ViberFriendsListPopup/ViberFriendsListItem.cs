@@ -13,6 +13,7 @@ using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Controls;
+using Assets.ViewModel.Popups;
 
 namespace Assets.ViewModel.Base.Popups.ViberFriendsListPopup
 {
