@@ -123,6 +123,31 @@ namespace Assets.ViewModel.Forms.Ratings
 			SetPlaceMode(place, false);
         }
 
+        /// <summary>
+        /// A player's row of a tournament rating, with the prize its place earns (null for none).
+        /// </summary>
+        public void Set(UserReadContext user, RatingItem item, int place, Assets.Model.Base.Gameplay.Common.UserPrize prize)
+        {
+            UserNote.Set(item.EntityId);
+            GlobalMissionRatingRewardsList.Set(prize != null ? PrizeHelper.CreateTrophyItemContextList(prize, false, false, false) : null);
+            SetCorrectPointsValue(null, item.Points, true);
+            SetPlaceMode(place, false);
+        }
+
+        /// <summary>
+        /// An alliance's row of a tournament rating: its emblem, its tournament points shown as a
+        /// player's are, and the prize its place earns.
+        /// </summary>
+        public void Set(UserReadContext user, RatingItem item, Assets.Model.Gameplay.Alliances.Notes.AllianceNote note, int place, long points, Assets.Model.Base.Gameplay.Common.UserPrize prize)
+        {
+            _itemId = item.EntityId;
+            AllianceNote.Set(user, _itemId, false);
+            EmblemContext.Set(AllianceNote.Logo, AllianceNote.AllianceId, note.Name);
+            GlobalMissionRatingRewardsList.Set(prize != null ? PrizeHelper.CreateTrophyItemContextList(prize, false, false, false) : null);
+            SetCorrectPointsValue(null, points, true);
+            SetPlaceMode(place, false);
+        }
+
         public void SetCorrectPointsValue(double? territory, long points, bool isPlayer)
         {
             if (isPlayer)

@@ -672,7 +672,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 // Rated entities that are no longer alliance members get rank 0.
                 int rank = currMember != null ? (int)currMember.Rank : 0;
                 var context = new Assets.ViewModel.Base.Forms.AllianceMissionForm.AllianceMissionRatingItemContext();
-                context.Set(item.EntityId, item.Points, (Assets.Model.Gameplay.Alliances.Data.AllianceMemberRankId)rank, item.EntityId == user.Id);
+                context.Set(user, item, rank);
                 yield return context;
             }
             // Alliance members missing from the top are appended with zero points after the ranked
@@ -684,7 +684,11 @@ namespace Assets.ViewModel.Base.Common.Misc
                     var item = top.Items.Find(m => m.EntityId == currMember.UserId);
                     if (item != null) continue;
                     var context = new Assets.ViewModel.Base.Forms.AllianceMissionForm.AllianceMissionRatingItemContext();
-                    context.Set(currMember.UserId, 0, (Assets.Model.Gameplay.Alliances.Data.AllianceMemberRankId)(int)currMember.Rank, currMember.UserId == user.Id);
+                    context.Set(user, new RatingItem()
+                    {
+                        EntityId = currMember.UserId,
+                        Points = 0
+                    }, (int)currMember.Rank);
                     yield return context;
                 }
             }

@@ -319,7 +319,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             { var listItem = new TroopInSectorItemContext();
                 // The first item carries the header only when needHeader is set. The last item is
                 // marked last only in a general list.
-                listItem.Set(user, new TroopInSectorItemContext.Params { First = needHeader && i == 0, CurrnentUnit = unit, FilterCategories = filter, IsLastInList = i == units.Count - 1 && isGeneralList, LoadLocations = loadLocation, ItemUsageType = TroopInSectorItemContext.UsageType.UnitInfo});
+                listItem.Set(user, new TroopInSectorItemContext.Params { IsFirstInList = needHeader && i == 0, CurrnentUnit = unit, Filter = filter, IsLastInList = i == units.Count - 1 && isGeneralList, LoadLocations = loadLocation, ItemUsageType = TroopInSectorItemContext.UsageType.UnitInfo});
                 // Only the first item gets the summary for the whole group.
                 if (i == 0) listItem.SetGeneralTroopsParameters(user, units, filter, TroopsOwnerType.Foreigh);
                 return listItem; });
@@ -339,7 +339,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             var item = new TroopInSectorItemContext();
             // A negative TargetId holds the location id for emitter summary items. The low-rank
             // flag makes the item unclickable.
-            item.Set(user, new TroopInSectorItemContext.Params { FilterCategories = filterCategory, TargetId = -locationId, First = true, IsLastInList = true, IsUnclickable = isLowRang, ItemUsageType = TroopInSectorItemContext.UsageType.GeneralInfo });
+            item.Set(user, new TroopInSectorItemContext.Params { Filter = filterCategory, TargetId = -locationId, IsFirstInList = true, IsLastInList = true, IsUnclickable = isLowRang, ItemUsageType = TroopInSectorItemContext.UsageType.GeneralInfo });
             item.SetGeneralTroopsParameters(user, GetAllyTroopsInEmitter(units, isLowRang) , filterCategory, TroopsOwnerType.Foreigh);
             return item;
         }
@@ -383,7 +383,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 // none is marked first.
                 var category = (TroopsFilterCategories) CommandCenterTroopsCategory[i];
                 var item = new TroopInSectorItemContext();
-                var param = new TroopInSectorItemContext.Params { First = false, IsLastInList = i == CommandCenterTroopsCategory.Length - 1, FilterCategories = category, TargetId = AppModel.UserId, ItemUsageType = TroopInSectorItemContext.UsageType.GeneralInfo};
+                var param = new TroopInSectorItemContext.Params { IsFirstInList = false, IsLastInList = i == CommandCenterTroopsCategory.Length - 1, Filter = category, TargetId = AppModel.UserId, ItemUsageType = TroopInSectorItemContext.UsageType.GeneralInfo};
                 item.Set(user, param);
                 // The troops are filtered again on each enumeration, because this is an iterator.
                 // A caller that enumerates twice builds new items and filters again.
@@ -428,7 +428,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         {
             // The first empty item uses the "no troops" style, and the others use the empty-allies
             // style. An empty item is always last and unclickable.
-            return ContextUtils.Make<TroopInSectorItemContext, TroopInSectorItemContext.Params>(user, new TroopInSectorItemContext.Params { First = isFirst, FilterCategories = filter, IsLastInList = true, IsUnclickable = true, ItemUsageType = isFirst ? TroopInSectorItemContext.UsageType.EmptyTroops : TroopInSectorItemContext.UsageType.EmptyAlliesTroops });
+            return ContextUtils.Make<TroopInSectorItemContext, TroopInSectorItemContext.Params>(user, new TroopInSectorItemContext.Params { IsFirstInList = isFirst, Filter = filter, IsLastInList = true, IsUnclickable = true, ItemUsageType = isFirst ? TroopInSectorItemContext.UsageType.EmptyTroops : TroopInSectorItemContext.UsageType.EmptyAlliesTroops });
         }
 
         /// <summary>

@@ -61,6 +61,14 @@ namespace Assets.ViewModel.Base.Forms.AllianceMissionForm
             AvatarContext.Set(userNote);
         }
 
+        /// <summary>
+        /// A tournament rating entry of a member: the entity is the user, the rank comes as a number.
+        /// </summary>
+        public void Set(Assets.Model.Gameplay.UserReadContext user, Assets.Model.Gameplay.Ratings.RatingItem item, int rank)
+        {
+            Set(item.EntityId, item.Points, (AllianceMemberRankId)rank, item.EntityId == user.Id);
+        }
+
         public void SetIndex(int index)
         {
             _index = index;

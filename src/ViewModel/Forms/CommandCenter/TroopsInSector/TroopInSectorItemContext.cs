@@ -7,7 +7,6 @@ using Assets.Model.Gameplay;
 using Assets.ViewModel.Forms.TroopsInfo;
 using Assets.ViewModel.Controls;
 using Assets.Model.Gameplay.Troops;
-using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel.Base;
 
@@ -36,34 +35,12 @@ namespace Assets.ViewModel.Forms.CommandCenter.TroopsInSector
 		public readonly StringProperty TroopsAmount = new StringProperty();
 		public readonly StringProperty OwnerText = new StringProperty();
 
-		public readonly IntProperty UsageTypeId = new IntProperty();
-		public readonly BoolProperty IsLastOne = new BoolProperty();
-		public readonly Assets.ViewModel.Base.Forms.TroopsInfo.TroopsInfoParametersContext GeneralTroopsParameters = new Assets.ViewModel.Base.Forms.TroopsInfo.TroopsInfoParametersContext();
-
 		private TroopsOrderId _orderId = TroopsOrderId.All;
 		private long? _ownerId;
 		private long? _targetId;
 		private bool _isEmitter;
 		private bool _isUnclickable;
 		private TroopsFilterCategories _filterCategories;
-		private System.Action _loadLocations;
-
-		/// <summary>
-		/// What a row of the later list helpers (UnitHelper) shows: a group summary, a unit, an
-		/// empty list or a tower unit slot.
-		/// </summary>
-		public enum UsageType
-		{
-			GeneralInfo,
-			UnitInfo,
-			LockedUnitInfo,
-			EmptyTroops,
-			EmptyAlliesTroops,
-			FreeSlot,
-			LockedFreeSlot,
-			CheaperSlot,
-			BuySlot
-		}
 
         public struct Params
         {
@@ -77,10 +54,6 @@ namespace Assets.ViewModel.Forms.CommandCenter.TroopsInSector
 			public bool IsEmitter;
 			public bool IsEmpty;
 			public bool IsUnclickable;
-			public bool IsLastInList;
-			public Unit CurrnentUnit;
-			public System.Action LoadLocations;
-			public UsageType ItemUsageType;
         }
 
         public TroopInSectorItemContext()
@@ -93,14 +66,6 @@ namespace Assets.ViewModel.Forms.CommandCenter.TroopsInSector
 			_targetId = data.TargetId;
 			_isEmitter = data.IsEmitter;
 			_isUnclickable = data.IsUnclickable;
-			_loadLocations = data.LoadLocations;
-			// A row made for one unit shows that unit's owner.
-			if (data.CurrnentUnit != null)
-				_ownerId = data.CurrnentUnit.OwnerUserId;
-			UsageTypeId.Set((int)data.ItemUsageType);
-			IsLastOne.Set(data.IsLastInList);
-			if (data.ItemUsageType == UsageType.EmptyTroops || data.ItemUsageType == UsageType.EmptyAlliesTroops)
-				data.IsEmpty = true;
 
 			if (data.FilterCategories != null)
 			{
@@ -153,11 +118,7 @@ namespace Assets.ViewModel.Forms.CommandCenter.TroopsInSector
 			// Without a loaded note for the owner the row keeps no name, owner text or forced
 			// reinforcement order.
 			if (user2 == null)
-			{
-				// The list's owner is asked to load the location; a later refresh fills the row.
-				if (_loadLocations != null) _loadLocations();
                 return;
-			}
 
 			User.Set(user2);
 
@@ -172,19 +133,6 @@ namespace Assets.ViewModel.Forms.CommandCenter.TroopsInSector
 			// Any help squad with a known owner opens troop details as reinforcements, whatever
 			// the filter gave.
 			_orderId = TroopsOrderId.Reinforcement;
-		}
-
-		/// <summary>
-		/// Fills the summary of the troops of a group of units or of a filtered troops list.
-		/// </summary>
-		public void SetGeneralTroopsParameters(UserReadContext user, System.Collections.Generic.IEnumerable<Unit> units, TroopsFilterCategories filter, TroopsOwnerType ownerType)
-		{
-			GeneralTroopsParameters.Set(user, units, filter, ownerType);
-		}
-
-		public void SetGeneralTroopsParameters(UserReadContext user, System.Collections.Generic.Dictionary<int, long> troops, TroopsFilterCategories filter, TroopsOwnerType ownerType)
-		{
-			GeneralTroopsParameters.Set(user, troops, filter, ownerType);
 		}
 
 		/// <summary>
