@@ -24,7 +24,7 @@ namespace Assets.ViewModel.Common
 		/// <summary>
 		/// Linear scan; any locale not listed, including null, gives None.
 		/// </summary>
-		public static AllianceLanguage GetLanguage(string locale)
+		public static AllianceLanguage GetLanguage(this string locale)
 		{
 			foreach (var language in Languages)
 			{
@@ -37,7 +37,7 @@ namespace Assets.ViewModel.Common
 		/// <summary>
 		/// Returns null only for a language with no entry; None gives the empty string.
 		/// </summary>
-		public static string GetLocale(AllianceLanguage lang)
+		public static string GetLocale(this AllianceLanguage lang)
 		{
 			foreach (var language in Languages)
 			{

@@ -4,6 +4,9 @@ namespace Assets.ViewModel.Controls
     {
         None,
         Allowed,
-        Forbidden
+        Forbidden,
+        // The converter reaches the level the troop group needs for mutation, or not.
+        Available,
+        Unavailable
     }
 }

@@ -72,7 +72,7 @@ namespace Assets.ViewModel.Popups
                 foreach (var location in locationsForLevel)
                 {
                     // Every kind other than Attacking is treated as defensive.
-                    if (location.KindId == RaidKindId.Attacking)
+                    if (location.KindId == RaidLocationKindId.Attacking)
                     {
                         attackingMission = location;
                     }

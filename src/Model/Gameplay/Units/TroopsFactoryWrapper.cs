@@ -115,17 +115,18 @@ namespace Assets.Model.Gameplay.Units
         }
 
         /// <summary>
-        /// Part of the whole order already trained, from 0 to 1.
+        /// Percent of the whole order already trained, 0 to 100; null when the order has no time
+        /// left to measure (its callers show it as a 0..100 value).
         /// </summary>
-        public double GetOrderTotalProgress(TroopsOrder order)
+        public int? GetOrderTotalProgress(TroopsOrder order)
         {
             var left = GetOrderTotalTimeLeft(order);
             if (!left.HasValue || order.TotalCount <= 0)
-                return 0;
+                return null;
             var total = UnitTime(order).Ticks * (double) order.TotalCount;
             if (total <= 0)
-                return 1;
-            return Math.Max(0, Math.Min(1, 1 - left.Value.Ticks / total));
+                return 100;
+            return (int)Math.Round(100 * Math.Max(0, Math.Min(1, 1 - left.Value.Ticks / total)));
         }
 
         public TroopsOrder GetOrderWithMinimalTotalTimeLeft(IEnumerable<TroopsOrder> orders)

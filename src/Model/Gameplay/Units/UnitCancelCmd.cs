@@ -15,7 +15,8 @@ namespace Assets.Model.Gameplay.Units
     {
         private UserRef<Unit> _unit;
 
-        public UnitCancelCmd(UserRef<Unit> unit)
+        /// <param name="blackMarketItemId">The cancel-unit item spent on it, if any.</param>
+        public UnitCancelCmd(UserRef<Unit> unit, int? blackMarketItemId = null)
         {
             EventCategory = EventCategory.Units;
             _unit = unit;
@@ -24,7 +25,8 @@ namespace Assets.Model.Gameplay.Units
             {
                 Init("CancelUnit", new Input
                 {
-                    UnitId = unit.Get(userContext).UnitId
+                    UnitId = unit.Get(userContext).UnitId,
+                    BlackMarketItemId = blackMarketItemId
                 });
             }
         }
@@ -130,6 +132,7 @@ namespace Assets.Model.Gameplay.Units
         public class Input
         {
             [Json("i")] public long UnitId;
+            [Json("b")] public int? BlackMarketItemId;
         }
     }
 }

@@ -74,6 +74,15 @@ namespace Assets.ViewModel.Common.Navigation
 			OpenMap (currentMapPos, GlobalMapContext.GlobalMapStates.Normal);
 		}
 
+		/// <summary>
+		/// Opens the map on the user's position to build or move the alliance city.
+		/// </summary>
+		public void OpenMap(GlobalMapContext.AllianceCityStates allianceCityState)
+		{
+			Context.GlobalMap.AllianceCityState.Set(allianceCityState);
+			OpenMap();
+		}
+
 		public void OpenMap (MapPos pos, GlobalMapContext.GlobalMapStates mapMode = GlobalMapContext.GlobalMapStates.Normal)
 		{
 			bool isTownHallExist;

@@ -34,6 +34,27 @@ namespace Assets.ViewModel.Controls.Wizard
         /// </summary>
         private bool _firstLocationQuest;
 
+        /// <summary>
+        /// The first open raid location at the level the guided quest names, for the map to point
+        /// at; -1 when there is no quest or no such location.
+        /// </summary>
+        public long RaidLocationId
+        {
+            get
+            {
+                if (State.IsNull)
+                    return -1;
+                using (var user = Assets.Model.AppModel.ReadUserOrUseCurrent())
+                {
+                    var completion = GetQuestState(user).Completions.FirstOrDefault(c => c.RaidLocation != null);
+                    if (completion == null || user.Raids.Locations == null)
+                        return -1;
+                    var location = user.Raids.Locations.FirstOrDefault(r => r.Level == completion.RaidLocation.RaidLocationLevel && !r.Closed);
+                    return location == null ? -1 : location.Id;
+                }
+            }
+        }
+
         protected override void Subscribe(UserReadContext user)
         {
             Subscriber.Enable(user.Quests.QuestStateChanged);

@@ -12,7 +12,6 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
 using Assets.Model.Gameplay.Static.Data;
 using Assets.Model;
-using Assets.ViewModel.Base.Forms.BlackMarket.VIPItems;
 
 namespace Assets.ViewModel.Forms.BlackMarket
 {

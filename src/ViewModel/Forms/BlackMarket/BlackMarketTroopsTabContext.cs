@@ -59,7 +59,9 @@ namespace Assets.ViewModel.Forms.BlackMarket
                         : sceneType.TroopsInfo.KindId == TroopsKindId.Defensive ||
                           sceneType.TroopsInfo.KindId == TroopsKindId.Recon)
                     {
-                        contexts.Add(new BlackMarketTroopsItemContext().Set(sceneType));
+                        var item = new BlackMarketTroopsItemContext();
+                        item.Set(new BlackMarketTroopsItemContext.Parameters(0) { Type = sceneType });
+                        contexts.Add(item);
                     }
                 }
             }

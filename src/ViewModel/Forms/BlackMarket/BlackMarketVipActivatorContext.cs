@@ -6,7 +6,6 @@ using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Network.GameServer;
 using System.Linq;
-using Assets.ViewModel.Base.Forms.BlackMarket.VIPItems;
 
 namespace Assets.ViewModel.Forms.BlackMarket 
 {

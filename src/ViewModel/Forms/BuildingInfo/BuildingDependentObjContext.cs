@@ -16,7 +16,10 @@ namespace Assets.ViewModel.Forms.BuildingInfo
         public enum DependentObjectsType
         {
             Shortened,
-            Total
+            Total,
+            // Dependents of a building that gives a bonus, and of one that gives none.
+            Weak,
+            Strong
         }
 
         public readonly Collection<RelatedObjItemContext> DependentObjList = new Collection<RelatedObjItemContext>();

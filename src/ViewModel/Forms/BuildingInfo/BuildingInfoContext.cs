@@ -16,7 +16,9 @@ namespace Assets.ViewModel.Forms.BuildingInfo
         public enum BuildingInfoMode
         {
             Shortened,
-            Full
+            Full,
+            // Shown from a flash cut: no construction info.
+            ForFlashcut
         }
 
         /// <summary>

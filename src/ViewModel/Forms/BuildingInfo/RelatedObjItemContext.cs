@@ -1,8 +1,11 @@
+using Assets.Model;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Static;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Forms.BuildingShop;
 
 namespace Assets.ViewModel.Forms.BuildingInfo
 {
@@ -90,6 +93,39 @@ namespace Assets.ViewModel.Forms.BuildingInfo
 			Name.Set("Building");
 			Level.Set(1);
 			ShowLevel.Set(true);
+		}
+
+		/// <summary>
+		/// Leads the player to a required building: the sector moves to it when it stands there,
+		/// otherwise the building shop opens on it with a free slot of its kind. closeForm closes
+		/// the open form first.
+		/// </summary>
+		public static void ShowRequiredBuilding(SceneObjectType building, bool closeForm)
+		{
+			int? builtSlotId = null;
+			int? freeSlotId;
+			using (var user = AppModel.ReadUser())
+			{
+				var built = user.Sector.GetBuildingByType(building.Id);
+				if (built != null)
+					builtSlotId = built.GraphicsInfo.SlotId;
+				freeSlotId = user.Sector.GetTargetSlot(building.Id);
+			}
+
+			if (closeForm)
+				AppViewModel.Forms.Close();
+
+			if (builtSlotId != null)
+			{
+				AppViewModel.MainScene.Context.Sector.MoveToSlot(builtSlotId.Value);
+				return;
+			}
+
+			AppViewModel.Forms.Open(FormType.BuildingShopForm, new BuildingShopContext.State
+			{
+				SlotId = freeSlotId,
+				ScrollToSceneObjectTypeId = building.Id
+			});
 		}
 
 		private void SetType(SceneObjectType type)

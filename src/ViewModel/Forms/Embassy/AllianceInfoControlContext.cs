@@ -22,6 +22,7 @@ namespace Assets.ViewModel.Forms.Embassy
 using Assets.ViewModel.Base;
 using AllianceInfoContext = Assets.ViewModel.Base.Forms.Alliances.AllianceInfoContext;
 using Assets.ViewModel.Base.Forms.Embassy;
+using Assets.ViewModel.Base.Forms.Embassy.Members;
 
     #endregion
 

@@ -129,7 +129,7 @@ using Assets.ViewModel.Base;
             if (HasAnAlliance && user.Alliance.UserRankId.HasValue)
             {
                 AllianceMemberRankId rank = user.Alliance.UserRankId.Value;
-                AlliancePermissions permissions = user.Alliance.Permissions;
+                var permissions = user.Alliance.Permissions;
                 _userCanSeeStatistics = permissions.HasPermission(rank, AlliancePermissionType.Statistics);
                 _userCanDiplomacy = permissions.HasPermission(rank, AlliancePermissionType.Diplomatic);
             }

@@ -140,7 +140,7 @@ namespace Assets.ViewModel.Forms.GlobalMission
 
 		private void SetMissionSteps()
 		{
-			string questSteps = QuestsHelper.GetQuestSteps(_quest, useShortDescription: false);
+			string questSteps = QuestsHelper.GetQuestSteps(_quest, false);
 			bool hasText = !string.IsNullOrEmpty(questSteps);
 
 			// An empty step text keeps the previous value instead of clearing it.

@@ -41,10 +41,10 @@ namespace Assets.ViewModel.Forms.GlobalMission
 
 			var list = QuestRewardHelper.CreateTrophyItemContextList(
 				bonuses,
-				showPrice: false,
-				walletView: false,
-				onBuyCompleted: false,
-				mode: QuestRewardHelper.RewardDisplayMode.Normal);
+				false,
+				false,
+				false,
+				QuestRewardHelper.RewardDisplayMode.Normal);
 
 			TrophyList.Set(list);
 

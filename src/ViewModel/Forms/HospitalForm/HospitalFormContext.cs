@@ -1,7 +1,9 @@
 using System.ComponentModel;
 using System.Linq;
 
+using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.BlackMarket.Hospital;
@@ -15,6 +17,23 @@ namespace Assets.ViewModel.Forms.HospitalForm
 	/// </summary>
 	public class HospitalFormContext : FormContext<HospitalFormContext>
 	{
+		/// <summary>
+		/// The hospital's level bonus: the share of losses raised for free after an attack and
+		/// after a defence.
+		/// </summary>
+		public static class HospitalBonusContext
+		{
+			/// <summary>
+			/// Writes both shares, e.g. "10% / 15%", into value; extraText names the bonus unless
+			/// shortFormat is set.
+			/// </summary>
+			public static void SetBonus(BuildingLevelInfo levelInfo, StringProperty value, StringProperty extraText, bool shortFormat)
+			{
+				value.Set(string.Format("{0}% / {1}%", levelInfo.FreeLossesResurrectionPercentAttack ?? 0, levelInfo.FreeLossesResurrectionPercentDefence ?? 0));
+				extraText.Set(shortFormat ? string.Empty : Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-freeResurrectionInfo"));
+			}
+		}
+
 		private IContext _context;
 
 		private UserRef<Model.Gameplay.Common.SceneObjects.SceneObject> _buildingRef;

@@ -33,7 +33,7 @@ namespace Assets.ViewModel.Forms.Questinfo
             {
                 trophiesList.AddRange(bonuses.Troops.
                     CountByType.
-                    Select(troop => new TrophyItemContext().Set(troop.Key, troop.Value)));
+                    Select(troop => new TrophyItemContext().Set((Model.Gameplay.Troops.TroopsTypeId)troop.Key, troop.Value)));
             }
 
             if (bonuses.SkillPoints>0)
@@ -59,7 +59,7 @@ namespace Assets.ViewModel.Forms.Questinfo
                     // TIME BOOST
                     if (blackMarketItem.BoostData != null)
                     {
-                        itemContext.Set(TrophyItemContext.TrophyTypes.TimeBoost, DateFormatHelper.GetDateTimeString(TimeSpan.FromSeconds(blackMarketItem.BoostData.TimeSeconds), settings: DateFormatModes.Full), bonuses.BlackMarketItems[item.Key], QuestRewardHelper.GetTimeBoosIconIndex((int)blackMarketItem.BoostData.TimeSeconds), 0, blackMarketItem.Id);
+                        itemContext.Set(TrophyItemContext.TrophyTypes.TimeBoost, DateFormatHelper.GetDateTimeString(TimeSpan.FromSeconds(blackMarketItem.BoostData.TimeSeconds), mode: DateFormatModes.Full), bonuses.BlackMarketItems[item.Key], QuestRewardHelper.GetTimeBoosIconIndex((int)blackMarketItem.BoostData.TimeSeconds), 0, blackMarketItem.Id);
                     }
 
                     // RESOURCE BOOST
@@ -110,7 +110,7 @@ namespace Assets.ViewModel.Forms.Questinfo
 
             if (bonuses.Resources != null)
             {
-                QuestRewardHelper.GetResourceBonuses(bonuses.Resources, ref trophiesList, switchItemValues: switchItemValues);
+                QuestRewardHelper.GetResourceBonuses(bonuses.Resources, ref trophiesList, switchResourceValues: switchItemValues);
             }
 
             return trophiesList;

@@ -4,6 +4,7 @@ using Assets.Model;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes;
@@ -124,7 +125,7 @@ namespace Assets.ViewModel.Forms.Radar
 
       // While a quest targets this building the info tab is forced; if it is already selected, the
       // handler is called directly because Set would not fire for an unchanged value.
-      if (QuestsUtils.CheckTargetBuilding(UnitClass.Mine))
+      if (QuestsUtils.CheckTargetBuilding(BuildingTypeId.BuildingIdIndustrialRadar))
       {
         if (TabIndex.Value != (int)Tab.BuildingInfo)
         {
@@ -203,7 +204,7 @@ namespace Assets.ViewModel.Forms.Radar
       {
         return;
       }
-      var So = user.Sector.GetBuildings(UnitClass.Mine, 1).FirstOrDefault();
+      var So = user.Sector.GetBuildings(BuildingTypeId.BuildingIdIndustrialRadar, 1).FirstOrDefault();
       if (So == null)
       {
         throw new InvalidOperationException("Radar building os not present on the sector. Cannot open radar form.");
@@ -223,7 +224,7 @@ namespace Assets.ViewModel.Forms.Radar
       {
         return true;
       }
-      var so = user.Sector.GetBuildings(UnitClass.Mine, 1).FirstOrDefault();
+      var so = user.Sector.GetBuildings(BuildingTypeId.BuildingIdIndustrialRadar, 1).FirstOrDefault();
       if (so == null)
       {
           AppViewModel.Dialogs.OpenMessageBox(Localization.Get("forms-radar-openRadarMissingError"), DialogResult.Ok);

@@ -35,7 +35,7 @@ namespace Assets.ViewModel.Forms.Radar
 	/// One radar entry for a raid location; Set fills it and returns this, or null when the
 	/// location cannot be shown.
 	/// </summary>
-	public class RaidLocationContext : SimpleContext
+	public class RaidLocationContext : SimpleContext, ISettableContext2<RaidLocation>
 	{
 		public const int MinStrengh = 1;
 
@@ -58,6 +58,10 @@ namespace Assets.ViewModel.Forms.Radar
 		public readonly IntProperty Level = new IntProperty();
 
 		public readonly BoolProperty IsAttacking = new BoolProperty();
+		/// <summary>
+		/// Set by the list that shows the row last, so the view can drop its separator.
+		/// </summary>
+		public readonly BoolProperty IsLastInList = new BoolProperty();
 
 		public readonly IntProperty Force = new IntProperty();
 
@@ -74,6 +78,11 @@ namespace Assets.ViewModel.Forms.Radar
 			LowerMiddle,
 			UpperMiddle,
 			High
+		}
+
+		void ISettableContext2<RaidLocation>.Set(UserReadContext user, RaidLocation raidLocation)
+		{
+			Set(user, raidLocation);
 		}
 
 		public RaidLocationContext Set(UserReadContext user, RaidLocation raidLocation)

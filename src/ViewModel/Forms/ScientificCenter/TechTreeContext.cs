@@ -101,7 +101,7 @@ namespace Assets.ViewModel.Forms.ScientificCenter
             TechTreeElementContext techTreeElementContext = FindTechTreeElementContext(so.TypeId);
             if (techTreeElementContext != null)
             {
-                techTreeElementContext.SetLevelParams(user);
+                techTreeElementContext.SetValues(user);
             }
         }
 

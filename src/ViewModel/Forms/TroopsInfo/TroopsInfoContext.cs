@@ -5,6 +5,8 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Units;
+using Assets.Model.Gameplay.Locations;
+using Assets.Model.Gameplay.Locations.Notes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Misc;
@@ -37,6 +39,10 @@ namespace Assets.ViewModel.Forms.TroopsInfo
 			public MapObjectTypeId MapObjectType;
 
 			public bool IsEmitter;
+
+			// The mine the troops are shown for, handed on when troops are sent to it.
+			public UserRef<Location> LocationRef;
+			public LocationNote DynamicLocationNote;
 
 			// The later version's callers give the target and filter as two structs.
 			public TroopsFilterHelper.FilterSettings FilterSettings
@@ -206,7 +212,8 @@ namespace Assets.ViewModel.Forms.TroopsInfo
 			{
 				FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = CurrentState.OwnerId.Value, TargetId = CurrentState.TargetId },
 				Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserAll },
-				OrderId = CurrentState.OrderId
+				OrderId = CurrentState.OrderId,
+				MineInfo = new TroopsSendingContext.DynamicMineInfo(CurrentState.LocationRef, CurrentState.DynamicLocationNote, CurrentState.OrderId)
 			});
 		}
 
@@ -242,7 +249,8 @@ namespace Assets.ViewModel.Forms.TroopsInfo
 			{
 				FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = ownerId, TargetId = CurrentState.TargetId },
 				Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserAll },
-				OrderId = orderId
+				OrderId = orderId,
+				MineInfo = new TroopsSendingContext.DynamicMineInfo(CurrentState.LocationRef, CurrentState.DynamicLocationNote, orderId)
 			});
 		}
 

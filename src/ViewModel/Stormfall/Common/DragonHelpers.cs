@@ -11,6 +11,7 @@ using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.Model.Gameplay.Static;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Base;
 using Assets.ViewModel;
 using Assets.ViewModel.Base.Common.Misc;
@@ -253,7 +254,7 @@ namespace Assets.ViewModel.Stormfall.Common
                      if (lostResource.Res.Money <= 0d)
                         continue;
 
-                     lostResource.BuildingName = (string)StaticData.GetObjectType(RawDataId.CityCenter).Name;
+                     lostResource.BuildingName = (string)StaticData.GetObjectType(BuildingTypeId.BuildingIdSenate).Name;
                      // Without formatString the message is plain "amount name"; with it a
                      // localized colour-coded template takes the same two arguments.
                      format = !formatString ? "{0} {1}" : Localizer.Instance.Localize("controls-resourceItem-meatColorCode_2");
@@ -265,7 +266,7 @@ namespace Assets.ViewModel.Stormfall.Common
                      if (lostResource.Res.Titanite <= 0d)
                         continue;
 
-                     lostResource.BuildingName = (string)StaticData.GetObjectType(RawDataId.TitaniteMine).Name;
+                     lostResource.BuildingName = (string)StaticData.GetObjectType(BuildingTypeId.BuildingIdTitaniumShaft).Name;
                      format = !formatString ? "{0} {1}" : Localizer.Instance.Localize("controls-resourceItem-steelColorCode_2");
                      resource = Localizer.Instance.Localize("forms-blackMarket-resourceKit-steel");
                      break;
@@ -275,7 +276,7 @@ namespace Assets.ViewModel.Stormfall.Common
                      if (lostResource.Res.Uranium <= 0d)
                         continue;
 
-                     lostResource.BuildingName = (string)StaticData.GetObjectType(RawDataId.TitaniteMine).Name;
+                     lostResource.BuildingName = (string)StaticData.GetObjectType(BuildingTypeId.BuildingIdTitaniumShaft).Name;
                      format = !formatString ? "{0} {1}" : Localizer.Instance.Localize("controls-resourceItem-goldColorCode_2");
                      resource = Localizer.Instance.Localize("forms-blackMarket-resourceKit-gold");
                      break;

@@ -90,11 +90,11 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
                     HasFreeBoost.Set(boostCost == null || boostCost.GoldMoney == 0);
                     // A null cost also counts as a free boost, so boostCost is only read when the
                     // boost is not free.
-                    BoostCost.Set(HasFreeBoost ? 0 : boostCost.GoldMoney);
+                    BoostCost.Set(HasFreeBoost ? 0 : (int)boostCost.GoldMoney);
                     // This overrides the choice made in Refresh; items count here only if the
                     // check for time-boost items passes at the current normalized time.
                     _currentBoostType = HasFreeBoost ? BoostTypes.FreeBoost :
-                                        (BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems, user.Normalization.Time) ?
+                                        (BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems) ?
                                          BoostTypes.BoostWithItems : BoostTypes.BoostWithCrystals);
                     BoostType.Set((int)_currentBoostType);
                 }

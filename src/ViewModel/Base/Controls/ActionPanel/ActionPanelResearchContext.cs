@@ -119,7 +119,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
                     // priority over items and crystals.
                     bool isFreeBoost = instantPrice == null || (int)instantPrice.GoldMoney == 0;
                     CurrentBoostType = isFreeBoost ? BoostTypes.FreeBoost :
-                                       BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems, user.Normalization.Time) ? BoostTypes.BoostWithItems :
+                                       BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems) ? BoostTypes.BoostWithItems :
                                        BoostTypes.BoostWithCrystals;
                     HasFreeBoost.Set(isFreeBoost);
                     // The cost is shown only for paid boosts; a free boost shows 0.
@@ -184,7 +184,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
 
             // Picks items or crystals from owned time-boost items. The call to RefreshOnNormalized
             // below overwrites this choice, and can also make it a free boost.
-            var bmItems = StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketTypeId.TechTime];
+            var bmItems = StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.BoostItems];
             var timeBoostItem = bmItems.Any(item => user.BlackMarket.GetItemsCount(item.Id) > 0);
             CurrentBoostType = timeBoostItem ? BoostTypes.BoostWithItems : BoostTypes.BoostWithCrystals;
 

@@ -1,4 +1,6 @@
 using Assets.Model.Common.Misc;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+
 namespace Assets.ViewModel.Base.Controls.ActionPanel
 {
 	using System;
@@ -384,7 +386,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
 			if (nearestUnit.StateMovingBack != null && !nearestUnit.StateMovingBack.Canceling && nearestUnit.TargetUserId != 0)
 			{
 				var itemsWithOpenData =
-					StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketItemTypes.Boosts]
+					StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.BoostItems]
 								.Where(
 									item =>
 									{

@@ -408,7 +408,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 					break;
 
 				case QuestsUtils.QuestTargetType.ViralityForm:
-					AppViewModel.Forms.Open(FormType.ViralityForm, new ViralityContext.State(ViralityContext.Tab.ViralityInfo));
+					AppViewModel.Forms.Open(FormType.ViralityForm, new ViralityContext.State { TabToOpen = Assets.ViewModel.Forms.Virality.Tab.ViralityInfo });
 					break;
 
 				case QuestsUtils.QuestTargetType.ActivateGem:

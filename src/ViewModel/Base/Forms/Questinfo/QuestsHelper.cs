@@ -50,7 +50,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
                        : Localizer.Instance.Localize("forms-questsForm-questGroup-tempQuest-leftTimeToDeadline");
         }
 
-        private static string GetQuestSteps(Quest quest, bool addNewLine)
+        public static string GetQuestSteps(Quest quest, bool addNewLine)
         {
             var res = string.Empty;
             if (quest.TextSteps == null || quest.TextSteps.Length == 0)

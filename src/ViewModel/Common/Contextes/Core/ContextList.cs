@@ -15,6 +15,14 @@ namespace Assets.ViewModel.Common.Contextes.Core
             get { return Items; }
         }
 
+        /// <summary>
+        /// Fills the list with new items of the list's own type, each set from one value.
+        /// </summary>
+        public void Set<TV>(UserReadContext user, IEnumerable<TV> values)
+        {
+            GetSetter(values).Set(user);
+        }
+
         public SetterAs<TV> GetSetter<TV>(IEnumerable<TV> values)
         {
             return new SetterAs<TV>(this, values);
@@ -47,6 +55,19 @@ namespace Assets.ViewModel.Common.Contextes.Core
                 {
                     var item = make();
                     ((ISettableContext<TV>)item).Set(v);
+                    return item;
+                }).ToList());
+            }
+
+            /// <summary>
+            /// Items of the list's own type; it must take values of TV.
+            /// </summary>
+            public void Set(UserReadContext user)
+            {
+                _list.Set(_values == null ? null : _values.Select(v =>
+                {
+                    var item = System.Activator.CreateInstance<T>();
+                    ((ISettableContext2<TV>)item).Set(user, v);
                     return item;
                 }).ToList());
             }

@@ -37,7 +37,21 @@ namespace Assets.ViewModel.Controls.MainScene.Map
             Common = Normal,
             WorldMap = Normal
         }
+
+        /// <summary>
+        /// Why the map is opened for the alliance's city: to build a new one or to move it.
+        /// </summary>
+        public enum AllianceCityStates
+        {
+            Build,
+            Replace
+        }
 #endregion
+
+        /// <summary>
+        /// Set when the map is opened to place the alliance city.
+        /// </summary>
+        public readonly Property<AllianceCityStates?> AllianceCityState = new Property<AllianceCityStates?>();
 
         public readonly GlobalMapSquadAmountContext SquadAmount = new GlobalMapSquadAmountContext();
         public readonly BoolProperty CommandExecuting = new BoolProperty();

@@ -21,6 +21,7 @@ using Assets.ViewModel.Popups;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.TroopsSending;
+using Assets.ViewModel.Base.Forms.CommandCenter.Locations;
 
 namespace Assets.ViewModel.Forms.CommandCenter.Locations
 {
@@ -48,13 +49,34 @@ namespace Assets.ViewModel.Forms.CommandCenter.Locations
         public readonly StringProperty Garrison = new StringProperty();
         public readonly StringProperty StopTime = new StringProperty();
 
-        public readonly LocationProgressContext LocationProgress = new LocationProgressContext();
+        public readonly LocationProgressBaseContext LocationProgress;
         public readonly IntProperty ResourceType = new IntProperty();
         #endregion
 
         public Location Location { get; private set; }
         public LocationNote LocationNote { get; private set; }
+        /// <summary>
+        /// The full location behind the row; null for a row filled from a note.
+        /// </summary>
+        public UserRef<Location> LocationRef { get; private set; }
+        /// <summary>
+        /// Id of the location or note the row shows.
+        /// </summary>
+        public long LocationId { get; private set; }
         private long? _unitIdToOpen;
+
+        public LocationItemContext()
+            : this(new LocationProgressContext())
+        {
+        }
+
+        /// <summary>
+        /// Subclasses hand in the progress context that suits their kind of mine.
+        /// </summary>
+        protected LocationItemContext(LocationProgressBaseContext progress)
+        {
+            LocationProgress = progress;
+        }
 
         #region Setting
         /// <summary>
@@ -77,22 +99,21 @@ namespace Assets.ViewModel.Forms.CommandCenter.Locations
         /// Fills the row for a mine backed by a full Location; the garrison lookup at the end
         /// expects this location id to be present in the in-location units map.
         /// </summary>
-        public void Set(UserReadContext user, Location location)
+        public virtual void Set(UserReadContext user, Location location)
         {
             Location = location;
             LocationNote = null;
+            LocationRef = new UserRef<Location>(user, location);
+            LocationId = location.Id;
 
             Name.Set(Location.GameData.Name);
             SetMapPosition(Location.GameData.MapPos);
-            Level.Set(StaticData.Current.MineData.GetMineType(Location.GameData.MineData.TypeId).Level);
-
-            string unitsPerHour = Localizer.Instance.Localize("forms-commandCenter-locationsMeasureUnitsPerHour");
-            ProductionSpeed.Set(string.Format("{0} {1}", Math.Ceiling(user.Locations.GetMineResourcePerHour(Location)), unitsPerHour));
+            SetInfo(user, Location);
 
             double distance = UnitWrapperReadOnly.GetDistance(user.MapPos, Location.GameData.MapPos);
             Distance.Set(Localizer.Instance.Localize("forms-radar-rangeValue", Math.Ceiling(distance)));
 
-            LocationProgress.Set(user, Location);
+            LocationProgress.Set(LocationRef);
             // The HasValue check keeps two unowned values from counting as a match; ownership
             // needs a real occupant id.
             IsUserOwner.Set(Location.GameData.OccupantUserId == user.Id && Location.GameData.OccupantUserId.HasValue);
@@ -106,17 +127,16 @@ namespace Assets.ViewModel.Forms.CommandCenter.Locations
         /// Fills the row from a LocationNote; ownership is always false here, so the status shows
         /// either the other occupant or "not occupied".
         /// </summary>
-        public void Set(UserReadContext user, LocationNote locationNote)
+        public virtual void Set(UserReadContext user, LocationNote locationNote)
         {
             Location = null;
             LocationNote = locationNote;
+            LocationRef = default(UserRef<Location>);
+            LocationId = locationNote.Id;
 
             Name.Set(LocationNote.Name);
             SetMapPosition(LocationNote.MapPos);
-            Level.Set(StaticData.Current.MineData.GetMineType(LocationNote.MineInfo.TypeId).Level);
-
-            string unitsPerHour = Localizer.Instance.Localize("forms-commandCenter-locationsMeasureUnitsPerHour");
-            ProductionSpeed.Set(string.Format("{0} {1}", Math.Ceiling(AppModel.LocationNotes.GetMineResourcePerHour(LocationNote)), unitsPerHour));
+            SetInfo(LocationNote.MineInfo.TypeId, Math.Ceiling(AppModel.LocationNotes.GetMineResourcePerHour(LocationNote)));
 
             double distance = UnitWrapperReadOnly.GetDistance(user.MapPos, LocationNote.MapPos);
             Distance.Set(Localizer.Instance.Localize("forms-radar-rangeValue", Math.Ceiling(distance)));
@@ -153,6 +173,20 @@ namespace Assets.ViewModel.Forms.CommandCenter.Locations
         }
         #endregion
 
+        /// <summary>
+        /// Level and hourly output of a mine backed by a full location.
+        /// </summary>
+        protected virtual void SetInfo(UserReadContext user, Location location)
+        {
+            SetInfo(location.GameData.MineData.TypeId, Math.Ceiling(user.Locations.GetMineResourcePerHour(location)));
+        }
+
+        protected void SetInfo(int typeId, double resourcePerHour)
+        {
+            Level.Set(StaticData.Current.MineData.GetMineType(typeId).Level);
+            string unitsPerHour = Localizer.Instance.Localize("forms-commandCenter-locationsMeasureUnitsPerHour");
+            ProductionSpeed.Set(string.Format("{0} {1}", resourcePerHour, unitsPerHour));
+        }
 
         /// <summary>
         /// Shows the remaining count in the one Resources slot that matches the mine's resource
@@ -245,17 +279,30 @@ namespace Assets.ViewModel.Forms.CommandCenter.Locations
                 if (!user.Units.FindInLocationUnits().ContainsKey(locationId)) return;
             }
 
-            AppViewModel.Forms.Open(FormType.TroopsInfo, new TroopsInfoContext.State
+            AppViewModel.Forms.Open(FormType.TroopsInfo, GetTroopsStateToOpen(locationId));
+        }
+
+        /// <summary>
+        /// Troop info for this user's reinforcements at the location with the given id.
+        /// </summary>
+        protected virtual TroopsInfoContext.State GetTroopsStateToOpen(long id)
+        {
+            return new TroopsInfoContext.State
             {
                 OwnerId = AppModel.UserId,
                 OrderId = TroopsOrderId.Reinforcement,
-                TargetId = -(Location != null ? Location.Id : LocationNote.Id),
+                TargetId = -id,
                 UnitId = _unitIdToOpen,
                 FilterCategory = TroopsFilterCategories.ThisUserInOtherSector
-            });
+            };
         }
 
         public void OnAttackCallback()
+        {
+            OnAttack();
+        }
+
+        protected virtual void OnAttack()
         {
             DoAction(TroopsOrderId.Occupation);
         }
@@ -278,12 +325,20 @@ namespace Assets.ViewModel.Forms.CommandCenter.Locations
         {
             if (!AppModel.IsActive) return;
             var locationId = Location != null ? Location.Id : LocationNote.Id;
-            AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
+            AppViewModel.Forms.Open(FormType.TroopsSendingForm, UpdateParameters(new TroopsSendingContext.State
                                                            {
                                                                FilterSettings = new TroopsFilterHelper.FilterSettings { OwnerId = AppModel.UserId, TargetId = -locationId },
                                                                Filter = new TroopsFilterHelper.Filter { CategoryFilter = TroopsFilterCategories.ThisUserAll },
                                                                OrderId = orderId
-                                                           });
+                                                           }));
+        }
+
+        /// <summary>
+        /// Lets a kind of mine add its own details to the troop sending state.
+        /// </summary>
+        protected virtual TroopsSendingContext.State UpdateParameters(TroopsSendingContext.State state)
+        {
+            return state;
         }
         
         public void CollectMineResources()
@@ -310,13 +365,21 @@ namespace Assets.ViewModel.Forms.CommandCenter.Locations
         /// </summary>
         public void OnGoTo()
         {
-            AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("controls-mineLocationAvatarPrefab-goToMapAlert"), DialogResult.Yes | DialogResult.No, true,
+            AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize(GetOnGoString()), DialogResult.Yes | DialogResult.No, true,
                                              (result) =>
                                              {
                                                  if (result != DialogResult.Yes) return;
                                                  AppViewModel.MainScene.OpenMap(Location != null ? Location.GameData.MapPos : LocationNote.MapPos, GlobalMapContext.GlobalMapStates.Normal);
                                                  AppViewModel.Forms.Close();
                                              });
+        }
+
+        /// <summary>
+        /// Localization key of the question asked before going to the mine on the map.
+        /// </summary>
+        protected virtual string GetOnGoString()
+        {
+            return "controls-mineLocationAvatarPrefab-goToMapAlert";
         }
         #endregion
     }

@@ -9,6 +9,10 @@ using Assets.ViewModel.Controls;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel.Base;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Model.Gameplay.Units;
 
 namespace Assets.ViewModel.Forms.CommandCenter.TroopsInSector
 {
@@ -23,10 +27,15 @@ namespace Assets.ViewModel.Forms.CommandCenter.TroopsInSector
 		public readonly BoolProperty IsHelpSquad = new BoolProperty();
 		public readonly BoolProperty IsEmpty = new BoolProperty();
 		public readonly BoolProperty IsFirstOne = new BoolProperty();
+		public readonly BoolProperty IsLastInList = new BoolProperty();
 		public readonly BoolProperty IsClickable = new BoolProperty();
 		public readonly BoolProperty OwnerTextVisibility = new BoolProperty();
 
 		public readonly IntProperty IconIndex = new IntProperty();
+		/// <summary>
+		/// The row's UsageType as a number, for the view to pick its layout.
+		/// </summary>
+		public readonly IntProperty UsageTypeId = new IntProperty();
 
 		public readonly StringProperty Title = new StringProperty();
 		public readonly StringProperty Header = new StringProperty();
@@ -41,6 +50,24 @@ namespace Assets.ViewModel.Forms.CommandCenter.TroopsInSector
 		private bool _isEmitter;
 		private bool _isUnclickable;
 		private TroopsFilterCategories _filterCategories;
+		private long? _unitId;
+
+		/// <summary>
+		/// What a row of the list stands for: a group summary, one unit, an empty list, or a
+		/// garrison slot in one of its states.
+		/// </summary>
+		public enum UsageType
+		{
+			GeneralInfo,
+			UnitInfo,
+			LockedUnitInfo,
+			EmptyTroops,
+			EmptyAlliesTroops,
+			FreeSlot,
+			LockedFreeSlot,
+			BuySlot,
+			CheaperSlot
+		}
 
         public struct Params
         {
@@ -54,6 +81,14 @@ namespace Assets.ViewModel.Forms.CommandCenter.TroopsInSector
 			public bool IsEmitter;
 			public bool IsEmpty;
 			public bool IsUnclickable;
+			public bool IsLastInList;
+			public Unit CurrnentUnit;
+			public Action LoadLocations;
+			public UsageType ItemUsageType;
+
+			// The later version's callers name the first-row flag and the filter so.
+			public bool IsFirstInList { get { return First; } set { First = value; } }
+			public TroopsFilterCategories Filter { get { return FilterCategories ?? default(TroopsFilterCategories); } set { FilterCategories = value; } }
         }
 
         public TroopInSectorItemContext()
@@ -66,6 +101,18 @@ namespace Assets.ViewModel.Forms.CommandCenter.TroopsInSector
 			_targetId = data.TargetId;
 			_isEmitter = data.IsEmitter;
 			_isUnclickable = data.IsUnclickable;
+			_unitId = null;
+			// A unit row belongs to the unit's owner and opens that unit.
+			if (data.CurrnentUnit != null)
+			{
+				_ownerId = data.CurrnentUnit.OwnerUserId;
+				_unitId = data.CurrnentUnit.UnitId;
+			}
+			IsLastInList.Set(data.IsLastInList);
+			UsageTypeId.Set((int)data.ItemUsageType);
+			// A location target whose note is not loaded yet asks the caller to load it.
+			if (_targetId < 0 && data.LoadLocations != null && AppModel.LocationNotes[-_targetId.Value] == null)
+				data.LoadLocations();
 
 			if (data.FilterCategories != null)
 			{
@@ -133,6 +180,32 @@ namespace Assets.ViewModel.Forms.CommandCenter.TroopsInSector
 			// Any help squad with a known owner opens troop details as reinforcements, whatever
 			// the filter gave.
 			_orderId = TroopsOrderId.Reinforcement;
+		}
+
+		/// <summary>
+		/// Shows the group's total troop count; own troops open the user's own units, foreign
+		/// ones those of every owner.
+		/// </summary>
+		public void SetGeneralTroopsParameters(UserReadContext user, IEnumerable<Unit> units, TroopsFilterCategories filter, TroopsOwnerType ownerType)
+		{
+			long amount = units == null ? 0 : units.Where(u => u.TroopsPayload != null && u.TroopsPayload.Troops != null).Sum(u => u.TroopsPayload.Troops.CountByType.Values.Sum());
+			SetGeneralTroopsParameters(user, amount, filter, ownerType);
+		}
+
+		/// <summary>
+		/// The same for troops given as counts by troop type.
+		/// </summary>
+		public void SetGeneralTroopsParameters(UserReadContext user, Dictionary<int, long> troops, TroopsFilterCategories filter, TroopsOwnerType ownerType)
+		{
+			SetGeneralTroopsParameters(user, troops == null ? 0 : troops.Values.Sum(), filter, ownerType);
+		}
+
+		private void SetGeneralTroopsParameters(UserReadContext user, long amount, TroopsFilterCategories filter, TroopsOwnerType ownerType)
+		{
+			_filterCategories = filter;
+			_orderId = GetTroopsOrderIdByFilter(filter);
+			_ownerId = ownerType == TroopsOwnerType.Own ? user.Id : (long?)null;
+			TroopsAmount.Set(string.Format("({0})", amount));
 		}
 
 		/// <summary>
@@ -217,6 +290,7 @@ namespace Assets.ViewModel.Forms.CommandCenter.TroopsInSector
 				new TroopsInfoContext.State
 				{
 					OwnerId = _ownerId,
+					UnitId = _unitId,
 					TargetId = _targetId != null ? (long)_targetId : AppModel.UserId,
 					FilterCategory = _filterCategories,
 					TurnOnDropDownFilter = _filterCategories == TroopsFilterCategories.AllFriendly,

@@ -3,6 +3,7 @@ using Assets.Model;
 using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.AllianceDescription;
@@ -93,7 +94,7 @@ namespace Assets.ViewModel.Forms.Embassy.Emblem
                 // reference to null.
                 using (var context = AppModel.ReadUser())
                 {
-                    var royalChamber = context.Sector.GetBuildingsByType(BuildingTypes.RoyalChamber).FirstOrDefault();
+                    var royalChamber = context.Sector.GetBuildingsByType(BuildingTypeId.BuildingIdConsulate).FirstOrDefault();
                     userRoyalChamber = new UserRef<SceneObject>(context, royalChamber);    
                 }
 

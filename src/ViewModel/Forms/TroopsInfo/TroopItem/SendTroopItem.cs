@@ -59,6 +59,22 @@ namespace Assets.ViewModel.Forms.TroopsInfo.TroopItem
 
 		#endregion
 
+		/// <summary>
+		/// True when every unit of the row is selected.
+		/// </summary>
+		public bool EntirelySelected
+		{
+			get { return InputSelectorValue.Value >= Count.Value; }
+		}
+
+		/// <summary>
+		/// Units of the row not yet selected.
+		/// </summary>
+		public long SpareCountForSelection
+		{
+			get { return Count.Value - InputSelectorValue.Value; }
+		}
+
 		#region Members
 
 		private int _prevQuantity;

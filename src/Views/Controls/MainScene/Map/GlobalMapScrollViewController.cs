@@ -91,6 +91,13 @@ namespace Assets.Views.Controls.MainScene.Map
 
         public Vector3 CurrentOffset { get; set; }
 
+        /// <summary>
+        /// Map cell at which this controller's content coordinates start. Tiles and items are laid
+        /// out from the map origin (see MapPosToScrollViewPosition), so the block is cell 0, 0.
+        /// </summary>
+        public int VirtualCoordBlockX { get { return 0; } }
+        public int VirtualCoordBlockY { get { return 0; } }
+
         private int CellSize
         {
             // Pixels per map cell: 300 for normal cells, 10 for towers.

@@ -28,7 +28,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.AutoOpenQueries
       // promotions are skipped.
       if(promo == null
         || !promo.IsActive
-        || promo.State != UserTriggerPromotionState.WaitingForShow)
+        || promo.State != TriggerPromotionStateId.Init)
         return false;
 
       AppViewModel.Popups.Open(PopupType.OfferPopup, promo);

@@ -5,6 +5,7 @@ using Assets.ViewModel.Base.Controls.MainScene.Map;
 
 using UnityEngine;
 using Assets.Views.Controls;
+using Assets.Views.Common.Utils;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel;
@@ -66,8 +67,11 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
         return;
       }
 
-      ImageClickHandler.DragCamera = Controller.CurrentScrollView.View;
-      TowersImageClickHandler.DragCamera = Controller.CurrentScrollView.View;
+      // The map is dragged through its scroll view rather than a camera.
+      ImageClickHandler.DragScrollView = ImageClickHandler.gameObject.GetOrAddComponent<UIDragScrollView>();
+      ImageClickHandler.DragScrollView.scrollView = Controller.CurrentScrollView.View;
+      TowersImageClickHandler.DragScrollView = TowersImageClickHandler.gameObject.GetOrAddComponent<UIDragScrollView>();
+      TowersImageClickHandler.DragScrollView.scrollView = Controller.CurrentScrollView.View;
     }
 
     protected override void UpdatePosition(MapPosStruct pos, int cellSize)

@@ -6,6 +6,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 using Assets.Views.Controls;
+using Assets.Views.Common.Utils;
 using Assets.Views.Controls.MainScene.Map.Controls;
 using Assets.ViewModel;
 using Assets.Views.NGUI.Controls.MainScene.Map;
@@ -214,7 +215,9 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 			handler.Clicked += ImageClickHandlerOnClickEvent;
 			if (Controller != null)
 			{
-				handler.DragCamera = Controller.CurrentScrollView.View;
+				// The map is dragged through its scroll view rather than a camera.
+				handler.DragScrollView = handler.gameObject.GetOrAddComponent<UIDragScrollView>();
+				handler.DragScrollView.scrollView = Controller.CurrentScrollView.View;
 			}
 		}
 

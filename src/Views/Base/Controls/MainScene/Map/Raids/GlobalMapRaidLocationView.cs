@@ -2,6 +2,7 @@ using Assets.Views.Base.Controls.MainScene.Map.Controls;
 using UnityEngine;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Controls.Wizard;
+using Assets.ViewModel.Controls.Wizard;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.Views.NGUI.Controls.MainScene.Map;
 
