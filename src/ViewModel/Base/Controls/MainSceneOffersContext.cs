@@ -98,7 +98,7 @@ namespace Assets.ViewModel.Base.Controls
             TimerText.Set(GetTimerText(user));
             // The popup opens automatically only for a newly created offer, once first-opening
             // conditions hold and no wizard is active.
-            if (offer.State == UserTriggerPromotionState.Created
+            if (offer.State == TriggerPromotionStateId.Init
                 && AutoFirstOpenContext.IsConditionsSatisfied
                 && !HasWizard())
                 AppViewModel.Popups.Open(PopupType.OfferPopup, offer);

@@ -107,7 +107,7 @@ namespace Assets.ViewModel.Controls.MainScene
 				var specialSceneObject = RequiredSceneObjectHelper.GetRequiredSceneObject(user, new UserRef<QuestState>(user, currentQuest));
 				var quest = user.Quests[currentQuest.QuestId];
 
-				currentQuestTitle = user.Quests.GetQuestTitle(currentQuest, quest, specialSceneObject == null ? (int?)null : specialSceneObject.Type);
+				currentQuestTitle = user.Quests.GetQuestTitle(currentQuest, quest, specialSceneObject == null ? null : specialSceneObject.Type);
 
 				// Only the first completion is checked; when it needs a building, its type and
 				// level are shared through QuestsUtils, otherwise the shared value is cleared.
@@ -217,7 +217,7 @@ namespace Assets.ViewModel.Controls.MainScene
 				if (aggressivePackTimerRemaining.TotalSeconds > 0)
 				{
 					AggressivePackTimer.Set(DateFormatHelper.GetDateTimeString(aggressivePackTimerRemaining, 
-						DateFormatModes.Short, withDays: false, withMilliseconds: false));
+						DateFormatModes.Short));
 				}
 			}
 				
@@ -229,7 +229,7 @@ namespace Assets.ViewModel.Controls.MainScene
 				// countdown.
 				duration = quest.TimeDeadline.Value - user.Normalization.Time;
 				if (duration.TotalSeconds > 1)
-					CurrentDailyQuestDuration.Set(DateFormatHelper.GetDateTimeString(duration, DateFormatModes.Short, withDays: false, withMilliseconds: false));
+					CurrentDailyQuestDuration.Set(DateFormatHelper.GetDateTimeString(duration, DateFormatModes.Short));
 				else
 				{
 					CurrentDailyQuestDuration.Set(string.Empty);
@@ -245,14 +245,14 @@ namespace Assets.ViewModel.Controls.MainScene
 				var dailyQuestRefreshTime = lastDate.AddHours(StaticData.Current.DailyQuestData.RefreshDelayHours);
 				duration = dailyQuestRefreshTime - user.Normalization.Time;
 				if(duration.TotalSeconds > 1)
-					CurrentDailyQuestDuration.Set(DateFormatHelper.GetDateTimeString(duration, DateFormatModes.Short, withDays: false, withMilliseconds: false));
+					CurrentDailyQuestDuration.Set(DateFormatHelper.GetDateTimeString(duration, DateFormatModes.Short));
 				else
 				{
 					// If that refresh time has already passed, falls back to time until midnight
 					// of the normalization clock.
 					var timeOfDay = user.Normalization.Time.Date.AddDays(1);
 					duration = timeOfDay - user.Normalization.Time;
-					CurrentDailyQuestDuration.Set(DateFormatHelper.GetDateTimeString(duration, DateFormatModes.Short, withDays: false, withMilliseconds: false));
+					CurrentDailyQuestDuration.Set(DateFormatHelper.GetDateTimeString(duration, DateFormatModes.Short));
 				}
 			}
 

@@ -71,7 +71,7 @@ namespace Assets.Views.Base.Popups {
 
 		[UIMethod]
 		public void ReplaceAllianceCity() {
-			AppViewModel.MainScene.OpenMap(ViewModel.Base.Controls.MainScene.Map.GlobalMapContext.AllianceCityStates.Replace);
+			AppViewModel.MainScene.OpenMap(ViewModel.Controls.MainScene.Map.GlobalMapContext.AllianceCityStates.Replace);
 		}
 
 		[UIMethod]
