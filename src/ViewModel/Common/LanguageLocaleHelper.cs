@@ -24,7 +24,7 @@ namespace Assets.ViewModel.Common
 		/// <summary>
 		/// Linear scan; any locale not listed, including null, gives None.
 		/// </summary>
-		public static AllianceLanguage GetLanguage(string locale)
+		public static AllianceLanguage GetLanguage(this string locale)
 		{
 			foreach (var language in Languages)
 			{
