@@ -298,8 +298,12 @@ namespace GameServerStub
             response.RefreshTimeoutMs = RefreshTimeoutMs;
             response.RefreshUserNoteTimeoutMs = RefreshUserNoteTimeoutMs;
             response.UserRevision = _revision;
+            // The client that knew the last revision applies its own edit (a partial refresh needs
+            // the normalization time); any other gets the whole user.
             if (!inSync || fullRefresh)
                 response.UserGameData = _user.GameData;
+            else
+                response.UserNormalizationTime = _user.GameData.NormalizationTime;
             return response;
         }
 
