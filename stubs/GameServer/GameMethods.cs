@@ -13,6 +13,7 @@ using Assets.Model.Gameplay.Payments;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Ratings;
 using Assets.Model.Gameplay.SectorScene;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
@@ -63,12 +64,14 @@ namespace GameServerStub
             // The commands the jobs send and the change each makes to the user
             UserCommand<SetAvatarCmd.Input, Void>("SetAvatar", (user, input) =>
             {
+                SpendItem(user, BlackMarketItemId.ItemSetAvatar, input.BuyBlackMarketItem);
                 user.Sector.Avatar = input.AvatarId;
                 return null;
             });
             // The program shows a placeholder name until a full refresh brings the new one.
             UserCommand<SetSectorNameCmd.Input, Void>("SetSectorNameForItem", (user, input) =>
             {
+                SpendItem(user, BlackMarketItemId.ItemRenameSector, input.BuyBlackMarketItem);
                 user.Sector.Name = input.Name;
                 return null;
             }, true);
@@ -277,6 +280,31 @@ namespace GameServerStub
                 _revision++;
                 return Json2.SerializeStr(FillResponse(response, inSync, fullRefresh));
             });
+        }
+
+        /// <summary>
+        /// What the client spends on an item's use: an owned copy, or the item's price when it buys
+        /// one.
+        /// </summary>
+        private void SpendItem(UserGameData user, BlackMarketItemId id, bool buy)
+        {
+            if (buy)
+            {
+                var market = _data.Static.BlackMarketData;
+                var item = market == null ? null : market.GetType((int)id);
+                if (item == null)
+                    throw new ServerFault(ErrorCode.Generic_ObjectTypeNotFound, "No black market item " + id);
+                if (!user.Account.Resources.CanSubstract(item.Price))
+                    throw new ServerFault(ErrorCode.Generic_NotEnoughResources, "Not enough resources");
+                user.Account.Resources.Substract(item.Price);
+                return;
+            }
+
+            var items = user.BlackMarketData == null ? null : user.BlackMarketData.BlackMarketItems;
+            int index = items == null ? -1 : items.FindIndex(owned => owned.Id == id);
+            if (index < 0)
+                throw new ServerFault(ErrorCode.Sector_NoItemToRenameSector, "No " + id + " to use");
+            items.RemoveAt(index);
         }
 
         /// <summary>

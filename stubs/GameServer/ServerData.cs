@@ -27,6 +27,8 @@ namespace GameServerStub
         {
             var data = Json2.DeserializeStr<ServerData>(File.ReadAllText(path));
             data.StaticHash = SignatureUtils.GetMd5Hash(Json2.SerializeStr(data.Static));
+            if (data.Static.BlackMarketData != null)
+                data.Static.BlackMarketData.Cache();
             return data;
         }
 

@@ -271,6 +271,14 @@ namespace Assets.Serialization.Json2.Utils
                 return CollectionContract.MakeCollectionParser(type, adder, itemHandler);
             }
 
+            // A generic collection interface (a request DTO's IEnumerable<T>) is read into the
+            // List<T> that implements it.
+            if (type.IsInterface && genericArgs != null && genericArgs.Length == 1 &&
+                type.IsAssignableFrom(typeof(List<>).MakeGenericType(genericArgs)))
+            {
+                return BuildParser(typeof(List<>).MakeGenericType(genericArgs));
+            }
+
             // No creator can instantiate these types, so failing here avoids failing later at
             // parse time.
             if (type.IsInterface || type.IsAbstract)
