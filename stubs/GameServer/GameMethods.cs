@@ -251,7 +251,7 @@ namespace GameServerStub
                     User = _user,
                     UserFriendIds = new List<long>(),
                     UserNotes = new List<UserNote>(),
-                    SignInParameters = new List<string>(),
+                    SignInParameters = _data.SignInParameters ?? new List<string>(),
                     LastGlobalMessages = new List<GlobalMessage>(),
                     LocationNotes = new List<LocationNote>(),
                     AllianceNotes = new List<AllianceNote>(),

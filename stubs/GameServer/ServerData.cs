@@ -1,4 +1,5 @@
 // A stand-in for the game's server: its static data and new user, read from ServerData.json.
+using System.Collections.Generic;
 using System.IO;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Users.Data;
@@ -10,7 +11,7 @@ namespace GameServerStub
 {
     /// <summary>
     /// The file is the program's own wire format: "static" is a StaticData, "user" the UserGameData
-    /// every new user starts from.
+    /// every new user starts from, "parameters" the sign-in parameters.
     /// </summary>
     public sealed class ServerData
     {
@@ -19,6 +20,12 @@ namespace GameServerStub
 
         [Json("user")]
         public UserGameData NewUser;
+
+        /// <summary>
+        /// The feature switches sign-in hands the client ("us:{...}" is the unit settings).
+        /// </summary>
+        [Json("parameters")]
+        public List<string> SignInParameters;
 
         [JsonSkip]
         public string StaticHash;
