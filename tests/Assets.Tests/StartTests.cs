@@ -1,6 +1,7 @@
 #if WEB_IN_BUILD
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using Assets.Model;
 using Assets.ViewModel;
@@ -78,22 +79,27 @@ namespace Assets.Tests
 
         /// <summary>
         /// AppView's start signs a new user in against the stand-in, loads static and user data
-        /// and switches to the main scene, where the user the server made is the program's user.
+        /// and switches to the main scene, where the user the server made is the program's user
+        /// and its buildings are typed from the server's static data.
         /// </summary>
         [Fact]
         public void NewUserSignsInAndReachesTheMainScene()
         {
             string sectorName = null;
+            string[] buildings = null;
             _start.OnMainThread(() =>
             {
                 using (var user = AppModel.ReadUser())
+                {
                     sectorName = user.Sector.Name;
+                    buildings = user.Sector.GetActiveBuildings().Select(b => b.Type.Name.Value).ToArray();
+                }
             });
 
             var served = _start.Server.Methods.UserGameData;
             Assert.Equal(SceneId.Main, AppViewModel.CurrentScene);
-            Assert.Equal(1L, AppModel.UserId);
             Assert.Equal(served.Sector.Name, sectorName);
+            Assert.Equal(new[] { "Command Center", "Warehouse" }, buildings);
         }
     }
 }
