@@ -13,6 +13,7 @@ using Assets.Model.Gameplay.Payments;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Ratings;
 using Assets.Model.Gameplay.SectorScene;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
@@ -63,12 +64,14 @@ namespace GameServerStub
             // The commands the jobs send and the change each makes to the user
             UserCommand<SetAvatarCmd.Input, Void>("SetAvatar", (user, input) =>
             {
+                SpendItem(user, BlackMarketItemId.ItemSetAvatar, input.BuyBlackMarketItem);
                 user.Sector.Avatar = input.AvatarId;
                 return null;
             });
             // The program shows a placeholder name until a full refresh brings the new one.
             UserCommand<SetSectorNameCmd.Input, Void>("SetSectorNameForItem", (user, input) =>
             {
+                SpendItem(user, BlackMarketItemId.ItemRenameSector, input.BuyBlackMarketItem);
                 user.Sector.Name = input.Name;
                 return null;
             }, true);
@@ -248,7 +251,7 @@ namespace GameServerStub
                     User = _user,
                     UserFriendIds = new List<long>(),
                     UserNotes = new List<UserNote>(),
-                    SignInParameters = new List<string>(),
+                    SignInParameters = _data.SignInParameters ?? new List<string>(),
                     LastGlobalMessages = new List<GlobalMessage>(),
                     LocationNotes = new List<LocationNote>(),
                     AllianceNotes = new List<AllianceNote>(),
@@ -280,6 +283,31 @@ namespace GameServerStub
         }
 
         /// <summary>
+        /// What the client spends on an item's use: an owned copy, or the item's price when it buys
+        /// one.
+        /// </summary>
+        private void SpendItem(UserGameData user, BlackMarketItemId id, bool buy)
+        {
+            if (buy)
+            {
+                var market = _data.Static.BlackMarketData;
+                var item = market == null ? null : market.GetType((int)id);
+                if (item == null)
+                    throw new ServerFault(ErrorCode.Generic_ObjectTypeNotFound, "No black market item " + id);
+                if (!user.Account.Resources.CanSubstract(item.Price))
+                    throw new ServerFault(ErrorCode.Generic_NotEnoughResources, "Not enough resources");
+                user.Account.Resources.Substract(item.Price);
+                return;
+            }
+
+            var items = user.BlackMarketData == null ? null : user.BlackMarketData.BlackMarketItems;
+            int index = items == null ? -1 : items.FindIndex(owned => owned.Id == id);
+            if (index < 0)
+                throw new ServerFault(ErrorCode.Sector_NoItemToRenameSector, "No " + id + " to use");
+            items.RemoveAt(index);
+        }
+
+        /// <summary>
         /// What every request carries besides its value; true when the client knows the current
         /// revision.
         /// </summary>
@@ -298,8 +326,12 @@ namespace GameServerStub
             response.RefreshTimeoutMs = RefreshTimeoutMs;
             response.RefreshUserNoteTimeoutMs = RefreshUserNoteTimeoutMs;
             response.UserRevision = _revision;
+            // The client that knew the last revision applies its own edit (a partial refresh needs
+            // the normalization time); any other gets the whole user.
             if (!inSync || fullRefresh)
                 response.UserGameData = _user.GameData;
+            else
+                response.UserNormalizationTime = _user.GameData.NormalizationTime;
             return response;
         }
 
