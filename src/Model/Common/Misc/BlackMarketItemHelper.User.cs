@@ -13,13 +13,13 @@ namespace Assets.Model.Common.Misc
     public static partial class BlackMarketItemHelper
     {
         /// <summary>
-        /// True when the user holds at least the price in the given resource.
+        /// True when the user holds at least this amount of the given resource.
         /// </summary>
-        public static bool CheckPrice(ResourceTypeId typeId, Resources price)
+        public static bool CheckPrice(ResourceTypeId typeId, int price)
         {
             using (var user = AppModel.ReadUserOrUseCurrent())
             {
-                return user.Resources.Raw.FromType(typeId) >= price.FromType(typeId);
+                return user.Resources.Raw.FromType(typeId) >= price;
             }
         }
 

@@ -183,6 +183,21 @@ namespace Assets.Model.Common.Settings
         /// While the app is active, the server locale wins and its two-letter language is cached
         /// for later cold starts.
         /// </summary>
+        /// <summary>
+        /// Keeps the language the player chose (a locale such as "de-DE"): GetDeviceLocale answers
+        /// with it from now on, and the game server hears it with the next request.
+        /// </summary>
+        public void SaveDeviceLocale(string locale)
+        {
+            if (string.IsNullOrEmpty(locale) || locale.Length < 2)
+                return;
+
+            Local.SetString(GameCultureKey, locale.Substring(0, 2).ToLower());
+            Local.Save();
+            if (GameServer != null && GameServer.Credentials != null)
+                GameServer.Credentials.Locale = locale;
+        }
+
         public CultureInfo GetDeviceLocale()
         {
             if (AppModel.IsActive)

@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace Assets.Model.Base.Common.Collections
 {
-    public static class EnumerableUtility
+    public static class CollectionExtensions
     {
         /// <summary>
         /// True for a null collection as well as an empty one.
