@@ -91,7 +91,7 @@ namespace Assets.Model.Gameplay.Quests
             }
 
             if (quest.GlobalEventStaticDiscountData != null && quest.GlobalEventStaticDiscountData.TypeIds != null && state.TimeDeadline != null)
-                StaticDiscounts.Add(quest, state.TimeDeadline.Value);
+                StaticDiscounts.Add(quest, state.TimeStarted ?? state.TimeOpened, state.TimeDeadline.Value);
         }
     }
 }

@@ -28,18 +28,19 @@ namespace Assets.Model.Base.Gameplay.Quests
     }
 
     /// <summary>
-    /// One running discount: its percent, when it ends and the event quest that gives it.
+    /// One discount event: its percent, when it starts and ends and the event quest that gives it.
     /// </summary>
     public class Discount
     {
         public double Value;
+        public DateTime StartTime;
         public DateTime ExpirationTime;
         public Quest Event;
     }
 
     /// <summary>
-    /// The discounts of the running discount events, by kind of goods. A kind with no running
-    /// discount has none (Get gives null, the percent properties 0).
+    /// The discounts of the open discount events, by kind of goods. A kind with no discount has
+    /// none (Get gives null, the percent properties 0).
     /// </summary>
     public class StaticDiscounts
     {
@@ -56,10 +57,15 @@ namespace Assets.Model.Base.Gameplay.Quests
         public double Gems { get { return GetValue(StaticDiscountTypeId.Gems); } }
         public double Resurrection { get { return GetValue(StaticDiscountTypeId.Resurrection); } }
 
+        /// <summary>
+        /// Prices take a discount only while it runs; an announced one (before StartTime) counts
+        /// 0.
+        /// </summary>
         private double GetValue(StaticDiscountTypeId typeId)
         {
             var discount = Get(typeId);
-            return discount != null ? discount.Value : 0;
+            var now = AppModel.ServerTime.UtcNow;
+            return discount != null && discount.StartTime <= now && now < discount.ExpirationTime ? discount.Value : 0;
         }
 
         internal void Clear()
@@ -70,7 +76,7 @@ namespace Assets.Model.Base.Gameplay.Quests
         /// <summary>
         /// Where two events discount the same kind, the larger discount counts.
         /// </summary>
-        internal void Add(Quest quest, DateTime expirationTime)
+        internal void Add(Quest quest, DateTime startTime, DateTime expirationTime)
         {
             var data = quest.GlobalEventStaticDiscountData;
             foreach (var typeId in data.TypeIds)
@@ -80,6 +86,7 @@ namespace Assets.Model.Base.Gameplay.Quests
                     _discounts[(StaticDiscountTypeId)typeId] = new Discount
                     {
                         Value = data.DiscountValue,
+                        StartTime = startTime,
                         ExpirationTime = expirationTime,
                         Event = quest
                     };

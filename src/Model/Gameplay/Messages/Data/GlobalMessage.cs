@@ -24,6 +24,10 @@ namespace Assets.Model.Gameplay.Messages.Data
         [Json("p")]
         public string PathToImage;
 
+        // Key chosen in the style of the sibling keys; no copy shows it.
+        [Json("pp")]
+        public string PathToPreviewImage;
+
         [Json("b")]
         public bool BigImage;
 

@@ -49,6 +49,9 @@ namespace Assets.Model.Gameplay.Quests.Completions
 		CreateFacebookId,
 		Skipped,
 		OpenBattleReport,
-		OpenAllianceCity
+		OpenAllianceCity,
+
+		// The number is this build's choice; no copy holds it.
+		OpenBattle = 200
 	}
 }
