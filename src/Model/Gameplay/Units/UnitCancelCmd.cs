@@ -15,7 +15,15 @@ namespace Assets.Model.Gameplay.Units
     {
         private UserRef<Unit> _unit;
 
-        public UnitCancelCmd(UserRef<Unit> unit)
+        public UnitCancelCmd(UserRef<Unit> unit) : this(unit, null)
+        {
+        }
+
+        /// <summary>
+        /// With an item type id, one such black market item is spent and the cancel period does
+        /// not apply.
+        /// </summary>
+        public UnitCancelCmd(UserRef<Unit> unit, int? itemTypeId)
         {
             EventCategory = EventCategory.Units;
             _unit = unit;
@@ -24,7 +32,8 @@ namespace Assets.Model.Gameplay.Units
             {
                 Init("CancelUnit", new Input
                 {
-                    UnitId = unit.Get(userContext).UnitId
+                    UnitId = unit.Get(userContext).UnitId,
+                    ItemTypeId = itemTypeId
                 });
             }
         }
@@ -50,7 +59,11 @@ namespace Assets.Model.Gameplay.Units
             {
                 throw new ClientLogicException(ErrorCode.Cancel_CancelAlreadyInProgress, "Cancelation is already in progress");
             }
-            if (!unit.IsCancelable)
+            if (input.ItemTypeId != null && !user.BlackMarket.HasItems(input.ItemTypeId.Value))
+            {
+                throw new ClientLogicException(ErrorCode.Generic_ObjectNotFound, "No item to cancel the unit");
+            }
+            if (input.ItemTypeId == null && !unit.IsCancelable)
             {
                 throw new ClientLogicException(ErrorCode.Cancel_CancellationPeriodIsOver, "Cancelation period is over");
             }
@@ -58,6 +71,10 @@ namespace Assets.Model.Gameplay.Units
 
         protected override void PreEdit(UserEditContext user, Input input)
         {
+            if (input.ItemTypeId != null)
+            {
+                user.BlackMarket.RemoveItems(input.ItemTypeId.Value);
+            }
             Unit unit = _unit.Get(user);
             // This condition must stay identical to the one in Undo, or the rollback restores the
             // wrong thing.
@@ -113,6 +130,10 @@ namespace Assets.Model.Gameplay.Units
 
         protected override void Undo(UserEditContext user, Input input)
         {
+            if (input.ItemTypeId != null)
+            {
+                user.BlackMarket.AddItems(input.ItemTypeId.Value);
+            }
             Unit unit = _unit.Get(user);
             if (unit.TargetTypeId == MapObjectTypeId.RaidLocation
                 || unit.TroopsPayload != null && unit.TroopsPayload.Order == TroopsOrderId.Bunker)
@@ -130,6 +151,8 @@ namespace Assets.Model.Gameplay.Units
         public class Input
         {
             [Json("i")] public long UnitId;
+            // The key is this build's choice (no copy holds it).
+            [Json("bi")] public int? ItemTypeId;
         }
     }
 }

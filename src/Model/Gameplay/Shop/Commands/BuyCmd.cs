@@ -35,6 +35,16 @@ namespace Assets.Model.Gameplay.Shop.Commands
 
             ValidateObject(newObject);
 
+            if (input.BuyInstantly && !AppModel.Settings.Features.InstantBuyingEnabled)
+            {
+                throw new ClientLogicException("Instant buying is disabled for current application");
+            }
+
+            if (input.BuyInstantly && newObject.IsTroops)
+            {
+                throw new ClientLogicException("Instant buying is disabled for troops.");
+            }
+
             if (((newObject.GraphicsInfo != null) && newObject.GraphicsInfo.IsHidden))
             {
                 throw new ClientLogicException(ErrorCode.Generic_ObjectsDataMismatch, "Invalid object data");
@@ -60,7 +70,10 @@ namespace Assets.Model.Gameplay.Shop.Commands
 
             // Checked last, so data and type mismatches are reported ahead of a plain cannot-buy
             // status.
-            if (newObject.Buyable.Status != BuyableStatus.CanBeBought)
+            // Instant buys use their own status, so an object can be buyable normally but not
+            // instantly.
+            var status = input.BuyInstantly ? newObject.Buyable.StatusForInstantBuying : newObject.Buyable.Status;
+            if (status != BuyableStatus.CanBeBought)
             {
                 throw new ClientLogicException(ErrorCode.Shop_ObjectCannotBeBought, "Buy validation failed (error {0})", newObject.Buyable.Status);
             }
@@ -118,6 +131,7 @@ namespace Assets.Model.Gameplay.Shop.Commands
         public class Input
         {
             [Json("o")] public SceneObject SceneObject;
+            [Json("n")] public bool BuyInstantly;
         }
 
         /// <summary>

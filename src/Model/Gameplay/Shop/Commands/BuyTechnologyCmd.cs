@@ -17,7 +17,7 @@ namespace Assets.Model.Gameplay.Shop.Commands
         private Resources _price;
         private SceneObject _drawing;
 
-        public BuyTechnologyCmd(UserRef<SceneObject> sceneObjectRef)
+        public BuyTechnologyCmd(UserRef<SceneObject> sceneObjectRef, bool instantBuy = false)
         {
             using (var reader = AppModel.ReadUser())
             {
@@ -25,7 +25,7 @@ namespace Assets.Model.Gameplay.Shop.Commands
                 if (!sceneObject.IsTechnology)
                     throw new ArgumentException("!IsTechnology");
 
-                Init("Buy", new Input { SceneObject = sceneObject });
+                Init("Buy", new Input { SceneObject = sceneObject, BuyInstantly = instantBuy });
             }
         }
 
