@@ -15,15 +15,9 @@ namespace Assets.Model.Gameplay.Units
     {
         private UserRef<Unit> _unit;
 
-        public UnitCancelCmd(UserRef<Unit> unit) : this(unit, null)
-        {
-        }
-
-        /// <summary>
-        /// With an item type id, one such black market item is spent and the cancel period does
-        /// not apply.
-        /// </summary>
-        public UnitCancelCmd(UserRef<Unit> unit, int? itemTypeId)
+        /// <param name="blackMarketItemId">The cancel-unit item spent on it, if any; with an item the
+        /// cancel period does not apply.</param>
+        public UnitCancelCmd(UserRef<Unit> unit, int? blackMarketItemId = null)
         {
             EventCategory = EventCategory.Units;
             _unit = unit;
@@ -33,7 +27,7 @@ namespace Assets.Model.Gameplay.Units
                 Init("CancelUnit", new Input
                 {
                     UnitId = unit.Get(userContext).UnitId,
-                    ItemTypeId = itemTypeId
+                    BlackMarketItemId = blackMarketItemId
                 });
             }
         }
@@ -59,11 +53,11 @@ namespace Assets.Model.Gameplay.Units
             {
                 throw new ClientLogicException(ErrorCode.Cancel_CancelAlreadyInProgress, "Cancelation is already in progress");
             }
-            if (input.ItemTypeId != null && !user.BlackMarket.HasItems(input.ItemTypeId.Value))
+            if (input.BlackMarketItemId != null && !user.BlackMarket.HasItems(input.BlackMarketItemId.Value))
             {
                 throw new ClientLogicException(ErrorCode.Generic_ObjectNotFound, "No item to cancel the unit");
             }
-            if (input.ItemTypeId == null && !unit.IsCancelable)
+            if (input.BlackMarketItemId == null && !unit.IsCancelable)
             {
                 throw new ClientLogicException(ErrorCode.Cancel_CancellationPeriodIsOver, "Cancelation period is over");
             }
@@ -71,9 +65,9 @@ namespace Assets.Model.Gameplay.Units
 
         protected override void PreEdit(UserEditContext user, Input input)
         {
-            if (input.ItemTypeId != null)
+            if (input.BlackMarketItemId != null)
             {
-                user.BlackMarket.RemoveItems(input.ItemTypeId.Value);
+                user.BlackMarket.RemoveItems(input.BlackMarketItemId.Value);
             }
             Unit unit = _unit.Get(user);
             // This condition must stay identical to the one in Undo, or the rollback restores the
@@ -130,9 +124,9 @@ namespace Assets.Model.Gameplay.Units
 
         protected override void Undo(UserEditContext user, Input input)
         {
-            if (input.ItemTypeId != null)
+            if (input.BlackMarketItemId != null)
             {
-                user.BlackMarket.AddItems(input.ItemTypeId.Value);
+                user.BlackMarket.AddItems(input.BlackMarketItemId.Value);
             }
             Unit unit = _unit.Get(user);
             if (unit.TargetTypeId == MapObjectTypeId.RaidLocation
@@ -151,8 +145,7 @@ namespace Assets.Model.Gameplay.Units
         public class Input
         {
             [Json("i")] public long UnitId;
-            // The key is this build's choice (no copy holds it).
-            [Json("bi")] public int? ItemTypeId;
+            [Json("b")] public int? BlackMarketItemId;
         }
     }
 }

@@ -76,7 +76,7 @@ namespace Assets.ViewModel.Base.Popups
 
         protected override void Subscribe(UserReadContext user)
         {
-            Subscriber.Enable(AppModel.UserNotes.NotesChanged);
+            Subscriber.Enable(AppModel.UserNotes.UserNotesChanged);
             Subscriber.EnableOnNormalized(user);
         }
 
@@ -138,7 +138,7 @@ namespace Assets.ViewModel.Base.Popups
 					CloseAlert();
 					AppViewModel.Forms.Close();
 
-					AppViewModel.MainScene.OpenMap(userNote);
+					AppViewModel.MainScene.OpenMap(userNote.MapPos);
 
 				}, null, null, false, ButtonColor.Red);
         }

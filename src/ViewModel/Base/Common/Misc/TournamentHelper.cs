@@ -670,7 +670,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             {
                 var currMember = user.Alliance.Data.Members.Find(m => m.UserId == item.EntityId);
                 // Rated entities that are no longer alliance members get rank 0.
-                int rank = currMember != null ? (int)currMember.Rank : 0;
+                int rank = currMember != null ? (int)currMember.RankId : 0;
                 var context = new Assets.ViewModel.Base.Forms.AllianceMissionForm.AllianceMissionRatingItemContext();
                 context.Set(user, item, rank);
                 yield return context;
@@ -688,7 +688,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                     {
                         EntityId = currMember.UserId,
                         Points = 0
-                    }, (int)currMember.Rank);
+                    }, (int)currMember.RankId);
                     yield return context;
                 }
             }
@@ -706,7 +706,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 
         public static IEnumerable<Assets.ViewModel.Forms.Ratings.RatingItemContext> GetTournamentRatingList(UserReadContext userCtx, RatingTop ratingTop, BonusScale leagueBonuses)
         {
-            var items = new List<Assets.ViewModel.Base.Forms.Ratings.RatingItemContext>();
+            var items = new List<Assets.ViewModel.Forms.Ratings.RatingItemContext>();
             if (ratingTop == null || ratingTop.Items == null) return items;
 
             var counter = 0;
@@ -717,7 +717,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 .Where(r => r.Points > 0);
             foreach (var item in ratingItems)
             {
-                var context = new Assets.ViewModel.Base.Forms.Ratings.RatingItemContext();
+                var context = new Assets.ViewModel.Forms.Ratings.RatingItemContext();
                 var prize = GetTournamentRatingPrize(leagueBonuses, counter + 1);
                 context.Set(userCtx, item, counter + 1, prize);
                 items.Add(context);
@@ -744,7 +744,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 {
                     continue;
                 }
-                var item = new Assets.ViewModel.Base.Forms.Ratings.RatingItemContext();
+                var item = new Assets.ViewModel.Forms.Ratings.RatingItemContext();
                 var bonuses = GetTournamentRatingPrize(leagueBonuses, counter);
                 item.Set(user, member, note, counter, member.Points, bonuses);
                 yield return item;
@@ -810,7 +810,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         public static int GetGroupTopUsersAmount(List<TournamentUserGroup> tournamentGroupRatingBonuses, int groupId)
         {
             var listID = groupId - 1;
-            if (Assets.Model.Base.Common.Collections.EnumerableUtility.IsNullOrEmpty(tournamentGroupRatingBonuses) || listID < 0 || listID >= tournamentGroupRatingBonuses.Count) return 0;
+            if (Assets.Model.Base.Common.Collections.CollectionExtensions.IsNullOrEmpty(tournamentGroupRatingBonuses) || listID < 0 || listID >= tournamentGroupRatingBonuses.Count) return 0;
             var bonuse = tournamentGroupRatingBonuses[listID];
             var allKeys = bonuse.Bonuses.Items.Keys;
             return (int)allKeys[allKeys.Count - 1];
