@@ -95,7 +95,7 @@ namespace Assets.ViewModel.Base.Popups
         /// </summary>
         public void Use()
         {
-            new BuyGemSlotCmd().IfOk(delegate(IGameCmd cmd)
+            new BuyGemSlotCmd(_slotId).IfOk(delegate(IGameCmd cmd)
             {
                 ClosePopup();
             }).IfFinished(delegate(IGameCmd cmd)

@@ -102,6 +102,24 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket
         }
 
         /// <summary>
+        /// The owned items by id, each id's copies in one box; empty when no data exists.
+        /// </summary>
+        public Dictionary<int, BmiBox> GetBoughtBoxes()
+        {
+            return BoughtItems == null
+                ? new Dictionary<int, BmiBox>()
+                : BoughtItems.GroupBy(item => (int)item.Id).ToDictionary(g => g.Key, g => new BmiBox { Count = g.Count() });
+        }
+
+        /// <summary>
+        /// Counts owned items whose id and box the selector accepts.
+        /// </summary>
+        public int GetItemsCount(Func<int, BmiBox, bool> selector)
+        {
+            return GetBoughtBoxes().Where(pair => selector(pair.Key, pair.Value)).Sum(pair => pair.Value.Count);
+        }
+
+        /// <summary>
         /// Counts owned copies of one item id. Returns 0 when no data exists.
         /// </summary>
         public int GetItemsCount(int id)

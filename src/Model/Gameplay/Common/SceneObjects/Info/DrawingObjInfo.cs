@@ -34,6 +34,26 @@ namespace Assets.Model.Gameplay.Common.SceneObjects.Info
 
                 return result;
             }
+            set
+            {
+                // Raising the count collects the first missing parts; lowering it drops the last
+                // collected ones.
+                for (int i = 0; i < DrawingParts.Length && PartsCollected < value; i++)
+                {
+                    if (DrawingParts[i] <= 0)
+                    {
+                        DrawingParts[i] = 1;
+                    }
+                }
+
+                for (int i = DrawingParts.Length - 1; i >= 0 && PartsCollected > value; i--)
+                {
+                    if (DrawingParts[i] > 0)
+                    {
+                        DrawingParts[i] = 0;
+                    }
+                }
+            }
         }
 
         public bool IsCollected
