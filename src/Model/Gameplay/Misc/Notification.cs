@@ -26,6 +26,9 @@ namespace Assets.Model.Gameplay.Misc {
         public List<int> SelectedBonuses { get; set; }
 
         public string Message { get; set; }
+
+        /// <summary>The achievement whose bonus an AllianceAchievementBonusReceived pop-up shows.</summary>
+        public Achievements.AllianceAchievementTypeId AllianceAchievementTypeId { get; set; }
     }
 
     /// <summary>

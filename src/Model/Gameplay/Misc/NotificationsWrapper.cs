@@ -586,6 +586,15 @@ namespace Assets.Model.Gameplay.Misc
                     "ui-notification-AntigenSent");
         }
 
+        public void AllianceAchievementBonusReceived(Achievements.AllianceAchievementTypeId typeId)
+        {
+            var notification = new Notification(0, UiNotificationTypeId.AllianceAchievementBonusReceived)
+            {
+                AllianceAchievementTypeId = typeId
+            };
+            EnqueueNotification(notification, "ui-notification-AllianceAchievementBonusReceived");
+        }
+
         public void TradingUnitSent()
         {
             EnqueueNotification(
