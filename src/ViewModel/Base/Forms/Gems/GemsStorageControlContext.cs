@@ -173,7 +173,7 @@ namespace Assets.ViewModel.Base.Forms.Gems
 
             // Keeps only gem chest ids inside the Gem2ChestsLvl1 to Gem2ChestsLvl3To5 range that
             // still have a nonzero active count at the current normalized time.
-            var chestsKvps = user.BlackMarket.GetBoughtBoxes()
+            var chestsKvps = user.BlackMarket.BoughtItems
                 .Where(kvp => kvp.Key >= (int)BlackMarketItemId.Gem2ChestsLvl1 && kvp.Key <= (int)BlackMarketItemId.Gem2ChestsLvl3To5)
                 .Where(kvp => kvp.Value.GetAciveCount(activationTime) > 0);
 
