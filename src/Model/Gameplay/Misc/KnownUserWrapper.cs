@@ -423,6 +423,14 @@ namespace Assets.Model.Gameplay.Misc {
         }
 
         /// <summary>
+        /// Replaces the friend list, for example with the social network friends who play.
+        /// </summary>
+        public void SetFriendUserIds(IEnumerable<long> userIds) {
+            KnownUsersData.FriendUserIds = userIds.ToList();
+            OnContactsChanged.Enqueue();
+        }
+
+        /// <summary>
         /// Mates and enemies exclude each other: the user is first taken off both lists, then put
         /// at the front, and the oldest entries beyond the limit are cut.
         /// </summary>

@@ -689,17 +689,17 @@ namespace Assets.Model.Gameplay.Units
                    || resources.Titanite + WorldData.IncomingResourcesToday.Titanite > AppModel.Settings.Features.Unit.DailyIncomingTitaniteLimit;
         }
 
+        public bool TroopsLimitIsReached(UserReadContext user, int target, Payloads.TroopsPayload payload, Troops.Troops bunkerTroops = null)
+        {
+            return TroopsLimitIsReached(target, payload, bunkerTroops);
+        }
+
         /// <summary>
         /// Returns false when the army is over the limit, and true when it fits or no limit
         /// applies. Upkeep money is negative, so a limit of L is exceeded once the rounded upkeep
         /// is below -L. An upkeep that rounds to zero is never over the limit. A limit of 0 means
         /// no limit. Negative targets are locations looked up by their positive id.
         /// </summary>
-        public bool TroopsLimitIsReached(UserReadContext user, int target, Payloads.TroopsPayload payload, Troops.Troops bunkerTroops = null)
-        {
-            return TroopsLimitIsReached(target, payload, bunkerTroops);
-        }
-
         public bool TroopsLimitIsReached(int target, Payloads.TroopsPayload payload, Troops.Troops bunkerTroops = null)
         {
             LocationNote location = null;

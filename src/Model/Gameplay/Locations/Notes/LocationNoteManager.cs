@@ -25,6 +25,9 @@ namespace Assets.Model.Gameplay.Locations.Notes
 		public EventNoExcept OnChanged = new EventNoExcept("LocationsNotes.OnChanged");
 		public EventNoExcept<long> OnNoteChanged = new EventNoExcept<long>("LocationNotes.OnNoteChanged");
 
+		// The later client's name for OnNoteChanged.
+		public EventNoExcept<long> NoteChanged { get { return OnNoteChanged; } }
+
 		private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
 		/// <summary>

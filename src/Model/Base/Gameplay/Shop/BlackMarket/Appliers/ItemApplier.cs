@@ -7,6 +7,7 @@ using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Users;
 
 using Assets.Model.Common.Logging;
+using ItemUndoState = Assets.Model.Gameplay.Shop.BlackMarket.ItemActivationState;
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Appliers
 {
 	/// <summary>
