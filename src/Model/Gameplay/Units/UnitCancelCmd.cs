@@ -15,7 +15,8 @@ namespace Assets.Model.Gameplay.Units
     {
         private UserRef<Unit> _unit;
 
-        /// <param name="blackMarketItemId">The cancel-unit item spent on it, if any.</param>
+        /// <param name="blackMarketItemId">The cancel-unit item spent on it, if any; with an item the
+        /// cancel period does not apply.</param>
         public UnitCancelCmd(UserRef<Unit> unit, int? blackMarketItemId = null)
         {
             EventCategory = EventCategory.Units;
@@ -52,7 +53,11 @@ namespace Assets.Model.Gameplay.Units
             {
                 throw new ClientLogicException(ErrorCode.Cancel_CancelAlreadyInProgress, "Cancelation is already in progress");
             }
-            if (!unit.IsCancelable)
+            if (input.BlackMarketItemId != null && !user.BlackMarket.HasItems(input.BlackMarketItemId.Value))
+            {
+                throw new ClientLogicException(ErrorCode.Generic_ObjectNotFound, "No item to cancel the unit");
+            }
+            if (input.BlackMarketItemId == null && !unit.IsCancelable)
             {
                 throw new ClientLogicException(ErrorCode.Cancel_CancellationPeriodIsOver, "Cancelation period is over");
             }
@@ -60,6 +65,10 @@ namespace Assets.Model.Gameplay.Units
 
         protected override void PreEdit(UserEditContext user, Input input)
         {
+            if (input.BlackMarketItemId != null)
+            {
+                user.BlackMarket.RemoveItems(input.BlackMarketItemId.Value);
+            }
             Unit unit = _unit.Get(user);
             // This condition must stay identical to the one in Undo, or the rollback restores the
             // wrong thing.
@@ -115,6 +124,10 @@ namespace Assets.Model.Gameplay.Units
 
         protected override void Undo(UserEditContext user, Input input)
         {
+            if (input.BlackMarketItemId != null)
+            {
+                user.BlackMarket.AddItems(input.BlackMarketItemId.Value);
+            }
             Unit unit = _unit.Get(user);
             if (unit.TargetTypeId == MapObjectTypeId.RaidLocation
                 || unit.TroopsPayload != null && unit.TroopsPayload.Order == TroopsOrderId.Bunker)
