@@ -61,7 +61,6 @@ namespace Assets.ViewModel.Forms.BlackMarket
 		private ExtraFavoriteUsersBoostType        _extraFavouriteUsersType;
 		private int                                _extraSkills;
 		private int                                _price;
-		private Action                             _cmdOkCallback;
 
 		
 		public BlackMarketProtoCrystalsItemContext()
@@ -119,12 +118,10 @@ namespace Assets.ViewModel.Forms.BlackMarket
 		}
 
 		/// <summary>
-		/// One offer row of the later list: the kind picks which Set runs; a drawing keeps the
-		/// callback to run once its part is bought.
+		/// One offer row of the later list: the kind picks which Set runs.
 		/// </summary>
 		public void Set(BlackMarketProtoCrystalsContext.ProtoCrystallsParameters parameters)
 		{
-			_cmdOkCallback = parameters.CmdOkCallback;
 			switch (parameters.Type)
 			{
 			case ItemType.CaravansBoost:
@@ -344,11 +341,6 @@ namespace Assets.ViewModel.Forms.BlackMarket
 			new BuyBlackMarketOfferCmd(_drawingTypeId, _partNumber - 1)
 				.IfCancelledOrError(cmd => MarkAsDirty())
 				.IfStarting(command => MarkAsDirty())
-				.IfOk(cmd =>
-				{
-					if (_cmdOkCallback != null)
-						_cmdOkCallback();
-				})
 				.Execute();
 		}
 	}

@@ -131,8 +131,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                         Type = BlackMarketProtoCrystalsItemContext.ItemType.Drawing,
                         TechId = techId,
                         Count = 1,
-                        Price = StaticData.Current.TechnologiesProtoCrystalsPrice,
-                        CmdOkCallback = () => sceneObject.DrawingInfo.PartsCollected += 1
+                        Price = StaticData.Current.TechnologiesProtoCrystalsPrice
                     };
                 }
             }

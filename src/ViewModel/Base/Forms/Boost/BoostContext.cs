@@ -36,6 +36,7 @@ using Assets.ViewModel.Forms.Boost;
 using Assets.Model.Common.Misc;
 using DateFormatModes = Assets.ViewModel.Base.Common.Misc.DateFormatModes;
 using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
+using BuyBoostCmd = Assets.Model.Base.Gameplay.Shop.Commands.BuyBoostCmd;
 
 namespace Assets.ViewModel.Base.Forms.Boost
 {

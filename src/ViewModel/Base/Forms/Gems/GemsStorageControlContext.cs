@@ -171,10 +171,10 @@ namespace Assets.ViewModel.Base.Forms.Gems
 
             var activationTime = user.Normalization.Time;
 
-            // Keeps only gem chest ids inside the Gem2ChestsLvl1 to Gem2ChestsLvl3To5 range that
-            // still have a nonzero active count at the current normalized time.
-            var chestsKvps = user.BlackMarket.BoughtItems
-                .Where(kvp => kvp.Key >= (int)BlackMarketItemId.Gem2ChestsLvl1 && kvp.Key <= (int)BlackMarketItemId.Gem2ChestsLvl3To5)
+            // Owned copies of each gem chest id in the Gem2ChestsLvl1 to Gem2ChestsLvl3To5 range;
+            // ids without a nonzero active count at the current normalized time are left out.
+            var chestsKvps = Enumerable.Range((int)BlackMarketItemId.Gem2ChestsLvl1, BlackMarketItemId.Gem2ChestsLvl3To5 - BlackMarketItemId.Gem2ChestsLvl1 + 1)
+                .Select(id => new KeyValuePair<int, BmiBox>(id, new BmiBox { Count = user.BlackMarket.GetItemsCount(id) }))
                 .Where(kvp => kvp.Value.GetAciveCount(activationTime) > 0);
 
             chests = chestsKvps.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
