@@ -32,7 +32,7 @@ namespace Assets.ViewModel.Base.Forms.MyItems
                         // Shown only while the resource boost feature is on and the shop actually
                         // offers at least one resource boost; otherwise the effect appears in no
                         // group.
-                        if (AppModel.Settings.Features.NewResourceBoostsEnabled && StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[BlackMarketCategoryId.ResourceBoosts].Count > 0)
+                        if (AppModel.Settings.Features.NewResourceBoostsEnabled && StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.ResourceBoostItems].Count > 0)
                         {
                             yield return effect;
                         }
@@ -57,7 +57,7 @@ namespace Assets.ViewModel.Base.Forms.MyItems
                         {
                             // The feature flag alone is not enough: the sector protection category
                             // must also sell this exact effect type.
-                            if (StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[BlackMarketCategoryId.SectorProtection].Any(item => item.EffectData.TypeId == EffectTypeId.UserAutoMoveTroopsBunker))
+                            if (StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.EffectItems].Any(item => item.EffectData.TypeId == EffectTypeId.UserAutoMoveTroopsBunker))
                             {
                                 yield return effect;
                             }
