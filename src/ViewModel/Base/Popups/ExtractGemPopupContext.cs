@@ -15,7 +15,6 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
-using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model;
 
 namespace Assets.ViewModel.Base.Popups
@@ -69,9 +68,8 @@ namespace Assets.ViewModel.Base.Popups
 						.Execute;
 					// Opens a purchase confirmation; the buy runs only if the player confirms
 					// there.
-					using (var user = AppModel.ReadUserOrUseCurrent())
-						AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup,
-							new MiniBankPurchaseConfirmationContext.State(item.GetPrice(user), buyAction, null, null, null, null));
+					AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup,
+						new MiniBankPurchaseConfirmationContext.State(item.GetPrice(), buyAction, null, null, null, null));
 					break;
 				case ExtractorActionType.Destroy:
 				// Free extraction sends the same break command as destroying.

@@ -143,8 +143,7 @@ namespace Assets.ViewModel.Base.Popups
 
             AvailablePurchasing.Set(item.HasPrice);
             Name.Set(item.Name);
-            using (var user = AppModel.ReadUserOrUseCurrent())
-                Resources.Set(item.GetPrice(user));
+            Resources.Set(item.GetPrice());
         }
 
         protected override void Subscribe(UserReadContext user)

@@ -180,7 +180,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 
 		public static int GetExtractGemItemsCount(UserReadContext user, BlackMarketItem item)
 		{
-			return item != null ? user.BlackMarket.GetItemsCount(item.Id) : 0;
+			return item != null ? user.BlackMarket.GetItemsCount(item) : 0;
 		}
 
 		public static string GetExtractGemButtonText(ExtractorActionType actionType)

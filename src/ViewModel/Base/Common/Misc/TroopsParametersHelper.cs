@@ -47,7 +47,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             // An empty or null payload shows a zero duration instead of asking for a route time.
             var timeSpan = troopsPayload == null || troopsPayload.Troops.IsEmpty ?
                     TimeSpan.Zero :
-                    user.Units.GetTimeSpan(troopsPayload, targetId, mapObjectType, user.MapPos, targetMapPos, true);
+                    user.Units.GetTimeSpan(troopsPayload, targetId, mapObjectType, user.MapPos, targetMapPos, true, isDinamicMine);
 
             return FormatHelper.GetDateTimeString(timeSpan, DateFormatModes.Short, false, true, false, false);
 
@@ -97,7 +97,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             if (troops != null && troops.CountByType != null && !troops.IsEmpty)
             {
 
-                val = user.Units.GetSpeed(troops);
+                val = user.Units.GetSpeed(troops, isDynamicMine);
             }
             // Shown with two decimals, e.g. 12.5 becomes "12.50" followed by the localized unit.
             return string.Format("{0:0.00} {1}", val, Localizer.Instance.Localize("forms-common-kmPerHour"));
@@ -165,7 +165,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                     // owners use the Pure variants.
                     if (ownerType == TroopsOwnerType.Own)
                     {
-                        attack += user.Troops.GetAttackPower(user, t.Key) * count;
+                        attack += user.Troops.GetAttackPower(t.Key) * count;
                         deffense += user.Troops.GetAverageDefenderPower(t.Key) * count;
 
                         // Only recon troops add reconnaissance strength; attack and defence come

@@ -60,7 +60,7 @@ namespace Assets.ViewModel.Base.Popups.BuyAndUseItemPopup
 				if (price != null)
 					PriceResourceType.Set((int) price.ToResourcesType());
 
-				int availableAmount = readUser.BlackMarket.GetItemsCount(item.Id);
+				int availableAmount = readUser.BlackMarket.GetItemsCount(item);
 				ItemContext.Set(readUser, trophy);
 
 				Name.Set(item.Name);
