@@ -83,6 +83,14 @@ namespace Assets.ViewModel.Common.Navigation
 			OpenMap();
 		}
 
+		/// <summary>
+		/// Ends placing the alliance city: the map shows no places for it any more.
+		/// </summary>
+		public void HideAllianceCityPlaces()
+		{
+			Context.GlobalMap.AllianceCityState.Set(null);
+		}
+
 		public void OpenMap (MapPos pos, GlobalMapContext.GlobalMapStates mapMode = GlobalMapContext.GlobalMapStates.Normal)
 		{
 			bool isTownHallExist;

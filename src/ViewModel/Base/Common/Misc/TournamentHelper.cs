@@ -810,7 +810,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         public static int GetGroupTopUsersAmount(List<TournamentUserGroup> tournamentGroupRatingBonuses, int groupId)
         {
             var listID = groupId - 1;
-            if (Assets.Model.Base.Common.Collections.EnumerableUtility.IsNullOrEmpty(tournamentGroupRatingBonuses) || listID < 0 || listID >= tournamentGroupRatingBonuses.Count) return 0;
+            if (Assets.Model.Base.Common.Collections.CollectionExtensions.IsNullOrEmpty(tournamentGroupRatingBonuses) || listID < 0 || listID >= tournamentGroupRatingBonuses.Count) return 0;
             var bonuse = tournamentGroupRatingBonuses[listID];
             var allKeys = bonuse.Bonuses.Items.Keys;
             return (int)allKeys[allKeys.Count - 1];

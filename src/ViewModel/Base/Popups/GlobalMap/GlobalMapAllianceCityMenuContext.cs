@@ -111,7 +111,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
 		{
 			return new EmbassyContext.State
 				{
-					TabToOpen = StateIndex.Value == (int)ButtonStates.Own ? EmbassyContext.Tab.Alliance : EmbassyContext.Tab.Diplomacy
+					TabToOpen = StateIndex.Value == (int)ButtonStates.Own ? EmbassyContext.Tab.AllianceInfo : EmbassyContext.Tab.Alliances
 				};
 		}
 

@@ -104,12 +104,12 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
             using(var user = AppModel.ReadUserOrUseCurrent())
             {
                 var towerIds = user.Alliance.Towers.OccupiedTowerIds;
-                // The Embassy tab opens only when the user's alliance occupies this tower. In
-                // every other case OtherEmbassy opens.
+                // The alliance's own tab opens only when the user's alliance occupies this tower.
+                // In every other case the list of alliances opens.
                 isInTower = user.Alliance != null && user.Alliance.HasAlliance && towerIds != null && towerIds.Any() && towerIds.Contains(Note.Id);
             }
 
-            return new EmbassyContext.State { TabToOpen = isInTower ? EmbassyContext.Tab.Embassy : EmbassyContext.Tab.OtherEmbassy };
+            return new EmbassyContext.State { TabToOpen = isInTower ? EmbassyContext.Tab.AllianceInfo : EmbassyContext.Tab.Alliances };
         }
 
         protected override bool IsNoteAvailable()
