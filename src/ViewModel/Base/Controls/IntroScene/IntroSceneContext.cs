@@ -14,6 +14,7 @@ using Assets.ViewModel.Base.Common.Login;
 using Assets.ViewModel.Forms.AllianceSettings;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
+using Language = Assets.Model.Gameplay.Alliances.Data.AllianceLanguage;
 
 namespace Assets.ViewModel.Base.Controls.IntroScene
 {

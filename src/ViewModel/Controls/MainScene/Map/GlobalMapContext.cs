@@ -35,7 +35,8 @@ namespace Assets.ViewModel.Controls.MainScene.Map
             /// Later names of the plain global map.
             /// </summary>
             Common = Normal,
-            WorldMap = Normal
+            WorldMap = Normal,
+            Resources = Normal
         }
 
         /// <summary>

@@ -27,6 +27,19 @@ namespace Assets.ViewModel.Controls.MainScene.Map
         {
             return string.Format("X: {0}, Y: {1}", X, Y);
         }
+
+        public static MapPosStruct operator +(MapPosStruct a, MapPosStruct b)
+        {
+            return new MapPosStruct(a.X + b.X, a.Y + b.Y);
+        }
+
+        /// <summary>
+        /// Scales both coordinates and drops the fraction, staying on whole cells.
+        /// </summary>
+        public static MapPosStruct operator /(MapPosStruct a, float divisor)
+        {
+            return new MapPosStruct((int)(a.X / divisor), (int)(a.Y / divisor));
+        }
     }
 
     /// <summary>
