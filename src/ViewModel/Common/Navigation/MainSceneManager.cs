@@ -83,6 +83,14 @@ namespace Assets.ViewModel.Common.Navigation
 			OpenMap();
 		}
 
+		/// <summary>
+		/// Leaves the alliance-city placing mode of the map.
+		/// </summary>
+		public void HideAllianceCityPlaces()
+		{
+			Context.GlobalMap.AllianceCityState.Set(null);
+		}
+
 		public void OpenMap (MapPos pos, GlobalMapContext.GlobalMapStates mapMode = GlobalMapContext.GlobalMapStates.Normal)
 		{
 			bool isTownHallExist;
