@@ -84,7 +84,7 @@ namespace Assets.ViewModel.Common.Navigation
 		}
 
 		/// <summary>
-		/// Ends placing the alliance city: the map shows no places for it any more.
+		/// Leaves the alliance-city placing mode of the map.
 		/// </summary>
 		public void HideAllianceCityPlaces()
 		{
