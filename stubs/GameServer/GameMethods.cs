@@ -82,11 +82,6 @@ namespace GameServerStub
             return method == "Authenticate" || method == "SetDeviceToken";
         }
 
-        public string DeviceToken
-        {
-            get { lock (_lock) return _deviceToken; }
-        }
-
         /// <summary>
         /// The user as the next sign-in loads it (null before the first sign-in).
         /// </summary>
