@@ -248,6 +248,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification
         public struct Params
         {
             public Dictionary<SceneObjectType, TroopsCount> Troops;
+            public Model.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId KindId;
             public Dictionary<int, long> BunkerTroops;
             public TroopsUsageType TroopsUsageType;
             public TroopsOwnerType TroopsOwnerType;
