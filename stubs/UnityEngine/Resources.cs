@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Resources: prefabs are text files of component type names, data files are read as text, art is a blank placeholder.
+// Stands in for UnityEngine.Resources: prefabs are text files of component type names, ScriptableObject assets are a type name and JSON fields, data files are read as text, art is a blank placeholder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,6 +22,8 @@ namespace UnityEngine
                 GameObject prefab = LoadPrefab(path);
                 if (prefab != null || systemTypeInstance == typeof(GameObject)) return prefab;
             }
+            Object asset = LoadAsset(path, systemTypeInstance);
+            if (asset != null) return asset;
             if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
             {
                 string file = DataFile(path);
@@ -68,6 +70,54 @@ namespace UnityEngine
             }
             _prefabs[path] = prefab;
             return prefab;
+        }
+
+        // A ScriptableObject asset: Resources/<path>.asset holds the type's full name on its first
+        // line and its serialized fields (public and [SerializeField]) as JSON after it.
+        private static Object LoadAsset(string path, Type asked)
+        {
+            string file = Path.Combine(Root, path + ".asset");
+            if (!File.Exists(file)) return null;
+            string[] lines = File.ReadAllLines(file);
+            Type type = FindType(lines[0].Trim());
+            if (type == null || !asked.IsAssignableFrom(type)) return null;
+            ScriptableObject asset = ScriptableObject.CreateInstance(type);
+            asset.name = Path.GetFileName(path);
+            using (var json = System.Text.Json.JsonDocument.Parse(string.Join("\n", lines, 1, lines.Length - 1)))
+                Fill(asset, json.RootElement);
+            return asset;
+        }
+
+        private static void Fill(object target, System.Text.Json.JsonElement json)
+        {
+            const System.Reflection.BindingFlags fields = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+            foreach (System.Text.Json.JsonProperty property in json.EnumerateObject())
+            {
+                System.Reflection.FieldInfo field = null;
+                for (Type t = target.GetType(); t != null && field == null; t = t.BaseType) field = t.GetField(property.Name, fields);
+                if (field != null) field.SetValue(target, Value(field.FieldType, property.Value));
+            }
+        }
+
+        private static object Value(Type type, System.Text.Json.JsonElement json)
+        {
+            if (json.ValueKind == System.Text.Json.JsonValueKind.Null) return null;
+            if (type == typeof(string)) return json.GetString();
+            if (type.IsEnum) return Enum.ToObject(type, json.GetInt64());
+            if (type.IsPrimitive) return Convert.ChangeType(json.GetDouble(), type, System.Globalization.CultureInfo.InvariantCulture);
+            if (type.IsArray || typeof(System.Collections.IList).IsAssignableFrom(type))
+            {
+                Type item = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                var list = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(item));
+                foreach (System.Text.Json.JsonElement e in json.EnumerateArray()) list.Add(Value(item, e));
+                if (!type.IsArray) return list;
+                Array array = Array.CreateInstance(item, list.Count);
+                list.CopyTo(array, 0);
+                return array;
+            }
+            object value = Activator.CreateInstance(type, true);
+            Fill(value, json);
+            return value;
         }
 
         private static Type FindType(string fullName)

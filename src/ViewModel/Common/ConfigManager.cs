@@ -1,3 +1,4 @@
+using Assets.Build;
 using Assets.Dependencies.Helpers;
 using Assets.Model;
 using Assets.Model.Common.Settings;
@@ -30,7 +31,7 @@ namespace Assets.ViewModel.Common
                 settings.AuthServer = new AuthServerSettings(authUrl) { Credentials = old == null ? null : old.Credentials };
             }
             if (settings.GameServer == null)
-                settings.GameServer = new GameServerSettings(CurrentBundleVersion.Version, settings.Device.DeviceLocale);
+                settings.GameServer = new GameServerSettings(BuildSettings.ClientVersion, settings.Device.DeviceLocale);
         }
 
         /// <summary>

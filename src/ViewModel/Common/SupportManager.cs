@@ -35,9 +35,12 @@ namespace Assets.ViewModel.Common
 			Log.InfoFormat("Support user: {0}", userId);
 		}
 
+		/// <summary>
+		/// Every log line arrives here as a breadcrumb (the logger leaves one per line), so it is not
+		/// logged again; with no support service there is no trail to keep.
+		/// </summary>
 		public void LeaveBradcrumb(string breadcrumb)
 		{
-			Log.Info("Support breadcrumb: " + breadcrumb);
 		}
 
 		public void TokenProcessing(string deviceToken)

@@ -41,7 +41,7 @@ namespace Assets.ViewModel.Controls.MainScene
 		public readonly NotificationsContext Notifications = new NotificationsContext();
 		public readonly MainSceneVipContext Vip;
 		public readonly ActionPanelContext ActionPanel;
-		public readonly AutoFirstOpenContext AutoFirstOpening = new AutoFirstOpenContext();
+		public readonly AutoFirstOpenContext AutoFirstOpening;
 		public readonly MainSceneChatContext Chat = new MainSceneChatContext();
 		public readonly Property<long?> UserAllianceId = new Property<long?>();
 
@@ -61,6 +61,11 @@ namespace Assets.ViewModel.Controls.MainScene
 		public MainSceneContext(SectorContext sector, MainSceneVipContext vip, ActionPanelContext actionPanel)
 		{
 			Sector = sector;
+			// The auto-open queue reads the user's data when made: only the scene's own context
+			// (made by the main scene's view once the user is loaded) has one, not the manager's
+			// placeholder made at start.
+			if (sector != null)
+				AutoFirstOpening = new AutoFirstOpenContext();
 			Vip = vip;
 			ActionPanel = actionPanel;
 			_children = new ContextChildren(this, EnumerateIgnoredChildrenNames());

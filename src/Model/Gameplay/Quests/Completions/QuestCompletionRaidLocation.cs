@@ -26,7 +26,7 @@ namespace Assets.Model.Gameplay.Quests.Completions
 		[Json("n")]
 		public int? LocationLevel;
 
-		[Json("l")]
-		public int MaxDemandedWonLocationLevel;
+		/// <summary>The later copy's name for the level under "l".</summary>
+		public int MaxDemandedWonLocationLevel { get { return RaidLocationLevel; } }
     }
 }
