@@ -1,6 +1,3 @@
-// Compiled once Json2 builds: it logs through Model/Common/Logging, whose UnityLogger names AppModel, which
-// src/NotBuilt.props still leaves out with the rest of the core. Define JSON2_IN_BUILD in the test project then.
-#if JSON2_IN_BUILD
 using System;
 using System.Collections.Generic;
 using Assets.Serialization;
@@ -70,4 +67,3 @@ namespace Assets.Tests
         }
     }
 }
-#endif

@@ -1,6 +1,3 @@
-// Compiled once AppViewModel and the navigation managers build (src/NotBuilt.props leaves them out
-// until the model and the main-scene contexts they name compile): define VIEWMODEL_NAVIGATION then.
-#if VIEWMODEL_NAVIGATION
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -216,4 +213,3 @@ namespace Assets.Tests
         public override bool IsModal { get { return false; } }
     }
 }
-#endif

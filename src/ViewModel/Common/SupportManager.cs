@@ -36,11 +36,12 @@ namespace Assets.ViewModel.Common
 		}
 
 		/// <summary>
-		/// Every log line arrives here as a breadcrumb (the logger leaves one per line), so it is not
-		/// logged again; with no support service there is no trail to keep.
+		/// Every info log line arrives here as a breadcrumb, so it goes to the console as it is, not
+		/// through the logger again.
 		/// </summary>
 		public void LeaveBradcrumb(string breadcrumb)
 		{
+			UnityEngine.Debug.Log(breadcrumb);
 		}
 
 		public void TokenProcessing(string deviceToken)

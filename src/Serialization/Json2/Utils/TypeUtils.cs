@@ -330,7 +330,7 @@ namespace Assets.Serialization.Json2.Utils
                 }
                 var setter = new Setter
                 {
-                    Handler = GetTypeHandler(field.FieldType),
+                    Handler = GetTypeHandlerImpl(field.FieldType),
                     Set = CodeGenUtils.MakeFieldSetter(type, field),
                 };
                 setters.Add(jsonName, setter);
@@ -358,7 +358,7 @@ namespace Assets.Serialization.Json2.Utils
                 }
                 var setter = new Setter
                 {
-                    Handler = GetTypeHandler(property.PropertyType),
+                    Handler = GetTypeHandlerImpl(property.PropertyType),
                     Set = CodeGenUtils.MakePropertySetter(type, property),
                 };
                 setters.Add(jsonName, setter);

@@ -310,7 +310,11 @@ namespace Assets.ViewModel.Common.Navigation
 		private static string BuildPrefabPath(FormType type)
 		{
 			// Underscores in the enum name become folders, e.g. A_B loads "Prefabs/Forms/A/B".
-			return PrefabPath + type.ToString().Replace("_", "/");
+			// Other names stand for some values (aliases), and ToString may give any of them: the
+			// prefab is named after the first one declared.
+			var name = System.Linq.Enumerable.First(typeof(FormType).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static),
+				f => (FormType)f.GetValue(null) == type).Name;
+			return PrefabPath + name.Replace("_", "/");
 		}
 
 		private void DestroyForm(FormState form)

@@ -215,7 +215,11 @@ namespace Assets.ViewModel.Common.Navigation
 
 		private static string BuildPrefabPath(PopupType type)
 		{
-			return PrefabPath + type.ToString().Replace("_", "/");
+			// Other names stand for some values (aliases), and ToString may give any of them: the
+			// prefab is named after the first one declared.
+			var name = System.Linq.Enumerable.First(typeof(PopupType).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static),
+				f => (PopupType)f.GetValue(null) == type).Name;
+			return PrefabPath + name.Replace("_", "/");
 		}
 		
 		public void CloseAllPopups()
