@@ -19,6 +19,13 @@ namespace Assets.Dependencies.Social.GameCenter
                 callback(false);
         }
 
+        /// <summary>
+        /// There is no Game Center screen to show.
+        /// </summary>
+        public static void ShowAchievements()
+        {
+        }
+
         public static string GetUserId()
         {
             return null;

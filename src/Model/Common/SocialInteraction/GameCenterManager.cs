@@ -75,6 +75,16 @@ namespace Assets.Model.Common.SocialInteraction
 		/// <summary>
 		/// Does nothing until signed in, and a score reported before sign-in is not kept for later.
 		/// </summary>
+		public void ShowAchievements()
+		{
+			if (!IsAuthenticated)
+			{
+				return;
+			}
+
+			GameCenterPlugin.ShowAchievements();
+		}
+
 		public void ReportScore(Dictionary<SocialManager.Boadrs, long> scores)
 		{
 			if (!IsAuthenticated)
