@@ -130,7 +130,7 @@ namespace Assets.ViewModel.Base.Forms.Gems
                 IEnumerable<KeyValuePair<BlackMarketItemBaseContext.Parameters, Action>> items;
                 using (var user = AppModel.ReadUser())
                 {
-                    items = BlackMarketItemsProvider.GetGemRemovalItems(user, BlackMarketItemsProvider.State.AllItems, true).Where(p => p.Item.ItemTypeId == Assets.Model.Base.Gameplay.Shop.BlackMarket.Data.BlackMarketItemTypeId.SlotActivatorItems).Select(p => new KeyValuePair<BlackMarketItemBaseContext.Parameters, Action>(p, () => new Assets.Model.Base.Gameplay.Gems.Commands.BuyGemSlotCmd(Id).Execute()));
+                    items = BlackMarketItemsProvider.GetGemRemovalItems(user, BlackMarketItemsProvider.State.AllItems, true).Where(p => p.Item.ItemTypeId == Assets.Model.Base.Gameplay.Shop.BlackMarket.Data.BlackMarketItemTypeId.SlotActivatorItems).Select(p => new KeyValuePair<BlackMarketItemBaseContext.Parameters, Action>(p, () => new Assets.Model.Gameplay.Gems.Commands.BuyGemSlotCmd(Id).Execute()));
                 }
                 AppViewModel.Popups.Open(PopupType.BuyAndUseItemPopup, new BuyAndUseItemContext.CastomState()
                 {
