@@ -101,7 +101,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
         {
             // Returns early when CheckPrice fails, so no confirmation is shown and no command
             // runs.
-            if(!BlackMarketItemHelper.CheckPrice(ResourceTypeId.BlackCrystals, Resources.FromType(ResourceTypeId.BlackCrystals, ItemPrice.Price)))
+            if(!BlackMarketItemHelper.CheckPrice(ResourceTypeId.BlackCrystals, ItemPrice.Price))
                 return;
 
             // Defaults to an empty SceneObject so the checks below can run when no required object
