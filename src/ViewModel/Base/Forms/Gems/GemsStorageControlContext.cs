@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Assets.Dependencies.Logging;
 using Assets.Model.Common.Localization;
+using Assets.Model.Base.Common.Values;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjectTypes;
@@ -140,7 +141,7 @@ namespace Assets.ViewModel.Base.Forms.Gems
             if (StorageSate.Value == (int)State.None)
                 return;
 
-            var gemWorkshopBuilding = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab);
+            var gemWorkshopBuilding = user.Sector.GetBuildingByType((int)ConstructionsOld.GemWorkshop);
             if (gemWorkshopBuilding == null)
                 return;
             // Cached because the filter and list-building steps read the lab level without
@@ -171,9 +172,9 @@ namespace Assets.ViewModel.Base.Forms.Gems
 
             var activationTime = user.Normalization.Time;
 
-            // Owned copies of each gem chest id in the Gem2ChestsLvl1 to Gem2ChestsLvl3To5 range;
+            // Owned copies of each gem chest id in the ChestOfGems to ChestOfAncientGems range;
             // ids without a nonzero active count at the current normalized time are left out.
-            var chestsKvps = Enumerable.Range((int)BlackMarketItemId.Gem2ChestsLvl1, BlackMarketItemId.Gem2ChestsLvl3To5 - BlackMarketItemId.Gem2ChestsLvl1 + 1)
+            var chestsKvps = Enumerable.Range((int)GemWorkshop.GemChestsIds.ChestOfGems, GemWorkshop.GemChestsIds.ChestOfAncientGems - GemWorkshop.GemChestsIds.ChestOfGems + 1)
                 .Select(id => new KeyValuePair<int, BmiBox>(id, new BmiBox { Count = user.BlackMarket.GetItemsCount(id) }))
                 .Where(kvp => kvp.Value.GetAciveCount(activationTime) > 0);
 
