@@ -22,6 +22,7 @@ namespace Assets.Model.Gameplay.Chat
     {
         private const string RadioRoomPrefix = "m.";
         private const string AllianceRoomPrefix = "a.";
+        private const string RegionalRoomPrefix = "r.";
         private const string AdminRoomName = "n";
 
         private long _userId;
@@ -457,6 +458,16 @@ namespace Assets.Model.Gameplay.Chat
         private int GetRoomMessagesCount(ChatRoom room)
         {
             return room == null ? 0 : room.NewMessagesCount;
+        }
+
+        /// <summary>
+        /// The room of one language region that the user falls in. Players are bucketed by id as
+        /// in the radio rooms, since the sign-in gives that one room size.
+        /// </summary>
+        public string GetRegionalRoomId(AllianceLanguage language)
+        {
+            var regionalRoomIndex = UsersPerRadioRoom == 0 ? 1 : _userId / UsersPerRadioRoom + 1;
+            return string.Format("{0}{1}.{2}", RegionalRoomPrefix, Assets.Model.Base.Common.Settings.LanguageHelper.ToLocale(language), regionalRoomIndex);
         }
 
         #region Ban management

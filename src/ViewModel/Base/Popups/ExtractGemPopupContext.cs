@@ -6,7 +6,6 @@ using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Model.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Gems.Commands;
 using Assets.Model.Gameplay.Gems.Commands;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Gameplay.Static;

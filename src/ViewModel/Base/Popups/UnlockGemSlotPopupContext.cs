@@ -1,6 +1,5 @@
 using Assets.Model.Base;
 using Assets.Model;
-using Assets.Model.Base.Gameplay.Gems.Commands;
 using Assets.Model.Gameplay.Gems.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
