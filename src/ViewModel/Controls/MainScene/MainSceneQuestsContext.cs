@@ -315,8 +315,8 @@ namespace Assets.ViewModel.Controls.MainScene
 
 			if (state == null) return;
 
-			// Opens on the active mission while it is in progress, otherwise on the gifts tab.
-			var activeTab = (state.StateId == QuestStateId.InProgress) ? GlobalMissionContext.Tab.ActiveMission : GlobalMissionContext.Tab.Gifts;
+			// Opens on the mission description while it is in progress, otherwise on the personal tab with its rewards.
+			var activeTab = (state.StateId == QuestStateId.InProgress) ? GlobalMissionContext.Tab.Description : GlobalMissionContext.Tab.PersonalInfo;
 
 			AppViewModel.Forms.Open(FormType.GlobalMissionForm, new GlobalMissionContext.State { TabToOpen = activeTab });
 		}
@@ -329,7 +329,7 @@ namespace Assets.ViewModel.Controls.MainScene
 
 			if (state == null) return;
 
-			var activeTab = (state.StateId == QuestStateId.InProgress) ? PvpQuestContext.Tab.Battles : PvpQuestContext.Tab.Personal;
+			var activeTab = (state.StateId == QuestStateId.InProgress) ? PvpQuestContext.Tab.Description : PvpQuestContext.Tab.PersonalInfo;
 
 			AppViewModel.Forms.Open(FormType.PvpQuestForm, new PvpQuestContext.State { TabToOpen = activeTab });
 		}
