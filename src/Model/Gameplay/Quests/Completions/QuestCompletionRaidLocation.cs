@@ -26,7 +26,13 @@ namespace Assets.Model.Gameplay.Quests.Completions
 		[Json("n")]
 		public int? LocationLevel;
 
-		[Json("l")]
-		public int MaxDemandedWonLocationLevel;
+		/// <summary>
+		/// The later copy's name for RaidLocationLevel (key l).
+		/// </summary>
+		public int MaxDemandedWonLocationLevel
+		{
+			get { return RaidLocationLevel; }
+			set { RaidLocationLevel = value; }
+		}
     }
 }
