@@ -48,7 +48,8 @@ namespace Assets.ViewModel
 		public static DialogManager Dialogs { get; private set; }
 		public static MainSceneManager MainScene { get; private set; }
 		public static WaitingViewManager WaitingView { get; private set; }
-		public static SupportManager Support { get; private set; }
+		// Made with the class: the log hands every info line to it from the first Awake on.
+		public static readonly SupportManager Support = new SupportManager();
 		public static ConfigManager Config { get; private set; }
 		public static KayakoSupport KayakoSupport { get; private set; }
 		public static LoginManager Login { get; private set; }
@@ -91,7 +92,6 @@ namespace Assets.ViewModel
 				DeepLink = new DeepLinkManager();
 				MainScene = new MainSceneManager();
 				WaitingView = new WaitingViewManager();
-				Support = new SupportManager();
 				Config = new ConfigManager();
 				KayakoSupport = new KayakoSupport();
 				Login = new LoginManager();

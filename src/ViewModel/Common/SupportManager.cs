@@ -37,7 +37,8 @@ namespace Assets.ViewModel.Common
 
 		public void LeaveBradcrumb(string breadcrumb)
 		{
-			Log.Info("Support breadcrumb: " + breadcrumb);
+			// The trail goes to the console: through Log it would come back here.
+			UnityEngine.Debug.Log(breadcrumb);
 		}
 
 		public void TokenProcessing(string deviceToken)
