@@ -37,6 +37,8 @@ namespace GameServerStub
         private const long UserId = 1;
         private const long RefreshTimeoutMs = 60000;
         private const long RefreshUserNoteTimeoutMs = 300000;
+        private const int ChatUsersPerRadioRoom = 100;
+        private const int ChatMaxMessagesPerRoom = 50;
 
         private readonly object _lock = new object();
         private readonly string _address;
@@ -239,6 +241,8 @@ namespace GameServerStub
                     StaticDataHash = _data.StaticHash,
                     ServerTime = now,
                     RefreshTimeoutMs = RefreshTimeoutMs,
+                    ChatUsersPerRadioRoom = ChatUsersPerRadioRoom,
+                    ChatMaxMessagesPerRoom = ChatMaxMessagesPerRoom,
                     AutoRefreshEnabled = true,
                     IsNewUser = isNewUser,
                     FirstSignInToday = isNewUser,
