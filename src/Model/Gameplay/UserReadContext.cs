@@ -30,6 +30,7 @@ using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Vip;
 using Assets.Model.Base.Gameplay.Bluelight;
 using Assets.Model.Base.Gameplay.Character;
+using Assets.Model.Base.Gameplay.SessionChest;
 using Assets.Model.Base.Gameplay.Dragon;
 using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Triggers;
@@ -129,7 +130,7 @@ namespace Assets.Model.Gameplay
 
         public UserArtifactData ArtifactData { get { return RawGameData.ArtifactData; } }
 
-        public UserChatSettings ChatSettings { get { return RawGameData.UserChatSettings; } }
+        public ChatSettingsWrapper ChatSettings { get { return Wrapper.ChatSettings; } }
 
         public ResourceWrapperReadOnly Resources { get { return Wrapper.Resources; } }
         public MessageWrapperReadonly Messages { get { return Wrapper.Messages; } }
@@ -166,6 +167,7 @@ namespace Assets.Model.Gameplay
         public EffectWrapperReadonly Effect { get { return Wrapper.Effect; } }
         public DragonWrapperReadOnly Dragon { get { return Wrapper.Dragon; } }
         public BluelightWrapperReadOnly Bluelight { get { return Wrapper.Bluelight; } }
+        public SessionChestWrapperReadOnly SessionChest { get { return Wrapper.SessionChest; } }
         public InventoryWrapperReadOnly Inventory { get { return Wrapper.Inventory; } }
         public GiftsWrapperReadOnly Gifts { get { return Wrapper.Gifts; } }
 

@@ -157,6 +157,7 @@ namespace Assets.Model.Common.Settings
         public bool FbSharingEnabled;
         public bool ViberLoginEnabled;
         public int AllGemsCraftPairCount;
+        public int GlobalEventsRangeLevel;
 
         /// <summary>
         /// SignInParameters must be non-null, or the first Contains call throws.
@@ -209,7 +210,8 @@ namespace Assets.Model.Common.Settings
             MovementBoostsEnabled = dto.SignInParameters.Contains("movement_boosts_enabled");
             FbSharingEnabled = !dto.SignInParameters.Contains("disable_fb_sharing");
             ViberLoginEnabled = !dto.SignInParameters.Contains("viber_login_disabled");
-            AllGemsCraftPairCount = GetAllGemsCraftPairCount(dto);
+            AllGemsCraftPairCount = GetIntParameter(dto, "all_gems_craft_pair_count");
+            GlobalEventsRangeLevel = GetIntParameter(dto, "global_events_range_level");
         }
 
         /// <summary>
@@ -222,9 +224,13 @@ namespace Assets.Model.Common.Settings
             return parameter != null && double.TryParse(parameter.Substring(key.Length + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0;
         }
 
-        private static int GetAllGemsCraftPairCount(SignInResultDto dto)
+        /// <summary>
+        /// The number after ':' in the first parameter containing key, 5 when it is missing or
+        /// unreadable.
+        /// </summary>
+        private static int GetIntParameter(SignInResultDto dto, string key)
         {
-            var parameter = dto.SignInParameters.Find(p => p != null && p.Contains("all_gems_craft_pair_count"));
+            var parameter = dto.SignInParameters.Find(p => p != null && p.Contains(key));
             if (parameter == null)
             {
                 return 5;

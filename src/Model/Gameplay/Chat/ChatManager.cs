@@ -156,7 +156,7 @@ namespace Assets.Model.Gameplay.Chat
             {
                 // Settings are cloned and the blacklist copied so the user lock is released before
                 // the long merge loop.
-                chatSettings = user.ChatSettings == null ? null : user.ChatSettings.Clone();
+                chatSettings = user.ChatSettings.Get() == null ? null : user.ChatSettings.Get().Clone();
                 if (user.Messages.BlackList.Count > 0)
                     blackList = new List<long>(user.Messages.BlackList);
             }

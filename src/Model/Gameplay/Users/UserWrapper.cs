@@ -2,6 +2,7 @@ using Assets.Model.Base.Gameplay.Inventory;
 using Assets.Model.Base.Gameplay.Gifts;
 using System.Collections.Generic;
 using Assets.Model.Gameplay.Alliances;
+using Assets.Model.Gameplay.Chat;
 using Assets.Model.Gameplay.Gems;
 using Assets.Model.Gameplay.Invitation;
 using Assets.Model.Gameplay.Locations;
@@ -23,6 +24,7 @@ using Assets.Model.Base.Gameplay.Character;
 using Assets.Model.Base.Gameplay.Dragon;
 using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Base.Gameplay.SessionChest;
 using Assets.Model.Base.Gameplay.Triggers;
 using BuyingWrapper = Assets.Model.Base.Gameplay.Users.BuyingWrapper;
 using ConstructionWrapper = Assets.Model.Base.Gameplay.Users.ConstructionWrapper;
@@ -78,6 +80,8 @@ namespace Assets.Model.Gameplay.Users
         public BluelightWrapper Bluelight { get; private set; }
         public InventoryWrapper Inventory { get; private set; }
         public GiftsWrapperReadOnly Gifts { get; private set; }
+        public ChatSettingsWrapper ChatSettings { get; private set; }
+        public SessionChestWrapperReadOnly SessionChest { get; private set; }
 
         /// <summary>
         /// The friend list comes with the sign-in result rather than in the game data.
@@ -128,6 +132,8 @@ namespace Assets.Model.Gameplay.Users
             Bluelight = new BluelightWrapper(user);
             Inventory = new InventoryWrapper(user, Technologies);
             Gifts = new GiftsWrapperReadOnly(user);
+            ChatSettings = new ChatSettingsWrapper(user);
+            SessionChest = new SessionChestWrapperReadOnly(user);
         }
     }
 }

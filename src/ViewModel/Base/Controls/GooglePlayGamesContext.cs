@@ -33,16 +33,15 @@ namespace Assets.ViewModel.Base.Controls
 
 		public void OnLogin()
 		{
-			AppModel.Social.GooglePlay.ForceLogin(delegate(bool success, bool granted)
+			AppModel.Social.GooglePlay.ForceLogin(delegate(bool success)
 			{
 				GooglePlayIsAuthenticated.Set(success);
 
-				// On failure the message depends on whether permission was granted: granted means
-				// a login error, otherwise a not-granted notice.
+				// On failure a login error is shown, as the other callers of ForceLogin do.
 				if (!success)
 				{
 					AppViewModel.Dialogs.OpenMessageBox(
-						granted ? Model.Common.Localization.Localizer.Instance.Localize("forms-settings-profile-googlePlayServiceLoginError") : Model.Common.Localization.Localizer.Instance.Localize("forms-settings-profile-googlePlayServiceNotGranted"), 
+						Model.Common.Localization.Localizer.Instance.Localize("forms-settings-profile-googlePlayServiceLoginError"), 
 						DialogResult.Ok, 
 						true, 
 						null, 

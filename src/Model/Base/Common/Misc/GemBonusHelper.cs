@@ -212,7 +212,7 @@ namespace Assets.Model.Base.Common.Misc
           continue;
         }
         var context = new GemBonusItemContext();
-        context.Set(gemBonusType, gemBonus);
+        context.Set(new GemBonusItemContext.State { BonusType = (ViewModel.Base.Common.Misc.GemsHelper.GemBonusType)gemBonusType, Value = gemBonus, Bonuses = bonus });
         list.Add(context);
       }
 

@@ -14,6 +14,10 @@ namespace Assets.Model.Base.Gameplay.ABTesting
         [Json("nd")]
         public NewIntroData Data;
 
+        // The "uc" key is this build's choice (no copy holds it).
+        [Json("uc")]
+        public long UsersCount;
+
         /// <summary>
         /// Returns -1 for no data, or for a non-default group without details. The default group
         /// gives 0, and otherwise the server's group id.

@@ -33,6 +33,7 @@ using MapStateId = Assets.Model.Base.Gameplay.Map.MapStateId;
 using UserMapData = Assets.Model.Base.Gameplay.Map.UserMapData;
 using Assets.Model.Base.Gameplay.Bluelight.Data;
 using Assets.Model.Base.Gameplay.Character.Data;
+using Assets.Model.Base.Gameplay.SessionChest.Data;
 using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Triggers.Data;
@@ -165,6 +166,10 @@ namespace Assets.Model.Gameplay.Users.Data
         [Json("bl")]
         public UserBluelightData BluelightData;
 
+        // The "sc" key is this build's choice (no copy holds it).
+        [Json("sc")]
+        public UserSessionChestData SessionChestData;
+
         [Json("ef")]
         public EffectData EffectData;
 
@@ -275,6 +280,8 @@ namespace Assets.Model.Gameplay.Users.Data
             UpdatableUtils.Update(user, ref CharacterData, other.CharacterData);
             UpdatableUtils.Update(user, ref TriggerData, other.TriggerData);
             UpdatableUtils.Update(user, ref BluelightData, other.BluelightData);
+            if (UpdatableUtils.Update(user, ref SessionChestData, other.SessionChestData))
+                user.SessionChest.ChestChanged.Enqueue();
             UpdatableUtils.Update(user, ref EffectData, other.EffectData);
             UpdatableUtils.Update(user, ref InventoryData, other.InventoryData);
             if (!Equals(ChangingToMapPos, other.ChangingToMapPos))
@@ -293,10 +300,11 @@ namespace Assets.Model.Gameplay.Users.Data
             GiftData = other.GiftData;
             CaravansCapacityBoosts = other.CaravansCapacityBoosts;
             ExtraFavoritePlayersBoosts = other.ExtraFavoritePlayersBoosts;
-            // Both VIP events are queued on every full update, whether or not the VIP data
-            // changed.
+            // Both VIP events and the chat settings event are queued on every full update, whether
+            // or not the data changed.
             user.Vip.VipLevelChanged.Enqueue();
             user.Vip.VipActiveStateChanged.Enqueue();
+            user.ChatSettings.ChatChanged.Enqueue();
 
             // Worker and purchase state are refreshed last, after all sections they may read have
             // been merged.
@@ -349,6 +357,7 @@ namespace Assets.Model.Gameplay.Users.Data
             hash = hash * 397 ^ (CharacterData != null ? CharacterData.CalcHash() : 0);
             hash = hash * 397 ^ (TriggerData != null ? TriggerData.CalcHash() : 0);
             hash = hash * 397 ^ (BluelightData != null ? BluelightData.CalcHash() : 0);
+            hash = hash * 397 ^ (SessionChestData != null ? SessionChestData.CalcHash() : 0);
             hash = hash * 397 ^ (EffectData != null ? EffectData.CalcHash() : 0);
             hash = hash * 397 ^ (InventoryData != null ? InventoryData.CalcHash() : 0);
             return hash;

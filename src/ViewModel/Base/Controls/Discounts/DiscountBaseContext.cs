@@ -82,7 +82,7 @@ namespace Assets.ViewModel.Base.Controls.Discounts
 		{
 			// No discount is shown below the global events level; black market discounts also need
 			// the troops minimal level.
-			if (discount == null || user.Experience.Level < Features.GlobalEventsRangeLevel)
+			if (discount == null || user.Experience.Level < AppModel.Settings.Features.GlobalEventsRangeLevel)
 				return false;
 
 			return typeId != StaticDiscountTypeId.BlackMarket || user.Experience.Level >= StaticData.Current.BlackMarketData.TroopsMinimalUserLevel;

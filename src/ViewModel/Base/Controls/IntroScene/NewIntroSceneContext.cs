@@ -38,8 +38,8 @@ namespace Assets.ViewModel.Base.Controls.IntroScene
 			FacebookButtonText.SetLocalizedValue("introLoadingScene-buttons-facebook");
 			BraredexIdButtonText.SetLocalizedValue("introLoadingScene-buttons-braredexId");
 			Description.SetLocalizedValue("introLoadingScene-gift-description");
-			Type.Set(data.GiftType);
-			Count.Set(data.GiftCount);
+			Type.Set(data.Data.GiftType);
+			Count.Set(data.Data.GiftCount);
 			
 			SetLocale();
 			SetState();

@@ -26,16 +26,16 @@ namespace Assets.Model.Base.Gameplay.Gems.Commands
     {
         public class Output
         {
-            [Json("g")] public CachedList<SceneObject, long> Gems;
+            [Json("g")] public List<SceneObject> Gems;
             [Json("p")] public Resources Price;
         }
 
-        private readonly CachedList<SceneObject, long> _oldGems;
+        private readonly List<SceneObject> _oldGems;
 
         public UpgradeAllGemsCmd() {
             EventCategory = EventCategory.Gems;
             Init("UpgradeAllGems");
-            _oldGems = new CachedList<SceneObject, long>();
+            _oldGems = new List<SceneObject>();
         }
 
         protected override void Validate(UserReadContext user) {

@@ -22,7 +22,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Buttons
             base.Set(user);
 
             // Temporary battle quests are left out of the completed counter.
-            var count = user.Quests.GetCompletedQuests().Count(q => !q.CheckIsTemporaryBattleQuests());
+            var count = user.Quests.GetCompletedQuests().Count(q => !QuestsFilterHelper.CheckIsTemporaryBattleQuests(q));
             var questsCounterType = QuestsHelper.GetQuestCounterType(count);
 
             CompletedIconVisibility.Set(count > 0);
@@ -37,12 +37,12 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Buttons
             if (questState == null)
                 return string.Empty;
 
-            var requiredSceneObject = user.GetRequiredSceneObject(questState);
+            var requiredSceneObject = RequiredSceneObjectHelper.GetRequiredSceneObject(user, questState);
             var quest = user.Quests[questState.QuestId];
 
             // The building type is passed only when the quest needs a scene object; otherwise null
             // is passed.
-            return quest.GetQuestTitle(questState, requiredSceneObject != null ? (BuildingTypeId?)requiredSceneObject.Type : null, false);
+            return QuestsHelper.GetQuestTitle(quest, questState, requiredSceneObject, false);
         }
 
         public override void OnClick()

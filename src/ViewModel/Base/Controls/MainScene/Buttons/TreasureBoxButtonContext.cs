@@ -1,5 +1,6 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Gameplay;
+using Assets.Model.Common.Misc;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Misc;
 
@@ -13,14 +14,14 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Buttons
 
         protected override bool GetVisibility(UserReadContext user)
         {
-            return user.CheckIfTreasureBoxCanBeShown();
+            return GlobalEventsHelper.CheckIfTreasureBoxCanBeShown(user);
         }
 
         protected override string GetTimerText(UserReadContext user)
         {
             // The countdown is shown only while a treasure or gift-discount event exists.
             return user.GlobalEvents.Treasure != null || user.GlobalEvents.GiftDiscount != null
-                ? MainUiButtonContext.GetTime(user.GetTreasureBoxOrGiftDiscountTime())
+                ? MainUiButtonContext.GetTime(GlobalEventsHelper.GetTreasureBoxOrGiftDiscountTime(user))
                 : string.Empty;
         }
 
