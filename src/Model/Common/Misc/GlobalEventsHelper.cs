@@ -19,6 +19,7 @@ namespace Assets.Model.Common.Misc
 	using Assets.Model.Common.Localization;
 	using Assets.Model.Gameplay;
 	using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
+	using Assets.Model.Gameplay.Alliances.Data;
 	using Assets.Model.Gameplay.Quests.Completions;
 	using Assets.Model.Gameplay.Quests.Data;
 	using Assets.Model.Gameplay.Ratings;
@@ -50,6 +51,17 @@ namespace Assets.Model.Common.Misc
 			return quest == null
 				? string.Empty
 				: quest.GlobalMissionBonusIconUrl;
+		}
+
+		public static string GetBonusDescription(UserReadContext user, QuestState questState)
+		{
+			if (questState == null)
+			{
+				return string.Empty;
+			}
+
+			var quest = user.Quests[questState.QuestId];
+			return quest == null ? string.Empty : (string)quest.GlobalMissionBonusDescription;
 		}
 
 		public static bool CheckIfGlobalStateCanBeShown(UserReadContext user)
@@ -613,6 +625,38 @@ namespace Assets.Model.Common.Misc
         {
             // The place is stored 0-based and shown 1-based.
             return (placeInRating + 1).ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Where a discount event stands in time: announced before its start, running until it
+        /// expires, finished after.
+        /// </summary>
+        public enum DisacountEventState
+        {
+            Teaser,
+            ActiveDiscount,
+            Finished,
+        }
+
+        public static DisacountEventState GetDiscountEventState(UserReadContext user, Discount discount)
+        {
+            var now = user.Normalization.Time;
+            if (now < discount.StartTime)
+                return DisacountEventState.Teaser;
+            return now < discount.ExpirationTime ? DisacountEventState.ActiveDiscount : DisacountEventState.Finished;
+        }
+
+        public static string GetAllianceMissionStateText(AllianceMissionState state)
+        {
+            switch (state)
+            {
+                case AllianceMissionState.InProgress:
+                    return Localizer.Instance.Localize("forms-allianceMissionForm-missionIsCompleting");
+                case AllianceMissionState.Completed:
+                    return Localizer.Instance.Localize("forms-allianceMissionForm-missionCompleted");
+                default:
+                    return string.Empty;
+            }
         }
 	}
 }

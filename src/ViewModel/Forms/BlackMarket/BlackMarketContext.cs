@@ -185,6 +185,8 @@ namespace Assets.ViewModel.Forms.BlackMarket
             Hospital,
             ProtoCrystals,
             OwnItems,
+            // Named by BlackMarketDiscountContext as the boosters discount's tab; no copy opens it.
+            Boosts,
         }
 
         private void TabIndexOnChange()

@@ -8,8 +8,6 @@ using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Gameplay.Static.Data;
-using Assets.Model.Base.Gameplay.Static.Data.Tutorial;
-using Assets.Model.Base.Gameplay.Static.Loot;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
