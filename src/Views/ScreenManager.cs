@@ -44,5 +44,22 @@ namespace Assets.Views
         {
             _shortSide = Mathf.Min(Screen.width, Screen.height);
         }
+
+        /// <summary>
+        /// The largest zoom at which the view, less the anchor range, still fits inside the sector
+        /// minus allowedGap on each axis; the smaller axis wins.
+        /// </summary>
+        public static float CalculateMaxZoom(Vector2 sectorSize, float topConstrain, float bottomConstrain, float allowedGap)
+        {
+            var root = UIRoot.list != null && UIRoot.list.Count > 0 ? UIRoot.list[0] : null;
+            // Falls back to 1024 when there is no UIRoot. Width comes from the screen aspect, so
+            // 16:9 with height 1024 gives about 1820.
+            var rootHeight = root == null ? 1024 : root.activeHeight;
+            var rootWidth = (float)Screen.width / Screen.height * rootHeight;
+            var maxCameraBottomDelta = topConstrain - bottomConstrain;
+            var zoomByHeight = (sectorSize.y - allowedGap) / (rootHeight - maxCameraBottomDelta);
+            var zoomByWidth = (sectorSize.x - allowedGap) / rootWidth;
+            return Mathf.Min(zoomByWidth, zoomByHeight);
+        }
     }
 }

@@ -134,9 +134,9 @@ namespace Assets.Views.Controls
 
             AppViewModel.MainScene.Context.Wizard.ActionPanelStateRequested += OnWizardRequestedState;
 
-            if (MainSceneView.Modules.Sector != null && MainSceneView.Modules.Sector.Sector.SectorDragCamera != null)
+            if (MainSceneView.Modules.Sector != null && MainSceneView.Modules.Sector.DragCamera != null)
             {
-                MainSceneView.Modules.Sector.Sector.SectorDragCamera.OnCameraPressed += ClosePanel;
+                MainSceneView.Modules.Sector.DragCamera.OnCameraPressed += ClosePanel;
             }
 
             _isInited = true;
@@ -158,9 +158,9 @@ namespace Assets.Views.Controls
                 return;
             }
             
-            if (MainSceneView.Modules.Sector != null && MainSceneView.Modules.Sector.Sector.SectorDragCamera != null)
+            if (MainSceneView.Modules.Sector != null && MainSceneView.Modules.Sector.DragCamera != null)
             {
-                MainSceneView.Modules.Sector.Sector.SectorDragCamera.OnCameraPressed -= ClosePanel;
+                MainSceneView.Modules.Sector.DragCamera.OnCameraPressed -= ClosePanel;
             }
             
             AppViewModel.MainScene.Context.SectorActive.OnChange -= ClosePanel;

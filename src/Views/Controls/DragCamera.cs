@@ -11,6 +11,7 @@ namespace Assets.Views.Controls
 
         public event Action OnCameraDrag;
         public event Action OnCameraPressed;
+        public event Action OnCameraDragFinished;
 
         private const float MinMovingTime = 0.1f;
         public TweenPosition CameraTweener;
@@ -67,6 +68,12 @@ namespace Assets.Views.Controls
             if (_multiTouchEnabled) return;
 
             base.OnPress(isPressed);
+
+            // Releasing the camera ends a drag.
+            if (!isPressed && OnCameraDragFinished != null)
+            {
+                OnCameraDragFinished();
+            }
         }
 
         private void ReenableMultiTouch(bool pressed)
@@ -88,7 +95,10 @@ namespace Assets.Views.Controls
             }
         }
 
-        public void MoveCameraWithTweener(Vector3 position, Action callback)
+        /// <summary>
+        /// With tweenZoom the camera's CameraZoom ends the move at targetZoom.
+        /// </summary>
+        public void MoveCameraWithTweener(Vector3 position, Action callback, bool tweenZoom = false, float targetZoom = 1f)
         {
             if (SectorCamera == null || CameraTweener == null) return;
             _moving = true;
@@ -117,9 +127,12 @@ namespace Assets.Views.Controls
                                    {
                                        _moving = false;
                                        draggableCamera.ConstrainToBounds(true);
-                                       // The callback is invoked without a null check once the
-                                       // tween finishes.
-                                       callback();
+                                       if (tweenZoom)
+                                       {
+                                           var zoom = SectorCamera.GetComponent<CameraZoom>();
+                                           if (zoom != null) zoom.PerformZoomChange(targetZoom);
+                                       }
+                                       if (callback != null) callback();
                                    });
         }
 

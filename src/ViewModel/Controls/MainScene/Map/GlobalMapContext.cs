@@ -2,6 +2,7 @@ using System.Linq;
 using Assets.Model;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Locations.Notes;
+using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Model.Gameplay.Map;
 using Assets.Model.Gameplay.Misc;
 using Assets.Model.Gameplay.Raids.Data;
@@ -77,6 +78,8 @@ namespace Assets.ViewModel.Controls.MainScene.Map
 
         public readonly ObservableSet<GlobalMapRaidLocationContext, RaidLocation> Raids;
         public readonly ObservableSet<GlobalMapUnitContext, Unit> Units;
+        public readonly ObservableSet<GlobalMapAllianceCityContext, LocationNote> AllianceCities;
+        public readonly ObservableSet<GlobalMapAllianceCityPlaceContext, GlobalMapAllianceCityPlaceContext.State> AllianceCityPlaces;
 
         public readonly Property<GlobalMapStates> GlobalMapMode = new Property<GlobalMapStates>(GlobalMapStates.Normal);
         public readonly MapPosProperty MapCoordinates = new MapPosProperty();
@@ -96,6 +99,8 @@ namespace Assets.ViewModel.Controls.MainScene.Map
             Raids = new ObservableSet<GlobalMapRaidLocationContext, RaidLocation>(n => n.Id);
             // Units are keyed by UnitId rather than a note Id.
             Units = new ObservableSet<GlobalMapUnitContext, Unit>(n => n.UnitId);
+            AllianceCities = new ObservableSet<GlobalMapAllianceCityContext, LocationNote>(n => n.Id);
+            AllianceCityPlaces = new ObservableSet<GlobalMapAllianceCityPlaceContext, GlobalMapAllianceCityPlaceContext.State>(s => s.UniqueKey);
             
             // Typed coordinates go through SetPosition, so they move the viewport of whichever
             // mode is active.
@@ -140,6 +145,8 @@ namespace Assets.ViewModel.Controls.MainScene.Map
 
             Raids.Clear();
             Units.Clear();
+            AllianceCities.Clear();
+            AllianceCityPlaces.Clear();
         }
 
         protected override void OnEnabled()
@@ -151,6 +158,8 @@ namespace Assets.ViewModel.Controls.MainScene.Map
 
             Raids.EnableChildren();
             Units.EnableChildren();
+            AllianceCities.EnableChildren();
+            AllianceCityPlaces.EnableChildren();
             RefreshMap();
         }
 
@@ -163,6 +172,8 @@ namespace Assets.ViewModel.Controls.MainScene.Map
 
             Raids.DisableChildren();
             Units.DisableChildren();
+            AllianceCities.DisableChildren();
+            AllianceCityPlaces.DisableChildren();
 
             HideAllMenus();
         }
@@ -289,6 +300,7 @@ namespace Assets.ViewModel.Controls.MainScene.Map
             // response.
             Locations.Set(c.Dto.LocationNotes == null ? null : c.Dto.LocationNotes.Where(ln => (ln.MapPos != null && ln.IsMine)));
             TowerLocations.Set(c.Dto.LocationNotes == null ? null : c.Dto.LocationNotes.Where(ln => ln.MapPos != null && ln.IsTower));
+            AllianceCities.Set(c.Dto.LocationNotes == null ? null : c.Dto.LocationNotes.Where(ln => ln.MapPos != null && ln.IsCity));
         }
 
         private void OKTowersHandler(WrapperCmd<MapOutput> c)

@@ -26,6 +26,10 @@ namespace Assets.Views.Controls.MainScene.Map
         public event Action DragFinished;
         public event Action MapRectChanged;
         public event Action PositionChanged;
+        /// <summary>
+        /// Raised when the virtual block origin moves; the block stays at cell 0, 0 here.
+        /// </summary>
+        public event Action VirtualPositionChanged;
 
         public ScrollView View;
         public UIWidget Container;
@@ -90,6 +94,11 @@ namespace Assets.Views.Controls.MainScene.Map
         }
 
         public Vector3 CurrentOffset { get; set; }
+
+        /// <summary>
+        /// True from a drag's start to its end.
+        /// </summary>
+        public bool isViewDragMove { get; private set; }
 
         /// <summary>
         /// Map cell at which this controller's content coordinates start. Tiles and items are laid
@@ -177,12 +186,14 @@ namespace Assets.Views.Controls.MainScene.Map
 
         private void ScrollViewOnDragStarted()
         {
+            isViewDragMove = true;
             if (DragStarted != null)
                 DragStarted();
         }
 
         private void ScrollViewOnDragFinished()
         {
+            isViewDragMove = false;
             RefreshMapRect(true);
             if (DragFinished != null)
                 DragFinished();
@@ -542,6 +553,24 @@ namespace Assets.Views.Controls.MainScene.Map
                 if (handler != null) handler();
                 _delayStartTime = null;
             }
+        }
+
+        public void RefreshVisibleRectForced()
+        {
+            RefreshMapRect(true);
+        }
+
+        /// <summary>
+        /// The view centre in the same content coordinates as MapPosToRealPosVirtual.
+        /// </summary>
+        public Vector3 GetViewPosition()
+        {
+            return -(ViewTransform.localPosition + View.ExtraOffset);
+        }
+
+        public Vector3 MapPosToRealPosVirtual(MapPosStruct pos)
+        {
+            return MapPosToScrollViewPosition(new MapPosStruct(pos.X - VirtualCoordBlockX, pos.Y - VirtualCoordBlockY), CellSize);
         }
 
         public static Vector3 MapPosToScrollViewPosition(MapPosStruct position, int pCellSize)

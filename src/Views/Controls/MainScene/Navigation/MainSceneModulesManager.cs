@@ -3,7 +3,7 @@ using Assets.Views.Controls.MainScene.Notification;
 using Assets.Views.Controls.MainScene.Sector;
 using Assets.Views.Base.Controls.MainScene.Navigation;
 using Assets.Views.NGUI.Controls.MainScene.Map;
-using Assets.Views.Stormfall.MainScene.Sector;
+using Assets.Views.NGUI.Controls.MainScene.Sector;
 
 namespace Assets.Views.Controls.MainScene.Navigation
 {
@@ -17,7 +17,7 @@ namespace Assets.Views.Controls.MainScene.Navigation
 		/// </summary>
 		public GlobalMapNavigationView MapNavigation;
 		public GlobalMapView Map;
-		public SectorView Sector;
+		public ISectorManager Sector;
 		public ActionPanelNotificationView ActionPanelNotifications;
 	}
 }

@@ -2,11 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.Views.Controls;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.ViewModel.Stormfall.Controls.MainScene.Sector;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Stormfall.MainScene.Sector.Building;
+using Assets.Views.Controls.MainScene.Sector.Building;
 using UnityEngine;
+using Assets.Views.NGUI.Controls.MainScene.Sector;
 
 namespace Assets.Views.Stormfall.MainScene.Sector
 {
@@ -14,7 +18,7 @@ namespace Assets.Views.Stormfall.MainScene.Sector
 	/// Стримфолл биндинг сектора. Создает представления зданий
 	/// в соответствии с контекстом пришедшим от сервера.
 	/// </summary>
-	public class SectorBinding : Views.Base.Common.Bindings.Core.Binding, ISectorManager
+	public class SectorBinding : NguiBinding, ISectorManager
 	{
 		/// <summary>
 		/// Pairs a hand-placed building view with the path to its context; an empty path binds the

@@ -1,5 +1,6 @@
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Views.Common.Binding.Core;
+using Assets.Views.Stormfall.MainScene.Sector;
 
 namespace Assets.Views.Controls.MainScene.Sector.Building
 {

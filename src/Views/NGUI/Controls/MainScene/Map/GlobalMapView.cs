@@ -6,6 +6,8 @@ using System.Linq;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.Base.Controls.MainScene;
 using Assets.Views.Base.Controls.MainScene.Navigation;
+using Assets.Views.NGUI.Controls.MainScene.AllianceCity;
+using Assets.Views.NGUI.Controls.MainScene.Map.Controls;
 using Assets.Views.NGUI.Controls.MainScene.Map.Mines;
 using Assets.ViewModel.Base.Common;
 using Assets.ViewModel.Base.Common.Contextes.Core;

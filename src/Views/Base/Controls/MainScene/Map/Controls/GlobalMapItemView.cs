@@ -25,7 +25,25 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 		
 		public UIWidget TitleWidget;
 		
-		public abstract UIWidget MainWidget { get; }
+		public virtual UIWidget MainWidget { get { return null; } }
+
+		/// <summary>
+		/// Items drawn with a native sprite instead of a widget return its renderer here.
+		/// </summary>
+		public virtual SpriteRenderer ImageRenderer { get { return null; } }
+
+		public virtual Vector2 ImageSize
+		{
+			get { return new Vector2(MainWidget.width, MainWidget.height); }
+		}
+
+		/// <summary>
+		/// The object that carries the item's image: its widget, else its sprite renderer.
+		/// </summary>
+		protected GameObject Holder
+		{
+			get { return MainWidget != null ? MainWidget.gameObject : ImageRenderer.gameObject; }
+		}
 		
 		public event Action PositionUpdated;
 		
@@ -166,7 +184,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 
 		protected virtual void UpdatePosition(MapPosStruct pos, int cellSize)
 		{
-			int containedArealSize = MainWidget.height;
+			int containedArealSize = (int)ImageSize.y;
 			// Half the height left over in the cell, so the widget sits vertically centred; x uses
 			// the cell centre instead.
 			float freeForOffsetSize = (cellSize - containedArealSize) * 0.5f;
@@ -187,13 +205,13 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 
 		protected void SetOffset(MapPosStruct pos, int width, int height)
 		{
-			Vector3 oldPosition = MainWidget.transform.localPosition;
+			Vector3 oldPosition = Holder.transform.localPosition;
 			int xOffset = GlobalMapUtils.GetOffset(pos.X, width);
 			int yOffset = GlobalMapUtils.GetOffset(pos.Y, height);
 
 			if (Mathf.Abs(oldPosition.x - xOffset) > 0.001f || Mathf.Abs(oldPosition.y - yOffset) > 0.001f)
 			{
-				MainWidget.transform.localPosition = new Vector3(xOffset, yOffset);
+				Holder.transform.localPosition = new Vector3(xOffset, yOffset);
 			}
 		}
 

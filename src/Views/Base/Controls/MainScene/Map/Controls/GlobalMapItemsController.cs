@@ -9,6 +9,7 @@ using Assets.Views.Controls;
 using Assets.Views.Controls.MainScene.Map;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.Views.NGUI.Controls.MainScene.Map;
+using Assets.Views.NGUI.Controls.MainScene.Map.Controls;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 {
@@ -16,7 +17,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 	/// Keeps one view per context in a collection; removed views are parked in a cache and reused,
 	/// and activation is spread over frames.
 	/// </summary>
-	public abstract class GlobalMapItemsController<TView, TContext> : GlobalMapItemsController where TView : GlobalMapItemView<TContext> where TContext : class, IContext
+	public abstract class GlobalMapItemsController<TView, TContext> : GlobalMapItemsController, IGlobalMapItemsController where TView : GlobalMapItemView<TContext> where TContext : class, IContext
 	{
 		public event Action<TView> ActivatedView;
 
@@ -47,6 +48,16 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 		{
 			_collection = collection;
 			_collection.Changed += OnItemsChanged;
+			ForceUpdateItems();
+		}
+
+		BoolProperty IGlobalMapItemsController.IsActivationRunning
+		{
+			get { return ActivationRunning; }
+		}
+
+		void IGlobalMapItemsController.ForceUpdate()
+		{
 			ForceUpdateItems();
 		}
 

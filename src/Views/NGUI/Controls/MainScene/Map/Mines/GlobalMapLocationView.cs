@@ -58,7 +58,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Mines
 
     protected virtual void UpdateSprite()
     {
-      var spriteName = GlobalMapUtils.GetMineLocationSpriteName(Context.View.Value.Kind, Context.View.Value.Level, Context.IsDynamicMine);
+      var spriteName = GlobalMapUtils.GetMineLocationSpriteName(Context.View.Value.Kind, int.Parse(Context.View.Value.Level), Context.IsDynamicMine);
 
       Image.sprite = SpriteHolder.GetSprite(spriteName);
     }
