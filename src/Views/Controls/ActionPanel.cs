@@ -67,6 +67,11 @@ namespace Assets.Views.Controls
         
         public bool GentlyDisabled { get; private set; }
 
+        /// <summary>
+        /// Raised with the new state each time the panel opens or closes.
+        /// </summary>
+        public event Action<bool> OnStateChanged;
+
         protected virtual void Start()
         {
             if (!_isInited)
@@ -329,6 +334,11 @@ namespace Assets.Views.Controls
             if (OpenButton != null)
             {
                 OpenButton.SetIsOpened(open, false);
+            }
+
+            if (OnStateChanged != null)
+            {
+                OnStateChanged(open);
             }
         }
 
