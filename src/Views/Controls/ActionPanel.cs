@@ -67,6 +67,11 @@ namespace Assets.Views.Controls
         
         public bool GentlyDisabled { get; private set; }
 
+        /// <summary>
+        /// Raised with the new state each time the panel opens or closes.
+        /// </summary>
+        public event Action<bool> OnStateChanged;
+
         protected virtual void Start()
         {
             if (!_isInited)
@@ -134,9 +139,9 @@ namespace Assets.Views.Controls
 
             AppViewModel.MainScene.Context.Wizard.ActionPanelStateRequested += OnWizardRequestedState;
 
-            if (MainSceneView.Modules.Sector != null && MainSceneView.Modules.Sector.Sector.SectorDragCamera != null)
+            if (MainSceneView.Modules.Sector != null && MainSceneView.Modules.Sector.DragCamera != null)
             {
-                MainSceneView.Modules.Sector.Sector.SectorDragCamera.OnCameraPressed += ClosePanel;
+                MainSceneView.Modules.Sector.DragCamera.OnCameraPressed += ClosePanel;
             }
 
             _isInited = true;
@@ -158,9 +163,9 @@ namespace Assets.Views.Controls
                 return;
             }
             
-            if (MainSceneView.Modules.Sector != null && MainSceneView.Modules.Sector.Sector.SectorDragCamera != null)
+            if (MainSceneView.Modules.Sector != null && MainSceneView.Modules.Sector.DragCamera != null)
             {
-                MainSceneView.Modules.Sector.Sector.SectorDragCamera.OnCameraPressed -= ClosePanel;
+                MainSceneView.Modules.Sector.DragCamera.OnCameraPressed -= ClosePanel;
             }
             
             AppViewModel.MainScene.Context.SectorActive.OnChange -= ClosePanel;
@@ -329,6 +334,11 @@ namespace Assets.Views.Controls
             if (OpenButton != null)
             {
                 OpenButton.SetIsOpened(open, false);
+            }
+
+            if (OnStateChanged != null)
+            {
+                OnStateChanged(open);
             }
         }
 
