@@ -1,3 +1,6 @@
+using System;
+using UnityEngine;
+
 namespace Assets.Views.Controls
 {
 	/// <summary>
@@ -8,6 +11,13 @@ namespace Assets.Views.Controls
 	{
 		public bool SubscribeToBounds;
 		public bool ConstraintOnStart = true;
+
+		/// <summary>
+		/// Raised each frame the user's drag has moved the camera, with the distance moved.
+		/// </summary>
+		public event Action<Vector2> OnDrag;
+
+		private Vector3 _lastPosition;
 
 		protected override void Start()
 		{
@@ -54,6 +64,16 @@ namespace Assets.Views.Controls
 
 			uiRect.OnPositionChanged -= OnBoundsChanged;
 			uiRect.OnSizeChanged -= OnBoundsChanged;
+		}
+
+		protected void LateUpdate()
+		{
+			var position = transform.position;
+			if (mPressed && position != _lastPosition && OnDrag != null)
+			{
+				OnDrag(position - _lastPosition);
+			}
+			_lastPosition = position;
 		}
 
 		private void OnBoundsChanged()

@@ -69,6 +69,19 @@ namespace Assets.Views.Popups
             AppViewModel.Popups.OpenSync(PopupType.WizardPopup);
         }
 
+        /// <summary>
+        /// Opens the popup over the target's widget, placed at position and divided by scale.
+        /// </summary>
+        public static void SetTarget(GameObject target, Vector3 position, float scale)
+        {
+            TryOpen(new WizardActiveElementHelper
+            {
+                SelectionAreaParent = target == null ? null : target.GetComponent<UIWidget>(),
+                SelectionPosition = position,
+                Scale = scale,
+            });
+        }
+
         protected override void OnOpened()
         {
             _currentPopup = this;

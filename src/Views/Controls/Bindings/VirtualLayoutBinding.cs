@@ -224,6 +224,12 @@ namespace Assets.Views.Controls.Bindings
         }
 
 
+        public void UpdatePositionExternaly(int index)
+        {
+            if (_collection != null && _controller != null)
+                _controller.UpdateLayout(_collection.ItemsCount, index);
+        }
+
         private void OnSelectedIndexChanged()
         {
             _controller.UpdateLayout(_collection.ItemsCount, (int) _selectedIndexProperty);

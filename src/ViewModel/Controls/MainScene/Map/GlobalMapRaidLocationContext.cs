@@ -27,6 +27,10 @@ namespace Assets.ViewModel.Controls.MainScene.Map
 		public readonly Property<RaidLocationView> View = new Property<RaidLocationView>();
 		public readonly BoolProperty IsDestroyed = new BoolProperty();
 		public readonly IntProperty LocationTypeIndex = new IntProperty();
+		/// <summary>
+		/// Whether the tutorial's pointer is shown on this location.
+		/// </summary>
+		public readonly BoolProperty ShowPointer = new BoolProperty();
 
 		public GlobalMapRaidLocationContext() {}
 
@@ -71,6 +75,11 @@ namespace Assets.ViewModel.Controls.MainScene.Map
 				IsAttacking = type.KindId == RaidLocationKindId.Attacking,
                 IsStoryMission = Note.StoryInfo != null
 			});
+		}
+
+		public void TogglePointer(bool show)
+		{
+			ShowPointer.Set(show);
 		}
 
 		public override void OpenMenu()

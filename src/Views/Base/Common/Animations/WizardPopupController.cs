@@ -7,6 +7,7 @@ using UnityEngine;
 using Assets.Views.Popups;
 using Assets.ViewModel;
 using Assets.ViewModel.Common.Navigation;
+using Core = Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Base.Common.Animations
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Assets.Views.Base.Controls.Wizard;
 using Assets.Views.Base.Common.Misc;
 using UnityEngine;
-using Assets.ViewModel.Controls.Wizard;
 
 namespace Assets.Views.Base.Controls.Wizard
 {

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.ViewModel.Base.Controls.Sector.HostBuilds;
 using Assets.ViewModel.Base.Controls.Wizard;
-using Assets.ViewModel.Base.Forms.Hospital;
 using Assets.Views.Common.Binding.Commands;
 using Assets.Views.Base.Forms;
 using Assets.Views.Base.Popups;
@@ -66,7 +64,7 @@ namespace Assets.Views.Base.Controls.Wizard
 			
 			// Form animation changes are only watched when animation is enabled; otherwise the
 			// popup check would never be re-run when an animation ends.
-			if(FormsController.EnableFormAnimation)
+			if(AppViewBase.Instance.Settings.EnableFormAnimation)
 				AppViewModel.Forms.Controller.Animating.OnChange += CheckActiveElementChangedState;
 		}
 

@@ -1,8 +1,4 @@
-using Assets.Scripts.Extensions;
-using Assets.ViewModel.Base.Common.Chat;
-using Assets.ViewModel.Base.Common.Chat.Notes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Controls.List;
 using Assets.ViewModel.Base.Controls.Wizard;
 using Assets.ViewModel.Controls.Wizard;
 using Assets.Views.Common.Binding.Commands;

@@ -1,5 +1,4 @@
 using System.Collections;
-using Assets.Views.Base.Common.Bindings;
 using BooleanBinding = Assets.Views.Common.Binding.UI.NguiBooleanBinding;
 using Assets.Views.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -117,7 +116,7 @@ namespace Assets.Views.Base.Controls.Wizard.Helpers
             { SingletonBehavior<WizardManager>.Instance.Popup.CloseSync(); return; }
 
             // When the list has scrolled past index 1, the reward step is not forced.
-            if (value && VirtualController.Layout.IndexStart > 1) return;
+            if (value && VirtualController.GetFirstIndex() > 1) return;
 
             // A false value forces Recommended and a true value forces Reward.
             SingletonBehavior<WizardManager>.Instance.MakeForceStepCall(!value ? Recommended : Reward, true);

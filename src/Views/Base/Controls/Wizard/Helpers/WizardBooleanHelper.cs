@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Views.Base.Common.Bindings;
 using Assets.Views.Base.Common.Misc;
 using BooleanBinding = Assets.Views.Common.Binding.UI.NguiBooleanBinding;
 

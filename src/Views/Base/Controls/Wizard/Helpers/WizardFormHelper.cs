@@ -6,6 +6,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel;
+using Binding = Assets.Views.Common.Binding.Core.NguiBinding;
 
 namespace Assets.Views.Base.Controls.Wizard.Helpers
 {
