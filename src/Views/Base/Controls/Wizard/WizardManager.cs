@@ -77,8 +77,7 @@ namespace Assets.Views.Base.Common.Misc
             if (_activeWizard == null || !_activeWizard.ForceCancel())
                 return;
 
-            _activeWizard = null;
-            StepChanged();
+            Stopped();
         }
 
         public void ShowWizardPopup()
@@ -104,12 +103,12 @@ namespace Assets.Views.Base.Common.Misc
         {
             if (HasActiveWizard)
             {
-                if (_activeWizard.TryFinish(wizardEvent) || _activeWizard.TryCancel(wizardEvent))
-                    _activeWizard = null;
-                else if (!_activeWizard.CheckSteps(wizardEvent))
-                    return;
-
-                StepChanged();
+                // The tutorial's own finish condition ends it whatever step is active.
+                if (_activeWizard.TryFinish(wizardEvent) || _activeWizard.TryCancel(wizardEvent)
+                    || _activeWizard.IsFinishedByCondition(wizardEvent) && _activeWizard.ForceCancel())
+                    Stopped();
+                else if (_activeWizard.CheckSteps(wizardEvent))
+                    StepChanged();
                 return;
             }
 
@@ -120,6 +119,13 @@ namespace Assets.Views.Base.Common.Misc
             _activeWizard = started;
             if (started.RemoveAfterStart)
                 _wizards.Remove(started);
+            StepChanged();
+        }
+
+        private void Stopped()
+        {
+            _activeWizard.ResetWizardInternalStates();
+            _activeWizard = null;
             StepChanged();
         }
 
