@@ -13,7 +13,7 @@ namespace Assets.Views.Base.Common.Misc
     /// </summary>
     public class WizardManager : SingletonBehavior<WizardManager>
     {
-        private readonly List<Wizard> _wizards = new List<Wizard>();
+        private List<Wizard> _wizards;
         private Wizard _activeWizard;
 
         public readonly StepPopup Popup = new StepPopup();
@@ -43,10 +43,23 @@ namespace Assets.Views.Base.Common.Misc
             get { return HasActiveWizard ? _activeWizard.GetActiveStepUniqueId() : -1; }
         }
 
+        /// <summary>
+        /// The tutorials not started yet, in id order, read from the children on first use.
+        /// </summary>
+        private List<Wizard> Wizards
+        {
+            get
+            {
+                if (_wizards != null)
+                    return _wizards;
+                _wizards = new List<Wizard>(GetComponentsInChildren<Wizard>(true));
+                _wizards.Sort(Wizard.SortMethod);
+                return _wizards;
+            }
+        }
+
         protected override void OnStarting()
         {
-            _wizards.AddRange(GetComponentsInChildren<Wizard>(true));
-            _wizards.Sort(Wizard.SortMethod);
             AppViewModel.Forms.OnFormStateChanged += HandleFormState;
 
             if (Created != null)
@@ -112,13 +125,13 @@ namespace Assets.Views.Base.Common.Misc
                 return;
             }
 
-            var started = _wizards.Find(w => w.TryStart(wizardEvent, true));
+            var started = Wizards.Find(w => w.TryStart(wizardEvent, true));
             if (started == null)
                 return;
 
             _activeWizard = started;
             if (started.RemoveAfterStart)
-                _wizards.Remove(started);
+                Wizards.Remove(started);
             StepChanged();
         }
 
@@ -160,12 +173,15 @@ namespace Assets.Views.Base.Common.Misc
         }
 
         /// <summary>
-        /// Shows a step's text in the simple tutorial popup.
+        /// Shows a step's text in the simple tutorial popup; closes only what it opened.
         /// </summary>
         public class StepPopup
         {
+            private bool _opened;
+
             public void Open(WizardStepUIState state)
             {
+                _opened = true;
                 var text = state.ShowExtraText && !string.IsNullOrEmpty(state.ExtraText)
                     ? string.Format("{0} \n\n {1}", state.Text, state.ExtraText)
                     : state.Text;
@@ -174,11 +190,17 @@ namespace Assets.Views.Base.Common.Misc
 
             public void Close()
             {
+                if (!_opened)
+                    return;
+                _opened = false;
                 AppViewModel.Popups.Close(PopupType.FormWizardHelperSimplePopup);
             }
 
             public void CloseSync()
             {
+                if (!_opened)
+                    return;
+                _opened = false;
                 AppViewModel.Popups.CloseSync(PopupType.FormWizardHelperSimplePopup);
             }
         }
