@@ -70,7 +70,7 @@ namespace Assets.Views.Popups
         }
 
         /// <summary>
-        /// Opens the popup over the target's widget, placed at position and divided by scale.
+        /// Opens the popup over the target's widget; position and scale place the selection.
         /// </summary>
         public static void SetTarget(GameObject target, Vector3 position, float scale)
         {
