@@ -59,6 +59,8 @@ namespace Assets.Views
         /// Null before the singleton exists and also before bundles are initialised after
         /// authentication.
         /// </summary>
+        public static readonly Assets.Views.Base.Common.Misc.YoutubeVideoPlayer Video = new Assets.Views.Base.Common.Misc.YoutubeVideoPlayer();
+
         public static BundleManager Bundles {get { return Instance == null ? null : ((AppView)Instance)._bundles; }}
 
         private Action _onSceneLoaded;
