@@ -38,3 +38,71 @@ namespace Assets.Tests
         }
     }
 }
+
+#if WEB_IN_BUILD
+namespace Assets.Tests
+{
+    using System.Threading.Tasks;
+    using Assets.Model;
+    using Assets.Model.Common.Errors;
+    using Assets.Model.Gameplay.SectorScene;
+    using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+    using Assets.Model.Network.GameServer.Dto;
+
+    [Collection("Start")]
+    public class UserEditTests
+    {
+        private readonly StartFixture _start;
+
+        public UserEditTests(StartFixture start)
+        {
+            _start = start;
+        }
+
+        /// <summary>
+        /// A user edit shows at once and is undone when the server refuses it: the avatar item was
+        /// spent elsewhere, so the server no longer holds it while the client still does; after the
+        /// fault the client has its avatar and its item back and the command's error path ran.
+        /// </summary>
+        [Fact]
+        public void EditRefusedByTheServerIsRolledBack()
+        {
+            const int item = (int)BlackMarketItemId.ItemSetAvatar;
+            string avatar = null, shown = null, after = null;
+            int items = 0, itemsAfter = 0;
+            var failed = new TaskCompletionSource<FaultDto>();
+            _start.Server.Methods.UserGameData.BlackMarketData.BlackMarketItems.RemoveAll(i => (int)i.Id == item);
+
+            _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                {
+                    avatar = user.Sector.Avatar;
+                    items = user.BlackMarket.GetItemsCount(item);
+                }
+                new SetAvatarCmd(avatar == "7" ? "8" : "7")
+                    .IfOk(c => failed.TrySetException(new Exception("ok reply")))
+                    .IfError(c => failed.TrySetResult(c.Response.FaultDto))
+                    .Execute();
+                using (var user = AppModel.ReadUser())
+                    shown = user.Sector.Avatar;
+            });
+            Assert.True(failed.Task.Wait(TimeSpan.FromSeconds(10)));
+            _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                {
+                    after = user.Sector.Avatar;
+                    itemsAfter = user.BlackMarket.GetItemsCount(item);
+                }
+            });
+
+            Assert.Equal(1, items);
+            Assert.NotEqual(avatar, shown);
+            Assert.Equal(ErrorCode.Sector_NoItemToRenameSector, failed.Task.Result.ErrorCode);
+            Assert.Equal(avatar, after);
+            Assert.Equal(items, itemsAfter);
+        }
+    }
+}
+#endif

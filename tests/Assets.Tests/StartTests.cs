@@ -2,6 +2,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using Assets.Model;
 using Assets.ViewModel;
@@ -51,7 +52,7 @@ namespace Assets.Tests
             });
             Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
             if (error != null)
-                throw error;
+                ExceptionDispatchInfo.Capture(error).Throw();
         }
 
         public void Dispose()

@@ -1,42 +1,33 @@
+#if WEB_IN_BUILD
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
-using Assets.Model;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Common.Navigation;
-using Assets.Views;
 using UnityEngine;
 using Xunit;
 
 namespace Assets.Tests
 {
     /// <summary>
-    /// The navigation rules the screens rest on, through AppViewModel's own managers. The model
-    /// binds one main thread, so every test body runs on the same thread.
+    /// The navigation rules the screens rest on, through AppViewModel's own managers, in the
+    /// running start (the model binds one main thread). The test screens stand under form and popup
+    /// types that no view and no shipped prefab has, so the program's own screens are untouched.
     /// </summary>
+    [Collection("Start")]
     public class ViewModelTests
     {
-        private static readonly BlockingCollection<Action> MainThread = StartMainThread();
+        private readonly StartFixture _start;
 
-        private static BlockingCollection<Action> StartMainThread()
+        public ViewModelTests(StartFixture start)
         {
-            var queue = new BlockingCollection<Action>();
-            new Thread(() => { foreach (var a in queue.GetConsumingEnumerable()) a(); }) { IsBackground = true }.Start();
-            queue.Add(() =>
-            {
-                AppModel.MainThread.InitOnMainThread();
-                var dir = Path.Combine(AppContext.BaseDirectory, "Resources", "Prefabs");
-                WritePrefab(dir, "Forms/AllianceInfoForm", typeof(RootForm));
-                WritePrefab(dir, "Forms/AllianceDescriptionForm", typeof(PageForm));
-                WritePrefab(dir, "Popups/AlertPopup", typeof(ModalPopup));
-                WritePrefab(dir, "Popups/ChooseLanguagePopup", typeof(PlainPopup));
-                new GameObject("UI Root").AddComponent<UIRoot>();
-                AppViewModel.Init(new TestAppView(), new AppConfig());
-            });
-            return queue;
+            _start = start;
+            var dir = Path.Combine(AppContext.BaseDirectory, "Resources", "Prefabs");
+            WritePrefab(dir, "Forms/AuthorizationForm", typeof(RootForm));
+            WritePrefab(dir, "Forms/AnotherUserInfoForm", typeof(PageForm));
+            WritePrefab(dir, "Popups/ServerSwitchingPopup", typeof(ModalPopup));
+            WritePrefab(dir, "Popups/SelectAvatarPopup", typeof(PlainPopup));
         }
 
         private static void WritePrefab(string dir, string name, Type component)
@@ -46,19 +37,9 @@ namespace Assets.Tests
             File.WriteAllText(file, component.FullName + "\n");
         }
 
-        private static void OnMainThread(Action body)
+        private void OnMainThread(Action body)
         {
-            Exception error = null;
-            using (var done = new ManualResetEventSlim())
-            {
-                MainThread.Add(() =>
-                {
-                    try { body(); } catch (Exception e) { error = e; }
-                    done.Set();
-                });
-                done.Wait();
-            }
-            if (error != null) throw new Exception(error.Message, error);
+            _start.OnMainThread(body);
         }
 
         [Fact]
@@ -67,16 +48,16 @@ namespace Assets.Tests
             OnMainThread(() =>
             {
                 var forms = AppViewModel.Forms;
-                forms.OpenSync(FormType.AllianceInfoForm, "root state");
-                forms.OpenSync(FormType.AllianceDescriptionForm);
+                forms.OpenSync(FormType.AuthorizationForm, "root state");
+                forms.OpenSync(FormType.AnotherUserInfoForm);
 
-                Assert.Equal(FormType.AllianceDescriptionForm, forms.CurrentForm.Type);
-                Assert.Equal(FormType.AllianceInfoForm, forms.PreviousForm.Type);
+                Assert.Equal(FormType.AnotherUserInfoForm, forms.CurrentForm.Type);
+                Assert.Equal(FormType.AuthorizationForm, forms.PreviousForm.Type);
                 Assert.False(forms.PreviousForm.IsOpened);
 
                 forms.OpenPreviousSync();
                 var root = (TestForm)forms.CurrentForm;
-                Assert.Equal(FormType.AllianceInfoForm, root.Type);
+                Assert.Equal(FormType.AuthorizationForm, root.Type);
                 Assert.True(root.IsOpened);
                 Assert.Equal(FormOpenMethod.PrevPage, root.LastOpen);
                 Assert.Equal("root state", root.State);
@@ -93,13 +74,13 @@ namespace Assets.Tests
             OnMainThread(() =>
             {
                 var popups = AppViewModel.Popups;
-                popups.OpenSync(PopupType.AlertPopup, "alert");
-                popups.OpenSync(PopupType.ChooseLanguagePopup, "language");
+                popups.OpenSync(PopupType.ServerSwitchingPopup, "alert");
+                popups.OpenSync(PopupType.SelectAvatarPopup, "language");
 
                 Assert.True(ModalPopup.Last.IsOpened);
                 Assert.True(PlainPopup.Last == null || !PlainPopup.Last.IsOpened);
 
-                ModalPopup.Last.CloseCallback(PopupType.AlertPopup, true);
+                ModalPopup.Last.CloseCallback(PopupType.ServerSwitchingPopup, true);
 
                 Assert.False(ModalPopup.Last.IsOpened);
                 Assert.True(PlainPopup.Last.IsOpened);
@@ -129,20 +110,8 @@ namespace Assets.Tests
                 queue.Refresh();
                 queue.Refresh();
 
-                Assert.Equal(new[] { "first without user", "late" }, runs);
+                Assert.Equal(new[] { "first", "late" }, runs);
             });
-        }
-    }
-
-    public class TestAppView : IAppView
-    {
-        public bool IsHdModeSupported { get { return false; } }
-        public bool IsHdModeSwitchable { get { return false; } }
-        public bool IsHdModeEnabled { get { return false; } }
-
-        public void SwitchToScene(int delaySeconds, SceneId sceneId, Action onLoaded)
-        {
-            onLoaded();
         }
     }
 
@@ -168,12 +137,12 @@ namespace Assets.Tests
 
     public class RootForm : TestForm
     {
-        public override FormType Type { get { return FormType.AllianceInfoForm; } }
+        public override FormType Type { get { return FormType.AuthorizationForm; } }
     }
 
     public class PageForm : TestForm
     {
-        public override FormType Type { get { return FormType.AllianceDescriptionForm; } }
+        public override FormType Type { get { return FormType.AnotherUserInfoForm; } }
         public override bool IsPage { get { return true; } }
     }
 
@@ -201,7 +170,7 @@ namespace Assets.Tests
     {
         public static ModalPopup Last;
         public ModalPopup() { Last = this; }
-        public override PopupType Type { get { return PopupType.AlertPopup; } }
+        public override PopupType Type { get { return PopupType.ServerSwitchingPopup; } }
         public override bool IsModal { get { return true; } }
     }
 
@@ -209,7 +178,8 @@ namespace Assets.Tests
     {
         public static PlainPopup Last;
         public PlainPopup() { Last = this; }
-        public override PopupType Type { get { return PopupType.ChooseLanguagePopup; } }
+        public override PopupType Type { get { return PopupType.SelectAvatarPopup; } }
         public override bool IsModal { get { return false; } }
     }
 }
+#endif
