@@ -1,3 +1,4 @@
+#if WEB_IN_BUILD
 using System.Collections.Generic;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.Base.Controls.Wizard;
@@ -8,8 +9,19 @@ using WizardStep = Assets.Views.Base.Common.Misc.WizardStep;
 
 namespace Assets.Tests
 {
+    /// <summary>
+    /// Run in the player's frames, as the engine runs behaviours on its one main thread.
+    /// </summary>
+    [Collection("Start")]
     public class WizardTests
     {
+        private readonly StartFixture _start;
+
+        public WizardTests(StartFixture start)
+        {
+            _start = start;
+        }
+
         /// <summary>
         /// Tutorial 3 as a scene would set it: started by a call while idle, step 1 moves on to
         /// step 2 on the call for 3001, step 2 finishes the tutorial on the call for 3002.
@@ -38,36 +50,44 @@ namespace Assets.Tests
         [Fact]
         public void StepAdvancesOnItsCallAndItsClientShowsOnlyOnThatStep()
         {
-            var scene = new GameObject("wizards");
-            scene.SetActive(false);
-            var manager = scene.AddComponent<WizardManager>();
-            var wizard = new GameObject("intro");
-            wizard.transform.parent = scene.transform;
-            wizard.AddComponent<TwoStepWizard>();
-            scene.SetActive(true);
+            _start.OnMainThread(() =>
+            {
+                var scene = new GameObject("wizards");
+                scene.SetActive(false);
+                var manager = scene.AddComponent<WizardManager>();
+                var wizard = new GameObject("intro");
+                wizard.transform.parent = scene.transform;
+                wizard.AddComponent<TwoStepWizard>();
+                scene.SetActive(true);
 
-            var arrow = new GameObject("arrow");
-            var clientObject = new GameObject("client");
-            clientObject.SetActive(false);
-            var client = clientObject.AddComponent<WizardActivityStepClient>();
-            client.Target = arrow;
-            client.RunOnSteps = new List<int> { 3002 };
-            clientObject.SetActive(true);
+                var arrow = new GameObject("arrow");
+                var clientObject = new GameObject("client");
+                clientObject.SetActive(false);
+                var client = clientObject.AddComponent<WizardActivityStepClient>();
+                client.Target = arrow;
+                client.RunOnSteps = new List<int> { 3002 };
+                clientObject.SetActive(true);
 
-            manager.MakeExplicitCall(-1);
-            Assert.Equal(3001, manager.ActiveWizardStepId);
-            Assert.False(arrow.activeSelf);
+                manager.MakeExplicitCall(-1);
+                Assert.Equal(3001, manager.ActiveWizardStepId);
+                Assert.False(arrow.activeSelf);
 
-            manager.MakeExplicitCall(3002);
-            Assert.Equal(3001, manager.ActiveWizardStepId);
+                manager.MakeExplicitCall(3002);
+                Assert.Equal(3001, manager.ActiveWizardStepId);
 
-            manager.MakeExplicitCall(3001);
-            Assert.Equal(3002, manager.ActiveWizardStepId);
-            Assert.True(arrow.activeSelf);
+                manager.MakeExplicitCall(3001);
+                Assert.Equal(3002, manager.ActiveWizardStepId);
+                Assert.True(arrow.activeSelf);
 
-            manager.MakeExplicitCall(3002);
-            Assert.False(manager.HasActiveWizard);
-            Assert.False(arrow.activeSelf);
+                manager.MakeExplicitCall(3002);
+                Assert.False(manager.HasActiveWizard);
+                Assert.False(arrow.activeSelf);
+
+                Object.Destroy(scene);
+                Object.Destroy(arrow);
+                Object.Destroy(clientObject);
+            });
         }
     }
 }
+#endif
