@@ -9,8 +9,19 @@ using Xunit;
 
 namespace Assets.Tests
 {
+    /// <summary>
+    /// Runs in the player's frames: the engine's objects belong to its one main thread.
+    /// </summary>
+    [Collection("Start")]
     public class ViewsTests
     {
+        private readonly StartFixture _start;
+
+        public ViewsTests(StartFixture start)
+        {
+            _start = start;
+        }
+
         public class ItemContext : SimpleContext
         {
             public readonly StringProperty Title = new StringProperty();
@@ -39,24 +50,30 @@ namespace Assets.Tests
         [Fact]
         public void PropertyChangeReachesTheBoundLabel()
         {
-            var context = new ItemContext();
-            context.Title.Set("first");
-            var item = MakeItem(context);
+            _start.OnMainThread(() =>
+            {
+                var context = new ItemContext();
+                context.Title.Set("first");
+                var item = MakeItem(context);
 
-            Assert.Equal("first", item.GetComponent<UILabel>().text);
-            context.Title.Set("second");
-            Assert.Equal("second", item.GetComponent<UILabel>().text);
+                Assert.Equal("first", item.GetComponent<UILabel>().text);
+                context.Title.Set("second");
+                Assert.Equal("second", item.GetComponent<UILabel>().text);
+            });
         }
 
         [Fact]
         public void ClickReachesTheBoundCommand()
         {
-            var context = new ItemContext();
-            var item = MakeItem(context);
+            _start.OnMainThread(() =>
+            {
+                var context = new ItemContext();
+                var item = MakeItem(context);
 
-            item.SendMessage("OnClick");
+                item.SendMessage("OnClick");
 
-            Assert.Equal(1, context.Hits);
+                Assert.Equal(1, context.Hits);
+            });
         }
     }
 }
