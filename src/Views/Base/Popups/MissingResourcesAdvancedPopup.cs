@@ -1,0 +1,15 @@
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Popups;
+using Assets.Views.Base.Common;
+
+namespace Assets.Views.Base.Popups
+{
+    // The plainest view: the layout and bindings the engine's prefab would hold are not shipped.
+    public class MissingResourcesAdvancedPopup : Popup<MiniBankMissingResourcesContext>
+    {
+        public override PopupType Type
+        {
+            get { return PopupType.MissingResourcesAdvancedPopup; }
+        }
+    }
+}
