@@ -1,3 +1,4 @@
+// Stand-in for the device's video player: a video opens in the YouTube app or the browser instead of playing in the game.
 using System;
 using Assets.Dependencies.Utility;
 using UnityEngine;
