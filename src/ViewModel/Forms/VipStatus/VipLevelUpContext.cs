@@ -13,7 +13,7 @@ using Assets.ViewModel.Base;
     /// grants.
     /// </summary>
     public class VipLevelUpContext
-        : PopupContext<VipLevelUpContext>
+        : PopupContext<VipLevelInfo>
     {
         public readonly StringProperty Text = new StringProperty();
         public readonly IntProperty Level = new IntProperty();
