@@ -29,9 +29,9 @@ namespace GameServerStub
     /// <summary>
     /// Each method reads its request with Json2 into the program's input class and writes the
     /// program's output class. One account and one user live in memory; every request is answered
-    /// under one lock.
+    /// under one lock. The methods of each area are registered in its own GameMethods.&lt;Area&gt;.cs.
     /// </summary>
-    public sealed class GameMethods
+    public sealed partial class GameMethods
     {
         private const int ClusterId = 1;
         private const long UserId = 1;
@@ -43,7 +43,9 @@ namespace GameServerStub
         private readonly object _lock = new object();
         private readonly string _address;
         private readonly ServerData _data;
-        private readonly Dictionary<string, Func<string, string>> _userCommands = new Dictionary<string, Func<string, string>>();
+        private readonly Dictionary<string, Func<string, string>> _commands = new Dictionary<string, Func<string, string>>();
+        // What each area adds to a sign-in's reply
+        private readonly List<Action<SignInResultDto>> _signInParts = new List<Action<SignInResultDto>>();
 
         // The account the auth server hands out
         private long _socialId;
@@ -77,7 +79,23 @@ namespace GameServerStub
                 user.Sector.Name = input.Name;
                 return null;
             }, true);
+
+            RegisterAccounts();
+            RegisterCity();
+            RegisterMap();
+            RegisterSocial();
+            RegisterQuests();
+            RegisterShop();
+            RegisterBattle();
         }
+
+        partial void RegisterAccounts();
+        partial void RegisterCity();
+        partial void RegisterMap();
+        partial void RegisterSocial();
+        partial void RegisterQuests();
+        partial void RegisterShop();
+        partial void RegisterBattle();
 
         public static bool IsAuthMethod(string method)
         {
@@ -195,7 +213,7 @@ namespace GameServerStub
                 }
 
                 Func<string, string> command;
-                if (!_userCommands.TryGetValue(method, out command))
+                if (!_commands.TryGetValue(method, out command))
                     throw new ServerFault(ErrorCode.ServerUnknown, "Unknown method " + method);
 
                 return command(json);
@@ -228,7 +246,7 @@ namespace GameServerStub
 
             bool staticDataKnown = input.KnownStaticDataHashes != null && input.KnownStaticDataHashes.Contains(_data.StaticHash);
 
-            return new SignInResultDto2
+            var result = new SignInResultDto2
             {
                 StaticData = staticDataKnown ? null : _data.Static,
                 SignInResult = new SignInResultDto
@@ -262,6 +280,9 @@ namespace GameServerStub
                     ClusterGroup = _locale
                 }
             };
+            foreach (var part in _signInParts)
+                part(result.SignInResult);
+            return result;
         }
 
         /// <summary>
@@ -271,7 +292,7 @@ namespace GameServerStub
         /// </summary>
         private void UserCommand<TIn, TOut>(string method, Func<UserGameData, TIn, TOut> edit, bool fullRefresh = false)
         {
-            _userCommands.Add(method, json =>
+            _commands.Add(method, json =>
             {
                 var request = Json2.DeserializeStr<RequestDto<TIn>>(json);
                 bool inSync = TakeRequest(request);
@@ -279,6 +300,15 @@ namespace GameServerStub
                 _revision++;
                 return Json2.SerializeStr(FillResponse(response, inSync, fullRefresh));
             });
+        }
+
+        /// <summary>
+        /// A command that is not on the user (GameCmd): its input's JSON in, its output's JSON out.
+        /// </summary>
+        private void GameCommand<TIn, TOut>(string method, Func<TIn, TOut> answer)
+        {
+            _commands.Add(method, json => Json2.SerializeStr(
+                answer(typeof(TIn) == typeof(Void) || string.IsNullOrEmpty(json) ? default(TIn) : Json2.DeserializeStr<TIn>(json))));
         }
 
         /// <summary>

@@ -11,9 +11,10 @@ namespace GameServerStub
 {
     /// <summary>
     /// The file is the program's own wire format: "static" is a StaticData, "user" the UserGameData
-    /// every new user starts from, "parameters" the sign-in parameters.
+    /// every new user starts from, "parameters" the sign-in parameters; each area's own sections
+    /// are in ServerData.&lt;Area&gt;.cs.
     /// </summary>
-    public sealed class ServerData
+    public sealed partial class ServerData
     {
         [Json("static")]
         public StaticData Static;
