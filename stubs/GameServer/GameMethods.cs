@@ -344,6 +344,8 @@ namespace GameServerStub
         {
             if (request.UpdatedSettings != null)
                 _user.GameData.UserGameSettings = request.UpdatedSettings;
+            if (request.ClickedResourceBuildingIds != null)
+                CollectClicked(_user.GameData, request.ClickedResourceBuildingIds);
 
             return request.KnownUserRevision == _revision;
         }
