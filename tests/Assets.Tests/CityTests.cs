@@ -190,6 +190,59 @@ namespace Assets.Tests
             Assert.Equal(workers + 1, Read(u => u.ConstructionData.ConstructionWorkersCount));
             CloseAll();
         }
+
+        private BuildingInfoContext OpenBuilding(int typeId)
+        {
+            _start.OnMainThread(() => Sector.Buildings.Select(b => b.Context.Value)
+                .First(c => c.Building.Value != null && c.Building.Value.TypeId == typeId).Click());
+            return Form<BuildingInfoContext>(FormType.BuildingInfoForm);
+        }
+
+        private static SceneObject Served(StartFixture start, long id)
+        {
+            return start.Server.Methods.UserGameData.Sector.SectorScene.SceneObjects.Single(o => o.Id == id);
+        }
+
+        /// <summary>
+        /// The warehouse's info form upgrades it (a second tap while it is building sends nothing)
+        /// and it reaches the next level at its time; the titanium shaft's upgrade is cancelled and
+        /// its price comes back; the broken turret's clicker repairs it.
+        /// </summary>
+        [Fact]
+        public void WarehouseUpgradedShaftUpgradeCancelledTurretRepaired()
+        {
+            var warehouse = Read(u => u.Sector.GetBuildingByType(108));
+            var level = Read(u => warehouse.Level);
+            var money = Read(u => u.Resources.Raw.Money);
+            var info = OpenBuilding(108);
+            _start.OnMainThread(info.BuildingInfo.UpgradeObject.OnActionClick);
+            WaitFor(() => User(u => u.Sector.GetBuilding(warehouse.Id).ConstructionInfo.IsInProgress), "the upgrade");
+            var paid = money - Read(u => u.Resources.Raw.Money);
+            _start.OnMainThread(info.BuildingInfo.UpgradeObject.OnActionClick);
+            WaitFor(() => User(u => u.Sector.GetBuilding(warehouse.Id).Level) == level + 1, "the next level");
+            Assert.Equal(money - paid, Read(u => u.Resources.Raw.Money), 3);
+            Assert.NotNull(Served(_start, warehouse.Id).ConstructionInfo.ConstructionFinishTime);
+            CloseAll();
+
+            var shaft = Read(u => u.Sector.GetBuildingByType(104));
+            money = Read(u => u.Resources.Raw.Money);
+            info = OpenBuilding(104);
+            _start.OnMainThread(info.BuildingInfo.UpgradeObject.OnActionClick);
+            WaitFor(() => Served(_start, shaft.Id).ConstructionInfo.ConstructionFinishTime != null, "the upgrade on the server");
+            _start.OnMainThread(info.BuildingInfo.UpgradeObject.OnCancelClick);
+            WaitFor(() => Served(_start, shaft.Id).ConstructionInfo.ConstructionFinishTime == null, "the cancel on the server");
+            Assert.Equal(money, Read(u => u.Resources.Raw.Money), 3);
+            Assert.False(Read(u => u.Sector.GetBuilding(shaft.Id).ConstructionInfo.IsInProgress));
+            CloseAll();
+
+            SectorBuildingClickerContext turret = null;
+            _start.OnMainThread(() => turret = Sector.Buildings.Select(b => b.Context.Value).OfType<SectorBuildingClickerContext>()
+                .First(c => c.Building.Value != null && c.Building.Value.TypeId == 122));
+            var turretId = turret.Building.Value.BuildingId;
+            _start.OnMainThread(turret.OnClickClicker);
+            WaitFor(() => Served(_start, turretId).ConstructionInfo.ConstructionFinishTime != null, "the repair on the server");
+            WaitFor(() => !User(u => u.Sector.GetBuilding(turretId).BuildingInfo.Broken), "the turret mended");
+        }
     }
 }
 #endif
