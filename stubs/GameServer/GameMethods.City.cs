@@ -69,9 +69,19 @@ namespace GameServerStub
                 var store = building.BuildingInfo.LocalStorage ?? (building.BuildingInfo.LocalStorage = new Resources());
                 store.Substract(click.CollectedResources);
                 user.Account.Resources.Add(click.CollectedResources);
-                building.BuildingInfo.LastTimeCollected = DateTime.UtcNow;
+                building.BuildingInfo.LastTimeCollected = Now();
                 sector.LastResourceBuildingClickId = click.ClickId.Value;
             }
+        }
+
+        /// <summary>
+        /// To the millisecond, as the wire carries times, so that the copy holds what the client
+        /// was told.
+        /// </summary>
+        private static DateTime Now()
+        {
+            var now = DateTime.UtcNow;
+            return new DateTime(now.Ticks - now.Ticks % TimeSpan.TicksPerMillisecond, DateTimeKind.Utc);
         }
 
         private SceneObjectType ObjectType(int typeId)
@@ -115,7 +125,7 @@ namespace GameServerStub
             var so = user.Sector.SectorScene.SceneObjects.Find(o => o.Id == id);
             if (so == null)
                 throw new ServerFault(ErrorCode.Generic_ObjectNotFound, "No object " + id);
-            FinishIfDue(so, DateTime.UtcNow);
+            FinishIfDue(so, Now());
             return so;
         }
 
@@ -133,7 +143,7 @@ namespace GameServerStub
         {
             var request = input.SceneObject;
             var type = ObjectType(request.TypeId);
-            var now = DateTime.UtcNow;
+            var now = Now();
 
             if (request.TroopsInfo != null)
                 return BuyTroops(user, type, request.TroopsInfo.Count, now);
@@ -220,7 +230,7 @@ namespace GameServerStub
             {
                 so = user.TechnologyCenter.ReasearchedTechnologies.Find(t => t.Id == input.ObjectId);
                 if (so != null)
-                    FinishIfDue(so, DateTime.UtcNow);
+                    FinishIfDue(so, Now());
             }
             else
             {
@@ -250,7 +260,7 @@ namespace GameServerStub
             if (!type.BuildingInfo.CanBeBroken || !so.BuildingInfo.Broken || so.ConstructionInfo.ConstructionFinishTime != null)
                 throw new ServerFault(ErrorCode.Sector_BuildingIsNotBroken, "Building is not broken");
 
-            var now = DateTime.UtcNow;
+            var now = Now();
             so.ConstructionInfo.ConstructionStartTime = now;
             so.ConstructionInfo.ConstructionFinishTime = now.AddSeconds(type.BuildingInfo.GetLevelInfo(so.ConstructionInfo.Level).RepairSeconds ?? 0);
             return new RepairBuildingCmd.Output
@@ -278,7 +288,7 @@ namespace GameServerStub
                 case BoostTypeId.InstantTechnology:
                     so = user.TechnologyCenter.ReasearchedTechnologies.Find(t => t.TypeId == input.ObjectId.Value);
                     if (so != null)
-                        FinishIfDue(so, DateTime.UtcNow);
+                        FinishIfDue(so, Now());
                     break;
                 default:
                     throw new ServerFault(ErrorCode.Boost_BoostNotFound, "No boost " + input.TypeId + " here");
@@ -286,7 +296,7 @@ namespace GameServerStub
             if (so == null || so.ConstructionInfo.ConstructionFinishTime == null)
                 throw new ServerFault(ErrorCode.Boost_ObjectNotFoundOrNotConstructing, "Not constructing");
 
-            var now = DateTime.UtcNow;
+            var now = Now();
             var info = so.ConstructionInfo;
             if (input.BlackMarketItemId != null)
             {
@@ -355,7 +365,7 @@ namespace GameServerStub
         private ImproveSkillCmd.Output ImproveSkill(UserGameData user, ImproveSkillCmd.Input input)
         {
             var data = user.SkillData;
-            var now = DateTime.UtcNow;
+            var now = Now();
             foreach (var held in data.Skills)
                 FinishIfDue(held.ConstructionInfo, now);
             if (data.SkillPoints <= 0)
@@ -388,7 +398,7 @@ namespace GameServerStub
         private DiscardPointsCmd.Output DiscardPoints(UserGameData user, DiscardPointsCmd.Input input)
         {
             var data = user.SkillData;
-            var now = DateTime.UtcNow;
+            var now = Now();
             foreach (var held in data.Skills)
                 FinishIfDue(held.ConstructionInfo, now);
             if (input.PointsBySkillTypeId == null || input.PointsBySkillTypeId.Count == 0)
@@ -426,7 +436,7 @@ namespace GameServerStub
             if (type == null)
                 throw new ServerFault(ErrorCode.ResourcesConversion_TypeNotFound, "No conversion " + input.TypeId);
             var data = user.ResourcesConversionData;
-            var now = DateTime.UtcNow;
+            var now = Now();
             bool instant = type.DurationHours == null || type.DurationHours == 0.0;
             if (data.CurrentJob != null && data.CurrentJob.ConversionFinishTime <= now)
             {

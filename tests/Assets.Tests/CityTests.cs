@@ -14,8 +14,11 @@ using Assets.Serialization.Json2;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.ViewModel.Forms.BuildingShop;
+using Assets.ViewModel.Forms.Bunker;
+using Assets.ViewModel.Base.Forms.Boost;
 using Assets.Views.Base.Popups;
 using Assets.Views.Common;
 using Assets.Views.Popups;
@@ -83,7 +86,7 @@ namespace Assets.Tests
         private TView Popup<TView>() where TView : UnityEngine.Component
         {
             TView view = null;
-            WaitFor(() => (view = UnityEngine.Object.FindObjectOfType<TView>()) != null, typeof(TView).Name);
+            WaitFor(() => (view = UnityEngine.Object.FindObjectsOfType<TView>().FirstOrDefault(v => v.gameObject.activeInHierarchy)) != null, typeof(TView).Name);
             return view;
         }
 
@@ -94,6 +97,7 @@ namespace Assets.Tests
                 AppViewModel.Forms.CloseSync();
                 AppViewModel.Popups.CloseAllPopups();
                 AppViewModel.Alerts.CloseAllPopups();
+                AppViewModel.ErrorAlerts.CloseAllPopups();
             });
         }
 
@@ -178,6 +182,7 @@ namespace Assets.Tests
             CloseAll();
 
             var workers = Read(u => u.ConstructionData.ConstructionWorkersCount);
+            CloseAll();
             _start.OnMainThread(() => AppViewModel.Forms.OpenSync(FormType.BuildingShopForm, new BuildingShopContext.State { TabToOpen = BuildingShopContext.Tabs.Workers }));
             shop = Form<BuildingShopContext>(FormType.BuildingShopForm);
             _start.OnMainThread(shop.Workers[workers].OnBuyClick);
@@ -242,6 +247,54 @@ namespace Assets.Tests
             _start.OnMainThread(turret.OnClickClicker);
             WaitFor(() => Served(_start, turretId).ConstructionInfo.ConstructionFinishTime != null, "the repair on the server");
             WaitFor(() => !User(u => u.Sector.GetBuilding(turretId).BuildingInfo.Broken), "the turret mended");
+        }
+
+        private BunkerContext OpenBunker(BunkerContext.Tab tab)
+        {
+            _start.OnMainThread(() => Sector.Bunker.Context.Value.Click());
+            var bunker = Form<BunkerContext>(FormType.BunkerForm);
+            _start.OnMainThread(() => bunker.TabIndex.Set((int)tab));
+            return bunker;
+        }
+
+        /// <summary>
+        /// The boost form refuses a building that is not under construction (it closes); the
+        /// bunker's upgrade then takes the owned five-minute item, which moves its finish time five
+        /// minutes earlier on the client and on the server's copy, and the free boost of the last
+        /// minutes finishes it.
+        /// </summary>
+        [Fact]
+        public void BoostItemShortensTheBunkersUpgrade()
+        {
+            var boostOpened = false;
+            Action<IFormState> seen = form => boostOpened |= form.Type == FormType.BoostForm && form.IsOpened;
+            var bunker = OpenBunker(BunkerContext.Tab.BuildingInfo);
+            _start.OnMainThread(() => AppViewModel.Forms.OnFormStateChanged += seen);
+            _start.OnMainThread(bunker.BuildingInfo.UpgradeObject.OnBoostClick);
+            WaitFor(() => boostOpened && AppViewModel.Forms.CurrentForm == null, "the boost form to close");
+            _start.OnMainThread(() => AppViewModel.Forms.OnFormStateChanged -= seen);
+
+            var id = Read(u => u.Sector.GetBuildingByType(150).Id);
+            bunker = OpenBunker(BunkerContext.Tab.BuildingInfo);
+            _start.OnMainThread(bunker.BuildingInfo.UpgradeObject.OnActionClick);
+            WaitFor(() => Served(_start, id).ConstructionInfo.ConstructionFinishTime != null, "the upgrade on the server");
+            var finish = Served(_start, id).ConstructionInfo.ConstructionFinishTime.Value;
+            var items = Read(u => u.BlackMarket.GetItemsCount(302));
+
+            _start.OnMainThread(bunker.BuildingInfo.UpgradeObject.OnBoostClick);
+            var boost = Form<BoostContext>(FormType.BoostForm);
+            WaitFor(() => boost.Boosts.Count > 0, "the owned boost items");
+            _start.OnMainThread(boost.Boosts.First().OnUseItem);
+            WaitFor(() => Served(_start, id).ConstructionInfo.ConstructionFinishTime < finish, "the boost on the server");
+            Assert.Equal(finish.AddMinutes(-5), Served(_start, id).ConstructionInfo.ConstructionFinishTime);
+            Assert.Equal(finish.AddMinutes(-5), Read(u => u.Sector.GetBuilding(id).ConstructionInfo.ConstructionFinishTime));
+            Assert.Equal(items - 1, Read(u => u.BlackMarket.GetItemsCount(302)));
+
+            WaitFor(() => boost.FreeBoost.Value, "the free boost for the last minutes");
+            _start.OnMainThread(boost.OnBoost);
+            WaitFor(() => User(u => u.Sector.GetBuilding(id).Level) == 2, "the upgrade finished");
+            Assert.True(Served(_start, id).ConstructionInfo.ConstructionFinishTime <= DateTime.UtcNow);
+            CloseAll();
         }
     }
 }

@@ -150,7 +150,7 @@ namespace Assets.ViewModel.Base
                     forms.OpenSync(FormType.ScientificCenterForm, new ScientificCenterContext.State{ScrollTop = true, TabToOpen = ScientificCenterContext.Tab.TechTree});
                     return;
                 case 150:
-                    forms.OpenSync(FormType.BunkerForm, new BunkerContext.State{TabToOpen = BunkerContext.Tab.TroopsInfo});
+                    forms.OpenSync(FormType.BunkerForm, new BunkerContext.State(sceneObjectRef){TabToOpen = BunkerContext.Tab.TroopsInfo});
                     return;
                 case 110:
                     forms.OpenSync(FormType.CommandCenter, new Assets.ViewModel.Forms.CommandCenter.CommandCenterContext.State());

@@ -201,7 +201,10 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 
 		protected override void DoBunkerUpgradeAction()
 		{
-			AppViewModel.Forms.Open(FormType.BunkerForm, new BunkerContext.State {TabToOpen = BunkerContext.Tab.BuildingInfo});
+			UserRef<SceneObject> bunker;
+			using (var user = AppModel.ReadUser())
+				bunker = new UserRef<SceneObject>(user, user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdBunker));
+			AppViewModel.Forms.Open(FormType.BunkerForm, new BunkerContext.State(bunker) {TabToOpen = BunkerContext.Tab.BuildingInfo});
 		}
 
 		protected override void DoAllianceCityAction()
