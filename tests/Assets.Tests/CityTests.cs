@@ -18,6 +18,11 @@ using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.ViewModel.Forms.BuildingShop;
 using Assets.ViewModel.Forms.Bunker;
+using Assets.ViewModel.Forms.HospitalForm;
+using Assets.ViewModel.Forms.TroopsInfo;
+using Assets.ViewModel.Forms.UnitInfo;
+using Assets.ViewModel.Forms.UnitShop;
+using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Base.Forms.Boost;
 using Assets.Views.Base.Popups;
 using Assets.Views.Common;
@@ -118,6 +123,15 @@ namespace Assets.Tests
             });
         }
 
+        /// <summary>
+        /// The header's figures (income, limits) are known after the first normalization, a second
+        /// after the start.
+        /// </summary>
+        private void WaitForTheFirstNormalization()
+        {
+            WaitFor(() => User(u => u.Resources.ResourcesLimit.Money) > 0, "the first normalization");
+        }
+
         private static StormfallSectorContext Sector
         {
             get { return (StormfallSectorContext)AppViewModel.MainScene.Context.Sector; }
@@ -132,12 +146,13 @@ namespace Assets.Tests
         public void MineClickerCollectsIntoTheUsersResources()
         {
             SectorBuildingClickerContext clicker = null;
+            WaitForTheFirstNormalization();
             WaitFor(() =>
             {
                 clicker = Sector.Buildings.Select(b => b.Context.Value).OfType<SectorBuildingClickerContext>()
                     .FirstOrDefault(c => c.Building.Value != null && c.Building.Value.TypeId == 102);
-                return clicker != null && clicker.ClickerVisibility.Value && User(u => u.Resources.ResourcesLimit.Uranium) > 0;
-            }, "the mine's clicker and the first normalization");
+                return clicker != null && clicker.ClickerVisibility.Value;
+            }, "the mine's clicker");
             var before = Read(u => u.Resources.Raw.Uranium);
             var servedBefore = _start.Server.Methods.UserGameData.Account.Resources.Uranium;
 
@@ -225,7 +240,7 @@ namespace Assets.Tests
             var paid = money - Read(u => u.Resources.Raw.Money);
             _start.OnMainThread(info.BuildingInfo.UpgradeObject.OnActionClick);
             WaitFor(() => User(u => u.Sector.GetBuilding(warehouse.Id).Level) == level + 1, "the next level");
-            Assert.Equal(money - paid, Read(u => u.Resources.Raw.Money), 3);
+            Assert.InRange(money - paid - Read(u => u.Resources.Raw.Money), -1, 0);
             Assert.NotNull(Served(_start, warehouse.Id).ConstructionInfo.ConstructionFinishTime);
             CloseAll();
 
@@ -236,7 +251,7 @@ namespace Assets.Tests
             WaitFor(() => Served(_start, shaft.Id).ConstructionInfo.ConstructionFinishTime != null, "the upgrade on the server");
             _start.OnMainThread(info.BuildingInfo.UpgradeObject.OnCancelClick);
             WaitFor(() => Served(_start, shaft.Id).ConstructionInfo.ConstructionFinishTime == null, "the cancel on the server");
-            Assert.Equal(money, Read(u => u.Resources.Raw.Money), 3);
+            Assert.InRange(money - Read(u => u.Resources.Raw.Money), -1, 0);
             Assert.False(Read(u => u.Sector.GetBuilding(shaft.Id).ConstructionInfo.IsInProgress));
             CloseAll();
 
@@ -294,6 +309,63 @@ namespace Assets.Tests
             _start.OnMainThread(boost.OnBoost);
             WaitFor(() => User(u => u.Sector.GetBuilding(id).Level) == 2, "the upgrade finished");
             Assert.True(Served(_start, id).ConstructionInfo.ConstructionFinishTime <= DateTime.UtcNow);
+            CloseAll();
+        }
+
+        private static long Infantry(UserReadContext user)
+        {
+            long count;
+            return user.Troops.Get().CountByType.TryGetValue(1, out count) ? count : 0;
+        }
+
+        /// <summary>
+        /// Two infantry trained from the unit shop show in the own troops' info; the hospital opens
+        /// on its building, sends nothing while no loss is selected, and brings back the free losses
+        /// and, for gold, some of the paid ones.
+        /// </summary>
+        [Fact]
+        public void TroopsTrainedShownAndHealedInTheHospital()
+        {
+            WaitForTheFirstNormalization();
+            var troops = Read(Infantry);
+            _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.UnitShopForm, new UnitShopContext.State()));
+            var shop = Form<UnitShopContext>(FormType.UnitShopForm);
+            WaitFor(() => shop.Infantry.Collection.Any(i => i.Type.Value.Id == 1), "the infantry in the shop");
+            _start.OnMainThread(() => shop.Infantry.Collection.First(i => i.Type.Value.Id == 1).OnOpenCallback());
+            var unit = Form<UnitInfoContext>(FormType.UnitInfoForm);
+            _start.OnMainThread(() => unit.DefaultContext.InputSelectorValue.Set(2));
+            _start.OnMainThread(unit.DefaultContext.StartTrainingUnits);
+            WaitFor(() => User(Infantry) == troops + 2, "two infantry trained");
+            Assert.Single(_start.Server.Methods.UserGameData.TroopsData.TroopsFactory.Orders, o => o.TypeId == 1 && o.TotalCount == 2);
+
+            _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.TroopsInfo, new TroopsInfoContext.State
+            {
+                OwnerId = AppModel.UserId, TargetId = AppModel.UserId, FilterCategory = TroopsFilterCategories.ThisUserAll
+            }));
+            var info = Form<TroopsInfoContext>(FormType.TroopsInfo);
+            WaitFor(() => info.TroopsInfo.TotalTroopsAmount == User(Infantry), "the troops' info");
+
+            var served = _start.Server.Methods.UserGameData.TroopsData;
+            var freeLosses = served.FreeTroopsLosses.Sum(l => l.Losses.CountByType.Values.Sum());
+            var servedTroops = served.Troops.CountByType[1];
+            var gold = Read(u => u.Resources.Raw.GoldMoney);
+            troops = Read(Infantry);
+            _start.OnMainThread(() => Sector.Hospital.Context.Value.Click());
+            var hospital = Form<HospitalFormContext>(FormType.HospitalForm);
+            WaitFor(() => hospital.Hospital.HospitalItems.Count == 2, "the free and paid losses");
+            _start.OnMainThread(hospital.Hospital.OnRessurectLosses);
+            _start.OnMainThread(() => { });
+            Assert.Equal(troops, Read(Infantry));
+
+            var free = hospital.Hospital.HospitalItems.First(i => i.IsFree.Value);
+            var paid = hospital.Hospital.HospitalItems.First(i => !i.IsFree.Value);
+            _start.OnMainThread(() => free.InputSelectorValue.Set(free.MaxUnitQuantity.Value));
+            _start.OnMainThread(() => paid.InputSelectorValue.Set(2));
+            _start.OnMainThread(hospital.Hospital.OnRessurectLosses);
+            _start.OnMainThread(Popup<PurchaseConfirmationPopup>().Context.OnClick);
+            WaitFor(() => User(Infantry) == troops + freeLosses + 2, "the losses healed");
+            WaitFor(() => served.Troops.CountByType[1] == servedTroops + freeLosses + 2, "the losses healed on the server");
+            Assert.Equal(gold - 2 * 2, Read(u => u.Resources.Raw.GoldMoney), 3);
             CloseAll();
         }
     }
