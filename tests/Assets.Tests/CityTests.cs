@@ -15,6 +15,7 @@ using Assets.ViewModel;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.ViewModel.Forms.BuildingShop;
 using Assets.ViewModel.Forms.Bunker;
@@ -45,6 +46,7 @@ namespace Assets.Tests
         public CityTests(StartFixture start)
         {
             _start = start;
+            WaitForTheFirstNormalization();
         }
 
         /// <summary>
@@ -132,6 +134,15 @@ namespace Assets.Tests
             WaitFor(() => User(u => u.Resources.ResourcesLimit.Money) > 0, "the first normalization");
         }
 
+        /// <summary>
+        /// The build or upgrade button, once the form shows it.
+        /// </summary>
+        private void Build(UpgradeObjectContext building)
+        {
+            WaitFor(() => building.ActionButtonVisibility.Value, "the build button");
+            _start.OnMainThread(building.OnActionClick);
+        }
+
         private static StormfallSectorContext Sector
         {
             get { return (StormfallSectorContext)AppViewModel.MainScene.Context.Sector; }
@@ -146,7 +157,6 @@ namespace Assets.Tests
         public void MineClickerCollectsIntoTheUsersResources()
         {
             SectorBuildingClickerContext clicker = null;
-            WaitForTheFirstNormalization();
             WaitFor(() =>
             {
                 clicker = Sector.Buildings.Select(b => b.Context.Value).OfType<SectorBuildingClickerContext>()
@@ -183,7 +193,7 @@ namespace Assets.Tests
             var shop = Form<BuildingShopContext>(FormType.BuildingShopForm);
             _start.OnMainThread(shop.RegularBuildings.First(i => i.Type.Id == 112).OnOpenCallback);
             var info = Form<BuildingInfoContext>(FormType.BuildingInfoForm);
-            _start.OnMainThread(info.BuildingInfo.UpgradeObject.OnActionClick);
+            Build(info.BuildingInfo.UpgradeObject);
 
             Func<UserReadContext, SceneObject> barracks = u => u.Sector.GetBuildingOnSlot(slotId);
             WaitFor(() => User(u => barracks(u) != null && barracks(u).Id > 0 && barracks(u).Level == 1), "the barracks finished");
@@ -235,7 +245,7 @@ namespace Assets.Tests
             var level = Read(u => warehouse.Level);
             var money = Read(u => u.Resources.Raw.Money);
             var info = OpenBuilding(108);
-            _start.OnMainThread(info.BuildingInfo.UpgradeObject.OnActionClick);
+            Build(info.BuildingInfo.UpgradeObject);
             WaitFor(() => User(u => u.Sector.GetBuilding(warehouse.Id).ConstructionInfo.IsInProgress), "the upgrade");
             var paid = money - Read(u => u.Resources.Raw.Money);
             _start.OnMainThread(info.BuildingInfo.UpgradeObject.OnActionClick);
@@ -247,7 +257,7 @@ namespace Assets.Tests
             var shaft = Read(u => u.Sector.GetBuildingByType(104));
             money = Read(u => u.Resources.Raw.Money);
             info = OpenBuilding(104);
-            _start.OnMainThread(info.BuildingInfo.UpgradeObject.OnActionClick);
+            Build(info.BuildingInfo.UpgradeObject);
             WaitFor(() => Served(_start, shaft.Id).ConstructionInfo.ConstructionFinishTime != null, "the upgrade on the server");
             _start.OnMainThread(info.BuildingInfo.UpgradeObject.OnCancelClick);
             WaitFor(() => Served(_start, shaft.Id).ConstructionInfo.ConstructionFinishTime == null, "the cancel on the server");
@@ -291,7 +301,7 @@ namespace Assets.Tests
 
             var id = Read(u => u.Sector.GetBuildingByType(150).Id);
             bunker = OpenBunker(BunkerContext.Tab.BuildingInfo);
-            _start.OnMainThread(bunker.BuildingInfo.UpgradeObject.OnActionClick);
+            Build(bunker.BuildingInfo.UpgradeObject);
             WaitFor(() => Served(_start, id).ConstructionInfo.ConstructionFinishTime != null, "the upgrade on the server");
             var finish = Served(_start, id).ConstructionInfo.ConstructionFinishTime.Value;
             var items = Read(u => u.BlackMarket.GetItemsCount(302));
@@ -326,7 +336,6 @@ namespace Assets.Tests
         [Fact]
         public void TroopsTrainedShownAndHealedInTheHospital()
         {
-            WaitForTheFirstNormalization();
             var troops = Read(Infantry);
             _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.UnitShopForm, new UnitShopContext.State()));
             var shop = Form<UnitShopContext>(FormType.UnitShopForm);
