@@ -18,16 +18,20 @@ using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Controls;
 using Assets.ViewModel.Forms.BuildingInfo;
 using Assets.ViewModel.Forms.BuildingShop;
+using Assets.ViewModel.Base.Forms.TechInfo;
+using Assets.ViewModel.Forms.Bioreactor;
 using Assets.ViewModel.Forms.Bunker;
+using Assets.ViewModel.Forms.Obelisk;
+using Assets.ViewModel.Forms.ScientificCenter;
 using Assets.ViewModel.Forms.HospitalForm;
 using Assets.ViewModel.Forms.TroopsInfo;
 using Assets.ViewModel.Forms.UnitInfo;
 using Assets.ViewModel.Forms.UnitShop;
 using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Base.Forms.Boost;
-using Assets.Views.Base.Popups;
+using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Popups;
 using Assets.Views.Common;
-using Assets.Views.Popups;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
 using Assets.ViewModel.Stormfall.Controls.MainScene.Sector;
 using Xunit;
@@ -90,11 +94,15 @@ namespace Assets.Tests
             return context;
         }
 
-        private TView Popup<TView>() where TView : UnityEngine.Component
+        /// <summary>
+        /// The context of the popup shown on top of its kind (popups open on the next frame).
+        /// </summary>
+        private TContext Popup<TContext>(Func<TContext, bool> which = null) where TContext : class, IContext
         {
-            TView view = null;
-            WaitFor(() => (view = UnityEngine.Object.FindObjectsOfType<TView>().FirstOrDefault(v => v.gameObject.activeInHierarchy)) != null, typeof(TView).Name);
-            return view;
+            TContext context = null;
+            WaitFor(() => (context = UnityEngine.Object.FindObjectsOfType<BaseView>().Where(v => v.gameObject.activeInHierarchy)
+                .Select(v => v.Context).OfType<TContext>().FirstOrDefault(c => which == null || which(c))) != null, typeof(TContext).Name);
+            return context;
         }
 
         private void CloseAll()
@@ -211,12 +219,12 @@ namespace Assets.Tests
             _start.OnMainThread(() => AppViewModel.Forms.OpenSync(FormType.BuildingShopForm, new BuildingShopContext.State { TabToOpen = BuildingShopContext.Tabs.Workers }));
             shop = Form<BuildingShopContext>(FormType.BuildingShopForm);
             _start.OnMainThread(shop.Workers[workers].OnBuyClick);
-            _start.OnMainThread(Popup<AlertPopup>().Context.FirstButtonClickCallback);
+            _start.OnMainThread(Popup<AlertPopupContext>().FirstButtonClickCallback);
             WaitFor(() => _start.Server.Methods.UserGameData.ConstructionData.ConstructionWorkersCount == workers + 1, "the worker on the server");
             Assert.Equal(workers + 1, Read(u => u.ConstructionData.ConstructionWorkersCount));
 
             _start.OnMainThread(shop.Workers[workers + 1].OnBuyClick);
-            Popup<MissingGoldMoneyPopup>();
+            Popup<MissingGoldMoneyContext>();
             Assert.Equal(workers + 1, Read(u => u.ConstructionData.ConstructionWorkersCount));
             CloseAll();
         }
@@ -371,10 +379,72 @@ namespace Assets.Tests
             _start.OnMainThread(() => free.InputSelectorValue.Set(free.MaxUnitQuantity.Value));
             _start.OnMainThread(() => paid.InputSelectorValue.Set(2));
             _start.OnMainThread(hospital.Hospital.OnRessurectLosses);
-            _start.OnMainThread(Popup<PurchaseConfirmationPopup>().Context.OnClick);
+            _start.OnMainThread(Popup<PurchaseConfirmationContext>().OnClick);
             WaitFor(() => User(Infantry) == troops + freeLosses + 2, "the losses healed");
             WaitFor(() => served.Troops.CountByType[1] == servedTroops + freeLosses + 2, "the losses healed on the server");
             Assert.Equal(gold - 2 * 2, Read(u => u.Resources.Raw.GoldMoney), 3);
+            CloseAll();
+        }
+
+        private void OpenFromSector(int typeId)
+        {
+            _start.OnMainThread(() => Sector.Buildings.Concat(new[] { Sector.ResearchCenter }).Select(b => b.Context.Value)
+                .First(c => c.Building.Value != null && c.Building.Value.TypeId == typeId).Click());
+        }
+
+        /// <summary>
+        /// The research centre's tree opens the technology, whose research finishes at its time (a
+        /// second tap while it runs sends nothing); the obelisk improves a skill with a free point
+        /// and takes a point back from another for gold; the bioreactor starts a timed conversion.
+        /// </summary>
+        [Fact]
+        public void TechnologyResearchedSkillImprovedPointDiscardedConversionStarted()
+        {
+            Func<Assets.Model.Gameplay.Users.Data.UserGameData, SceneObject> served = data =>
+                data.TechnologyCenter.ReasearchedTechnologies.Single(t => t.TypeId == 1058);
+            var level = Read(u => u.Technologies[1058].Level);
+            OpenFromSector(127);
+            var centre = Form<ScientificCenterContext>(FormType.ScientificCenterForm);
+            WaitFor(() => centre.TechTree.TechTreeRows.Count > 0, "the technology tree");
+            _start.OnMainThread(centre.TechTree.TechTreeRows[0].First.OnOpenCallback);
+            var tech = Form<TechInfoContext>(FormType.TechInfoForm);
+            _start.OnMainThread(tech.OnBuyClick);
+            WaitFor(() => served(_start.Server.Methods.UserGameData).ConstructionInfo.ConstructionFinishTime != null, "the research on the server");
+            var finish = served(_start.Server.Methods.UserGameData).ConstructionInfo.ConstructionFinishTime;
+            _start.OnMainThread(tech.OnBuyClick);
+            WaitFor(() => User(u => u.Technologies[1058].Level) == level + 1, "the research finished");
+            Assert.Equal(finish, served(_start.Server.Methods.UserGameData).ConstructionInfo.ConstructionFinishTime);
+            CloseAll();
+
+            var skills = _start.Server.Methods.UserGameData.SkillData;
+            var points = skills.SkillPoints;
+            OpenFromSector(144);
+            var obelisk = Form<ObeliskContext>(FormType.ObeliskForm);
+            WaitFor(() => obelisk.SkillTreeRows.Count > 0, "the skill tree");
+            _start.OnMainThread(obelisk.SkillTreeRows[0].Second.OnOpenCallback);
+            // The skill popup's context is internal: its button's binding calls OnClick by name.
+            var skillInfo = Popup<IContext>(c => c.GetType().Name == "SkillInfoPopupContext");
+            _start.OnMainThread(() => skillInfo.GetType().GetMethod("OnClick").Invoke(skillInfo, null));
+            WaitFor(() => skills.Skills.Any(k => k.TypeId == 2 && k.ConstructionInfo.ConstructionFinishTime != null), "the skill on the server");
+            Assert.Equal(points - 1, skills.SkillPoints);
+
+            var gold = Read(u => u.Resources.Raw.GoldMoney);
+            _start.OnMainThread(obelisk.OnChange);
+            _start.OnMainThread(obelisk.SkillTreeRows[0].First.OnDiscard);
+            _start.OnMainThread(obelisk.OnApply);
+            _start.OnMainThread(Popup<PurchaseConfirmationContext>().OnClick);
+            WaitFor(() => skills.SkillPoints == points, "the point back on the server");
+            Assert.Equal(0, skills.Skills.Single(k => k.TypeId == 1).ConstructionInfo.Level);
+            Assert.Equal(gold - 10, Read(u => u.Resources.Raw.GoldMoney), 3);
+            CloseAll();
+
+            OpenFromSector(149);
+            var bioreactor = Form<BioreactorContext>(FormType.BioreactorForm);
+            WaitFor(() => bioreactor.Items.Count > 0, "the timed conversions");
+            _start.OnMainThread(bioreactor.Items[0].OnDonateClick);
+            _start.OnMainThread(Popup<MissingGoldMoneyContext>().OnClick);
+            WaitFor(() => _start.Server.Methods.UserGameData.ResourcesConversionData.CurrentJob != null, "the conversion on the server");
+            Assert.NotNull(Read(u => u.ResourcesConversion.CurrentJob));
             CloseAll();
         }
     }
