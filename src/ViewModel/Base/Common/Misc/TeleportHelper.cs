@@ -61,8 +61,8 @@ namespace Assets.ViewModel.Base.Common.Misc
         public static bool CheckTeleportItemExistance(Model.Gameplay.UserReadContext user, bool isRandom)
         {
             // Random and directed teleports are separate black market items, so each kind is
-            // counted on its own.
-            var id = isRandom ? BlackMarketItemId.Immediate_RandomTeleport : BlackMarketItemId.Immediate_RegularTeleport;
+            // counted on its own: the items TeleportCmd counts and spends.
+            var id = isRandom ? BlackMarketItemId.TeleportationItemKmRandom : BlackMarketItemId.TeleportationItemKm;
             // Only a count above zero counts as owning the item; zero or a negative count is
             // treated as none.
             return user.BlackMarket.GetItemsCount((int)id) > 0;
@@ -164,9 +164,9 @@ namespace Assets.ViewModel.Base.Common.Misc
         /// <returns></returns>
         public static bool CheckTeleportationAvailability(Model.Gameplay.UserReadContext user)
         {
-            // Teleporting is allowed only while the user's own map state is InactiveFree; every
-            // other state shows a red message box and returns false.
-            if (user.Map.StateId == Model.Base.Gameplay.Map.MapStateId.InactiveFree)
+            // Teleporting is allowed only while the user's own place is Active (as TeleportCmd
+            // checks); every other state shows a red message box and returns false.
+            if (user.Map.StateId == Model.Base.Gameplay.Map.MapStateId.Active)
             {
                 return true;
             }

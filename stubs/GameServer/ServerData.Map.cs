@@ -1,0 +1,25 @@
+// A stand-in for the game's server: the world map's places and the side missions' quests, read from ServerData.json.
+using System.Collections.Generic;
+using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Serialization;
+
+namespace GameServerStub
+{
+    public sealed partial class ServerData
+    {
+        /// <summary>
+        /// The places on the map besides the user's own sector: other users' sectors and free
+        /// portals ("n"), mines ("l"), in the form GetMap answers them. Positions, names and ids are
+        /// this stand-in's choice.
+        /// </summary>
+        [Json("map")]
+        public MapOutput MapPlaces;
+
+        /// <summary>
+        /// The raid-story quests whose states the new user holds; sign-in hands them to the client.
+        /// </summary>
+        [Json("storyQuests")]
+        public List<Quest> StoryQuests;
+    }
+}
