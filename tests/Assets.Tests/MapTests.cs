@@ -4,13 +4,23 @@ using System.Linq;
 using System.Threading;
 using Assets.Model;
 using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Base.Forms.TroopsSending;
 using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.ViewModel.Forms.CommandCenter;
+using Assets.ViewModel.Popups;
+using Assets.ViewModel.Popups.GlobalMap;
+using Assets.Views.Base.Forms;
+using Assets.Views.Forms;
+using Assets.Views.Popups.GlobalMap;
 using Assets.Views.Base.Popups;
 using Assets.Views.Common;
 using Xunit;
@@ -137,6 +147,78 @@ namespace Assets.Tests
                 _start.OnMainThread(() =>
                 {
                     AppViewModel.Popups.CloseAllPopups();
+                    AppViewModel.MainScene.OpenSector();
+                });
+            }
+        }
+
+        /// <summary>
+        /// Map → another user's sector → its menu → reinforce → send with nothing selected is
+        /// refused; three troops → send: the march is kept by the server and shows in the command
+        /// centre's moving units, where it is recalled (cancel → yes) and turns home.
+        /// </summary>
+        [Fact]
+        public void TroopsSentToAPlaceShowInTheCommandCentreAndAreRecalled()
+        {
+            var map = OpenMap();
+            long target = 0;
+            try
+            {
+                Assert.True(WaitFor(() => map.Sectors.Contexts.Any(s => s.NoteId != AppModel.UserId && AppModel.UserNotes[s.NoteId].MapStateId == MapStateId.Active)));
+                _start.OnMainThread(() =>
+                {
+                    var sector = map.Sectors.Contexts.First(s => s.NoteId != AppModel.UserId && AppModel.UserNotes[s.NoteId].MapStateId == MapStateId.Active);
+                    target = sector.NoteId;
+                    sector.OpenMenu();
+                });
+                Assert.True(WaitFor(() => Opened<GlobalMapSectorMenuPopup, GlobalMapSectorMenuContext>() != null));
+                _start.OnMainThread(() => Opened<GlobalMapSectorMenuPopup, GlobalMapSectorMenuContext>().OnReinforcement());
+                TroopsSendingContext sending = null;
+                Assert.True(WaitFor(() => (sending = Opened<TroopsSendingForm, TroopsSendingContext>()) != null && sending.KindIdFilters.Filters.Count > 0));
+                Func<Unit> march = () =>
+                {
+                    using (var user = AppModel.ReadUser())
+                        return user.Units.Get().FirstOrDefault(u => u.TargetUserId == target);
+                };
+
+                // Nothing selected: the program refuses with a message and sends nothing.
+                _start.OnMainThread(() => sending.OnClickSendTroops());
+                Assert.True(WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup));
+                _start.OnMainThread(() =>
+                {
+                    Assert.Null(march());
+                    AppViewModel.Alerts.CloseAllPopups();
+                    // Three troops with the troop's + button, then send
+                    for (var i = 0; i < 3; i++)
+                        sending.TroopsList.First().SendTroop.IncreaseSelectedQuantity();
+                    sending.OnClickSendTroops();
+                });
+                Assert.True(WaitFor(() => march() != null && march().StateMovingForward != null), "no march");
+                Assert.Contains(_start.Server.Methods.UserGameData.WorldData.Units, u => u.TargetUserId == target && u.StateMovingForward != null);
+
+                // Bottom menu → command centre → moving units
+                CommandCenterContext centre = null;
+                _start.OnMainThread(() =>
+                {
+                    using (var user = AppModel.ReadUser())
+                        AppViewModel.Forms.Open(FormType.CommandCenter, new CommandCenterContext.State(new UserRef<SceneObject>(user, user.Sector.GetBuildingsByType(110).First())));
+                });
+                Assert.True(WaitFor(() => (centre = Opened<CommandCenterForm, CommandCenterContext>()) != null));
+                _start.OnMainThread(() => centre.TabIndex.Set((int)CommandCenterContext.Tab.MovingUnits));
+                Assert.True(WaitFor(() => centre.MovingUnits.MovingUnitsList.Any(i => i.MoveProgress.CancelVisibility.Value)), "the march is not listed");
+                _start.OnMainThread(() => centre.MovingUnits.MovingUnitsList.First(i => i.MoveProgress.CancelVisibility.Value).MoveProgress.OnCancelClick());
+                Assert.True(WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup));
+                _start.OnMainThread(() => Opened<AlertPopup, AlertPopupContext>().FirstButtonClickCallback());
+                Assert.True(WaitFor(() => march().StateMovingBack != null), "the march did not turn home");
+            }
+            finally
+            {
+                _start.OnMainThread(() =>
+                {
+                    AppViewModel.Alerts.CloseAllPopups();
+                    AppViewModel.Popups.CloseAllPopups();
+                    while (AppViewModel.Forms.FormsCount > 0)
+                        AppViewModel.Forms.CloseSync();
                     AppViewModel.MainScene.OpenSector();
                 });
             }
