@@ -6,6 +6,7 @@ using Assets.Model;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Users.Notes;
@@ -16,6 +17,8 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.TroopsSending;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Forms.CommandCenter;
+using Assets.ViewModel.Forms.Radar;
+using Assets.ViewModel.Forms.SideMissions;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Popups.GlobalMap;
 using Assets.Views.Base.Forms;
@@ -198,11 +201,7 @@ namespace Assets.Tests
 
                 // Bottom menu → command centre → moving units
                 CommandCenterContext centre = null;
-                _start.OnMainThread(() =>
-                {
-                    using (var user = AppModel.ReadUser())
-                        AppViewModel.Forms.Open(FormType.CommandCenter, new CommandCenterContext.State(new UserRef<SceneObject>(user, user.Sector.GetBuildingsByType(110).First())));
-                });
+                OpenCommandCentre();
                 Assert.True(WaitFor(() => (centre = Opened<CommandCenterForm, CommandCenterContext>()) != null));
                 _start.OnMainThread(() => centre.TabIndex.Set((int)CommandCenterContext.Tab.MovingUnits));
                 Assert.True(WaitFor(() => centre.MovingUnits.MovingUnitsList.Any(i => i.MoveProgress.CancelVisibility.Value)), "the march is not listed");
@@ -213,15 +212,121 @@ namespace Assets.Tests
             }
             finally
             {
+                CloseAll();
+            }
+        }
+
+        /// <summary>
+        /// Sector → the radar building: the radar opens on its raid places; the story place's
+        /// side-mission button opens the side mission, whose new quest is started on the server.
+        /// </summary>
+        [Fact]
+        public void RadarListsRaidPlacesAndItsStoryPlaceStartsTheSideMission()
+        {
+            RadarContext radar = null;
+            try
+            {
+                OpenRadar();
+                Assert.True(WaitFor(() => (radar = Opened<RadarForm, RadarContext>()) != null && radar.RaidLocations.Collection.Count > 0), "the radar lists no raid places");
+                int quest = 0;
                 _start.OnMainThread(() =>
                 {
-                    AppViewModel.Alerts.CloseAllPopups();
-                    AppViewModel.Popups.CloseAllPopups();
-                    while (AppViewModel.Forms.FormsCount > 0)
-                        AppViewModel.Forms.CloseSync();
-                    AppViewModel.MainScene.OpenSector();
+                    using (var user = AppModel.ReadUser())
+                        quest = user.Quests.GetOpenedStoryQuests().First().QuestId;
+                    radar.RaidLocations.Collection.First(place => place.IsSideMission.Value).OpenSideMission();
                 });
+                Assert.True(WaitFor(() => Opened<SideMissionForm, SideMissionContext>() != null), "no side mission");
+                Assert.True(WaitFor(() =>
+                {
+                    using (var user = AppModel.ReadUser())
+                        return user.Quests.GetStateById(quest).StateId == QuestStateId.InProgress;
+                }), "the side mission did not start");
             }
+            finally
+            {
+                CloseAll();
+            }
+        }
+
+        /// <summary>
+        /// Radar → mines: the tab asks the server for the places in the radar's range and lists
+        /// the mines there.
+        /// </summary>
+        [Fact]
+        public void RadarMinesTabListsTheMinesInItsRange()
+        {
+            RadarContext radar = null;
+            try
+            {
+                OpenRadar();
+                Assert.True(WaitFor(() => (radar = Opened<RadarForm, RadarContext>()) != null));
+                _start.OnMainThread(() => radar.TabIndex.Set((int)RadarContext.Tab.Locations));
+                Assert.True(WaitFor(() => radar.Locations.Collection.Count > 0), "the radar lists no mines");
+            }
+            finally
+            {
+                CloseAll();
+            }
+        }
+
+        /// <summary>
+        /// Bottom menu → command centre → mines: the mine the user holds is listed (its data from
+        /// the server) and its store is collected into the user's resources.
+        /// </summary>
+        [Fact]
+        public void OwnMineIsListedAndCollected()
+        {
+            CommandCenterContext centre = null;
+            try
+            {
+                OpenCommandCentre();
+                Assert.True(WaitFor(() => (centre = Opened<CommandCenterForm, CommandCenterContext>()) != null));
+                _start.OnMainThread(() => centre.TabIndex.Set((int)CommandCenterContext.Tab.Mines));
+                Assert.True(WaitFor(() => centre.Locations.LocationsList.Any(item => item.Location != null)), "no held mine");
+                double before = _start.Server.Methods.UserGameData.Account.Resources.Titanite;
+                _start.OnMainThread(() => centre.Locations.LocationsList.First(item => item.Location != null).CollectMineResources());
+                Assert.True(WaitFor(() => _start.Server.Methods.UserGameData.Account.Resources.Titanite > before), "nothing collected");
+            }
+            finally
+            {
+                CloseAll();
+            }
+        }
+
+        /// <summary>
+        /// The bottom menu's command centre button.
+        /// </summary>
+        private void OpenCommandCentre()
+        {
+            _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                    AppViewModel.Forms.Open(FormType.CommandCenter, new CommandCenterContext.State(new UserRef<SceneObject>(user, user.Sector.GetBuildingsByType(110).First())));
+            });
+        }
+
+        /// <summary>
+        /// A tap on the sector's radar building.
+        /// </summary>
+        private void OpenRadar()
+        {
+            _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                    AppViewModel.Forms.OpenBuilding(new UserRef<SceneObject>(user, user.Sector.GetBuildingsByType(138).First()));
+            });
+        }
+
+        private void CloseAll()
+        {
+            _start.OnMainThread(() =>
+            {
+                AppViewModel.Alerts.CloseAllPopups();
+                AppViewModel.Popups.CloseAllPopups();
+                while (AppViewModel.Forms.FormsCount > 0)
+                    AppViewModel.Forms.CloseSync();
+                AppViewModel.MainScene.OpenSector();
+            });
         }
 
         /// <summary>

@@ -12,6 +12,7 @@ using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Locations.Notes;
+using Assets.Model.Base.Gameplay.Map.Commands;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Static;
@@ -173,6 +174,21 @@ namespace Assets.ViewModel.Base.Forms.Radar
 			DropDownMenuState.OnItemSelected += MarkAsDirty;
 			DropDownMenuTypes.OnItemSelected += MarkAsDirty;
 			SetFilters();
+
+			// The radar's places are asked for when the tab opens (Refresh waits while loading);
+			// a user without a map position has none to ask for.
+			bool hasMapPos;
+			using (var user = AppModel.ReadUser())
+				hasMapPos = user.MapPos != null;
+			if (hasMapPos)
+				new GetLocationsCmd()
+					.IfStarting(cmd => IsLoading.Set(true))
+					.IfFinished(cmd =>
+					{
+						IsLoading.Set(false);
+						MarkAsDirty();
+					})
+					.Execute();
 		}
 
 		protected override void OnDisabled()
