@@ -231,8 +231,8 @@ namespace GameServerStub
                 var location = Places.LocationNotes.FirstOrDefault(note => note.Id == -targetId);
                 return location == null ? null : location.MapPos;
             }
-            var note2 = Places.UserNotes.FirstOrDefault(note => note.Id == targetId && note.MapStateId == MapStateId.Active);
-            return note2 == null ? null : note2.MapPos;
+            var sector = Places.UserNotes.FirstOrDefault(note => note.Id == targetId && note.MapStateId == MapStateId.Active);
+            return sector == null ? null : sector.MapPos;
         }
 
         /// <summary>
