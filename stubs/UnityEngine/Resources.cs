@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Resources: prefabs are text files of component type names, ScriptableObject assets are a type name and JSON fields, data files are read as text, art is a blank placeholder.
+// Stands in for UnityEngine.Resources: prefabs are text files of components, child objects and field values, ScriptableObject assets are a type name and JSON fields, data files are read as text, art is a blank placeholder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -53,6 +53,14 @@ namespace UnityEngine
             return null;
         }
 
+        // A prefab: Resources/<path>.prefab, one entry a line, indented two spaces a level.
+        //   Full.Type.Name          a component on the object the indentation names (the root at no indent)
+        //   Name: Type Type         a child object of that object, with its components; it (the object, its
+        //                           transform, or its component of the field's type) fills the field Name,
+        //                           or Name[i] (an array or list element), of the parent's components
+        //   Name = value            sets that field on the object's components: an enum name, a number,
+        //                           a text, or, for an object field, the path of another prefab
+        //   # ...                   a comment
         private static GameObject LoadPrefab(string path)
         {
             GameObject prefab;
@@ -60,16 +68,111 @@ namespace UnityEngine
             string file = Path.Combine(Root, path + ".prefab");
             if (!File.Exists(file)) return null;
             prefab = new GameObject(Path.GetFileName(path), true);
+            List<GameObject> levels = new List<GameObject> { prefab };
+            List<Tuple<GameObject, string, string, GameObject>> fills = new List<Tuple<GameObject, string, string, GameObject>>();
             foreach (string line in File.ReadAllLines(file))
             {
-                string typeName = line.Trim();
-                if (typeName.Length == 0) continue;
-                Type type = FindType(typeName);
-                if (type == null) Debug.LogWarning("The referenced script (" + typeName + ") on prefab " + path + " is missing!");
-                else prefab.AddComponent(type);
+                string entry = line.Trim();
+                if (entry.Length == 0 || entry.StartsWith("#")) continue;
+                int depth = Math.Min((line.Length - line.TrimStart().Length) / 2, levels.Count - 1);
+                GameObject owner = levels[depth];
+                levels.RemoveRange(depth + 1, levels.Count - depth - 1);
+                int equals = entry.IndexOf('='), colon = entry.IndexOf(':');
+                if (equals > 0)
+                {
+                    fills.Add(Tuple.Create(owner, entry.Substring(0, equals).Trim(), entry.Substring(equals + 1).Trim(), (GameObject)null));
+                    continue;
+                }
+                string[] types = (colon > 0 ? entry.Substring(colon + 1) : entry).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                GameObject target = owner;
+                if (colon > 0)
+                {
+                    string field = entry.Substring(0, colon).Trim();
+                    int bracket = field.IndexOf('[');
+                    target = new GameObject(bracket > 0 ? field.Substring(0, bracket) : field, true);
+                    target.transform.SetParent(owner.transform, false);
+                    levels.Add(target);
+                    fills.Add(Tuple.Create(owner, field, (string)null, target));
+                }
+                foreach (string typeName in types)
+                {
+                    Type type = FindType(typeName);
+                    if (type == null) Debug.LogWarning("The referenced script (" + typeName + ") on prefab " + path + " is missing!");
+                    else target.AddComponent(type);
+                }
             }
             _prefabs[path] = prefab;
+            foreach (Tuple<GameObject, string, string, GameObject> fill in fills)
+                if (!SetField(fill.Item1, fill.Item2, fill.Item3, fill.Item4) && (fill.Item4 == null || fill.Item2.Contains("[")))
+                    Debug.LogWarning("No component on " + fill.Item1.name + " in prefab " + path + " takes " + fill.Item2 + ".");
             return prefab;
+        }
+
+        // Sets the serialized field (Name or Name[i]) on each component of owner that has one: to the child
+        // object given, or to the value written.
+        private static bool SetField(GameObject owner, string spec, string value, GameObject child)
+        {
+            const System.Reflection.BindingFlags fields = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+            int bracket = spec.IndexOf('[');
+            string name = bracket > 0 ? spec.Substring(0, bracket) : spec;
+            int index = bracket > 0 ? int.Parse(spec.Substring(bracket + 1).TrimEnd(']')) : -1;
+            bool set = false;
+            foreach (Component component in owner.components)
+            {
+                System.Reflection.FieldInfo field = null;
+                for (Type t = component.GetType(); t != null && field == null; t = t.BaseType) field = t.GetField(name, fields);
+                if (field == null || !field.IsPublic && !field.IsDefined(typeof(SerializeField), true)) continue;
+                Type type = index < 0 ? field.FieldType : field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0];
+                object item = child != null ? Part(child, type) : Parse(type, value);
+                if (item == null && (child != null || value != "null")) continue;
+                if (index < 0) field.SetValue(component, item);
+                else field.SetValue(component, WithElement(field.GetValue(component), field.FieldType, type, index, item));
+                set = true;
+            }
+            return set;
+        }
+
+        // What of a child object a field of the given type takes: the object, its transform or its component.
+        private static object Part(GameObject child, Type type)
+        {
+            if (type.IsAssignableFrom(typeof(GameObject))) return child;
+            foreach (Component c in child.components)
+                if (type.IsInstanceOfType(c)) return c;
+            return null;
+        }
+
+        private static object Parse(Type type, string value)
+        {
+            if (value == "null") return null;
+            if (type == typeof(string)) return value;
+            if (type.IsEnum) return Enum.Parse(type, value);
+            if (type.IsPrimitive) return Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+            if (typeof(Object).IsAssignableFrom(type) || type.IsInterface)
+            {
+                GameObject prefab = LoadPrefab(value);
+                return prefab == null ? null : Part(prefab, type);
+            }
+            return null;
+        }
+
+        private static object WithElement(object collection, Type collectionType, Type itemType, int index, object item)
+        {
+            if (collectionType.IsArray)
+            {
+                Array array = (Array)collection ?? Array.CreateInstance(itemType, 0);
+                if (array.Length <= index)
+                {
+                    Array longer = Array.CreateInstance(itemType, index + 1);
+                    Array.Copy(array, longer, array.Length);
+                    array = longer;
+                }
+                array.SetValue(item, index);
+                return array;
+            }
+            System.Collections.IList list = (System.Collections.IList)collection ?? (System.Collections.IList)Activator.CreateInstance(collectionType);
+            while (list.Count <= index) list.Add(itemType.IsValueType ? Activator.CreateInstance(itemType) : null);
+            list[index] = item;
+            return list;
         }
 
         // A ScriptableObject asset: Resources/<path>.asset holds the type's full name on its first
