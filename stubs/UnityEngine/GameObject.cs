@@ -64,6 +64,7 @@ namespace UnityEngine
         {
             Component c = (Component)Activator.CreateInstance(componentType, true);
             c.go = this;
+            Scene.SerializedDefaults(c);
             components.Add(c);
             Scene.ComponentAdded(c);
             return c;
