@@ -34,6 +34,16 @@ namespace Assets.Views.Base.Common
             OnOpened();
         }
 
+        /// <summary>
+        /// The context is enabled only while the form is opened: the form is shown once on creation,
+        /// before Open hands its state over, and its context's first enable must see that state.
+        /// </summary>
+        protected override void EnableContext()
+        {
+            if (IsOpened)
+                base.EnableContext();
+        }
+
         public void Close(FormOpenMethod method)
         {
             var wasOpened = IsOpened;

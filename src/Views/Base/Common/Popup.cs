@@ -42,6 +42,16 @@ namespace Assets.Views.Base.Common
             OnOpened();
         }
 
+        /// <summary>
+        /// The context is enabled only while the popup is opened: the popup is shown once on creation,
+        /// before Open hands its state over, and its context's first enable must see that state.
+        /// </summary>
+        protected override void EnableContext()
+        {
+            if (IsOpened)
+                base.EnableContext();
+        }
+
         public void Close()
         {
             var wasOpened = IsOpened;
