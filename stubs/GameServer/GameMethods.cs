@@ -46,6 +46,8 @@ namespace GameServerStub
         private readonly Dictionary<string, Func<string, string>> _commands = new Dictionary<string, Func<string, string>>();
         // What each area adds to a sign-in's reply
         private readonly List<Action<SignInResultDto>> _signInParts = new List<Action<SignInResultDto>>();
+        // What each area adds to an auto-refresh's reply
+        private readonly List<Action<AutoRefreshRequestDto, AutoRefreshResponseDto>> _refreshParts = new List<Action<AutoRefreshRequestDto, AutoRefreshResponseDto>>();
 
         // The account the auth server hands out
         private long _socialId;
@@ -205,7 +207,10 @@ namespace GameServerStub
                     {
                         var request = Json2.DeserializeStr<AutoRefreshRequestDto>(json);
                         bool inSync = TakeRequest(request);
-                        return Json2.SerializeStr(FillResponse(new AutoRefreshResponseDto(), inSync, false));
+                        var refresh = new AutoRefreshResponseDto();
+                        foreach (var part in _refreshParts)
+                            part(request, refresh);
+                        return Json2.SerializeStr(FillResponse(refresh, inSync, false));
                     }
                     case "SetUserLocale":
                         _locale = Json2.DeserializeStr<string>(json);
@@ -344,6 +349,10 @@ namespace GameServerStub
         {
             if (request.UpdatedSettings != null)
                 _user.GameData.UserGameSettings = request.UpdatedSettings;
+            // Contacts marked since the last request (a removed one comes with the Removed type)
+            if (request.FavoriteUsers != null)
+                foreach (var favorite in request.FavoriteUsers)
+                    MarkFavoriteUser(favorite);
 
             return request.KnownUserRevision == _revision;
         }

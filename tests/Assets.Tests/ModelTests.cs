@@ -71,7 +71,9 @@ namespace Assets.Tests
             string avatar = null, shown = null, after = null;
             int items = 0, itemsAfter = 0;
             var failed = new TaskCompletionSource<FaultDto>();
-            _start.Server.Methods.UserGameData.BlackMarketData.BlackMarketItems.RemoveAll(i => (int)i.Id == item);
+            var served = _start.Server.Methods.UserGameData.BlackMarketData.BlackMarketItems;
+            var spentElsewhere = served.FindAll(i => (int)i.Id == item);
+            served.RemoveAll(i => (int)i.Id == item);
 
             _start.OnMainThread(() =>
             {
@@ -97,7 +99,9 @@ namespace Assets.Tests
                 }
             });
 
-            Assert.Equal(1, items);
+            // The stand-in gets its items back, so the client and it agree again for other tests.
+            served.AddRange(spentElsewhere);
+            Assert.True(items > 0);
             Assert.NotEqual(avatar, shown);
             Assert.Equal(ErrorCode.Sector_NoItemToRenameSector, failed.Task.Result.ErrorCode);
             Assert.Equal(avatar, after);

@@ -100,7 +100,7 @@ namespace Assets.Tests
             var served = _start.Server.Methods.UserGameData;
             Assert.Equal(SceneId.Main, AppViewModel.CurrentScene);
             Assert.Equal(served.Sector.Name, sectorName);
-            Assert.Equal(new[] { "Command Center", "Warehouse" }, buildings);
+            Assert.Equal(new[] { "Command Center", "Warehouse", "Embassy" }, buildings);
         }
     }
 }

@@ -161,10 +161,15 @@ namespace Assets.ViewModel.Forms.UserInfo
 
 			IsCurrentUser.Set(user.Id == CurrentState.UserId);
 
-			// Other players get no subscriptions, so their profile is filled once from the
-			// UserNote and is not refreshed by the player's own events.
+			// Other players follow only their own note, which is loaded when the model does not
+			// hold it yet; the player's own events do not refresh their profile.
 			if (!IsCurrentUser)
 			{
+				Subscriber.Enable(AppModel.UserNotes.UserNotesChanged);
+				if (!AppModel.UserNotes.Contains(CurrentState.UserId))
+				{
+					AppModel.UserNotes.Load(new System.Collections.Generic.List<long> { CurrentState.UserId });
+				}
 				return;
 			}
 
@@ -205,7 +210,7 @@ namespace Assets.ViewModel.Forms.UserInfo
 			{
 				SetCurrentUserInfo(user);
 			}
-			else
+			else if (_userNote != null)
 			{
 				SetOtherUserInfo();
 			}
@@ -225,7 +230,13 @@ namespace Assets.ViewModel.Forms.UserInfo
 				return;
 			}
 
+			// A note still being loaded leaves every field at its previous value until it arrives.
 			_userNote = AppModel.UserNotes[CurrentState.UserId];
+			if (_userNote == null)
+			{
+				return;
+			}
+
 			AvatarContext.Set(_userNote);
 			Name.Set(_userNote.SectorName);
 
