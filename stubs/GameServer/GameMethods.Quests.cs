@@ -176,6 +176,23 @@ namespace GameServerStub
         }
 
         /// <summary>
+        /// Announcements the client read stay read; a daily quest whose time ran out is completed,
+        /// and the client that sent the request gets the whole user.
+        /// </summary>
+        partial void TakeQuestsRequest(RequestDto request)
+        {
+            var user = _user.GameData;
+            if (request.GlobalMessagesMarkAsReadIds != null && user.GlobalMessagesData != null)
+                user.GlobalMessagesData.UnreadMessageIds.RemoveAll(id => request.GlobalMessagesMarkAsReadIds.Contains(id));
+            var ended = user.QuestData.OpenedStates.Where(s => s.StateId == QuestStateId.InProgress && s.TimeDeadline <= DateTime.UtcNow
+                && s.Completions != null && s.Completions.Any(c => c.Daily != null)).ToList();
+            foreach (var state in ended)
+                CompleteUserQuest(state);
+            if (ended.Count > 0)
+                _revision++;
+        }
+
+        /// <summary>
         /// The data holds each event's times from a base of its own; a new user's events open now
         /// and keep their length.
         /// </summary>

@@ -344,9 +344,12 @@ namespace GameServerStub
         {
             if (request.UpdatedSettings != null)
                 _user.GameData.UserGameSettings = request.UpdatedSettings;
+            TakeQuestsRequest(request);
 
             return request.KnownUserRevision == _revision;
         }
+
+        partial void TakeQuestsRequest(RequestDto request);
 
         private T FillResponse<T>(T response, bool inSync, bool fullRefresh) where T : ResponseDto
         {

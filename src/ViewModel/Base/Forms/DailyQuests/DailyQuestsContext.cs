@@ -392,7 +392,8 @@ namespace Assets.ViewModel.Base.Forms.DailyQuests
 	            }
 	        }
 
-	        using (UserReadContext user = AppModel.ReadUser())
+	        // Runs in the start command's notification, while its edit context is open.
+	        using (UserReadContext user = AppModel.ReadUserOrUseCurrent())
 	            LoadQuests(user, kind);
 	    }
 
