@@ -139,7 +139,7 @@ namespace GameServerStub
             GameCommand<Void, GetUserGlobalMissionRatingCmd.Output>("Rating.GetUserGlobalMissionRating", input =>
             {
                 var completion = EventCompletion(QuestCategoryId.GlobalMission, c => c.GlobalMission != null);
-                return new GetUserGlobalMissionRatingCmd.Output { Position = 1, Points = completion.GlobalMission.BonusUserCurrent };
+                return new GetUserGlobalMissionRatingCmd.Output { Position = 0, Points = completion.GlobalMission.BonusUserCurrent };
             });
             GameCommand<GetGlobalMissionRatingCmd.Input, RatingOutput>("Rating.GetGlobalMissionRating", input =>
             {
@@ -150,7 +150,7 @@ namespace GameServerStub
             GameCommand<Void, GetUserPvPRatingCmd.Output>("Rating.GetUserPvPRating", input =>
             {
                 var completion = EventCompletion(QuestCategoryId.PvP, c => c.PvP != null);
-                return new GetUserPvPRatingCmd.Output { Pos = 1, Points = completion.PvP.PointsGathered };
+                return new GetUserPvPRatingCmd.Output { Pos = 0, Points = completion.PvP.PointsGathered };
             });
             GameCommand<GetPvPRatingCmd.Input, RatingOutput>("Rating.GetPvPRating", input =>
             {
@@ -168,6 +168,19 @@ namespace GameServerStub
                 var tournament = TournamentCompletion(input.PrototypeId);
                 return EventRating(input.PrototypeId * 100 + 20 + input.League,
                     input.League == tournament.UserLeague && input.GroupId == tournament.UserGroup, TournamentPoints(tournament));
+            });
+            GameCommand<int, GetTournamentRatingBonusesCmd.Output>("Rating.GetTournamentRatingBonuses", prototypeId =>
+            {
+                var quest = _data.Quests.FirstOrDefault(q => q.PrototypeId == prototypeId && q.StatisticsWeights != null);
+                if (quest == null)
+                    throw new ServerFault(ErrorCode.Rating_NotAvailable, "No tournament " + prototypeId);
+                return new GetTournamentRatingBonusesCmd.Output
+                {
+                    UserRatingToBonuses = quest.TournamentUserRatingToBonuses,
+                    AllianceRatingToBonuses = quest.TournamentAllianceRatingBonuses,
+                    GroupRatingBonuses = quest.TournamentGroupRatingBonuses,
+                    SuperleagueBonuses = quest.TournamentSuperleagueBonuses
+                };
             });
             GameCommand<RatingType, GetRatingPrizesCmd.Output>("Rating.GetPrizes", type =>
                 new GetRatingPrizesCmd.Output { RatingType = type, Prizes = EventRatingPrizes(type) });

@@ -21,6 +21,7 @@ using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.DailyQuests;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Base.Forms.Quests;
+using Assets.ViewModel.Base.Forms.Tournaments;
 
 namespace Assets.ViewModel.Controls.MainScene
 {
@@ -67,6 +68,12 @@ namespace Assets.ViewModel.Controls.MainScene
 		public readonly BoolProperty ShowFBQuest = new BoolProperty();
 		public readonly BoolProperty ShowTreasureBox = new BoolProperty();
 		public readonly BoolProperty ShowSideMission = new BoolProperty();
+		public readonly BoolProperty ShowTournament = new BoolProperty();
+
+		/// <summary>
+		/// The way into the running tournaments: one opens its form, several the selector.
+		/// </summary>
+		public readonly TournamentSectorButtonContext TournamentButton = new TournamentSectorButtonContext();
 
 		protected override void Subscribe(UserReadContext user)
 		{
@@ -199,6 +206,17 @@ namespace Assets.ViewModel.Controls.MainScene
 
 			DailyQuestsAmountBlockVisibility.Set(CompletedDailyQuests || DailyQuests != null && DailyQuests.Value > 0);
 			ShowTreasureBox.Set(GlobalEventsHelper.CheckIfTreasureBoxCanBeShown(user));
+
+			var tournaments = Assets.ViewModel.Base.Common.Misc.TournamentHelper.GetTournamentsToShow(user).ToList();
+			ShowTournament.Set(tournaments.Count > 0);
+			if (tournaments.Count > 0)
+				TournamentButton.Set(user, new TournamentSectorButtonContext.Params
+				{
+					State = tournaments[0],
+					ButtonState = tournaments.Count > 1 ? TournamentSectorButtonContext.TournamentButtonState.SelectorOnSector : TournamentSectorButtonContext.TournamentButtonState.SimpleButton,
+					TournamentsAmount = tournaments.Count,
+					AnyCompletedExistance = tournaments.Any(t => t.StateId == QuestStateId.Completed)
+				});
 		}
 
 		private void SetDailyQuestDuration(UserReadContext user)

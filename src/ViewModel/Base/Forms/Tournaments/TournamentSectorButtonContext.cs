@@ -129,7 +129,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
                     state = _tournamentRef.Get(user);
                     break;
                 case TournamentButtonState.SelectorOnSector:
-                    var tournaments = TournamentHelper.GetOrderedTournaments(user).ToList();
+                    var tournaments = (TournamentHelper.GetOrderedTournaments(user) ?? Enumerable.Empty<QuestState>()).ToList();
                     if(tournaments.Count == 0)
                     {
                         Subscriber.DisableOnNormalized();
