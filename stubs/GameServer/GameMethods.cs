@@ -355,9 +355,12 @@ namespace GameServerStub
             if (request.FavoriteUsers != null)
                 foreach (var favorite in request.FavoriteUsers)
                     MarkFavoriteUser(favorite);
+            TakeQuestsRequest(request);
 
             return request.KnownUserRevision == _revision;
         }
+
+        partial void TakeQuestsRequest(RequestDto request);
 
         private T FillResponse<T>(T response, bool inSync, bool fullRefresh) where T : ResponseDto
         {
