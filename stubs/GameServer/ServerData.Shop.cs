@@ -1,5 +1,7 @@
 // A stand-in for the game's server: the shop area's own sections of ServerData.json.
 using System.Collections.Generic;
+using Assets.Model.Base.Gameplay.Triggers.Data;
+using Assets.Model.Gameplay.Misc.FreeGifts;
 using Assets.Model.Gameplay.Payments;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Serialization;
@@ -20,5 +22,17 @@ namespace GameServerStub
         /// </summary>
         [Json("packs")]
         public List<Quest> Packs;
+
+        /// <summary>
+        /// The offers' packs (GetTriggerPacks answers those of the user's promotions).
+        /// </summary>
+        [Json("triggerPacks")]
+        public List<TriggerPack> TriggerPacks;
+
+        /// <summary>
+        /// The gifts the stand-in holds for Facebook gift requests, by the request id's start.
+        /// </summary>
+        [Json("freeGifts")]
+        public List<FreeGift> FreeGifts;
     }
 }

@@ -7,10 +7,13 @@ using Assets.Model.Common.Localization;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.AggressivePackItems;
+using Assets.ViewModel.Base.Forms.ChooseHeroForm;
+using Assets.Views.Base.Forms;
 using Assets.ViewModel.Forms.Bank;
 using Assets.ViewModel.Popups;
 using Assets.Views.Base.Popups;
 using Assets.Views.Forms;
+using Assets.Views.Popups;
 using Xunit;
 using AppViewModel = Assets.ViewModel.AppViewModel;
 using Object = UnityEngine.Object;
@@ -88,6 +91,45 @@ namespace Assets.Tests
                 AppViewModel.Forms.CloseSync();
             });
             Assert.Equal(goldBefore, _start.Server.Methods.UserGameData.Account.Resources.GoldMoney);
+        }
+
+        [Fact]
+        public void HeroIsChosenWithTheBoughtChangeItem()
+        {
+            ChooseCharacterFormContext form = null;
+            _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.ChooseCharacterForm));
+            WaitFor(() => (form = Object.FindObjectOfType<ChooseCharacterForm>()?.Context) != null && form.Characters.Count == 3, "the hero chooser did not open");
+            int before = 0;
+            double goldBefore = 0;
+            _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                    before = user.Character.CharacterTypeId;
+                goldBefore = ClientGold();
+                form.OnUseItem();
+            });
+            WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "choosing the same hero was not refused");
+            _start.OnMainThread(() => Object.FindObjectOfType<AlertPopup>().Context.FirstButtonClickCallback());
+            var chosen = 0;
+            _start.OnMainThread(() =>
+            {
+                var other = form.Characters.First(c => c.Id != before);
+                chosen = other.Id;
+                other.OnSelect();
+                form.OnBuyAndUseItem();
+            });
+            WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.PurchaseConfirmationPopup, "no purchase confirmation");
+            _start.OnMainThread(() => Object.FindObjectOfType<PurchaseConfirmationPopup>().Context.OnClick());
+            var served = _start.Server.Methods.UserGameData;
+            WaitFor(() => served.CharacterData.TypeId == chosen, "the server did not change the hero");
+            _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                    Assert.Equal(chosen, user.Character.CharacterTypeId);
+                Assert.Equal(goldBefore - 100, ClientGold());
+                AppViewModel.Forms.CloseSync();
+            });
+            Assert.Equal(goldBefore - 100, served.Account.Resources.GoldMoney);
         }
     }
 }

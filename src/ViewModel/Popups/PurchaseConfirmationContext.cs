@@ -7,6 +7,7 @@ using Assets.ViewModel.Common;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Controls;
+using Assets.ViewModel.Base.Popups;
 
 namespace Assets.ViewModel.Popups
 {
@@ -14,7 +15,7 @@ namespace Assets.ViewModel.Popups
     /// Asks to confirm a purchase. The default texts come from the State constructor and are
     /// replaced only when the caller sets them.
     /// </summary>
-    public class PurchaseConfirmationContext : PopupContext<PurchaseConfirmationContext.State>
+    public class PurchaseConfirmationContext : PopupContext<PurchaseConfirmationContext.State>, IPopupContextWithState
     {
         public class State
         {
@@ -50,6 +51,31 @@ namespace Assets.ViewModel.Popups
 
             Text.Set(CurrentState.Text);
             ButtonText.Set(CurrentState.ButtonText);
+        }
+
+        /// <summary>
+        /// The later version's openers (MiniBankHelper and others) open this popup with the mini
+        /// bank's state: its price, texts and callbacks are taken over.
+        /// </summary>
+        void IPopupContextWithState.SetState(object state)
+        {
+            var miniBank = state as MiniBankPurchaseConfirmationContext.State;
+            if (miniBank == null)
+            {
+                SetState(state);
+                return;
+            }
+            var converted = new State { Resources = miniBank.Price };
+            converted.Text = miniBank.DescriptionText ?? converted.Text;
+            converted.ButtonText = miniBank.ButtonText ?? converted.ButtonText;
+            converted.OnOkClick = () =>
+            {
+                if (miniBank.OnOkCallback != null)
+                    miniBank.OnOkCallback();
+                if (miniBank.Callback != null)
+                    miniBank.Callback(true);
+            };
+            SetState(converted);
         }
 
         public void ClosePopup()
