@@ -82,13 +82,6 @@ namespace GameServerStub
             return type;
         }
 
-        private static void Pay(UserGameData user, Resources price)
-        {
-            if (!user.Account.Resources.CanSubstract(price))
-                throw new ServerFault(ErrorCode.Generic_NotEnoughResources, "Not enough resources");
-            user.Account.Resources.Substract(price);
-        }
-
         /// <summary>
         /// A construction whose finish time has passed is finished: a repair mends the building, any
         /// other raises the level.

@@ -43,12 +43,6 @@ namespace GameServerStub
 
         partial void RegisterMap()
         {
-            _signInParts.Add(result =>
-            {
-                if (_data.StoryQuests != null)
-                    result.Quests.AddRange(_data.StoryQuests);
-            });
-
             GameCommand<MapCmd.Input, MapOutput>("GetMap", input => PlacesInBlocks(input.Blocks, MapBlockSize, note => true, true));
             GameCommand<MapCmd.Input, MapOutput>("GetTowersMap", input => PlacesInBlocks(input.Blocks, TowersBlockSize, note => note.IsTower || note.IsCity, false));
             UserCommand<TeleportCmd.Input, TeleportCmd.Output>("Teleport", Teleport, true);
@@ -68,26 +62,6 @@ namespace GameServerStub
             UserCommand<Void, MapOutput>("GetRadarLocations", (user, input) => RadarPlaces(user));
             GameCommand<GetLocationNotesCmd.Input, List<LocationNote>>("GetLocationNotes", input =>
                 Places.LocationNotes.Where(note => input.LocationIds.Contains(note.Id)).ToList());
-
-            // Quests of any kind (side missions start and close theirs here); the client takes
-            // the changed quest from the whole user.
-            UserCommand<StartQuestCmd.Input, Void>("StartQuest", (user, input) =>
-            {
-                var state = OpenedQuest(user, input.QuestId);
-                state.StateId = QuestStateId.InProgress;
-                state.TimeStarted = DateTime.UtcNow;
-                return null;
-            }, true);
-            UserCommand<CloseQuestCmd.Input, Void>("CloseQuest", (user, input) =>
-            {
-                var state = OpenedQuest(user, input.QuestId);
-                user.QuestData.OpenedStates.Remove(state);
-                if (state.Bonuses != null && state.Bonuses.Resources != null)
-                    user.Account.Resources.Add(state.Bonuses.Resources);
-                if (state.Bonuses != null && state.Bonuses.Troops != null)
-                    user.TroopsData.Troops.AddTroops(state.Bonuses.Troops);
-                return null;
-            }, true);
         }
 
         private MapOutput Places
@@ -418,13 +392,5 @@ namespace GameServerStub
         }
 
         #endregion
-
-        private static QuestState OpenedQuest(UserGameData user, int questId)
-        {
-            var state = user.QuestData.OpenedStates.FirstOrDefault(s => s.QuestId == questId);
-            if (state == null)
-                throw new ServerFault(ErrorCode.Generic_ObjectNotFound, "No quest " + questId);
-            return state;
-        }
     }
 }

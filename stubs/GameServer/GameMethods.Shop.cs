@@ -341,15 +341,6 @@ namespace GameServerStub
             return item;
         }
 
-        private static void Pay(UserGameData user, Resources price)
-        {
-            if (price == null)
-                throw new ServerFault(ErrorCode.BlackMarket_ItemCannotBeBought, "Not for sale");
-            if (!user.Account.Resources.CanSubstract(price))
-                throw new ServerFault(ErrorCode.Generic_NotEnoughResources, "Not enough resources");
-            user.Account.Resources.Substract(price);
-        }
-
         private static List<UserBlackMarketItem> OwnedItems(UserGameData user)
         {
             if (user.BlackMarketData == null)

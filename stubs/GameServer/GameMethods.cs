@@ -6,6 +6,7 @@ using Assets.Model.Common.Errors;
 using Assets.Model.Common.Settings;
 using Assets.Model.Gameplay.Alliances.Notes;
 using Assets.Model.Gameplay.AutoRefresh;
+using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Login;
 using Assets.Model.Gameplay.Messages.Data;
@@ -314,6 +315,18 @@ namespace GameServerStub
         {
             _commands.Add(method, json => Json2.SerializeStr(
                 answer(typeof(TIn) == typeof(Void) || string.IsNullOrEmpty(json) ? default(TIn) : Json2.DeserializeStr<TIn>(json))));
+        }
+
+        /// <summary>
+        /// A price taken from the user's resources; none is something not for sale.
+        /// </summary>
+        private static void Pay(UserGameData user, Resources price)
+        {
+            if (price == null)
+                throw new ServerFault(ErrorCode.BlackMarket_ItemCannotBeBought, "Not for sale");
+            if (!user.Account.Resources.CanSubstract(price))
+                throw new ServerFault(ErrorCode.Generic_NotEnoughResources, "Not enough resources");
+            user.Account.Resources.Substract(price);
         }
 
         /// <summary>

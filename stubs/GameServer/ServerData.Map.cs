@@ -1,4 +1,4 @@
-// A stand-in for the game's server: the world map's places and the side missions' quests, read from ServerData.json.
+// A stand-in for the game's server: the world map's places, read from ServerData.json.
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Gameplay.Quests.Data;
@@ -16,10 +16,5 @@ namespace GameServerStub
         [Json("map")]
         public MapOutput MapPlaces;
 
-        /// <summary>
-        /// The raid-story quests whose states the new user holds; sign-in hands them to the client.
-        /// </summary>
-        [Json("storyQuests")]
-        public List<Quest> StoryQuests;
     }
 }
