@@ -6,6 +6,7 @@ using Assets.Model.Common.Errors;
 using Assets.Model.Common.Settings;
 using Assets.Model.Gameplay.Alliances.Notes;
 using Assets.Model.Gameplay.AutoRefresh;
+using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Login;
 using Assets.Model.Gameplay.Messages.Data;
@@ -46,6 +47,8 @@ namespace GameServerStub
         private readonly Dictionary<string, Func<string, string>> _commands = new Dictionary<string, Func<string, string>>();
         // What each area adds to a sign-in's reply
         private readonly List<Action<SignInResultDto>> _signInParts = new List<Action<SignInResultDto>>();
+        // What each area adds to an auto-refresh's reply
+        private readonly List<Action<AutoRefreshRequestDto, AutoRefreshResponseDto>> _refreshParts = new List<Action<AutoRefreshRequestDto, AutoRefreshResponseDto>>();
 
         // The account the auth server hands out
         private long _socialId;
@@ -205,7 +208,10 @@ namespace GameServerStub
                     {
                         var request = Json2.DeserializeStr<AutoRefreshRequestDto>(json);
                         bool inSync = TakeRequest(request);
-                        return Json2.SerializeStr(FillResponse(new AutoRefreshResponseDto(), inSync, false));
+                        var refresh = new AutoRefreshResponseDto();
+                        foreach (var part in _refreshParts)
+                            part(request, refresh);
+                        return Json2.SerializeStr(FillResponse(refresh, inSync, false));
                     }
                     case "SetUserLocale":
                         _locale = Json2.DeserializeStr<string>(json);
@@ -312,6 +318,18 @@ namespace GameServerStub
         }
 
         /// <summary>
+        /// A price taken from the user's resources; none is something not for sale.
+        /// </summary>
+        private static void Pay(UserGameData user, Resources price)
+        {
+            if (price == null)
+                throw new ServerFault(ErrorCode.BlackMarket_ItemCannotBeBought, "Not for sale");
+            if (!user.Account.Resources.CanSubstract(price))
+                throw new ServerFault(ErrorCode.Generic_NotEnoughResources, "Not enough resources");
+            user.Account.Resources.Substract(price);
+        }
+
+        /// <summary>
         /// What the client spends on an item's use: an owned copy, or the item's price when it buys
         /// one.
         /// </summary>
@@ -344,9 +362,18 @@ namespace GameServerStub
         {
             if (request.UpdatedSettings != null)
                 _user.GameData.UserGameSettings = request.UpdatedSettings;
+            if (request.ClickedResourceBuildingIds != null)
+                CollectClicked(_user.GameData, request.ClickedResourceBuildingIds);
+            // Contacts marked since the last request (a removed one comes with the Removed type)
+            if (request.FavoriteUsers != null)
+                foreach (var favorite in request.FavoriteUsers)
+                    MarkFavoriteUser(favorite);
+            TakeQuestsRequest(request);
 
             return request.KnownUserRevision == _revision;
         }
+
+        partial void TakeQuestsRequest(RequestDto request);
 
         private T FillResponse<T>(T response, bool inSync, bool fullRefresh) where T : ResponseDto
         {
