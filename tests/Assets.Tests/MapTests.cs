@@ -15,6 +15,7 @@ using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.TroopsSending;
+using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Forms.CommandCenter;
 using Assets.ViewModel.Forms.Radar;
@@ -26,6 +27,7 @@ using Assets.Views.Forms;
 using Assets.Views.Popups.GlobalMap;
 using Assets.Views.Base.Popups;
 using Assets.Views.Common;
+using Assets.Views.Controls.MainScene.Navigation;
 using Xunit;
 
 namespace Assets.Tests
@@ -68,7 +70,7 @@ namespace Assets.Tests
             GlobalMapContext map = null;
             _start.OnMainThread(() =>
             {
-                AppViewModel.MainScene.OpenMap();
+                Opened<BottomMenuView, BottomMenuContext>().OnGoToMapClick();
                 map = AppViewModel.MainScene.Context.GlobalMap;
                 var at = map.CurrentPosition.Value;
                 map.CurrentRect.Set(new MapRectStruct { X1 = at.X - 15, Y1 = at.Y - 15, X2 = at.X + 15, Y2 = at.Y + 15 });
@@ -298,11 +300,7 @@ namespace Assets.Tests
         /// </summary>
         private void OpenCommandCentre()
         {
-            _start.OnMainThread(() =>
-            {
-                using (var user = AppModel.ReadUser())
-                    AppViewModel.Forms.Open(FormType.CommandCenter, new CommandCenterContext.State(new UserRef<SceneObject>(user, user.Sector.GetBuildingsByType(110).First())));
-            });
+            _start.OnMainThread(() => Opened<BottomMenuView, BottomMenuContext>().OnShowCommandCenterClick());
         }
 
         /// <summary>
