@@ -30,8 +30,10 @@ namespace Assets.Views.Base.Common
             if (withState != null)
                 withState.RawState = state;
             IsOpened = true;
-            gameObject.SetActive(true);
+            // Before the context's enable: what OnOpened hands it (the black market's header
+            // context) is read by its first refresh.
             OnOpened();
+            gameObject.SetActive(true);
         }
 
         /// <summary>
