@@ -157,8 +157,14 @@ namespace Assets.ViewModel
 			Login.RequestRestart(loginParams);
 		}
 
+		/// <summary>
+		/// Going to the background: the reminders a signed-in user gets while away are scheduled.
+		/// </summary>
 		public static void Suspend()
 		{
+			if (AppModel.IsActive)
+				using (var user = AppModel.ReadUser())
+					AppModel.LocalNotifications.ScheduleNotifications(user);
 			AppModel.Suspend();
 		}
 

@@ -47,16 +47,10 @@ namespace GameServerStub
         // What each area adds to a sign-in's reply
         private readonly List<Action<SignInResultDto>> _signInParts = new List<Action<SignInResultDto>>();
 
-        // The account the auth server hands out
-        private long _socialId;
-        private string _authKey;
-        private string _authSeed;
-        private string _securityKey;
-        private string _deviceToken;
+        // The account of the request being answered (the auth server's accounts are in
+        // GameMethods.Accounts.cs)
+        private Account _account;
 
-        // The game server's user
-        private User _user;
-        private long _revision;
         private string _sessionId;
         private string _locale = "en";
 
@@ -99,7 +93,7 @@ namespace GameServerStub
 
         public static bool IsAuthMethod(string method)
         {
-            return method == "Authenticate" || method == "SetDeviceToken";
+            return AuthMethods.Contains(method);
         }
 
         /// <summary>
@@ -112,7 +106,20 @@ namespace GameServerStub
 
         private string SocialIdText
         {
-            get { return string.Format(GameServerCredentials.SocialIdFormat, _socialId); }
+            get { return SocialIdOf(_account); }
+        }
+
+        // The game server's user: the user of the account the request came from
+        private User _user
+        {
+            get { return _account == null ? null : _account.User; }
+            set { _account.User = value; }
+        }
+
+        private long _revision
+        {
+            get { return _account.Revision; }
+            set { _account.Revision = value; }
         }
 
         #region Auth server
@@ -121,53 +128,61 @@ namespace GameServerStub
         {
             lock (_lock)
             {
-                if (method == "Authenticate")
-                    return Json2.SerializeStr(Authenticate(Json2.DeserializeStr<AuthenticateCmd.Input>(json)));
-
-                var input = Json2.DeserializeStr<SetDeviceTokenAuthCmd.Input>(json);
-                CheckAccount(input.UserCredentials);
-                _deviceToken = input.DeviceToken;
-                return Json2.SerializeStr(null);
+                Func<string, string> command;
+                if (!_authCommands.TryGetValue(method, out command))
+                    throw new ServerFault(ErrorCode.ServerUnknown, "Unknown method " + method);
+                return command(json);
             }
         }
 
         /// <summary>
-        /// The first call opens the account; later calls must bring its social id and security key.
+        /// E-mail and password sign in to the account registered with them; a social id must bring
+        /// its security key; no account at all (the first start, a new game) opens a new guest
+        /// account. The accounts live in memory only: one that a device brings from an earlier run
+        /// of the stand-in is opened again as it is brought.
         /// </summary>
         private AuthenticateCmd.Output Authenticate(AuthenticateCmd.Input input)
         {
-            if (_socialId == 0)
+            var credentials = input.UserCredentials ?? new AuthServerUserCredentials();
+            Account account;
+            if (!string.IsNullOrEmpty(credentials.Email))
             {
-                _socialId = 1000000 + UserId;
-                _securityKey = Guid.NewGuid().ToString("N");
+                account = FindByEmail(credentials.Email) == null && credentials.SocialId != null
+                    ? OpenAccount(credentials)
+                    : GlobalAccount(credentials.Email, credentials.Password);
             }
-            else if (input.UserCredentials != null && !input.UserCredentials.IsEmpty)
+            else if (credentials.SocialId != null)
             {
-                CheckAccount(input.UserCredentials);
+                account = _accounts.Exists(a => a.SocialId == credentials.SocialId) ? CheckAccount(credentials) : OpenAccount(credentials);
+            }
+            else
+            {
+                account = OpenAccount(null);
             }
 
-            _authKey = Guid.NewGuid().ToString("N");
-            _authSeed = Guid.NewGuid().ToString("N");
+            if (input.DeviceData != null && !string.IsNullOrEmpty(input.DeviceData.PushNotificationsToken))
+                account.DeviceToken = input.DeviceData.PushNotificationsToken;
+            account.AuthKey = Guid.NewGuid().ToString("N");
+            account.AuthSeed = Guid.NewGuid().ToString("N");
 
             return new AuthenticateCmd.Output
             {
-                SocialId = _socialId,
-                SocialData = new UserSocialData { SocialId = SocialIdText, Locale = input.Locale, IsApproved = true },
+                SocialId = account.SocialId,
+                SocialData = new UserSocialData { SocialId = SocialIdOf(account), Locale = input.Locale, IsApproved = true },
                 CurrentClusterId = ClusterId,
-                Clusters = new List<GameCluster>
-                {
-                    new GameCluster { Id = ClusterId, Locale = _locale, SegmentAddresses = new List<string> { _address } }
-                },
-                GameAuthKey = _authKey,
-                GameAuthSeed = _authSeed,
-                AuthSecurityKey = _securityKey
+                Clusters = Clusters(),
+                GameAuthKey = account.AuthKey,
+                GameAuthSeed = account.AuthSeed,
+                AuthSecurityKey = account.SecurityKey
             };
         }
 
-        private void CheckAccount(AuthServerUserCredentials credentials)
+        private Account CheckAccount(AuthServerUserCredentials credentials)
         {
-            if (credentials == null || credentials.SocialId != _socialId || credentials.AuthSecurityKey != _securityKey)
+            var account = credentials == null ? null : _accounts.Find(a => a.SocialId == credentials.SocialId);
+            if (account == null || credentials.AuthSecurityKey != account.SecurityKey)
                 throw new ServerFault(ErrorCode.WrongUserSecurityKey, "Wrong user security key");
+            return account;
         }
 
         #endregion
@@ -178,8 +193,7 @@ namespace GameServerStub
         {
             lock (_lock)
             {
-                if (_socialId == 0 || credentials.UserSocialId != SocialIdText || credentials.AuthKey != _authKey)
-                    throw new ServerFault(ErrorCode.WrongUserSecurityKey, "Not authenticated");
+                _account = SignedInAccount(credentials);
 
                 if (method == "SignIn2")
                     return Json2.SerializeStr(SignIn(Json2.DeserializeStr<SignInDto>(json)));
@@ -236,7 +250,7 @@ namespace GameServerStub
                 gameData.CommonData.RegistrationTime = now;
                 var socialData = input.UserSocialData ?? new UserSocialData();
                 socialData.SocialId = SocialIdText;
-                _user = new User(UserId, socialData, gameData);
+                _user = new User(_account.UserId, socialData, gameData);
                 _revision = 1;
             }
 

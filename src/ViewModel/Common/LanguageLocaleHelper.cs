@@ -19,6 +19,11 @@ namespace Assets.ViewModel.Common
 			{"es-ES", AllianceLanguage.Spanish},
 			{"it-IT", AllianceLanguage.Italian},
 			{"pt-PT", AllianceLanguage.Portuguese},
+			{"zh-CN", AllianceLanguage.Chinese},
+			{"ko-KR", AllianceLanguage.Korean},
+			{"ja-JP", AllianceLanguage.Japanese},
+			{"el-GR", AllianceLanguage.Chinese2},
+			{"vi-VN", AllianceLanguage.Japanese2},
 		};
 
 		/// <summary>

@@ -19,6 +19,11 @@ namespace Assets.ViewModel.Common
 			{AllianceLanguage.Spanish, "flag_sp"},
 			{AllianceLanguage.Italian, "flag_it"},
 			{AllianceLanguage.Portuguese, "flag_br_pt"},
+			{AllianceLanguage.Chinese, "flag_cn"},
+			{AllianceLanguage.Korean, "flag_kr"},
+			{AllianceLanguage.Japanese, "flag_jp"},
+			{AllianceLanguage.Chinese2, "flag_cn_hk"},
+			{AllianceLanguage.Japanese2, "flag_jp"},
 		};
 	}
 }

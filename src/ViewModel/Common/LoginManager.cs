@@ -41,10 +41,24 @@ namespace Assets.ViewModel.Common
 					Email = login.GlobalCredentials.Email,
 					Password = login.GlobalCredentials.Password
 				};
-			else if (login.NewGuest || auth.Credentials == null)
+			else if (login.NewGuest)
+				auth.Credentials = new AuthServerUserCredentials();
+			else if (login.ClusterId != null)
+				auth.Credentials = DeviceAccount(login.ClusterId.Value) ?? auth.Credentials ?? new AuthServerUserCredentials();
+			else if (auth.Credentials == null)
 				auth.Credentials = new AuthServerUserCredentials();
 			if (login.ClusterId != null)
 				auth.Credentials.ClusterId = login.ClusterId;
+		}
+
+		/// <summary>
+		/// Continuing on a cluster resumes the account this device signed in to there last (the
+		/// client data keeps the latest first).
+		/// </summary>
+		private static AuthServerUserCredentials DeviceAccount(int clusterId)
+		{
+			var data = AuthenticateUtils.LoadClientData();
+			return data == null || data.Accounts == null ? null : data.Accounts.Find(a => a.ClusterId == clusterId);
 		}
 	}
 }

@@ -40,6 +40,12 @@ namespace Assets.Model.Common.Advertising
             public const string DeepLinkLaunch = "deeplink_launch";
             public const string LoginScreen = "login_screen";
             public const string FirstLoginFromAccount = "firstLoginFromAccount";
+            public const string FaqShow = "faqShow";
+            public const string ForumShow = "forumShow";
+            public const string FbGroupShow = "fbGroupShow";
+            public const string InstagramShow = "instagramShow";
+            public const string TwitterShow = "twitterShow";
+            public const string ProcessPaymentsShow = "processPaymentsShow";
         }
 
         private static readonly ILog Log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
@@ -149,6 +155,36 @@ namespace Assets.Model.Common.Advertising
         public void TryReportCompleteTutorial()
         {
             TrackEvent(AdvertisingEvents.CompleteTutorial, true);
+        }
+
+        public void ReportFaqShow()
+        {
+            TrackEvent(AdvertisingEvents.FaqShow);
+        }
+
+        public void ReportForumShow()
+        {
+            TrackEvent(AdvertisingEvents.ForumShow);
+        }
+
+        public void ReportFacebookGroupShow()
+        {
+            TrackEvent(AdvertisingEvents.FbGroupShow);
+        }
+
+        public void ReportInstagramShow()
+        {
+            TrackEvent(AdvertisingEvents.InstagramShow);
+        }
+
+        public void ReportTwitterShow()
+        {
+            TrackEvent(AdvertisingEvents.TwitterShow);
+        }
+
+        public void ReportProcessPaymentsShow()
+        {
+            TrackEvent(AdvertisingEvents.ProcessPaymentsShow);
         }
 
         public void LogEvent(

@@ -73,6 +73,21 @@ namespace Assets.Model.Common.Analytics
             }
         }
 
+        public void TrackGuideButton(GuideButtonType type)
+        {
+            try
+            {
+                if (!AppModel.IsActive) return;
+
+                var cmd = new TrackGuideButtonClickCmd(type);
+                cmd.Execute();
+            }
+            catch (Exception e)
+            {
+                Log.Error(e);
+            }
+        }
+
         public void LogRateResult(RateType type, int mark, bool isGood)
         {
             new TrackRateResultCmd(type, mark, isGood).Execute();

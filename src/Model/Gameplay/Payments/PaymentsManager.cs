@@ -20,6 +20,8 @@ namespace Assets.Model.Gameplay.Payments
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         public readonly EventNoExcept OnProductsChange = new EventNoExcept("Payments.OnProductsChange");
+        // Raised when the purchases the game server has not confirmed change; none come without a store.
+        public readonly EventNoExcept OnPurchasesChange = new EventNoExcept("Payments.OnPurchasesChange");
 
         private List<IapProduct> _products = new List<IapProduct>();
 
@@ -69,6 +71,15 @@ namespace Assets.Model.Gameplay.Payments
                 return;
             }
             Log.InfoFormat("Purchase of {0} started", product.ProductId);
+        }
+
+        /// <summary>
+        /// True while the store holds purchases the game server has not confirmed; no store is
+        /// connected in this build, so it holds none.
+        /// </summary>
+        public bool HasPayments
+        {
+            get { return false; }
         }
 
         /// <summary>

@@ -47,7 +47,12 @@ namespace Assets.ViewModel.Forms.AllianceSettings
                                                                                     {AllianceLanguage.French, "Français"},
                                                                                     {AllianceLanguage.Italian, "Italiano"},
                                                                                     {AllianceLanguage.Russian, "Русский"},
-                                                                                    {AllianceLanguage.Portuguese, "Português"}
+                                                                                    {AllianceLanguage.Portuguese, "Português"},
+                                                                                    {AllianceLanguage.Chinese, "中文"},
+                                                                                    {AllianceLanguage.Korean, "한국어"},
+                                                                                    {AllianceLanguage.Japanese, "日本語"},
+                                                                                    {AllianceLanguage.Chinese2, "繁體中文"},
+                                                                                    {AllianceLanguage.Japanese2, "日本語"}
                                                                                 };
 
         public LanguageListItemContext Set(AllianceLanguage language, string sprite, bool selected)

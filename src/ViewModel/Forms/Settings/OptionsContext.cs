@@ -82,8 +82,9 @@ namespace Assets.ViewModel.Forms.Settings
                 var languages = new List<LanguageListItemContext>();
                 foreach (AllianceLanguage language in Enum.GetValues(typeof (AllianceLanguage)))
                 {
-                    // Unspecified has no flag or locale, so it never appears as a choice.
-                    if (language == AllianceLanguage.Unspecified)
+                    // None and Unspecified name no language, so neither appears as a choice (as in
+                    // the language popup).
+                    if (language == AllianceLanguage.None || language == AllianceLanguage.Unspecified)
                         continue;
 
                     var languageItemContext = new LanguageListItemContext();

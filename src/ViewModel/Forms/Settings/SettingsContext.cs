@@ -1,6 +1,7 @@
 using System;
 using Assets.Model;
 using Assets.Model.Gameplay;
+using Assets.ViewModel.Base.Forms.Settings;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 

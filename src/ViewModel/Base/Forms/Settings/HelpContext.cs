@@ -1,15 +1,21 @@
 using Assets.Dependencies.Kayako;
 using Assets.Dependencies.Utility;
 using Assets.Model.Base;
+using Assets.Model;
 using Assets.Model.Base.Common.Analytics.Data;
-using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Common.Purchasing;
+using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Gameplay;
 using Assets.Model.Base.Gameplay.Quests.Completions;
+using Assets.Model.Gameplay.Quests.Completions;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Common.Navigation;
 using Assets.Views.Base;
+using Assets.Views;
 using UnityEngine;
 
 namespace Assets.ViewModel.Base.Forms.Settings
@@ -101,6 +107,10 @@ namespace Assets.ViewModel.Base.Forms.Settings
             AppModel.Analytics.TrackGuideButton(GuideButtonType.Facebook);
             string nativeUrl = Localizer.Instance.Localize("common-facebook-nativeGroupUrl");
             MobileUtility.TryOpenNativeApp(nativeUrl, Localizer.Instance.Localize("common-facebook-groupUrl"));
+        }
+        public void OnGooglePlusGroupClick()
+        {
+            Application.OpenURL(Localizer.Instance.Localize("common-googlePlus-groupUrl"));
         }
         public void OnInstagramClick()
         {

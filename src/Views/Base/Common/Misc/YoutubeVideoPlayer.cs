@@ -15,6 +15,14 @@ namespace Assets.Views.Base.Common.Misc
         private const string WebUrl = "https://www.youtube.com/watch?v={0}";
 
         /// <summary>
+        /// A video can always be opened: the YouTube app or the browser takes it.
+        /// </summary>
+        public bool IsAvaliable
+        {
+            get { return true; }
+        }
+
+        /// <summary>
         /// An empty id calls onError; otherwise the video is opened and onOpened called.
         /// </summary>
         public void PlayYoutubeVideo(MonoBehaviour owner, string videoId, Action onOpened, Action onError)
