@@ -4,13 +4,16 @@ using System.Collections.Generic;
 using Assets.Model.Base.Common.Analytics.Commands;
 using Assets.Model.Base.Common.Analytics.Data;
 using Assets.Model.Base.Gameplay.Login.Commands;
+using Assets.Model.Base.Gameplay.Gifts;
 using Assets.Model.Common.Errors;
 using Assets.Model.Common.Settings;
 using Assets.Model.Gameplay.Login;
 using Assets.Model.Gameplay.Misc;
+using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Users.Notes;
+using Assets.Model.Network.GameServer.Dto;
 using Assets.Serialization.Json2;
 using Void = Assets.Model.Network.GameServer.Void;
 
@@ -34,6 +37,9 @@ namespace GameServerStub
             "LogRequiredBunldesDownload"
         };
 
+        private const int GiftTries = 5;
+        private static readonly TimeSpan GiftBlock = TimeSpan.FromHours(1);
+
         // The first account's user is UserId; each later one takes the next id from here.
         private const long LaterUserIds = 9000;
 
@@ -52,6 +58,7 @@ namespace GameServerStub
             public string DeviceToken;
             public User User;
             public long Revision;
+            public int WrongGiftCodes;
             public readonly List<TrackRateResultCmd.Input> Rates = new List<TrackRateResultCmd.Input>();
             public readonly List<GuideButtonType> GuideButtons = new List<GuideButtonType>();
         }
@@ -135,6 +142,7 @@ namespace GameServerStub
                 return null;
             });
 
+            _commands.Add("Gifts.ApplyCode", ApplyGiftCode);
             GameCommand<UserGetNotesCmd.Input, UserGetNotesCmd.Output>("GetUserNotes", input =>
             {
                 var ids = input.UserIds == null ? new List<long>() : new List<long>(input.UserIds);
@@ -162,6 +170,37 @@ namespace GameServerStub
                 _account.GuideButtons.Add(button);
                 return null;
             });
+        }
+
+        /// <summary>
+        /// A right code opens its gift quest once for the user; the quest comes with the reply. A
+        /// wrong code is refused, and the last of GiftTries wrong codes blocks codes for GiftBlock.
+        /// </summary>
+        private string ApplyGiftCode(string json)
+        {
+            var request = Json2.DeserializeStr<RequestDto<string>>(json);
+            bool inSync = TakeRequest(request);
+            var user = _user.GameData;
+            var now = DateTime.UtcNow;
+            if (user.GiftData != null && user.GiftData.BlockedTo > now)
+                throw new ServerFault(ErrorCode.Generic_ObjectTypeNotFound, "Gift codes are blocked");
+
+            var gift = (_data.GiftCodes ?? new List<ServerData.GiftCode>()).Find(g => string.Equals(g.Code, (request.Value ?? string.Empty).Trim(), StringComparison.OrdinalIgnoreCase));
+            var states = user.QuestData.OpenedStates ?? (user.QuestData.OpenedStates = new List<QuestState>());
+            if (gift == null || states.Exists(s => s.QuestId == gift.Quest.Id))
+            {
+                if (++_account.WrongGiftCodes % GiftTries == 0)
+                {
+                    user.GiftData = new UserGiftData { BlockedTo = now + GiftBlock };
+                    _revision++;
+                }
+                throw new ServerFault(ErrorCode.Generic_ObjectTypeNotFound, "No such gift code");
+            }
+
+            states.Add(new QuestState { QuestId = gift.Quest.Id, PrototypeId = gift.Quest.PrototypeId, StateId = QuestStateId.Opened, TimeOpened = now });
+            _revision++;
+            var response = new ResponseDto<Void> { Quests = new List<Quest> { gift.Quest } };
+            return Json2.SerializeStr(FillResponse(response, inSync, true));
         }
 
         /// <summary>

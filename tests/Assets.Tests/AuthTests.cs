@@ -19,8 +19,8 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// The start's authentication records the new account as this device's guest on the
-        /// cluster it signed in to.
+        /// The authentication records the signed-in account as this device's account (its guest,
+        /// or its registered one) on the cluster it signed in to.
         /// </summary>
         [Fact]
         public void SignInRecordsTheAccountOfThisDevice()
@@ -31,7 +31,8 @@ namespace Assets.Tests
                 Assert.NotNull(current);
                 Assert.Equal(AppModel.Settings.GameServer.Cluster.Id, AppModel.Auth.GetCurrentClusterId());
                 Assert.Equal(AppModel.Settings.GameServer.Credentials.UserSocialId, AuthManager.CreateSocialId(current.Credentials.Id));
-                Assert.Same(current, AppModel.Auth.GetGuest(current.Credentials.ClusterId));
+                int cluster = current.Credentials.ClusterId;
+                Assert.Same(current, current.IsGuest ? AppModel.Auth.GetGuest(cluster) : AppModel.Auth.GetDeviceUser(cluster));
             });
         }
 

@@ -1,0 +1,341 @@
+#if WEB_IN_BUILD
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Assets.Dependencies.Notifications;
+using Assets.Model;
+using Assets.Model.Base.Common.Analytics.Data;
+using Assets.Model.Base.Common.Settings;
+using Assets.Model.Common.Errors;
+using Assets.Model.Common.Localization;
+using Assets.Model.Gameplay.Alliances.Data;
+using Assets.ViewModel;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Common.Login;
+using Assets.ViewModel.Base.Forms.Settings;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Forms.Settings;
+using Assets.Model.Network.GameServer.Dto;
+using Assets.Views;
+using Assets.Views.Base.Forms;
+using Assets.Views.Base.Popups;
+using Assets.Views.Forms;
+using Assets.Views.Popups;
+using Assets.Views.NGUI.Controls.LoadingScene;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Assets.Tests
+{
+    /// <summary>
+    /// The account jobs as a user taps them, from the running start against the stand-in: each
+    /// test that signs in again ends in the main scene, signed in, with nothing open.
+    /// </summary>
+    [Collection("Start")]
+    public class AccountsTests
+    {
+        private readonly StartFixture _start;
+
+        public AccountsTests(StartFixture start)
+        {
+            _start = start;
+        }
+
+        /// <summary>
+        /// J02: log out from the profile, the intro lists every enabled language, and a new game
+        /// signs a new user in.
+        /// </summary>
+        [Fact]
+        public void LogoutLeadsToTheIntroWhereANewGameSignsANewUserIn()
+        {
+            string before = OnMain(() => AppModel.Settings.GameServer.Credentials.UserSocialId);
+            var settings = OpenSettings(SettingsContext.Tab.Profile);
+            _start.OnMainThread(() => settings.Profile.OnLogout());
+            Answer(0);
+            WaitFor(() => AppViewModel.CurrentScene == SceneId.IntroLoading && Find<IntroSceneView>() != null, "the intro");
+
+            _start.OnMainThread(() =>
+            {
+                var intro = Find<IntroSceneView>().Context;
+                intro.OnLanguageClick();
+                Assert.True(intro.ShowLanguageChooser.Value);
+                Assert.Equal(AppModel.Settings.GetEnabledLanguages().Count(), intro.Languages.Count());
+                Assert.Contains(intro.Languages, l => l.LanguageValue == AllianceLanguage.Chinese && l.Sprite.Value == "flag_cn");
+                intro.OnClose();
+                intro.OnNewGame();
+            });
+            WaitSignedIn();
+            Assert.NotEqual(before, OnMain(() => AppModel.Settings.GameServer.Credentials.UserSocialId));
+        }
+
+        /// <summary>
+        /// J03: an account registered by e-mail signs in with it on a restart; a wrong password is
+        /// refused by the server and shown, then the login popup restores the password link and
+        /// signs in with the right one.
+        /// </summary>
+        [Fact]
+        public void RegisteredAccountSignsInByEmailAndAWrongPasswordIsRefused()
+        {
+            string email = NewRegisteredAccount("secret1");
+            string socialId = OnMain(() => AppModel.Settings.GameServer.Credentials.UserSocialId);
+
+            var settings = OpenSettings(SettingsContext.Tab.Profile);
+            _start.OnMainThread(() => settings.Profile.OnSignIn());
+            WaitFor(() => Find<LoginForm>() != null && Find<LoginForm>().Context.TitleText.Value != null, "the login form");
+            _start.OnMainThread(() =>
+            {
+                var login = Find<LoginForm>().Context;
+                login.EMail.Set(email);
+                login.Password.Set("wrong1");
+                login.OnActionClick();
+            });
+            WaitFor(() => Find<AlertPopup>() != null, "the refusal");
+            Assert.Equal(OnMain(() => AppModel.Errors.GetMessage(new FaultDto { Code = (int)ErrorCode.GlobalUserValidationFailed }, ErrorSource.Auth).MainMessage),
+                OnMain(() => Find<AlertPopup>().Context.Message.Value));
+            Answer(0);
+            WaitFor(() => AppViewModel.CurrentScene == SceneId.IntroLoading && Find<IntroSceneView>() != null, "the intro");
+
+            _start.OnMainThread(() => Find<IntroSceneView>().Context.OnOpenLoginPopup());
+            WaitFor(() => Find<AuthorizationPopup>() != null, "the login popup");
+            _start.OnMainThread(() =>
+            {
+                var popup = Find<AuthorizationPopup>().Context;
+                popup.OnForgotPassword();
+                popup.Email.Set(email);
+                popup.Password.Set("secret1");
+            });
+            Thread.Sleep(300);
+            Assert.Null(OnMain(Find<AlertPopup>));
+            _start.OnMainThread(() => Find<AuthorizationPopup>().Context.OnEnter());
+            WaitSignedIn();
+            Assert.Equal(socialId, OnMain(() => AppModel.Settings.GameServer.Credentials.UserSocialId));
+            Assert.Equal(email, OnMain(() => AppModel.Settings.AuthServer.Credentials.Email));
+        }
+
+        /// <summary>
+        /// J04: the profile's e-mail links and confirmation go to the auth server for a registered
+        /// account; a second registration of the same account is refused.
+        /// </summary>
+        [Fact]
+        public void RegisteredAccountManagesItsEmailAndPassword()
+        {
+            string email = NewRegisteredAccount("secret2");
+            var settings = OpenSettings(SettingsContext.Tab.Profile);
+            _start.OnMainThread(() =>
+            {
+                Assert.True(settings.Profile.IsAuthorized.Value);
+                Assert.Equal(email, settings.Profile.Email.Value);
+                settings.Profile.OnChangeEmail();
+                settings.Profile.OnChangePassword();
+                settings.Profile.OnSendNewEmail();
+            });
+            WaitFor(() => Find<AlertPopup>() != null, "the confirmation");
+            Assert.Equal(OnMain(() => Localizer.Instance.Localize("forms-settings-profile-confirmationEmailSent")),
+                OnMain(() => Find<AlertPopup>().Context.Message.Value));
+            Answer(0);
+            CloseAll();
+        }
+
+        /// <summary>
+        /// J05: Google Play and Facebook sign-ins run to their end: nobody is signed in, and the
+        /// profile says so.
+        /// </summary>
+        [Fact]
+        public void SocialSignInsEndNotSignedIn()
+        {
+            var settings = OpenSettings(SettingsContext.Tab.Profile);
+            _start.OnMainThread(() => settings.Profile.OnGooglePlusLogin());
+            WaitFor(() => Find<AlertPopup>() != null, "the sign-in message");
+            Assert.Equal(OnMain(() => Localizer.Instance.Localize("forms-settings-profile-googlePlayServiceLoginError")),
+                OnMain(() => Find<AlertPopup>().Context.Message.Value));
+            Answer(0);
+            _start.OnMainThread(() => settings.Profile.FacebookLogin());
+            _start.OnMainThread(() =>
+            {
+                Assert.False(settings.Profile.GooglePlayIsAuthenticated.Value);
+                Assert.False(settings.Profile.FacebookIsAuthenticated.Value);
+            });
+            CloseAll();
+        }
+
+        /// <summary>
+        /// J31: the options tab lists the languages and attaches its switches; the sound switch and
+        /// the saved notification settings reach the user on the server, and a gift code comes
+        /// back as its gift quest in the reward popup.
+        /// </summary>
+        [Fact]
+        public void OptionsAreSavedOnTheServerAndAGiftCodeOpensItsGift()
+        {
+            var settings = OpenSettings(SettingsContext.Tab.Options);
+            bool sound = OnMain(() => settings.Options.SoundOn.IsOn.Value);
+            _start.OnMainThread(() =>
+            {
+                Assert.Equal(AppModel.Settings.GetEnabledLanguages().Count(), settings.Options.Languages.Count());
+                settings.Options.SoundOn.Switch();
+                settings.Options.OnSave();
+            });
+            Answer(0);
+            int types = OnMain(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                    return settings.Options.Notifications.Sum(n => user.Notifications.GetTypesInGroup(n.Group).Count());
+            });
+            Assert.Equal(types, _start.Server.Methods.UserGameData.UnityNotificationData.NotificationSettings.Count);
+
+            var gifts = new GiftCodeContext();
+            _start.OnMainThread(() =>
+            {
+                ((IContext)gifts).Enable();
+                gifts.GiftCode.Set("nothing");
+                gifts.OnApplyClick();
+            });
+            WaitFor(() => Find<AlertPopup>() != null, "the refusal");
+            Answer(0);
+            _start.OnMainThread(() =>
+            {
+                gifts.GiftCode.Set("WELCOME");
+                gifts.OnApplyClick();
+            });
+            WaitFor(() => Find<GiftRewardPopup>() != null, "the gift");
+            Assert.Equal(!sound, _start.Server.Methods.UserGameData.UserGameSettings.SoundsEnabled);
+            _start.OnMainThread(() => settings.Options.SoundOn.Switch());
+            CloseAll();
+        }
+
+        /// <summary>
+        /// J32: the help tab's support button is tracked on the server, and a rating from the rate
+        /// popup is sent there.
+        /// </summary>
+        [Fact]
+        public void HelpIsTrackedAndARatingGoesToTheServer()
+        {
+            var settings = OpenSettings(SettingsContext.Tab.Help);
+            int guides = _start.Server.Methods.GuideButtons.Length;
+            _start.OnMainThread(() => settings.Help.OnAsk());
+            WaitFor(() => _start.Server.Methods.GuideButtons.Length == guides + 1, "the tracked button");
+            Assert.Equal(GuideButtonType.Support, _start.Server.Methods.GuideButtons.Last());
+            CloseAll();
+
+            int rates = _start.Server.Methods.TrackedRates.Length;
+            _start.OnMainThread(() => AppViewModel.Support.TryShowReviewAlert());
+            WaitFor(() => Find<AppRatePopup>() != null, "the rate popup");
+            _start.OnMainThread(() =>
+            {
+                var rate = Find<AppRatePopup>().Context;
+                rate.StarsContext.Rating.Set(5);
+                rate.OnRate();
+            });
+            Answer(1);
+            WaitFor(() => _start.Server.Methods.TrackedRates.Length == rates + 1, "the rating");
+            Assert.Equal(5, _start.Server.Methods.TrackedRates.Last());
+            CloseAll();
+        }
+
+        /// <summary>
+        /// J33: the device's push token reaches the auth server, and going to the background
+        /// schedules the reminders.
+        /// </summary>
+        [Fact]
+        public void PushTokenReachesTheServerAndTheBackgroundSchedulesReminders()
+        {
+            Assert.Equal(OnMain(() => AppModel.Settings.Device.PushNotificationsToken), _start.Server.Methods.DeviceToken);
+            var scheduled = typeof(LocalNotifications).GetField("Scheduled", BindingFlags.NonPublic | BindingFlags.Static);
+            _start.OnMainThread(() =>
+            {
+                ((IList)scheduled.GetValue(null)).Clear();
+                Find<AppView>().SendMessage("OnApplicationPause", true, UnityEngine.SendMessageOptions.RequireReceiver);
+                Find<AppView>().SendMessage("OnApplicationPause", false, UnityEngine.SendMessageOptions.RequireReceiver);
+                Assert.True(((IList)scheduled.GetValue(null)).Count >= 4);
+            });
+        }
+
+        /// <summary>
+        /// A fresh guest (a new game) registered with a new e-mail through the registration form.
+        /// </summary>
+        private string NewRegisteredAccount(string password)
+        {
+            _start.OnMainThread(() => AppViewModel.RestartAndContinue(LoginParams.NewGame(AppModel.Auth.GetCurrentClusterId().Value)));
+            WaitSignedIn();
+            string email = "u" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+            var settings = OpenSettings(SettingsContext.Tab.Profile);
+            _start.OnMainThread(() => settings.Profile.OnCreateAccount());
+            WaitFor(() => Find<RegistrationForm>() != null, "the registration form");
+            _start.OnMainThread(() =>
+            {
+                var form = Find<RegistrationForm>().Context;
+                form.EMail.Set(email);
+                form.Password.Set(password);
+                form.ConfirmPassword.Set(password);
+                form.OnSend();
+            });
+            WaitFor(() => Find<AlertPopup>() != null, "the registration");
+            Answer(0);
+            Assert.Equal(email, OnMain(() => AppModel.Settings.AuthServer.Credentials.Email));
+            CloseAll();
+            return email;
+        }
+
+        private SettingsContext OpenSettings(SettingsContext.Tab tab)
+        {
+            _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.SettingsForm, new SettingsContext.State { TabToOpen = tab }));
+            WaitFor(() => Find<SettingsForm>() != null && Find<SettingsForm>().Context.TabIndex.Value == (int)tab, "the settings");
+            return OnMain(() => Find<SettingsForm>().Context);
+        }
+
+        /// <summary>
+        /// Presses a button of the open message box (0: the first).
+        /// </summary>
+        private void Answer(int button)
+        {
+            WaitFor(() => Find<AlertPopup>() != null, "a message box");
+            _start.OnMainThread(() =>
+            {
+                var alert = Find<AlertPopup>().Context;
+                if (button == 0) alert.FirstButtonClickCallback();
+                else alert.SecondButtonClickCallback();
+            });
+        }
+
+        private void CloseAll()
+        {
+            _start.OnMainThread(() =>
+            {
+                AppViewModel.CloseAllPopups();
+                AppViewModel.Forms.CloseSync();
+            });
+        }
+
+        private void WaitSignedIn()
+        {
+            WaitFor(() => AppViewModel.CurrentScene == SceneId.Main && AppModel.IsActive && AppViewModel.MainScene.TryGetContext() != null
+                && AppViewModel.MainScene.TryGetContext().Wizard.Initialized, "the main scene");
+            CloseAll();
+        }
+
+        private static T Find<T>() where T : Object
+        {
+            return Object.FindObjectOfType<T>();
+        }
+
+        private T OnMain<T>(Func<T> func)
+        {
+            T result = default(T);
+            _start.OnMainThread(() => result = func());
+            return result;
+        }
+
+        private void WaitFor(Func<bool> condition, string what)
+        {
+            for (var i = 0; i < 400; i++)
+            {
+                if (OnMain(condition))
+                    return;
+                Thread.Sleep(50);
+            }
+            Assert.Fail("timed out waiting for " + what);
+        }
+    }
+}
+#endif
