@@ -143,6 +143,14 @@ namespace GameServerStub
             });
 
             _commands.Add("Gifts.ApplyCode", ApplyGiftCode);
+            // The gift quests the user has opened come with each sign-in.
+            _signInParts.Add(result =>
+            {
+                var states = _user.GameData.QuestData.OpenedStates ?? new List<QuestState>();
+                foreach (var gift in _data.GiftCodes ?? new List<ServerData.GiftCode>())
+                    if (states.Exists(s => s.QuestId == gift.Quest.Id))
+                        result.Quests.Add(gift.Quest);
+            });
             GameCommand<UserGetNotesCmd.Input, UserGetNotesCmd.Output>("GetUserNotes", input =>
             {
                 var ids = input.UserIds == null ? new List<long>() : new List<long>(input.UserIds);

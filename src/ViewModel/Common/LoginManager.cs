@@ -52,13 +52,14 @@ namespace Assets.ViewModel.Common
 		}
 
 		/// <summary>
-		/// Continuing on a cluster resumes the account this device signed in to there last (the
-		/// client data keeps the latest first).
+		/// Continuing on a cluster resumes this device's account there (the bound one before the
+		/// guest, as the login popup shows it), with the credentials the client data keeps for it.
 		/// </summary>
 		private static AuthServerUserCredentials DeviceAccount(int clusterId)
 		{
+			var user = AppModel.Auth.GetDeviceUser(clusterId);
 			var data = AuthenticateUtils.LoadClientData();
-			return data == null || data.Accounts == null ? null : data.Accounts.Find(a => a.ClusterId == clusterId);
+			return user == null || data == null || data.Accounts == null ? null : data.Accounts.Find(a => a.SocialId == user.Credentials.Id);
 		}
 	}
 }
