@@ -1,6 +1,7 @@
 // A stand-in for the game's auth server and the account methods of its game server: accounts, e-mail registration, sign-in links, device tokens, settings and ratings.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Model.Base.Common.Analytics.Commands;
 using Assets.Model.Base.Common.Analytics.Data;
 using Assets.Model.Base.Gameplay.Login.Commands;
@@ -12,7 +13,6 @@ using Assets.Model.Gameplay.Misc;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Users;
 using Assets.Model.Gameplay.Users.Data;
-using Assets.Model.Gameplay.Users.Notes;
 using Assets.Model.Network.GameServer.Dto;
 using Assets.Serialization.Json2;
 using Void = Assets.Model.Network.GameServer.Void;
@@ -151,16 +151,6 @@ namespace GameServerStub
                     if (states.Exists(s => s.QuestId == gift.Quest.Id))
                         result.Quests.Add(gift.Quest);
             });
-            GameCommand<UserGetNotesCmd.Input, UserGetNotesCmd.Output>("GetUserNotes", input =>
-            {
-                var ids = input.UserIds == null ? new List<long>() : new List<long>(input.UserIds);
-                var socialIds = input.UserSocialIds == null ? new List<string>() : new List<string>(input.UserSocialIds);
-                return new UserGetNotesCmd.Output
-                {
-                    Notes = _accounts.FindAll(a => a.User != null && (ids.Contains(a.UserId) || socialIds.Contains(SocialIdOf(a))))
-                        .ConvertAll(a => new UserNote(a.User, 0))
-                };
-            });
             GameCommand<SetNotificationSettingsCmd.Input, Void>("UnityNotificationManager.SaveSettings", input =>
             {
                 if (_user.GameData.UnityNotificationData == null)
@@ -264,6 +254,14 @@ namespace GameServerStub
             if (account == null)
                 throw new ServerFault(ErrorCode.WrongUserSecurityKey, "Not authenticated");
             return account;
+        }
+
+        /// <summary>
+        /// The users of the auth server's accounts (the signed-in one among them).
+        /// </summary>
+        private IEnumerable<User> AccountUsers()
+        {
+            return _accounts.Where(a => a.User != null).Select(a => a.User);
         }
 
         private static string SocialIdOf(Account account)

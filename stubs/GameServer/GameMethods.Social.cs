@@ -437,7 +437,7 @@ namespace GameServerStub
         /// </summary>
         private IEnumerable<UserNote> AllUserNotes()
         {
-            return _otherUsers.Concat(new[] { new UserNote(_user, 0) });
+            return _otherUsers.Concat(AccountUsers().Select(user => new UserNote(user, 0)));
         }
 
         private void MarkFavoriteUser(FavoriteUser favorite)

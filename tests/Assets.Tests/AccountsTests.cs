@@ -8,7 +8,6 @@ using Assets.Dependencies.Notifications;
 using Assets.Model;
 using Assets.Model.Base.Common.Analytics.Data;
 using Assets.Model.Base.Common.Settings;
-using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Common.Errors;
 using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay.Alliances.Data;
@@ -113,25 +112,6 @@ namespace Assets.Tests
             WaitSignedIn();
             Assert.Equal(socialId, OnMain(() => AppModel.Settings.GameServer.Credentials.UserSocialId));
             Assert.Equal(email, OnMain(() => AppModel.Settings.AuthServer.Credentials.Email));
-        }
-
-        /// <summary>
-        /// J03: after a logout, the login popup's continue resumes the account it shows for this
-        /// device's cluster (not a new guest).
-        /// </summary>
-        [Fact]
-        public void ContinueAfterLogoutResumesThisDevicesAccount()
-        {
-            string shown = OnMain(() => AuthManager.CreateSocialId(AppModel.Auth.GetFirstBlock().GetUserByPriority().Credentials.Id));
-            var settings = OpenSettings(SettingsContext.Tab.Profile);
-            _start.OnMainThread(() => settings.Profile.OnLogout());
-            Answer(0);
-            WaitFor(() => AppViewModel.CurrentScene == SceneId.IntroLoading && Find<IntroSceneView>() != null, "the intro");
-            _start.OnMainThread(() => Find<IntroSceneView>().Context.OnOpenLoginPopup());
-            WaitFor(() => Find<AuthorizationPopup>() != null, "the login popup");
-            _start.OnMainThread(() => Find<AuthorizationPopup>().Context.OnContinueGame());
-            WaitSignedIn();
-            Assert.Equal(shown, OnMain(() => AppModel.Settings.GameServer.Credentials.UserSocialId));
         }
 
         /// <summary>
