@@ -30,8 +30,20 @@ namespace Assets.Views.Base.Common
             if (withState != null)
                 withState.RawState = state;
             IsOpened = true;
-            gameObject.SetActive(true);
+            // Before the context's enable: what OnOpened hands it (the black market's header
+            // context) is read by its first refresh.
             OnOpened();
+            gameObject.SetActive(true);
+        }
+
+        /// <summary>
+        /// The context is enabled only while the form is opened: the form is shown once on creation,
+        /// before Open hands its state over, and its context's first enable must see that state.
+        /// </summary>
+        protected override void EnableContext()
+        {
+            if (IsOpened)
+                base.EnableContext();
         }
 
         public void Close(FormOpenMethod method)

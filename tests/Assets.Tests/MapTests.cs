@@ -1,0 +1,361 @@
+#if WEB_IN_BUILD
+using System;
+using System.Linq;
+using System.Threading;
+using Assets.Model;
+using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Quests.Data;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Units;
+using Assets.Model.Gameplay.Users.Notes;
+using Assets.ViewModel;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Base.Forms.TroopsSending;
+using Assets.ViewModel.Controls.MainScene;
+using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.ViewModel.Forms.CommandCenter;
+using Assets.ViewModel.Forms.Radar;
+using Assets.ViewModel.Forms.SideMissions;
+using Assets.ViewModel.Popups;
+using Assets.ViewModel.Popups.GlobalMap;
+using Assets.Views.Base.Forms;
+using Assets.Views.Forms;
+using Assets.Views.Popups.GlobalMap;
+using Assets.Views.Base.Popups;
+using Assets.Views.Common;
+using Assets.Views.Controls.MainScene.Navigation;
+using Xunit;
+
+namespace Assets.Tests
+{
+    /// <summary>
+    /// The world map, teleport, marches and the command centre, mines, radar and side missions,
+    /// from the player's main scene against the stand-in server.
+    /// </summary>
+    [Collection("Start")]
+    public class MapTests
+    {
+        private readonly StartFixture _start;
+
+        public MapTests(StartFixture start)
+        {
+            _start = start;
+        }
+
+        /// <summary>
+        /// Polls on the main thread until the condition holds (or the time runs out).
+        /// </summary>
+        private bool WaitFor(Func<bool> condition, int seconds = 10)
+        {
+            bool done = false;
+            for (var end = DateTime.UtcNow.AddSeconds(seconds); !done && DateTime.UtcNow < end;)
+            {
+                _start.OnMainThread(() => done = condition());
+                if (!done)
+                    Thread.Sleep(50);
+            }
+            return done;
+        }
+
+        /// <summary>
+        /// Bottom menu → map, and the rect around the place it opens on, as the map view's scroll
+        /// controller sets it for the part of the map it shows.
+        /// </summary>
+        private GlobalMapContext OpenMap()
+        {
+            GlobalMapContext map = null;
+            _start.OnMainThread(() =>
+            {
+                Opened<BottomMenuView, BottomMenuContext>().OnGoToMapClick();
+                map = AppViewModel.MainScene.Context.GlobalMap;
+                var at = map.CurrentPosition.Value;
+                map.CurrentRect.Set(new MapRectStruct { X1 = at.X - 15, Y1 = at.Y - 15, X2 = at.X + 15, Y2 = at.Y + 15 });
+            });
+            return map;
+        }
+
+        /// <summary>
+        /// The context of the opened view of a form or popup (what its buttons' bindings call).
+        /// </summary>
+        private static TContext Opened<TView, TContext>() where TView : BaseView<TContext> where TContext : IContext, new()
+        {
+            var view = UnityEngine.Object.FindObjectsOfType<TView>().LastOrDefault();
+            return view == null ? default(TContext) : view.Context;
+        }
+
+        /// <summary>
+        /// Bottom menu → map: the map opens on the user's own place and, once the map view hands
+        /// it the rect it shows, lists the sectors and mines the server holds there.
+        /// </summary>
+        [Fact]
+        public void MapOpensOnTheUsersPlaceAndListsThePlacesAround()
+        {
+            var map = OpenMap();
+            var served = _start.Server.Methods.UserGameData.MapPos;
+            try
+            {
+                Assert.True(WaitFor(() => map.Sectors.Count > 1 && map.Locations.Count > 0), "the map lists no places");
+                _start.OnMainThread(() =>
+                {
+                    Assert.Equal(served.X, map.CurrentPosition.Value.X);
+                    Assert.Equal(served.Y, map.CurrentPosition.Value.Y);
+                    Assert.Contains(map.Sectors.Contexts, sector => sector.NoteId == AppModel.UserId);
+                });
+            }
+            finally
+            {
+                _start.OnMainThread(() => AppViewModel.MainScene.OpenSector());
+            }
+        }
+
+        /// <summary>
+        /// A free portal on the map → jump here → teleport with the owned directed-teleport item:
+        /// the item is spent and the user's sector stands where the portal was.
+        /// </summary>
+        [Fact]
+        public void TeleportWithAnOwnedItemMovesTheUserOntoTheFreePortal()
+        {
+            var map = OpenMap();
+            UserNote portal = null;
+            int items = 0;
+            try
+            {
+                Assert.True(WaitFor(() => (portal = map.Sectors.Contexts.Select(s => AppModel.UserNotes[s.NoteId]).FirstOrDefault(n => n.MapStateId == MapStateId.InactiveFree)) != null));
+                _start.OnMainThread(() =>
+                {
+                    using (var user = AppModel.ReadUser())
+                        items = user.BlackMarket.GetItemsCount((int)BlackMarketItemId.TeleportationItemKm);
+                    AppViewModel.Popups.OpenSync(PopupType.GlobalMapTeleportPopup, new GlobalMapTeleportPopupContext.State { Note = portal });
+                    Opened<GlobalMapTeleportPopup, GlobalMapTeleportPopupContext>().Click();
+                });
+                Assert.True(WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.TeleportActionPopup));
+                _start.OnMainThread(() => Opened<TeleportActionPopup, TeleportActionPopupContext>().Click());
+
+                Assert.True(WaitFor(() =>
+                {
+                    using (var user = AppModel.ReadUser())
+                        return portal.MapPos.Equals(user.MapPos) && user.Map.StateId == MapStateId.Active;
+                }), "the user did not move");
+                _start.OnMainThread(() =>
+                {
+                    using (var user = AppModel.ReadUser())
+                        Assert.Equal(items - 1, user.BlackMarket.GetItemsCount((int)BlackMarketItemId.TeleportationItemKm));
+                });
+                Assert.Equal(portal.MapPos, _start.Server.Methods.UserGameData.MapPos);
+            }
+            finally
+            {
+                _start.OnMainThread(() =>
+                {
+                    AppViewModel.Popups.CloseAllPopups();
+                    AppViewModel.MainScene.OpenSector();
+                });
+            }
+        }
+
+        /// <summary>
+        /// Map → another user's sector → its menu → reinforce → send with nothing selected is
+        /// refused; three troops → send: the march is kept by the server and shows in the command
+        /// centre's moving units, where it is recalled (cancel → yes) and turns home.
+        /// </summary>
+        [Fact]
+        public void TroopsSentToAPlaceShowInTheCommandCentreAndAreRecalled()
+        {
+            var map = OpenMap();
+            long target = 0;
+            try
+            {
+                Assert.True(WaitFor(() => map.Sectors.Contexts.Any(s => s.NoteId != AppModel.UserId && AppModel.UserNotes[s.NoteId].MapStateId == MapStateId.Active)));
+                _start.OnMainThread(() =>
+                {
+                    var sector = map.Sectors.Contexts.First(s => s.NoteId != AppModel.UserId && AppModel.UserNotes[s.NoteId].MapStateId == MapStateId.Active);
+                    target = sector.NoteId;
+                    sector.OpenMenu();
+                });
+                Assert.True(WaitFor(() => Opened<GlobalMapSectorMenuPopup, GlobalMapSectorMenuContext>() != null));
+                _start.OnMainThread(() => Opened<GlobalMapSectorMenuPopup, GlobalMapSectorMenuContext>().OnReinforcement());
+                TroopsSendingContext sending = null;
+                Assert.True(WaitFor(() => (sending = Opened<TroopsSendingForm, TroopsSendingContext>()) != null && sending.KindIdFilters.Filters.Count > 0));
+                Func<Unit> march = () =>
+                {
+                    using (var user = AppModel.ReadUser())
+                        return user.Units.Get().FirstOrDefault(u => u.TargetUserId == target);
+                };
+
+                // Nothing selected: the program refuses with a message and sends nothing.
+                _start.OnMainThread(() => sending.OnClickSendTroops());
+                Assert.True(WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup));
+                _start.OnMainThread(() =>
+                {
+                    Assert.Null(march());
+                    AppViewModel.Alerts.CloseAllPopups();
+                    // Three troops with the troop's + button, then send
+                    for (var i = 0; i < 3; i++)
+                        sending.TroopsList.First().SendTroop.IncreaseSelectedQuantity();
+                    sending.OnClickSendTroops();
+                });
+                Assert.True(WaitFor(() => march() != null && march().StateMovingForward != null), "no march");
+                Assert.Contains(_start.Server.Methods.UserGameData.WorldData.Units, u => u.TargetUserId == target && u.StateMovingForward != null);
+
+                // Bottom menu → command centre → moving units
+                CommandCenterContext centre = null;
+                OpenCommandCentre();
+                Assert.True(WaitFor(() => (centre = Opened<CommandCenterForm, CommandCenterContext>()) != null));
+                _start.OnMainThread(() => centre.TabIndex.Set((int)CommandCenterContext.Tab.MovingUnits));
+                Assert.True(WaitFor(() => centre.MovingUnits.MovingUnitsList.Any(i => i.MoveProgress.CancelVisibility.Value)), "the march is not listed");
+                _start.OnMainThread(() => centre.MovingUnits.MovingUnitsList.First(i => i.MoveProgress.CancelVisibility.Value).MoveProgress.OnCancelClick());
+                Assert.True(WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup));
+                _start.OnMainThread(() => Opened<AlertPopup, AlertPopupContext>().FirstButtonClickCallback());
+                Assert.True(WaitFor(() => march().StateMovingBack != null), "the march did not turn home");
+            }
+            finally
+            {
+                CloseAll();
+            }
+        }
+
+        /// <summary>
+        /// Sector → the radar building: the radar opens on its raid places; the story place's
+        /// side-mission button opens the side mission, whose new quest is started on the server.
+        /// </summary>
+        [Fact]
+        public void RadarListsRaidPlacesAndItsStoryPlaceStartsTheSideMission()
+        {
+            RadarContext radar = null;
+            try
+            {
+                OpenRadar();
+                Assert.True(WaitFor(() => (radar = Opened<RadarForm, RadarContext>()) != null && radar.RaidLocations.Collection.Count > 0), "the radar lists no raid places");
+                int quest = 0;
+                _start.OnMainThread(() =>
+                {
+                    using (var user = AppModel.ReadUser())
+                        quest = user.Quests.GetOpenedStoryQuests().First().QuestId;
+                    radar.RaidLocations.Collection.First(place => place.IsSideMission.Value).OpenSideMission();
+                });
+                Assert.True(WaitFor(() => Opened<SideMissionForm, SideMissionContext>() != null), "no side mission");
+                Assert.True(WaitFor(() =>
+                {
+                    using (var user = AppModel.ReadUser())
+                        return user.Quests.GetStateById(quest).StateId == QuestStateId.InProgress;
+                }), "the side mission did not start");
+            }
+            finally
+            {
+                CloseAll();
+            }
+        }
+
+        /// <summary>
+        /// Radar → mines: the tab asks the server for the places in the radar's range and lists
+        /// the mines there.
+        /// </summary>
+        [Fact]
+        public void RadarMinesTabListsTheMinesInItsRange()
+        {
+            RadarContext radar = null;
+            try
+            {
+                OpenRadar();
+                Assert.True(WaitFor(() => (radar = Opened<RadarForm, RadarContext>()) != null));
+                _start.OnMainThread(() => radar.TabIndex.Set((int)RadarContext.Tab.Locations));
+                Assert.True(WaitFor(() => radar.Locations.Collection.Count > 0), "the radar lists no mines");
+            }
+            finally
+            {
+                CloseAll();
+            }
+        }
+
+        /// <summary>
+        /// Bottom menu → command centre → mines: the mine the user holds is listed (its data from
+        /// the server) and its store is collected into the user's resources.
+        /// </summary>
+        [Fact]
+        public void OwnMineIsListedAndCollected()
+        {
+            CommandCenterContext centre = null;
+            try
+            {
+                OpenCommandCentre();
+                Assert.True(WaitFor(() => (centre = Opened<CommandCenterForm, CommandCenterContext>()) != null));
+                _start.OnMainThread(() => centre.TabIndex.Set((int)CommandCenterContext.Tab.Mines));
+                Assert.True(WaitFor(() => centre.Locations.LocationsList.Any(item => item.Location != null)), "no held mine");
+                double before = _start.Server.Methods.UserGameData.Account.Resources.Titanite;
+                _start.OnMainThread(() => centre.Locations.LocationsList.First(item => item.Location != null).CollectMineResources());
+                Assert.True(WaitFor(() => _start.Server.Methods.UserGameData.Account.Resources.Titanite > before), "nothing collected");
+            }
+            finally
+            {
+                CloseAll();
+            }
+        }
+
+        /// <summary>
+        /// The bottom menu's command centre button.
+        /// </summary>
+        private void OpenCommandCentre()
+        {
+            _start.OnMainThread(() => Opened<BottomMenuView, BottomMenuContext>().OnShowCommandCenterClick());
+        }
+
+        /// <summary>
+        /// A tap on the sector's radar building.
+        /// </summary>
+        private void OpenRadar()
+        {
+            _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                    AppViewModel.Forms.OpenBuilding(new UserRef<SceneObject>(user, user.Sector.GetBuildingsByType(138).First()));
+            });
+        }
+
+        private void CloseAll()
+        {
+            _start.OnMainThread(() =>
+            {
+                AppViewModel.Alerts.CloseAllPopups();
+                AppViewModel.Popups.CloseAllPopups();
+                while (AppViewModel.Forms.FormsCount > 0)
+                    AppViewModel.Forms.CloseSync();
+                AppViewModel.MainScene.OpenSector();
+            });
+        }
+
+        /// <summary>
+        /// A random teleport without its item: nothing is sent, the item's info popup offers it
+        /// instead, and the user stays where it was.
+        /// </summary>
+        [Fact]
+        public void TeleportWithoutTheItemOffersItAndLeavesTheUserInPlace()
+        {
+            MapPos before = null;
+            _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                    before = user.MapPos;
+                AppViewModel.Popups.OpenSync(PopupType.TeleportActionPopup, new TeleportActionPopupContext.State { IsDirectTeleport = false });
+                Opened<TeleportActionPopup, TeleportActionPopupContext>().Click();
+            });
+            try
+            {
+                Assert.True(WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.TeleportationUnavailablePopup));
+                _start.OnMainThread(() =>
+                {
+                    using (var user = AppModel.ReadUser())
+                        Assert.Equal(before, user.MapPos);
+                });
+            }
+            finally
+            {
+                _start.OnMainThread(() => AppViewModel.Popups.CloseAllPopups());
+            }
+        }
+    }
+}
+#endif
