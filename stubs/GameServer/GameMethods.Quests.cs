@@ -35,7 +35,8 @@ namespace GameServerStub
             {
                 if (result.IsNewUser)
                     StartQuestEvents(result.User.GameData.QuestData, result.ServerTime);
-                result.Quests = _data.Quests ?? new List<Quest>();
+                if (_data.Quests != null)
+                    result.Quests.AddRange(_data.Quests);
                 result.LastGlobalMessages = _data.GlobalMessages ?? new List<GlobalMessage>();
             });
 
