@@ -23,16 +23,22 @@ using Void = Assets.Model.Network.GameServer.Void;
 namespace GameServerStub
 {
     /// <summary>
-    /// The stand-in keeps each construction as its reply gave it (level, start and finish time) and
-    /// leaves the user's normalization time behind them: the client that loads the user normalizes
-    /// from that time and finishes what is due, as the running client did. Where a command needs an
-    /// object's present state, a construction whose time has passed counts as finished.
+    /// Before each request and sign-in the copy finishes what is due at its time, as the client's
+    /// normalization does: a building's or technology's next level, a repair, a skill's level, a
+    /// troop order's units, a conversion's output. The copy's normalization time stays where it
+    /// was: a client that loads the user normalizes from there, and with no experience for
+    /// constructions in the data (ld), a restart or full refresh shows what the running client
+    /// shows.
     /// </summary>
     public sealed partial class GameMethods
     {
         partial void RegisterCity()
         {
-            _signInParts.Add(result => result.ResurrectionPrices = _data.ResurrectionPrices);
+            _signInParts.Add(result =>
+            {
+                FinishDue(result.User.GameData);
+                result.ResurrectionPrices = _data.ResurrectionPrices;
+            });
 
             UserCommand<BuyCmd.Input, BuyCmd.Output>("Buy", Buy);
             UserCommand<CancelBuyCmd.Input, CancelBuyCmd.Output>("CancelBuy", CancelBuy);
@@ -92,6 +98,49 @@ namespace GameServerStub
             return type;
         }
 
+        private void FinishDue(UserGameData user)
+        {
+            var now = Now();
+            foreach (var so in user.Sector.SectorScene.SceneObjects.Concat(user.TechnologyCenter.ReasearchedTechnologies))
+                FinishIfDue(so, now);
+            if (user.SkillData != null && user.SkillData.Skills != null)
+                foreach (var skill in user.SkillData.Skills)
+                    FinishIfDue(skill.ConstructionInfo, now);
+
+            var orders = user.TroopsData.TroopsFactory.Orders;
+            foreach (var order in orders.Where(o => o.ConstructionInfo.ConstructionFinishTime <= now).ToList())
+            {
+                var unitSeconds = ObjectType(order.TypeId).SaleableInfo.GetLevelInfo(1).ConstructionSeconds;
+                var finish = order.ConstructionInfo.ConstructionFinishTime.Value;
+                var troops = user.TroopsData.Troops.CountByType;
+                for (; order.PendingCount > 0 && finish <= now; finish = finish.AddSeconds(unitSeconds))
+                {
+                    order.PendingCount--;
+                    troops[order.TypeId] = (troops.TryGetValue(order.TypeId, out var count) ? count : 0) + 1;
+                }
+                order.ConstructionInfo.ConstructionStartTime = finish.AddSeconds(-unitSeconds);
+                order.ConstructionInfo.ConstructionFinishTime = finish;
+                if (order.PendingCount > 0)
+                    continue;
+                orders.Remove(order);
+                var group = ObjectType(order.TypeId).TroopsInfo.GroupId;
+                var next = orders.FirstOrDefault(o => ObjectType(o.TypeId).TroopsInfo.GroupId == group);
+                if (next != null)
+                {
+                    next.ConstructionInfo.ConstructionStartTime = order.ConstructionInfo.ConstructionStartTime;
+                    next.ConstructionInfo.ConstructionFinishTime = order.ConstructionInfo.ConstructionStartTime.Value
+                        .AddSeconds(ObjectType(next.TypeId).SaleableInfo.GetLevelInfo(1).ConstructionSeconds);
+                }
+            }
+
+            var conversion = user.ResourcesConversionData;
+            if (conversion != null && conversion.CurrentJob != null && conversion.CurrentJob.ConversionFinishTime <= now)
+            {
+                user.Account.Resources.Add(conversion.CurrentJob.OutResources);
+                conversion.CurrentJob = null;
+            }
+        }
+
         /// <summary>
         /// A construction whose finish time has passed is finished: a repair mends the building, any
         /// other raises the level.
@@ -118,7 +167,6 @@ namespace GameServerStub
             var so = user.Sector.SectorScene.SceneObjects.Find(o => o.Id == id);
             if (so == null)
                 throw new ServerFault(ErrorCode.Generic_ObjectNotFound, "No object " + id);
-            FinishIfDue(so, Now());
             return so;
         }
 
@@ -169,7 +217,6 @@ namespace GameServerStub
                 so = Building(user, request.Id);
             }
 
-            FinishIfDue(so, now);
             if (so.ConstructionInfo.ConstructionFinishTime != null)
                 throw new ServerFault(ErrorCode.Shop_ObjectOfSameGroupInProgress, "Already under construction");
             var level = type.SaleableInfo == null ? null : type.SaleableInfo.GetLevelInfo(so.ConstructionInfo.Level + 1);
@@ -222,8 +269,6 @@ namespace GameServerStub
             if (type.TechnologyInfo != null)
             {
                 so = user.TechnologyCenter.ReasearchedTechnologies.Find(t => t.Id == input.ObjectId);
-                if (so != null)
-                    FinishIfDue(so, Now());
             }
             else
             {
@@ -280,8 +325,6 @@ namespace GameServerStub
                     break;
                 case BoostTypeId.InstantTechnology:
                     so = user.TechnologyCenter.ReasearchedTechnologies.Find(t => t.TypeId == input.ObjectId.Value);
-                    if (so != null)
-                        FinishIfDue(so, Now());
                     break;
                 default:
                     throw new ServerFault(ErrorCode.Boost_BoostNotFound, "No boost " + input.TypeId + " here");
@@ -359,8 +402,6 @@ namespace GameServerStub
         {
             var data = user.SkillData;
             var now = Now();
-            foreach (var held in data.Skills)
-                FinishIfDue(held.ConstructionInfo, now);
             if (data.SkillPoints <= 0)
                 throw new ServerFault(ErrorCode.Skill_NotEnoughSkillPoints, "No skill points");
             if (data.Skills.Any(s => s.ConstructionInfo.ConstructionStartTime != null))
@@ -391,9 +432,6 @@ namespace GameServerStub
         private DiscardPointsCmd.Output DiscardPoints(UserGameData user, DiscardPointsCmd.Input input)
         {
             var data = user.SkillData;
-            var now = Now();
-            foreach (var held in data.Skills)
-                FinishIfDue(held.ConstructionInfo, now);
             if (input.PointsBySkillTypeId == null || input.PointsBySkillTypeId.Count == 0)
                 throw new ServerFault(ErrorCode.Skill_WrongPointsAmountToDiscard, "Nothing to discard");
             foreach (var pair in input.PointsBySkillTypeId)
@@ -421,7 +459,7 @@ namespace GameServerStub
 
         /// <summary>
         /// An instant job (no duration) pays its output at once, scaled; a timed one runs alone and
-        /// pays at its finish time, when the client normalizes (here, when the next job starts).
+        /// pays at its finish time.
         /// </summary>
         private StartResourceConversionJobCmd.Output StartConversionJob(UserGameData user, StartResourceConversionJobCmd.Input input)
         {
@@ -431,11 +469,6 @@ namespace GameServerStub
             var data = user.ResourcesConversionData;
             var now = Now();
             bool instant = type.DurationHours == null || type.DurationHours == 0.0;
-            if (data.CurrentJob != null && data.CurrentJob.ConversionFinishTime <= now)
-            {
-                user.Account.Resources.Add(data.CurrentJob.OutResources);
-                data.CurrentJob = null;
-            }
             if (!instant && data.CurrentJob != null)
                 throw new ServerFault(ErrorCode.ResourcesConversion_JobAlreadyInProgress, "A job is running");
             if (instant && input.ScaleFactor < 1)

@@ -376,6 +376,7 @@ namespace GameServerStub
         {
             if (request.UpdatedSettings != null)
                 _user.GameData.UserGameSettings = request.UpdatedSettings;
+            FinishDue(_user.GameData);
             if (request.ClickedResourceBuildingIds != null)
                 CollectClicked(_user.GameData, request.ClickedResourceBuildingIds);
             // Contacts marked since the last request (a removed one comes with the Removed type)

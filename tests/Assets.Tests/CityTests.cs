@@ -51,6 +51,9 @@ namespace Assets.Tests
         {
             _start = start;
             WaitForTheFirstNormalization();
+            // A tutorial running (the new user's intro) closes the forms it does not lead to: the
+            // user skips it, as its popup's skip button does.
+            _start.OnMainThread(() => AppViewModel.MainScene.Context.Wizard.SkipWizard());
         }
 
         /// <summary>
@@ -151,6 +154,14 @@ namespace Assets.Tests
             _start.OnMainThread(building.OnActionClick);
         }
 
+        /// <summary>
+        /// The next request, as the user thread sends it on its time.
+        /// </summary>
+        private void Refresh()
+        {
+            _start.OnMainThread(() => new AutoRefreshCmd().Execute());
+        }
+
         private static StormfallSectorContext Sector
         {
             get { return (StormfallSectorContext)AppViewModel.MainScene.Context.Sector; }
@@ -179,7 +190,7 @@ namespace Assets.Tests
             Assert.True(collected >= 50, "collected " + collected);
             Assert.False(clicker.ClickerVisibility.Value);
 
-            _start.OnMainThread(() => new AutoRefreshCmd().Execute());
+            Refresh();
             WaitFor(() => _start.Server.Methods.UserGameData.Account.Resources.Uranium > servedBefore, "the collect on the server");
             Assert.Equal(servedBefore + collected, _start.Server.Methods.UserGameData.Account.Resources.Uranium, 3);
         }
@@ -207,7 +218,8 @@ namespace Assets.Tests
             WaitFor(() => User(u => barracks(u) != null && barracks(u).Id > 0 && barracks(u).Level == 1), "the barracks finished");
             var served = _start.Server.Methods.UserGameData.Sector.SectorScene.SceneObjects.Single(o => o.GraphicsInfo.SlotId == slotId);
             Assert.Equal(112, served.TypeId);
-            Assert.True(served.ConstructionInfo.ConstructionFinishTime <= DateTime.UtcNow);
+            Refresh();
+            WaitFor(() => served.ConstructionInfo.Level == 1 && served.ConstructionInfo.ConstructionFinishTime == null, "the barracks finished on the server");
             var experience = Read(u => u.Experience.Experience);
             FullRefreshFromTheServersCopy();
             Assert.Equal(1, Read(barracks).Level);
@@ -259,7 +271,8 @@ namespace Assets.Tests
             _start.OnMainThread(info.BuildingInfo.UpgradeObject.OnActionClick);
             WaitFor(() => User(u => u.Sector.GetBuilding(warehouse.Id).Level) == level + 1, "the next level");
             Assert.InRange(money - paid - Read(u => u.Resources.Raw.Money), -1, 0);
-            Assert.NotNull(Served(_start, warehouse.Id).ConstructionInfo.ConstructionFinishTime);
+            Refresh();
+            WaitFor(() => Served(_start, warehouse.Id).ConstructionInfo.Level == level + 1, "the next level on the server");
             CloseAll();
 
             var shaft = Read(u => u.Sector.GetBuildingByType(104));
@@ -280,6 +293,8 @@ namespace Assets.Tests
             _start.OnMainThread(turret.OnClickClicker);
             WaitFor(() => Served(_start, turretId).ConstructionInfo.ConstructionFinishTime != null, "the repair on the server");
             WaitFor(() => !User(u => u.Sector.GetBuilding(turretId).BuildingInfo.Broken), "the turret mended");
+            Refresh();
+            WaitFor(() => !Served(_start, turretId).BuildingInfo.Broken, "the turret mended on the server");
         }
 
         private BunkerContext OpenBunker(BunkerContext.Tab tab)
@@ -326,7 +341,8 @@ namespace Assets.Tests
             WaitFor(() => boost.FreeBoost.Value, "the free boost for the last minutes");
             _start.OnMainThread(boost.OnBoost);
             WaitFor(() => User(u => u.Sector.GetBuilding(id).Level) == 2, "the upgrade finished");
-            Assert.True(Served(_start, id).ConstructionInfo.ConstructionFinishTime <= DateTime.UtcNow);
+            Refresh();
+            WaitFor(() => Served(_start, id).ConstructionInfo.Level == 2, "the upgrade finished on the server");
             CloseAll();
         }
 
@@ -363,6 +379,8 @@ namespace Assets.Tests
             WaitFor(() => info.TroopsInfo.TotalTroopsAmount == User(Infantry), "the troops' info");
 
             var served = _start.Server.Methods.UserGameData.TroopsData;
+            Refresh();
+            WaitFor(() => !served.TroopsFactory.Orders.Any(), "the training finished on the server");
             var freeLosses = served.FreeTroopsLosses.Sum(l => l.Losses.CountByType.Values.Sum());
             var servedTroops = served.Troops.CountByType[1];
             var gold = Read(u => u.Resources.Raw.GoldMoney);
@@ -410,10 +428,11 @@ namespace Assets.Tests
             var tech = Form<TechInfoContext>(FormType.TechInfoForm);
             _start.OnMainThread(tech.OnBuyClick);
             WaitFor(() => served(_start.Server.Methods.UserGameData).ConstructionInfo.ConstructionFinishTime != null, "the research on the server");
-            var finish = served(_start.Server.Methods.UserGameData).ConstructionInfo.ConstructionFinishTime;
             _start.OnMainThread(tech.OnBuyClick);
             WaitFor(() => User(u => u.Technologies[1058].Level) == level + 1, "the research finished");
-            Assert.Equal(finish, served(_start.Server.Methods.UserGameData).ConstructionInfo.ConstructionFinishTime);
+            Refresh();
+            WaitFor(() => served(_start.Server.Methods.UserGameData).ConstructionInfo.Level == level + 1, "the research finished on the server");
+            Assert.Null(served(_start.Server.Methods.UserGameData).ConstructionInfo.ConstructionFinishTime);
             CloseAll();
 
             var skills = _start.Server.Methods.UserGameData.SkillData;
