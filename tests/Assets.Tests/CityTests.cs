@@ -29,7 +29,6 @@ using Assets.ViewModel.Forms.UnitInfo;
 using Assets.ViewModel.Forms.UnitShop;
 using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Base.Forms.Boost;
-using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Popups;
 using Assets.Views.Common;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
@@ -169,8 +168,8 @@ namespace Assets.Tests
 
         /// <summary>
         /// The uranium mine's clicker shows what its own store holds; a tap moves it into the
-        /// user's uranium, the next request carries the collect to the server, and a second tap
-        /// finds nothing left (the storage-full text, no change).
+        /// user's uranium and hides the clicker for its cooldown (no second collect is offered);
+        /// the next request carries the collect to the server.
         /// </summary>
         [Fact]
         public void MineClickerCollectsIntoTheUsersResources()
@@ -224,7 +223,6 @@ namespace Assets.Tests
             FullRefreshFromTheServersCopy();
             Assert.Equal(1, Read(barracks).Level);
             Assert.Equal(experience, Read(u => u.Experience.Experience));
-            CloseAll();
 
             var workers = Read(u => u.ConstructionData.ConstructionWorkersCount);
             CloseAll();
@@ -353,9 +351,10 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// Two infantry trained from the unit shop show in the own troops' info; the hospital opens
-        /// on its building, sends nothing while no loss is selected, and brings back the free losses
-        /// and, for gold, some of the paid ones.
+        /// Two infantry trained from the unit shop show in the own troops' info; the sector's bunker
+        /// clicker opens the bunker on its troops; the hospital opens on its building, sends nothing
+        /// while no loss is selected, and brings back the free losses and, for gold, some of the
+        /// paid ones.
         /// </summary>
         [Fact]
         public void TroopsTrainedShownAndHealedInTheHospital()
@@ -377,6 +376,11 @@ namespace Assets.Tests
             }));
             var info = Form<TroopsInfoContext>(FormType.TroopsInfo);
             WaitFor(() => info.TroopsInfo.TotalTroopsAmount == User(Infantry), "the troops' info");
+
+            _start.OnMainThread(() => Sector.Clickers.OnBunkerClick());
+            var bunker = Form<BunkerContext>(FormType.BunkerForm);
+            WaitFor(() => bunker.TabIndex.Value == (int)BunkerContext.Tab.TroopsInfo && bunker.TitleText.Value == "Bunker", "the bunker's troops");
+            CloseAll();
 
             var served = _start.Server.Methods.UserGameData.TroopsData;
             Refresh();
@@ -418,7 +422,7 @@ namespace Assets.Tests
         [Fact]
         public void TechnologyResearchedSkillImprovedPointDiscardedConversionStarted()
         {
-            Func<Assets.Model.Gameplay.Users.Data.UserGameData, SceneObject> served = data =>
+            Func<UserGameData, SceneObject> served = data =>
                 data.TechnologyCenter.ReasearchedTechnologies.Single(t => t.TypeId == 1058);
             var level = Read(u => u.Technologies[1058].Level);
             OpenFromSector(127);
