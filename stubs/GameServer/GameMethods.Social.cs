@@ -43,6 +43,18 @@ namespace GameServerStub
         private Dictionary<string, List<ChatMessage>> _chatRooms;
         private long _lastChatMessageId;
 
+        /// <summary>
+        /// An alliance as the stand-in holds it now (null for an unknown id).
+        /// </summary>
+        public AllianceGameData AllianceGameData(long allianceId)
+        {
+            lock (_lock)
+            {
+                var alliance = _alliances.FirstOrDefault(a => a.Id == allianceId);
+                return alliance == null ? null : alliance.Data;
+            }
+        }
+
         partial void RegisterSocial()
         {
             _otherUsers = Copy(_data.OtherUsers) ?? new List<UserNote>();
@@ -400,7 +412,7 @@ namespace GameServerStub
                 {
                     Id = id, OwnerUserId = UserId, Name = input.Name.Trim(), ShortName = input.ShortName.Trim(), Logo = input.Flag,
                     MembersLimit = statics.DefaultAllianceSize, Language = AllianceLanguage.English, AllianceLanguage = AllianceLanguage.English,
-                    RequiredMemberLevel = statics.MinimumMemberLevel, CreationTime = now
+                    RequiredMemberLevel = statics.MinimumMemberLevel, CreationTime = now, AcademyData = new AllianceAcademyData()
                 },
                 Data = new AllianceGameData
                 {
@@ -415,6 +427,7 @@ namespace GameServerStub
                     KnownAllianceData = new KnownAllianceData { KnownAlliances = new List<KnownAlliance>(), KnownAllianceRequests = new List<KnownAllianceRequest>() },
                     TowerData = new AllianceTowerData { OccupiedTowerIds = new List<long>() },
                     AchievementData = new AllianceAchievementData { Achievements = new List<AllianceAchievement>() },
+                    AcademyData = new AllianceAcademyData(),
                     PermissionData = new AlliancePermissionData { PermissionByRank = new Dictionary<AllianceMemberRankId, AlliancePermissionType>(statics.PermissionByRank) },
                     AllianceCityData = new Assets.Model.Base.Gameplay.Alliances.Cities.Data.AllianceCityData(),
                     Missions = missions

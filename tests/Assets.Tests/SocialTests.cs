@@ -3,10 +3,18 @@ using System;
 using System.Linq;
 using System.Threading;
 using Assets.Model;
+using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.AllianceBroadcastMessage;
+using Assets.ViewModel.Base.Forms.Embassy.Members;
+using Assets.ViewModel.Base.Forms.RanksPermissions;
 using Assets.ViewModel.Base.Forms.SelectAvatar;
+using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Controls.MainScene;
+using Assets.ViewModel.Forms.AllianceSettings;
+using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Base.Forms.UserInfo;
 using Assets.ViewModel.Forms.UserInfo;
 using Assets.ViewModel.Forms.MailBlackList;
@@ -170,6 +178,118 @@ namespace Assets.Tests
             _start.OnMainThread(blocked.RemoveFromBlackList);
             Until(() => !_start.Server.Methods.UserGameData.MessageData.BlackList.Contains(Ironhold), "the user off the blacklist");
             Close();
+        }
+
+        /// <summary>
+        /// J18: in the user's alliance (created from the embassy when the user has none) the
+        /// members show the user as leader; a setting and a rank's permission are saved at the
+        /// stand-in; a broadcast without text is not sent, one with text counts against the
+        /// leader's daily limit.
+        /// </summary>
+        [Fact]
+        public void AllianceMembersSettingsRankAndBroadcast()
+        {
+            long allianceId = EnsureAlliance();
+            var served = _start.Server.Methods.AllianceGameData(allianceId);
+
+            EmbassyContext embassy = null;
+            _start.OnMainThread(() => Menu().OnShowAllianceClick());
+            Until(() => (embassy = Form<EmbassyContext>()) != null && embassy.TabIndex.Value == (int)EmbassyContext.Tab.AllianceInfo, "the alliance's info");
+            _start.OnMainThread(embassy.AllianceInfoTab.OnMembersOpen);
+            Until(() => Form<AllianceMembersContext>()?.Members.List.Any(m => m.UserId == AppModel.UserId) == true, "the members");
+
+            // A setting: the alliance's description
+            AllianceSettingsContext settings = null;
+            string description = "Tested " + DateTime.UtcNow.Ticks;
+            _start.OnMainThread(() => Menu().OnShowAllianceClick());
+            Until(() => Form<EmbassyContext>()?.ShowSettings.Value == true, "the leader's embassy");
+            _start.OnMainThread(() => Form<EmbassyContext>().OpenSettings());
+            Until(() => (settings = Form<AllianceSettingsContext>()) != null, "the settings");
+            _start.OnMainThread(() =>
+            {
+                settings.DescriptionText.Set(description);
+                settings.SaveSettings();
+            });
+            Until(() => served.AppearanceData.ExtendedDescription == description, "the saved setting");
+
+            // A rank: the recruits' right to see the statistics
+            var wasAllowed = served.PermissionData.PermissionByRank[AllianceMemberRankId.Recruit] & AlliancePermissionType.Statistics;
+            RanksPermissionsContext ranks = null;
+            _start.OnMainThread(settings.SetMembersCredentials);
+            Until(() => (ranks = Form<RanksPermissionsContext>()) != null && ranks.PermissionsItems.List.Any(), "the ranks");
+            _start.OnMainThread(() =>
+            {
+                ranks.PermissionsItems.List.First(r => r.RankId.Value == (int)AllianceMemberRankId.Recruit)
+                    .Permissions.List.First(p => p.Type == AlliancePermissionType.Statistics).OnClick();
+                ranks.SaveChanges();
+            });
+            Until(() => (served.PermissionData.PermissionByRank[AllianceMemberRankId.Recruit] & AlliancePermissionType.Statistics) != wasAllowed, "the saved rank");
+
+            // A broadcast to the recruits
+            int broadcasts = served.MessageData == null ? 0 : served.MessageData.LeaderDailyMessagesSent;
+            AllianceBroadcastMessageContext broadcast = null;
+            _start.OnMainThread(() =>
+            {
+                AppViewModel.Forms.CloseSync();
+                AppViewModel.Popups.OpenSync(PopupType.AllianceMessageRecipientsPopup, new AllianceMessageRecipientsContext.State(1));
+                Popup<Assets.Views.Base.Popups.AllianceMessageRecipientsPopup, AllianceMessageRecipientsContext>().OnWrite();
+            });
+            Until(() => (broadcast = Form<AllianceBroadcastMessageContext>()) != null, "the broadcast form");
+            _start.OnMainThread(broadcast.OnSend);
+            _start.OnMainThread(() =>
+            {
+                Assert.Equal(broadcasts, served.MessageData == null ? 0 : served.MessageData.LeaderDailyMessagesSent);
+                broadcast.TextMessageToSend.Set("Muster at the embassy");
+                broadcast.OnSend();
+            });
+            Until(() => served.MessageData != null && served.MessageData.LeaderDailyMessagesSent == broadcasts + 1, "the broadcast");
+            Close();
+        }
+
+        /// <summary>
+        /// The user's alliance: when the user is in none, one is created from the embassy's tab,
+        /// as the user would, and the alliance's data is loaded. Returns the alliance's id.
+        /// </summary>
+        private long EnsureAlliance()
+        {
+            bool inAlliance = false;
+            _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                    inAlliance = user.Alliance.UserInAlliance;
+                if (inAlliance)
+                    return;
+                Menu().OnShowAllianceClick();
+            });
+            if (!inAlliance)
+            {
+                EmbassyContext embassy = null;
+                Until(() => (embassy = Form<EmbassyContext>()) != null, "the embassy");
+                _start.OnMainThread(() =>
+                {
+                    embassy.TabIndex.Set((int)EmbassyContext.Tab.CreateAlliance);
+                    embassy.CreateAlliance.AllianceName.Set("Social Test");
+                    embassy.CreateAlliance.AllianceAbb.Set("ST");
+                    embassy.CreateAlliance.OnCreateAllianceClick();
+                });
+            }
+            long id = 0;
+            Until(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                    return user.Alliance.HasAlliance && (id = user.Alliance.Id) > 0;
+            }, "the user's alliance");
+            Close();
+            return id;
+        }
+
+        /// <summary>
+        /// The main scene's bottom menu, as its buttons call it.
+        /// </summary>
+        private static BottomMenuContext Menu()
+        {
+            var view = UnityEngine.Object.FindObjectOfType<Assets.Views.Controls.MainScene.Navigation.BottomMenuView>();
+            return view != null ? view.Context : new BottomMenuContext();
         }
 
         /// <summary>

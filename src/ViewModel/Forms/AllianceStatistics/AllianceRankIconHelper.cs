@@ -23,7 +23,9 @@ namespace Assets.ViewModel.Forms.AllianceStatistics
                                                                                  {AllianceMemberRankId.Intelligence, "Intelligence"},
                                                                                  {AllianceMemberRankId.Defender, "Defender"},
                                                                                  {AllianceMemberRankId.Staff, "Staff"},
+                                                                                 {AllianceMemberRankId.Officer, "Officer"},
                                                                                  {AllianceMemberRankId.Recruit, "Recruit"},
+                                                                                 {AllianceMemberRankId.LeaderReserveKernel, "LeaderReserveKernel"},
                                                                                  {AllianceMemberRankId.Trainee, "Trainee"},
                                                                                  {AllianceMemberRankId.Invited, "Recruit"}
                                                                              };

@@ -69,7 +69,7 @@ namespace Assets.ViewModel.Forms.Ratings
 		public void LoadAlliances()
 		{
 			int level;
-			using (var user = AppModel.ReadUser())
+			using (var user = AppModel.ReadUserOrUseCurrent())
 				level = user.Experience.Level;
 
 			new FindAppropriateAlliancesCmd(level, AllianceLanguage.None, 0, AlliancesCount)

@@ -36,7 +36,9 @@ namespace Assets.ViewModel.Base.Forms.Embassy.Members
 
         protected override void Refresh(UserReadContext user)
         {
-            CheckEmptyState();
+            // A form is refreshed once on creation, before it is opened with the alliance to show.
+            if (CurrentState == null)
+                return;
             var allianceId = CurrentState.AllianceId;
 
             if (user.Alliance.UserInAlliance && !user.Alliance.IsLoading && user.Alliance.Id == allianceId)
