@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Model.Base.Gameplay.Alliances.Cities.Commands;
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.Alliances;
@@ -132,7 +133,7 @@ namespace GameServerStub
                     Name = alliance.Note.Name,
                     AllianceData = alliance.Data,
                     UserNotes = MemberNotes(alliance),
-                    RatingLevelPos = Place(RatingType.AllianceLevel, alliance.Id),
+                    RatingLevelPos = Place(RatingType.AllianceLevel, alliance.Id) - 1,
                     RatingValue = Points(RatingType.AllianceLevel, alliance.Id)
                 };
             });
@@ -145,9 +146,15 @@ namespace GameServerStub
                     Name = alliance.Note.Name,
                     GameData = alliance.Data,
                     KnownAlliances = alliance.Data.KnownAllianceData.KnownAlliances,
-                    RatingLevelPos = Place(RatingType.AllianceLevel, alliance.Id),
+                    RatingLevelPos = Place(RatingType.AllianceLevel, alliance.Id) - 1,
                     RatingValue = Points(RatingType.AllianceLevel, alliance.Id)
                 };
+            });
+            // The stand-in's alliances hold no city on the map, so the client keeps what it has.
+            GameCommand<GetAllianceCityCmd.Input, Assets.Model.Gameplay.Locations.Location>("GetAllianceCity", input =>
+            {
+                FindAlliance(input.AllianceId);
+                return null;
             });
             GameCommand<FindAppropriateAlliancesCmd.Input, FindAppropriateAlliancesCmd.Output>("Alliance.FindAppropriateAlliances", input =>
             {
@@ -536,6 +543,9 @@ namespace GameServerStub
                 && points.TryGetValue(id.ToString(), out value) ? value : 0;
         }
 
+        /// <summary>
+        /// The place counted from 1 (an alliance's rating position is sent counted from 0).
+        /// </summary>
         private int Place(RatingType type, long id)
         {
             return Ranked(type).FindIndex(item => item.EntityId == id) + 1;

@@ -8,11 +8,16 @@ using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.AllianceBroadcastMessage;
+using Assets.ViewModel.Base.Forms.AllianceCity;
+using Assets.ViewModel.Base.Forms.AllianceMission;
+using Assets.ViewModel.Base.Forms.GlobalEvents;
+using Assets.ViewModel.Base.Forms.Tournaments;
 using Assets.ViewModel.Base.Forms.Embassy.Members;
 using Assets.ViewModel.Base.Forms.RanksPermissions;
 using Assets.ViewModel.Base.Forms.SelectAvatar;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Controls.MainScene;
+using Assets.ViewModel.Forms.AllianceDescription;
 using Assets.ViewModel.Forms.AllianceSettings;
 using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Base.Forms.UserInfo;
@@ -20,6 +25,8 @@ using Assets.ViewModel.Forms.UserInfo;
 using Assets.ViewModel.Forms.MailBlackList;
 using Assets.ViewModel.Forms.MailDialog;
 using Assets.ViewModel.Forms.MailForm;
+using Assets.ViewModel.Forms.Ratings;
+using Assets.ViewModel.Stormfall.Forms.Embassy;
 using Assets.ViewModel.Popups;
 using Assets.Views.Base.Popups;
 using Assets.Views.Common;
@@ -37,6 +44,7 @@ namespace Assets.Tests
         // The stand-in's other users (ServerData.json)
         private const long Ironhold = 3;
         private const long Redfield = 4;
+        private const long Wolves = 1;
 
         private readonly StartFixture _start;
 
@@ -247,6 +255,58 @@ namespace Assets.Tests
         }
 
         /// <summary>
+        /// J19: the user's alliance shows no emitters yet; another alliance, opened from the
+        /// alliances' rating, is visited, shows none either and refuses a join request from a user
+        /// who is in an alliance; the alliance city opens on its technologies; the alliance's
+        /// mission is in the list of global events and opens its form.
+        /// </summary>
+        [Fact]
+        public void AllianceEmittersCityAndMission()
+        {
+            EnsureAlliance();
+            EmbassyContext embassy = null;
+            _start.OnMainThread(() => Menu().OnShowAllianceClick());
+            Until(() => (embassy = Form<EmbassyContext>()) != null && embassy.TabIndex.Value == (int)EmbassyContext.Tab.AllianceInfo, "the alliance's info");
+            _start.OnMainThread(embassy.AllianceInfoTab.OnEmittersOpen);
+            Until(() => Form<StormfallAllianceEmittersContext>()?.ShowNewbieInfo.Value == true, "the alliance's emitters");
+
+            // The stand-in's alliance, from the rating of alliances in the embassy
+            RatingItemContext wolves = null;
+            _start.OnMainThread(() => Menu().OnShowAllianceClick());
+            Until(() => (embassy = Form<EmbassyContext>()) != null, "the embassy");
+            _start.OnMainThread(() => embassy.TabIndex.Set((int)EmbassyContext.Tab.Alliances));
+            Until(() => (wolves = embassy.Alliances.DefaultAlliances.RatingItems.FirstOrDefault(r => r.AllianceNote.AllianceId == Wolves)) != null, "the alliances' rating");
+            _start.OnMainThread(wolves.OnClick);
+            AllianceDescriptionContex description = null;
+            Until(() => (description = Form<AllianceDescriptionContex>()) != null && description.AllianceInfoControl.AllianceInfoHeader.AllianceName.Value == "Iron Wolves", "the visited alliance");
+            var members = _start.Server.Methods.AllianceGameData(Wolves).MembershipData.Members.Count;
+            _start.OnMainThread(description.OnSendRequest);
+            Until(() => Popup<AlertPopup, AlertPopupContext>() != null, "the refused join request");
+            Assert.Equal(members, _start.Server.Methods.AllianceGameData(Wolves).MembershipData.Members.Count);
+            _start.OnMainThread(() =>
+            {
+                AppViewModel.ErrorAlerts.CloseAllPopups();
+                description.AllianceInfoControl.OnEmittersOpen();
+            });
+            Until(() => Form<StormfallAllianceEmittersContext>()?.EnemyNotHasEmitters.Value == true, "the other alliance's emitters");
+
+            // The city, as the map's city menu opens it
+            AllianceCityInfoContext city = null;
+            _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.AllianceCityInfoForm, null));
+            Until(() => (city = Form<AllianceCityInfoContext>()) != null, "the alliance city");
+            _start.OnMainThread(() => city.Tabs.Index = (int)AllianceCityInfoContext.Tab.Technologies);
+            Until(() => city.AllianceCityTechnologiesTabContext.Technologies.List.Any(), "the city's technologies");
+
+            // The mission, from the list of global events
+            GlobalEventSelectorItemContext mission = null;
+            _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.TournamentSelectorForm));
+            Until(() => (mission = Form<TournamentSelectorContext>()?.Tournaments.FirstOrDefault(t => t is GlobalEventAllianceMissionItemContext)) != null, "the alliance mission in the events");
+            _start.OnMainThread(mission.Click);
+            Until(() => Form<AllianceMissionContext>()?.TabIndex.Value == (int)AllianceMissionContext.Tab.MissionInfo, "the mission's form");
+            Close();
+        }
+
+        /// <summary>
         /// The user's alliance: when the user is in none, one is created from the embassy's tab,
         /// as the user would, and the alliance's data is loaded. Returns the alliance's id.
         /// </summary>
@@ -354,6 +414,7 @@ namespace Assets.Tests
         {
             _start.OnMainThread(() =>
             {
+                AppViewModel.ErrorAlerts.CloseAllPopups();
                 AppViewModel.Alerts.CloseAllPopups();
                 AppViewModel.Popups.CloseAllPopups();
                 AppViewModel.Forms.CloseSync();

@@ -1,4 +1,7 @@
+using System.Linq;
+using Assets.Model.Common.Misc;
 using Assets.Model.Gameplay;
+using Assets.ViewModel.Base.Forms.GlobalEvents;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
@@ -6,8 +9,9 @@ using Assets.ViewModel.Common.Contextes.Core;
 namespace Assets.ViewModel.Base.Forms.Tournaments
 {
     /// <summary>
-    /// The form a tournament sector button opens: the tournaments the player can take part in,
-    /// each a list item that opens its own tournament.
+    /// The form a tournament sector button opens: the global events the player can take part in
+    /// (the tournaments, then the missions of the player's alliance), each a list item that opens
+    /// its own event.
     /// </summary>
     public class TournamentSelectorContext : FormContext
     {
@@ -15,7 +19,19 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 
         protected override void Refresh(UserReadContext user)
         {
-            Tournaments.Set(TournamentHelper.GetTournamentsList(user));
+            var missions = user.Alliance.Missions.GetAllianceMissions().ToList();
+            Tournaments.Set(TournamentHelper.GetTournamentsList(user).Cast<GlobalEventSelectorItemContext>().Concat(missions.Select(mission =>
+            {
+                var item = new GlobalEventAllianceMissionItemContext();
+                item.Set(user, new GlobalEventSelectorItemContext.Params
+                {
+                    EventId = mission.Id,
+                    UsageType = GlobalEventSelectorItemContext.UsageType.ListItem,
+                    Amount = missions.Count,
+                    EventType = GlobalEventsHelper.EventType.AllianceMission
+                });
+                return (GlobalEventSelectorItemContext)item;
+            })));
         }
     }
 }
