@@ -328,13 +328,7 @@ namespace GameServerStub
                     AllianceOwners = AllUserNotes().Where(n => alliances.Any(a => a.Note.OwnerUserId == n.Id)).ToList()
                 };
             });
-            GameCommand<long, UserRatingsOutput>("Rating.GetUserRatingsWithPosition", userId => new UserRatingsOutput
-            {
-                AttackerRating = UserRating(RatingType.UserAttacker, userId),
-                DefenderRating = UserRating(RatingType.UserDefender, userId),
-                RobberRating = UserRating(RatingType.UserRobber, userId),
-                RaidsRating = UserRating(RatingType.UserRaids, userId)
-            });
+            GameCommand<long, UserRatingsOutput>("Rating.GetUserRatingsWithPosition", UserRatingsOf);
         }
 
         #region Alliances
@@ -549,6 +543,17 @@ namespace GameServerStub
         private int Place(RatingType type, long id)
         {
             return Ranked(type).FindIndex(item => item.EntityId == id) + 1;
+        }
+
+        private UserRatingsOutput UserRatingsOf(long userId)
+        {
+            return new UserRatingsOutput
+            {
+                AttackerRating = UserRating(RatingType.UserAttacker, userId),
+                DefenderRating = UserRating(RatingType.UserDefender, userId),
+                RobberRating = UserRating(RatingType.UserRobber, userId),
+                RaidsRating = UserRating(RatingType.UserRaids, userId)
+            };
         }
 
         private UserRating UserRating(RatingType type, long userId)

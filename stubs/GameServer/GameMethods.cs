@@ -11,7 +11,6 @@ using Assets.Model.Gameplay.Login;
 using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Gameplay.Payments;
 using Assets.Model.Gameplay.Quests.Data;
-using Assets.Model.Gameplay.Ratings;
 using Assets.Model.Gameplay.SectorScene;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Troops;
@@ -192,17 +191,9 @@ namespace GameServerStub
                 switch (method)
                 {
                     case "PostSignIn":
-                        // No battles are fought here: the user's ratings stay at zero.
-                        return Json2.SerializeStr(new PostSignInCmd.Output
-                        {
-                            RatingResult = new UserRatingsOutput
-                            {
-                                AttackerRating = new UserRating(),
-                                DefenderRating = new UserRating(),
-                                RobberRating = new UserRating(),
-                                RaidsRating = new UserRating()
-                            }
-                        });
+                        // No battles are fought here: the user's ratings are its places among the
+                        // other users (GameMethods.Social.cs).
+                        return Json2.SerializeStr(new PostSignInCmd.Output { RatingResult = UserRatingsOf(UserId) });
                     case "AutoRefresh":
                     {
                         var request = Json2.DeserializeStr<AutoRefreshRequestDto>(json);

@@ -4,21 +4,26 @@ using System.Linq;
 using System.Threading;
 using Assets.Model;
 using Assets.Model.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay.AutoRefresh;
+using Assets.Model.Gameplay.Ratings;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.AllianceBroadcastMessage;
 using Assets.ViewModel.Base.Forms.AllianceCity;
 using Assets.ViewModel.Base.Forms.AllianceMission;
+using Assets.ViewModel.Base.Forms.Ratings;
 using Assets.ViewModel.Base.Forms.GlobalEvents;
 using Assets.ViewModel.Base.Forms.Tournaments;
 using Assets.ViewModel.Base.Forms.Embassy.Members;
 using Assets.ViewModel.Base.Forms.RanksPermissions;
 using Assets.ViewModel.Base.Forms.SelectAvatar;
+using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Forms.AllianceDescription;
 using Assets.ViewModel.Forms.AllianceSettings;
+using Assets.ViewModel.Forms.Chat;
 using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Base.Forms.UserInfo;
 using Assets.ViewModel.Forms.UserInfo;
@@ -350,6 +355,70 @@ namespace Assets.Tests
         {
             var view = UnityEngine.Object.FindObjectOfType<Assets.Views.Controls.MainScene.Navigation.BottomMenuView>();
             return view != null ? view.Context : new BottomMenuContext();
+        }
+
+        /// <summary>
+        /// J21: in the chat a message of spaces is not sent; a message in the global and one in the
+        /// alliance tab reach the stand-in's rooms and come back with the rooms' next load.
+        /// </summary>
+        [Fact]
+        public void GlobalAndAllianceChat()
+        {
+            EnsureAlliance();
+            ChatContext chat = null;
+            _start.OnMainThread(() => Menu().OnShowChatClick());
+            Until(() => (chat = Form<ChatContext>()) != null && chat.IsAllianceChatExist.Value, "the chat");
+
+            string global = "Radio check " + DateTime.UtcNow.Ticks, alliance = "Wolves, muster " + DateTime.UtcNow.Ticks;
+            _start.OnMainThread(() =>
+            {
+                chat.TabIndex.Set((int)ChatTab.Global);
+                chat.Message.Set("   ");
+                chat.SendMessageCallback();
+                Assert.Equal(string.Empty, chat.Message.Value);
+                chat.Message.Set(global);
+                chat.SendMessageCallback();
+            });
+            Until(() => chat.Message.Value == string.Empty, "the global message to be sent");
+            _start.OnMainThread(() =>
+            {
+                chat.TabIndex.Set((int)ChatTab.Alliance);
+                chat.Message.Set(alliance);
+                chat.SendMessageCallback();
+            });
+            Until(() => chat.Message.Value == string.Empty, "the alliance message to be sent");
+
+            // The rooms' next load, as the user's thread sends it on its period
+            _start.OnMainThread(() => new AutoRefreshCmd().Execute());
+            Until(() => chat.GlobalChatMessages.Any(m => m.Message.Value == global)
+                && chat.AllianceChatMessages.Any(m => m.Message.Value == alliance), "the messages in the rooms");
+            Close();
+        }
+
+        /// <summary>
+        /// J23: the attackers' rating lists the stand-in's users and the user at its place; asking
+        /// for a page past the end adds nothing; the user's own ratings give the same place.
+        /// </summary>
+        [Fact]
+        public void RatingsWithTheUsersOwnPlace()
+        {
+            RatingsContext ratings = null;
+            RatingItemContext own = null;
+            _start.OnMainThread(() => Menu().OnShowRatingClick());
+            Until(() => (ratings = Form<RatingsContext>()) != null
+                && (own = ratings.PersonalRatings.RatingItems.FirstOrDefault(r => r.UserNote.UserId == AppModel.UserId)) != null, "the rating");
+            var listed = ratings.PersonalRatings.RatingItems.Select(r => r.UserNote.SectorName.Value).ToArray();
+            Assert.Equal(new[] { "Northgate", "Ironhold", "Redfield" }, listed.Take(3));
+            Assert.Equal("4", own.PlaceNumber.Value);
+
+            _start.OnMainThread(() => ratings.PersonalRatings.LastScrollPosition.Set(50));
+            Until(() => !ratings.PersonalRatings.ShowOverlay.Value, "the page past the end");
+            Assert.Equal(listed.Length, ratings.PersonalRatings.RatingItems.Count);
+
+            _start.OnMainThread(ratings.PersonalRatings.ShowMyRating);
+            Until(() => Form<OwnRatingContext>() != null && AppModel.Ratings[AppModel.UserId, RatingPeriod.AllTime] != null, "the user's own ratings");
+            Assert.Equal(4, AppModel.Ratings[AppModel.UserId, RatingPeriod.AllTime].AttackerRating.Place);
+            Close();
         }
 
         /// <summary>

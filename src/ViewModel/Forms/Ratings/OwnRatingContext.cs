@@ -17,7 +17,9 @@ namespace Assets.ViewModel.Forms.Ratings
 
 		protected override void Refresh(UserReadContext user)
 		{
-			CheckEmptyState();
+			// A form is refreshed once on creation, before it is opened with the user to show.
+			if (CurrentState == null)
+				return;
 			Ratings.Set(CurrentState.UserId);
 		}
 	}
