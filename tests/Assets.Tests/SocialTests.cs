@@ -353,8 +353,7 @@ namespace Assets.Tests
         /// </summary>
         private static BottomMenuContext Menu()
         {
-            var view = UnityEngine.Object.FindObjectOfType<Assets.Views.Controls.MainScene.Navigation.BottomMenuView>();
-            return view != null ? view.Context : new BottomMenuContext();
+            return UnityEngine.Object.FindObjectOfType<Assets.Views.Controls.MainScene.Navigation.BottomMenuView>().Context;
         }
 
         /// <summary>
