@@ -113,10 +113,7 @@ namespace GameServerStub
                     throw new ServerFault(ErrorCode.Alliance_UserAlreadyInAlliance, "User is already in alliance");
                 if (_alliances.Any(a => string.Equals(a.Note.Name, input.Name.Trim(), StringComparison.OrdinalIgnoreCase)))
                     throw new ServerFault(ErrorCode.Alliance_NameAlreadyTaken, "Alliance name is taken");
-                var price = Resources.FromGoldMoney(allianceData.AllianceCreationGoldMoneyPrice);
-                if (!user.Account.Resources.CanSubstract(price))
-                    throw new ServerFault(ErrorCode.Generic_NotEnoughResources, "Not enough resources");
-                user.Account.Resources.Substract(price);
+                Pay(user, Resources.FromGoldMoney(allianceData.AllianceCreationGoldMoneyPrice));
 
                 var alliance = NewAlliance(user, input);
                 _alliances.Add(alliance);
