@@ -190,7 +190,7 @@ namespace GameServerStub
                 var request = new UserAllianceRequest { AllianceId = alliance.Id, Date = DateTime.UtcNow };
                 user.AllianceData.Requests.Add(request);
                 (membership.RequestsReceived ?? (membership.RequestsReceived = new List<AllianceRequest>()))
-                    .Add(new AllianceRequest { UserId = UserId, Date = request.Date });
+                    .Add(new AllianceRequest { UserId = _user.Id, Date = request.Date });
                 return new AddAllianceRequestCmd.Output { AllianceRequest = request };
             });
             // The client only clears its notification: the membership comes with the whole user.
@@ -203,7 +203,7 @@ namespace GameServerStub
                 var alliance = FindAlliance(allianceId);
                 user.AllianceData.Invitations.RemoveAll(i => i.AllianceId == allianceId);
                 if (alliance.Data.MembershipData.InvitationsSent != null)
-                    alliance.Data.MembershipData.InvitationsSent.RemoveAll(i => i.UserId == UserId);
+                    alliance.Data.MembershipData.InvitationsSent.RemoveAll(i => i.UserId == _user.Id);
                 Join(user, alliance, AllianceMemberRankId.Recruit);
                 return null;
             }, true);
@@ -248,7 +248,7 @@ namespace GameServerStub
                 AddMessage(_user.GameData, new MessageBody
                 {
                     TypeId = MessageTypeId.AllianceGlobalMessage, Time = now, Text = input.Text,
-                    UserIdFrom = UserId, AllianceId = alliance.Id, AllianceRankId = rank
+                    UserIdFrom = _user.Id, AllianceId = alliance.Id, AllianceRankId = rank
                 });
                 _revision++;
                 return new SendAllianceMessageCmd.Output
@@ -296,7 +296,7 @@ namespace GameServerStub
                 {
                     Id = ++_lastChatMessageId,
                     Time = DateTime.UtcNow,
-                    UserId = UserId,
+                    UserId = _user.Id,
                     UserName = _user.GameData.Sector.Name,
                     Text = input.Message
                 });
@@ -371,7 +371,7 @@ namespace GameServerStub
         /// </summary>
         private AllianceMemberRankId RequireRank(StandInAlliance alliance, AllianceMemberRankId lowest)
         {
-            var member = alliance.Data.MembershipData.Members.First(m => m.UserId == UserId);
+            var member = alliance.Data.MembershipData.Members.First(m => m.UserId == _user.Id);
             if (member.RankId > lowest)
                 throw new ServerFault(ErrorCode.Alliance_LowMemberRank, "Rank " + member.RankId + " may not do this");
             return member.RankId;
@@ -380,7 +380,7 @@ namespace GameServerStub
         private AllianceMember Join(UserGameData user, StandInAlliance alliance, AllianceMemberRankId rank)
         {
             var now = DateTime.UtcNow;
-            var member = new AllianceMember { UserId = UserId, RankId = rank, JoinDate = now, LastVisitDate = now, MapPos = user.MapPos };
+            var member = new AllianceMember { UserId = _user.Id, RankId = rank, JoinDate = now, LastVisitDate = now, MapPos = user.MapPos };
             alliance.Data.MembershipData.Members.Add(member);
             alliance.Note.MembersCount = alliance.Data.MembershipData.Members.Count;
             alliance.Data.Revision++;
@@ -408,7 +408,7 @@ namespace GameServerStub
                 Id = id,
                 Note = new AllianceNote
                 {
-                    Id = id, OwnerUserId = UserId, Name = input.Name.Trim(), ShortName = input.ShortName.Trim(), Logo = input.Flag,
+                    Id = id, OwnerUserId = _user.Id, Name = input.Name.Trim(), ShortName = input.ShortName.Trim(), Logo = input.Flag,
                     MembersLimit = statics.DefaultAllianceSize, Language = AllianceLanguage.English, AllianceLanguage = AllianceLanguage.English,
                     RequiredMemberLevel = statics.MinimumMemberLevel, CreationTime = now, AcademyData = new AllianceAcademyData()
                 },
@@ -475,7 +475,7 @@ namespace GameServerStub
 
         private string RadioRoomId
         {
-            get { return RadioRoomPrefix + (UserId / ChatUsersPerRadioRoom + 1); }
+            get { return RadioRoomPrefix + (_user.Id / ChatUsersPerRadioRoom + 1); }
         }
 
         private string AllianceRoomId
@@ -521,7 +521,7 @@ namespace GameServerStub
         {
             var ids = type >= RatingType.AllianceLevel
                 ? _alliances.Select(a => a.Id)
-                : _otherUsers.Select(n => n.Id).Concat(new[] { UserId });
+                : _otherUsers.Select(n => n.Id).Concat(AccountUsers().Select(user => user.Id));
             return ids.Select(id => new RatingItem { EntityId = id, Points = Points(type, id) })
                 .OrderByDescending(item => item.Points).ThenBy(item => item.EntityId).ToList();
         }

@@ -208,7 +208,7 @@ namespace GameServerStub
                     case "PostSignIn":
                         // No battles are fought here: the user's ratings are its places among the
                         // other users (GameMethods.Social.cs).
-                        return Json2.SerializeStr(new PostSignInCmd.Output { RatingResult = UserRatingsOf(UserId) });
+                        return Json2.SerializeStr(new PostSignInCmd.Output { RatingResult = UserRatingsOf(_user.Id) });
                     case "AutoRefresh":
                     {
                         var request = Json2.DeserializeStr<AutoRefreshRequestDto>(json);
