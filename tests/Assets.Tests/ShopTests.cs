@@ -1,6 +1,7 @@
 #if WEB_IN_BUILD
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Assets.Model;
 using Assets.Model.Common.Localization;
@@ -8,6 +9,13 @@ using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.AggressivePackItems;
 using Assets.ViewModel.Base.Forms.ChooseHeroForm;
+using Assets.ViewModel.Base.Forms.Dragon;
+using Assets.ViewModel.Base.Forms.Gems;
+using Assets.ViewModel.Stormfall.Forms.Dragon;
+using Assets.ViewModel.Base;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Views.Stormfall.Forms;
 using Assets.Views.Base.Forms;
 using Assets.ViewModel.Forms.Bank;
 using Assets.ViewModel.Popups;
@@ -130,6 +138,97 @@ namespace Assets.Tests
                 AppViewModel.Forms.CloseSync();
             });
             Assert.Equal(goldBefore - 100, served.Account.Resources.GoldMoney);
+        }
+
+        /// <summary>
+        /// Taps the user's building of the type, as the sector does.
+        /// </summary>
+        private void OpenBuilding(int typeId)
+        {
+            _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                {
+                    var building = user.Sector.GetActiveBuildings().First(b => b.TypeId == typeId);
+                    AppViewModel.Forms.OpenBuilding(new UserRef<SceneObject>(user, building));
+                }
+            });
+        }
+
+        [Fact]
+        public void DragonOpensAndRefreshesItsMonster()
+        {
+            DragonInfoContext form = null;
+            OpenBuilding(1000);
+            WaitFor(() => (form = Object.FindObjectOfType<DragonInfoForm>()?.Context) != null, "the dragon did not open");
+            var served = _start.Server.Methods.UserGameData;
+            var monster = served.DragonData.MonsterId;
+            DragonBattleContext battle = null;
+            _start.OnMainThread(() =>
+            {
+                form.Tabs.SelectTab((int)DragonInfoContext.Tab.Battle);
+                battle = (DragonBattleContext)form.Tabs[(int)DragonInfoContext.Tab.Battle];
+                for (var i = 0; i < 3; i++)
+                    battle.OnHit();
+            });
+            WaitFor(() => battle.IsKilled.Value, "the monster was not killed");
+            _start.OnMainThread(() =>
+            {
+                // A hit at the dead monster lands nowhere.
+                var points = battle.Points.Value;
+                battle.OnHit();
+                using (var user = AppModel.ReadUser())
+                    Assert.Equal(points, (int)user.Dragon.Points);
+                battle.OnGetReward();
+            });
+            WaitFor(() => served.DragonData.MonsterId == monster + 1, "the server did not bring the next monster");
+            _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                    Assert.Equal(monster + 1, user.Dragon.MonsterId);
+                AppViewModel.Forms.CloseSync();
+            });
+        }
+
+        [Fact]
+        public void GemIsSetIntoASlotAndTakenOut()
+        {
+            GemsFormContext form = null;
+            OpenBuilding(151);
+            WaitFor(() => (form = Object.FindObjectOfType<GemsForm>()?.Context) != null && form.Storage.CollectionGemsItems.Count > 0
+                && !form.Slots[0].SlotLocked.Value, "the gem workshop did not open");
+            var gems = _start.Server.Methods.UserGameData.GemData;
+            var stored = gems.Gems.Count;
+            _start.OnMainThread(() => form.Storage.CollectionGemsItems.First().OnClick());
+            WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.ActivateGemPopup, "no activation popup");
+            _start.OnMainThread(() => Object.FindObjectOfType<ActivateGemPopup>().Context.OnButtonClick());
+            WaitFor(() => gems.ActiveGems.Count == 1 && form.Slots[0].GemInserted.Value, "the gem was not set");
+            Assert.Equal(stored - 1, gems.Gems.Count);
+
+            // A second gem of the same kind is refused by the program's own check.
+            _start.OnMainThread(() => form.Storage.CollectionGemsItems.First().OnClick());
+            WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.ActivateGemPopup, "no activation popup");
+            _start.OnMainThread(() => Object.FindObjectOfType<ActivateGemPopup>().Context.OnButtonClick());
+            WaitFor(() => AppViewModel.ErrorAlerts.OpenedPopupType == PopupType.AlertPopup, "the second gem was not refused");
+            _start.OnMainThread(() =>
+            {
+                Object.FindObjectOfType<AlertPopup>().Context.FirstButtonClickCallback();
+                using (var user = AppModel.ReadUser())
+                    Assert.Single(user.Gem.ActiveGems);
+            });
+            Assert.Single(gems.ActiveGems);
+
+            // The slot's tap (its binding reaches the protected handler) offers the free extraction.
+            _start.OnMainThread(() => typeof(GemSlotContext).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form.Slots[0], null));
+            WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.ExtractGemPopup, "no extraction popup");
+            _start.OnMainThread(() => Object.FindObjectOfType<ExtractGemPopup>().Context.ExtractorsList.Last().Click());
+            WaitFor(() => gems.ActiveGems.Count == 0 && gems.Gems.Count == stored, "the gem was not taken out");
+            _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                    Assert.Equal(stored, user.Gem.Gems.Count);
+                AppViewModel.Forms.CloseSync();
+            });
         }
     }
 }

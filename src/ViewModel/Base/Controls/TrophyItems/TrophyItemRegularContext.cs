@@ -111,10 +111,16 @@ namespace Assets.ViewModel.Base.Controls.TrophyItems
         }
 
         /// <summary>
-        /// Only troop rewards open a detail form; every other kind ignores clicks.
+        /// Troop rewards open a detail form and a gem goes to the selection its storage gave; every
+        /// other kind ignores clicks.
         /// </summary>
         public void OnClick()
         {
+            if (TrophyType.Value == (int)Types.Gem && _params.OnGemSelected != null)
+            {
+                _params.OnGemSelected(_params.GemId, _params.TypeId, _params.GemLevel);
+                return;
+            }
             if (TrophyType.Value != (int)Types.Troops)
                 return;
             AppViewModel.Popups.CloseAllPopups();

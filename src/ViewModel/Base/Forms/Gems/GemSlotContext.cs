@@ -41,6 +41,8 @@ namespace Assets.ViewModel.Base.Forms.Gems
         protected override void Subscribe(UserReadContext user)
         {
             Subscriber.Enable(user.Gem.OnChanged);
+            // A gem set into a slot is told by its own event.
+            Subscriber.Enable(user.Gem.OnStateChanged);
         }
 
         protected override void Refresh(UserReadContext user)

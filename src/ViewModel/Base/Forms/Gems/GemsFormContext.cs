@@ -1,4 +1,7 @@
+using System;
+using System.Linq;
 using Assets.Model.Gameplay;
+using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
 
@@ -23,11 +26,16 @@ namespace Assets.ViewModel.Base.Forms.Gems
 
         public readonly IntProperty TabIndex = new IntProperty();
         public readonly GemsStorageControlContext Storage = new GemsStorageControlContext();
+        public readonly Collection<GemSlotContext> Slots = new Collection<GemSlotContext>();
 
         public GemsFormContext()
         {
             TabIndex.OnChange += OnTabChange;
+            Slots.Set(Enumerable.Range(0, SlotsCount).Select(id => new GemSlotContext { Id = id }));
         }
+
+        // As many as ActivateGemCmd allows active gems.
+        private const int SlotsCount = 3;
 
         protected override void Refresh(UserReadContext user)
         {
@@ -50,8 +58,18 @@ namespace Assets.ViewModel.Base.Forms.Gems
             {
                 StorageState = CurrentState.TabToOpen == Tab.Activation
                     ? GemsStorageControlContext.State.Activation
-                    : GemsStorageControlContext.State.Crafting
+                    : GemsStorageControlContext.State.Crafting,
+                GemSeletedAction = CurrentState.TabToOpen == Tab.Activation ? OnGemSelected : (Action<long, int, int>)null
             });
+        }
+
+        /// <summary>
+        /// A gem picked for activation goes to the first open slot that holds none.
+        /// </summary>
+        private void OnGemSelected(long gemId, int typeId, int level)
+        {
+            var slot = Slots.FirstOrDefault(s => !s.SlotLocked.Value && !s.GemInserted.Value);
+            AppViewModel.Popups.Open(PopupType.ActivateGemPopup, new ActivateGemPopupContext.State { GemId = gemId, SlotId = slot != null ? slot.Id : -1 });
         }
     }
 }
