@@ -64,6 +64,8 @@ namespace GameServerStub
             UserCommand<BuyBlackMarketItemCmd.Input, BuyBlackMarketItemCmd.Output>("BlackMarket.BuyItem", (user, input) =>
             {
                 var item = MarketItem(input.Id);
+                if (item.Price == null)
+                    throw new ServerFault(ErrorCode.BlackMarket_ItemCannotBeBought, "Not for sale");
                 int count = input.Count ?? 1;
                 var price = Resources.Scale(item.Price, count);
                 Pay(user, price);

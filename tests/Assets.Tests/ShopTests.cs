@@ -6,7 +6,6 @@ using System.Threading;
 using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.AggressivePackItems;
 using Assets.ViewModel.Base.Forms.ChooseHeroForm;
 using Assets.ViewModel.Base.Forms.Dragon;
@@ -17,7 +16,10 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Views.Stormfall.Forms;
 using Assets.Views.Base.Forms;
+using Assets.Views.Base.Controls.MainScene.Buttons;
+using Assets.Views.NGUI.Controls;
 using Assets.ViewModel.Forms.Bank;
+using Assets.ViewModel.Forms.Virality;
 using Assets.ViewModel.Popups;
 using Assets.Views.Base.Popups;
 using Assets.Views.Forms;
@@ -75,24 +77,39 @@ namespace Assets.Tests
             WaitFor(() => AppViewModel.Alerts.OpenedPopupType == null, "the refusal stayed open");
         }
 
+        /// <summary>
+        /// The top menu's bank lists the store's products and the pack; buying either ends at the
+        /// store's refusal. While the stand-in runs a treasure hunt for the user, the program shows
+        /// the treasure box in the bank's place (FormsHelper.IsBankCanBeShown).
+        /// </summary>
         [Fact]
         public void BankListsTheStoreProductsAndTheStoreRefusesAPurchase()
         {
             double goldBefore = 0;
+            var hunt = false;
             _start.OnMainThread(() =>
             {
                 goldBefore = ClientGold();
-                new HeaderResourcesContext().OnBank();
+                using (var user = AppModel.ReadUser())
+                    hunt = user.GlobalEvents.Treasure != null && user.GlobalEvents.GiftDiscount == null;
+                Object.FindObjectOfType<HeaderResourcesView>().Context.OnBank();
             });
-            BankContext bank = null;
-            WaitFor(() => (bank = Object.FindObjectOfType<BankForm>()?.Context) != null && bank.BankItems.Count > 0, "the bank did not open");
-            _start.OnMainThread(() => Assert.True(bank.ShowAggressivePack.Value));
-            AssertStoreRefuses(() => bank.BankItems.First().OnClickBuy());
+            if (hunt)
+            {
+                WaitFor(() => Object.FindObjectOfType<TreasureBoxForm>()?.IsOpened == true, "the treasure box did not open in the bank's place");
+            }
+            else
+            {
+                BankContext bank = null;
+                WaitFor(() => (bank = Object.FindObjectOfType<BankForm>()?.Context) != null && bank.BankItems.Count == 3, "the bank did not open");
+                _start.OnMainThread(() => Assert.True(bank.ShowAggressivePack.Value));
+                AssertStoreRefuses(() => bank.BankItems.First().OnClickBuy());
+            }
 
-            _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.AggressivePacksForm));
-            AggressivePacksFormContext packs = null;
-            WaitFor(() => (packs = Object.FindObjectOfType<AggressivePacksForm>()?.Context) != null && packs.Items.Count == 1, "the packs did not open");
-            AssertStoreRefuses(() => packs.Items.First().OnGetPack());
+            _start.OnMainThread(() => Object.FindObjectOfType<AggressivePackButtonView>().Context.OnClick());
+            AggressivePackFormContext pack = null;
+            WaitFor(() => (pack = Object.FindObjectOfType<AggressivePackItemsForm>()?.Context) != null && pack.AggressivePack.Price.Value != null, "the pack did not open");
+            AssertStoreRefuses(() => pack.AggressivePack.OnGetPack());
             _start.OnMainThread(() =>
             {
                 Assert.Equal(goldBefore, ClientGold());
@@ -229,6 +246,37 @@ namespace Assets.Tests
                     Assert.Equal(stored, user.Gem.Gems.Count);
                 AppViewModel.Forms.CloseSync();
             });
+        }
+
+        [Fact]
+        public void ViralityRewardIsClaimedAndFacebookGiftsNeedASignIn()
+        {
+            ViralityContext form = null;
+            OpenBuilding(850);
+            WaitFor(() => (form = Object.FindObjectOfType<ViralityForm>()?.Context) != null, "the logistics center did not open");
+
+            // The gifts go through Facebook, where nobody is signed in.
+            _start.OnMainThread(() => form.TabIndex.Set((int)Tab.Gifts));
+            WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "no 'not logged in'");
+            _start.OnMainThread(() =>
+            {
+                var alert = Object.FindObjectOfType<AlertPopup>().Context;
+                Assert.Equal(Localizer.Instance.Localize("common-facebook-notLoggedIn"), alert.Message.Value);
+                alert.FirstButtonClickCallback();
+            });
+            WaitFor(() => form.TabIndex.Value == (int)Tab.ViralityInfo && form.ViralityInfoTab.FirstInfoBlock.CanGetReward.Value, "no reward to claim");
+
+            var served = _start.Server.Methods.UserGameData;
+            var goldBefore = served.Account.Resources.GoldMoney;
+            double clientGold = 0;
+            _start.OnMainThread(() =>
+            {
+                clientGold = ClientGold();
+                form.ViralityInfoTab.FirstInfoBlock.OnGetRewardClick();
+            });
+            WaitFor(() => served.Account.Resources.GoldMoney == goldBefore + 50, "the server gave no reward");
+            WaitFor(() => ClientGold() == clientGold + 50 && !form.ViralityInfoTab.FirstInfoBlock.CanGetReward.Value, "the reward did not reach the client");
+            _start.OnMainThread(() => AppViewModel.Forms.CloseSync());
         }
     }
 }
