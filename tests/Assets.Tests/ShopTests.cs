@@ -19,11 +19,14 @@ using Assets.Views.Base.Forms;
 using Assets.Views.Base.Controls.MainScene.Buttons;
 using Assets.Views.NGUI.Controls;
 using Assets.ViewModel.Forms.Bank;
+using Assets.ViewModel.Forms.BlackMarket;
+using Assets.Views.Controls.MainScene.Navigation;
 using Assets.ViewModel.Forms.Virality;
 using Assets.ViewModel.Popups;
 using Assets.Views.Base.Popups;
 using Assets.Views.Forms;
 using Assets.Views.Popups;
+using MissingGoldMoneyPopup = Assets.Views.Popups.MissingGoldMoneyPopup;
 using Xunit;
 using AppViewModel = Assets.ViewModel.AppViewModel;
 using Object = UnityEngine.Object;
@@ -38,6 +41,8 @@ namespace Assets.Tests
         public ShopTests(StartFixture start)
         {
             _start = start;
+            // The tutorial starts on the main scene's first frames and closes what is open then.
+            WaitFor(() => AppViewModel.MainScene.TryGetContext() != null && AppViewModel.MainScene.TryGetContext().Wizard.Initialized, "the tutorial did not start");
         }
 
         /// <summary>
@@ -277,6 +282,72 @@ namespace Assets.Tests
             WaitFor(() => served.Account.Resources.GoldMoney == goldBefore + 50, "the server gave no reward");
             WaitFor(() => ClientGold() == clientGold + 50 && !form.ViralityInfoTab.FirstInfoBlock.CanGetReward.Value, "the reward did not reach the client");
             _start.OnMainThread(() => AppViewModel.Forms.CloseSync());
+        }
+
+        private BlackMarketContext OpenBlackMarket()
+        {
+            BlackMarketContext market = null;
+            _start.OnMainThread(() => Object.FindObjectOfType<BottomMenuView>().Context.OnShowBlackMarketClick());
+            WaitFor(() => (market = Object.FindObjectOfType<BlackMarketForm>()?.Context) != null && market.Items.MoneyKitCollection.Count > 0, "the black market did not open");
+            return market;
+        }
+
+        /// <summary>
+        /// Confirms the open purchase confirmation, as its OK button does.
+        /// </summary>
+        private void ConfirmPurchase()
+        {
+            WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.PurchaseConfirmationPopup, "no purchase confirmation");
+            _start.OnMainThread(() => Object.FindObjectOfType<PurchaseConfirmationPopup>().Context.OnClick());
+        }
+
+        [Fact]
+        public void BlackMarketKitIsBoughtWithGoldAndUsedAndMissingGoldOffersTheBank()
+        {
+            var market = OpenBlackMarket();
+            var served = _start.Server.Methods.UserGameData;
+            BlackMarketItemContext kit = null, dear = null;
+            double gold = 0, money = 0;
+            _start.OnMainThread(() =>
+            {
+                kit = market.Items.MoneyKitCollection.First(k => k.Id == 2080);
+                dear = market.Items.MoneyKitCollection.First(k => k.Id == 2099);
+                gold = ClientGold();
+                using (var user = AppModel.ReadUser())
+                    money = user.Resources.Raw.Money;
+                dear.OnBuyButtonClick();
+            });
+            // More gold than the user holds: the mini bank offers the bank for the missing gold.
+            WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.MissingGoldMoneyPopup, "no mini bank for the missing gold");
+            _start.OnMainThread(() =>
+            {
+                var missing = Object.FindObjectOfType<MissingGoldMoneyPopup>().Context;
+                Assert.Equal(5000 - gold, missing.MissingResources.Resources.GoldMoney);
+                Assert.Equal(Localizer.Instance.Localize("forms-common-buttonToBank"), missing.ButtonText.Value);
+                missing.ClosePopup();
+                kit.OnBuyButtonClick();
+            });
+            ConfirmPurchase();
+            WaitFor(() => served.BlackMarketData.BlackMarketItems.Any(i => (int)i.Id == 2080), "the server did not sell the kit");
+            Assert.Equal(gold - 20, served.Account.Resources.GoldMoney);
+            // The kits' list is made anew on each refresh.
+            WaitFor(() => (kit = market.Items.MoneyKitCollection.First(k => k.Id == 2080)).IsBought.Value, "the kit is not shown as bought");
+            _start.OnMainThread(() =>
+            {
+                Assert.Equal(gold - 20, ClientGold());
+                kit.OnUseItem();
+            });
+            WaitFor(() => served.BlackMarketData.BlackMarketItems.All(i => (int)i.Id != 2080), "the server did not use the kit");
+            Assert.Equal(money + 300, served.Account.Resources.Money, 0);
+            _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(0, user.BlackMarket.GetItemsCount(2080));
+                    Assert.Equal(money + 300, user.Resources.Raw.Money, 0);
+                }
+                AppViewModel.Forms.CloseSync();
+            });
         }
     }
 }
