@@ -22,11 +22,14 @@ using Assets.ViewModel.Forms.Bank;
 using Assets.ViewModel.Forms.BlackMarket;
 using Assets.Views.Controls.MainScene.Navigation;
 using Assets.ViewModel.Forms.Virality;
+using Assets.ViewModel.Forms.VipStatus;
+using Assets.Views.Base.Controls.MainScene;
 using Assets.ViewModel.Popups;
 using Assets.Views.Base.Popups;
 using Assets.Views.Forms;
 using Assets.Views.Popups;
 using MissingGoldMoneyPopup = Assets.Views.Popups.MissingGoldMoneyPopup;
+using VipLevelUpPopup = Assets.Views.Popups.VipLevelUpPopup;
 using Xunit;
 using AppViewModel = Assets.ViewModel.AppViewModel;
 using Object = UnityEngine.Object;
@@ -348,6 +351,59 @@ namespace Assets.Tests
                 }
                 AppViewModel.Forms.CloseSync();
             });
+        }
+
+        /// <summary>
+        /// The top menu's VIP opens the status; activating it leads to the black market, where VIP
+        /// points are bought into the user's items; used from there (the black market's own items),
+        /// they raise the VIP level, which starts the VIP state. The my-items button then opens the
+        /// user's items. An activator can't be bought while the state runs.
+        /// </summary>
+        [Fact]
+        public void VipIsActivatedWithPointsUsedFromTheUsersItems()
+        {
+            VipStatusContext status = null;
+            _start.OnMainThread(() => Object.FindObjectOfType<VipNavigationView>().Context.OnVipButtonClick());
+            WaitFor(() => (status = Object.FindObjectOfType<VipStatusForm>()?.Context) != null && status.VipInfoControl.Enabled, "the VIP status did not open");
+            _start.OnMainThread(() => status.VipInfoControl.ActivateStatusHandler());
+            BlackMarketContext market = null;
+            WaitFor(() => (market = Object.FindObjectOfType<BlackMarketForm>()?.Context) != null && market.Items.VipPoints.Count > 0, "the black market offers no VIP points");
+            var served = _start.Server.Methods.UserGameData;
+            double gold = served.Account.Resources.GoldMoney;
+            _start.OnMainThread(() => market.Items.VipPoints.First().OnBuyButtonClick());
+            ConfirmPurchase();
+            WaitFor(() => served.BlackMarketData.BlackMarketItems.Any(i => (int)i.Id == 601), "the server did not sell the points");
+            Assert.Equal(gold - 10, served.Account.Resources.GoldMoney);
+
+            _start.OnMainThread(() => market.TabIndex.Set((int)BlackMarketContext.Tab.OwnItems));
+            WaitFor(() => market.OwnItems.VipPointsCollection.Count == 1, "the points are not among the user's items");
+            _start.OnMainThread(() => market.OwnItems.VipPointsCollection.First().OnUseItem());
+            WaitFor(() => served.VipData.ActiveState != null, "the server did not start the VIP state");
+            Assert.Equal(1, served.VipData.VipLevel);
+            WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.VipLevelUpPopup, "the new VIP level was not shown");
+            _start.OnMainThread(() =>
+            {
+                Object.FindObjectOfType<VipLevelUpPopup>().Context.ClosePopup();
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(1, user.Vip.VipLevel);
+                    Assert.NotNull(user.Vip.ActiveState);
+                }
+                market.TabIndex.Set((int)BlackMarketContext.Tab.Items);
+            });
+            WaitFor(() => market.Items.VipActivators.Count > 0, "no activators at the first VIP level");
+            _start.OnMainThread(() => market.Items.VipActivators.First().OnBuyButtonClick());
+            WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "an activator was offered while VIP runs");
+            _start.OnMainThread(() =>
+            {
+                var alert = Object.FindObjectOfType<AlertPopup>().Context;
+                Assert.Equal(Localizer.Instance.Localize("forms-blackMarket-buyVipActivator-message-activationInProgress"), alert.Message.Value);
+                alert.FirstButtonClickCallback();
+                AppViewModel.Forms.CloseSync();
+                Object.FindObjectOfType<MyItemsButtonView>().Context.OnClick();
+            });
+            WaitFor(() => Object.FindObjectOfType<StormfallMyItemsForm>()?.IsOpened == true, "my items did not open");
+            _start.OnMainThread(() => AppViewModel.Forms.CloseSync());
         }
     }
 }

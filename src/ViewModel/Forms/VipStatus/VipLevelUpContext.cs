@@ -23,9 +23,9 @@ using Assets.ViewModel.Base;
 
         protected override void Set()
         {
-            // The tier is read from the user on every Set, and the static tier info is then looked
-            // up for that value.
-            using (var userContext = AppModel.ReadUser())
+            // The tier is read from the user on every Set (through the context of the refresh that
+            // opens the popup, if any), and the static tier info is then looked up for that value.
+            using (var userContext = AppModel.ReadUserOrUseCurrent())
             {
                 Level.Set(userContext.Vip.VipLevel);
             }
@@ -190,9 +190,12 @@ using Assets.ViewModel.Base;
                             });
         }
 
+        /// <summary>
+        /// Closed through the manager that opened it: the main scene opens it among the alerts.
+        /// </summary>
         public void ClosePopup()
         {
-            AppViewModel.Popups.Close(PopupType.VipLevelUpPopup);
+            Close();
         }
     }
 }
