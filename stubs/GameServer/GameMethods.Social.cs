@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Model.Base.Gameplay.Alliances.Cities.Commands;
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.Alliances;
@@ -42,6 +43,18 @@ namespace GameServerStub
         private List<StandInAlliance> _alliances;
         private Dictionary<string, List<ChatMessage>> _chatRooms;
         private long _lastChatMessageId;
+
+        /// <summary>
+        /// An alliance as the stand-in holds it now (null for an unknown id).
+        /// </summary>
+        public AllianceGameData AllianceGameData(long allianceId)
+        {
+            lock (_lock)
+            {
+                var alliance = _alliances.FirstOrDefault(a => a.Id == allianceId);
+                return alliance == null ? null : alliance.Data;
+            }
+        }
 
         partial void RegisterSocial()
         {
@@ -100,10 +113,7 @@ namespace GameServerStub
                     throw new ServerFault(ErrorCode.Alliance_UserAlreadyInAlliance, "User is already in alliance");
                 if (_alliances.Any(a => string.Equals(a.Note.Name, input.Name.Trim(), StringComparison.OrdinalIgnoreCase)))
                     throw new ServerFault(ErrorCode.Alliance_NameAlreadyTaken, "Alliance name is taken");
-                var price = Resources.FromGoldMoney(allianceData.AllianceCreationGoldMoneyPrice);
-                if (!user.Account.Resources.CanSubstract(price))
-                    throw new ServerFault(ErrorCode.Generic_NotEnoughResources, "Not enough resources");
-                user.Account.Resources.Substract(price);
+                Pay(user, Resources.FromGoldMoney(allianceData.AllianceCreationGoldMoneyPrice));
 
                 var alliance = NewAlliance(user, input);
                 _alliances.Add(alliance);
@@ -120,7 +130,7 @@ namespace GameServerStub
                     Name = alliance.Note.Name,
                     AllianceData = alliance.Data,
                     UserNotes = MemberNotes(alliance),
-                    RatingLevelPos = Place(RatingType.AllianceLevel, alliance.Id),
+                    RatingLevelPos = Place(RatingType.AllianceLevel, alliance.Id) - 1,
                     RatingValue = Points(RatingType.AllianceLevel, alliance.Id)
                 };
             });
@@ -133,9 +143,15 @@ namespace GameServerStub
                     Name = alliance.Note.Name,
                     GameData = alliance.Data,
                     KnownAlliances = alliance.Data.KnownAllianceData.KnownAlliances,
-                    RatingLevelPos = Place(RatingType.AllianceLevel, alliance.Id),
+                    RatingLevelPos = Place(RatingType.AllianceLevel, alliance.Id) - 1,
                     RatingValue = Points(RatingType.AllianceLevel, alliance.Id)
                 };
+            });
+            // The stand-in's alliances hold no city on the map, so the client keeps what it has.
+            GameCommand<GetAllianceCityCmd.Input, Assets.Model.Gameplay.Locations.Location>("GetAllianceCity", input =>
+            {
+                FindAlliance(input.AllianceId);
+                return null;
             });
             GameCommand<FindAppropriateAlliancesCmd.Input, FindAppropriateAlliancesCmd.Output>("Alliance.FindAppropriateAlliances", input =>
             {
@@ -174,7 +190,7 @@ namespace GameServerStub
                 var request = new UserAllianceRequest { AllianceId = alliance.Id, Date = DateTime.UtcNow };
                 user.AllianceData.Requests.Add(request);
                 (membership.RequestsReceived ?? (membership.RequestsReceived = new List<AllianceRequest>()))
-                    .Add(new AllianceRequest { UserId = UserId, Date = request.Date });
+                    .Add(new AllianceRequest { UserId = _user.Id, Date = request.Date });
                 return new AddAllianceRequestCmd.Output { AllianceRequest = request };
             });
             // The client only clears its notification: the membership comes with the whole user.
@@ -187,7 +203,7 @@ namespace GameServerStub
                 var alliance = FindAlliance(allianceId);
                 user.AllianceData.Invitations.RemoveAll(i => i.AllianceId == allianceId);
                 if (alliance.Data.MembershipData.InvitationsSent != null)
-                    alliance.Data.MembershipData.InvitationsSent.RemoveAll(i => i.UserId == UserId);
+                    alliance.Data.MembershipData.InvitationsSent.RemoveAll(i => i.UserId == _user.Id);
                 Join(user, alliance, AllianceMemberRankId.Recruit);
                 return null;
             }, true);
@@ -232,7 +248,7 @@ namespace GameServerStub
                 AddMessage(_user.GameData, new MessageBody
                 {
                     TypeId = MessageTypeId.AllianceGlobalMessage, Time = now, Text = input.Text,
-                    UserIdFrom = UserId, AllianceId = alliance.Id, AllianceRankId = rank
+                    UserIdFrom = _user.Id, AllianceId = alliance.Id, AllianceRankId = rank
                 });
                 _revision++;
                 return new SendAllianceMessageCmd.Output
@@ -280,7 +296,7 @@ namespace GameServerStub
                 {
                     Id = ++_lastChatMessageId,
                     Time = DateTime.UtcNow,
-                    UserId = UserId,
+                    UserId = _user.Id,
                     UserName = _user.GameData.Sector.Name,
                     Text = input.Message
                 });
@@ -309,13 +325,7 @@ namespace GameServerStub
                     AllianceOwners = AllUserNotes().Where(n => alliances.Any(a => a.Note.OwnerUserId == n.Id)).ToList()
                 };
             });
-            GameCommand<long, UserRatingsOutput>("Rating.GetUserRatingsWithPosition", userId => new UserRatingsOutput
-            {
-                AttackerRating = UserRating(RatingType.UserAttacker, userId),
-                DefenderRating = UserRating(RatingType.UserDefender, userId),
-                RobberRating = UserRating(RatingType.UserRobber, userId),
-                RaidsRating = UserRating(RatingType.UserRaids, userId)
-            });
+            GameCommand<long, UserRatingsOutput>("Rating.GetUserRatingsWithPosition", UserRatingsOf);
         }
 
         #region Alliances
@@ -361,7 +371,7 @@ namespace GameServerStub
         /// </summary>
         private AllianceMemberRankId RequireRank(StandInAlliance alliance, AllianceMemberRankId lowest)
         {
-            var member = alliance.Data.MembershipData.Members.First(m => m.UserId == UserId);
+            var member = alliance.Data.MembershipData.Members.First(m => m.UserId == _user.Id);
             if (member.RankId > lowest)
                 throw new ServerFault(ErrorCode.Alliance_LowMemberRank, "Rank " + member.RankId + " may not do this");
             return member.RankId;
@@ -370,7 +380,7 @@ namespace GameServerStub
         private AllianceMember Join(UserGameData user, StandInAlliance alliance, AllianceMemberRankId rank)
         {
             var now = DateTime.UtcNow;
-            var member = new AllianceMember { UserId = UserId, RankId = rank, JoinDate = now, LastVisitDate = now, MapPos = user.MapPos };
+            var member = new AllianceMember { UserId = _user.Id, RankId = rank, JoinDate = now, LastVisitDate = now, MapPos = user.MapPos };
             alliance.Data.MembershipData.Members.Add(member);
             alliance.Note.MembersCount = alliance.Data.MembershipData.Members.Count;
             alliance.Data.Revision++;
@@ -398,9 +408,9 @@ namespace GameServerStub
                 Id = id,
                 Note = new AllianceNote
                 {
-                    Id = id, OwnerUserId = UserId, Name = input.Name.Trim(), ShortName = input.ShortName.Trim(), Logo = input.Flag,
+                    Id = id, OwnerUserId = _user.Id, Name = input.Name.Trim(), ShortName = input.ShortName.Trim(), Logo = input.Flag,
                     MembersLimit = statics.DefaultAllianceSize, Language = AllianceLanguage.English, AllianceLanguage = AllianceLanguage.English,
-                    RequiredMemberLevel = statics.MinimumMemberLevel, CreationTime = now
+                    RequiredMemberLevel = statics.MinimumMemberLevel, CreationTime = now, AcademyData = new AllianceAcademyData()
                 },
                 Data = new AllianceGameData
                 {
@@ -415,6 +425,7 @@ namespace GameServerStub
                     KnownAllianceData = new KnownAllianceData { KnownAlliances = new List<KnownAlliance>(), KnownAllianceRequests = new List<KnownAllianceRequest>() },
                     TowerData = new AllianceTowerData { OccupiedTowerIds = new List<long>() },
                     AchievementData = new AllianceAchievementData { Achievements = new List<AllianceAchievement>() },
+                    AcademyData = new AllianceAcademyData(),
                     PermissionData = new AlliancePermissionData { PermissionByRank = new Dictionary<AllianceMemberRankId, AlliancePermissionType>(statics.PermissionByRank) },
                     AllianceCityData = new Assets.Model.Base.Gameplay.Alliances.Cities.Data.AllianceCityData(),
                     Missions = missions
@@ -464,7 +475,7 @@ namespace GameServerStub
 
         private string RadioRoomId
         {
-            get { return RadioRoomPrefix + (UserId / ChatUsersPerRadioRoom + 1); }
+            get { return RadioRoomPrefix + (_user.Id / ChatUsersPerRadioRoom + 1); }
         }
 
         private string AllianceRoomId
@@ -510,7 +521,7 @@ namespace GameServerStub
         {
             var ids = type >= RatingType.AllianceLevel
                 ? _alliances.Select(a => a.Id)
-                : _otherUsers.Select(n => n.Id).Concat(new[] { UserId });
+                : _otherUsers.Select(n => n.Id).Concat(AccountUsers().Select(user => user.Id));
             return ids.Select(id => new RatingItem { EntityId = id, Points = Points(type, id) })
                 .OrderByDescending(item => item.Points).ThenBy(item => item.EntityId).ToList();
         }
@@ -523,9 +534,23 @@ namespace GameServerStub
                 && points.TryGetValue(id.ToString(), out value) ? value : 0;
         }
 
+        /// <summary>
+        /// The place counted from 1 (an alliance's rating position is sent counted from 0).
+        /// </summary>
         private int Place(RatingType type, long id)
         {
             return Ranked(type).FindIndex(item => item.EntityId == id) + 1;
+        }
+
+        private UserRatingsOutput UserRatingsOf(long userId)
+        {
+            return new UserRatingsOutput
+            {
+                AttackerRating = UserRating(RatingType.UserAttacker, userId),
+                DefenderRating = UserRating(RatingType.UserDefender, userId),
+                RobberRating = UserRating(RatingType.UserRobber, userId),
+                RaidsRating = UserRating(RatingType.UserRaids, userId)
+            };
         }
 
         private UserRating UserRating(RatingType type, long userId)
