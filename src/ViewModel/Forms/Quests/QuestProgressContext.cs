@@ -85,8 +85,9 @@ namespace Assets.ViewModel.Forms.Quests
         /// </summary>
         protected override void Subscribe(UserReadContext user)
         {
+            // No quest is set (a list's empty recommended row) or the quest is gone.
             var questState = _questStateRef.Get(user);
-            if (questState.Completions == null
+            if (questState == null || questState.Completions == null
                 && questState.PrototypeId != 200184)
                 return;
 
@@ -121,7 +122,7 @@ namespace Assets.ViewModel.Forms.Quests
         protected override void Refresh(UserReadContext user)
         {
             var questState = _questStateRef.Get(user);
-            if (questState.Completions == null)
+            if (questState == null || questState.Completions == null)
                 return;
 
             var questCompletion = questState.Completions[0];
