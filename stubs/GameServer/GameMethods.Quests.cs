@@ -29,14 +29,20 @@ namespace GameServerStub
 {
     public sealed partial class GameMethods
     {
+        private List<Quest> _signedInQuests;
+
         partial void RegisterQuests()
         {
             _signInParts.Add(result =>
             {
                 if (result.IsNewUser)
                     StartQuestEvents(result.User.GameData.QuestData, result.ServerTime);
-                result.Quests = _data.Quests ?? new List<Quest>();
-                result.LastGlobalMessages = _data.GlobalMessages ?? new List<GlobalMessage>();
+                // The list every area adds its quests to: the quests the user's states name.
+                _signedInQuests = result.Quests;
+                if (_data.Quests != null)
+                    result.Quests.AddRange(_data.Quests);
+                if (_data.GlobalMessages != null)
+                    result.LastGlobalMessages.AddRange(_data.GlobalMessages);
             });
 
             UserCommand<AddCompletedWizardCmd.Input, Void>("AddCompletedWizard", (user, input) =>
@@ -75,16 +81,19 @@ namespace GameServerStub
             // What the client saw done: the stand-in checks each quest in progress against its copy
             // of the user and the code the client names.
             UserCommand<TryCompleteQuestCmd.Input, bool>("TryCompleteQuest", (user, input) =>
-                user.QuestData.OpenedStates.Where(s => s.StateId == QuestStateId.InProgress).ToList()
-                    .Count(state => TryCompleteUserQuest(user, state, input)) > 0, true);
+            {
+                // The client finished a building at its time: the stand-in's copy finishes it too.
+                foreach (var so in user.Sector.SectorScene.SceneObjects)
+                    FinishIfDue(so, DateTime.UtcNow);
+                return user.QuestData.OpenedStates.Where(s => s.StateId == QuestStateId.InProgress).ToList()
+                    .Count(state => TryCompleteUserQuest(user, state, input)) > 0;
+            }, true);
             UserCommand<BuyBoostCmd.Input, BuyBoostCmd.Output>("BuyBoost.DailyQuest", (user, input) =>
             {
                 var state = UserQuestState(user, (int)input.ObjectId.GetValueOrDefault());
                 if (state.StateId != QuestStateId.InProgress)
                     throw new ServerFault(ErrorCode.Boost_ObjectNotFoundOrNotConstructing, "Quest not in progress");
-                if (input.Price == null || !user.Account.Resources.CanSubstract(input.Price))
-                    throw new ServerFault(ErrorCode.Generic_NotEnoughResources, "Not enough resources");
-                user.Account.Resources.Substract(input.Price);
+                Pay(user, input.Price);
                 CompleteUserQuest(state);
                 return new BuyBoostCmd.Output { Price = input.Price };
             }, true);
@@ -103,14 +112,12 @@ namespace GameServerStub
             UserCommand<OpenTreasureBoxCmd.Input, bool>("OpenTreasureBox", (user, input) =>
             {
                 var state = user.QuestData.OpenedStates.FirstOrDefault(s => s.PrototypeId == input.PrototypeId
-                    && QuestOf(s.QuestId).CategoryId == QuestCategoryId.Treasure);
+                    && IsQuestOf(s, QuestCategoryId.Treasure));
                 if (state == null || input.BoxId < 1)
                     throw new ServerFault(ErrorCode.Treasure_InvalidBoxRequest, "No such treasure box");
-                if (state.StateId == QuestStateId.Completed)
-                    throw new ServerFault(ErrorCode.Treasure_OpenedBoxesLimitReached, "The box is already opened");
-                var bonuses = state.Bonuses ?? QuestOf(state.QuestId).Bonuses;
-                GiveQuestPrize(user, bonuses.Resources, bonuses.Experience, bonuses.SkillPoints, bonuses.BlackMarketItems);
-                CompleteUserQuest(state);
+                // One box an event: its prize is given and the event is over for the user.
+                GiveQuestPrize(user, state.Bonuses ?? QuestOf(state.QuestId).Bonuses);
+                user.QuestData.OpenedStates.Remove(state);
                 return true;
             }, true);
             UserCommand<GiveLoyaltyProgramPrizeCmd.Input, GiveLoyaltyProgramPrizeCmd.Output>("LoyalityProgramManager.GiveLoyalityProgramPrize", (user, input) =>
@@ -171,7 +178,7 @@ namespace GameServerStub
             });
             GameCommand<int, GetTournamentRatingBonusesCmd.Output>("Rating.GetTournamentRatingBonuses", prototypeId =>
             {
-                var quest = _data.Quests.FirstOrDefault(q => q.PrototypeId == prototypeId && q.StatisticsWeights != null);
+                var quest = (_signedInQuests ?? new List<Quest>()).FirstOrDefault(q => q.PrototypeId == prototypeId && q.StatisticsWeights != null);
                 if (quest == null)
                     throw new ServerFault(ErrorCode.Rating_NotAvailable, "No tournament " + prototypeId);
                 return new GetTournamentRatingBonusesCmd.Output
@@ -224,12 +231,18 @@ namespace GameServerStub
             }
         }
 
+        /// <summary>
+        /// The quest a state names, from those the last sign-in handed the client; null when none.
+        /// </summary>
         private Quest QuestOf(int questId)
         {
-            var quest = _data.Quests == null ? null : _data.Quests.FirstOrDefault(q => q.Id == questId);
-            if (quest == null)
-                throw new ServerFault(ErrorCode.Generic_ObjectTypeNotFound, "No quest " + questId);
-            return quest;
+            return _signedInQuests == null ? null : _signedInQuests.FirstOrDefault(q => q.Id == questId);
+        }
+
+        private bool IsQuestOf(QuestState state, QuestCategoryId category)
+        {
+            var quest = QuestOf(state.QuestId);
+            return quest != null && quest.CategoryId == category;
         }
 
         private static QuestState UserQuestState(UserGameData user, int questId)
@@ -251,17 +264,25 @@ namespace GameServerStub
             if (state.StateId == QuestStateId.Completed && (state.Completions ?? new List<QuestCompletion>())
                     .All(c => c.StateId == QuestCompletionStateId.Completed || c.Daily != null))
             {
-                var bonuses = state.Bonuses ?? quest.Bonuses;
-                if (selectedBonusIds != null && quest.SelectableBonuses != null)
+                var bonuses = state.Bonuses ?? (quest == null ? null : quest.Bonuses);
+                if (selectedBonusIds != null && quest != null && quest.SelectableBonuses != null)
                 {
                     var chosen = quest.SelectableBonuses.SelectMany(s => s.Bonuses).Where(b => selectedBonusIds.Contains(b.BonusesId)).ToList();
                     if (chosen.Count == quest.SelectableBonuses.Count)
                         bonuses = chosen.Aggregate(new QuestBonuses(), (sum, b) => sum.Merge(b));
                 }
-                if (bonuses != null)
-                    GiveQuestPrize(user, bonuses.Resources, bonuses.Experience, bonuses.SkillPoints, bonuses.BlackMarketItems);
+                GiveQuestPrize(user, bonuses);
             }
             user.QuestData.OpenedStates.Remove(state);
+        }
+
+        private void GiveQuestPrize(UserGameData user, QuestBonuses bonuses)
+        {
+            if (bonuses == null)
+                return;
+            if (bonuses.Troops != null)
+                user.TroopsData.Troops.AddTroops(bonuses.Troops);
+            GiveQuestPrize(user, bonuses.Resources, bonuses.Experience, bonuses.SkillPoints, bonuses.BlackMarketItems);
         }
 
         /// <summary>
@@ -291,8 +312,8 @@ namespace GameServerStub
 
         /// <summary>
         /// Each completion in progress that the user's state meets is completed; the quest is
-        /// completed when all are. Buildings count when finished at the level asked; a client code
-        /// counts when it is the one sent.
+        /// completed when all are. Buildings count at the level asked (a construction's level is
+        /// its finished one); a client code counts when it is the one sent.
         /// </summary>
         private static bool TryCompleteUserQuest(UserGameData user, QuestState state, TryCompleteQuestCmd.Input input)
         {
@@ -304,9 +325,7 @@ namespace GameServerStub
                 bool done = false;
                 if (completion.ByBuilding != null)
                     done = user.Sector.SectorScene.SceneObjects.Count(o => o.TypeId == completion.ByBuilding.SotId && o.ConstructionInfo != null
-                        && o.ConstructionInfo.Level >= completion.ByBuilding.Level
-                        && (o.ConstructionInfo.ConstructionFinishTime == null || o.ConstructionInfo.ConstructionFinishTime <= now))
-                        >= Math.Max(1, completion.ByBuilding.CountRequired);
+                        && o.ConstructionInfo.Level >= completion.ByBuilding.Level) >= Math.Max(1, completion.ByBuilding.CountRequired);
                 else if (completion.ByClient != null)
                     done = completion.ByClient.Code == input.Code && completion.ByClient.Param == input.Param;
                 else if (completion.Daily != null)
@@ -330,7 +349,7 @@ namespace GameServerStub
         private QuestCompletion EventCompletion(QuestCategoryId category, Func<QuestCompletion, bool> kind)
         {
             var completion = _user.GameData.QuestData.OpenedStates
-                .Where(s => s.Completions != null && QuestOf(s.QuestId).CategoryId == category)
+                .Where(s => s.Completions != null && IsQuestOf(s, category))
                 .SelectMany(s => s.Completions).FirstOrDefault(kind);
             if (completion == null)
                 throw new ServerFault(category == QuestCategoryId.PvP ? ErrorCode.Rating_UserDoesntHavePvP : ErrorCode.Rating_GlobalMissionIsNotStarted, "No " + category + " running");
