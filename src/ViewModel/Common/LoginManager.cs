@@ -41,10 +41,25 @@ namespace Assets.ViewModel.Common
 					Email = login.GlobalCredentials.Email,
 					Password = login.GlobalCredentials.Password
 				};
-			else if (login.NewGuest || auth.Credentials == null)
+			else if (login.NewGuest)
+				auth.Credentials = new AuthServerUserCredentials();
+			else if (login.ClusterId != null)
+				auth.Credentials = DeviceAccount(login.ClusterId.Value) ?? auth.Credentials ?? new AuthServerUserCredentials();
+			else if (auth.Credentials == null)
 				auth.Credentials = new AuthServerUserCredentials();
 			if (login.ClusterId != null)
 				auth.Credentials.ClusterId = login.ClusterId;
+		}
+
+		/// <summary>
+		/// Continuing on a cluster resumes this device's account there (the bound one before the
+		/// guest, as the login popup shows it), with the credentials the client data keeps for it.
+		/// </summary>
+		private static AuthServerUserCredentials DeviceAccount(int clusterId)
+		{
+			var user = AppModel.Auth.GetDeviceUser(clusterId);
+			var data = AuthenticateUtils.LoadClientData();
+			return user == null || data == null || data.Accounts == null ? null : data.Accounts.Find(a => a.SocialId == user.Credentials.Id);
 		}
 	}
 }
