@@ -1,6 +1,5 @@
 #if WEB_IN_BUILD
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -11,7 +10,6 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.LoyalityProgram.Commands;
 using Assets.Model.Gameplay.Quests;
-using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Network.GameServer;
@@ -36,7 +34,6 @@ using Assets.Views.Controls.MainScene.Navigation;
 using Assets.Views.Popups;
 using Xunit;
 using Object = UnityEngine.Object;
-using QuestCompletion = Assets.Model.Base.Gameplay.Quests.Completions.QuestCompletion;
 
 namespace Assets.Tests
 {
@@ -314,22 +311,14 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// J24 treasure box: a treasure event opens on the stand-in and the client sees it with the
-        /// whole user its next quest check brings; meanwhile the bank button opens the box. A ball
-        /// is played: the prize lands on both sides and the event is over; a second play is
-        /// refused.
+        /// J24 treasure box: while the stand-in's treasure hunt runs, the bank button opens the box;
+        /// a ball is played: the prize lands on both sides and the hunt is over for the user; a
+        /// second play is refused.
         /// </summary>
         [Fact]
         public void TreasureBoxIsPlayedOnce()
         {
-            var now = DateTime.UtcNow;
-            Served.QuestData.OpenedStates.Add(new QuestState
-            {
-                QuestId = 24, PrototypeId = 300004, StateId = QuestStateId.InProgress, TimeOpened = now, TimeDeadline = now.AddDays(2),
-                Completions = new List<QuestCompletion> { new QuestCompletion() }
-            });
-            _start.OnMainThread(() => new TryCompleteQuestCmd(QuestCompletionByClientCode.None, 0).Execute());
-            WaitFor(() => TopMenuQuests.ShowTreasureBox.Value, "the treasure event");
+            WaitFor(() => TopMenuQuests.ShowTreasureBox.Value, "the treasure hunt");
             var gold = Read(u => u.Resources.Raw.GoldMoney);
             var servedGold = Served.Account.Resources.GoldMoney;
             _start.OnMainThread(() => new HeaderResourcesContext().OnBank());
