@@ -336,10 +336,12 @@ namespace Assets.Tests
         /// J25 the intro tutorial, begun for the new user: its first step points at the mine the
         /// first tutorial quest asks for; the tap opens the mine's info (a second tap on the same
         /// step does nothing), the upgrade there moves it to the boost step, and the boost ends the
-        /// construction, which completes the quest on both sides and moves it to the quests step.
+        /// construction, which completes the quest on both sides. The quests step opens the list,
+        /// the reward step's tap with the claim takes the reward on both sides, and the
+        /// recommended-quest and quest-info steps lead to the second quest's building step.
         /// </summary>
         [Fact]
-        public void IntroTutorialShowsItsStepsAndAdvancesAsTheUserBuilds()
+        public void IntroTutorialShowsItsStepsAndAdvancesAsTheUserDoesWhatTheyAsk()
         {
             _start.OnMainThread(() =>
             {
@@ -364,13 +366,32 @@ namespace Assets.Tests
             });
             var served = Served.Sector.SectorScene.SceneObjects.Single(o => o.TypeId == 102);
             WaitFor(() => served.ConstructionInfo.ConstructionFinishTime != null, "the upgrade on the server");
-            WaitFor(() => Wizard.ActiveWizard.Parameters.WizardCallback != null && Wizard.ActiveWizard.Parameters.ShowAssistant, "the boost step's hint");
-            _start.OnMainThread(() => Assert.Equal(Localizer.Instance.Localize("controls-wizardPopup-boostBuildFromBuildingInfo"), Wizard.ActiveWizard.Parameters.Text));
+            WaitFor(() => popup.ShowAssistant.Value && popup.Text.Value == Localizer.Instance.Localize("controls-wizardPopup-boostBuildFromBuildingInfo"), "the boost step");
             _start.OnMainThread(mine.BuildingInfo.UpgradeObject.OnBoostClick);
-            WaitFor(() => Wizard.ActiveWizard.Step == WizardStep.SectorNavigationQuests, "the quests step");
+            WaitFor(() => Wizard.ActiveWizard.Step == WizardStep.SectorNavigationQuests && popup.ArrowIndex.Value == (int)WizardPopupContext.ArrowType.Right, "the quests step");
             Assert.Equal(QuestStateId.Completed, Read(u => u.Quests.GetStateByPrototype(200101).StateId));
             Assert.Equal(QuestStateId.Completed, Served.QuestData.OpenedStates.Single(s => s.PrototypeId == 200101).StateId);
             Assert.Equal(2, served.ConstructionInfo.Level);
+
+            _start.OnMainThread(popup.OnClick);
+            var list = Form<QuestsContext>(FormType.QuestsForm);
+            WaitFor(() => Wizard.ActiveWizard.Step == WizardStep.Reward && !popup.ShowAssistant.Value, "the reward step");
+            var money = Read(u => u.Resources.Raw.Money);
+            var servedMoney = Served.Account.Resources.Money;
+            _start.OnMainThread(() =>
+            {
+                popup.OnClick();
+                list.QuestsCollection.First(i => i.QuestPrototypeId.Value == 200101).OnClaimReward();
+            });
+            WaitFor(() => Wizard.ActiveWizard.Step == WizardStep.PreRecommendedQuest && popup.ShowAssistant.Value, "the recommended quest's step");
+            Assert.Equal(money + 1000, Read(u => u.Resources.Raw.Money), 3);
+            _start.OnMainThread(popup.OnClick);
+            WaitFor(() => Wizard.ActiveWizard.Step == WizardStep.QuestInfo && !popup.ShowAssistant.Value, "the quest info step");
+            _start.OnMainThread(popup.OnClick);
+            // The list closed: the claims it gathered are sent.
+            WaitFor(() => Wizard.ActiveWizard.Step == WizardStep.SectorBuilding && AppViewModel.Forms.CurrentForm == null, "the second quest's building step");
+            WaitFor(() => Served.QuestData.OpenedStates.All(s => s.PrototypeId != 200101), "the reward on the server");
+            Assert.Equal(servedMoney + 1000, Served.Account.Resources.Money, 3);
             CloseAll();
         }
 
