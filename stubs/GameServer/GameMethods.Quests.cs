@@ -7,11 +7,11 @@ using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Ratings.Tournaments;
-using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Base.Gameplay.Shop.Commands;
 using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.LoyalityProgram.Commands;
+using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Gameplay.Quests;
 using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Quests.Data;
@@ -125,13 +125,13 @@ namespace GameServerStub
                 var days = user.LoyalityProgramData == null ? null : user.LoyalityProgramData.DaysWithPrize;
                 if (days == null || input.Days == null || input.Days.Count == 0)
                     throw new ServerFault(ErrorCode.LoyalityProgram_UserHasNoPrizes, "No loyalty prizes");
+                var prizes = input.Days.Select(day => _data.Static.LoyaltyProgramData.LoyalityProgramDays.FirstOrDefault(d => d.Day == day)).ToList();
+                if (prizes.Any(prize => prize == null || prize.Day > days.Length || !days[prize.Day - 1]))
+                    throw new ServerFault(ErrorCode.LoyalityProgram_NoPrizeForSuchDay, "No prize for such day");
                 var output = new GiveLoyaltyProgramPrizeCmd.Output { Resources = new Resources() };
-                foreach (int day in input.Days)
+                foreach (var prize in prizes)
                 {
-                    var prize = _data.Static.LoyaltyProgramData.LoyalityProgramDays.FirstOrDefault(d => d.Day == day);
-                    if (prize == null || day < 1 || day > days.Length || !days[day - 1])
-                        throw new ServerFault(ErrorCode.LoyalityProgram_NoPrizeForSuchDay, "No prize for day " + day);
-                    days[day - 1] = false;
+                    days[prize.Day - 1] = false;
                     GiveQuestPrize(user, prize.Prize.Resources, 0, prize.Prize.SkillPoints, prize.Prize.BlackMarketItems);
                     if (prize.Prize.Resources != null)
                         output.Resources.Add(prize.Prize.Resources);

@@ -1,4 +1,4 @@
-// A stand-in for the game's server: its quests, announcements and event rating prizes, read from ServerData.json.
+// A stand-in for the game's server: its quests, announcements and event rating prizes, read from ServerData.json (the numbers are this stand-in's choice).
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Messages.Data;
