@@ -3,15 +3,35 @@ using System;
 using System.Linq;
 using System.Threading;
 using Assets.Model;
+using Assets.Model.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay.AutoRefresh;
+using Assets.Model.Gameplay.Ratings;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.AllianceBroadcastMessage;
+using Assets.ViewModel.Base.Forms.AllianceCity;
+using Assets.ViewModel.Base.Forms.AllianceMission;
+using Assets.ViewModel.Base.Forms.Ratings;
+using Assets.ViewModel.Base.Forms.GlobalEvents;
+using Assets.ViewModel.Base.Forms.Tournaments;
+using Assets.ViewModel.Base.Forms.Embassy.Members;
+using Assets.ViewModel.Base.Forms.RanksPermissions;
 using Assets.ViewModel.Base.Forms.SelectAvatar;
+using Assets.ViewModel.Base.Controls.MainScene;
+using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Controls.MainScene;
+using Assets.ViewModel.Forms.AllianceDescription;
+using Assets.ViewModel.Forms.AllianceSettings;
+using Assets.ViewModel.Forms.Chat;
+using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Base.Forms.UserInfo;
 using Assets.ViewModel.Forms.UserInfo;
 using Assets.ViewModel.Forms.MailBlackList;
 using Assets.ViewModel.Forms.MailDialog;
 using Assets.ViewModel.Forms.MailForm;
+using Assets.ViewModel.Forms.Ratings;
+using Assets.ViewModel.Stormfall.Forms.Embassy;
 using Assets.ViewModel.Popups;
 using Assets.Views.Base.Popups;
 using Assets.Views.Common;
@@ -29,6 +49,7 @@ namespace Assets.Tests
         // The stand-in's other users (ServerData.json)
         private const long Ironhold = 3;
         private const long Redfield = 4;
+        private const long Wolves = 1;
 
         private readonly StartFixture _start;
 
@@ -173,6 +194,233 @@ namespace Assets.Tests
         }
 
         /// <summary>
+        /// J18: in the user's alliance (created from the embassy when the user has none) the
+        /// members show the user as leader; a setting and a rank's permission are saved at the
+        /// stand-in; a broadcast without text is not sent, one with text counts against the
+        /// leader's daily limit.
+        /// </summary>
+        [Fact]
+        public void AllianceMembersSettingsRankAndBroadcast()
+        {
+            long allianceId = EnsureAlliance();
+            var served = _start.Server.Methods.AllianceGameData(allianceId);
+
+            EmbassyContext embassy = null;
+            _start.OnMainThread(() => Menu().OnShowAllianceClick());
+            Until(() => (embassy = Form<EmbassyContext>()) != null && embassy.TabIndex.Value == (int)EmbassyContext.Tab.AllianceInfo, "the alliance's info");
+            _start.OnMainThread(embassy.AllianceInfoTab.OnMembersOpen);
+            Until(() => Form<AllianceMembersContext>()?.Members.List.Any(m => m.UserId == AppModel.UserId) == true, "the members");
+
+            // A setting: the alliance's description
+            AllianceSettingsContext settings = null;
+            string description = "Tested " + DateTime.UtcNow.Ticks;
+            _start.OnMainThread(() => Menu().OnShowAllianceClick());
+            Until(() => Form<EmbassyContext>()?.ShowSettings.Value == true, "the leader's embassy");
+            _start.OnMainThread(() => Form<EmbassyContext>().OpenSettings());
+            Until(() => (settings = Form<AllianceSettingsContext>()) != null, "the settings");
+            _start.OnMainThread(() =>
+            {
+                settings.DescriptionText.Set(description);
+                settings.SaveSettings();
+            });
+            Until(() => served.AppearanceData.ExtendedDescription == description, "the saved setting");
+
+            // A rank: the recruits' right to see the statistics
+            var wasAllowed = served.PermissionData.PermissionByRank[AllianceMemberRankId.Recruit] & AlliancePermissionType.Statistics;
+            RanksPermissionsContext ranks = null;
+            _start.OnMainThread(settings.SetMembersCredentials);
+            Until(() => (ranks = Form<RanksPermissionsContext>()) != null && ranks.PermissionsItems.List.Any(), "the ranks");
+            _start.OnMainThread(() =>
+            {
+                ranks.PermissionsItems.List.First(r => r.RankId.Value == (int)AllianceMemberRankId.Recruit)
+                    .Permissions.List.First(p => p.Type == AlliancePermissionType.Statistics).OnClick();
+                ranks.SaveChanges();
+            });
+            Until(() => (served.PermissionData.PermissionByRank[AllianceMemberRankId.Recruit] & AlliancePermissionType.Statistics) != wasAllowed, "the saved rank");
+
+            // A broadcast to the recruits
+            int broadcasts = served.MessageData == null ? 0 : served.MessageData.LeaderDailyMessagesSent;
+            AllianceBroadcastMessageContext broadcast = null;
+            _start.OnMainThread(() =>
+            {
+                AppViewModel.Forms.CloseSync();
+                AppViewModel.Popups.OpenSync(PopupType.AllianceMessageRecipientsPopup, new AllianceMessageRecipientsContext.State(1));
+                Popup<Assets.Views.Base.Popups.AllianceMessageRecipientsPopup, AllianceMessageRecipientsContext>().OnWrite();
+            });
+            Until(() => (broadcast = Form<AllianceBroadcastMessageContext>()) != null, "the broadcast form");
+            _start.OnMainThread(broadcast.OnSend);
+            _start.OnMainThread(() =>
+            {
+                Assert.Equal(broadcasts, served.MessageData == null ? 0 : served.MessageData.LeaderDailyMessagesSent);
+                broadcast.TextMessageToSend.Set("Muster at the embassy");
+                broadcast.OnSend();
+            });
+            Until(() => served.MessageData != null && served.MessageData.LeaderDailyMessagesSent == broadcasts + 1, "the broadcast");
+            Close();
+        }
+
+        /// <summary>
+        /// J19: the user's alliance shows no emitters yet; another alliance, opened from the
+        /// alliances' rating, is visited, shows none either and refuses a join request from a user
+        /// who is in an alliance; the alliance city opens on its technologies; the alliance's
+        /// mission is in the list of global events and opens its form.
+        /// </summary>
+        [Fact]
+        public void AllianceEmittersCityAndMission()
+        {
+            EnsureAlliance();
+            EmbassyContext embassy = null;
+            _start.OnMainThread(() => Menu().OnShowAllianceClick());
+            Until(() => (embassy = Form<EmbassyContext>()) != null && embassy.TabIndex.Value == (int)EmbassyContext.Tab.AllianceInfo, "the alliance's info");
+            _start.OnMainThread(embassy.AllianceInfoTab.OnEmittersOpen);
+            Until(() => Form<StormfallAllianceEmittersContext>()?.ShowNewbieInfo.Value == true, "the alliance's emitters");
+
+            // The stand-in's alliance, from the rating of alliances in the embassy
+            RatingItemContext wolves = null;
+            _start.OnMainThread(() => Menu().OnShowAllianceClick());
+            Until(() => (embassy = Form<EmbassyContext>()) != null, "the embassy");
+            _start.OnMainThread(() => embassy.TabIndex.Set((int)EmbassyContext.Tab.Alliances));
+            Until(() => (wolves = embassy.Alliances.DefaultAlliances.RatingItems.FirstOrDefault(r => r.AllianceNote.AllianceId == Wolves)) != null, "the alliances' rating");
+            _start.OnMainThread(wolves.OnClick);
+            AllianceDescriptionContex description = null;
+            Until(() => (description = Form<AllianceDescriptionContex>()) != null && description.AllianceInfoControl.AllianceInfoHeader.AllianceName.Value == "Iron Wolves", "the visited alliance");
+            var members = _start.Server.Methods.AllianceGameData(Wolves).MembershipData.Members.Count;
+            _start.OnMainThread(description.OnSendRequest);
+            Until(() => Popup<AlertPopup, AlertPopupContext>() != null, "the refused join request");
+            Assert.Equal(members, _start.Server.Methods.AllianceGameData(Wolves).MembershipData.Members.Count);
+            _start.OnMainThread(() =>
+            {
+                AppViewModel.ErrorAlerts.CloseAllPopups();
+                description.AllianceInfoControl.OnEmittersOpen();
+            });
+            Until(() => Form<StormfallAllianceEmittersContext>()?.EnemyNotHasEmitters.Value == true, "the other alliance's emitters");
+
+            // The city, as the map's city menu opens it
+            AllianceCityInfoContext city = null;
+            _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.AllianceCityInfoForm, null));
+            Until(() => (city = Form<AllianceCityInfoContext>()) != null, "the alliance city");
+            _start.OnMainThread(() => city.Tabs.Index = (int)AllianceCityInfoContext.Tab.Technologies);
+            Until(() => city.AllianceCityTechnologiesTabContext.Technologies.List.Any(), "the city's technologies");
+
+            // The mission, from the list of global events
+            GlobalEventSelectorItemContext mission = null;
+            _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.TournamentSelectorForm));
+            Until(() => (mission = Form<TournamentSelectorContext>()?.Tournaments.FirstOrDefault(t => t is GlobalEventAllianceMissionItemContext)) != null, "the alliance mission in the events");
+            _start.OnMainThread(mission.Click);
+            Until(() => Form<AllianceMissionContext>()?.TabIndex.Value == (int)AllianceMissionContext.Tab.MissionInfo, "the mission's form");
+            Close();
+        }
+
+        /// <summary>
+        /// The user's alliance: when the user is in none, one is created from the embassy's tab,
+        /// as the user would, and the alliance's data is loaded. Returns the alliance's id.
+        /// </summary>
+        private long EnsureAlliance()
+        {
+            bool inAlliance = false;
+            _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                    inAlliance = user.Alliance.UserInAlliance;
+                if (inAlliance)
+                    return;
+                Menu().OnShowAllianceClick();
+            });
+            if (!inAlliance)
+            {
+                EmbassyContext embassy = null;
+                Until(() => (embassy = Form<EmbassyContext>()) != null, "the embassy");
+                _start.OnMainThread(() =>
+                {
+                    embassy.TabIndex.Set((int)EmbassyContext.Tab.CreateAlliance);
+                    embassy.CreateAlliance.AllianceName.Set("Social Test");
+                    embassy.CreateAlliance.AllianceAbb.Set("ST");
+                    embassy.CreateAlliance.OnCreateAllianceClick();
+                });
+            }
+            long id = 0;
+            Until(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                    return user.Alliance.HasAlliance && (id = user.Alliance.Id) > 0;
+            }, "the user's alliance");
+            Close();
+            return id;
+        }
+
+        /// <summary>
+        /// The main scene's bottom menu, as its buttons call it.
+        /// </summary>
+        private static BottomMenuContext Menu()
+        {
+            return UnityEngine.Object.FindObjectOfType<Assets.Views.Controls.MainScene.Navigation.BottomMenuView>().Context;
+        }
+
+        /// <summary>
+        /// J21: in the chat a message of spaces is not sent; a message in the global and one in the
+        /// alliance tab reach the stand-in's rooms and come back with the rooms' next load.
+        /// </summary>
+        [Fact]
+        public void GlobalAndAllianceChat()
+        {
+            EnsureAlliance();
+            ChatContext chat = null;
+            _start.OnMainThread(() => Menu().OnShowChatClick());
+            Until(() => (chat = Form<ChatContext>()) != null && chat.IsAllianceChatExist.Value, "the chat");
+
+            string global = "Radio check " + DateTime.UtcNow.Ticks, alliance = "Wolves, muster " + DateTime.UtcNow.Ticks;
+            _start.OnMainThread(() =>
+            {
+                chat.TabIndex.Set((int)ChatTab.Global);
+                chat.Message.Set("   ");
+                chat.SendMessageCallback();
+                Assert.Equal(string.Empty, chat.Message.Value);
+                chat.Message.Set(global);
+                chat.SendMessageCallback();
+            });
+            Until(() => chat.Message.Value == string.Empty, "the global message to be sent");
+            _start.OnMainThread(() =>
+            {
+                chat.TabIndex.Set((int)ChatTab.Alliance);
+                chat.Message.Set(alliance);
+                chat.SendMessageCallback();
+            });
+            Until(() => chat.Message.Value == string.Empty, "the alliance message to be sent");
+
+            // The rooms' next load, as the user's thread sends it on its period
+            _start.OnMainThread(() => new AutoRefreshCmd().Execute());
+            Until(() => chat.GlobalChatMessages.Any(m => m.Message.Value == global)
+                && chat.AllianceChatMessages.Any(m => m.Message.Value == alliance), "the messages in the rooms");
+            Close();
+        }
+
+        /// <summary>
+        /// J23: the attackers' rating lists the stand-in's users and the user at its place; asking
+        /// for a page past the end adds nothing; the user's own ratings give the same place.
+        /// </summary>
+        [Fact]
+        public void RatingsWithTheUsersOwnPlace()
+        {
+            RatingsContext ratings = null;
+            RatingItemContext own = null;
+            _start.OnMainThread(() => Menu().OnShowRatingClick());
+            Until(() => (ratings = Form<RatingsContext>()) != null
+                && (own = ratings.PersonalRatings.RatingItems.FirstOrDefault(r => r.UserNote.UserId == AppModel.UserId)) != null, "the rating");
+            var listed = ratings.PersonalRatings.RatingItems.Select(r => r.UserNote.SectorName.Value).ToArray();
+            Assert.Equal(new[] { "Northgate", "Ironhold", "Redfield" }, listed.Take(3));
+            Assert.Equal("4", own.PlaceNumber.Value);
+
+            _start.OnMainThread(() => ratings.PersonalRatings.LastScrollPosition.Set(50));
+            Until(() => !ratings.PersonalRatings.ShowOverlay.Value, "the page past the end");
+            Assert.Equal(listed.Length, ratings.PersonalRatings.RatingItems.Count);
+
+            _start.OnMainThread(ratings.PersonalRatings.ShowMyRating);
+            Until(() => Form<OwnRatingContext>() != null && AppModel.Ratings[AppModel.UserId, RatingPeriod.AllTime] != null, "the user's own ratings");
+            Assert.Equal(4, AppModel.Ratings[AppModel.UserId, RatingPeriod.AllTime].AttackerRating.Place);
+            Close();
+        }
+
+        /// <summary>
         /// Opens the mail on its dialogs and returns the dialogs listed.
         /// </summary>
         private DialogsListItem[] OpenDialogs()
@@ -234,6 +482,7 @@ namespace Assets.Tests
         {
             _start.OnMainThread(() =>
             {
+                AppViewModel.ErrorAlerts.CloseAllPopups();
                 AppViewModel.Alerts.CloseAllPopups();
                 AppViewModel.Popups.CloseAllPopups();
                 AppViewModel.Forms.CloseSync();
