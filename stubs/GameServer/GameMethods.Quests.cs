@@ -378,7 +378,7 @@ namespace GameServerStub
         {
             var items = new List<RatingItem>();
             if (userInIt)
-                items.Add(new RatingItem { EntityId = UserId, Points = points });
+                items.Add(new RatingItem { EntityId = _user.Id, Points = points });
             return new RatingOutput
             {
                 Tops = new Dictionary<RatingType, RatingTop> { { (RatingType)ratingType, new RatingTop { Items = items, ItemPositions = new List<int>() } } },
