@@ -367,6 +367,8 @@ namespace Assets.Tests
             var unit = Form<UnitInfoContext>(FormType.UnitInfoForm);
             _start.OnMainThread(() => unit.DefaultContext.InputSelectorValue.Set(2));
             _start.OnMainThread(unit.DefaultContext.StartTrainingUnits);
+            // The city earns no credits an hour: the upkeep warning asks, the user goes on.
+            _start.OnMainThread(Popup<ConsumptionPerHourExceedPopupContext>().OnOkClick);
             WaitFor(() => User(Infantry) == troops + 2, "two infantry trained");
             Assert.Single(_start.Server.Methods.UserGameData.TroopsData.TroopsFactory.Orders, o => o.TypeId == 1 && o.TotalCount == 2);
 
