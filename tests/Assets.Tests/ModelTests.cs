@@ -48,6 +48,7 @@ namespace Assets.Tests
     using Assets.Model.Gameplay.SectorScene;
     using Assets.Model.Gameplay.Shop.BlackMarket.Data;
     using Assets.Model.Network.GameServer.Dto;
+    using Assets.ViewModel;
 
     [Collection("Start")]
     public class UserEditTests
@@ -97,6 +98,8 @@ namespace Assets.Tests
                     after = user.Sector.Avatar;
                     itemsAfter = user.BlackMarket.GetItemsCount(item);
                 }
+                // The fault's alert is closed, as a user would, before other tests use the scene.
+                AppViewModel.CloseAllPopups();
             });
 
             // The stand-in gets its items back, so the client and it agree again for other tests.
