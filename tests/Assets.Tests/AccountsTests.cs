@@ -25,7 +25,7 @@ using Assets.Views.Forms;
 using Assets.Views.Popups;
 using Assets.Views.NGUI.Controls.LoadingScene;
 using Xunit;
-using Object = UnityEngine.Object;
+using static Assets.Tests.StartFixture;
 
 namespace Assets.Tests
 {
@@ -50,15 +50,15 @@ namespace Assets.Tests
         [Fact]
         public void LogoutLeadsToTheIntroWhereANewGameSignsANewUserIn()
         {
-            string before = OnMain(() => AppModel.Settings.GameServer.Credentials.UserSocialId);
+            string before = _start.OnMainThread(() => AppModel.Settings.GameServer.Credentials.UserSocialId);
             var settings = OpenSettings(SettingsContext.Tab.Profile);
             _start.OnMainThread(() => settings.Profile.OnLogout());
             Answer(0);
-            WaitFor(() => AppViewModel.CurrentScene == SceneId.IntroLoading && Find<IntroSceneView>() != null, "the intro");
+            _start.WaitFor(() => AppViewModel.CurrentScene == SceneId.IntroLoading && Opened<IntroSceneView>() != null, "the intro");
 
             _start.OnMainThread(() =>
             {
-                var intro = Find<IntroSceneView>().Context;
+                var intro = Opened<IntroSceneView>().Context;
                 intro.OnLanguageClick();
                 Assert.True(intro.ShowLanguageChooser.Value);
                 Assert.Equal(AppModel.Settings.GetEnabledLanguages().Count(), intro.Languages.Count());
@@ -67,7 +67,7 @@ namespace Assets.Tests
                 intro.OnNewGame();
             });
             WaitSignedIn();
-            Assert.NotEqual(before, OnMain(() => AppModel.Settings.GameServer.Credentials.UserSocialId));
+            Assert.NotEqual(before, _start.OnMainThread(() => AppModel.Settings.GameServer.Credentials.UserSocialId));
         }
 
         /// <summary>
@@ -79,39 +79,39 @@ namespace Assets.Tests
         public void RegisteredAccountSignsInByEmailAndAWrongPasswordIsRefused()
         {
             string email = NewRegisteredAccount("secret1");
-            string socialId = OnMain(() => AppModel.Settings.GameServer.Credentials.UserSocialId);
+            string socialId = _start.OnMainThread(() => AppModel.Settings.GameServer.Credentials.UserSocialId);
 
             var settings = OpenSettings(SettingsContext.Tab.Profile);
             _start.OnMainThread(() => settings.Profile.OnSignIn());
-            WaitFor(() => Find<LoginForm>() != null && Find<LoginForm>().Context.TitleText.Value != null, "the login form");
+            _start.WaitFor(() => Opened<LoginForm>() != null && Opened<LoginForm>().Context.TitleText.Value != null, "the login form");
             _start.OnMainThread(() =>
             {
-                var login = Find<LoginForm>().Context;
+                var login = Opened<LoginForm>().Context;
                 login.EMail.Set(email);
                 login.Password.Set("wrong1");
                 login.OnActionClick();
             });
-            WaitFor(() => Find<AlertPopup>() != null, "the refusal");
-            Assert.Equal(OnMain(() => AppModel.Errors.GetMessage(new FaultDto { Code = (int)ErrorCode.GlobalUserValidationFailed }, ErrorSource.Auth).MainMessage),
-                OnMain(() => Find<AlertPopup>().Context.Message.Value));
+            _start.WaitFor(() => Opened<AlertPopup>() != null, "the refusal");
+            Assert.Equal(_start.OnMainThread(() => AppModel.Errors.GetMessage(new FaultDto { Code = (int)ErrorCode.GlobalUserValidationFailed }, ErrorSource.Auth).MainMessage),
+                _start.OnMainThread(() => Opened<AlertPopup>().Context.Message.Value));
             Answer(0);
-            WaitFor(() => AppViewModel.CurrentScene == SceneId.IntroLoading && Find<IntroSceneView>() != null, "the intro");
+            _start.WaitFor(() => AppViewModel.CurrentScene == SceneId.IntroLoading && Opened<IntroSceneView>() != null, "the intro");
 
-            _start.OnMainThread(() => Find<IntroSceneView>().Context.OnOpenLoginPopup());
-            WaitFor(() => Find<AuthorizationPopup>() != null, "the login popup");
+            _start.OnMainThread(() => Opened<IntroSceneView>().Context.OnOpenLoginPopup());
+            _start.WaitFor(() => Opened<AuthorizationPopup>() != null, "the login popup");
             _start.OnMainThread(() =>
             {
-                var popup = Find<AuthorizationPopup>().Context;
+                var popup = Opened<AuthorizationPopup>().Context;
                 popup.OnForgotPassword();
                 popup.Email.Set(email);
                 popup.Password.Set("secret1");
             });
             Thread.Sleep(300);
-            Assert.Null(OnMain(Find<AlertPopup>));
-            _start.OnMainThread(() => Find<AuthorizationPopup>().Context.OnEnter());
+            Assert.Null(_start.OnMainThread(Opened<AlertPopup>));
+            _start.OnMainThread(() => Opened<AuthorizationPopup>().Context.OnEnter());
             WaitSignedIn();
-            Assert.Equal(socialId, OnMain(() => AppModel.Settings.GameServer.Credentials.UserSocialId));
-            Assert.Equal(email, OnMain(() => AppModel.Settings.AuthServer.Credentials.Email));
+            Assert.Equal(socialId, _start.OnMainThread(() => AppModel.Settings.GameServer.Credentials.UserSocialId));
+            Assert.Equal(email, _start.OnMainThread(() => AppModel.Settings.AuthServer.Credentials.Email));
         }
 
         /// <summary>
@@ -131,11 +131,11 @@ namespace Assets.Tests
                 settings.Profile.OnChangePassword();
                 settings.Profile.OnSendNewEmail();
             });
-            WaitFor(() => Find<AlertPopup>() != null, "the confirmation");
-            Assert.Equal(OnMain(() => Localizer.Instance.Localize("forms-settings-profile-confirmationEmailSent")),
-                OnMain(() => Find<AlertPopup>().Context.Message.Value));
+            _start.WaitFor(() => Opened<AlertPopup>() != null, "the confirmation");
+            Assert.Equal(_start.OnMainThread(() => Localizer.Instance.Localize("forms-settings-profile-confirmationEmailSent")),
+                _start.OnMainThread(() => Opened<AlertPopup>().Context.Message.Value));
             Answer(0);
-            CloseAll();
+            _start.CloseAll();
         }
 
         /// <summary>
@@ -147,9 +147,9 @@ namespace Assets.Tests
         {
             var settings = OpenSettings(SettingsContext.Tab.Profile);
             _start.OnMainThread(() => settings.Profile.OnGooglePlusLogin());
-            WaitFor(() => Find<AlertPopup>() != null, "the sign-in message");
-            Assert.Equal(OnMain(() => Localizer.Instance.Localize("forms-settings-profile-googlePlayServiceLoginError")),
-                OnMain(() => Find<AlertPopup>().Context.Message.Value));
+            _start.WaitFor(() => Opened<AlertPopup>() != null, "the sign-in message");
+            Assert.Equal(_start.OnMainThread(() => Localizer.Instance.Localize("forms-settings-profile-googlePlayServiceLoginError")),
+                _start.OnMainThread(() => Opened<AlertPopup>().Context.Message.Value));
             Answer(0);
             _start.OnMainThread(() => settings.Profile.FacebookLogin());
             _start.OnMainThread(() =>
@@ -157,7 +157,7 @@ namespace Assets.Tests
                 Assert.False(settings.Profile.GooglePlayIsAuthenticated.Value);
                 Assert.False(settings.Profile.FacebookIsAuthenticated.Value);
             });
-            CloseAll();
+            _start.CloseAll();
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace Assets.Tests
         public void OptionsAreSavedOnTheServerAndAGiftCodeOpensItsGift()
         {
             var settings = OpenSettings(SettingsContext.Tab.Options);
-            bool sound = OnMain(() => settings.Options.SoundOn.IsOn.Value);
+            bool sound = _start.OnMainThread(() => settings.Options.SoundOn.IsOn.Value);
             _start.OnMainThread(() =>
             {
                 Assert.Equal(AppModel.Settings.GetEnabledLanguages().Count(), settings.Options.Languages.Count());
@@ -177,12 +177,12 @@ namespace Assets.Tests
                 settings.Options.OnSave();
             });
             Answer(0);
-            int types = OnMain(() =>
+            int types = _start.OnMainThread(() =>
             {
                 using (var user = AppModel.ReadUser())
                     return settings.Options.Notifications.Sum(n => user.Notifications.GetTypesInGroup(n.Group).Count());
             });
-            Assert.Equal(types, _start.Server.Methods.UserGameData.UnityNotificationData.NotificationSettings.Count);
+            Assert.Equal(types, _start.Served.UnityNotificationData.NotificationSettings.Count);
 
             var gifts = new GiftCodeContext();
             _start.OnMainThread(() =>
@@ -191,17 +191,17 @@ namespace Assets.Tests
                 gifts.GiftCode.Set("nothing");
                 gifts.OnApplyClick();
             });
-            WaitFor(() => Find<AlertPopup>() != null, "the refusal");
+            _start.WaitFor(() => Opened<AlertPopup>() != null, "the refusal");
             Answer(0);
             _start.OnMainThread(() =>
             {
                 gifts.GiftCode.Set("WELCOME");
                 gifts.OnApplyClick();
             });
-            WaitFor(() => Find<GiftRewardPopup>() != null, "the gift");
-            Assert.Equal(!sound, _start.Server.Methods.UserGameData.UserGameSettings.SoundsEnabled);
+            _start.WaitFor(() => Opened<GiftRewardPopup>() != null, "the gift");
+            Assert.Equal(!sound, _start.Served.UserGameSettings.SoundsEnabled);
             _start.OnMainThread(() => settings.Options.SoundOn.Switch());
-            CloseAll();
+            _start.CloseAll();
         }
 
         /// <summary>
@@ -214,23 +214,23 @@ namespace Assets.Tests
             var settings = OpenSettings(SettingsContext.Tab.Help);
             int guides = _start.Server.Methods.GuideButtons.Length;
             _start.OnMainThread(() => settings.Help.OnAsk());
-            WaitFor(() => _start.Server.Methods.GuideButtons.Length == guides + 1, "the tracked button");
+            _start.WaitFor(() => _start.Server.Methods.GuideButtons.Length == guides + 1, "the tracked button");
             Assert.Equal(GuideButtonType.Support, _start.Server.Methods.GuideButtons.Last());
-            CloseAll();
+            _start.CloseAll();
 
             int rates = _start.Server.Methods.TrackedRates.Length;
             _start.OnMainThread(() => AppViewModel.Support.TryShowReviewAlert());
-            WaitFor(() => Find<AppRatePopup>() != null, "the rate popup");
+            _start.WaitFor(() => Opened<AppRatePopup>() != null, "the rate popup");
             _start.OnMainThread(() =>
             {
-                var rate = Find<AppRatePopup>().Context;
+                var rate = Opened<AppRatePopup>().Context;
                 rate.StarsContext.Rating.Set(5);
                 rate.OnRate();
             });
             Answer(1);
-            WaitFor(() => _start.Server.Methods.TrackedRates.Length == rates + 1, "the rating");
+            _start.WaitFor(() => _start.Server.Methods.TrackedRates.Length == rates + 1, "the rating");
             Assert.Equal(5, _start.Server.Methods.TrackedRates.Last());
-            CloseAll();
+            _start.CloseAll();
         }
 
         /// <summary>
@@ -240,13 +240,13 @@ namespace Assets.Tests
         [Fact]
         public void PushTokenReachesTheServerAndTheBackgroundSchedulesReminders()
         {
-            Assert.Equal(OnMain(() => AppModel.Settings.Device.PushNotificationsToken), _start.Server.Methods.DeviceToken);
+            Assert.Equal(_start.OnMainThread(() => AppModel.Settings.Device.PushNotificationsToken), _start.Server.Methods.DeviceToken);
             var scheduled = typeof(LocalNotifications).GetField("Scheduled", BindingFlags.NonPublic | BindingFlags.Static);
             _start.OnMainThread(() =>
             {
                 ((IList)scheduled.GetValue(null)).Clear();
-                Find<AppView>().SendMessage("OnApplicationPause", true, UnityEngine.SendMessageOptions.RequireReceiver);
-                Find<AppView>().SendMessage("OnApplicationPause", false, UnityEngine.SendMessageOptions.RequireReceiver);
+                Opened<AppView>().SendMessage("OnApplicationPause", true, UnityEngine.SendMessageOptions.RequireReceiver);
+                Opened<AppView>().SendMessage("OnApplicationPause", false, UnityEngine.SendMessageOptions.RequireReceiver);
                 Assert.True(((IList)scheduled.GetValue(null)).Count >= 4);
             });
         }
@@ -261,27 +261,27 @@ namespace Assets.Tests
             string email = "u" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
             var settings = OpenSettings(SettingsContext.Tab.Profile);
             _start.OnMainThread(() => settings.Profile.OnCreateAccount());
-            WaitFor(() => Find<RegistrationForm>() != null, "the registration form");
+            _start.WaitFor(() => Opened<RegistrationForm>() != null, "the registration form");
             _start.OnMainThread(() =>
             {
-                var form = Find<RegistrationForm>().Context;
+                var form = Opened<RegistrationForm>().Context;
                 form.EMail.Set(email);
                 form.Password.Set(password);
                 form.ConfirmPassword.Set(password);
                 form.OnSend();
             });
-            WaitFor(() => Find<AlertPopup>() != null, "the registration");
+            _start.WaitFor(() => Opened<AlertPopup>() != null, "the registration");
             Answer(0);
-            Assert.Equal(email, OnMain(() => AppModel.Settings.AuthServer.Credentials.Email));
-            CloseAll();
+            Assert.Equal(email, _start.OnMainThread(() => AppModel.Settings.AuthServer.Credentials.Email));
+            _start.CloseAll();
             return email;
         }
 
         private SettingsContext OpenSettings(SettingsContext.Tab tab)
         {
             _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.SettingsForm, new SettingsContext.State { TabToOpen = tab }));
-            WaitFor(() => Find<SettingsForm>() != null && Find<SettingsForm>().Context.TabIndex.Value == (int)tab, "the settings");
-            return OnMain(() => Find<SettingsForm>().Context);
+            _start.WaitFor(() => Opened<SettingsForm>() != null && Opened<SettingsForm>().Context.TabIndex.Value == (int)tab, "the settings");
+            return _start.OnMainThread(() => Opened<SettingsForm>().Context);
         }
 
         /// <summary>
@@ -289,52 +289,19 @@ namespace Assets.Tests
         /// </summary>
         private void Answer(int button)
         {
-            WaitFor(() => Find<AlertPopup>() != null, "a message box");
+            _start.WaitFor(() => Opened<AlertPopup>() != null, "a message box");
             _start.OnMainThread(() =>
             {
-                var alert = Find<AlertPopup>().Context;
+                var alert = Opened<AlertPopup>().Context;
                 if (button == 0) alert.FirstButtonClickCallback();
                 else alert.SecondButtonClickCallback();
             });
         }
 
-        private void CloseAll()
-        {
-            _start.OnMainThread(() =>
-            {
-                AppViewModel.CloseAllPopups();
-                AppViewModel.Forms.CloseSync();
-            });
-        }
-
         private void WaitSignedIn()
         {
-            WaitFor(() => AppViewModel.CurrentScene == SceneId.Main && AppModel.IsActive && AppViewModel.MainScene.TryGetContext() != null
-                && AppViewModel.MainScene.TryGetContext().Wizard.Initialized, "the main scene");
-            CloseAll();
-        }
-
-        private static T Find<T>() where T : Object
-        {
-            return Object.FindObjectOfType<T>();
-        }
-
-        private T OnMain<T>(Func<T> func)
-        {
-            T result = default(T);
-            _start.OnMainThread(() => result = func());
-            return result;
-        }
-
-        private void WaitFor(Func<bool> condition, string what)
-        {
-            for (var i = 0; i < 400; i++)
-            {
-                if (OnMain(condition))
-                    return;
-                Thread.Sleep(50);
-            }
-            Assert.Fail("timed out waiting for " + what);
+            _start.WaitForMainScene();
+            _start.CloseAll();
         }
     }
 }

@@ -1,7 +1,6 @@
 #if WEB_IN_BUILD
 using System;
 using System.Linq;
-using System.Threading;
 using Assets.Model;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.AutoRefresh;
@@ -34,6 +33,7 @@ using Assets.Views.Common;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
 using Assets.ViewModel.Stormfall.Controls.MainScene.Sector;
 using Xunit;
+using static Assets.Tests.StartFixture;
 
 namespace Assets.Tests
 {
@@ -49,51 +49,11 @@ namespace Assets.Tests
         public CityTests(StartFixture start)
         {
             _start = start;
+            _start.WaitForMainScene();
             WaitForTheFirstNormalization();
             // A tutorial running (the new user's intro) closes the forms it does not lead to: the
             // user skips it, as its popup's skip button does.
-            _start.OnMainThread(() => AppViewModel.MainScene.Context.Wizard.SkipWizard());
-        }
-
-        /// <summary>
-        /// On the main thread only (as in WaitFor's condition).
-        /// </summary>
-        private static T User<T>(Func<UserReadContext, T> read)
-        {
-            using (var user = AppModel.ReadUser())
-                return read(user);
-        }
-
-        private T Read<T>(Func<UserReadContext, T> read)
-        {
-            T value = default(T);
-            _start.OnMainThread(() => value = User(read));
-            return value;
-        }
-
-        private void WaitFor(Func<bool> done, string what)
-        {
-            for (var i = 0; i < 200; i++)
-            {
-                var ok = false;
-                _start.OnMainThread(() => ok = done());
-                if (ok)
-                    return;
-                Thread.Sleep(50);
-            }
-            Assert.Fail("timed out waiting for " + what);
-        }
-
-        /// <summary>
-        /// The context of the form on top once it is the one asked for (forms open on the next
-        /// frame).
-        /// </summary>
-        private TContext Form<TContext>(FormType type) where TContext : IContext, new()
-        {
-            WaitFor(() => AppViewModel.Forms.CurrentForm != null && AppViewModel.Forms.CurrentForm.Type == type, type.ToString());
-            TContext context = default(TContext);
-            _start.OnMainThread(() => context = ((BaseView<TContext>)AppViewModel.Forms.CurrentForm).Context);
-            return context;
+            _start.SkipTutorial();
         }
 
         /// <summary>
@@ -102,20 +62,9 @@ namespace Assets.Tests
         private TContext Popup<TContext>(Func<TContext, bool> which = null) where TContext : class, IContext
         {
             TContext context = null;
-            WaitFor(() => (context = UnityEngine.Object.FindObjectsOfType<BaseView>().Where(v => v.gameObject.activeInHierarchy)
+            _start.WaitFor(() => (context = UnityEngine.Object.FindObjectsOfType<BaseView>().Where(v => v.gameObject.activeInHierarchy)
                 .Select(v => v.Context).OfType<TContext>().FirstOrDefault(c => which == null || which(c))) != null, typeof(TContext).Name);
             return context;
-        }
-
-        private void CloseAll()
-        {
-            _start.OnMainThread(() =>
-            {
-                AppViewModel.Forms.CloseSync();
-                AppViewModel.Popups.CloseAllPopups();
-                AppViewModel.Alerts.CloseAllPopups();
-                AppViewModel.ErrorAlerts.CloseAllPopups();
-            });
         }
 
         /// <summary>
@@ -124,7 +73,7 @@ namespace Assets.Tests
         /// </summary>
         private void FullRefreshFromTheServersCopy()
         {
-            var copy = Json2.DeserializeStr<UserGameData>(Json2.SerializeStr(_start.Server.Methods.UserGameData));
+            var copy = Json2.DeserializeStr<UserGameData>(Json2.SerializeStr(_start.Served));
             _start.OnMainThread(() =>
             {
                 using (var user = AppModel.EditUser())
@@ -141,7 +90,7 @@ namespace Assets.Tests
         /// </summary>
         private void WaitForTheFirstNormalization()
         {
-            WaitFor(() => User(u => u.Resources.ResourcesLimit.Money) > 0, "the first normalization");
+            _start.WaitFor(() => User(u => u.Resources.ResourcesLimit.Money) > 0, "the first normalization");
         }
 
         /// <summary>
@@ -149,7 +98,7 @@ namespace Assets.Tests
         /// </summary>
         private void Build(UpgradeObjectContext building)
         {
-            WaitFor(() => building.ActionButtonVisibility.Value, "the build button");
+            _start.WaitFor(() => building.ActionButtonVisibility.Value, "the build button");
             _start.OnMainThread(building.OnActionClick);
         }
 
@@ -175,23 +124,23 @@ namespace Assets.Tests
         public void MineClickerCollectsIntoTheUsersResources()
         {
             SectorBuildingClickerContext clicker = null;
-            WaitFor(() =>
+            _start.WaitFor(() =>
             {
                 clicker = Sector.Buildings.Select(b => b.Context.Value).OfType<SectorBuildingClickerContext>()
                     .FirstOrDefault(c => c.Building.Value != null && c.Building.Value.TypeId == 102);
                 return clicker != null && clicker.ClickerVisibility.Value;
             }, "the mine's clicker");
-            var before = Read(u => u.Resources.Raw.Uranium);
-            var servedBefore = _start.Server.Methods.UserGameData.Account.Resources.Uranium;
+            var before = _start.ReadUser(u => u.Resources.Raw.Uranium);
+            var servedBefore = _start.Served.Account.Resources.Uranium;
 
             _start.OnMainThread(clicker.OnClickClicker);
-            var collected = Read(u => u.Resources.Raw.Uranium) - before;
+            var collected = _start.ReadUser(u => u.Resources.Raw.Uranium) - before;
             Assert.True(collected >= 50, "collected " + collected);
             Assert.False(clicker.ClickerVisibility.Value);
 
             Refresh();
-            WaitFor(() => _start.Server.Methods.UserGameData.Account.Resources.Uranium > servedBefore, "the collect on the server");
-            Assert.Equal(servedBefore + collected, _start.Server.Methods.UserGameData.Account.Resources.Uranium, 3);
+            _start.WaitFor(() => _start.Served.Account.Resources.Uranium > servedBefore, "the collect on the server");
+            Assert.Equal(servedBefore + collected, _start.Served.Account.Resources.Uranium, 3);
         }
 
         /// <summary>
@@ -208,47 +157,47 @@ namespace Assets.Tests
                 && StaticData.Current.SlotData.Slots.Find(s => s.Id == c.Slot.Value.SlotId).KindId == SlotKindId.Standard));
             var slotId = slot.Slot.Value.SlotId;
             _start.OnMainThread(slot.Click);
-            var shop = Form<BuildingShopContext>(FormType.BuildingShopForm);
+            var shop = _start.Form<BuildingShopContext>(FormType.BuildingShopForm);
             _start.OnMainThread(shop.RegularBuildings.First(i => i.Type.Id == 112).OnOpenCallback);
-            var info = Form<BuildingInfoContext>(FormType.BuildingInfoForm);
+            var info = _start.Form<BuildingInfoContext>(FormType.BuildingInfoForm);
             Build(info.BuildingInfo.UpgradeObject);
 
             Func<UserReadContext, SceneObject> barracks = u => u.Sector.GetBuildingOnSlot(slotId);
-            WaitFor(() => User(u => barracks(u) != null && barracks(u).Id > 0 && barracks(u).Level == 1), "the barracks finished");
-            var served = _start.Server.Methods.UserGameData.Sector.SectorScene.SceneObjects.Single(o => o.GraphicsInfo.SlotId == slotId);
+            _start.WaitFor(() => User(u => barracks(u) != null && barracks(u).Id > 0 && barracks(u).Level == 1), "the barracks finished");
+            var served = _start.Served.Sector.SectorScene.SceneObjects.Single(o => o.GraphicsInfo.SlotId == slotId);
             Assert.Equal(112, served.TypeId);
             Refresh();
-            WaitFor(() => served.ConstructionInfo.Level == 1 && served.ConstructionInfo.ConstructionFinishTime == null, "the barracks finished on the server");
-            var experience = Read(u => u.Experience.Experience);
+            _start.WaitFor(() => served.ConstructionInfo.Level == 1 && served.ConstructionInfo.ConstructionFinishTime == null, "the barracks finished on the server");
+            var experience = _start.ReadUser(u => u.Experience.Experience);
             FullRefreshFromTheServersCopy();
-            Assert.Equal(1, Read(barracks).Level);
-            Assert.Equal(experience, Read(u => u.Experience.Experience));
+            Assert.Equal(1, _start.ReadUser(barracks).Level);
+            Assert.Equal(experience, _start.ReadUser(u => u.Experience.Experience));
 
-            var workers = Read(u => u.ConstructionData.ConstructionWorkersCount);
-            CloseAll();
+            var workers = _start.ReadUser(u => u.ConstructionData.ConstructionWorkersCount);
+            _start.CloseAll();
             _start.OnMainThread(() => AppViewModel.Forms.OpenSync(FormType.BuildingShopForm, new BuildingShopContext.State { TabToOpen = BuildingShopContext.Tabs.Workers }));
-            shop = Form<BuildingShopContext>(FormType.BuildingShopForm);
+            shop = _start.Form<BuildingShopContext>(FormType.BuildingShopForm);
             _start.OnMainThread(shop.Workers[workers].OnBuyClick);
             _start.OnMainThread(Popup<AlertPopupContext>().FirstButtonClickCallback);
-            WaitFor(() => _start.Server.Methods.UserGameData.ConstructionData.ConstructionWorkersCount == workers + 1, "the worker on the server");
-            Assert.Equal(workers + 1, Read(u => u.ConstructionData.ConstructionWorkersCount));
+            _start.WaitFor(() => _start.Served.ConstructionData.ConstructionWorkersCount == workers + 1, "the worker on the server");
+            Assert.Equal(workers + 1, _start.ReadUser(u => u.ConstructionData.ConstructionWorkersCount));
 
             _start.OnMainThread(shop.Workers[workers + 1].OnBuyClick);
             Popup<MissingGoldMoneyContext>();
-            Assert.Equal(workers + 1, Read(u => u.ConstructionData.ConstructionWorkersCount));
-            CloseAll();
+            Assert.Equal(workers + 1, _start.ReadUser(u => u.ConstructionData.ConstructionWorkersCount));
+            _start.CloseAll();
         }
 
         private BuildingInfoContext OpenBuilding(int typeId)
         {
             _start.OnMainThread(() => Sector.Buildings.Select(b => b.Context.Value)
                 .First(c => c.Building.Value != null && c.Building.Value.TypeId == typeId).Click());
-            return Form<BuildingInfoContext>(FormType.BuildingInfoForm);
+            return _start.Form<BuildingInfoContext>(FormType.BuildingInfoForm);
         }
 
         private static SceneObject Served(StartFixture start, long id)
         {
-            return start.Server.Methods.UserGameData.Sector.SectorScene.SceneObjects.Single(o => o.Id == id);
+            return start.Served.Sector.SectorScene.SceneObjects.Single(o => o.Id == id);
         }
 
         /// <summary>
@@ -259,46 +208,46 @@ namespace Assets.Tests
         [Fact]
         public void WarehouseUpgradedShaftUpgradeCancelledTurretRepaired()
         {
-            var warehouse = Read(u => u.Sector.GetBuildingByType(108));
-            var level = Read(u => warehouse.Level);
-            var money = Read(u => u.Resources.Raw.Money);
+            var warehouse = _start.ReadUser(u => u.Sector.GetBuildingByType(108));
+            var level = _start.ReadUser(u => warehouse.Level);
+            var money = _start.ReadUser(u => u.Resources.Raw.Money);
             var info = OpenBuilding(108);
             Build(info.BuildingInfo.UpgradeObject);
-            WaitFor(() => User(u => u.Sector.GetBuilding(warehouse.Id).ConstructionInfo.IsInProgress), "the upgrade");
-            var paid = money - Read(u => u.Resources.Raw.Money);
+            _start.WaitFor(() => User(u => u.Sector.GetBuilding(warehouse.Id).ConstructionInfo.IsInProgress), "the upgrade");
+            var paid = money - _start.ReadUser(u => u.Resources.Raw.Money);
             _start.OnMainThread(info.BuildingInfo.UpgradeObject.OnActionClick);
-            WaitFor(() => User(u => u.Sector.GetBuilding(warehouse.Id).Level) == level + 1, "the next level");
-            Assert.InRange(money - paid - Read(u => u.Resources.Raw.Money), -1, 0);
+            _start.WaitFor(() => User(u => u.Sector.GetBuilding(warehouse.Id).Level) == level + 1, "the next level");
+            Assert.InRange(money - paid - _start.ReadUser(u => u.Resources.Raw.Money), -1, 0);
             Refresh();
-            WaitFor(() => Served(_start, warehouse.Id).ConstructionInfo.Level == level + 1, "the next level on the server");
-            CloseAll();
+            _start.WaitFor(() => Served(_start, warehouse.Id).ConstructionInfo.Level == level + 1, "the next level on the server");
+            _start.CloseAll();
 
-            var shaft = Read(u => u.Sector.GetBuildingByType(104));
-            money = Read(u => u.Resources.Raw.Money);
+            var shaft = _start.ReadUser(u => u.Sector.GetBuildingByType(104));
+            money = _start.ReadUser(u => u.Resources.Raw.Money);
             info = OpenBuilding(104);
             Build(info.BuildingInfo.UpgradeObject);
-            WaitFor(() => Served(_start, shaft.Id).ConstructionInfo.ConstructionFinishTime != null, "the upgrade on the server");
+            _start.WaitFor(() => Served(_start, shaft.Id).ConstructionInfo.ConstructionFinishTime != null, "the upgrade on the server");
             _start.OnMainThread(info.BuildingInfo.UpgradeObject.OnCancelClick);
-            WaitFor(() => Served(_start, shaft.Id).ConstructionInfo.ConstructionFinishTime == null, "the cancel on the server");
-            Assert.InRange(money - Read(u => u.Resources.Raw.Money), -1, 0);
-            Assert.False(Read(u => u.Sector.GetBuilding(shaft.Id).ConstructionInfo.IsInProgress));
-            CloseAll();
+            _start.WaitFor(() => Served(_start, shaft.Id).ConstructionInfo.ConstructionFinishTime == null, "the cancel on the server");
+            Assert.InRange(money - _start.ReadUser(u => u.Resources.Raw.Money), -1, 0);
+            Assert.False(_start.ReadUser(u => u.Sector.GetBuilding(shaft.Id).ConstructionInfo.IsInProgress));
+            _start.CloseAll();
 
             SectorBuildingClickerContext turret = null;
             _start.OnMainThread(() => turret = Sector.Buildings.Select(b => b.Context.Value).OfType<SectorBuildingClickerContext>()
                 .First(c => c.Building.Value != null && c.Building.Value.TypeId == 122));
             var turretId = turret.Building.Value.BuildingId;
             _start.OnMainThread(turret.OnClickClicker);
-            WaitFor(() => Served(_start, turretId).ConstructionInfo.ConstructionFinishTime != null, "the repair on the server");
-            WaitFor(() => !User(u => u.Sector.GetBuilding(turretId).BuildingInfo.Broken), "the turret mended");
+            _start.WaitFor(() => Served(_start, turretId).ConstructionInfo.ConstructionFinishTime != null, "the repair on the server");
+            _start.WaitFor(() => !User(u => u.Sector.GetBuilding(turretId).BuildingInfo.Broken), "the turret mended");
             Refresh();
-            WaitFor(() => !Served(_start, turretId).BuildingInfo.Broken, "the turret mended on the server");
+            _start.WaitFor(() => !Served(_start, turretId).BuildingInfo.Broken, "the turret mended on the server");
         }
 
         private BunkerContext OpenBunker(BunkerContext.Tab tab)
         {
             _start.OnMainThread(() => Sector.Bunker.Context.Value.Click());
-            var bunker = Form<BunkerContext>(FormType.BunkerForm);
+            var bunker = _start.Form<BunkerContext>(FormType.BunkerForm);
             _start.OnMainThread(() => bunker.TabIndex.Set((int)tab));
             return bunker;
         }
@@ -317,31 +266,31 @@ namespace Assets.Tests
             var bunker = OpenBunker(BunkerContext.Tab.BuildingInfo);
             _start.OnMainThread(() => AppViewModel.Forms.OnFormStateChanged += seen);
             _start.OnMainThread(bunker.BuildingInfo.UpgradeObject.OnBoostClick);
-            WaitFor(() => boostOpened && AppViewModel.Forms.CurrentForm == null, "the boost form to close");
+            _start.WaitFor(() => boostOpened && AppViewModel.Forms.CurrentForm == null, "the boost form to close");
             _start.OnMainThread(() => AppViewModel.Forms.OnFormStateChanged -= seen);
 
-            var id = Read(u => u.Sector.GetBuildingByType(150).Id);
+            var id = _start.ReadUser(u => u.Sector.GetBuildingByType(150).Id);
             bunker = OpenBunker(BunkerContext.Tab.BuildingInfo);
             Build(bunker.BuildingInfo.UpgradeObject);
-            WaitFor(() => Served(_start, id).ConstructionInfo.ConstructionFinishTime != null, "the upgrade on the server");
+            _start.WaitFor(() => Served(_start, id).ConstructionInfo.ConstructionFinishTime != null, "the upgrade on the server");
             var finish = Served(_start, id).ConstructionInfo.ConstructionFinishTime.Value;
-            var items = Read(u => u.BlackMarket.GetItemsCount(302));
+            var items = _start.ReadUser(u => u.BlackMarket.GetItemsCount(302));
 
             _start.OnMainThread(bunker.BuildingInfo.UpgradeObject.OnBoostClick);
-            var boost = Form<BoostContext>(FormType.BoostForm);
-            WaitFor(() => boost.Boosts.Count > 0, "the owned boost items");
+            var boost = _start.Form<BoostContext>(FormType.BoostForm);
+            _start.WaitFor(() => boost.Boosts.Count > 0, "the owned boost items");
             _start.OnMainThread(boost.Boosts.First().OnUseItem);
-            WaitFor(() => Served(_start, id).ConstructionInfo.ConstructionFinishTime < finish, "the boost on the server");
+            _start.WaitFor(() => Served(_start, id).ConstructionInfo.ConstructionFinishTime < finish, "the boost on the server");
             Assert.Equal(finish.AddMinutes(-5), Served(_start, id).ConstructionInfo.ConstructionFinishTime);
-            Assert.Equal(finish.AddMinutes(-5), Read(u => u.Sector.GetBuilding(id).ConstructionInfo.ConstructionFinishTime));
-            Assert.Equal(items - 1, Read(u => u.BlackMarket.GetItemsCount(302)));
+            Assert.Equal(finish.AddMinutes(-5), _start.ReadUser(u => u.Sector.GetBuilding(id).ConstructionInfo.ConstructionFinishTime));
+            Assert.Equal(items - 1, _start.ReadUser(u => u.BlackMarket.GetItemsCount(302)));
 
-            WaitFor(() => boost.FreeBoost.Value, "the free boost for the last minutes");
+            _start.WaitFor(() => boost.FreeBoost.Value, "the free boost for the last minutes");
             _start.OnMainThread(boost.OnBoost);
-            WaitFor(() => User(u => u.Sector.GetBuilding(id).Level) == 2, "the upgrade finished");
+            _start.WaitFor(() => User(u => u.Sector.GetBuilding(id).Level) == 2, "the upgrade finished");
             Refresh();
-            WaitFor(() => Served(_start, id).ConstructionInfo.Level == 2, "the upgrade finished on the server");
-            CloseAll();
+            _start.WaitFor(() => Served(_start, id).ConstructionInfo.Level == 2, "the upgrade finished on the server");
+            _start.CloseAll();
         }
 
         private static long Infantry(UserReadContext user)
@@ -359,44 +308,44 @@ namespace Assets.Tests
         [Fact]
         public void TroopsTrainedShownAndHealedInTheHospital()
         {
-            var troops = Read(Infantry);
+            var troops = _start.ReadUser(Infantry);
             _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.UnitShopForm, new UnitShopContext.State()));
-            var shop = Form<UnitShopContext>(FormType.UnitShopForm);
-            WaitFor(() => shop.Infantry.Collection.Any(i => i.Type.Value.Id == 1), "the infantry in the shop");
+            var shop = _start.Form<UnitShopContext>(FormType.UnitShopForm);
+            _start.WaitFor(() => shop.Infantry.Collection.Any(i => i.Type.Value.Id == 1), "the infantry in the shop");
             _start.OnMainThread(() => shop.Infantry.Collection.First(i => i.Type.Value.Id == 1).OnOpenCallback());
-            var unit = Form<UnitInfoContext>(FormType.UnitInfoForm);
+            var unit = _start.Form<UnitInfoContext>(FormType.UnitInfoForm);
             _start.OnMainThread(() => unit.DefaultContext.InputSelectorValue.Set(2));
             _start.OnMainThread(unit.DefaultContext.StartTrainingUnits);
             // The city earns no credits an hour: the upkeep warning asks, the user goes on.
             _start.OnMainThread(Popup<ConsumptionPerHourExceedPopupContext>().OnOkClick);
-            WaitFor(() => User(Infantry) == troops + 2, "two infantry trained");
-            Assert.Single(_start.Server.Methods.UserGameData.TroopsData.TroopsFactory.Orders, o => o.TypeId == 1 && o.TotalCount == 2);
+            _start.WaitFor(() => User(Infantry) == troops + 2, "two infantry trained");
+            Assert.Single(_start.Served.TroopsData.TroopsFactory.Orders, o => o.TypeId == 1 && o.TotalCount == 2);
 
             _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.TroopsInfo, new TroopsInfoContext.State
             {
                 OwnerId = AppModel.UserId, TargetId = AppModel.UserId, FilterCategory = TroopsFilterCategories.ThisUserAll
             }));
-            var info = Form<TroopsInfoContext>(FormType.TroopsInfo);
-            WaitFor(() => info.TroopsInfo.TotalTroopsAmount == User(Infantry), "the troops' info");
+            var info = _start.Form<TroopsInfoContext>(FormType.TroopsInfo);
+            _start.WaitFor(() => info.TroopsInfo.TotalTroopsAmount == User(Infantry), "the troops' info");
 
             _start.OnMainThread(() => Sector.Clickers.OnBunkerClick());
-            var bunker = Form<BunkerContext>(FormType.BunkerForm);
-            WaitFor(() => bunker.TabIndex.Value == (int)BunkerContext.Tab.TroopsInfo && bunker.TitleText.Value == "Bunker", "the bunker's troops");
-            CloseAll();
+            var bunker = _start.Form<BunkerContext>(FormType.BunkerForm);
+            _start.WaitFor(() => bunker.TabIndex.Value == (int)BunkerContext.Tab.TroopsInfo && bunker.TitleText.Value == "Bunker", "the bunker's troops");
+            _start.CloseAll();
 
-            var served = _start.Server.Methods.UserGameData.TroopsData;
+            var served = _start.Served.TroopsData;
             Refresh();
-            WaitFor(() => !served.TroopsFactory.Orders.Any(), "the training finished on the server");
+            _start.WaitFor(() => !served.TroopsFactory.Orders.Any(), "the training finished on the server");
             var freeLosses = served.FreeTroopsLosses.Sum(l => l.Losses.CountByType.Values.Sum());
             var servedTroops = served.Troops.CountByType[1];
-            var gold = Read(u => u.Resources.Raw.GoldMoney);
-            troops = Read(Infantry);
+            var gold = _start.ReadUser(u => u.Resources.Raw.GoldMoney);
+            troops = _start.ReadUser(Infantry);
             _start.OnMainThread(() => Sector.Hospital.Context.Value.Click());
-            var hospital = Form<HospitalFormContext>(FormType.HospitalForm);
-            WaitFor(() => hospital.Hospital.HospitalItems.Count == 2, "the free and paid losses");
+            var hospital = _start.Form<HospitalFormContext>(FormType.HospitalForm);
+            _start.WaitFor(() => hospital.Hospital.HospitalItems.Count == 2, "the free and paid losses");
             _start.OnMainThread(hospital.Hospital.OnRessurectLosses);
             _start.OnMainThread(() => { });
-            Assert.Equal(troops, Read(Infantry));
+            Assert.Equal(troops, _start.ReadUser(Infantry));
 
             var free = hospital.Hospital.HospitalItems.First(i => i.IsFree.Value);
             var paid = hospital.Hospital.HospitalItems.First(i => !i.IsFree.Value);
@@ -404,10 +353,10 @@ namespace Assets.Tests
             _start.OnMainThread(() => paid.InputSelectorValue.Set(2));
             _start.OnMainThread(hospital.Hospital.OnRessurectLosses);
             _start.OnMainThread(Popup<PurchaseConfirmationContext>().OnClick);
-            WaitFor(() => User(Infantry) == troops + freeLosses + 2, "the losses healed");
-            WaitFor(() => served.Troops.CountByType[1] == servedTroops + freeLosses + 2, "the losses healed on the server");
-            Assert.Equal(gold - 2 * 2, Read(u => u.Resources.Raw.GoldMoney), 3);
-            CloseAll();
+            _start.WaitFor(() => User(Infantry) == troops + freeLosses + 2, "the losses healed");
+            _start.WaitFor(() => served.Troops.CountByType[1] == servedTroops + freeLosses + 2, "the losses healed on the server");
+            Assert.Equal(gold - 2 * 2, _start.ReadUser(u => u.Resources.Raw.GoldMoney), 3);
+            _start.CloseAll();
         }
 
         private void OpenFromSector(int typeId)
@@ -426,51 +375,51 @@ namespace Assets.Tests
         {
             Func<UserGameData, SceneObject> served = data =>
                 data.TechnologyCenter.ReasearchedTechnologies.Single(t => t.TypeId == 1058);
-            var level = Read(u => u.Technologies[1058].Level);
+            var level = _start.ReadUser(u => u.Technologies[1058].Level);
             OpenFromSector(127);
-            var centre = Form<ScientificCenterContext>(FormType.ScientificCenterForm);
-            WaitFor(() => centre.TechTree.TechTreeRows.Count > 0, "the technology tree");
+            var centre = _start.Form<ScientificCenterContext>(FormType.ScientificCenterForm);
+            _start.WaitFor(() => centre.TechTree.TechTreeRows.Count > 0, "the technology tree");
             _start.OnMainThread(centre.TechTree.TechTreeRows[0].First.OnOpenCallback);
-            var tech = Form<TechInfoContext>(FormType.TechInfoForm);
+            var tech = _start.Form<TechInfoContext>(FormType.TechInfoForm);
             _start.OnMainThread(tech.OnBuyClick);
-            WaitFor(() => served(_start.Server.Methods.UserGameData).ConstructionInfo.ConstructionFinishTime != null, "the research on the server");
+            _start.WaitFor(() => served(_start.Served).ConstructionInfo.ConstructionFinishTime != null, "the research on the server");
             _start.OnMainThread(tech.OnBuyClick);
-            WaitFor(() => User(u => u.Technologies[1058].Level) == level + 1, "the research finished");
+            _start.WaitFor(() => User(u => u.Technologies[1058].Level) == level + 1, "the research finished");
             Refresh();
-            WaitFor(() => served(_start.Server.Methods.UserGameData).ConstructionInfo.Level == level + 1, "the research finished on the server");
-            Assert.Null(served(_start.Server.Methods.UserGameData).ConstructionInfo.ConstructionFinishTime);
-            CloseAll();
+            _start.WaitFor(() => served(_start.Served).ConstructionInfo.Level == level + 1, "the research finished on the server");
+            Assert.Null(served(_start.Served).ConstructionInfo.ConstructionFinishTime);
+            _start.CloseAll();
 
-            var skills = _start.Server.Methods.UserGameData.SkillData;
+            var skills = _start.Served.SkillData;
             var points = skills.SkillPoints;
             OpenFromSector(144);
-            var obelisk = Form<ObeliskContext>(FormType.ObeliskForm);
-            WaitFor(() => obelisk.SkillTreeRows.Count > 0, "the skill tree");
+            var obelisk = _start.Form<ObeliskContext>(FormType.ObeliskForm);
+            _start.WaitFor(() => obelisk.SkillTreeRows.Count > 0, "the skill tree");
             _start.OnMainThread(obelisk.SkillTreeRows[0].Second.OnOpenCallback);
             // The skill popup's context is internal: its button's binding calls OnClick by name.
             var skillInfo = Popup<IContext>(c => c.GetType().Name == "SkillInfoPopupContext");
             _start.OnMainThread(() => skillInfo.GetType().GetMethod("OnClick").Invoke(skillInfo, null));
-            WaitFor(() => skills.Skills.Any(k => k.TypeId == 2 && k.ConstructionInfo.ConstructionFinishTime != null), "the skill on the server");
+            _start.WaitFor(() => skills.Skills.Any(k => k.TypeId == 2 && k.ConstructionInfo.ConstructionFinishTime != null), "the skill on the server");
             Assert.Equal(points - 1, skills.SkillPoints);
 
-            var gold = Read(u => u.Resources.Raw.GoldMoney);
+            var gold = _start.ReadUser(u => u.Resources.Raw.GoldMoney);
             _start.OnMainThread(obelisk.OnChange);
             _start.OnMainThread(obelisk.SkillTreeRows[0].First.OnDiscard);
             _start.OnMainThread(obelisk.OnApply);
             _start.OnMainThread(Popup<PurchaseConfirmationContext>().OnClick);
-            WaitFor(() => skills.SkillPoints == points, "the point back on the server");
+            _start.WaitFor(() => skills.SkillPoints == points, "the point back on the server");
             Assert.Equal(0, skills.Skills.Single(k => k.TypeId == 1).ConstructionInfo.Level);
-            Assert.Equal(gold - 10, Read(u => u.Resources.Raw.GoldMoney), 3);
-            CloseAll();
+            Assert.Equal(gold - 10, _start.ReadUser(u => u.Resources.Raw.GoldMoney), 3);
+            _start.CloseAll();
 
             OpenFromSector(149);
-            var bioreactor = Form<BioreactorContext>(FormType.BioreactorForm);
-            WaitFor(() => bioreactor.Items.Count > 0, "the timed conversions");
+            var bioreactor = _start.Form<BioreactorContext>(FormType.BioreactorForm);
+            _start.WaitFor(() => bioreactor.Items.Count > 0, "the timed conversions");
             _start.OnMainThread(bioreactor.Items[0].OnDonateClick);
             _start.OnMainThread(Popup<MissingGoldMoneyContext>().OnClick);
-            WaitFor(() => _start.Server.Methods.UserGameData.ResourcesConversionData.CurrentJob != null, "the conversion on the server");
-            Assert.NotNull(Read(u => u.ResourcesConversion.CurrentJob));
-            CloseAll();
+            _start.WaitFor(() => _start.Served.ResourcesConversionData.CurrentJob != null, "the conversion on the server");
+            Assert.NotNull(_start.ReadUser(u => u.ResourcesConversion.CurrentJob));
+            _start.CloseAll();
         }
     }
 }

@@ -1,6 +1,4 @@
 #if WEB_IN_BUILD
-using System;
-using System.Threading;
 using Assets.ViewModel;
 using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Stormfall.Controls.MainScene;
@@ -28,22 +26,11 @@ namespace Assets.Tests
         public void MainSceneViewTakesTheSceneOverWithTheSectorOpen()
         {
             MainSceneContext context = null;
-            var started = false;
-            for (var i = 0; i < 100 && !started; i++)
-            {
-                _start.OnMainThread(() =>
-                {
-                    context = AppViewModel.MainScene.TryGetContext();
-                    started = context != null && context.Wizard.Initialized;
-                });
-                if (!started)
-                    Thread.Sleep(TimeSpan.FromMilliseconds(50));
-            }
+            _start.WaitFor(() => (context = AppViewModel.MainScene.TryGetContext()) != null && context.Wizard.Initialized, "MainSceneView.Start to run");
 
             Assert.IsType<StormfallMainSceneContext>(context);
             Assert.IsType<StormfallSectorContext>(context.Sector);
             Assert.True(context.SectorActive.Value);
-            Assert.True(started, "MainSceneView.Start did not run");
         }
     }
 }

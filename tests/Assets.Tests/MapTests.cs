@@ -1,7 +1,6 @@
 #if WEB_IN_BUILD
 using System;
 using System.Linq;
-using System.Threading;
 using Assets.Model;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Gameplay;
@@ -13,7 +12,6 @@ using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Popups;
-using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.TroopsSending;
 using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Controls.MainScene.Map;
@@ -26,9 +24,9 @@ using Assets.Views.Base.Forms;
 using Assets.Views.Forms;
 using Assets.Views.Popups.GlobalMap;
 using Assets.Views.Base.Popups;
-using Assets.Views.Common;
 using Assets.Views.Controls.MainScene.Navigation;
 using Xunit;
+using static Assets.Tests.StartFixture;
 
 namespace Assets.Tests
 {
@@ -47,21 +45,6 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// Polls on the main thread until the condition holds (or the time runs out).
-        /// </summary>
-        private bool WaitFor(Func<bool> condition, int seconds = 10)
-        {
-            bool done = false;
-            for (var end = DateTime.UtcNow.AddSeconds(seconds); !done && DateTime.UtcNow < end;)
-            {
-                _start.OnMainThread(() => done = condition());
-                if (!done)
-                    Thread.Sleep(50);
-            }
-            return done;
-        }
-
-        /// <summary>
         /// Bottom menu → map, and the rect around the place it opens on, as the map view's scroll
         /// controller sets it for the part of the map it shows.
         /// </summary>
@@ -70,21 +53,12 @@ namespace Assets.Tests
             GlobalMapContext map = null;
             _start.OnMainThread(() =>
             {
-                Opened<BottomMenuView, BottomMenuContext>().OnGoToMapClick();
+                Opened<BottomMenuView>().Context.OnGoToMapClick();
                 map = AppViewModel.MainScene.Context.GlobalMap;
                 var at = map.CurrentPosition.Value;
                 map.CurrentRect.Set(new MapRectStruct { X1 = at.X - 15, Y1 = at.Y - 15, X2 = at.X + 15, Y2 = at.Y + 15 });
             });
             return map;
-        }
-
-        /// <summary>
-        /// The context of the opened view of a form or popup (what its buttons' bindings call).
-        /// </summary>
-        private static TContext Opened<TView, TContext>() where TView : BaseView<TContext> where TContext : IContext, new()
-        {
-            var view = UnityEngine.Object.FindObjectsOfType<TView>().LastOrDefault();
-            return view == null ? default(TContext) : view.Context;
         }
 
         /// <summary>
@@ -95,10 +69,10 @@ namespace Assets.Tests
         public void MapOpensOnTheUsersPlaceAndListsThePlacesAround()
         {
             var map = OpenMap();
-            var served = _start.Server.Methods.UserGameData.MapPos;
+            var served = _start.Served.MapPos;
             try
             {
-                Assert.True(WaitFor(() => map.Sectors.Count > 1 && map.Locations.Count > 0), "the map lists no places");
+                _start.WaitFor(() => map.Sectors.Count > 1 && map.Locations.Count > 0, "the places around");
                 _start.OnMainThread(() =>
                 {
                     Assert.Equal(served.X, map.CurrentPosition.Value.X);
@@ -108,7 +82,7 @@ namespace Assets.Tests
             }
             finally
             {
-                _start.OnMainThread(() => AppViewModel.MainScene.OpenSector());
+                _start.CloseAll();
             }
         }
 
@@ -124,36 +98,32 @@ namespace Assets.Tests
             int items = 0;
             try
             {
-                Assert.True(WaitFor(() => (portal = map.Sectors.Contexts.Select(s => AppModel.UserNotes[s.NoteId]).FirstOrDefault(n => n.MapStateId == MapStateId.InactiveFree)) != null));
+                _start.WaitFor(() => (portal = map.Sectors.Contexts.Select(s => AppModel.UserNotes[s.NoteId]).FirstOrDefault(n => n.MapStateId == MapStateId.InactiveFree)) != null, "a free portal");
                 _start.OnMainThread(() =>
                 {
                     using (var user = AppModel.ReadUser())
                         items = user.BlackMarket.GetItemsCount((int)BlackMarketItemId.TeleportationItemKm);
                     AppViewModel.Popups.OpenSync(PopupType.GlobalMapTeleportPopup, new GlobalMapTeleportPopupContext.State { Note = portal });
-                    Opened<GlobalMapTeleportPopup, GlobalMapTeleportPopupContext>().Click();
+                    Opened<GlobalMapTeleportPopup>().Context.Click();
                 });
-                Assert.True(WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.TeleportActionPopup));
-                _start.OnMainThread(() => Opened<TeleportActionPopup, TeleportActionPopupContext>().Click());
+                _start.WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.TeleportActionPopup, "the teleport");
+                _start.OnMainThread(() => Opened<TeleportActionPopup>().Context.Click());
 
-                Assert.True(WaitFor(() =>
+                _start.WaitFor(() =>
                 {
                     using (var user = AppModel.ReadUser())
                         return portal.MapPos.Equals(user.MapPos) && user.Map.StateId == MapStateId.Active;
-                }), "the user did not move");
+                }, "the user on the portal");
                 _start.OnMainThread(() =>
                 {
                     using (var user = AppModel.ReadUser())
                         Assert.Equal(items - 1, user.BlackMarket.GetItemsCount((int)BlackMarketItemId.TeleportationItemKm));
                 });
-                Assert.Equal(portal.MapPos, _start.Server.Methods.UserGameData.MapPos);
+                Assert.Equal(portal.MapPos, _start.Served.MapPos);
             }
             finally
             {
-                _start.OnMainThread(() =>
-                {
-                    AppViewModel.Popups.CloseAllPopups();
-                    AppViewModel.MainScene.OpenSector();
-                });
+                _start.CloseAll();
             }
         }
 
@@ -169,17 +139,17 @@ namespace Assets.Tests
             long target = 0;
             try
             {
-                Assert.True(WaitFor(() => map.Sectors.Contexts.Any(s => s.NoteId != AppModel.UserId && AppModel.UserNotes[s.NoteId].MapStateId == MapStateId.Active)));
+                _start.WaitFor(() => map.Sectors.Contexts.Any(s => s.NoteId != AppModel.UserId && AppModel.UserNotes[s.NoteId].MapStateId == MapStateId.Active), "another user's sector");
                 _start.OnMainThread(() =>
                 {
                     var sector = map.Sectors.Contexts.First(s => s.NoteId != AppModel.UserId && AppModel.UserNotes[s.NoteId].MapStateId == MapStateId.Active);
                     target = sector.NoteId;
                     sector.OpenMenu();
                 });
-                Assert.True(WaitFor(() => Opened<GlobalMapSectorMenuPopup, GlobalMapSectorMenuContext>() != null));
-                _start.OnMainThread(() => Opened<GlobalMapSectorMenuPopup, GlobalMapSectorMenuContext>().OnReinforcement());
+                _start.WaitFor(() => Opened<GlobalMapSectorMenuPopup>() != null, "the sector's menu");
+                _start.OnMainThread(() => Opened<GlobalMapSectorMenuPopup>().Context.OnReinforcement());
                 TroopsSendingContext sending = null;
-                Assert.True(WaitFor(() => (sending = Opened<TroopsSendingForm, TroopsSendingContext>()) != null && sending.KindIdFilters.Filters.Count > 0));
+                _start.WaitFor(() => (sending = Opened<TroopsSendingForm>()?.Context) != null && sending.KindIdFilters.Filters.Count > 0, "the troops' sending");
                 Func<Unit> march = () =>
                 {
                     using (var user = AppModel.ReadUser())
@@ -188,7 +158,7 @@ namespace Assets.Tests
 
                 // Nothing selected: the program refuses with a message and sends nothing.
                 _start.OnMainThread(() => sending.OnClickSendTroops());
-                Assert.True(WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup));
+                _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "the refusal");
                 _start.OnMainThread(() =>
                 {
                     Assert.Null(march());
@@ -198,23 +168,23 @@ namespace Assets.Tests
                         sending.TroopsList.First().SendTroop.IncreaseSelectedQuantity();
                     sending.OnClickSendTroops();
                 });
-                Assert.True(WaitFor(() => march() != null && march().StateMovingForward != null), "no march");
-                Assert.Contains(_start.Server.Methods.UserGameData.WorldData.Units, u => u.TargetUserId == target && u.StateMovingForward != null);
+                _start.WaitFor(() => march() != null && march().StateMovingForward != null, "the march");
+                Assert.Contains(_start.Served.WorldData.Units, u => u.TargetUserId == target && u.StateMovingForward != null);
 
                 // Bottom menu → command centre → moving units
                 CommandCenterContext centre = null;
                 OpenCommandCentre();
-                Assert.True(WaitFor(() => (centre = Opened<CommandCenterForm, CommandCenterContext>()) != null));
+                _start.WaitFor(() => (centre = Opened<CommandCenterForm>()?.Context) != null, "the command centre");
                 _start.OnMainThread(() => centre.TabIndex.Set((int)CommandCenterContext.Tab.MovingUnits));
-                Assert.True(WaitFor(() => centre.MovingUnits.MovingUnitsList.Any(i => i.MoveProgress.CancelVisibility.Value)), "the march is not listed");
+                _start.WaitFor(() => centre.MovingUnits.MovingUnitsList.Any(i => i.MoveProgress.CancelVisibility.Value), "the march listed");
                 _start.OnMainThread(() => centre.MovingUnits.MovingUnitsList.First(i => i.MoveProgress.CancelVisibility.Value).MoveProgress.OnCancelClick());
-                Assert.True(WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup));
-                _start.OnMainThread(() => Opened<AlertPopup, AlertPopupContext>().FirstButtonClickCallback());
-                Assert.True(WaitFor(() => march().StateMovingBack != null), "the march did not turn home");
+                _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "the recall question");
+                _start.OnMainThread(() => Opened<AlertPopup>().Context.FirstButtonClickCallback());
+                _start.WaitFor(() => march().StateMovingBack != null, "the march turning home");
             }
             finally
             {
-                CloseAll();
+                _start.CloseAll();
             }
         }
 
@@ -229,7 +199,7 @@ namespace Assets.Tests
             try
             {
                 OpenRadar();
-                Assert.True(WaitFor(() => (radar = Opened<RadarForm, RadarContext>()) != null && radar.RaidLocations.Collection.Count > 0), "the radar lists no raid places");
+                _start.WaitFor(() => (radar = Opened<RadarForm>()?.Context) != null && radar.RaidLocations.Collection.Count > 0, "the radar's raid places");
                 int quest = 0;
                 _start.OnMainThread(() =>
                 {
@@ -237,16 +207,16 @@ namespace Assets.Tests
                         quest = user.Quests.GetOpenedStoryQuests().First().QuestId;
                     radar.RaidLocations.Collection.First(place => place.IsSideMission.Value).OpenSideMission();
                 });
-                Assert.True(WaitFor(() => Opened<SideMissionForm, SideMissionContext>() != null), "no side mission");
-                Assert.True(WaitFor(() =>
+                _start.WaitFor(() => Opened<SideMissionForm>() != null, "the side mission");
+                _start.WaitFor(() =>
                 {
                     using (var user = AppModel.ReadUser())
                         return user.Quests.GetStateById(quest).StateId == QuestStateId.InProgress;
-                }), "the side mission did not start");
+                }, "the side mission started");
             }
             finally
             {
-                CloseAll();
+                _start.CloseAll();
             }
         }
 
@@ -261,13 +231,13 @@ namespace Assets.Tests
             try
             {
                 OpenRadar();
-                Assert.True(WaitFor(() => (radar = Opened<RadarForm, RadarContext>()) != null));
+                _start.WaitFor(() => (radar = Opened<RadarForm>()?.Context) != null, "the radar");
                 _start.OnMainThread(() => radar.TabIndex.Set((int)RadarContext.Tab.Locations));
-                Assert.True(WaitFor(() => radar.Locations.Collection.Count > 0), "the radar lists no mines");
+                _start.WaitFor(() => radar.Locations.Collection.Count > 0, "the radar's mines");
             }
             finally
             {
-                CloseAll();
+                _start.CloseAll();
             }
         }
 
@@ -282,16 +252,16 @@ namespace Assets.Tests
             try
             {
                 OpenCommandCentre();
-                Assert.True(WaitFor(() => (centre = Opened<CommandCenterForm, CommandCenterContext>()) != null));
+                _start.WaitFor(() => (centre = Opened<CommandCenterForm>()?.Context) != null, "the command centre");
                 _start.OnMainThread(() => centre.TabIndex.Set((int)CommandCenterContext.Tab.Mines));
-                Assert.True(WaitFor(() => centre.Locations.LocationsList.Any(item => item.Location != null)), "no held mine");
-                double before = _start.Server.Methods.UserGameData.Account.Resources.Titanite;
+                _start.WaitFor(() => centre.Locations.LocationsList.Any(item => item.Location != null), "the held mine");
+                double before = _start.Served.Account.Resources.Titanite;
                 _start.OnMainThread(() => centre.Locations.LocationsList.First(item => item.Location != null).CollectMineResources());
-                Assert.True(WaitFor(() => _start.Server.Methods.UserGameData.Account.Resources.Titanite > before), "nothing collected");
+                _start.WaitFor(() => _start.Served.Account.Resources.Titanite > before, "the collect on the server");
             }
             finally
             {
-                CloseAll();
+                _start.CloseAll();
             }
         }
 
@@ -300,7 +270,7 @@ namespace Assets.Tests
         /// </summary>
         private void OpenCommandCentre()
         {
-            _start.OnMainThread(() => Opened<BottomMenuView, BottomMenuContext>().OnShowCommandCenterClick());
+            _start.OnMainThread(() => Opened<BottomMenuView>().Context.OnShowCommandCenterClick());
         }
 
         /// <summary>
@@ -312,18 +282,6 @@ namespace Assets.Tests
             {
                 using (var user = AppModel.ReadUser())
                     AppViewModel.Forms.OpenBuilding(new UserRef<SceneObject>(user, user.Sector.GetBuildingsByType(138).First()));
-            });
-        }
-
-        private void CloseAll()
-        {
-            _start.OnMainThread(() =>
-            {
-                AppViewModel.Alerts.CloseAllPopups();
-                AppViewModel.Popups.CloseAllPopups();
-                while (AppViewModel.Forms.FormsCount > 0)
-                    AppViewModel.Forms.CloseSync();
-                AppViewModel.MainScene.OpenSector();
             });
         }
 
@@ -340,11 +298,11 @@ namespace Assets.Tests
                 using (var user = AppModel.ReadUser())
                     before = user.MapPos;
                 AppViewModel.Popups.OpenSync(PopupType.TeleportActionPopup, new TeleportActionPopupContext.State { IsDirectTeleport = false });
-                Opened<TeleportActionPopup, TeleportActionPopupContext>().Click();
+                Opened<TeleportActionPopup>().Context.Click();
             });
             try
             {
-                Assert.True(WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.TeleportationUnavailablePopup));
+                _start.WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.TeleportationUnavailablePopup, "the item's offer");
                 _start.OnMainThread(() =>
                 {
                     using (var user = AppModel.ReadUser())
@@ -353,7 +311,7 @@ namespace Assets.Tests
             }
             finally
             {
-                _start.OnMainThread(() => AppViewModel.Popups.CloseAllPopups());
+                _start.CloseAll();
             }
         }
     }

@@ -72,7 +72,7 @@ namespace Assets.Tests
             string avatar = null, shown = null, after = null;
             int items = 0, itemsAfter = 0;
             var failed = new TaskCompletionSource<FaultDto>();
-            var served = _start.Server.Methods.UserGameData.BlackMarketData.BlackMarketItems;
+            var served = _start.Served.BlackMarketData.BlackMarketItems;
             var spentElsewhere = served.FindAll(i => (int)i.Id == item);
             served.RemoveAll(i => (int)i.Id == item);
 

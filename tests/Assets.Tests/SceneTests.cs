@@ -1,6 +1,4 @@
 #if WEB_IN_BUILD
-using System;
-using System.Threading;
 using Assets.ViewModel;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Contextes.Core;
@@ -37,13 +35,7 @@ namespace Assets.Tests
             _start.OnMainThread(() => UnityEngine.Object.FindObjectOfType<BottomMenuView>().Context.OnShowBlackMarketClick());
             try
             {
-                for (var i = 0; i < 100 && form == null; i++)
-                {
-                    _start.OnMainThread(() => form = AppViewModel.Forms.CurrentForm as BlackMarketForm);
-                    if (form == null)
-                        Thread.Sleep(TimeSpan.FromMilliseconds(50));
-                }
-                Assert.NotNull(form);
+                _start.WaitFor(() => (form = AppViewModel.Forms.CurrentForm as BlackMarketForm) != null, "the black market");
 
                 _start.OnMainThread(() =>
                 {

@@ -2,7 +2,6 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using Assets.Model;
 using Assets.Model.Common.Localization;
 using Assets.ViewModel.Base;
@@ -11,7 +10,6 @@ using Assets.ViewModel.Base.Forms.ChooseHeroForm;
 using Assets.ViewModel.Base.Forms.Dragon;
 using Assets.ViewModel.Base.Forms.Gems;
 using Assets.ViewModel.Stormfall.Forms.Dragon;
-using Assets.ViewModel.Base;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Views.Stormfall.Forms;
@@ -32,7 +30,7 @@ using MissingGoldMoneyPopup = Assets.Views.Popups.MissingGoldMoneyPopup;
 using VipLevelUpPopup = Assets.Views.Popups.VipLevelUpPopup;
 using Xunit;
 using AppViewModel = Assets.ViewModel.AppViewModel;
-using Object = UnityEngine.Object;
+using static Assets.Tests.StartFixture;
 
 namespace Assets.Tests
 {
@@ -45,22 +43,7 @@ namespace Assets.Tests
         {
             _start = start;
             // The tutorial starts on the main scene's first frames and closes what is open then.
-            WaitFor(() => AppViewModel.MainScene.TryGetContext() != null && AppViewModel.MainScene.TryGetContext().Wizard.Initialized, "the tutorial did not start");
-        }
-
-        /// <summary>
-        /// Polls on the player's main thread until the condition holds.
-        /// </summary>
-        private void WaitFor(Func<bool> condition, string what)
-        {
-            var done = false;
-            for (var i = 0; i < 200 && !done; i++)
-            {
-                _start.OnMainThread(() => done = condition());
-                if (!done)
-                    Thread.Sleep(TimeSpan.FromMilliseconds(50));
-            }
-            Assert.True(done, what);
+            _start.WaitForMainScene();
         }
 
         private double ClientGold()
@@ -75,14 +58,14 @@ namespace Assets.Tests
         private void AssertStoreRefuses(Action buy)
         {
             _start.OnMainThread(buy);
-            WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "no refusal");
+            _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "the store's refusal");
             _start.OnMainThread(() =>
             {
-                var alert = Object.FindObjectOfType<AlertPopup>().Context;
+                var alert = Opened<AlertPopup>().Context;
                 Assert.Equal(Localizer.Instance.Localize("forms-bank-purchasesNotAllowed"), alert.Message.Value);
                 alert.FirstButtonClickCallback();
             });
-            WaitFor(() => AppViewModel.Alerts.OpenedPopupType == null, "the refusal stayed open");
+            _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == null, "the refusal to close");
         }
 
         /// <summary>
@@ -100,30 +83,30 @@ namespace Assets.Tests
                 goldBefore = ClientGold();
                 using (var user = AppModel.ReadUser())
                     hunt = user.GlobalEvents.Treasure != null && user.GlobalEvents.GiftDiscount == null;
-                Object.FindObjectOfType<HeaderResourcesView>().Context.OnBank();
+                Opened<HeaderResourcesView>().Context.OnBank();
             });
             if (hunt)
             {
-                WaitFor(() => Object.FindObjectOfType<TreasureBoxForm>()?.IsOpened == true, "the treasure box did not open in the bank's place");
+                _start.WaitFor(() => Opened<TreasureBoxForm>() != null, "the treasure box in the bank's place");
             }
             else
             {
                 BankContext bank = null;
-                WaitFor(() => (bank = Object.FindObjectOfType<BankForm>()?.Context) != null && bank.BankItems.Count == 3, "the bank did not open");
+                _start.WaitFor(() => (bank = Opened<BankForm>()?.Context) != null && bank.BankItems.Count == 3, "the bank");
                 _start.OnMainThread(() => Assert.True(bank.ShowAggressivePack.Value));
                 AssertStoreRefuses(() => bank.BankItems.First().OnClickBuy());
             }
 
-            _start.OnMainThread(() => Object.FindObjectOfType<AggressivePackButtonView>().Context.OnClick());
+            _start.OnMainThread(() => Opened<AggressivePackButtonView>().Context.OnClick());
             AggressivePackFormContext pack = null;
-            WaitFor(() => (pack = Object.FindObjectOfType<AggressivePackItemsForm>()?.Context) != null && pack.AggressivePack.Price.Value != null, "the pack did not open");
+            _start.WaitFor(() => (pack = Opened<AggressivePackItemsForm>()?.Context) != null && pack.AggressivePack.Price.Value != null, "the pack");
             AssertStoreRefuses(() => pack.AggressivePack.OnGetPack());
             _start.OnMainThread(() =>
             {
                 Assert.Equal(goldBefore, ClientGold());
                 AppViewModel.Forms.CloseSync();
             });
-            Assert.Equal(goldBefore, _start.Server.Methods.UserGameData.Account.Resources.GoldMoney);
+            Assert.Equal(goldBefore, _start.Served.Account.Resources.GoldMoney);
         }
 
         [Fact]
@@ -131,7 +114,7 @@ namespace Assets.Tests
         {
             ChooseCharacterFormContext form = null;
             _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.ChooseCharacterForm));
-            WaitFor(() => (form = Object.FindObjectOfType<ChooseCharacterForm>()?.Context) != null && form.Characters.Count == 3, "the hero chooser did not open");
+            _start.WaitFor(() => (form = Opened<ChooseCharacterForm>()?.Context) != null && form.Characters.Count == 3, "the hero chooser");
             int before = 0;
             double goldBefore = 0;
             _start.OnMainThread(() =>
@@ -141,8 +124,8 @@ namespace Assets.Tests
                 goldBefore = ClientGold();
                 form.OnUseItem();
             });
-            WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "choosing the same hero was not refused");
-            _start.OnMainThread(() => Object.FindObjectOfType<AlertPopup>().Context.FirstButtonClickCallback());
+            _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "the refusal of the same hero");
+            _start.OnMainThread(() => Opened<AlertPopup>().Context.FirstButtonClickCallback());
             var chosen = 0;
             _start.OnMainThread(() =>
             {
@@ -151,10 +134,10 @@ namespace Assets.Tests
                 other.OnSelect();
                 form.OnBuyAndUseItem();
             });
-            WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.PurchaseConfirmationPopup, "no purchase confirmation");
-            _start.OnMainThread(() => Object.FindObjectOfType<PurchaseConfirmationPopup>().Context.OnClick());
-            var served = _start.Server.Methods.UserGameData;
-            WaitFor(() => served.CharacterData.TypeId == chosen, "the server did not change the hero");
+            _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.PurchaseConfirmationPopup, "the purchase confirmation");
+            _start.OnMainThread(() => Opened<PurchaseConfirmationPopup>().Context.OnClick());
+            var served = _start.Served;
+            _start.WaitFor(() => served.CharacterData.TypeId == chosen, "the hero changed on the server");
             _start.OnMainThread(() =>
             {
                 using (var user = AppModel.ReadUser())
@@ -185,8 +168,8 @@ namespace Assets.Tests
         {
             DragonInfoContext form = null;
             OpenBuilding(1000);
-            WaitFor(() => (form = Object.FindObjectOfType<DragonInfoForm>()?.Context) != null, "the dragon did not open");
-            var served = _start.Server.Methods.UserGameData;
+            _start.WaitFor(() => (form = Opened<DragonInfoForm>()?.Context) != null, "the dragon");
+            var served = _start.Served;
             var monster = served.DragonData.MonsterId;
             DragonBattleContext battle = null;
             _start.OnMainThread(() =>
@@ -196,7 +179,7 @@ namespace Assets.Tests
                 for (var i = 0; i < 3; i++)
                     battle.OnHit();
             });
-            WaitFor(() => battle.IsKilled.Value, "the monster was not killed");
+            _start.WaitFor(() => battle.IsKilled.Value, "the monster killed");
             _start.OnMainThread(() =>
             {
                 // A hit at the dead monster lands nowhere.
@@ -206,7 +189,7 @@ namespace Assets.Tests
                     Assert.Equal(points, (int)user.Dragon.Points);
                 battle.OnGetReward();
             });
-            WaitFor(() => served.DragonData.MonsterId == monster + 1, "the server did not bring the next monster");
+            _start.WaitFor(() => served.DragonData.MonsterId == monster + 1, "the next monster from the server");
             _start.OnMainThread(() =>
             {
                 using (var user = AppModel.ReadUser())
@@ -220,24 +203,24 @@ namespace Assets.Tests
         {
             GemsFormContext form = null;
             OpenBuilding(151);
-            WaitFor(() => (form = Object.FindObjectOfType<GemsForm>()?.Context) != null && form.Storage.CollectionGemsItems.Count > 0
-                && !form.Slots[0].SlotLocked.Value, "the gem workshop did not open");
-            var gems = _start.Server.Methods.UserGameData.GemData;
+            _start.WaitFor(() => (form = Opened<GemsForm>()?.Context) != null && form.Storage.CollectionGemsItems.Count > 0
+                && !form.Slots[0].SlotLocked.Value, "the gem workshop");
+            var gems = _start.Served.GemData;
             var stored = gems.Gems.Count;
             _start.OnMainThread(() => form.Storage.CollectionGemsItems.First().OnClick());
-            WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.ActivateGemPopup, "no activation popup");
-            _start.OnMainThread(() => Object.FindObjectOfType<ActivateGemPopup>().Context.OnButtonClick());
-            WaitFor(() => gems.ActiveGems.Count == 1 && form.Slots[0].GemInserted.Value, "the gem was not set");
+            _start.WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.ActivateGemPopup, "the activation popup");
+            _start.OnMainThread(() => Opened<ActivateGemPopup>().Context.OnButtonClick());
+            _start.WaitFor(() => gems.ActiveGems.Count == 1 && form.Slots[0].GemInserted.Value, "the gem set");
             Assert.Equal(stored - 1, gems.Gems.Count);
 
             // A second gem of the same kind is refused by the program's own check.
             _start.OnMainThread(() => form.Storage.CollectionGemsItems.First().OnClick());
-            WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.ActivateGemPopup, "no activation popup");
-            _start.OnMainThread(() => Object.FindObjectOfType<ActivateGemPopup>().Context.OnButtonClick());
-            WaitFor(() => AppViewModel.ErrorAlerts.OpenedPopupType == PopupType.AlertPopup, "the second gem was not refused");
+            _start.WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.ActivateGemPopup, "the activation popup");
+            _start.OnMainThread(() => Opened<ActivateGemPopup>().Context.OnButtonClick());
+            _start.WaitFor(() => AppViewModel.ErrorAlerts.OpenedPopupType == PopupType.AlertPopup, "the refusal of the second gem");
             _start.OnMainThread(() =>
             {
-                Object.FindObjectOfType<AlertPopup>().Context.FirstButtonClickCallback();
+                Opened<AlertPopup>().Context.FirstButtonClickCallback();
                 using (var user = AppModel.ReadUser())
                     Assert.Single(user.Gem.ActiveGems);
             });
@@ -245,9 +228,9 @@ namespace Assets.Tests
 
             // The slot's tap (its binding reaches the protected handler) offers the free extraction.
             _start.OnMainThread(() => typeof(GemSlotContext).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form.Slots[0], null));
-            WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.ExtractGemPopup, "no extraction popup");
-            _start.OnMainThread(() => Object.FindObjectOfType<ExtractGemPopup>().Context.ExtractorsList.Last().Click());
-            WaitFor(() => gems.ActiveGems.Count == 0 && gems.Gems.Count == stored, "the gem was not taken out");
+            _start.WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.ExtractGemPopup, "the extraction popup");
+            _start.OnMainThread(() => Opened<ExtractGemPopup>().Context.ExtractorsList.Last().Click());
+            _start.WaitFor(() => gems.ActiveGems.Count == 0 && gems.Gems.Count == stored, "the gem taken out");
             _start.OnMainThread(() =>
             {
                 using (var user = AppModel.ReadUser())
@@ -261,20 +244,20 @@ namespace Assets.Tests
         {
             ViralityContext form = null;
             OpenBuilding(850);
-            WaitFor(() => (form = Object.FindObjectOfType<ViralityForm>()?.Context) != null, "the logistics center did not open");
+            _start.WaitFor(() => (form = Opened<ViralityForm>()?.Context) != null, "the logistics center");
 
             // The gifts go through Facebook, where nobody is signed in.
             _start.OnMainThread(() => form.TabIndex.Set((int)Tab.Gifts));
-            WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "no 'not logged in'");
+            _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "the 'not logged in' message");
             _start.OnMainThread(() =>
             {
-                var alert = Object.FindObjectOfType<AlertPopup>().Context;
+                var alert = Opened<AlertPopup>().Context;
                 Assert.Equal(Localizer.Instance.Localize("common-facebook-notLoggedIn"), alert.Message.Value);
                 alert.FirstButtonClickCallback();
             });
-            WaitFor(() => form.TabIndex.Value == (int)Tab.ViralityInfo && form.ViralityInfoTab.FirstInfoBlock.CanGetReward.Value, "no reward to claim");
+            _start.WaitFor(() => form.TabIndex.Value == (int)Tab.ViralityInfo && form.ViralityInfoTab.FirstInfoBlock.CanGetReward.Value, "the reward to claim");
 
-            var served = _start.Server.Methods.UserGameData;
+            var served = _start.Served;
             var goldBefore = served.Account.Resources.GoldMoney;
             double clientGold = 0;
             _start.OnMainThread(() =>
@@ -282,16 +265,16 @@ namespace Assets.Tests
                 clientGold = ClientGold();
                 form.ViralityInfoTab.FirstInfoBlock.OnGetRewardClick();
             });
-            WaitFor(() => served.Account.Resources.GoldMoney == goldBefore + 50, "the server gave no reward");
-            WaitFor(() => ClientGold() == clientGold + 50 && !form.ViralityInfoTab.FirstInfoBlock.CanGetReward.Value, "the reward did not reach the client");
+            _start.WaitFor(() => served.Account.Resources.GoldMoney == goldBefore + 50, "the reward on the server");
+            _start.WaitFor(() => ClientGold() == clientGold + 50 && !form.ViralityInfoTab.FirstInfoBlock.CanGetReward.Value, "the reward on the client");
             _start.OnMainThread(() => AppViewModel.Forms.CloseSync());
         }
 
         private BlackMarketContext OpenBlackMarket()
         {
             BlackMarketContext market = null;
-            _start.OnMainThread(() => Object.FindObjectOfType<BottomMenuView>().Context.OnShowBlackMarketClick());
-            WaitFor(() => (market = Object.FindObjectOfType<BlackMarketForm>()?.Context) != null && market.Items.MoneyKitCollection.Count > 0, "the black market did not open");
+            _start.OnMainThread(() => Opened<BottomMenuView>().Context.OnShowBlackMarketClick());
+            _start.WaitFor(() => (market = Opened<BlackMarketForm>()?.Context) != null && market.Items.MoneyKitCollection.Count > 0, "the black market");
             return market;
         }
 
@@ -300,15 +283,15 @@ namespace Assets.Tests
         /// </summary>
         private void ConfirmPurchase()
         {
-            WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.PurchaseConfirmationPopup, "no purchase confirmation");
-            _start.OnMainThread(() => Object.FindObjectOfType<PurchaseConfirmationPopup>().Context.OnClick());
+            _start.WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.PurchaseConfirmationPopup, "the purchase confirmation");
+            _start.OnMainThread(() => Opened<PurchaseConfirmationPopup>().Context.OnClick());
         }
 
         [Fact]
         public void BlackMarketKitIsBoughtWithGoldAndUsedAndMissingGoldOffersTheBank()
         {
             var market = OpenBlackMarket();
-            var served = _start.Server.Methods.UserGameData;
+            var served = _start.Served;
             BlackMarketItemContext kit = null, dear = null;
             double gold = 0, money = 0;
             _start.OnMainThread(() =>
@@ -321,26 +304,26 @@ namespace Assets.Tests
                 dear.OnBuyButtonClick();
             });
             // More gold than the user holds: the mini bank offers the bank for the missing gold.
-            WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.MissingGoldMoneyPopup, "no mini bank for the missing gold");
+            _start.WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.MissingGoldMoneyPopup, "the mini bank for the missing gold");
             _start.OnMainThread(() =>
             {
-                var missing = Object.FindObjectOfType<MissingGoldMoneyPopup>().Context;
+                var missing = Opened<MissingGoldMoneyPopup>().Context;
                 Assert.Equal(5000 - gold, missing.MissingResources.Resources.GoldMoney);
                 Assert.Equal(Localizer.Instance.Localize("forms-common-buttonToBank"), missing.ButtonText.Value);
                 missing.ClosePopup();
                 kit.OnBuyButtonClick();
             });
             ConfirmPurchase();
-            WaitFor(() => served.BlackMarketData.BlackMarketItems.Any(i => (int)i.Id == 2080), "the server did not sell the kit");
+            _start.WaitFor(() => served.BlackMarketData.BlackMarketItems.Any(i => (int)i.Id == 2080), "the kit sold on the server");
             Assert.Equal(gold - 20, served.Account.Resources.GoldMoney);
             // The kits' list is made anew on each refresh.
-            WaitFor(() => (kit = market.Items.MoneyKitCollection.First(k => k.Id == 2080)).IsBought.Value, "the kit is not shown as bought");
+            _start.WaitFor(() => (kit = market.Items.MoneyKitCollection.First(k => k.Id == 2080)).IsBought.Value, "the kit shown as bought");
             _start.OnMainThread(() =>
             {
                 Assert.Equal(gold - 20, ClientGold());
                 kit.OnUseItem();
             });
-            WaitFor(() => served.BlackMarketData.BlackMarketItems.All(i => (int)i.Id != 2080), "the server did not use the kit");
+            _start.WaitFor(() => served.BlackMarketData.BlackMarketItems.All(i => (int)i.Id != 2080), "the kit used on the server");
             Assert.Equal(money + 300, served.Account.Resources.Money, 0);
             _start.OnMainThread(() =>
             {
@@ -363,27 +346,27 @@ namespace Assets.Tests
         public void VipIsActivatedWithPointsUsedFromTheUsersItems()
         {
             VipStatusContext status = null;
-            _start.OnMainThread(() => Object.FindObjectOfType<VipNavigationView>().Context.OnVipButtonClick());
-            WaitFor(() => (status = Object.FindObjectOfType<VipStatusForm>()?.Context) != null && status.VipInfoControl.Enabled, "the VIP status did not open");
+            _start.OnMainThread(() => Opened<VipNavigationView>().Context.OnVipButtonClick());
+            _start.WaitFor(() => (status = Opened<VipStatusForm>()?.Context) != null && status.VipInfoControl.Enabled, "the VIP status");
             _start.OnMainThread(() => status.VipInfoControl.ActivateStatusHandler());
             BlackMarketContext market = null;
-            WaitFor(() => (market = Object.FindObjectOfType<BlackMarketForm>()?.Context) != null && market.Items.VipPoints.Count > 0, "the black market offers no VIP points");
-            var served = _start.Server.Methods.UserGameData;
+            _start.WaitFor(() => (market = Opened<BlackMarketForm>()?.Context) != null && market.Items.VipPoints.Count > 0, "the black market's VIP points");
+            var served = _start.Served;
             double gold = served.Account.Resources.GoldMoney;
             _start.OnMainThread(() => market.Items.VipPoints.First().OnBuyButtonClick());
             ConfirmPurchase();
-            WaitFor(() => served.BlackMarketData.BlackMarketItems.Any(i => (int)i.Id == 601), "the server did not sell the points");
+            _start.WaitFor(() => served.BlackMarketData.BlackMarketItems.Any(i => (int)i.Id == 601), "the points sold on the server");
             Assert.Equal(gold - 10, served.Account.Resources.GoldMoney);
 
             _start.OnMainThread(() => market.TabIndex.Set((int)BlackMarketContext.Tab.OwnItems));
-            WaitFor(() => market.OwnItems.VipPointsCollection.Count == 1, "the points are not among the user's items");
+            _start.WaitFor(() => market.OwnItems.VipPointsCollection.Count == 1, "the points among the user's items");
             _start.OnMainThread(() => market.OwnItems.VipPointsCollection.First().OnUseItem());
-            WaitFor(() => served.VipData.ActiveState != null, "the server did not start the VIP state");
+            _start.WaitFor(() => served.VipData.ActiveState != null, "the VIP state on the server");
             Assert.Equal(1, served.VipData.VipLevel);
-            WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.VipLevelUpPopup, "the new VIP level was not shown");
+            _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.VipLevelUpPopup, "the new VIP level's popup");
             _start.OnMainThread(() =>
             {
-                Object.FindObjectOfType<VipLevelUpPopup>().Context.ClosePopup();
+                Opened<VipLevelUpPopup>().Context.ClosePopup();
                 using (var user = AppModel.ReadUser())
                 {
                     Assert.Equal(1, user.Vip.VipLevel);
@@ -391,18 +374,18 @@ namespace Assets.Tests
                 }
                 market.TabIndex.Set((int)BlackMarketContext.Tab.Items);
             });
-            WaitFor(() => market.Items.VipActivators.Count > 0, "no activators at the first VIP level");
+            _start.WaitFor(() => market.Items.VipActivators.Count > 0, "the activators of the first VIP level");
             _start.OnMainThread(() => market.Items.VipActivators.First().OnBuyButtonClick());
-            WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "an activator was offered while VIP runs");
+            _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "the refusal of an activator while VIP runs");
             _start.OnMainThread(() =>
             {
-                var alert = Object.FindObjectOfType<AlertPopup>().Context;
+                var alert = Opened<AlertPopup>().Context;
                 Assert.Equal(Localizer.Instance.Localize("forms-blackMarket-buyVipActivator-message-activationInProgress"), alert.Message.Value);
                 alert.FirstButtonClickCallback();
                 AppViewModel.Forms.CloseSync();
-                Object.FindObjectOfType<MyItemsButtonView>().Context.OnClick();
+                Opened<MyItemsButtonView>().Context.OnClick();
             });
-            WaitFor(() => Object.FindObjectOfType<StormfallMyItemsForm>()?.IsOpened == true, "my items did not open");
+            _start.WaitFor(() => Opened<StormfallMyItemsForm>() != null, "my items");
             _start.OnMainThread(() => AppViewModel.Forms.CloseSync());
         }
     }

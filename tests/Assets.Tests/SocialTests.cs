@@ -1,7 +1,6 @@
 #if WEB_IN_BUILD
 using System;
 using System.Linq;
-using System.Threading;
 using Assets.Model;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.AutoRefresh;
@@ -34,8 +33,8 @@ using Assets.ViewModel.Forms.Ratings;
 using Assets.ViewModel.Stormfall.Forms.Embassy;
 using Assets.ViewModel.Popups;
 using Assets.Views.Base.Popups;
-using Assets.Views.Common;
 using Xunit;
+using static Assets.Tests.StartFixture;
 
 namespace Assets.Tests
 {
@@ -84,13 +83,13 @@ namespace Assets.Tests
             Assert.Equal(ownName, name);
 
             ChangeNameContext rename = null;
-            Until(() => (rename = Form<ChangeNameFormContext>()?.ChangeName) != null, "the rename form");
+            _start.WaitFor(() => (rename = Form<ChangeNameFormContext>()?.ChangeName) != null, "the rename form");
             _start.OnMainThread(() =>
             {
                 rename.NewName.Set("Northgate");
                 rename.OnUseItem();
             });
-            Until(() => rename.IsAlreadyUsed.Value && !rename.ChangingInProgress.Value, "the taken name");
+            _start.WaitFor(() => rename.IsAlreadyUsed.Value && !rename.ChangingInProgress.Value, "the taken name");
             Assert.Contains("Northgate1", rename.AvailableVariants.Value);
             _start.OnMainThread(() => Assert.Equal(items, ItemCount(BlackMarketItemId.ItemRenameSector)));
 
@@ -100,21 +99,21 @@ namespace Assets.Tests
                 rename.NewName.Set(newName);
                 rename.OnUseItem();
             });
-            Until(() => AppViewModel.Forms.CurrentForm == null, "the rename to finish");
+            _start.WaitFor(() => AppViewModel.Forms.CurrentForm == null, "the rename to finish");
             _start.OnMainThread(() =>
             {
                 Assert.Equal(items - 1, ItemCount(BlackMarketItemId.ItemRenameSector));
                 AppViewModel.Alerts.CloseAllPopups();
             });
-            Assert.Equal(newName, _start.Server.Methods.UserGameData.Sector.Name);
+            Assert.Equal(newName, _start.Served.Sector.Name);
 
             // Another user's card, in the mail's list of dialogs: the profile and a contact note
             var card = OpenDialogs().First(d => d.UserNote.UserId == Redfield).UserNote;
             _start.OnMainThread(card.OnAvatarClick);
-            Until(() => Form<UserInfoContext>()?.Name.Value == "Redfield", "the other user's profile");
+            _start.WaitFor(() => Form<UserInfoContext>()?.Name.Value == "Redfield", "the other user's profile");
             _start.OnMainThread(card.OnNoteAddClick);
             ContactsNoteContext note = null;
-            Until(() => (note = Popup<ContactsNotePopup, ContactsNoteContext>()) != null, "the contact note");
+            _start.WaitFor(() => (note = Opened<ContactsNotePopup>()?.Context) != null, "the contact note");
             _start.OnMainThread(() =>
             {
                 note.Comment.Set("  trades titanite ");
@@ -125,27 +124,27 @@ namespace Assets.Tests
             // The avatar: the one worn is refused at once, another is worn (its command carries
             // the contact note)
             SelectAvatarContext avatars = null;
-            string worn = _start.Server.Methods.UserGameData.Sector.Avatar;
+            string worn = _start.Served.Sector.Avatar;
             _start.OnMainThread(() => AppViewModel.Forms.OpenSync(FormType.SelectAvatarForm));
-            Until(() => (avatars = Form<SelectAvatarFormContext>()?.Context) != null && avatars.Avatars.Count > 0, "the avatars");
+            _start.WaitFor(() => (avatars = Form<SelectAvatarFormContext>()?.Context) != null && avatars.Avatars.Count > 0, "the avatars");
             _start.OnMainThread(() =>
             {
                 avatars.Avatars.First(a => a.SpriteIndex.Value.ToString() == worn).OnClick();
                 avatars.OnUseItem();
             });
-            Until(() => Popup<AlertPopup, AlertPopupContext>() != null, "the already-worn message");
+            _start.WaitFor(() => Opened<AlertPopup>() != null, "the already-worn message");
             var other = avatars.Avatars.First(a => a.SpriteIndex.Value.ToString() != worn).SpriteIndex.Value.ToString();
             _start.OnMainThread(() =>
             {
-                Assert.Equal(worn, _start.Server.Methods.UserGameData.Sector.Avatar);
+                Assert.Equal(worn, _start.Served.Sector.Avatar);
                 AppViewModel.Alerts.CloseAllPopups();
                 avatars.Avatars.First(a => a.SpriteIndex.Value.ToString() == other).OnClick();
                 avatars.OnUseItem();
             });
-            Until(() => _start.Server.Methods.UserGameData.Sector.Avatar == other && AppViewModel.Forms.CurrentForm == null, "the new avatar");
-            var favorite = _start.Server.Methods.UserGameData.KnownUsersData.FavoriteUsers.Single(f => f.UserId == Redfield);
+            _start.WaitFor(() => _start.Served.Sector.Avatar == other && AppViewModel.Forms.CurrentForm == null, "the new avatar");
+            var favorite = _start.Served.KnownUsersData.FavoriteUsers.Single(f => f.UserId == Redfield);
             Assert.Equal("trades titanite", favorite.Comment);
-            Close();
+            _start.CloseAll();
         }
 
         /// <summary>
@@ -159,8 +158,8 @@ namespace Assets.Tests
             var dialog = OpenDialogs().First(d => d.UserNote.UserId == Ironhold);
             MailDialogContext chat = null;
             _start.OnMainThread(dialog.OpenDialogWithIndex);
-            Until(() => (chat = Form<MailDialogContext>()) != null && chat.TargetUser.UserId == Ironhold, "the dialog");
-            var mail = _start.Server.Methods.UserGameData.MessageData.Messages;
+            _start.WaitFor(() => (chat = Form<MailDialogContext>()) != null && chat.TargetUser.UserId == Ironhold, "the dialog");
+            var mail = _start.Served.MessageData.Messages;
             int sent = mail.Count;
             int shown = chat.DialogMessages.Count;
             _start.OnMainThread(() =>
@@ -174,23 +173,23 @@ namespace Assets.Tests
                 chat.TextMessageToSend.Set("Count me in");
                 chat.SendMessegeToTargetUser();
             });
-            Until(() => chat.DialogMessages.Count == shown + 1, "the message in the dialog");
+            _start.WaitFor(() => chat.DialogMessages.Count == shown + 1, "the message in the dialog");
             Assert.Equal("Count me in", mail.Last().Body.Text);
             Assert.Equal(Ironhold, mail.Last().Body.UserIdTo);
 
             _start.OnMainThread(chat.AddTargetUserToBlackList);
-            Until(() => Popup<AlertPopup, AlertPopupContext>() != null, "the blacklist question");
-            _start.OnMainThread(() => Popup<AlertPopup, AlertPopupContext>().FirstButtonClickCallback());
-            Until(() => Form<MailDialogContext>() == null, "the dialog to close");
-            Assert.Contains(Ironhold, _start.Server.Methods.UserGameData.MessageData.BlackList);
+            _start.WaitFor(() => Opened<AlertPopup>() != null, "the blacklist question");
+            _start.OnMainThread(() => Opened<AlertPopup>().Context.FirstButtonClickCallback());
+            _start.WaitFor(() => Form<MailDialogContext>() == null, "the dialog to close");
+            Assert.Contains(Ironhold, _start.Served.MessageData.BlackList);
             Assert.DoesNotContain(OpenDialogs(), d => d.UserNote.UserId == Ironhold);
 
             BlackListItemContext blocked = null;
             _start.OnMainThread(() => Form<MailContext>().ShowBlackList());
-            Until(() => (blocked = Form<MailBlackListContext>()?.BlackList.FirstOrDefault(b => b.UserNote.UserId == Ironhold)) != null, "the blacklist");
+            _start.WaitFor(() => (blocked = Form<MailBlackListContext>()?.BlackList.FirstOrDefault(b => b.UserNote.UserId == Ironhold)) != null, "the blacklist");
             _start.OnMainThread(blocked.RemoveFromBlackList);
-            Until(() => !_start.Server.Methods.UserGameData.MessageData.BlackList.Contains(Ironhold), "the user off the blacklist");
-            Close();
+            _start.WaitFor(() => !_start.Served.MessageData.BlackList.Contains(Ironhold), "the user off the blacklist");
+            _start.CloseAll();
         }
 
         /// <summary>
@@ -207,36 +206,36 @@ namespace Assets.Tests
 
             EmbassyContext embassy = null;
             _start.OnMainThread(() => Menu().OnShowAllianceClick());
-            Until(() => (embassy = Form<EmbassyContext>()) != null && embassy.TabIndex.Value == (int)EmbassyContext.Tab.AllianceInfo, "the alliance's info");
+            _start.WaitFor(() => (embassy = Form<EmbassyContext>()) != null && embassy.TabIndex.Value == (int)EmbassyContext.Tab.AllianceInfo, "the alliance's info");
             _start.OnMainThread(embassy.AllianceInfoTab.OnMembersOpen);
-            Until(() => Form<AllianceMembersContext>()?.Members.List.Any(m => m.UserId == AppModel.UserId) == true, "the members");
+            _start.WaitFor(() => Form<AllianceMembersContext>()?.Members.List.Any(m => m.UserId == AppModel.UserId) == true, "the members");
 
             // A setting: the alliance's description
             AllianceSettingsContext settings = null;
             string description = "Tested " + DateTime.UtcNow.Ticks;
             _start.OnMainThread(() => Menu().OnShowAllianceClick());
-            Until(() => Form<EmbassyContext>()?.ShowSettings.Value == true, "the leader's embassy");
+            _start.WaitFor(() => Form<EmbassyContext>()?.ShowSettings.Value == true, "the leader's embassy");
             _start.OnMainThread(() => Form<EmbassyContext>().OpenSettings());
-            Until(() => (settings = Form<AllianceSettingsContext>()) != null, "the settings");
+            _start.WaitFor(() => (settings = Form<AllianceSettingsContext>()) != null, "the settings");
             _start.OnMainThread(() =>
             {
                 settings.DescriptionText.Set(description);
                 settings.SaveSettings();
             });
-            Until(() => served.AppearanceData.ExtendedDescription == description, "the saved setting");
+            _start.WaitFor(() => served.AppearanceData.ExtendedDescription == description, "the saved setting");
 
             // A rank: the recruits' right to see the statistics
             var wasAllowed = served.PermissionData.PermissionByRank[AllianceMemberRankId.Recruit] & AlliancePermissionType.Statistics;
             RanksPermissionsContext ranks = null;
             _start.OnMainThread(settings.SetMembersCredentials);
-            Until(() => (ranks = Form<RanksPermissionsContext>()) != null && ranks.PermissionsItems.List.Any(), "the ranks");
+            _start.WaitFor(() => (ranks = Form<RanksPermissionsContext>()) != null && ranks.PermissionsItems.List.Any(), "the ranks");
             _start.OnMainThread(() =>
             {
                 ranks.PermissionsItems.List.First(r => r.RankId.Value == (int)AllianceMemberRankId.Recruit)
                     .Permissions.List.First(p => p.Type == AlliancePermissionType.Statistics).OnClick();
                 ranks.SaveChanges();
             });
-            Until(() => (served.PermissionData.PermissionByRank[AllianceMemberRankId.Recruit] & AlliancePermissionType.Statistics) != wasAllowed, "the saved rank");
+            _start.WaitFor(() => (served.PermissionData.PermissionByRank[AllianceMemberRankId.Recruit] & AlliancePermissionType.Statistics) != wasAllowed, "the saved rank");
 
             // A broadcast to the recruits
             int broadcasts = served.MessageData == null ? 0 : served.MessageData.LeaderDailyMessagesSent;
@@ -245,9 +244,9 @@ namespace Assets.Tests
             {
                 AppViewModel.Forms.CloseSync();
                 AppViewModel.Popups.OpenSync(PopupType.AllianceMessageRecipientsPopup, new AllianceMessageRecipientsContext.State(1));
-                Popup<Assets.Views.Base.Popups.AllianceMessageRecipientsPopup, AllianceMessageRecipientsContext>().OnWrite();
+                Opened<Assets.Views.Base.Popups.AllianceMessageRecipientsPopup>().Context.OnWrite();
             });
-            Until(() => (broadcast = Form<AllianceBroadcastMessageContext>()) != null, "the broadcast form");
+            _start.WaitFor(() => (broadcast = Form<AllianceBroadcastMessageContext>()) != null, "the broadcast form");
             _start.OnMainThread(broadcast.OnSend);
             _start.OnMainThread(() =>
             {
@@ -255,8 +254,8 @@ namespace Assets.Tests
                 broadcast.TextMessageToSend.Set("Muster at the embassy");
                 broadcast.OnSend();
             });
-            Until(() => served.MessageData != null && served.MessageData.LeaderDailyMessagesSent == broadcasts + 1, "the broadcast");
-            Close();
+            _start.WaitFor(() => served.MessageData != null && served.MessageData.LeaderDailyMessagesSent == broadcasts + 1, "the broadcast");
+            _start.CloseAll();
         }
 
         /// <summary>
@@ -271,44 +270,44 @@ namespace Assets.Tests
             EnsureAlliance();
             EmbassyContext embassy = null;
             _start.OnMainThread(() => Menu().OnShowAllianceClick());
-            Until(() => (embassy = Form<EmbassyContext>()) != null && embassy.TabIndex.Value == (int)EmbassyContext.Tab.AllianceInfo, "the alliance's info");
+            _start.WaitFor(() => (embassy = Form<EmbassyContext>()) != null && embassy.TabIndex.Value == (int)EmbassyContext.Tab.AllianceInfo, "the alliance's info");
             _start.OnMainThread(embassy.AllianceInfoTab.OnEmittersOpen);
-            Until(() => Form<StormfallAllianceEmittersContext>()?.ShowNewbieInfo.Value == true, "the alliance's emitters");
+            _start.WaitFor(() => Form<StormfallAllianceEmittersContext>()?.ShowNewbieInfo.Value == true, "the alliance's emitters");
 
             // The stand-in's alliance, from the rating of alliances in the embassy
             RatingItemContext wolves = null;
             _start.OnMainThread(() => Menu().OnShowAllianceClick());
-            Until(() => (embassy = Form<EmbassyContext>()) != null, "the embassy");
+            _start.WaitFor(() => (embassy = Form<EmbassyContext>()) != null, "the embassy");
             _start.OnMainThread(() => embassy.TabIndex.Set((int)EmbassyContext.Tab.Alliances));
-            Until(() => (wolves = embassy.Alliances.DefaultAlliances.RatingItems.FirstOrDefault(r => r.AllianceNote.AllianceId == Wolves)) != null, "the alliances' rating");
+            _start.WaitFor(() => (wolves = embassy.Alliances.DefaultAlliances.RatingItems.FirstOrDefault(r => r.AllianceNote.AllianceId == Wolves)) != null, "the alliances' rating");
             _start.OnMainThread(wolves.OnClick);
             AllianceDescriptionContex description = null;
-            Until(() => (description = Form<AllianceDescriptionContex>()) != null && description.AllianceInfoControl.AllianceInfoHeader.AllianceName.Value == "Iron Wolves", "the visited alliance");
+            _start.WaitFor(() => (description = Form<AllianceDescriptionContex>()) != null && description.AllianceInfoControl.AllianceInfoHeader.AllianceName.Value == "Iron Wolves", "the visited alliance");
             var members = _start.Server.Methods.AllianceGameData(Wolves).MembershipData.Members.Count;
             _start.OnMainThread(description.OnSendRequest);
-            Until(() => Popup<AlertPopup, AlertPopupContext>() != null, "the refused join request");
+            _start.WaitFor(() => Opened<AlertPopup>() != null, "the refused join request");
             Assert.Equal(members, _start.Server.Methods.AllianceGameData(Wolves).MembershipData.Members.Count);
             _start.OnMainThread(() =>
             {
                 AppViewModel.ErrorAlerts.CloseAllPopups();
                 description.AllianceInfoControl.OnEmittersOpen();
             });
-            Until(() => Form<StormfallAllianceEmittersContext>()?.EnemyNotHasEmitters.Value == true, "the other alliance's emitters");
+            _start.WaitFor(() => Form<StormfallAllianceEmittersContext>()?.EnemyNotHasEmitters.Value == true, "the other alliance's emitters");
 
             // The city, as the map's city menu opens it
             AllianceCityInfoContext city = null;
             _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.AllianceCityInfoForm, null));
-            Until(() => (city = Form<AllianceCityInfoContext>()) != null, "the alliance city");
+            _start.WaitFor(() => (city = Form<AllianceCityInfoContext>()) != null, "the alliance city");
             _start.OnMainThread(() => city.Tabs.Index = (int)AllianceCityInfoContext.Tab.Technologies);
-            Until(() => city.AllianceCityTechnologiesTabContext.Technologies.List.Any(), "the city's technologies");
+            _start.WaitFor(() => city.AllianceCityTechnologiesTabContext.Technologies.List.Any(), "the city's technologies");
 
             // The mission, from the list of global events
             GlobalEventSelectorItemContext mission = null;
             _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.TournamentSelectorForm));
-            Until(() => (mission = Form<TournamentSelectorContext>()?.Tournaments.FirstOrDefault(t => t is GlobalEventAllianceMissionItemContext)) != null, "the alliance mission in the events");
+            _start.WaitFor(() => (mission = Form<TournamentSelectorContext>()?.Tournaments.FirstOrDefault(t => t is GlobalEventAllianceMissionItemContext)) != null, "the alliance mission in the events");
             _start.OnMainThread(mission.Click);
-            Until(() => Form<AllianceMissionContext>()?.TabIndex.Value == (int)AllianceMissionContext.Tab.MissionInfo, "the mission's form");
-            Close();
+            _start.WaitFor(() => Form<AllianceMissionContext>()?.TabIndex.Value == (int)AllianceMissionContext.Tab.MissionInfo, "the mission's form");
+            _start.CloseAll();
         }
 
         /// <summary>
@@ -329,7 +328,7 @@ namespace Assets.Tests
             if (!inAlliance)
             {
                 EmbassyContext embassy = null;
-                Until(() => (embassy = Form<EmbassyContext>()) != null, "the embassy");
+                _start.WaitFor(() => (embassy = Form<EmbassyContext>()) != null, "the embassy");
                 _start.OnMainThread(() =>
                 {
                     embassy.TabIndex.Set((int)EmbassyContext.Tab.CreateAlliance);
@@ -339,12 +338,12 @@ namespace Assets.Tests
                 });
             }
             long id = 0;
-            Until(() =>
+            _start.WaitFor(() =>
             {
                 using (var user = AppModel.ReadUser())
                     return user.Alliance.HasAlliance && (id = user.Alliance.Id) > 0;
             }, "the user's alliance");
-            Close();
+            _start.CloseAll();
             return id;
         }
 
@@ -353,7 +352,7 @@ namespace Assets.Tests
         /// </summary>
         private static BottomMenuContext Menu()
         {
-            return UnityEngine.Object.FindObjectOfType<Assets.Views.Controls.MainScene.Navigation.BottomMenuView>().Context;
+            return Opened<Assets.Views.Controls.MainScene.Navigation.BottomMenuView>().Context;
         }
 
         /// <summary>
@@ -366,7 +365,7 @@ namespace Assets.Tests
             EnsureAlliance();
             ChatContext chat = null;
             _start.OnMainThread(() => Menu().OnShowChatClick());
-            Until(() => (chat = Form<ChatContext>()) != null && chat.IsAllianceChatExist.Value, "the chat");
+            _start.WaitFor(() => (chat = Form<ChatContext>()) != null && chat.IsAllianceChatExist.Value, "the chat");
 
             string global = "Radio check " + DateTime.UtcNow.Ticks, alliance = "Wolves, muster " + DateTime.UtcNow.Ticks;
             _start.OnMainThread(() =>
@@ -378,20 +377,20 @@ namespace Assets.Tests
                 chat.Message.Set(global);
                 chat.SendMessageCallback();
             });
-            Until(() => chat.Message.Value == string.Empty, "the global message to be sent");
+            _start.WaitFor(() => chat.Message.Value == string.Empty, "the global message to be sent");
             _start.OnMainThread(() =>
             {
                 chat.TabIndex.Set((int)ChatTab.Alliance);
                 chat.Message.Set(alliance);
                 chat.SendMessageCallback();
             });
-            Until(() => chat.Message.Value == string.Empty, "the alliance message to be sent");
+            _start.WaitFor(() => chat.Message.Value == string.Empty, "the alliance message to be sent");
 
             // The rooms' next load, as the user's thread sends it on its period
             _start.OnMainThread(() => new AutoRefreshCmd().Execute());
-            Until(() => chat.GlobalChatMessages.Any(m => m.Message.Value == global)
+            _start.WaitFor(() => chat.GlobalChatMessages.Any(m => m.Message.Value == global)
                 && chat.AllianceChatMessages.Any(m => m.Message.Value == alliance), "the messages in the rooms");
-            Close();
+            _start.CloseAll();
         }
 
         /// <summary>
@@ -404,20 +403,20 @@ namespace Assets.Tests
             RatingsContext ratings = null;
             RatingItemContext own = null;
             _start.OnMainThread(() => Menu().OnShowRatingClick());
-            Until(() => (ratings = Form<RatingsContext>()) != null
+            _start.WaitFor(() => (ratings = Form<RatingsContext>()) != null
                 && (own = ratings.PersonalRatings.RatingItems.FirstOrDefault(r => r.UserNote.UserId == AppModel.UserId)) != null, "the rating");
             var listed = ratings.PersonalRatings.RatingItems.Select(r => r.UserNote.SectorName.Value).ToArray();
             Assert.Equal(new[] { "Northgate", "Ironhold", "Redfield" }, listed.Take(3));
             Assert.Equal("4", own.PlaceNumber.Value);
 
             _start.OnMainThread(() => ratings.PersonalRatings.LastScrollPosition.Set(50));
-            Until(() => !ratings.PersonalRatings.ShowOverlay.Value, "the page past the end");
+            _start.WaitFor(() => !ratings.PersonalRatings.ShowOverlay.Value, "the page past the end");
             Assert.Equal(listed.Length, ratings.PersonalRatings.RatingItems.Count);
 
             _start.OnMainThread(ratings.PersonalRatings.ShowMyRating);
-            Until(() => Form<OwnRatingContext>() != null && AppModel.Ratings[AppModel.UserId, RatingPeriod.AllTime] != null, "the user's own ratings");
+            _start.WaitFor(() => Form<OwnRatingContext>() != null && AppModel.Ratings[AppModel.UserId, RatingPeriod.AllTime] != null, "the user's own ratings");
             Assert.Equal(4, AppModel.Ratings[AppModel.UserId, RatingPeriod.AllTime].AttackerRating.Place);
-            Close();
+            _start.CloseAll();
         }
 
         /// <summary>
@@ -432,7 +431,7 @@ namespace Assets.Tests
                 AppViewModel.Forms.OpenSync(FormType.MailForm, new MailContext.State { Tab = MailContext.Tabs.MilitaryReports });
                 Form<MailContext>().TabIndex.Set((int)MailContext.Tabs.Mail);
             });
-            Until(() => (dialogs = Form<MailContext>().Dialogs.Dialogs.ToArray()).Length > 0, "the mail's dialogs");
+            _start.WaitFor(() => (dialogs = Form<MailContext>().Dialogs.Dialogs.ToArray()).Length > 0, "the mail's dialogs");
             return dialogs;
         }
 
@@ -440,53 +439,6 @@ namespace Assets.Tests
         {
             using (var user = AppModel.ReadUser())
                 return user.BlackMarket.GetItemsCount((int)id);
-        }
-
-        /// <summary>
-        /// The context of the form on top, or null.
-        /// </summary>
-        private static T Form<T>() where T : class, Assets.ViewModel.Common.Contextes.Core.IContext, new()
-        {
-            var form = AppViewModel.Forms.CurrentForm as BaseView<T>;
-            return form == null ? null : form.Context;
-        }
-
-        /// <summary>
-        /// The context of the popup of that view that is open, or null.
-        /// </summary>
-        private static T Popup<TView, T>() where TView : BaseView<T> where T : class, Assets.ViewModel.Common.Contextes.Core.IContext, new()
-        {
-            var popup = UnityEngine.Object.FindObjectOfType<TView>();
-            return popup == null || !((Assets.ViewModel.Base.Common.Navigation.IPopupState)popup).IsOpened ? null : popup.Context;
-        }
-
-        /// <summary>
-        /// Polls the condition in the player's frames until it holds (10 seconds at most).
-        /// </summary>
-        private void Until(Func<bool> condition, string what)
-        {
-            var done = false;
-            for (var i = 0; i < 200 && !done; i++)
-            {
-                _start.OnMainThread(() => done = condition());
-                if (!done)
-                    Thread.Sleep(50);
-            }
-            Assert.True(done, "waited in vain for " + what);
-        }
-
-        /// <summary>
-        /// Leaves the main scene as the tests found it: no form or popup open.
-        /// </summary>
-        private void Close()
-        {
-            _start.OnMainThread(() =>
-            {
-                AppViewModel.ErrorAlerts.CloseAllPopups();
-                AppViewModel.Alerts.CloseAllPopups();
-                AppViewModel.Popups.CloseAllPopups();
-                AppViewModel.Forms.CloseSync();
-            });
         }
     }
 }

@@ -5,8 +5,13 @@ using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Assets.Model;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Users.Data;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
+using Assets.ViewModel.Common.Contextes.Core;
+using Assets.ViewModel.Common.Navigation;
+using Assets.Views.Common;
 using GameServerStub;
 using Xunit;
 
@@ -34,6 +39,9 @@ namespace Assets.Tests
             string port = Server.Port.ToString(CultureInfo.InvariantCulture);
             _player = new Thread(() => Player.Program.Run(port, 0, 300)) { IsBackground = true };
             _player.Start();
+            // The tests begin where the start leaves the user: in the main scene, signed in, with the
+            // tutorial manager started (the tutorial it begins closes what is open then).
+            WaitForMainScene();
         }
 
         /// <summary>
@@ -53,6 +61,123 @@ namespace Assets.Tests
             Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
             if (error != null)
                 ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        /// <summary>
+        /// Runs the function on the player's main thread in its next frame and gives its result.
+        /// </summary>
+        public T OnMainThread<T>(Func<T> func)
+        {
+            T result = default(T);
+            OnMainThread(() => { result = func(); });
+            return result;
+        }
+
+        /// <summary>
+        /// Polls the condition in the player's frames, with a pause between, until it holds; the
+        /// test fails when it has not held within 20 seconds.
+        /// </summary>
+        public void WaitFor(Func<bool> condition, string what)
+        {
+            for (var end = DateTime.UtcNow.AddSeconds(20); !OnMainThread(condition);)
+            {
+                if (DateTime.UtcNow > end)
+                    Assert.Fail("timed out waiting for " + what);
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>
+        /// The main scene with its user signed in and its tutorial manager started (the scene's
+        /// root view starts it in its Start).
+        /// </summary>
+        public void WaitForMainScene()
+        {
+            WaitFor(() => AppViewModel.CurrentScene == SceneId.Main && AppModel.IsActive && AppViewModel.MainScene.TryGetContext() != null
+                && AppViewModel.MainScene.TryGetContext().Wizard.Initialized, "the main scene");
+        }
+
+        /// <summary>
+        /// Ends the running tutorial, as its popup's skip button does.
+        /// </summary>
+        public void SkipTutorial()
+        {
+            OnMainThread(() => AppViewModel.MainScene.Context.Wizard.SkipWizard());
+        }
+
+        /// <summary>
+        /// Leaves the main scene as the tests find it: no tutorial running, no form or popup open
+        /// and the sector shown.
+        /// </summary>
+        public void CloseAll()
+        {
+            OnMainThread(() =>
+            {
+                AppViewModel.MainScene.Context.Wizard.SkipWizard();
+                while (AppViewModel.Forms.FormsCount > 0)
+                    AppViewModel.Forms.CloseSync();
+                AppViewModel.ErrorAlerts.CloseAllPopups();
+                AppViewModel.Alerts.CloseAllPopups();
+                AppViewModel.Popups.CloseAllPopups();
+                AppViewModel.MainScene.OpenSector();
+            });
+        }
+
+        /// <summary>
+        /// What the function reads from the program's user, read on the main thread.
+        /// </summary>
+        public T ReadUser<T>(Func<UserReadContext, T> read)
+        {
+            return OnMainThread(() => User(read));
+        }
+
+        /// <summary>
+        /// The stand-in server's copy of the user.
+        /// </summary>
+        public UserGameData Served
+        {
+            get { return Server.Methods.UserGameData; }
+        }
+
+        /// <summary>
+        /// The context of the form on top once it is the one asked for (forms open on the next
+        /// frame).
+        /// </summary>
+        public TContext Form<TContext>(FormType type) where TContext : IContext, new()
+        {
+            TContext context = default(TContext);
+            WaitFor(() => AppViewModel.Forms.CurrentForm != null && AppViewModel.Forms.CurrentForm.Type == type
+                && (context = ((BaseView<TContext>)AppViewModel.Forms.CurrentForm).Context) != null, type.ToString());
+            return context;
+        }
+
+        /// <summary>
+        /// On the main thread only: what the function reads from the program's user.
+        /// </summary>
+        public static T User<T>(Func<UserReadContext, T> read)
+        {
+            using (var user = AppModel.ReadUser())
+                return read(user);
+        }
+
+        /// <summary>
+        /// On the main thread only: the context of the form on top when it is of that kind, or null.
+        /// </summary>
+        public static TContext Form<TContext>() where TContext : class, IContext, new()
+        {
+            var form = AppViewModel.Forms.CurrentForm as BaseView<TContext>;
+            return form == null ? null : form.Context;
+        }
+
+        /// <summary>
+        /// On the main thread only: the view of that type shown last (a form's or popup's only while
+        /// it is opened), or null.
+        /// </summary>
+        public static TView Opened<TView>() where TView : UnityEngine.Object
+        {
+            return UnityEngine.Object.FindObjectsOfType<TView>().LastOrDefault(view =>
+                (!(view is IFormState) || ((IFormState)view).IsOpened)
+                && (!(view is Assets.ViewModel.Base.Common.Navigation.IPopupState) || ((Assets.ViewModel.Base.Common.Navigation.IPopupState)view).IsOpened));
         }
 
         public void Dispose()
@@ -97,7 +222,7 @@ namespace Assets.Tests
                 }
             });
 
-            var served = _start.Server.Methods.UserGameData;
+            var served = _start.Served;
             Assert.Equal(SceneId.Main, AppViewModel.CurrentScene);
             Assert.Equal(served.Sector.Name, sectorName);
             Assert.Contains("Command Center", buildings);

@@ -1,12 +1,11 @@
 #if WEB_IN_BUILD
-using System;
-using System.Threading;
 using Assets.Model.Common.Localization;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
 using Assets.Views.Base.Popups;
 using Assets.Views.Popups;
 using Xunit;
+using static Assets.Tests.StartFixture;
 
 namespace Assets.Tests
 {
@@ -36,28 +35,21 @@ namespace Assets.Tests
             {
                 expected = Localizer.Instance.Localize("forms-registration-errorEmptyEmail");
                 AppViewModel.Popups.OpenSync(PopupType.AuthorizationPopup);
-                var popup = UnityEngine.Object.FindObjectOfType<AuthorizationPopup>();
+                var popup = Opened<AuthorizationPopup>();
                 popup.Context.Email.Set(string.Empty);
                 popup.Context.OnEnter();
             });
 
             string shown = null;
-            for (var i = 0; i < 100 && shown == null; i++)
+            try
             {
-                Thread.Sleep(TimeSpan.FromMilliseconds(20));
-                _start.OnMainThread(() =>
-                {
-                    var alert = UnityEngine.Object.FindObjectOfType<AlertPopup>();
-                    if (alert != null && alert.IsOpened)
-                        shown = alert.Context.Message.Value;
-                });
+                _start.WaitFor(() => (shown = Opened<AlertPopup>()?.Context.Message.Value) != null, "the alert");
+                Assert.Equal(SceneId.Main, _start.OnMainThread(() => AppViewModel.CurrentScene));
             }
-
-            _start.OnMainThread(() =>
+            finally
             {
-                Assert.Equal(SceneId.Main, AppViewModel.CurrentScene);
-                AppViewModel.CloseAllPopups();
-            });
+                _start.OnMainThread(AppViewModel.CloseAllPopups);
+            }
             Assert.False(string.IsNullOrEmpty(expected));
             Assert.Equal(expected, shown);
         }

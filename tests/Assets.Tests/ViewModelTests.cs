@@ -37,15 +37,10 @@ namespace Assets.Tests
             File.WriteAllText(file, component.FullName + "\n");
         }
 
-        private void OnMainThread(Action body)
-        {
-            _start.OnMainThread(body);
-        }
-
         [Fact]
         public void PageOpensOverFormAndBackReturnsToIt()
         {
-            OnMainThread(() =>
+            _start.OnMainThread(() =>
             {
                 var forms = AppViewModel.Forms;
                 forms.OpenSync(FormType.AuthorizationForm, "root state");
@@ -71,7 +66,7 @@ namespace Assets.Tests
         [Fact]
         public void PopupWaitsBehindModalPopupUntilItCloses()
         {
-            OnMainThread(() =>
+            _start.OnMainThread(() =>
             {
                 var popups = AppViewModel.Popups;
                 popups.OpenSync(PopupType.ServerSwitchingPopup, "alert");
@@ -92,7 +87,7 @@ namespace Assets.Tests
         [Fact]
         public void RefreshQueueRunsEachQueuedRefreshOnceAndSkipsRemovedOnes()
         {
-            OnMainThread(() =>
+            _start.OnMainThread(() =>
             {
                 var runs = new List<string>();
                 Action<Model.Gameplay.UserReadContext> removed = u => runs.Add("removed");
