@@ -11,6 +11,7 @@ using Assets.Model.Base.Common.Settings;
 using Assets.Model.Common.Errors;
 using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay.Alliances.Data;
+using Assets.Model.Gameplay.Login;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Login;
@@ -18,6 +19,7 @@ using Assets.ViewModel.Base.Forms.Settings;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.Settings;
 using Assets.Model.Network.GameServer.Dto;
+using Assets.Serialization.Json2;
 using Assets.Views;
 using Assets.Views.Base.Forms;
 using Assets.Views.Base.Popups;
@@ -34,13 +36,31 @@ namespace Assets.Tests
     /// test that signs in again ends in the main scene, signed in, with nothing open.
     /// </summary>
     [Collection("Start")]
-    public class AccountsTests
+    public class AccountsTests : IDisposable
     {
         private readonly StartFixture _start;
+        private readonly AuthServerUserCredentials _account;
 
         public AccountsTests(StartFixture start)
         {
             _start = start;
+            _account = _start.OnMainThread(() => Json2.DeserializeStr<AuthServerUserCredentials>(Json2.SerializeStr(AppModel.Settings.AuthServer.Credentials)));
+        }
+
+        /// <summary>
+        /// The other tests share the stand-in's one player: a test that signed another account in
+        /// signs the account it found in again, as a restart with its saved credentials does.
+        /// </summary>
+        public void Dispose()
+        {
+            if (_start.OnMainThread(() => AppModel.Settings.AuthServer.Credentials.SocialId) == _account.SocialId)
+                return;
+            _start.OnMainThread(() =>
+            {
+                AppModel.Settings.AuthServer.Credentials = _account;
+                AppViewModel.RestartAndContinue(LoginParams.Default());
+            });
+            WaitSignedIn();
         }
 
         /// <summary>
@@ -52,6 +72,9 @@ namespace Assets.Tests
         {
             string before = _start.OnMainThread(() => AppModel.Settings.GameServer.Credentials.UserSocialId);
             var settings = OpenSettings(SettingsContext.Tab.Profile);
+            // A tutorial running at a restart goes on closing the next session's forms (the main
+            // scene's reset drops it without switching it off): the user skips it first.
+            _start.SkipTutorial();
             _start.OnMainThread(() => settings.Profile.OnLogout());
             Answer(0);
             _start.WaitFor(() => AppViewModel.CurrentScene == SceneId.IntroLoading && Opened<IntroSceneView>() != null, "the intro");
@@ -256,6 +279,7 @@ namespace Assets.Tests
         /// </summary>
         private string NewRegisteredAccount(string password)
         {
+            _start.SkipTutorial(); // as before the logout
             _start.OnMainThread(() => AppViewModel.RestartAndContinue(LoginParams.NewGame(AppModel.Auth.GetCurrentClusterId().Value)));
             WaitSignedIn();
             string email = "u" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";

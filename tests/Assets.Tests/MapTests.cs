@@ -37,6 +37,11 @@ namespace Assets.Tests
     [Collection("Start")]
     public class MapTests
     {
+        // The stand-in's other user on the map (ServerData.json). The map lists any user the
+        // program knows near the place, the accounts other tests open on this device among them,
+        // but the stand-in takes marches only to the places its data holds.
+        private const long Outpost = 101;
+
         private readonly StartFixture _start;
 
         public MapTests(StartFixture start)
@@ -136,16 +141,10 @@ namespace Assets.Tests
         public void TroopsSentToAPlaceShowInTheCommandCentreAndAreRecalled()
         {
             var map = OpenMap();
-            long target = 0;
             try
             {
-                _start.WaitFor(() => map.Sectors.Contexts.Any(s => s.NoteId != AppModel.UserId && AppModel.UserNotes[s.NoteId].MapStateId == MapStateId.Active), "another user's sector");
-                _start.OnMainThread(() =>
-                {
-                    var sector = map.Sectors.Contexts.First(s => s.NoteId != AppModel.UserId && AppModel.UserNotes[s.NoteId].MapStateId == MapStateId.Active);
-                    target = sector.NoteId;
-                    sector.OpenMenu();
-                });
+                _start.WaitFor(() => map.Sectors.Contexts.Any(s => s.NoteId == Outpost && AppModel.UserNotes[s.NoteId].MapStateId == MapStateId.Active), "another user's sector");
+                _start.OnMainThread(() => map.Sectors.Contexts.First(s => s.NoteId == Outpost).OpenMenu());
                 _start.WaitFor(() => Opened<GlobalMapSectorMenuPopup>() != null, "the sector's menu");
                 _start.OnMainThread(() => Opened<GlobalMapSectorMenuPopup>().Context.OnReinforcement());
                 TroopsSendingContext sending = null;
@@ -153,7 +152,7 @@ namespace Assets.Tests
                 Func<Unit> march = () =>
                 {
                     using (var user = AppModel.ReadUser())
-                        return user.Units.Get().FirstOrDefault(u => u.TargetUserId == target);
+                        return user.Units.Get().FirstOrDefault(u => u.TargetUserId == Outpost);
                 };
 
                 // Nothing selected: the program refuses with a message and sends nothing.
@@ -169,7 +168,7 @@ namespace Assets.Tests
                     sending.OnClickSendTroops();
                 });
                 _start.WaitFor(() => march() != null && march().StateMovingForward != null, "the march");
-                Assert.Contains(_start.Served.WorldData.Units, u => u.TargetUserId == target && u.StateMovingForward != null);
+                Assert.Contains(_start.Served.WorldData.Units, u => u.TargetUserId == Outpost && u.StateMovingForward != null);
 
                 // Bottom menu → command centre → moving units
                 CommandCenterContext centre = null;
@@ -181,6 +180,8 @@ namespace Assets.Tests
                 _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "the recall question");
                 _start.OnMainThread(() => Opened<AlertPopup>().Context.FirstButtonClickCallback());
                 _start.WaitFor(() => march().StateMovingBack != null, "the march turning home");
+                // Home again, its troops are the user's again for the tests that count them.
+                _start.WaitFor(() => march() == null, "the march home");
             }
             finally
             {

@@ -222,7 +222,7 @@ namespace Assets.Tests
                 settings.DescriptionText.Set(description);
                 settings.SaveSettings();
             });
-            _start.WaitFor(() => served.AppearanceData.ExtendedDescription == description, "the saved setting");
+            _start.WaitFor(() => served.AppearanceData.ExtendedDescription == description && Form<AllianceSettingsContext>() == null, "the saved setting");
 
             // A rank: the recruits' right to see the statistics
             var wasAllowed = served.PermissionData.PermissionByRank[AllianceMemberRankId.Recruit] & AlliancePermissionType.Statistics;
@@ -235,7 +235,8 @@ namespace Assets.Tests
                     .Permissions.List.First(p => p.Type == AlliancePermissionType.Statistics).OnClick();
                 ranks.SaveChanges();
             });
-            _start.WaitFor(() => (served.PermissionData.PermissionByRank[AllianceMemberRankId.Recruit] & AlliancePermissionType.Statistics) != wasAllowed, "the saved rank");
+            _start.WaitFor(() => (served.PermissionData.PermissionByRank[AllianceMemberRankId.Recruit] & AlliancePermissionType.Statistics) != wasAllowed
+                && Form<RanksPermissionsContext>() == null, "the saved rank");
 
             // A broadcast to the recruits
             int broadcasts = served.MessageData == null ? 0 : served.MessageData.LeaderDailyMessagesSent;
