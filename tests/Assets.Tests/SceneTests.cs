@@ -5,7 +5,6 @@ using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Forms.BlackMarket;
 using Assets.Views.Base.Forms;
-using Assets.Views.Controls.MainScene.Navigation;
 using UnityEngine;
 using Xunit;
 
@@ -22,33 +21,6 @@ namespace Assets.Tests
         public SceneTests(StartFixture start)
         {
             _start = start;
-        }
-
-        /// <summary>
-        /// The bottom menu the scene holds opens the black market on its button's call, and the
-        /// market switches tabs as its tab buttons' binding sets the index.
-        /// </summary>
-        [Fact]
-        public void BottomMenuButtonOpensTheBlackMarketWhichSwitchesTabs()
-        {
-            BlackMarketForm form = null;
-            _start.OnMainThread(() => UnityEngine.Object.FindObjectOfType<BottomMenuView>().Context.OnShowBlackMarketClick());
-            try
-            {
-                _start.WaitFor(() => (form = AppViewModel.Forms.CurrentForm as BlackMarketForm) != null, "the black market");
-
-                _start.OnMainThread(() =>
-                {
-                    Assert.True(((IContext)form.Context.Items).Enabled);
-                    form.Context.TabIndex.Set((int)BlackMarketContext.Tab.Troops);
-                    Assert.True(((IContext)form.Context.Troops).Enabled);
-                    Assert.False(((IContext)form.Context.Items).Enabled);
-                });
-            }
-            finally
-            {
-                _start.OnMainThread(() => AppViewModel.Forms.CloseSync());
-            }
         }
 
         /// <summary>

@@ -46,10 +46,9 @@ namespace Assets.Tests
             _start.WaitForMainScene();
         }
 
-        private double ClientGold()
+        private static double ClientGold()
         {
-            using (var user = AppModel.ReadUser())
-                return user.Resources.Raw.GoldMoney;
+            return User(u => u.Resources.Raw.GoldMoney);
         }
 
         /// <summary>

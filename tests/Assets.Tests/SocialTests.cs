@@ -436,10 +436,9 @@ namespace Assets.Tests
             return dialogs;
         }
 
-        private int ItemCount(BlackMarketItemId id)
+        private static int ItemCount(BlackMarketItemId id)
         {
-            using (var user = AppModel.ReadUser())
-                return user.BlackMarket.GetItemsCount((int)id);
+            return User(u => u.BlackMarket.GetItemsCount((int)id));
         }
     }
 }
