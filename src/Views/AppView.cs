@@ -307,6 +307,9 @@ namespace Assets.Views
                     // Only the main scene loads asynchronously; the others load synchronously.
                     Application.LoadLevelAsync(2);
                     break;
+                case SceneId.BattleGround:
+                    Application.LoadLevel(4);
+                    break;
                 default:
                     throw new NotSupportedException();
             }

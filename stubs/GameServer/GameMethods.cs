@@ -369,6 +369,10 @@ namespace GameServerStub
                 foreach (var favorite in request.FavoriteUsers)
                     MarkFavoriteUser(favorite);
             TakeQuestsRequest(request);
+            // Messages the client has read since the last request (a report opened)
+            if (request.MessagesMarkAsReadIds != null)
+                foreach (var message in _user.GameData.MessageData.Messages.Where(m => request.MessagesMarkAsReadIds.Contains(m.Header.Id)))
+                    message.Header.IsRead = true;
 
             return request.KnownUserRevision == _revision;
         }

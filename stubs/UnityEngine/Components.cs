@@ -29,6 +29,12 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+    }
+
+    public class TextMesh : Component
+    {
+        public string text { get; set; }
     }
 
     public class MeshFilter : Component
@@ -126,16 +132,103 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         private readonly Dictionary<string, int> _integers = new Dictionary<string, int>();
+        [SerializeField] private RuntimeAnimatorController m_Controller;
+        private RuntimeAnimatorController.State _state;
+        private float _time;
+
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get { return m_Controller; }
+            set { m_Controller = value; _state = null; }
+        }
 
         public void SetInteger(string name, int value) { _integers[name] = value; }
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
+        // With no controller there is no state, so no state has a name; else the first is current until the first step.
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            if (_state == null && m_Controller != null && m_Controller.m_States != null && m_Controller.m_States.Count > 0) Enter(m_Controller.m_States[0]);
+            return new AnimatorStateInfo(_state == null ? null : _state.m_Name);
+        }
+
+        // The animation step of every playing animator, after Update and its coroutines, before LateUpdate.
+        internal static void StepAll(float deltaTime)
+        {
+            foreach (Object o in Scene.FindAll(typeof(Animator)))
+                if (o) ((Animator)o).Step(deltaTime);
+        }
+
+        // The controller's first state is the one every other state leaves to: from it, the state whose value
+        // the parameter holds starts; a looping state lasts while its value is set, another plays to its end
+        // (and then leaves, or stays if it does not exit). The clip's events go to the object's scripts as the
+        // clip passes their time.
+        private void Step(float deltaTime)
+        {
+            if (m_Controller == null || m_Controller.m_States == null || m_Controller.m_States.Count == 0) return;
+            RuntimeAnimatorController.State first = m_Controller.m_States[0];
+            int value;
+            _integers.TryGetValue(m_Controller.m_Parameter ?? "", out value);
+            if (_state == null) Enter(first);
+            if (_state == first && value != first.m_Value)
+            {
+                RuntimeAnimatorController.State next = m_Controller.m_States.Find(s => s.m_Value == value);
+                if (next != null) Enter(next);
+            }
+            else if (_state != first && _state.m_Loop && value != _state.m_Value) Enter(first);
+            RuntimeAnimatorController.State playing = _state;
+            float from = _time;
+            _time += deltaTime;
+            if (playing.m_Events != null)
+                foreach (AnimationEvent e in playing.m_Events)
+                    if (e.time >= from && e.time < _time && _state == playing)
+                        gameObject.SendMessage(e.functionName, e.floatParameter, SendMessageOptions.DontRequireReceiver);
+            if (_state != playing) return;
+            if (playing.m_Loop && playing.m_Length > 0f) _time %= playing.m_Length;
+            else if (!playing.m_Loop && playing.m_Exit && _time >= playing.m_Length) Enter(first);
+        }
+
+        private void Enter(RuntimeAnimatorController.State state)
+        {
+            _state = state;
+            _time = 0f;
+        }
+    }
+
+    /// <summary>
+    /// An animator controller: the name of its integer parameter and its states (Resources/&lt;path&gt;.asset).
+    /// </summary>
+    public class RuntimeAnimatorController : ScriptableObject
+    {
+        public string m_Parameter;
+        public List<State> m_States;
+
+        [Serializable]
+        public class State
+        {
+            public string m_Name;
+            public int m_Value;
+            public float m_Length;
+            public bool m_Loop;
+            public bool m_Exit = true;
+            public List<AnimationEvent> m_Events;
+        }
+    }
+
+    [Serializable]
+    public class AnimationEvent
+    {
+        public float time;
+        public string functionName;
+        public float floatParameter;
     }
 
     public struct AnimatorStateInfo
     {
-        // No controller is shipped, so no state has a name.
-        public bool IsName(string name) { return false; }
+        private readonly string _name;
+
+        public AnimatorStateInfo(string name) { _name = name; }
+
+        public bool IsName(string name) { return _name != null && _name == name; }
     }
 
     public struct Keyframe

@@ -22,7 +22,7 @@ namespace UnityEngine
         /// <summary>Loads the first level (0) as the player does at its start.</summary>
         public static void Start() { Scene.LoadLevel(0, true); }
 
-        /// <summary>One frame: Start, Update, coroutines, LateUpdate, end of frame, destroyed objects, a level load.</summary>
+        /// <summary>One frame: Start, Update, coroutines, animators, LateUpdate, end of frame, destroyed objects, a level load.</summary>
         public static void Frame()
         {
             double now = _clock.Elapsed.TotalSeconds;
@@ -44,6 +44,7 @@ namespace UnityEngine
                 }
             Call("Update");
             Coroutines.Resume(false);
+            Animator.StepAll(Time.deltaTime);
             Call("LateUpdate");
             Coroutines.Resume(true);
             Scene.FlushDestroyed();

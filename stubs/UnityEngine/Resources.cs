@@ -57,9 +57,12 @@ namespace UnityEngine
         //   Full.Type.Name          a component on the object the indentation names (the root at no indent)
         //   Name: Type Type         a child object of that object, with its components; it (the object, its
         //                           transform, or its component of the field's type) fills the field Name,
-        //                           or Name[i] (an array or list element), of the parent's components
+        //                           or Name[i] (an array or list element), of the parent's components;
+        //                           Holder.Name is the field Name of the [Serializable] class in field Holder
         //   Name = value            sets that field on the object's components: an enum name, a number,
-        //                           a text, or, for an object field, the path of another prefab
+        //                           a text, or, for an object field, the path of another prefab or of an
+        //                           asset, or a vector (x y z); or their property of that name (enabled = false,
+        //                           localPosition = 0 0 1)
         //   # ...                   a comment
         private static GameObject LoadPrefab(string path)
         {
@@ -102,34 +105,61 @@ namespace UnityEngine
                 }
             }
             _prefabs[path] = prefab;
+            // As the editor does when a script is added, each script's Reset runs once the objects are built,
+            // before the fields written are set.
+            foreach (Transform t in prefab.transform.SelfAndDescendants())
+                foreach (Component c in t.go.components.ToArray())
+                    if (c is MonoBehaviour) Messages.Send(c, "Reset", null);
             foreach (Tuple<GameObject, string, string, GameObject> fill in fills)
                 if (!SetField(fill.Item1, fill.Item2, fill.Item3, fill.Item4) && (fill.Item4 == null || fill.Item2.Contains("[")))
                     Debug.LogWarning("No component on " + fill.Item1.name + " in prefab " + path + " takes " + fill.Item2 + ".");
             return prefab;
         }
 
-        // Sets the serialized field (Name or Name[i]) on each component of owner that has one: to the child
-        // object given, or to the value written.
+        // Sets the serialized field (Name or Name[i], or Holder.Name for a field of a [Serializable] class the
+        // component holds) on each component of owner that has one: to the child object given, or to the value
+        // written. A value for a name no field has sets the component's property of that name (enabled).
         private static bool SetField(GameObject owner, string spec, string value, GameObject child)
         {
-            const System.Reflection.BindingFlags fields = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
-            int bracket = spec.IndexOf('[');
-            string name = bracket > 0 ? spec.Substring(0, bracket) : spec;
+            int dot = spec.LastIndexOf('.');
+            int bracket = spec.IndexOf('[', dot + 1);
+            string name = bracket > 0 ? spec.Substring(dot + 1, bracket - dot - 1) : spec.Substring(dot + 1);
             int index = bracket > 0 ? int.Parse(spec.Substring(bracket + 1).TrimEnd(']')) : -1;
             bool set = false;
             foreach (Component component in owner.components)
             {
-                System.Reflection.FieldInfo field = null;
-                for (Type t = component.GetType(); t != null && field == null; t = t.BaseType) field = t.GetField(name, fields);
-                if (field == null || !field.IsPublic && !field.IsDefined(typeof(SerializeField), true)) continue;
+                object holder = component;
+                if (dot > 0)
+                {
+                    System.Reflection.FieldInfo holderField = SerializedField(component.GetType(), spec.Substring(0, dot));
+                    holder = holderField == null ? null : holderField.GetValue(component);
+                }
+                if (holder == null) continue;
+                System.Reflection.FieldInfo field = SerializedField(holder.GetType(), name);
+                if (field == null)
+                {
+                    System.Reflection.PropertyInfo property = child == null ? holder.GetType().GetProperty(name) : null;
+                    if (property == null || !property.CanWrite || !property.PropertyType.IsPrimitive && property.PropertyType != typeof(Vector3)) continue;
+                    property.SetValue(holder, Parse(property.PropertyType, value));
+                    set = true;
+                    continue;
+                }
                 Type type = index < 0 ? field.FieldType : field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0];
                 object item = child != null ? Part(child, type) : Parse(type, value);
                 if (item == null && (child != null || value != "null")) continue;
-                if (index < 0) field.SetValue(component, item);
-                else field.SetValue(component, WithElement(field.GetValue(component), field.FieldType, type, index, item));
+                if (index < 0) field.SetValue(holder, item);
+                else field.SetValue(holder, WithElement(field.GetValue(holder), field.FieldType, type, index, item));
                 set = true;
             }
             return set;
+        }
+
+        private static System.Reflection.FieldInfo SerializedField(Type type, string name)
+        {
+            const System.Reflection.BindingFlags fields = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+            System.Reflection.FieldInfo field = null;
+            for (Type t = type; t != null && field == null; t = t.BaseType) field = t.GetField(name, fields);
+            return field == null || !field.IsPublic && !field.IsDefined(typeof(SerializeField), true) ? null : field;
         }
 
         // What of a child object a field of the given type takes: the object, its transform or its component.
@@ -147,10 +177,15 @@ namespace UnityEngine
             if (type == typeof(string)) return value;
             if (type.IsEnum) return Enum.Parse(type, value);
             if (type.IsPrimitive) return Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+            if (type == typeof(Vector3))
+            {
+                float[] xyz = Array.ConvertAll(value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries), v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture));
+                return new Vector3(xyz[0], xyz[1], xyz[2]);
+            }
             if (typeof(Object).IsAssignableFrom(type) || type.IsInterface)
             {
                 GameObject prefab = LoadPrefab(value);
-                return prefab == null ? null : Part(prefab, type);
+                return prefab == null ? LoadAsset(value, type) : Part(prefab, type);
             }
             return null;
         }
@@ -206,6 +241,7 @@ namespace UnityEngine
         {
             if (json.ValueKind == System.Text.Json.JsonValueKind.Null) return null;
             if (type == typeof(string)) return json.GetString();
+            if (type == typeof(bool)) return json.GetBoolean();
             if (type.IsEnum) return Enum.ToObject(type, json.GetInt64());
             if (type.IsPrimitive) return Convert.ChangeType(json.GetDouble(), type, System.Globalization.CultureInfo.InvariantCulture);
             if (type.IsArray || typeof(System.Collections.IList).IsAssignableFrom(type))

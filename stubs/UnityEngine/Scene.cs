@@ -220,18 +220,29 @@ namespace UnityEngine
             return copy;
         }
 
-        private static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
+        // The engine's own components keep only their [SerializeField] fields (an animator's controller).
+        private static void CopyFields(object from, object to, Dictionary<Object, Object> map)
         {
-            for (Type type = from.GetType(); type != null && type.Assembly != typeof(Object).Assembly; type = type.BaseType)
+            for (Type type = from.GetType(); type != null && type != typeof(Component) && type != typeof(object); type = type.BaseType)
                 foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly || f.IsNotSerialized) continue;
-                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
+                    if ((!f.IsPublic || type.Assembly == typeof(Object).Assembly) && !f.IsDefined(typeof(SerializeField), true)) continue;
                     f.SetValue(to, CopyValue(f.GetValue(from), map));
                 }
         }
 
-        // The engine's serializer leaves no serialized array or list null: a new component's are empty.
+        // A [Serializable] class of the game's own (not a list, a delegate or an engine object), which the
+        // engine's serializer keeps by value in the component that holds it.
+        private static bool IsSerializedClass(Type type)
+        {
+            return type.IsClass && type.IsSerializable && !type.IsArray && !typeof(Object).IsAssignableFrom(type)
+                && !typeof(Delegate).IsAssignableFrom(type) && !type.FullName.StartsWith("System.", StringComparison.Ordinal)
+                && type.GetConstructor(Type.EmptyTypes) != null;
+        }
+
+        // The engine's serializer leaves no serialized array, list or [Serializable] class null: a new
+        // component's are empty.
         internal static void SerializedDefaults(Component c)
         {
             for (Type type = c.GetType(); type != null && type.Assembly != typeof(Object).Assembly; type = type.BaseType)
@@ -241,6 +252,7 @@ namespace UnityEngine
                     if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
                     if (f.FieldType.IsArray && f.FieldType.GetArrayRank() == 1) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
                     else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(f.FieldType));
+                    else if (IsSerializedClass(f.FieldType)) f.SetValue(c, Activator.CreateInstance(f.FieldType));
                 }
         }
 
@@ -261,6 +273,12 @@ namespace UnityEngine
             {
                 IList copy = (IList)Activator.CreateInstance(value.GetType());
                 foreach (object item in list) copy.Add(CopyValue(item, map));
+                return copy;
+            }
+            if (value != null && IsSerializedClass(value.GetType()))
+            {
+                object copy = Activator.CreateInstance(value.GetType());
+                CopyFields(value, copy, map);
                 return copy;
             }
             return value;

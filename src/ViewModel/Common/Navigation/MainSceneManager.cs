@@ -9,6 +9,7 @@ using Assets.ViewModel.Forms.Chat;
 using Assets.ViewModel.Popups;
 using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.Model.Base.Gameplay.Map;
+using Assets.ViewModel.Base;
 
 namespace Assets.ViewModel.Common.Navigation
 {
@@ -132,14 +133,34 @@ namespace Assets.ViewModel.Common.Navigation
 		}
 
 		/// <summary>
-		/// Plays the battle of a report; onClosed runs when the replay ends. No replay scene is
-		/// built here, so it ends at once.
+		/// The report whose battle the battle scene plays.
+		/// </summary>
+		public long BattleMessageId { get; private set; }
+
+		private System.Action _onBattleClosed;
+
+		/// <summary>
+		/// Plays the battle of a report in the battle scene; onClosed runs when the replay goes back
+		/// to the main scene (CloseBattle).
 		/// </summary>
 		public void OpenBattle(long messageId, System.Action onClosed)
 		{
-			UnityEngine.Debug.Log("OpenBattle " + messageId + ": no battle replay");
+			BattleMessageId = messageId;
+			_onBattleClosed = onClosed;
+			AppViewModel.SwitchToScene(SceneId.BattleGround);
+		}
+
+		/// <summary>
+		/// Leaves the battle scene for the main scene. The opener's onClosed runs first: what it
+		/// queues (AutoFirstOpenContext) opens once the main scene has loaded.
+		/// </summary>
+		public void CloseBattle()
+		{
+			var onClosed = _onBattleClosed;
+			_onBattleClosed = null;
 			if (onClosed != null)
 				onClosed();
+			AppViewModel.SwitchToScene(SceneId.Main);
 		}
 
 		/// <summary>

@@ -253,7 +253,7 @@ namespace Assets.ViewModel.Forms.MailForm
         protected override void Refresh(UserReadContext user)
         {
             MilitaryType = (MailHelper.MilitaryReportsTypes)DropDown.Index;
-            Reports.Set(MailHelper.GetMilitaryReports(user, MilitaryType));
+            Reports.Set(user, MailHelper.GetMilitaryReports(user, MilitaryType));
         }
 
         public void UpdateEditMode()

@@ -202,7 +202,7 @@ namespace Assets.Views.Base.Common.Animations {
                     .FirstOrDefault(unit => unit.Config.Fatality);
 
                 if (fatailityUnit != null) {
-                    fatailityUnit.Schedule.Add((int) BattleUnitAnimationController.AnimationState.TAttack);
+                    fatailityUnit.Schedule.Add((int) SubBattleController.AnimationState.Fatality);
                 }
 
                 // In a total fatality every non-fatality unit runs in and then either dies at once
@@ -212,17 +212,17 @@ namespace Assets.Views.Base.Common.Animations {
                         .Union(subBattle.DefenderUnits)
                         .Where(unit => !unit.Config.Fatality);
                     foreach (var unit in simpleUnits) {
-                        unit.Schedule.Add((int) BattleUnitAnimationController.AnimationState.Run);
+                        unit.Schedule.Add((int) SubBattleController.AnimationState.Run);
                         unit.Schedule.Add(unit.Config.Loses == unit.Config.Health
-                            ? (int) BattleUnitAnimationController.AnimationState._Fatality
-                            : (int) BattleUnitAnimationController.AnimationState.MAttack);
+                            ? (int) SubBattleController.AnimationState.Death
+                            : (int) SubBattleController.AnimationState.Attack);
                     }
                 } else {
                     foreach (var unit in subBattle.AttackerUnits) {
-                        unit.Schedule.Add((int) BattleUnitAnimationController.AnimationState.Run);
+                        unit.Schedule.Add((int) SubBattleController.AnimationState.Run);
                     }
                     foreach (var unit in subBattle.DefenderUnits) {
-                        unit.Schedule.Add((int) BattleUnitAnimationController.AnimationState.Run);
+                        unit.Schedule.Add((int) SubBattleController.AnimationState.Run);
                     }
 
                     this.SetMainSchedule(subBattle);
@@ -322,22 +322,17 @@ namespace Assets.Views.Base.Common.Animations {
                 var schedule = thisUnits[selfIndex].Schedule;
                 var config = thisUnits[selfIndex].Config;
                 for (var halfRoundIndex = 0; halfRoundIndex < config.HalfRounds; halfRoundIndex++) {
-                    // Attackers act on even half-rounds and defenders on odd ones, and stay idle
-                    // on the others. On an acting half-round a unit gets one melee attack for each
-                    // enemy still alive in that half-round.
+                    // Defenders act on even half-rounds and attackers on odd ones, and take a hit
+                    // on the others. On an acting half-round a unit attacks once (an attack hits
+                    // every enemy) if an enemy is still there.
                     if (halfRoundIndex % 2 == (isDefender ? 1 : 0)) {
-                        schedule.Add((int) BattleUnitAnimationController.AnimationState.Idle);
-                    } else {
-                        schedule.AddRange(
-                            enemyUnits.Where(unit => unit.Config.HalfRounds > halfRoundIndex).Select(unit => (int) BattleUnitAnimationController.AnimationState.MAttack)
-                        );
-                        // A unit that loses its whole health turns its last attack of its final
-                        // half-round into a fatality. If no enemy was left to attack in that
-                        // half-round, this does not happen.
-                        if (schedule.Count > 0 && schedule[schedule.Count - 1] == (int) BattleUnitAnimationController.AnimationState.MAttack &&
-                            halfRoundIndex == config.HalfRounds - 1 && config.Loses == config.Health) {
-                            schedule[schedule.Count - 1] = (int) BattleUnitAnimationController.AnimationState._Fatality;
-                        }
+                        // A unit that loses its whole health dies on the hit of its final
+                        // half-round.
+                        schedule.Add(halfRoundIndex == config.HalfRounds - 1 && config.Loses == config.Health
+                            ? (int) SubBattleController.AnimationState.Death
+                            : (int) SubBattleController.AnimationState.TakeHit);
+                    } else if (enemyUnits.Any(unit => unit.Config.HalfRounds > halfRoundIndex)) {
+                        schedule.Add((int) SubBattleController.AnimationState.Attack);
                     }
                 }
             }

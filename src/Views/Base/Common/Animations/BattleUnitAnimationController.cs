@@ -7,6 +7,7 @@ using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Gameplay.Troops;
 
 using UnityEngine;
+using Assets.ViewModel.Base.Common.Animations;
 
 namespace Assets.Views.Base.Common.Animations
 {

@@ -9,6 +9,7 @@ using UnityEngine;
 using Assets.Views.Common;
 using Assets.Model.Gameplay.Quests;
 using Assets.Model.Gameplay.Quests.Completions;
+using Assets.ViewModel.Base.Common.Animations;
 
 namespace Assets.Views.Base.Common.Animations
 {

@@ -5,6 +5,7 @@ using Assets.Views.Base.Common.Misc;
 using UnityEngine;
 using Assets.Views.Common.Utils;
 using Object = UnityEngine.Object;
+using Assets.ViewModel.Base.Common.Animations;
 
 namespace Assets.Views.Base.Common.Animations
 {
