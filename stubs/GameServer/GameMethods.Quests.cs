@@ -7,11 +7,11 @@ using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Ratings.Tournaments;
-using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Base.Gameplay.Shop.Commands;
 using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.LoyalityProgram.Commands;
+using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Gameplay.Quests;
 using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Quests.Data;
@@ -29,15 +29,20 @@ namespace GameServerStub
 {
     public sealed partial class GameMethods
     {
+        private List<Quest> _signedInQuests;
+
         partial void RegisterQuests()
         {
             _signInParts.Add(result =>
             {
                 if (result.IsNewUser)
                     StartQuestEvents(result.User.GameData.QuestData, result.ServerTime);
+                // The list every area adds its quests to: the quests the user's states name.
+                _signedInQuests = result.Quests;
                 if (_data.Quests != null)
                     result.Quests.AddRange(_data.Quests);
-                result.LastGlobalMessages = _data.GlobalMessages ?? new List<GlobalMessage>();
+                if (_data.GlobalMessages != null)
+                    result.LastGlobalMessages.AddRange(_data.GlobalMessages);
             });
 
             UserCommand<AddCompletedWizardCmd.Input, Void>("AddCompletedWizard", (user, input) =>
@@ -76,16 +81,19 @@ namespace GameServerStub
             // What the client saw done: the stand-in checks each quest in progress against its copy
             // of the user and the code the client names.
             UserCommand<TryCompleteQuestCmd.Input, bool>("TryCompleteQuest", (user, input) =>
-                user.QuestData.OpenedStates.Where(s => s.StateId == QuestStateId.InProgress).ToList()
-                    .Count(state => TryCompleteUserQuest(user, state, input)) > 0, true);
+            {
+                // The client finished a building at its time: the stand-in's copy finishes it too.
+                foreach (var so in user.Sector.SectorScene.SceneObjects)
+                    FinishIfDue(so, DateTime.UtcNow);
+                return user.QuestData.OpenedStates.Where(s => s.StateId == QuestStateId.InProgress).ToList()
+                    .Count(state => TryCompleteUserQuest(user, state, input)) > 0;
+            }, true);
             UserCommand<BuyBoostCmd.Input, BuyBoostCmd.Output>("BuyBoost.DailyQuest", (user, input) =>
             {
                 var state = UserQuestState(user, (int)input.ObjectId.GetValueOrDefault());
                 if (state.StateId != QuestStateId.InProgress)
                     throw new ServerFault(ErrorCode.Boost_ObjectNotFoundOrNotConstructing, "Quest not in progress");
-                if (input.Price == null || !user.Account.Resources.CanSubstract(input.Price))
-                    throw new ServerFault(ErrorCode.Generic_NotEnoughResources, "Not enough resources");
-                user.Account.Resources.Substract(input.Price);
+                Pay(user, input.Price);
                 CompleteUserQuest(state);
                 return new BuyBoostCmd.Output { Price = input.Price };
             }, true);
@@ -104,14 +112,12 @@ namespace GameServerStub
             UserCommand<OpenTreasureBoxCmd.Input, bool>("OpenTreasureBox", (user, input) =>
             {
                 var state = user.QuestData.OpenedStates.FirstOrDefault(s => s.PrototypeId == input.PrototypeId
-                    && QuestOf(s.QuestId).CategoryId == QuestCategoryId.Treasure);
+                    && IsQuestOf(s, QuestCategoryId.Treasure));
                 if (state == null || input.BoxId < 1)
                     throw new ServerFault(ErrorCode.Treasure_InvalidBoxRequest, "No such treasure box");
-                if (state.StateId == QuestStateId.Completed)
-                    throw new ServerFault(ErrorCode.Treasure_OpenedBoxesLimitReached, "The box is already opened");
-                var bonuses = state.Bonuses ?? QuestOf(state.QuestId).Bonuses;
-                GiveQuestPrize(user, bonuses.Resources, bonuses.Experience, bonuses.SkillPoints, bonuses.BlackMarketItems);
-                CompleteUserQuest(state);
+                // One box an event: its prize is given and the event is over for the user.
+                GiveQuestPrize(user, state.Bonuses ?? QuestOf(state.QuestId).Bonuses);
+                user.QuestData.OpenedStates.Remove(state);
                 return true;
             }, true);
             UserCommand<GiveLoyaltyProgramPrizeCmd.Input, GiveLoyaltyProgramPrizeCmd.Output>("LoyalityProgramManager.GiveLoyalityProgramPrize", (user, input) =>
@@ -119,13 +125,13 @@ namespace GameServerStub
                 var days = user.LoyalityProgramData == null ? null : user.LoyalityProgramData.DaysWithPrize;
                 if (days == null || input.Days == null || input.Days.Count == 0)
                     throw new ServerFault(ErrorCode.LoyalityProgram_UserHasNoPrizes, "No loyalty prizes");
+                var prizes = input.Days.Select(day => _data.Static.LoyaltyProgramData.LoyalityProgramDays.FirstOrDefault(d => d.Day == day)).ToList();
+                if (prizes.Any(prize => prize == null || prize.Day > days.Length || !days[prize.Day - 1]))
+                    throw new ServerFault(ErrorCode.LoyalityProgram_NoPrizeForSuchDay, "No prize for such day");
                 var output = new GiveLoyaltyProgramPrizeCmd.Output { Resources = new Resources() };
-                foreach (int day in input.Days)
+                foreach (var prize in prizes)
                 {
-                    var prize = _data.Static.LoyaltyProgramData.LoyalityProgramDays.FirstOrDefault(d => d.Day == day);
-                    if (prize == null || day < 1 || day > days.Length || !days[day - 1])
-                        throw new ServerFault(ErrorCode.LoyalityProgram_NoPrizeForSuchDay, "No prize for day " + day);
-                    days[day - 1] = false;
+                    days[prize.Day - 1] = false;
                     GiveQuestPrize(user, prize.Prize.Resources, 0, prize.Prize.SkillPoints, prize.Prize.BlackMarketItems);
                     if (prize.Prize.Resources != null)
                         output.Resources.Add(prize.Prize.Resources);
@@ -172,7 +178,7 @@ namespace GameServerStub
             });
             GameCommand<int, GetTournamentRatingBonusesCmd.Output>("Rating.GetTournamentRatingBonuses", prototypeId =>
             {
-                var quest = _data.Quests.FirstOrDefault(q => q.PrototypeId == prototypeId && q.StatisticsWeights != null);
+                var quest = (_signedInQuests ?? new List<Quest>()).FirstOrDefault(q => q.PrototypeId == prototypeId && q.StatisticsWeights != null);
                 if (quest == null)
                     throw new ServerFault(ErrorCode.Rating_NotAvailable, "No tournament " + prototypeId);
                 return new GetTournamentRatingBonusesCmd.Output
@@ -225,12 +231,18 @@ namespace GameServerStub
             }
         }
 
+        /// <summary>
+        /// The quest a state names, from those the last sign-in handed the client; null when none.
+        /// </summary>
         private Quest QuestOf(int questId)
         {
-            var quest = _data.Quests == null ? null : _data.Quests.FirstOrDefault(q => q.Id == questId);
-            if (quest == null)
-                throw new ServerFault(ErrorCode.Generic_ObjectTypeNotFound, "No quest " + questId);
-            return quest;
+            return _signedInQuests == null ? null : _signedInQuests.FirstOrDefault(q => q.Id == questId);
+        }
+
+        private bool IsQuestOf(QuestState state, QuestCategoryId category)
+        {
+            var quest = QuestOf(state.QuestId);
+            return quest != null && quest.CategoryId == category;
         }
 
         private static QuestState UserQuestState(UserGameData user, int questId)
@@ -252,17 +264,25 @@ namespace GameServerStub
             if (state.StateId == QuestStateId.Completed && (state.Completions ?? new List<QuestCompletion>())
                     .All(c => c.StateId == QuestCompletionStateId.Completed || c.Daily != null))
             {
-                var bonuses = state.Bonuses ?? quest.Bonuses;
-                if (selectedBonusIds != null && quest.SelectableBonuses != null)
+                var bonuses = state.Bonuses ?? (quest == null ? null : quest.Bonuses);
+                if (selectedBonusIds != null && quest != null && quest.SelectableBonuses != null)
                 {
                     var chosen = quest.SelectableBonuses.SelectMany(s => s.Bonuses).Where(b => selectedBonusIds.Contains(b.BonusesId)).ToList();
                     if (chosen.Count == quest.SelectableBonuses.Count)
                         bonuses = chosen.Aggregate(new QuestBonuses(), (sum, b) => sum.Merge(b));
                 }
-                if (bonuses != null)
-                    GiveQuestPrize(user, bonuses.Resources, bonuses.Experience, bonuses.SkillPoints, bonuses.BlackMarketItems);
+                GiveQuestPrize(user, bonuses);
             }
             user.QuestData.OpenedStates.Remove(state);
+        }
+
+        private void GiveQuestPrize(UserGameData user, QuestBonuses bonuses)
+        {
+            if (bonuses == null)
+                return;
+            if (bonuses.Troops != null)
+                user.TroopsData.Troops.AddTroops(bonuses.Troops);
+            GiveQuestPrize(user, bonuses.Resources, bonuses.Experience, bonuses.SkillPoints, bonuses.BlackMarketItems);
         }
 
         /// <summary>
@@ -292,8 +312,8 @@ namespace GameServerStub
 
         /// <summary>
         /// Each completion in progress that the user's state meets is completed; the quest is
-        /// completed when all are. Buildings count when finished at the level asked; a client code
-        /// counts when it is the one sent.
+        /// completed when all are. Buildings count at the level asked (a construction's level is
+        /// its finished one); a client code counts when it is the one sent.
         /// </summary>
         private static bool TryCompleteUserQuest(UserGameData user, QuestState state, TryCompleteQuestCmd.Input input)
         {
@@ -305,9 +325,7 @@ namespace GameServerStub
                 bool done = false;
                 if (completion.ByBuilding != null)
                     done = user.Sector.SectorScene.SceneObjects.Count(o => o.TypeId == completion.ByBuilding.SotId && o.ConstructionInfo != null
-                        && o.ConstructionInfo.Level >= completion.ByBuilding.Level
-                        && (o.ConstructionInfo.ConstructionFinishTime == null || o.ConstructionInfo.ConstructionFinishTime <= now))
-                        >= Math.Max(1, completion.ByBuilding.CountRequired);
+                        && o.ConstructionInfo.Level >= completion.ByBuilding.Level) >= Math.Max(1, completion.ByBuilding.CountRequired);
                 else if (completion.ByClient != null)
                     done = completion.ByClient.Code == input.Code && completion.ByClient.Param == input.Param;
                 else if (completion.Daily != null)
@@ -331,7 +349,7 @@ namespace GameServerStub
         private QuestCompletion EventCompletion(QuestCategoryId category, Func<QuestCompletion, bool> kind)
         {
             var completion = _user.GameData.QuestData.OpenedStates
-                .Where(s => s.Completions != null && QuestOf(s.QuestId).CategoryId == category)
+                .Where(s => s.Completions != null && IsQuestOf(s, category))
                 .SelectMany(s => s.Completions).FirstOrDefault(kind);
             if (completion == null)
                 throw new ServerFault(category == QuestCategoryId.PvP ? ErrorCode.Rating_UserDoesntHavePvP : ErrorCode.Rating_GlobalMissionIsNotStarted, "No " + category + " running");
@@ -360,7 +378,7 @@ namespace GameServerStub
         {
             var items = new List<RatingItem>();
             if (userInIt)
-                items.Add(new RatingItem { EntityId = UserId, Points = points });
+                items.Add(new RatingItem { EntityId = _user.Id, Points = points });
             return new RatingOutput
             {
                 Tops = new Dictionary<RatingType, RatingTop> { { (RatingType)ratingType, new RatingTop { Items = items, ItemPositions = new List<int>() } } },
