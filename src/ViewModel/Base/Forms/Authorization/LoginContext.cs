@@ -55,8 +55,6 @@ namespace Assets.ViewModel.Base.Forms.Authorization
 
 		protected override void Refresh(UserReadContext user)
 		{
-			// The form refreshes once as it is made, before its opening hands in the state.
-			CheckEmptyState();
 			if (CurrentState.ShowState == State.Operation.LoginWithAccount)
 			{
 				FirstDescription.SetLocalizedValue("forms-login-loginTopDescription");
