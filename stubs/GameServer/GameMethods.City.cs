@@ -23,16 +23,22 @@ using Void = Assets.Model.Network.GameServer.Void;
 namespace GameServerStub
 {
     /// <summary>
-    /// The stand-in keeps each construction as its reply gave it (level, start and finish time) and
-    /// leaves the user's normalization time behind them: the client that loads the user normalizes
-    /// from that time and finishes what is due, as the running client did. Where a command needs an
-    /// object's present state, a construction whose time has passed counts as finished.
+    /// Before each request and sign-in the copy finishes what is due at its time, as the client's
+    /// normalization does: a building's or technology's next level, a repair, a skill's level, a
+    /// troop order's units, a conversion's output. The copy's normalization time stays where it
+    /// was: a client that loads the user normalizes from there, and with no experience for
+    /// constructions in the data (ld), a restart or full refresh shows what the running client
+    /// shows.
     /// </summary>
     public sealed partial class GameMethods
     {
         partial void RegisterCity()
         {
-            _signInParts.Add(result => result.ResurrectionPrices = _data.ResurrectionPrices);
+            _signInParts.Add(result =>
+            {
+                FinishDue(result.User.GameData);
+                result.ResurrectionPrices = _data.ResurrectionPrices;
+            });
 
             UserCommand<BuyCmd.Input, BuyCmd.Output>("Buy", Buy);
             UserCommand<CancelBuyCmd.Input, CancelBuyCmd.Output>("CancelBuy", CancelBuy);
@@ -69,9 +75,19 @@ namespace GameServerStub
                 var store = building.BuildingInfo.LocalStorage ?? (building.BuildingInfo.LocalStorage = new Resources());
                 store.Substract(click.CollectedResources);
                 user.Account.Resources.Add(click.CollectedResources);
-                building.BuildingInfo.LastTimeCollected = DateTime.UtcNow;
+                building.BuildingInfo.LastTimeCollected = Now();
                 sector.LastResourceBuildingClickId = click.ClickId.Value;
             }
+        }
+
+        /// <summary>
+        /// To the millisecond, as the wire carries times, so that the copy holds what the client
+        /// was told.
+        /// </summary>
+        private static DateTime Now()
+        {
+            var now = DateTime.UtcNow;
+            return new DateTime(now.Ticks - now.Ticks % TimeSpan.TicksPerMillisecond, DateTimeKind.Utc);
         }
 
         private SceneObjectType ObjectType(int typeId)
@@ -80,6 +96,49 @@ namespace GameServerStub
             if (type == null)
                 throw new ServerFault(ErrorCode.Generic_ObjectTypeNotFound, "No object type " + typeId);
             return type;
+        }
+
+        private void FinishDue(UserGameData user)
+        {
+            var now = Now();
+            foreach (var so in user.Sector.SectorScene.SceneObjects.Concat(user.TechnologyCenter.ReasearchedTechnologies))
+                FinishIfDue(so, now);
+            if (user.SkillData != null && user.SkillData.Skills != null)
+                foreach (var skill in user.SkillData.Skills)
+                    FinishIfDue(skill.ConstructionInfo, now);
+
+            var orders = user.TroopsData.TroopsFactory.Orders;
+            foreach (var order in orders.Where(o => o.ConstructionInfo.ConstructionFinishTime <= now).ToList())
+            {
+                var unitSeconds = ObjectType(order.TypeId).SaleableInfo.GetLevelInfo(1).ConstructionSeconds;
+                var finish = order.ConstructionInfo.ConstructionFinishTime.Value;
+                var troops = user.TroopsData.Troops.CountByType;
+                for (; order.PendingCount > 0 && finish <= now; finish = finish.AddSeconds(unitSeconds))
+                {
+                    order.PendingCount--;
+                    troops[order.TypeId] = (troops.TryGetValue(order.TypeId, out var count) ? count : 0) + 1;
+                }
+                order.ConstructionInfo.ConstructionStartTime = finish.AddSeconds(-unitSeconds);
+                order.ConstructionInfo.ConstructionFinishTime = finish;
+                if (order.PendingCount > 0)
+                    continue;
+                orders.Remove(order);
+                var group = ObjectType(order.TypeId).TroopsInfo.GroupId;
+                var next = orders.FirstOrDefault(o => ObjectType(o.TypeId).TroopsInfo.GroupId == group);
+                if (next != null)
+                {
+                    next.ConstructionInfo.ConstructionStartTime = order.ConstructionInfo.ConstructionStartTime;
+                    next.ConstructionInfo.ConstructionFinishTime = order.ConstructionInfo.ConstructionStartTime.Value
+                        .AddSeconds(ObjectType(next.TypeId).SaleableInfo.GetLevelInfo(1).ConstructionSeconds);
+                }
+            }
+
+            var conversion = user.ResourcesConversionData;
+            if (conversion != null && conversion.CurrentJob != null && conversion.CurrentJob.ConversionFinishTime <= now)
+            {
+                user.Account.Resources.Add(conversion.CurrentJob.OutResources);
+                conversion.CurrentJob = null;
+            }
         }
 
         /// <summary>
@@ -108,7 +167,6 @@ namespace GameServerStub
             var so = user.Sector.SectorScene.SceneObjects.Find(o => o.Id == id);
             if (so == null)
                 throw new ServerFault(ErrorCode.Generic_ObjectNotFound, "No object " + id);
-            FinishIfDue(so, DateTime.UtcNow);
             return so;
         }
 
@@ -126,7 +184,7 @@ namespace GameServerStub
         {
             var request = input.SceneObject;
             var type = ObjectType(request.TypeId);
-            var now = DateTime.UtcNow;
+            var now = Now();
 
             if (request.TroopsInfo != null)
                 return BuyTroops(user, type, request.TroopsInfo.Count, now);
@@ -159,7 +217,6 @@ namespace GameServerStub
                 so = Building(user, request.Id);
             }
 
-            FinishIfDue(so, now);
             if (so.ConstructionInfo.ConstructionFinishTime != null)
                 throw new ServerFault(ErrorCode.Shop_ObjectOfSameGroupInProgress, "Already under construction");
             var level = type.SaleableInfo == null ? null : type.SaleableInfo.GetLevelInfo(so.ConstructionInfo.Level + 1);
@@ -212,8 +269,6 @@ namespace GameServerStub
             if (type.TechnologyInfo != null)
             {
                 so = user.TechnologyCenter.ReasearchedTechnologies.Find(t => t.Id == input.ObjectId);
-                if (so != null)
-                    FinishIfDue(so, DateTime.UtcNow);
             }
             else
             {
@@ -243,7 +298,7 @@ namespace GameServerStub
             if (!type.BuildingInfo.CanBeBroken || !so.BuildingInfo.Broken || so.ConstructionInfo.ConstructionFinishTime != null)
                 throw new ServerFault(ErrorCode.Sector_BuildingIsNotBroken, "Building is not broken");
 
-            var now = DateTime.UtcNow;
+            var now = Now();
             so.ConstructionInfo.ConstructionStartTime = now;
             so.ConstructionInfo.ConstructionFinishTime = now.AddSeconds(type.BuildingInfo.GetLevelInfo(so.ConstructionInfo.Level).RepairSeconds ?? 0);
             return new RepairBuildingCmd.Output
@@ -270,8 +325,6 @@ namespace GameServerStub
                     break;
                 case BoostTypeId.InstantTechnology:
                     so = user.TechnologyCenter.ReasearchedTechnologies.Find(t => t.TypeId == input.ObjectId.Value);
-                    if (so != null)
-                        FinishIfDue(so, DateTime.UtcNow);
                     break;
                 default:
                     throw new ServerFault(ErrorCode.Boost_BoostNotFound, "No boost " + input.TypeId + " here");
@@ -279,7 +332,7 @@ namespace GameServerStub
             if (so == null || so.ConstructionInfo.ConstructionFinishTime == null)
                 throw new ServerFault(ErrorCode.Boost_ObjectNotFoundOrNotConstructing, "Not constructing");
 
-            var now = DateTime.UtcNow;
+            var now = Now();
             var info = so.ConstructionInfo;
             if (input.BlackMarketItemId != null)
             {
@@ -348,9 +401,7 @@ namespace GameServerStub
         private ImproveSkillCmd.Output ImproveSkill(UserGameData user, ImproveSkillCmd.Input input)
         {
             var data = user.SkillData;
-            var now = DateTime.UtcNow;
-            foreach (var held in data.Skills)
-                FinishIfDue(held.ConstructionInfo, now);
+            var now = Now();
             if (data.SkillPoints <= 0)
                 throw new ServerFault(ErrorCode.Skill_NotEnoughSkillPoints, "No skill points");
             if (data.Skills.Any(s => s.ConstructionInfo.ConstructionStartTime != null))
@@ -381,9 +432,6 @@ namespace GameServerStub
         private DiscardPointsCmd.Output DiscardPoints(UserGameData user, DiscardPointsCmd.Input input)
         {
             var data = user.SkillData;
-            var now = DateTime.UtcNow;
-            foreach (var held in data.Skills)
-                FinishIfDue(held.ConstructionInfo, now);
             if (input.PointsBySkillTypeId == null || input.PointsBySkillTypeId.Count == 0)
                 throw new ServerFault(ErrorCode.Skill_WrongPointsAmountToDiscard, "Nothing to discard");
             foreach (var pair in input.PointsBySkillTypeId)
@@ -411,7 +459,7 @@ namespace GameServerStub
 
         /// <summary>
         /// An instant job (no duration) pays its output at once, scaled; a timed one runs alone and
-        /// pays at its finish time, when the client normalizes (here, when the next job starts).
+        /// pays at its finish time.
         /// </summary>
         private StartResourceConversionJobCmd.Output StartConversionJob(UserGameData user, StartResourceConversionJobCmd.Input input)
         {
@@ -419,13 +467,8 @@ namespace GameServerStub
             if (type == null)
                 throw new ServerFault(ErrorCode.ResourcesConversion_TypeNotFound, "No conversion " + input.TypeId);
             var data = user.ResourcesConversionData;
-            var now = DateTime.UtcNow;
+            var now = Now();
             bool instant = type.DurationHours == null || type.DurationHours == 0.0;
-            if (data.CurrentJob != null && data.CurrentJob.ConversionFinishTime <= now)
-            {
-                user.Account.Resources.Add(data.CurrentJob.OutResources);
-                data.CurrentJob = null;
-            }
             if (!instant && data.CurrentJob != null)
                 throw new ServerFault(ErrorCode.ResourcesConversion_JobAlreadyInProgress, "A job is running");
             if (instant && input.ScaleFactor < 1)
