@@ -84,6 +84,8 @@ namespace Assets.Tests
                 AppViewModel.Forms.OnFormStateChanged -= OnFormStateChanged;
                 using (var user = AppModel.ReadUser())
                     Assert.True(user.Messages.Repository.GetMessage(RedfieldAttack).Header.IsRead);
+                AppViewModel.Alerts.CloseAllPopups();
+                AppViewModel.Popups.CloseAllPopups();
                 AppViewModel.Forms.CloseSync();
             });
         }
@@ -131,15 +133,23 @@ namespace Assets.Tests
     /// <summary>
     /// The replay's splitting of a report's battle (BattleContext.CreateBattleData, with the battle
     /// view's parameters: 5 units a side, 3 against one, 6 half-rounds, a total fatality from 3
-    /// losers, half of the losses to a fatality).
+    /// losers, half of the losses to a fatality), on the player's main thread as the replay does.
     /// </summary>
+    [Collection("Start")]
     public class BattleSplittingTests
     {
-        private static BattleContext Split(bool youAttack, bool youWin, string own, string ownLost, string their, string theirLost, int fatalityChance = 0)
+        private readonly StartFixture _start;
+
+        public BattleSplittingTests(StartFixture start)
+        {
+            _start = start;
+        }
+
+        private BattleContext Split(bool youAttack, bool youWin, string own, string ownLost, string their, string theirLost, int fatalityChance = 0)
         {
             var context = new BattleContext();
             var report = new BattleResult { TroopsInitial = Troops(own), TroopsLosses = Troops(ownLost), OpponentTroopsInitial = Troops(their), OpponentTroopsLosses = Troops(theirLost) };
-            context.CreateBattleData(report, youAttack, youWin, 5, 3, 6, 3, fatalityChance, 0.5f);
+            _start.OnMainThread(() => context.CreateBattleData(report, youAttack, youWin, 5, 3, 6, 3, fatalityChance, 0.5f));
             return context;
         }
 
