@@ -67,7 +67,7 @@ namespace Assets.Tests
         [Fact]
         public void ProfileRenameAvatarAndContactNote()
         {
-            string name = null, ownName = null;
+            string name = null, ownName = null, rate = null;
             int items = 0;
             _start.OnMainThread(() =>
             {
@@ -79,9 +79,11 @@ namespace Assets.Tests
                 AppViewModel.Forms.OpenSync(FormType.UserInfoForm, new UserInfoContext.State { UserId = AppModel.UserId });
                 var profile = Form<UserInfoContext>();
                 name = profile.Name.Value;
+                rate = profile.CleanMoneySpeed.Value;
                 profile.OnChangeName();
             });
             Assert.Equal(ownName, name);
+            Assert.False(string.IsNullOrEmpty(rate), "the profile's mining rates");
 
             ChangeNameContext rename = null;
             Until(() => (rename = Form<ChangeNameFormContext>()?.ChangeName) != null, "the rename form");
