@@ -318,6 +318,8 @@ namespace Assets.Model.Gameplay.Locations
 
         public TimeSpan? GetMineLeftNextCollectionTime(Location location)
         {
+            if (location == null)
+                return null;
             return GetMineNextCollectionTime(location) - AppModel.ServerTime.UtcNow;
         }
 
