@@ -116,6 +116,12 @@ namespace Assets.Model.Gameplay
             }
         }
 
+        /// <summary>
+        /// The user this context was opened on, also once it is closed: a reference (UserRef) only
+        /// compares it, as the contexts' event filters do with the context they subscribed under.
+        /// </summary>
+        internal UserWrapper Owner { get { return _wrapper; } }
+
         public long Id { get { return Wrapper.User.Id; } }
 
         public long Revision { get { return RawGameData.Revision; } }

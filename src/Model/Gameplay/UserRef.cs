@@ -28,7 +28,7 @@ namespace Assets.Model.Gameplay
         {
             if (_object == null)
                 return null;
-            return ReferenceEquals(user.Wrapper, _owner) ? _object : null;
+            return ReferenceEquals(user.Owner, _owner) ? _object : null;
         }
 
         public void Set(UserReadContext user, T obj)
