@@ -59,6 +59,8 @@ namespace GameServerStub
         partial void RegisterSocial()
         {
             _otherUsers = Copy(_data.OtherUsers) ?? new List<UserNote>();
+            // Their sectors are the map's (the same notes), beside the map's free portals.
+            Places.UserNotes.AddRange(_otherUsers);
             _alliances = Copy(_data.Alliances) ?? new List<StandInAlliance>();
             _chatRooms = Copy(_data.ChatRooms) ?? new Dictionary<string, List<ChatMessage>>();
             _lastChatMessageId = _chatRooms.Values.SelectMany(room => room).Select(m => m.Id).DefaultIfEmpty().Max();

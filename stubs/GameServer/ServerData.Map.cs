@@ -9,9 +9,9 @@ namespace GameServerStub
     public sealed partial class ServerData
     {
         /// <summary>
-        /// The places on the map besides the user's own sector: other users' sectors and free
-        /// portals ("n"), mines ("l"), in the form GetMap answers them. Positions, names and ids are
-        /// this stand-in's choice.
+        /// The places on the map besides the user's own sector and the other users' (`users`):
+        /// free portals ("n"), mines ("l"), in the form GetMap answers them. Positions, names and
+        /// ids are this stand-in's choice.
         /// </summary>
         [Json("map")]
         public MapOutput MapPlaces;
