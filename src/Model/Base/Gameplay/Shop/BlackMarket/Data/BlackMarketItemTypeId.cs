@@ -9,7 +9,9 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
         ResourceItems,
         ResourceBoostItems,
         ResourceConsumptionItems,
-        BoostItems,
+        // The code indexes the items by type with 5 for the boosts (action panel) and 7 for the gem
+        // extractors (ExtractGemHelper); the kinds between and after follow in this order.
+        BoostItems = 5,
         GemChestItems,
         GemRemovalItems,
         VipActivatorItems,
