@@ -4,6 +4,9 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Assets.Model;
+using System.Collections.Generic;
+using Assets.Model.Base.Gameplay.Triggers.Data;
+using Assets.Serialization.Json2;
 using Assets.Model.Common.Localization;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.AggressivePackItems;
@@ -404,6 +407,41 @@ namespace Assets.Tests
             });
             WaitFor(() => Object.FindObjectOfType<StormfallMyItemsForm>()?.IsOpened == true, "my items did not open");
             _start.OnMainThread(() => AppViewModel.Forms.CloseSync());
+        }
+
+        /// <summary>
+        /// An offer not yet read, opened as the offers button opens it, is marked read on the server
+        /// and on the client, so that it no longer opens by itself.
+        /// </summary>
+        [Fact]
+        public void OfferShownIsMarkedRead()
+        {
+            var served = _start.Server.Methods.UserGameData;
+            var before = served.TriggerData;
+            UserTriggerData clientBefore = null;
+            var offer = new UserTriggerPromotion { PromotionId = 7, TriggerPackId = 100, State = TriggerPromotionStateId.Init, ValidTill = DateTime.UtcNow.AddHours(1) };
+            served.TriggerData = new UserTriggerData { TriggerPromotions = new List<UserTriggerPromotion> { offer } };
+            _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.EditUser())
+                {
+                    clientBefore = user.RawGameData.TriggerData;
+                    user.RawGameData.TriggerData = Json2.DeserializeStr<UserTriggerData>(Json2.SerializeStr(served.TriggerData));
+                }
+                using (var user = AppModel.ReadUser())
+                    AppViewModel.Popups.Open(PopupType.OfferPopup, user.Triggers.GetActivePromotion());
+            });
+            WaitFor(() => offer.State == TriggerPromotionStateId.IsRead, "the server did not mark the offer read");
+            _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.EditUser())
+                {
+                    Assert.Equal(TriggerPromotionStateId.IsRead, user.RawGameData.TriggerData.TriggerPromotions[0].State);
+                    user.RawGameData.TriggerData = clientBefore;
+                }
+                AppViewModel.Popups.CloseAllPopups();
+            });
+            served.TriggerData = before;
         }
     }
 }

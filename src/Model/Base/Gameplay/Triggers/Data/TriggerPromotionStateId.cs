@@ -8,6 +8,7 @@ namespace Assets.Model.Base.Gameplay.Triggers.Data {
     Closed = 8,
     Bought = 9,
     Purchased,
-    Init
+    // The later code's name for New: an offer not yet read (marked read when it is shown)
+    Init = New
   }
 }
