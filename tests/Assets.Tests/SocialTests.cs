@@ -226,6 +226,8 @@ namespace Assets.Tests
                 settings.SaveSettings();
             });
             Until(() => served.AppearanceData.ExtendedDescription == description, "the saved setting");
+            // Saved, the settings go back to the embassy (else the ranks opened now would close)
+            Until(() => Form<AllianceSettingsContext>() == null, "the settings to close");
 
             // A rank: the recruits' right to see the statistics
             var wasAllowed = served.PermissionData.PermissionByRank[AllianceMemberRankId.Recruit] & AlliancePermissionType.Statistics;
