@@ -37,10 +37,10 @@ namespace Assets.Tests
     [Collection("Start")]
     public class MapTests
     {
-        // The stand-in's other user on the map (ServerData.json). The map lists any user the
-        // program knows near the place, the accounts other tests open on this device among them,
-        // but the stand-in takes marches only to the places its data holds.
-        private const long Outpost = 101;
+        // One of the stand-in's other users, on the map near the user (ServerData.json). The map
+        // lists any user the program knows near the place, the accounts other tests open on this
+        // device among them, but the stand-in takes marches only to the places its data holds.
+        private const long Northgate = 2;
 
         private readonly StartFixture _start;
 
@@ -143,8 +143,8 @@ namespace Assets.Tests
             var map = OpenMap();
             try
             {
-                _start.WaitFor(() => map.Sectors.Contexts.Any(s => s.NoteId == Outpost && AppModel.UserNotes[s.NoteId].MapStateId == MapStateId.Active), "another user's sector");
-                _start.OnMainThread(() => map.Sectors.Contexts.First(s => s.NoteId == Outpost).OpenMenu());
+                _start.WaitFor(() => map.Sectors.Contexts.Any(s => s.NoteId == Northgate && AppModel.UserNotes[s.NoteId].MapStateId == MapStateId.Active), "another user's sector");
+                _start.OnMainThread(() => map.Sectors.Contexts.First(s => s.NoteId == Northgate).OpenMenu());
                 _start.WaitFor(() => Opened<GlobalMapSectorMenuPopup>() != null, "the sector's menu");
                 _start.OnMainThread(() => Opened<GlobalMapSectorMenuPopup>().Context.OnReinforcement());
                 TroopsSendingContext sending = null;
@@ -152,7 +152,7 @@ namespace Assets.Tests
                 Func<Unit> march = () =>
                 {
                     using (var user = AppModel.ReadUser())
-                        return user.Units.Get().FirstOrDefault(u => u.TargetUserId == Outpost);
+                        return user.Units.Get().FirstOrDefault(u => u.TargetUserId == Northgate);
                 };
 
                 // Nothing selected: the program refuses with a message and sends nothing.
@@ -168,7 +168,7 @@ namespace Assets.Tests
                     sending.OnClickSendTroops();
                 });
                 _start.WaitFor(() => march() != null && march().StateMovingForward != null, "the march");
-                Assert.Contains(_start.Served.WorldData.Units, u => u.TargetUserId == Outpost && u.StateMovingForward != null);
+                Assert.Contains(_start.Served.WorldData.Units, u => u.TargetUserId == Northgate && u.StateMovingForward != null);
 
                 // Bottom menu → command centre → moving units
                 CommandCenterContext centre = null;

@@ -66,7 +66,7 @@ namespace Assets.Tests
         [Fact]
         public void ProfileRenameAvatarAndContactNote()
         {
-            string name = null, ownName = null;
+            string name = null, ownName = null, rate = null;
             int items = 0;
             _start.OnMainThread(() =>
             {
@@ -78,9 +78,11 @@ namespace Assets.Tests
                 AppViewModel.Forms.OpenSync(FormType.UserInfoForm, new UserInfoContext.State { UserId = AppModel.UserId });
                 var profile = Form<UserInfoContext>();
                 name = profile.Name.Value;
+                rate = profile.CleanMoneySpeed.Value;
                 profile.OnChangeName();
             });
             Assert.Equal(ownName, name);
+            Assert.False(string.IsNullOrEmpty(rate), "the profile's mining rates");
 
             ChangeNameContext rename = null;
             _start.WaitFor(() => (rename = Form<ChangeNameFormContext>()?.ChangeName) != null, "the rename form");
@@ -222,7 +224,9 @@ namespace Assets.Tests
                 settings.DescriptionText.Set(description);
                 settings.SaveSettings();
             });
-            _start.WaitFor(() => served.AppearanceData.ExtendedDescription == description && Form<AllianceSettingsContext>() == null, "the saved setting");
+            _start.WaitFor(() => served.AppearanceData.ExtendedDescription == description, "the saved setting");
+            // Saved, the settings go back to the embassy (else the ranks opened now would close)
+            _start.WaitFor(() => Form<AllianceSettingsContext>() == null, "the settings to close");
 
             // A rank: the recruits' right to see the statistics
             var wasAllowed = served.PermissionData.PermissionByRank[AllianceMemberRankId.Recruit] & AlliancePermissionType.Statistics;
