@@ -72,9 +72,6 @@ namespace Assets.Tests
         {
             string before = _start.OnMainThread(() => AppModel.Settings.GameServer.Credentials.UserSocialId);
             var settings = OpenSettings(SettingsContext.Tab.Profile);
-            // A tutorial running at a restart goes on closing the next session's forms (the main
-            // scene's reset drops it without switching it off): the user skips it first.
-            _start.SkipTutorial();
             _start.OnMainThread(() => settings.Profile.OnLogout());
             Answer(0);
             _start.WaitFor(() => AppViewModel.CurrentScene == SceneId.IntroLoading && Opened<IntroSceneView>() != null, "the intro");
@@ -279,7 +276,6 @@ namespace Assets.Tests
         /// </summary>
         private string NewRegisteredAccount(string password)
         {
-            _start.SkipTutorial(); // as before the logout
             _start.OnMainThread(() => AppViewModel.RestartAndContinue(LoginParams.NewGame(AppModel.Auth.GetCurrentClusterId().Value)));
             WaitSignedIn();
             string email = "u" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";

@@ -12,6 +12,7 @@ using Assets.Model.Gameplay.Quests;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel;
+using Assets.ViewModel.Base.Common.Login;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.DailyQuests;
@@ -285,6 +286,28 @@ namespace Assets.Tests
             Assert.Equal(servedGold + 25, _start.Served.Account.Resources.GoldMoney, 3);
 
             Assert.Equal(ErrorCode.Treasure_InvalidBoxRequest, Refused(error => () => new OpenTreasureBoxCmd(1, 300004).IfError(error).Execute()));
+            _start.CloseAll();
+        }
+
+        /// <summary>
+        /// A tutorial running at a restart is switched off with the main scene it belonged to, so
+        /// it closes none of the next session's forms.
+        /// </summary>
+        [Fact]
+        public void TutorialRunningAtARestartIsSwitchedOff()
+        {
+            var scene = _start.OnMainThread(() =>
+            {
+                Wizard.ResetWizardManager();
+                Wizard.Init();
+                return AppViewModel.MainScene.Context;
+            });
+            _start.WaitFor(() => Wizard.HasAnActiveWizard, "a running tutorial");
+            var running = _start.OnMainThread(() => Wizard.ActiveWizard);
+            _start.OnMainThread(() => AppViewModel.RestartAndContinue(LoginParams.Default()));
+            _start.WaitFor(() => AppViewModel.MainScene.TryGetContext() != scene, "the restart");
+            _start.WaitForMainScene();
+            Assert.False(running.Enabled);
             _start.CloseAll();
         }
 

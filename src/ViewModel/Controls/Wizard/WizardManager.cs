@@ -293,6 +293,7 @@ namespace Assets.ViewModel.Controls.Wizard
 
     public void ResetWizardManager()
     {
+      this.DisableCurrentWizard();
       AppViewModel.Forms.OnFormStateChanged -= new Action<IFormState>(this.CheckOpenedForm);
       AppViewModel.MainScene.Context.SectorActive.OnChange -= new NotifyPropertyChanged(this.CheckGlobalMapState);
       this._utils = null;
