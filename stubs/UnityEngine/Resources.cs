@@ -59,10 +59,12 @@ namespace UnityEngine
         //                           transform, or its component of the field's type) fills the field Name,
         //                           or Name[i] (an array or list element), of the parent's components;
         //                           Holder.Name is the field Name of the [Serializable] class in field Holder
+        //                           (Holder[i].Name: in element i of the array or list Holder; Holder.Inner.Name)
         //   Name = value            sets that field on the object's components: an enum name, a number,
         //                           a text, or, for an object field, the path of another prefab or of an
-        //                           asset, or a vector (x y z); or their property of that name (enabled = false,
-        //                           localPosition = 0 0 1)
+        //                           asset (art: a blank placeholder), or /Child/Path, an object of this
+        //                           prefab (/ alone: its root), or a vector (x y z, or x y); or their property
+        //                           of that name (enabled = false, localPosition = 0 0 1)
         //   # ...                   a comment
         private static GameObject LoadPrefab(string path)
         {
@@ -129,11 +131,7 @@ namespace UnityEngine
             foreach (Component component in owner.components)
             {
                 object holder = component;
-                if (dot > 0)
-                {
-                    System.Reflection.FieldInfo holderField = SerializedField(component.GetType(), spec.Substring(0, dot));
-                    holder = holderField == null ? null : holderField.GetValue(component);
-                }
+                if (dot > 0) holder = Holder(component, spec.Substring(0, dot));
                 if (holder == null) continue;
                 System.Reflection.FieldInfo field = SerializedField(holder.GetType(), name);
                 if (field == null)
@@ -145,13 +143,37 @@ namespace UnityEngine
                     continue;
                 }
                 Type type = index < 0 ? field.FieldType : field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0];
-                object item = child != null ? Part(child, type) : Parse(type, value);
+                object item = child != null ? Part(child, type) : value.StartsWith("/") ? Inner(owner, value, type) : Parse(type, value);
                 if (item == null && (child != null || value != "null")) continue;
                 if (index < 0) field.SetValue(holder, item);
                 else field.SetValue(holder, WithElement(field.GetValue(holder), field.FieldType, type, index, item));
                 set = true;
             }
             return set;
+        }
+
+        // The [Serializable] class at Holder (a field of the component), Holder[i] (an element of its array or
+        // list) or Holder.Inner..., made where it is still missing, as the engine's serializer leaves none null.
+        private static object Holder(object target, string spec)
+        {
+            foreach (string part in spec.Split('.'))
+            {
+                int bracket = part.IndexOf('[');
+                System.Reflection.FieldInfo field = SerializedField(target.GetType(), bracket > 0 ? part.Substring(0, bracket) : part);
+                if (field == null) return null;
+                Type type = bracket < 0 ? field.FieldType : field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0];
+                if (typeof(Object).IsAssignableFrom(type) || !type.IsClass) return null;
+                object value = field.GetValue(target);
+                int index = bracket < 0 ? -1 : int.Parse(part.Substring(bracket + 1).TrimEnd(']'));
+                object item = index < 0 ? value : value != null && index < ((System.Collections.IList)value).Count ? ((System.Collections.IList)value)[index] : null;
+                if (item == null)
+                {
+                    item = Activator.CreateInstance(type, true);
+                    field.SetValue(target, index < 0 ? item : WithElement(value, field.FieldType, type, index, item));
+                }
+                target = item;
+            }
+            return target;
         }
 
         private static System.Reflection.FieldInfo SerializedField(Type type, string name)
@@ -171,21 +193,29 @@ namespace UnityEngine
             return null;
         }
 
+        // An object of the prefab the owner is in, by its path from the prefab's root (/ alone: the root).
+        private static object Inner(GameObject owner, string path, Type type)
+        {
+            Transform root = owner.transform.root;
+            Transform target = path == "/" ? root : root.Find(path.Substring(1));
+            return target == null ? null : Part(target.gameObject, type);
+        }
+
         private static object Parse(Type type, string value)
         {
             if (value == "null") return null;
             if (type == typeof(string)) return value;
             if (type.IsEnum) return Enum.Parse(type, value);
             if (type.IsPrimitive) return Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
-            if (type == typeof(Vector3))
+            if (type == typeof(Vector3) || type == typeof(Vector2))
             {
                 float[] xyz = Array.ConvertAll(value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries), v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture));
-                return new Vector3(xyz[0], xyz[1], xyz[2]);
+                return type == typeof(Vector2) ? (object)new Vector2(xyz[0], xyz[1]) : new Vector3(xyz[0], xyz[1], xyz[2]);
             }
             if (typeof(Object).IsAssignableFrom(type) || type.IsInterface)
             {
                 GameObject prefab = LoadPrefab(value);
-                return prefab == null ? LoadAsset(value, type) : Part(prefab, type);
+                return prefab == null ? LoadAsset(value, type) ?? Placeholder(value, type) : Part(prefab, type);
             }
             return null;
         }

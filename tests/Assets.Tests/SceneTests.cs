@@ -1,12 +1,18 @@
 #if WEB_IN_BUILD
+using System.Linq;
+using Assets.Model;
 using Assets.ViewModel;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Navigation;
 using Assets.ViewModel.Forms.BlackMarket;
 using Assets.Views.Base.Forms;
+using Assets.Views.Controls.MainScene.Navigation;
+using Assets.Views.Controls.MainScene.Sector.Building;
+using Assets.Views.Stormfall.MainScene.Sector;
 using UnityEngine;
 using Xunit;
+using static Assets.Tests.StartFixture;
 
 namespace Assets.Tests
 {
@@ -55,6 +61,41 @@ namespace Assets.Tests
                     UnityEngine.Object.Destroy(instance);
                 }
             });
+        }
+
+        /// <summary>
+        /// Bottom menu → map: the scene's map view makes an item for each place the stand-in sends for
+        /// the part of the map the view shows (the user's sector, other users' sectors, the mines);
+        /// back to the sector: the sector view holds a slot view showing each of the user's buildings.
+        /// </summary>
+        [Fact]
+        public void MapAndSectorViewsShowTheUsersPlaces()
+        {
+            try
+            {
+                _start.OnMainThread(() => Opened<BottomMenuView>().Context.OnGoToMapClick());
+                _start.WaitFor(() =>
+                {
+                    var map = AppViewModel.MainScene.Context.GlobalMap;
+                    var view = MainSceneView.Modules.Map;
+                    return map.Sectors.Contexts.Any(s => s.NoteId == AppModel.UserId) && map.Sectors.Count > 1 && map.Locations.Count > 0
+                        && map.Sectors.Contexts.All(s => view.Sectors.FindView(c => c == s) != null)
+                        && map.Locations.Contexts.All(l => view.Locations.FindView(c => c == l) != null);
+                }, "the map view's places");
+
+                _start.OnMainThread(() => Opened<BottomMenuView>().Context.OnGoToSectorClick());
+                _start.WaitFor(() =>
+                {
+                    var slots = ((SectorBinding)MainSceneView.Modules.Sector).GetComponentsInChildren<SectorBuildingView>();
+                    return User(u => u.Sector.Buildings.ToList()).All(building => slots.Any(slot => slot.Building.gameObject.activeSelf
+                        && slot.BaseContext.Context.Value.Slot.Value.SlotId == building.GraphicsInfo.SlotId
+                        && slot.BaseContext.Context.Value.Building.Value.TypeId == building.TypeId));
+                }, "the sector view's buildings");
+            }
+            finally
+            {
+                _start.CloseAll();
+            }
         }
     }
 }
