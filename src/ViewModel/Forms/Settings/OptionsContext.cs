@@ -82,8 +82,7 @@ namespace Assets.ViewModel.Forms.Settings
                 var languages = new List<LanguageListItemContext>();
                 foreach (AllianceLanguage language in Enum.GetValues(typeof (AllianceLanguage)))
                 {
-                    // None and Unspecified name no language, so neither appears as a choice (as in
-                    // the language popup).
+                    // None and Unspecified name no language, so neither appears as a choice.
                     if (language == AllianceLanguage.None || language == AllianceLanguage.Unspecified)
                         continue;
 

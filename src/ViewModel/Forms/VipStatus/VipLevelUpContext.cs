@@ -23,8 +23,8 @@ using Assets.ViewModel.Base;
 
         protected override void Set()
         {
-            // The tier is read from the user on every Set (through the context of the refresh that
-            // opens the popup, if any), and the static tier info is then looked up for that value.
+            // The tier is read from the user on every Set, and the static tier info is then looked
+            // up for that value.
             using (var userContext = AppModel.ReadUserOrUseCurrent())
             {
                 Level.Set(userContext.Vip.VipLevel);

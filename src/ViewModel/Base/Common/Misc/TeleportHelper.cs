@@ -61,7 +61,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         public static bool CheckTeleportItemExistance(Model.Gameplay.UserReadContext user, bool isRandom)
         {
             // Random and directed teleports are separate black market items, so each kind is
-            // counted on its own: the items TeleportCmd counts and spends.
+            // counted on its own.
             var id = isRandom ? BlackMarketItemId.TeleportationItemKmRandom : BlackMarketItemId.TeleportationItemKm;
             // Only a count above zero counts as owning the item; zero or a negative count is
             // treated as none.
