@@ -26,15 +26,5 @@ namespace Assets.Views.Base.Forms
 		{
 			Context.ResourceContext = ResourceHeader.Context;
 		}
-
-		/// <summary>
-		/// The header's context is handed over before the context's first refresh too: that refresh
-		/// switches to the state's tab, which extends the header or not.
-		/// </summary>
-		protected override void EnableContext()
-		{
-			Context.ResourceContext = ResourceHeader.Context;
-			base.EnableContext();
-		}
 	}
 }
