@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Gems;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
@@ -31,11 +32,8 @@ namespace Assets.ViewModel.Base.Forms.Gems
         public GemsFormContext()
         {
             TabIndex.OnChange += OnTabChange;
-            Slots.Set(Enumerable.Range(0, SlotsCount).Select(id => new GemSlotContext { Id = id }));
+            Slots.Set(Enumerable.Range(0, GemWrapperReadOnly.ActiveGemsCountLimit).Select(id => new GemSlotContext { Id = id }));
         }
-
-        // As many as ActivateGemCmd allows active gems.
-        private const int SlotsCount = 3;
 
         protected override void Refresh(UserReadContext user)
         {
