@@ -118,7 +118,7 @@ namespace GameServerStub
                 target = portal.MapPos;
             }
 
-            SpendOwnedItem(user, (int)itemId, ErrorCode.BlackMarket_CannotFindItem);
+            TakeItems(user, (int)itemId, 1, ErrorCode.BlackMarket_CannotFindItem);
             Places.UserNotes.RemoveAll(note => target.Equals(note.MapPos));
             user.MapPos = target;
             user.MapStateId = MapStateId.Active;
@@ -161,18 +161,16 @@ namespace GameServerStub
                 user.TroopsData.Troops.RemoveTroops(troops);
                 foreach (int typeId in input.TroopsPayload.Troops.CountByType.Keys)
                 {
-                    var type = _data.Static.SceneObjectTypes.FirstOrDefault(t => t.Id == typeId);
-                    if (type == null || type.TroopsInfo == null)
+                    var type = ObjectType(typeId);
+                    if (type.TroopsInfo == null)
                         throw new ServerFault(ErrorCode.Generic_ObjectTypeNotFound, "No troops type " + typeId);
                     speed = Math.Min(speed, type.TroopsInfo.LevelInfos[0].Speed);
                 }
             }
             if (input.TradingPayload != null)
             {
-                if (input.TradingPayload.Resources != null && !user.Account.Resources.CanSubstract(input.TradingPayload.Resources))
-                    throw new ServerFault(ErrorCode.Generic_NotEnoughResources, "Not enough resources");
                 if (input.TradingPayload.Resources != null)
-                    user.Account.Resources.Substract(input.TradingPayload.Resources);
+                    Pay(user, input.TradingPayload.Resources);
                 speed = _data.Static.CaravanSpeed;
             }
 
@@ -220,7 +218,7 @@ namespace GameServerStub
             if (unit.StateMovingForward == null)
                 throw new ServerFault(ErrorCode.Cancel_CouldCancelMovingForwardUnitOnly, "Could cancel moving forward unit only");
             if (input.BlackMarketItemId != null)
-                SpendOwnedItem(user, input.BlackMarketItemId.Value);
+                TakeItems(user, input.BlackMarketItemId.Value, 1, ErrorCode.BlackMarket_CannotFindBoughtItem);
 
             DateTime now = DateTime.UtcNow;
             if (unit.TargetTypeId == MapObjectTypeId.RaidLocation)
@@ -241,9 +239,7 @@ namespace GameServerStub
             var unit = HomewardUnit(user, input.UnitId);
             DateTime now = DateTime.UtcNow;
             var price = Resources.Scale(_data.Static.InstantUnitReturnPricePerHour, Math.Ceiling((unit.StateMovingBack.ArrivalTime - now).TotalHours));
-            if (!user.Account.Resources.CanSubstract(price))
-                throw new ServerFault(ErrorCode.Generic_NotEnoughResources, "Not enough resources to return unit");
-            user.Account.Resources.Substract(price);
+            Pay(user, price);
             unit.StateMovingBack.ArrivalTime = now;
             return new UnitReturnInstantlyCmd.Output { Price = price, ArrivalTime = now };
         }
@@ -254,10 +250,10 @@ namespace GameServerStub
         private UnitReturnBoostCmd.Output ReturnBoost(UserGameData user, UnitReturnBoostCmd.Input input)
         {
             var unit = HomewardUnit(user, input.UnitId);
-            var item = _data.Static.BlackMarketData == null ? null : _data.Static.BlackMarketData.GetType(input.BlackMarketItemId);
-            if (item == null || item.BoostData == null)
+            var item = MarketItem(input.BlackMarketItemId);
+            if (item.BoostData == null)
                 throw new ServerFault(ErrorCode.BlackMarket_CannotFindItem, "Invalid item type");
-            SpendOwnedItem(user, input.BlackMarketItemId);
+            TakeItems(user, input.BlackMarketItemId, 1, ErrorCode.BlackMarket_CannotFindBoughtItem);
             DateTime now = DateTime.UtcNow;
             DateTime arrival = unit.StateMovingBack.ArrivalTime.AddSeconds(-item.BoostData.TimeSeconds);
             unit.StateMovingBack.ArrivalTime = arrival < now ? now : arrival;
@@ -296,15 +292,6 @@ namespace GameServerStub
                     user.Account.Resources.Add(unit.TradingPayload.Resources);
                 user.WorldData.Units.Remove(unit);
             }
-        }
-
-        private static void SpendOwnedItem(UserGameData user, int itemId, ErrorCode notHeld = ErrorCode.BlackMarket_CannotFindBoughtItem)
-        {
-            var items = user.BlackMarketData == null ? null : user.BlackMarketData.BlackMarketItems;
-            int index = items == null ? -1 : items.FindIndex(owned => (int)owned.Id == itemId);
-            if (index < 0)
-                throw new ServerFault(notHeld, "There is no item " + itemId);
-            items.RemoveAt(index);
         }
 
         #endregion

@@ -81,13 +81,8 @@ namespace GameServerStub
             // What the client saw done: the stand-in checks each quest in progress against its copy
             // of the user and the code the client names.
             UserCommand<TryCompleteQuestCmd.Input, bool>("TryCompleteQuest", (user, input) =>
-            {
-                // The client finished a building at its time: the stand-in's copy finishes it too.
-                foreach (var so in user.Sector.SectorScene.SceneObjects)
-                    FinishIfDue(so, DateTime.UtcNow);
-                return user.QuestData.OpenedStates.Where(s => s.StateId == QuestStateId.InProgress).ToList()
-                    .Count(state => TryCompleteUserQuest(user, state, input)) > 0;
-            }, true);
+                user.QuestData.OpenedStates.Where(s => s.StateId == QuestStateId.InProgress).ToList()
+                    .Count(state => TryCompleteUserQuest(user, state, input)) > 0, true);
             UserCommand<BuyBoostCmd.Input, BuyBoostCmd.Output>("BuyBoost.DailyQuest", (user, input) =>
             {
                 var state = UserQuestState(user, (int)input.ObjectId.GetValueOrDefault());

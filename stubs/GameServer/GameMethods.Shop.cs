@@ -73,7 +73,7 @@ namespace GameServerStub
                 for (var i = 0; i < count; i++)
                 {
                     if (item.ResourcesData != null)
-                        AddTo(ref user.CommonData.BoughtResourceKitIds, item.Id);
+                        (user.CommonData.BoughtResourceKitIds ?? (user.CommonData.BoughtResourceKitIds = new List<int>())).Add(item.Id);
                     if (input.Activate)
                         output.ActivateResult.MininBoostActivationResult = new BuyBlackMarketItemCmd.MininBoostActivationResult { Until = ActivateItem(user, item) };
                     else
@@ -333,39 +333,6 @@ namespace GameServerStub
         }
 
         private const int StatsLimit = 10;
-
-        private BlackMarketItem MarketItem(int id)
-        {
-            var market = _data.Static.BlackMarketData;
-            var item = market == null ? null : market.GetType(id);
-            if (item == null)
-                throw new ServerFault(ErrorCode.BlackMarket_CannotFindItem, "No black market item " + id);
-            return item;
-        }
-
-        private static List<UserBlackMarketItem> OwnedItems(UserGameData user)
-        {
-            if (user.BlackMarketData == null)
-                user.BlackMarketData = new UserBlackMarketData();
-            return user.BlackMarketData.BlackMarketItems ?? (user.BlackMarketData.BlackMarketItems = new List<UserBlackMarketItem>());
-        }
-
-        /// <summary>
-        /// Uses up owned copies of an item; refused with the given fault when there are fewer.
-        /// </summary>
-        private static void TakeItems(UserGameData user, int id, int count, ErrorCode missing)
-        {
-            var items = OwnedItems(user);
-            if (count <= 0 || items.Count(i => (int)i.Id == id) < count)
-                throw new ServerFault(missing, "No item " + id + " to use");
-            for (var i = 0; i < count; i++)
-                items.RemoveAt(items.FindIndex(owned => (int)owned.Id == id));
-        }
-
-        private static void AddTo(ref List<int> list, int value)
-        {
-            (list ?? (list = new List<int>())).Add(value);
-        }
 
         /// <summary>
         /// What the client's BlackMarketWrapper.ActivateItem does to the user, on the stand-in's copy;

@@ -13,6 +13,7 @@ using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Gameplay.Payments;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.SectorScene;
+using Assets.Model.Gameplay.Shop.BlackMarket;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Users;
@@ -341,22 +342,37 @@ namespace GameServerStub
         private void SpendItem(UserGameData user, BlackMarketItemId id, bool buy)
         {
             if (buy)
-            {
-                var market = _data.Static.BlackMarketData;
-                var item = market == null ? null : market.GetType((int)id);
-                if (item == null)
-                    throw new ServerFault(ErrorCode.Generic_ObjectTypeNotFound, "No black market item " + id);
-                if (!user.Account.Resources.CanSubstract(item.Price))
-                    throw new ServerFault(ErrorCode.Generic_NotEnoughResources, "Not enough resources");
-                user.Account.Resources.Substract(item.Price);
-                return;
-            }
+                Pay(user, MarketItem((int)id).Price);
+            else
+                TakeItems(user, (int)id, 1, ErrorCode.Sector_NoItemToRenameSector);
+        }
 
-            var items = user.BlackMarketData == null ? null : user.BlackMarketData.BlackMarketItems;
-            int index = items == null ? -1 : items.FindIndex(owned => owned.Id == id);
-            if (index < 0)
-                throw new ServerFault(ErrorCode.Sector_NoItemToRenameSector, "No " + id + " to use");
-            items.RemoveAt(index);
+        private BlackMarketItem MarketItem(int id)
+        {
+            var market = _data.Static.BlackMarketData;
+            var item = market == null ? null : market.GetType(id);
+            if (item == null)
+                throw new ServerFault(ErrorCode.BlackMarket_CannotFindItem, "No black market item " + id);
+            return item;
+        }
+
+        private static List<UserBlackMarketItem> OwnedItems(UserGameData user)
+        {
+            if (user.BlackMarketData == null)
+                user.BlackMarketData = new UserBlackMarketData();
+            return user.BlackMarketData.BlackMarketItems ?? (user.BlackMarketData.BlackMarketItems = new List<UserBlackMarketItem>());
+        }
+
+        /// <summary>
+        /// Uses up owned copies of an item; refused with the given fault when there are fewer.
+        /// </summary>
+        private static void TakeItems(UserGameData user, int id, int count, ErrorCode missing)
+        {
+            var items = OwnedItems(user);
+            if (count <= 0 || items.Count(i => (int)i.Id == id) < count)
+                throw new ServerFault(missing, "No item " + id + " to use");
+            for (var i = 0; i < count; i++)
+                items.RemoveAt(items.FindIndex(owned => (int)owned.Id == id));
         }
 
         /// <summary>
