@@ -12,7 +12,6 @@ using Assets.Model.Gameplay.Login;
 using Assets.Model.Gameplay.Misc;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Users;
-using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Network.GameServer.Dto;
 using Assets.Serialization.Json2;
 using Void = Assets.Model.Network.GameServer.Void;

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Gameplay.Character.Commands;
 using Assets.Model.Base.Gameplay.Character.Data;
 using Assets.Model.Base.Gameplay.Dragon;
 using Assets.Model.Base.Gameplay.Dragon.Commands;
@@ -21,7 +20,6 @@ using Assets.Model.Gameplay.Gems.Data;
 using Assets.Model.Gameplay.Login;
 using Assets.Model.Gameplay.Misc.FreeGifts;
 using Assets.Model.Gameplay.Payments;
-using Assets.Model.Gameplay.Shop.BlackMarket;
 using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Stats;
@@ -29,7 +27,6 @@ using Assets.Model.Gameplay.Stats.Commands;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Vip;
 using Assets.Model.Gameplay.Vip.Data;
-using Assets.Model.Network.GameServer.Dto;
 using Void = Assets.Model.Network.GameServer.Void;
 
 namespace GameServerStub

@@ -1,7 +1,5 @@
 // A stand-in for the game's server: the world map's places, read from ServerData.json.
-using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Map;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.Serialization;
 
 namespace GameServerStub
@@ -15,6 +13,5 @@ namespace GameServerStub
         /// </summary>
         [Json("map")]
         public MapOutput MapPlaces;
-
     }
 }
