@@ -12,7 +12,6 @@ using Assets.Model.Gameplay.Locations;
 using Assets.Model.Gameplay.Locations.Mines;
 using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Locations.World;
-using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Units;

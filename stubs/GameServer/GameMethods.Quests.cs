@@ -90,15 +90,12 @@ namespace GameServerStub
                 return new BuyBoostCmd.Output { Price = input.Price };
             }, true);
             // A daily quest's boost is answered here, any other boost where the city registered it.
-            Func<string, string> boost;
-            _commands.TryGetValue("BuyBoost", out boost);
+            var boost = _commands["BuyBoost"];
             _commands["BuyBoost"] = json =>
             {
                 var request = Json2.DeserializeStr<RequestDto<BuyBoostCmd.Input>>(json);
                 if (request.Value.TypeId == BoostTypeId.DailyQuest)
                     return _commands["BuyBoost.DailyQuest"](json);
-                if (boost == null)
-                    throw new ServerFault(ErrorCode.ServerUnknown, "Unknown method BuyBoost");
                 return boost(json);
             };
             UserCommand<OpenTreasureBoxCmd.Input, bool>("OpenTreasureBox", (user, input) =>
