@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Gameplay.Character.Commands;
 using Assets.Model.Base.Gameplay.Character.Data;
 using Assets.Model.Base.Gameplay.Dragon;
 using Assets.Model.Base.Gameplay.Dragon.Commands;
@@ -21,7 +20,6 @@ using Assets.Model.Gameplay.Gems.Data;
 using Assets.Model.Gameplay.Login;
 using Assets.Model.Gameplay.Misc.FreeGifts;
 using Assets.Model.Gameplay.Payments;
-using Assets.Model.Gameplay.Shop.BlackMarket;
 using Assets.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Stats;
@@ -29,7 +27,6 @@ using Assets.Model.Gameplay.Stats.Commands;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Gameplay.Vip;
 using Assets.Model.Gameplay.Vip.Data;
-using Assets.Model.Network.GameServer.Dto;
 using Void = Assets.Model.Network.GameServer.Void;
 
 namespace GameServerStub
@@ -73,7 +70,7 @@ namespace GameServerStub
                 for (var i = 0; i < count; i++)
                 {
                     if (item.ResourcesData != null)
-                        AddTo(ref user.CommonData.BoughtResourceKitIds, item.Id);
+                        (user.CommonData.BoughtResourceKitIds ?? (user.CommonData.BoughtResourceKitIds = new List<int>())).Add(item.Id);
                     if (input.Activate)
                         output.ActivateResult.MininBoostActivationResult = new BuyBlackMarketItemCmd.MininBoostActivationResult { Until = ActivateItem(user, item) };
                     else
@@ -333,39 +330,6 @@ namespace GameServerStub
         }
 
         private const int StatsLimit = 10;
-
-        private BlackMarketItem MarketItem(int id)
-        {
-            var market = _data.Static.BlackMarketData;
-            var item = market == null ? null : market.GetType(id);
-            if (item == null)
-                throw new ServerFault(ErrorCode.BlackMarket_CannotFindItem, "No black market item " + id);
-            return item;
-        }
-
-        private static List<UserBlackMarketItem> OwnedItems(UserGameData user)
-        {
-            if (user.BlackMarketData == null)
-                user.BlackMarketData = new UserBlackMarketData();
-            return user.BlackMarketData.BlackMarketItems ?? (user.BlackMarketData.BlackMarketItems = new List<UserBlackMarketItem>());
-        }
-
-        /// <summary>
-        /// Uses up owned copies of an item; refused with the given fault when there are fewer.
-        /// </summary>
-        private static void TakeItems(UserGameData user, int id, int count, ErrorCode missing)
-        {
-            var items = OwnedItems(user);
-            if (count <= 0 || items.Count(i => (int)i.Id == id) < count)
-                throw new ServerFault(missing, "No item " + id + " to use");
-            for (var i = 0; i < count; i++)
-                items.RemoveAt(items.FindIndex(owned => (int)owned.Id == id));
-        }
-
-        private static void AddTo(ref List<int> list, int value)
-        {
-            (list ?? (list = new List<int>())).Add(value);
-        }
 
         /// <summary>
         /// What the client's BlackMarketWrapper.ActivateItem does to the user, on the stand-in's copy;
