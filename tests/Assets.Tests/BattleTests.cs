@@ -2,8 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
-using Assets.Model;
 using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
@@ -16,6 +14,7 @@ using Assets.Views.Base.Common.Animations;
 using Assets.Views.Common;
 using Assets.Views.Controls.MainScene.Navigation;
 using Xunit;
+using static Assets.Tests.StartFixture;
 using BattleResult = Assets.Model.Base.Gameplay.Troops.BattleResult;
 
 namespace Assets.Tests
@@ -48,23 +47,23 @@ namespace Assets.Tests
         public void ReportReplaysItsBattleAndReturns()
         {
             MilitaryReportItemContext empty = null, attack = null;
-            _start.OnMainThread(() => Opened<BottomMenuView, BottomMenuContext>().OnShowMailClick());
-            Until(() => (empty = Report(EmptySectorRobbery)) != null && (attack = Report(RedfieldAttack)) != null, "the reports");
+            _start.OnMainThread(() => Opened<BottomMenuView>().Context.OnShowMailClick());
+            _start.WaitFor(() => (empty = Report(EmptySectorRobbery)) != null && (attack = Report(RedfieldAttack)) != null, "the reports");
             Assert.False(empty.BattleCaBeShow.Value);
             Assert.True(attack.BattleCaBeShow.Value);
 
             _start.OnMainThread(empty.ShowDetails);
-            Until(() => Form<BattleResultContext>() != null, "the battle result");
+            _start.WaitFor(() => Form<BattleResultContext>() != null, "the battle result");
             Assert.Equal(SceneId.Main, AppViewModel.CurrentScene);
             _start.OnMainThread(() => AppViewModel.Forms.CloseSync());
 
             _start.OnMainThread(attack.OnShowBattle);
             BattleController battle = null;
             var finished = false;
-            Until(() => AppViewModel.CurrentScene == SceneId.BattleGround
+            _start.WaitFor(() => AppViewModel.CurrentScene == SceneId.BattleGround
                 && (battle = UnityEngine.Object.FindObjectOfType<BattleController>()) != null, "the battle scene");
             _start.OnMainThread(() => battle.OnBattleFinished += () => finished = true);
-            Until(() => finished, "the battle to end", 30);
+            _start.WaitFor(() => finished, "the battle to end");
             _start.OnMainThread(() =>
             {
                 // The user defended 100 infantry and 40 heavy infantry, and lost 30 and 40.
@@ -78,16 +77,10 @@ namespace Assets.Tests
             });
 
             // The replay's opener queued the mail, which the main scene opens again.
-            Until(() => _mailReopened, "the mail again", 20);
-            _start.OnMainThread(() =>
-            {
-                AppViewModel.Forms.OnFormStateChanged -= OnFormStateChanged;
-                using (var user = AppModel.ReadUser())
-                    Assert.True(user.Messages.Repository.GetMessage(RedfieldAttack).Header.IsRead);
-                AppViewModel.Alerts.CloseAllPopups();
-                AppViewModel.Popups.CloseAllPopups();
-                AppViewModel.Forms.CloseSync();
-            });
+            _start.WaitFor(() => _mailReopened, "the mail again");
+            _start.OnMainThread(() => AppViewModel.Forms.OnFormStateChanged -= OnFormStateChanged);
+            Assert.True(_start.ReadUser(u => u.Messages.Repository.GetMessage(RedfieldAttack).Header.IsRead));
+            _start.CloseAll();
         }
 
         private bool _mailReopened;
@@ -97,36 +90,10 @@ namespace Assets.Tests
             _mailReopened |= form.Type == FormType.MailForm && form.IsOpened && AppViewModel.CurrentScene == SceneId.Main;
         }
 
-        private MilitaryReportItemContext Report(long messageId)
+        private static MilitaryReportItemContext Report(long messageId)
         {
             var mail = Form<MailContext>();
             return mail == null ? null : mail.MilitaryReports.Reports.FirstOrDefault(r => r.MessageId.Value == messageId);
-        }
-
-        private static T Form<T>() where T : class, Assets.ViewModel.Common.Contextes.Core.IContext, new()
-        {
-            var form = AppViewModel.Forms.CurrentForm as BaseView<T>;
-            return form == null ? null : form.Context;
-        }
-
-        private static T Opened<TView, T>() where TView : BaseView<T> where T : class, Assets.ViewModel.Common.Contextes.Core.IContext, new()
-        {
-            return UnityEngine.Object.FindObjectOfType<TView>().Context;
-        }
-
-        /// <summary>
-        /// Polls the condition in the player's frames until it holds.
-        /// </summary>
-        private void Until(Func<bool> condition, string what, int seconds = 10)
-        {
-            var done = false;
-            for (var end = DateTime.UtcNow.AddSeconds(seconds); !done && DateTime.UtcNow < end;)
-            {
-                _start.OnMainThread(() => done = condition());
-                if (!done)
-                    Thread.Sleep(50);
-            }
-            Assert.True(done, "waited in vain for " + what);
         }
     }
 
