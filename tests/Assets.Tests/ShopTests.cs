@@ -14,7 +14,6 @@ using Assets.ViewModel.Base.Forms.Dragon;
 using Assets.ViewModel.Base.Forms.Gems;
 using Assets.ViewModel.Stormfall.Forms.Dragon;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Views.Stormfall.Forms;
 using Assets.Views.Base.Forms;
 using Assets.Views.Base.Controls.MainScene.Buttons;
@@ -83,8 +82,7 @@ namespace Assets.Tests
             _start.OnMainThread(() =>
             {
                 goldBefore = ClientGold();
-                using (var user = AppModel.ReadUser())
-                    hunt = user.GlobalEvents.Treasure != null && user.GlobalEvents.GiftDiscount == null;
+                hunt = User(u => u.GlobalEvents.Treasure != null && u.GlobalEvents.GiftDiscount == null);
                 Opened<HeaderResourcesView>().Context.OnBank();
             });
             if (hunt)
@@ -121,8 +119,7 @@ namespace Assets.Tests
             double goldBefore = 0;
             _start.OnMainThread(() =>
             {
-                using (var user = AppModel.ReadUser())
-                    before = user.Character.CharacterTypeId;
+                before = User(u => u.Character.CharacterTypeId);
                 goldBefore = ClientGold();
                 form.OnUseItem();
             });
@@ -136,40 +133,23 @@ namespace Assets.Tests
                 other.OnSelect();
                 form.OnBuyAndUseItem();
             });
-            _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.PurchaseConfirmationPopup, "the purchase confirmation");
-            _start.OnMainThread(() => Opened<PurchaseConfirmationPopup>().Context.OnClick());
+            ConfirmPurchase();
             var served = _start.Served;
             _start.WaitFor(() => served.CharacterData.TypeId == chosen, "the hero changed on the server");
             _start.OnMainThread(() =>
             {
-                using (var user = AppModel.ReadUser())
-                    Assert.Equal(chosen, user.Character.CharacterTypeId);
+                Assert.Equal(chosen, User(u => u.Character.CharacterTypeId));
                 Assert.Equal(goldBefore - 100, ClientGold());
                 AppViewModel.Forms.CloseSync();
             });
             Assert.Equal(goldBefore - 100, served.Account.Resources.GoldMoney);
         }
 
-        /// <summary>
-        /// Taps the user's building of the type, as the sector does.
-        /// </summary>
-        private void OpenBuilding(int typeId)
-        {
-            _start.OnMainThread(() =>
-            {
-                using (var user = AppModel.ReadUser())
-                {
-                    var building = user.Sector.GetActiveBuildings().First(b => b.TypeId == typeId);
-                    AppViewModel.Forms.OpenBuilding(new UserRef<SceneObject>(user, building));
-                }
-            });
-        }
-
         [Fact]
         public void DragonOpensAndRefreshesItsMonster()
         {
             DragonInfoContext form = null;
-            OpenBuilding(1000);
+            _start.OpenBuilding(1000);
             _start.WaitFor(() => (form = Opened<DragonInfoForm>()?.Context) != null, "the dragon");
             var served = _start.Served;
             var monster = served.DragonData.MonsterId;
@@ -187,24 +167,19 @@ namespace Assets.Tests
                 // A hit at the dead monster lands nowhere.
                 var points = battle.Points.Value;
                 battle.OnHit();
-                using (var user = AppModel.ReadUser())
-                    Assert.Equal(points, (int)user.Dragon.Points);
+                Assert.Equal(points, (int)User(u => u.Dragon.Points));
                 battle.OnGetReward();
             });
             _start.WaitFor(() => served.DragonData.MonsterId == monster + 1, "the next monster from the server");
-            _start.OnMainThread(() =>
-            {
-                using (var user = AppModel.ReadUser())
-                    Assert.Equal(monster + 1, user.Dragon.MonsterId);
-                AppViewModel.Forms.CloseSync();
-            });
+            Assert.Equal(monster + 1, _start.ReadUser(u => u.Dragon.MonsterId));
+            _start.OnMainThread(() => AppViewModel.Forms.CloseSync());
         }
 
         [Fact]
         public void GemIsSetIntoASlotAndTakenOut()
         {
             GemsFormContext form = null;
-            OpenBuilding(151);
+            _start.OpenBuilding(151);
             _start.WaitFor(() => (form = Opened<GemsForm>()?.Context) != null && form.Storage.CollectionGemsItems.Count > 0
                 && !form.Slots[0].SlotLocked.Value, "the gem workshop");
             var gems = _start.Served.GemData;
@@ -223,8 +198,7 @@ namespace Assets.Tests
             _start.OnMainThread(() =>
             {
                 Opened<AlertPopup>().Context.FirstButtonClickCallback();
-                using (var user = AppModel.ReadUser())
-                    Assert.Single(user.Gem.ActiveGems);
+                Assert.Single(User(u => u.Gem.ActiveGems));
             });
             Assert.Single(gems.ActiveGems);
 
@@ -233,19 +207,15 @@ namespace Assets.Tests
             _start.WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.ExtractGemPopup, "the extraction popup");
             _start.OnMainThread(() => Opened<ExtractGemPopup>().Context.ExtractorsList.Last().Click());
             _start.WaitFor(() => gems.ActiveGems.Count == 0 && gems.Gems.Count == stored, "the gem taken out");
-            _start.OnMainThread(() =>
-            {
-                using (var user = AppModel.ReadUser())
-                    Assert.Equal(stored, user.Gem.Gems.Count);
-                AppViewModel.Forms.CloseSync();
-            });
+            Assert.Equal(stored, _start.ReadUser(u => u.Gem.Gems.Count));
+            _start.OnMainThread(() => AppViewModel.Forms.CloseSync());
         }
 
         [Fact]
         public void ViralityRewardIsClaimedAndFacebookGiftsNeedASignIn()
         {
             ViralityContext form = null;
-            OpenBuilding(850);
+            _start.OpenBuilding(850);
             _start.WaitFor(() => (form = Opened<ViralityForm>()?.Context) != null, "the logistics center");
 
             // The gifts go through Facebook, where nobody is signed in.
@@ -285,7 +255,7 @@ namespace Assets.Tests
         /// </summary>
         private void ConfirmPurchase()
         {
-            _start.WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.PurchaseConfirmationPopup, "the purchase confirmation");
+            _start.WaitFor(() => Opened<PurchaseConfirmationPopup>() != null, "the purchase confirmation");
             _start.OnMainThread(() => Opened<PurchaseConfirmationPopup>().Context.OnClick());
         }
 
@@ -301,8 +271,7 @@ namespace Assets.Tests
                 kit = market.Items.MoneyKitCollection.First(k => k.Id == 2080);
                 dear = market.Items.MoneyKitCollection.First(k => k.Id == 2099);
                 gold = ClientGold();
-                using (var user = AppModel.ReadUser())
-                    money = user.Resources.Raw.Money;
+                money = User(u => u.Resources.Raw.Money);
                 dear.OnBuyButtonClick();
             });
             // More gold than the user holds: the mini bank offers the bank for the missing gold.
@@ -327,15 +296,9 @@ namespace Assets.Tests
             });
             _start.WaitFor(() => served.BlackMarketData.BlackMarketItems.All(i => (int)i.Id != 2080), "the kit used on the server");
             Assert.Equal(money + 300, served.Account.Resources.Money, 0);
-            _start.OnMainThread(() =>
-            {
-                using (var user = AppModel.ReadUser())
-                {
-                    Assert.Equal(0, user.BlackMarket.GetItemsCount(2080));
-                    Assert.Equal(money + 300, user.Resources.Raw.Money, 0);
-                }
-                AppViewModel.Forms.CloseSync();
-            });
+            Assert.Equal(0, _start.ReadUser(u => u.BlackMarket.GetItemsCount(2080)));
+            Assert.Equal(money + 300, _start.ReadUser(u => u.Resources.Raw.Money), 0);
+            _start.OnMainThread(() => AppViewModel.Forms.CloseSync());
         }
 
         /// <summary>
@@ -369,11 +332,8 @@ namespace Assets.Tests
             _start.OnMainThread(() =>
             {
                 Opened<VipLevelUpPopup>().Context.ClosePopup();
-                using (var user = AppModel.ReadUser())
-                {
-                    Assert.Equal(1, user.Vip.VipLevel);
-                    Assert.NotNull(user.Vip.ActiveState);
-                }
+                Assert.Equal(1, User(u => u.Vip.VipLevel));
+                Assert.NotNull(User(u => u.Vip.ActiveState));
                 market.TabIndex.Set((int)BlackMarketContext.Tab.Items);
             });
             _start.WaitFor(() => market.Items.VipActivators.Count > 0, "the activators of the first VIP level");

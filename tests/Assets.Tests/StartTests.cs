@@ -6,6 +6,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using Assets.Model;
 using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
@@ -149,6 +150,21 @@ namespace Assets.Tests
             WaitFor(() => AppViewModel.Forms.CurrentForm != null && AppViewModel.Forms.CurrentForm.Type == type
                 && (context = ((BaseView<TContext>)AppViewModel.Forms.CurrentForm).Context) != null, type.ToString());
             return context;
+        }
+
+        /// <summary>
+        /// Taps the user's building of the type, as the sector does.
+        /// </summary>
+        public void OpenBuilding(int typeId)
+        {
+            OnMainThread(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                {
+                    var building = user.Sector.GetActiveBuildings().First(b => b.TypeId == typeId);
+                    AppViewModel.Forms.OpenBuilding(new UserRef<SceneObject>(user, building));
+                }
+            });
         }
 
         /// <summary>
