@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Model;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Gameplay;
-using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Units;
@@ -67,31 +66,6 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// Bottom menu → map: the map opens on the user's own place and, once the map view hands
-        /// it the rect it shows, lists the sectors and mines the server holds there.
-        /// </summary>
-        [Fact]
-        public void MapOpensOnTheUsersPlaceAndListsThePlacesAround()
-        {
-            var map = OpenMap();
-            var served = _start.Served.MapPos;
-            try
-            {
-                _start.WaitFor(() => map.Sectors.Count > 1 && map.Locations.Count > 0, "the places around");
-                _start.OnMainThread(() =>
-                {
-                    Assert.Equal(served.X, map.CurrentPosition.Value.X);
-                    Assert.Equal(served.Y, map.CurrentPosition.Value.Y);
-                    Assert.Contains(map.Sectors.Contexts, sector => sector.NoteId == AppModel.UserId);
-                });
-            }
-            finally
-            {
-                _start.CloseAll();
-            }
-        }
-
-        /// <summary>
         /// A free portal on the map → jump here → teleport with the owned directed-teleport item:
         /// the item is spent and the user's sector stands where the portal was.
         /// </summary>
@@ -104,26 +78,17 @@ namespace Assets.Tests
             try
             {
                 _start.WaitFor(() => (portal = map.Sectors.Contexts.Select(s => AppModel.UserNotes[s.NoteId]).FirstOrDefault(n => n.MapStateId == MapStateId.InactiveFree)) != null, "a free portal");
+                items = _start.ReadUser(u => u.BlackMarket.GetItemsCount((int)BlackMarketItemId.TeleportationItemKm));
                 _start.OnMainThread(() =>
                 {
-                    using (var user = AppModel.ReadUser())
-                        items = user.BlackMarket.GetItemsCount((int)BlackMarketItemId.TeleportationItemKm);
                     AppViewModel.Popups.OpenSync(PopupType.GlobalMapTeleportPopup, new GlobalMapTeleportPopupContext.State { Note = portal });
                     Opened<GlobalMapTeleportPopup>().Context.Click();
                 });
                 _start.WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.TeleportActionPopup, "the teleport");
                 _start.OnMainThread(() => Opened<TeleportActionPopup>().Context.Click());
 
-                _start.WaitFor(() =>
-                {
-                    using (var user = AppModel.ReadUser())
-                        return portal.MapPos.Equals(user.MapPos) && user.Map.StateId == MapStateId.Active;
-                }, "the user on the portal");
-                _start.OnMainThread(() =>
-                {
-                    using (var user = AppModel.ReadUser())
-                        Assert.Equal(items - 1, user.BlackMarket.GetItemsCount((int)BlackMarketItemId.TeleportationItemKm));
-                });
+                _start.WaitFor(() => User(u => portal.MapPos.Equals(u.MapPos) && u.Map.StateId == MapStateId.Active), "the user on the portal");
+                Assert.Equal(items - 1, _start.ReadUser(u => u.BlackMarket.GetItemsCount((int)BlackMarketItemId.TeleportationItemKm)));
                 Assert.Equal(portal.MapPos, _start.Served.MapPos);
             }
             finally
@@ -149,11 +114,7 @@ namespace Assets.Tests
                 _start.OnMainThread(() => Opened<GlobalMapSectorMenuPopup>().Context.OnReinforcement());
                 TroopsSendingContext sending = null;
                 _start.WaitFor(() => (sending = Opened<TroopsSendingForm>()?.Context) != null && sending.KindIdFilters.Filters.Count > 0, "the troops' sending");
-                Func<Unit> march = () =>
-                {
-                    using (var user = AppModel.ReadUser())
-                        return user.Units.Get().FirstOrDefault(u => u.TargetUserId == Northgate);
-                };
+                Func<Unit> march = () => User(user => user.Units.Get().FirstOrDefault(u => u.TargetUserId == Northgate));
 
                 // Nothing selected: the program refuses with a message and sends nothing.
                 _start.OnMainThread(() => sending.OnClickSendTroops());
@@ -190,51 +151,27 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// Sector → the radar building: the radar opens on its raid places; the story place's
-        /// side-mission button opens the side mission, whose new quest is started on the server.
+        /// Sector → the radar building: the radar opens on its raid places; its mines tab asks the
+        /// server for the places in the radar's range and lists the mines there; back on the raid
+        /// places, the story place's side-mission button opens the side mission, whose new quest is
+        /// started on the server.
         /// </summary>
         [Fact]
-        public void RadarListsRaidPlacesAndItsStoryPlaceStartsTheSideMission()
+        public void RadarListsRaidPlacesAndMinesAndItsStoryPlaceStartsTheSideMission()
         {
             RadarContext radar = null;
             try
             {
-                OpenRadar();
+                _start.OpenBuilding(138);
                 _start.WaitFor(() => (radar = Opened<RadarForm>()?.Context) != null && radar.RaidLocations.Collection.Count > 0, "the radar's raid places");
-                int quest = 0;
-                _start.OnMainThread(() =>
-                {
-                    using (var user = AppModel.ReadUser())
-                        quest = user.Quests.GetOpenedStoryQuests().First().QuestId;
-                    radar.RaidLocations.Collection.First(place => place.IsSideMission.Value).OpenSideMission();
-                });
-                _start.WaitFor(() => Opened<SideMissionForm>() != null, "the side mission");
-                _start.WaitFor(() =>
-                {
-                    using (var user = AppModel.ReadUser())
-                        return user.Quests.GetStateById(quest).StateId == QuestStateId.InProgress;
-                }, "the side mission started");
-            }
-            finally
-            {
-                _start.CloseAll();
-            }
-        }
-
-        /// <summary>
-        /// Radar → mines: the tab asks the server for the places in the radar's range and lists
-        /// the mines there.
-        /// </summary>
-        [Fact]
-        public void RadarMinesTabListsTheMinesInItsRange()
-        {
-            RadarContext radar = null;
-            try
-            {
-                OpenRadar();
-                _start.WaitFor(() => (radar = Opened<RadarForm>()?.Context) != null, "the radar");
                 _start.OnMainThread(() => radar.TabIndex.Set((int)RadarContext.Tab.Locations));
                 _start.WaitFor(() => radar.Locations.Collection.Count > 0, "the radar's mines");
+                _start.OnMainThread(() => radar.TabIndex.Set((int)RadarContext.Tab.RaidLocations));
+                _start.WaitFor(() => radar.RaidLocations.Collection.Any(place => place.IsSideMission.Value), "the story place");
+                int quest = _start.ReadUser(u => u.Quests.GetOpenedStoryQuests().First().QuestId);
+                _start.OnMainThread(() => radar.RaidLocations.Collection.First(place => place.IsSideMission.Value).OpenSideMission());
+                _start.WaitFor(() => Opened<SideMissionForm>() != null, "the side mission");
+                _start.WaitFor(() => User(u => u.Quests.GetStateById(quest).StateId == QuestStateId.InProgress), "the side mission started");
             }
             finally
             {
@@ -275,40 +212,22 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// A tap on the sector's radar building.
-        /// </summary>
-        private void OpenRadar()
-        {
-            _start.OnMainThread(() =>
-            {
-                using (var user = AppModel.ReadUser())
-                    AppViewModel.Forms.OpenBuilding(new UserRef<SceneObject>(user, user.Sector.GetBuildingsByType(138).First()));
-            });
-        }
-
-        /// <summary>
         /// A random teleport without its item: nothing is sent, the item's info popup offers it
         /// instead, and the user stays where it was.
         /// </summary>
         [Fact]
         public void TeleportWithoutTheItemOffersItAndLeavesTheUserInPlace()
         {
-            MapPos before = null;
+            MapPos before = _start.ReadUser(u => u.MapPos);
             _start.OnMainThread(() =>
             {
-                using (var user = AppModel.ReadUser())
-                    before = user.MapPos;
                 AppViewModel.Popups.OpenSync(PopupType.TeleportActionPopup, new TeleportActionPopupContext.State { IsDirectTeleport = false });
                 Opened<TeleportActionPopup>().Context.Click();
             });
             try
             {
                 _start.WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.TeleportationUnavailablePopup, "the item's offer");
-                _start.OnMainThread(() =>
-                {
-                    using (var user = AppModel.ReadUser())
-                        Assert.Equal(before, user.MapPos);
-                });
+                Assert.Equal(before, _start.ReadUser(u => u.MapPos));
             }
             finally
             {

@@ -64,9 +64,10 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// Bottom menu → map: the scene's map view makes an item for each place the stand-in sends for
-        /// the part of the map the view shows (the user's sector, other users' sectors, the mines);
-        /// back to the sector: the sector view holds a slot view showing each of the user's buildings.
+        /// J12: bottom menu → map: the map opens on the user's own place, and the scene's map view
+        /// makes an item for each place the stand-in sends for the part of the map the view shows
+        /// (the user's sector, other users' sectors, the mines); back to the sector: the sector view
+        /// holds a slot view showing each of the user's buildings.
         /// </summary>
         [Fact]
         public void MapAndSectorViewsShowTheUsersPlaces()
@@ -82,6 +83,12 @@ namespace Assets.Tests
                         && map.Sectors.Contexts.All(s => view.Sectors.FindView(c => c == s) != null)
                         && map.Locations.Contexts.All(l => view.Locations.FindView(c => c == l) != null);
                 }, "the map view's places");
+                var served = _start.Served.MapPos;
+                _start.OnMainThread(() =>
+                {
+                    Assert.Equal(served.X, AppViewModel.MainScene.Context.GlobalMap.CurrentPosition.Value.X);
+                    Assert.Equal(served.Y, AppViewModel.MainScene.Context.GlobalMap.CurrentPosition.Value.Y);
+                });
 
                 _start.OnMainThread(() => Opened<BottomMenuView>().Context.OnGoToSectorClick());
                 _start.WaitFor(() =>
