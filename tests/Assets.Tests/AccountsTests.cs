@@ -197,11 +197,7 @@ namespace Assets.Tests
                 settings.Options.OnSave();
             });
             Answer(0);
-            int types = _start.OnMainThread(() =>
-            {
-                using (var user = AppModel.ReadUser())
-                    return settings.Options.Notifications.Sum(n => user.Notifications.GetTypesInGroup(n.Group).Count());
-            });
+            int types = _start.ReadUser(u => settings.Options.Notifications.Sum(n => u.Notifications.GetTypesInGroup(n.Group).Count()));
             Assert.Equal(types, _start.Served.UnityNotificationData.NotificationSettings.Count);
 
             var gifts = new GiftCodeContext();

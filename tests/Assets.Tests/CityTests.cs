@@ -190,14 +190,13 @@ namespace Assets.Tests
 
         private BuildingInfoContext OpenBuilding(int typeId)
         {
-            _start.OnMainThread(() => Sector.Buildings.Select(b => b.Context.Value)
-                .First(c => c.Building.Value != null && c.Building.Value.TypeId == typeId).Click());
+            OpenFromSector(typeId);
             return _start.Form<BuildingInfoContext>(FormType.BuildingInfoForm);
         }
 
-        private static SceneObject Served(StartFixture start, long id)
+        private SceneObject Served(long id)
         {
-            return start.Served.Sector.SectorScene.SceneObjects.Single(o => o.Id == id);
+            return _start.Served.Sector.SectorScene.SceneObjects.Single(o => o.Id == id);
         }
 
         /// <summary>
@@ -219,16 +218,16 @@ namespace Assets.Tests
             _start.WaitFor(() => User(u => u.Sector.GetBuilding(warehouse.Id).Level) == level + 1, "the next level");
             Assert.InRange(money - paid - _start.ReadUser(u => u.Resources.Raw.Money), -1, 0);
             Refresh();
-            _start.WaitFor(() => Served(_start, warehouse.Id).ConstructionInfo.Level == level + 1, "the next level on the server");
+            _start.WaitFor(() => Served(warehouse.Id).ConstructionInfo.Level == level + 1, "the next level on the server");
             _start.CloseAll();
 
             var shaft = _start.ReadUser(u => u.Sector.GetBuildingByType(104));
             money = _start.ReadUser(u => u.Resources.Raw.Money);
             info = OpenBuilding(104);
             Build(info.BuildingInfo.UpgradeObject);
-            _start.WaitFor(() => Served(_start, shaft.Id).ConstructionInfo.ConstructionFinishTime != null, "the upgrade on the server");
+            _start.WaitFor(() => Served(shaft.Id).ConstructionInfo.ConstructionFinishTime != null, "the upgrade on the server");
             _start.OnMainThread(info.BuildingInfo.UpgradeObject.OnCancelClick);
-            _start.WaitFor(() => Served(_start, shaft.Id).ConstructionInfo.ConstructionFinishTime == null, "the cancel on the server");
+            _start.WaitFor(() => Served(shaft.Id).ConstructionInfo.ConstructionFinishTime == null, "the cancel on the server");
             Assert.InRange(money - _start.ReadUser(u => u.Resources.Raw.Money), -1, 0);
             Assert.False(_start.ReadUser(u => u.Sector.GetBuilding(shaft.Id).ConstructionInfo.IsInProgress));
             _start.CloseAll();
@@ -238,10 +237,10 @@ namespace Assets.Tests
                 .First(c => c.Building.Value != null && c.Building.Value.TypeId == 122));
             var turretId = turret.Building.Value.BuildingId;
             _start.OnMainThread(turret.OnClickClicker);
-            _start.WaitFor(() => Served(_start, turretId).ConstructionInfo.ConstructionFinishTime != null, "the repair on the server");
+            _start.WaitFor(() => Served(turretId).ConstructionInfo.ConstructionFinishTime != null, "the repair on the server");
             _start.WaitFor(() => !User(u => u.Sector.GetBuilding(turretId).BuildingInfo.Broken), "the turret mended");
             Refresh();
-            _start.WaitFor(() => !Served(_start, turretId).BuildingInfo.Broken, "the turret mended on the server");
+            _start.WaitFor(() => !Served(turretId).BuildingInfo.Broken, "the turret mended on the server");
         }
 
         private BunkerContext OpenBunker(BunkerContext.Tab tab)
@@ -272,16 +271,16 @@ namespace Assets.Tests
             var id = _start.ReadUser(u => u.Sector.GetBuildingByType(150).Id);
             bunker = OpenBunker(BunkerContext.Tab.BuildingInfo);
             Build(bunker.BuildingInfo.UpgradeObject);
-            _start.WaitFor(() => Served(_start, id).ConstructionInfo.ConstructionFinishTime != null, "the upgrade on the server");
-            var finish = Served(_start, id).ConstructionInfo.ConstructionFinishTime.Value;
+            _start.WaitFor(() => Served(id).ConstructionInfo.ConstructionFinishTime != null, "the upgrade on the server");
+            var finish = Served(id).ConstructionInfo.ConstructionFinishTime.Value;
             var items = _start.ReadUser(u => u.BlackMarket.GetItemsCount(302));
 
             _start.OnMainThread(bunker.BuildingInfo.UpgradeObject.OnBoostClick);
             var boost = _start.Form<BoostContext>(FormType.BoostForm);
             _start.WaitFor(() => boost.Boosts.Count > 0, "the owned boost items");
             _start.OnMainThread(boost.Boosts.First().OnUseItem);
-            _start.WaitFor(() => Served(_start, id).ConstructionInfo.ConstructionFinishTime < finish, "the boost on the server");
-            Assert.Equal(finish.AddMinutes(-5), Served(_start, id).ConstructionInfo.ConstructionFinishTime);
+            _start.WaitFor(() => Served(id).ConstructionInfo.ConstructionFinishTime < finish, "the boost on the server");
+            Assert.Equal(finish.AddMinutes(-5), Served(id).ConstructionInfo.ConstructionFinishTime);
             Assert.Equal(finish.AddMinutes(-5), _start.ReadUser(u => u.Sector.GetBuilding(id).ConstructionInfo.ConstructionFinishTime));
             Assert.Equal(items - 1, _start.ReadUser(u => u.BlackMarket.GetItemsCount(302)));
 
@@ -289,7 +288,7 @@ namespace Assets.Tests
             _start.OnMainThread(boost.OnBoost);
             _start.WaitFor(() => User(u => u.Sector.GetBuilding(id).Level) == 2, "the upgrade finished");
             Refresh();
-            _start.WaitFor(() => Served(_start, id).ConstructionInfo.Level == 2, "the upgrade finished on the server");
+            _start.WaitFor(() => Served(id).ConstructionInfo.Level == 2, "the upgrade finished on the server");
             _start.CloseAll();
         }
 

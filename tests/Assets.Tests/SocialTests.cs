@@ -66,15 +66,11 @@ namespace Assets.Tests
         [Fact]
         public void ProfileRenameAvatarAndContactNote()
         {
-            string name = null, ownName = null, rate = null;
-            int items = 0;
+            string name = null, rate = null;
+            string ownName = _start.ReadUser(u => u.Sector.Name);
+            int items = _start.OnMainThread(() => ItemCount(BlackMarketItemId.ItemRenameSector));
             _start.OnMainThread(() =>
             {
-                using (var user = AppModel.ReadUser())
-                {
-                    ownName = user.Sector.Name;
-                    items = user.BlackMarket.GetItemsCount((int)BlackMarketItemId.ItemRenameSector);
-                }
                 AppViewModel.Forms.OpenSync(FormType.UserInfoForm, new UserInfoContext.State { UserId = AppModel.UserId });
                 var profile = Form<UserInfoContext>();
                 name = profile.Name.Value;
@@ -321,18 +317,10 @@ namespace Assets.Tests
         /// </summary>
         private long EnsureAlliance()
         {
-            bool inAlliance = false;
-            _start.OnMainThread(() =>
-            {
-                using (var user = AppModel.ReadUser())
-                    inAlliance = user.Alliance.UserInAlliance;
-                if (inAlliance)
-                    return;
-                Menu().OnShowAllianceClick();
-            });
-            if (!inAlliance)
+            if (!_start.ReadUser(u => u.Alliance.UserInAlliance))
             {
                 EmbassyContext embassy = null;
+                _start.OnMainThread(() => Menu().OnShowAllianceClick());
                 _start.WaitFor(() => (embassy = Form<EmbassyContext>()) != null, "the embassy");
                 _start.OnMainThread(() =>
                 {
@@ -343,11 +331,7 @@ namespace Assets.Tests
                 });
             }
             long id = 0;
-            _start.WaitFor(() =>
-            {
-                using (var user = AppModel.ReadUser())
-                    return user.Alliance.HasAlliance && (id = user.Alliance.Id) > 0;
-            }, "the user's alliance");
+            _start.WaitFor(() => User(u => u.Alliance.HasAlliance && (id = u.Alliance.Id) > 0), "the user's alliance");
             _start.CloseAll();
             return id;
         }
