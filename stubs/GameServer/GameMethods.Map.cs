@@ -52,7 +52,7 @@ namespace GameServerStub
 
             GameCommand<GetOwnLocationsFromSegmentCmd.Input, GetOwnLocationsFromSegmentCmd.Output>("GetOwnLocations", input => new GetOwnLocationsFromSegmentCmd.Output
             {
-                Locations = Places.LocationNotes.Where(note => input.LocationIds.Contains(note.Id) && note.OccupantUserId == UserId).Select(ToLocation).ToList(),
+                Locations = Places.LocationNotes.Where(note => input.LocationIds.Contains(note.Id) && note.OccupantUserId == _user.Id).Select(ToLocation).ToList(),
                 UserNotes = new List<UserNote> { new UserNote(_user, 0) }
             });
             GameCommand<CollectMineResourcesCmd.Input, int>("CollectMineResources", CollectMine);
@@ -140,7 +140,7 @@ namespace GameServerStub
         private Unit SendUnit(UserGameData user, UnitSendCmd.Input input)
         {
             ArriveHome(user);
-            if (input.OwnerUserId != UserId)
+            if (input.OwnerUserId != _user.Id)
                 throw new ServerFault(ErrorCode.Unit_UserIsNotUnitOwner, "The user does not own the unit");
 
             MapPos target = TargetPos(user, input.TargetUserId, input.TargetTypeId);
@@ -259,7 +259,7 @@ namespace GameServerStub
 
         private Unit OwnUnit(UserGameData user, long unitId)
         {
-            var unit = user.WorldData.Units.FirstOrDefault(u => u.UnitId == unitId && u.OwnerUserId == UserId);
+            var unit = user.WorldData.Units.FirstOrDefault(u => u.UnitId == unitId && u.OwnerUserId == _user.Id);
             if (unit == null)
                 throw new ServerFault(ErrorCode.Unit_UnitNotFound, "Unit not found");
             return unit;
@@ -341,7 +341,7 @@ namespace GameServerStub
             var note = Places.LocationNotes.FirstOrDefault(n => n.Id == input.LocationId && n.IsMine);
             if (note == null)
                 throw new ServerFault(ErrorCode.Mine_MineNotFound, "No mine " + input.LocationId);
-            if (note.OccupantUserId != UserId)
+            if (note.OccupantUserId != _user.Id)
                 throw new ServerFault(ErrorCode.Mine_UserIsNotMineOwner, "The user does not hold the mine");
             DateTime collected;
             DateTime now = DateTime.UtcNow;

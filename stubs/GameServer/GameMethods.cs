@@ -83,7 +83,6 @@ namespace GameServerStub
             RegisterSocial();
             RegisterQuests();
             RegisterShop();
-            RegisterBattle();
         }
 
         partial void RegisterAccounts();
@@ -92,7 +91,6 @@ namespace GameServerStub
         partial void RegisterSocial();
         partial void RegisterQuests();
         partial void RegisterShop();
-        partial void RegisterBattle();
 
         public static bool IsAuthMethod(string method)
         {
