@@ -56,15 +56,16 @@ namespace UnityEngine
         // A prefab: Resources/<path>.prefab, one entry a line, indented two spaces a level.
         //   Full.Type.Name          a component on the object the indentation names (the root at no indent)
         //   Name: Type Type         a child object of that object, with its components; it (the object, its
-        //                           transform, or its component of the field's type) fills the field Name,
-        //                           or Name[i] (an array or list element), of the parent's components;
-        //                           Holder.Name is the field Name of the [Serializable] class in field Holder
-        //                           (Holder[i].Name: in element i of the array or list Holder; Holder.Inner.Name)
-        //   Name = value            sets that field on the object's components: an enum name, a number,
-        //                           a text, or, for an object field, the path of another prefab or of an
+        //                           transform, or its component of the field's type) fills the field Name
+        //                           of the parent's components; Holder.Name is the field Name of the
+        //                           [Serializable] class in field Holder
+        //   Name = value            sets that field (or Name[i], an array or list element; Holder.Name,
+        //                           Holder[i].Name: in element i of the list Holder; Holder[i].Inner.Name)
+        //                           on the object's components: an enum name, a number, a text, a vector
+        //                           (x y), or, for an object field, the path of another prefab or of an
         //                           asset (art: a blank placeholder), or /Child/Path, an object of this
-        //                           prefab (/ alone: its root), or a vector (x y z, or x y); or their property
-        //                           of that name (enabled = false, localPosition = 0 0 1)
+        //                           prefab (/ alone: its root); or their property of that name
+        //                           (enabled = false, localPosition = 0 0 1)
         //   # ...                   a comment
         private static GameObject LoadPrefab(string path)
         {
@@ -93,8 +94,7 @@ namespace UnityEngine
                 if (colon > 0)
                 {
                     string field = entry.Substring(0, colon).Trim();
-                    int bracket = field.IndexOf('[');
-                    target = new GameObject(bracket > 0 ? field.Substring(0, bracket) : field, true);
+                    target = new GameObject(field, true);
                     target.transform.SetParent(owner.transform, false);
                     levels.Add(target);
                     fills.Add(Tuple.Create(owner, field, (string)null, target));
@@ -113,7 +113,7 @@ namespace UnityEngine
                 foreach (Component c in t.go.components.ToArray())
                     if (c is MonoBehaviour) Messages.Send(c, "Reset", null);
             foreach (Tuple<GameObject, string, string, GameObject> fill in fills)
-                if (!SetField(fill.Item1, fill.Item2, fill.Item3, fill.Item4) && (fill.Item4 == null || fill.Item2.Contains("[")))
+                if (!SetField(fill.Item1, fill.Item2, fill.Item3, fill.Item4) && fill.Item4 == null)
                     Debug.LogWarning("No component on " + fill.Item1.name + " in prefab " + path + " takes " + fill.Item2 + ".");
             return prefab;
         }
@@ -144,9 +144,9 @@ namespace UnityEngine
                 }
                 Type type = index < 0 ? field.FieldType : field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0];
                 object item = child != null ? Part(child, type) : value.StartsWith("/") ? Inner(owner, value, type) : Parse(type, value);
-                if (item == null && (child != null || value != "null")) continue;
+                if (item == null) continue;
                 if (index < 0) field.SetValue(holder, item);
-                else field.SetValue(holder, WithElement(field.GetValue(holder), field.FieldType, type, index, item));
+                else SetElement(field.GetValue(holder), index, item);
                 set = true;
             }
             return set;
@@ -162,14 +162,14 @@ namespace UnityEngine
                 System.Reflection.FieldInfo field = SerializedField(target.GetType(), bracket > 0 ? part.Substring(0, bracket) : part);
                 if (field == null) return null;
                 Type type = bracket < 0 ? field.FieldType : field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0];
-                if (typeof(Object).IsAssignableFrom(type) || !type.IsClass) return null;
                 object value = field.GetValue(target);
                 int index = bracket < 0 ? -1 : int.Parse(part.Substring(bracket + 1).TrimEnd(']'));
-                object item = index < 0 ? value : value != null && index < ((System.Collections.IList)value).Count ? ((System.Collections.IList)value)[index] : null;
+                object item = index < 0 ? value : index < ((System.Collections.IList)value).Count ? ((System.Collections.IList)value)[index] : null;
                 if (item == null)
                 {
                     item = Activator.CreateInstance(type, true);
-                    field.SetValue(target, index < 0 ? item : WithElement(value, field.FieldType, type, index, item));
+                    if (index < 0) field.SetValue(target, item);
+                    else SetElement(value, index, item);
                 }
                 target = item;
             }
@@ -203,7 +203,6 @@ namespace UnityEngine
 
         private static object Parse(Type type, string value)
         {
-            if (value == "null") return null;
             if (type == typeof(string)) return value;
             if (type.IsEnum) return Enum.Parse(type, value);
             if (type.IsPrimitive) return Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
@@ -212,7 +211,7 @@ namespace UnityEngine
                 float[] xyz = Array.ConvertAll(value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries), v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture));
                 return type == typeof(Vector2) ? (object)new Vector2(xyz[0], xyz[1]) : new Vector3(xyz[0], xyz[1], xyz[2]);
             }
-            if (typeof(Object).IsAssignableFrom(type) || type.IsInterface)
+            if (typeof(Object).IsAssignableFrom(type))
             {
                 GameObject prefab = LoadPrefab(value);
                 return prefab == null ? LoadAsset(value, type) ?? Placeholder(value, type) : Part(prefab, type);
@@ -220,24 +219,12 @@ namespace UnityEngine
             return null;
         }
 
-        private static object WithElement(object collection, Type collectionType, Type itemType, int index, object item)
+        // Element index of an array (as long as its field's initializer makes it) or of a list (grown to hold it).
+        private static void SetElement(object collection, int index, object item)
         {
-            if (collectionType.IsArray)
-            {
-                Array array = (Array)collection ?? Array.CreateInstance(itemType, 0);
-                if (array.Length <= index)
-                {
-                    Array longer = Array.CreateInstance(itemType, index + 1);
-                    Array.Copy(array, longer, array.Length);
-                    array = longer;
-                }
-                array.SetValue(item, index);
-                return array;
-            }
-            System.Collections.IList list = (System.Collections.IList)collection ?? (System.Collections.IList)Activator.CreateInstance(collectionType);
-            while (list.Count <= index) list.Add(itemType.IsValueType ? Activator.CreateInstance(itemType) : null);
+            System.Collections.IList list = (System.Collections.IList)collection;
+            while (list.Count <= index) list.Add(null);
             list[index] = item;
-            return list;
         }
 
         // A ScriptableObject asset: Resources/<path>.asset holds the type's full name on its first
