@@ -136,12 +136,6 @@ namespace UnityEngine
         private RuntimeAnimatorController.State _state;
         private float _time;
 
-        public RuntimeAnimatorController runtimeAnimatorController
-        {
-            get { return m_Controller; }
-            set { m_Controller = value; _state = null; }
-        }
-
         public void SetInteger(string name, int value) { _integers[name] = value; }
 
         // With no controller there is no state, so no state has a name; else the first is current until the first step.
