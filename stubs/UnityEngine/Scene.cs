@@ -232,13 +232,12 @@ namespace UnityEngine
                 }
         }
 
-        // A [Serializable] class of the game's own (not a list, a delegate or an engine object), which the
-        // engine's serializer keeps by value in the component that holds it.
+        // A [Serializable] class of the game's own with a plain constructor (not a list or an engine object),
+        // which the engine's serializer keeps by value in the component that holds it.
         private static bool IsSerializedClass(Type type)
         {
-            return type.IsClass && type.IsSerializable && !type.IsArray && !typeof(Object).IsAssignableFrom(type)
-                && !typeof(Delegate).IsAssignableFrom(type) && !type.FullName.StartsWith("System.", StringComparison.Ordinal)
-                && type.GetConstructor(Type.EmptyTypes) != null;
+            return type.IsClass && type.IsSerializable && !typeof(Object).IsAssignableFrom(type)
+                && !type.FullName.StartsWith("System.", StringComparison.Ordinal) && type.GetConstructor(Type.EmptyTypes) != null;
         }
 
         // The engine's serializer leaves no serialized array, list or [Serializable] class null: a new
