@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Ratings.Tournaments;
@@ -11,7 +10,6 @@ using Assets.Model.Base.Gameplay.Shop.Commands;
 using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.LoyalityProgram.Commands;
-using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Gameplay.Quests;
 using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Quests.Data;
@@ -21,7 +19,6 @@ using Assets.Model.Gameplay.Ratings.PvP;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Model.Network.GameServer.Dto;
-using Assets.Model.Network.GameServer.Utils;
 using Assets.Serialization.Json2;
 using Void = Assets.Model.Network.GameServer.Void;
 
@@ -81,13 +78,8 @@ namespace GameServerStub
             // What the client saw done: the stand-in checks each quest in progress against its copy
             // of the user and the code the client names.
             UserCommand<TryCompleteQuestCmd.Input, bool>("TryCompleteQuest", (user, input) =>
-            {
-                // The client finished a building at its time: the stand-in's copy finishes it too.
-                foreach (var so in user.Sector.SectorScene.SceneObjects)
-                    FinishIfDue(so, DateTime.UtcNow);
-                return user.QuestData.OpenedStates.Where(s => s.StateId == QuestStateId.InProgress).ToList()
-                    .Count(state => TryCompleteUserQuest(user, state, input)) > 0;
-            }, true);
+                user.QuestData.OpenedStates.Where(s => s.StateId == QuestStateId.InProgress).ToList()
+                    .Count(state => TryCompleteUserQuest(user, state, input)) > 0, true);
             UserCommand<BuyBoostCmd.Input, BuyBoostCmd.Output>("BuyBoost.DailyQuest", (user, input) =>
             {
                 var state = UserQuestState(user, (int)input.ObjectId.GetValueOrDefault());
@@ -98,15 +90,12 @@ namespace GameServerStub
                 return new BuyBoostCmd.Output { Price = input.Price };
             }, true);
             // A daily quest's boost is answered here, any other boost where the city registered it.
-            Func<string, string> boost;
-            _commands.TryGetValue("BuyBoost", out boost);
+            var boost = _commands["BuyBoost"];
             _commands["BuyBoost"] = json =>
             {
                 var request = Json2.DeserializeStr<RequestDto<BuyBoostCmd.Input>>(json);
                 if (request.Value.TypeId == BoostTypeId.DailyQuest)
                     return _commands["BuyBoost.DailyQuest"](json);
-                if (boost == null)
-                    throw new ServerFault(ErrorCode.ServerUnknown, "Unknown method BuyBoost");
                 return boost(json);
             };
             UserCommand<OpenTreasureBoxCmd.Input, bool>("OpenTreasureBox", (user, input) =>
