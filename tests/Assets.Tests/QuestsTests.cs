@@ -1,7 +1,6 @@
 #if WEB_IN_BUILD
 using System;
 using System.Linq;
-using System.Threading.Tasks;
 using Assets.Model;
 using Assets.Model.Base.Gameplay.Shop.Commands;
 using Assets.Model.Common.Errors;
@@ -10,11 +9,9 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.LoyalityProgram.Commands;
 using Assets.Model.Gameplay.Quests;
 using Assets.Model.Gameplay.Quests.Data;
-using Assets.Model.Network.GameServer;
 using Assets.ViewModel;
 using Assets.ViewModel.Base.Common.Login;
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.DailyQuests;
 using Assets.ViewModel.Base.Forms.Quests;
 using Assets.ViewModel.Base.Forms.Tournaments;
@@ -25,7 +22,6 @@ using Assets.ViewModel.Forms.GlobalMission;
 using Assets.ViewModel.Forms.News;
 using Assets.ViewModel.Forms.PVPQuest;
 using Assets.ViewModel.Forms.Settings;
-using Assets.ViewModel.Forms.TreasureBox;
 using Assets.ViewModel.Popups;
 using Assets.Views.Controls.MainScene.Navigation;
 using Assets.Views.Popups;
@@ -52,19 +48,6 @@ namespace Assets.Tests
             _start = start;
             _start.WaitForMainScene();
             _start.SkipTutorial();
-        }
-
-        /// <summary>
-        /// The command's fault code; the program's error alert it brings is closed.
-        /// </summary>
-        private ErrorCode Refused(Func<Action<IGameCmd>, Action> send)
-        {
-            var refused = new TaskCompletionSource<ErrorCode>();
-            _start.OnMainThread(send(c => refused.TrySetResult(c.Response.FaultDto.ErrorCode)));
-            Assert.True(refused.Task.Wait(TimeSpan.FromSeconds(10)));
-            _start.WaitFor(() => AppViewModel.ErrorAlerts.OpenedPopupType == PopupType.AlertPopup, "the error alert");
-            _start.OnMainThread(() => AppViewModel.ErrorAlerts.CloseAllPopups());
-            return refused.Task.Result;
         }
 
         private static MainSceneQuestsContext TopMenuQuests
@@ -228,7 +211,7 @@ namespace Assets.Tests
             Assert.Equal(new[] { false, false }, _start.Served.LoyalityProgramData.DaysWithPrize.Take(2));
             Assert.Equal(2, _start.Served.BlackMarketData.BlackMarketItems.Count(i => (int)i.Id == 1000 || (int)i.Id == 1001));
 
-            Assert.Equal(ErrorCode.LoyalityProgram_UserHasNoPrizes, Refused(error => () => new GiveLoyaltyProgramPrizeCmd().IfError(error).Execute()));
+            Assert.Equal(ErrorCode.LoyalityProgram_UserHasNoPrizes, _start.Refused(error => () => new GiveLoyaltyProgramPrizeCmd().IfError(error).Execute()));
             Assert.Equal(before + 2, items());
             _start.CloseAll();
         }
@@ -264,28 +247,6 @@ namespace Assets.Tests
             });
             var building = _start.Form<BuildingInfoContext>(FormType.BuildingInfoForm);
             Assert.NotNull(building);
-            _start.CloseAll();
-        }
-
-        /// <summary>
-        /// J24 treasure box: while the stand-in's treasure hunt runs, the bank button opens the box;
-        /// a ball is played: the prize lands on both sides and the hunt is over for the user; a
-        /// second play is refused.
-        /// </summary>
-        [Fact]
-        public void TreasureBoxIsPlayedOnce()
-        {
-            _start.WaitFor(() => TopMenuQuests.ShowTreasureBox.Value, "the treasure hunt");
-            var gold = _start.ReadUser(u => u.Resources.Raw.GoldMoney);
-            var servedGold = _start.Served.Account.Resources.GoldMoney;
-            _start.OnMainThread(() => new HeaderResourcesContext().OnBank());
-            var box = _start.Form<TreasureBoxContext>(FormType.TreasureBoxForm);
-            _start.OnMainThread(() => box.MagicBalls[1].OnMagicBallClickHandler());
-            _start.WaitFor(() => !TopMenuQuests.ShowTreasureBox.Value, "the event over");
-            Assert.Equal(gold + 25, _start.ReadUser(u => u.Resources.Raw.GoldMoney), 3);
-            Assert.Equal(servedGold + 25, _start.Served.Account.Resources.GoldMoney, 3);
-
-            Assert.Equal(ErrorCode.Treasure_InvalidBoxRequest, Refused(error => () => new OpenTreasureBoxCmd(1, 300004).IfError(error).Execute()));
             _start.CloseAll();
         }
 

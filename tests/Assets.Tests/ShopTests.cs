@@ -19,6 +19,9 @@ using Assets.Views.Base.Forms;
 using Assets.Views.Base.Controls.MainScene.Buttons;
 using Assets.Views.NGUI.Controls;
 using Assets.ViewModel.Forms.Bank;
+using Assets.ViewModel.Forms.TreasureBox;
+using Assets.Model.Gameplay.Quests;
+using Assets.Model.Common.Errors;
 using Assets.ViewModel.Forms.BlackMarket;
 using Assets.Views.Controls.MainScene.Navigation;
 using Assets.ViewModel.Forms.Virality;
@@ -70,32 +73,33 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// The top menu's bank lists the store's products and the pack; buying either ends at the
-        /// store's refusal. While the stand-in runs a treasure hunt for the user, the program shows
-        /// the treasure box in the bank's place (FormsHelper.IsBankCanBeShown).
+        /// J24 and J27: while the stand-in's treasure hunt runs, the bank button opens the treasure box
+        /// in the bank's place (FormsHelper.IsBankCanBeShown); a ball is played: the prize lands on
+        /// both sides and the hunt is over for the user; a second play is refused. Then the bank lists
+        /// the store's products and the pack; buying either ends at the store's refusal.
         /// </summary>
         [Fact]
-        public void BankListsTheStoreProductsAndTheStoreRefusesAPurchase()
+        public void TreasureBoxIsPlayedOnceThenTheBankListsTheStoreProductsAndTheStoreRefusesAPurchase()
         {
-            double goldBefore = 0;
-            var hunt = false;
-            _start.OnMainThread(() =>
-            {
-                goldBefore = ClientGold();
-                hunt = User(u => u.GlobalEvents.Treasure != null && u.GlobalEvents.GiftDiscount == null);
-                Opened<HeaderResourcesView>().Context.OnBank();
-            });
-            if (hunt)
-            {
-                _start.WaitFor(() => Opened<TreasureBoxForm>() != null, "the treasure box in the bank's place");
-            }
-            else
-            {
-                BankContext bank = null;
-                _start.WaitFor(() => (bank = Opened<BankForm>()?.Context) != null && bank.BankItems.Count == 3, "the bank");
-                _start.OnMainThread(() => Assert.True(bank.ShowAggressivePack.Value));
-                AssertStoreRefuses(() => bank.BankItems.First().OnClickBuy());
-            }
+            Func<bool> hunt = () => Opened<TopMenuView>().Context.QuestsInfo.ShowTreasureBox.Value;
+            _start.WaitFor(hunt, "the treasure hunt");
+            double goldBefore = _start.OnMainThread(ClientGold);
+            double servedGold = _start.Served.Account.Resources.GoldMoney;
+            _start.OnMainThread(() => Opened<HeaderResourcesView>().Context.OnBank());
+            var box = _start.Form<TreasureBoxContext>(FormType.TreasureBoxForm);
+            _start.OnMainThread(() => box.MagicBalls[1].OnMagicBallClickHandler());
+            _start.WaitFor(() => !hunt(), "the hunt over");
+            goldBefore += 25;
+            Assert.Equal(goldBefore, _start.OnMainThread(ClientGold), 3);
+            Assert.Equal(servedGold + 25, _start.Served.Account.Resources.GoldMoney, 3);
+            Assert.Equal(ErrorCode.Treasure_InvalidBoxRequest, _start.Refused(error => () => new OpenTreasureBoxCmd(1, 300004).IfError(error).Execute()));
+            _start.OnMainThread(() => AppViewModel.Forms.CloseSync());
+
+            _start.OnMainThread(() => Opened<HeaderResourcesView>().Context.OnBank());
+            BankContext bank = null;
+            _start.WaitFor(() => (bank = Opened<BankForm>()?.Context) != null && bank.BankItems.Count == 3, "the bank");
+            _start.OnMainThread(() => Assert.True(bank.ShowAggressivePack.Value));
+            AssertStoreRefuses(() => bank.BankItems.First().OnClickBuy());
 
             _start.OnMainThread(() => Opened<AggressivePackButtonView>().Context.OnClick());
             AggressivePackFormContext pack = null;

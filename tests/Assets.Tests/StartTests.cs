@@ -4,12 +4,15 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Assets.Model;
+using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
+using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Navigation;
 using Assets.Views.Common;
@@ -122,6 +125,19 @@ namespace Assets.Tests
                 AppViewModel.Popups.CloseAllPopups();
                 AppViewModel.MainScene.OpenSector();
             });
+        }
+
+        /// <summary>
+        /// The command's fault code; the program's error alert it brings is closed.
+        /// </summary>
+        public ErrorCode Refused(Func<Action<IGameCmd>, Action> send)
+        {
+            var refused = new TaskCompletionSource<ErrorCode>();
+            OnMainThread(send(c => refused.TrySetResult(c.Response.FaultDto.ErrorCode)));
+            Assert.True(refused.Task.Wait(TimeSpan.FromSeconds(10)));
+            WaitFor(() => AppViewModel.ErrorAlerts.OpenedPopupType == PopupType.AlertPopup, "the error alert");
+            OnMainThread(() => AppViewModel.ErrorAlerts.CloseAllPopups());
+            return refused.Task.Result;
         }
 
         /// <summary>
