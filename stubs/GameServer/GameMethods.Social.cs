@@ -59,6 +59,8 @@ namespace GameServerStub
             // Their sectors are the map's (the same notes), beside the map's free portals.
             Places.UserNotes.AddRange(_otherUsers);
             _alliances = Copy(_data.Alliances) ?? new List<StandInAlliance>();
+            // Their cities stand on the map beside its places.
+            Places.LocationNotes.AddRange(_alliances.Where(a => a.CityNote != null).Select(a => a.CityNote));
             _chatRooms = Copy(_data.ChatRooms) ?? new Dictionary<string, List<ChatMessage>>();
             _lastChatMessageId = _chatRooms.Values.SelectMany(room => room).Select(m => m.Id).DefaultIfEmpty().Max();
 
@@ -93,7 +95,7 @@ namespace GameServerStub
             {
                 UserNotes = AllUserNotes().Where(n => input.UserIds != null && input.UserIds.Contains(n.Id)).ToList(),
                 AllianceNotes = _alliances.Where(a => input.AllianceIds != null && input.AllianceIds.Contains(a.Id)).Select(a => a.Note).ToList(),
-                LocationNotes = new List<Assets.Model.Gameplay.Locations.Notes.LocationNote>()
+                LocationNotes = Places.LocationNotes.Where(n => input.LocationIds != null && input.LocationIds.Contains(n.Id)).ToList()
             });
             GameCommand<List<long>, List<AllianceNote>>("GetAllianceNotes", ids =>
                 _alliances.Where(a => ids != null && ids.Contains(a.Id)).Select(a => a.Note).ToList());
@@ -146,11 +148,11 @@ namespace GameServerStub
                     RatingValue = Points(RatingType.AllianceLevel, alliance.Id)
                 };
             });
-            // The stand-in's alliances hold no city on the map, so the client keeps what it has.
+            // The alliance's city; none when the client knows its revision (it keeps what it has).
             GameCommand<GetAllianceCityCmd.Input, Assets.Model.Gameplay.Locations.Location>("GetAllianceCity", input =>
             {
-                FindAlliance(input.AllianceId);
-                return null;
+                var city = FindAlliance(input.AllianceId).City;
+                return city != null && city.GameData.Revision != input.KnownRevision ? city : null;
             });
             GameCommand<FindAppropriateAlliancesCmd.Input, FindAppropriateAlliancesCmd.Output>("Alliance.FindAppropriateAlliances", input =>
             {
@@ -391,17 +393,13 @@ namespace GameServerStub
         }
 
         /// <summary>
-        /// A new alliance of one leader, with the static data's sizes and permissions, taking part
-        /// in the alliance missions that run now (those of the data file's alliances).
+        /// A new alliance of one leader, with the static data's sizes and permissions.
         /// </summary>
         private StandInAlliance NewAlliance(UserGameData user, CreateAllianceCmd.Input input)
         {
             var statics = _data.Static.AllianceData;
             long id = _alliances.Select(a => a.Id).DefaultIfEmpty().Max() + 1;
             var now = DateTime.UtcNow;
-            var missions = Copy(_alliances.Where(a => a.Data.Missions != null).SelectMany(a => a.Data.Missions)
-                .Where(m => m.MissionState == AllianceMissionState.InProgress).GroupBy(m => m.Id).Select(g => g.First()).ToList());
-            missions.ForEach(m => { m.Value = 0; m.LastCompletedStep = 0; m.UsersProgress = new Dictionary<long, double>(); });
             return new StandInAlliance
             {
                 Id = id,
@@ -427,7 +425,7 @@ namespace GameServerStub
                     AcademyData = new AllianceAcademyData(),
                     PermissionData = new AlliancePermissionData { PermissionByRank = new Dictionary<AllianceMemberRankId, AlliancePermissionType>(statics.PermissionByRank) },
                     AllianceCityData = new Assets.Model.Base.Gameplay.Alliances.Cities.Data.AllianceCityData(),
-                    Missions = missions
+                    Missions = new List<Assets.Model.Base.Gameplay.Alliances.Data.AllianceMission>()
                 }
             };
         }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.Alliances.Notes;
 using Assets.Model.Gameplay.Chat.Data;
+using Assets.Model.Gameplay.Locations;
+using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.Serialization;
 
@@ -36,7 +38,8 @@ namespace GameServerStub
     }
 
     /// <summary>
-    /// One alliance as the stand-in keeps it: the note every player sees and its full game data.
+    /// One alliance as the stand-in keeps it: the note every player sees and its full game data,
+    /// and its city, if it has one (the location GetAllianceCity answers and its note on the map).
     /// </summary>
     public sealed class StandInAlliance
     {
@@ -48,5 +51,11 @@ namespace GameServerStub
 
         [Json("d")]
         public AllianceGameData Data;
+
+        [Json("c")]
+        public Location City;
+
+        [Json("cn")]
+        public LocationNote CityNote;
     }
 }

@@ -33,8 +33,15 @@ using Assets.ViewModel.Forms.Ratings;
 using Assets.ViewModel.Stormfall.Forms.Embassy;
 using Assets.ViewModel.Popups;
 using Assets.Views.Base.Popups;
+using Assets.Model.Gameplay.Login;
+using Assets.Serialization.Json2;
+using Assets.ViewModel.Base.Common.Login;
+using Assets.ViewModel.Base.Forms.Embassy;
+using Assets.Views.Base.Popups.GlobalMap;
+using Assets.Views.Controls.MainScene.Navigation;
 using Xunit;
 using static Assets.Tests.StartFixture;
+using ChatTab = Assets.ViewModel.Forms.Chat.ChatTab;
 
 namespace Assets.Tests
 {
@@ -238,7 +245,8 @@ namespace Assets.Tests
             _start.WaitFor(() => (served.PermissionData.PermissionByRank[AllianceMemberRankId.Recruit] & AlliancePermissionType.Statistics) != wasAllowed
                 && Form<RanksPermissionsContext>() == null, "the saved rank");
 
-            // A broadcast to the recruits
+            // A broadcast to the recruits (nothing opens the recipients' popup: opened here as an
+            // opener would)
             int broadcasts = served.MessageData == null ? 0 : served.MessageData.LeaderDailyMessagesSent;
             AllianceBroadcastMessageContext broadcast = null;
             _start.OnMainThread(() =>
@@ -262,11 +270,10 @@ namespace Assets.Tests
         /// <summary>
         /// J19: the user's alliance shows no emitters yet; another alliance, opened from the
         /// alliances' rating, is visited, shows none either and refuses a join request from a user
-        /// who is in an alliance; the alliance city opens on its technologies; the alliance's
-        /// mission is in the list of global events and opens its form.
+        /// who is in an alliance.
         /// </summary>
         [Fact]
-        public void AllianceEmittersCityAndMission()
+        public void AllianceEmittersAndJoinRefusal()
         {
             EnsureAlliance();
             EmbassyContext embassy = null;
@@ -294,20 +301,88 @@ namespace Assets.Tests
                 description.AllianceInfoControl.OnEmittersOpen();
             });
             _start.WaitFor(() => Form<StormfallAllianceEmittersContext>()?.EnemyNotHasEmitters.Value == true, "the other alliance's emitters");
+            _start.CloseAll();
+        }
 
-            // The city, as the map's city menu opens it
+        /// <summary>
+        /// J19: a new user joins the stand-in's alliance from the alliances' search; the embassy's
+        /// city item and the map's city menu open the alliance's city on its technologies, and the
+        /// tournament button opens the list of the tournament and the alliance's mission, whose
+        /// item opens the mission's form. The account found is signed in again at the end.
+        /// </summary>
+        [Fact]
+        public void JoinedAllianceCityAndMission()
+        {
+            var account = _start.OnMainThread(() => Json2.DeserializeStr<AuthServerUserCredentials>(Json2.SerializeStr(AppModel.Settings.AuthServer.Credentials)));
+            long userId = _start.OnMainThread(() => AppModel.UserId);
+            var scene = _start.OnMainThread(() => AppViewModel.MainScene.Context);
+            _start.OnMainThread(() => AppViewModel.RestartAndContinue(LoginParams.NewGame(AppModel.Auth.GetCurrentClusterId().Value)));
+            _start.WaitFor(() => AppViewModel.MainScene.TryGetContext() != scene, "the new game");
+            _start.WaitForMainScene();
+            _start.CloseAll();
+            try
+            {
+                EmbassyContext embassy = null;
+                RatingItemContext wolves = null;
+                _start.OnMainThread(() => Menu().OnShowAllianceClick());
+                _start.WaitFor(() => (embassy = Form<EmbassyContext>()) != null
+                    && (wolves = embassy.Alliances.AlliancesSubTabs.EnterImmediatelyTab.Alliances.FirstOrDefault(r => r.AllianceNote.AllianceId == Wolves)) != null, "the alliances to join");
+                _start.OnMainThread(wolves.OnClick);
+                _start.WaitFor(() => Form<AllianceDescriptionContex>() != null, "the alliance");
+                _start.OnMainThread(() => Form<AllianceDescriptionContex>().OnSendRequest());
+                _start.WaitFor(() => User(u => u.Alliance.City.HasAllianceCity), "the alliance's city");
+                _start.CloseAll();
+
+                // The embassy's city item
+                AllianceCityShortInfoContext item = null;
+                _start.OnMainThread(() => Menu().OnShowAllianceClick());
+                _start.WaitFor(() => (item = Form<EmbassyContext>()?.AllianceInfoTab.AllianceCityInfo)?.ShowAllianceCity.Value == true, "the embassy's city");
+                _start.OnMainThread(item.OnClick);
+                AssertCityForm();
+
+                // The map's city menu
+                _start.OnMainThread(() => Menu().OnGoToMapClick());
+                _start.WaitFor(() => AppViewModel.MainScene.Context.GlobalMap.AllianceCities.Contexts.Any(), "the city on the map");
+                _start.OnMainThread(() => AppViewModel.MainScene.Context.GlobalMap.AllianceCities.Contexts.Single().OpenMenu());
+                _start.WaitFor(() => Opened<GlobalMapAllianceCityMenuPopup>() != null, "the city's menu");
+                _start.OnMainThread(() => Opened<GlobalMapAllianceCityMenuPopup>().Context.OnInCityClicked());
+                AssertCityForm();
+
+                // The tournament button: the tournament and the mission
+                var button = _start.OnMainThread(() => Opened<TopMenuView>().Context.QuestsInfo.TournamentButton);
+                _start.WaitFor(() => button.TournamentsAmount.Value == 2, "the tournament button's events");
+                _start.OnMainThread(button.OpenTournament);
+                GlobalEventSelectorItemContext mission = null;
+                _start.WaitFor(() => Form<TournamentSelectorContext>()?.Tournaments.Count == 2
+                    && (mission = Form<TournamentSelectorContext>().Tournaments.FirstOrDefault(t => t is GlobalEventAllianceMissionItemContext)) != null, "the events");
+                _start.OnMainThread(mission.Click);
+                _start.WaitFor(() => Form<AllianceMissionContext>()?.TabIndex.Value == (int)AllianceMissionContext.Tab.MissionInfo, "the mission's form");
+                _start.CloseAll();
+            }
+            finally
+            {
+                scene = _start.OnMainThread(() => AppViewModel.MainScene.Context);
+                _start.OnMainThread(() =>
+                {
+                    AppModel.Settings.AuthServer.Credentials = account;
+                    AppViewModel.RestartAndContinue(LoginParams.Default());
+                });
+                _start.WaitFor(() => AppViewModel.MainScene.TryGetContext() != scene, "the account found");
+                _start.WaitForMainScene();
+                _start.CloseAll();
+                Assert.Equal(userId, _start.OnMainThread(() => AppModel.UserId));
+            }
+        }
+
+        /// <summary>
+        /// The city form open on the data's city, whose technology shows its level.
+        /// </summary>
+        private void AssertCityForm()
+        {
             AllianceCityInfoContext city = null;
-            _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.AllianceCityInfoForm, null));
-            _start.WaitFor(() => (city = Form<AllianceCityInfoContext>()) != null, "the alliance city");
+            _start.WaitFor(() => (city = Form<AllianceCityInfoContext>()) != null && city.AllianceCityInfoTabContext.Name.Value == "Wolfhold", "the alliance city");
             _start.OnMainThread(() => city.Tabs.Index = (int)AllianceCityInfoContext.Tab.Technologies);
-            _start.WaitFor(() => city.AllianceCityTechnologiesTabContext.Technologies.List.Any(), "the city's technologies");
-
-            // The mission, from the list of global events
-            GlobalEventSelectorItemContext mission = null;
-            _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.TournamentSelectorForm));
-            _start.WaitFor(() => (mission = Form<TournamentSelectorContext>()?.Tournaments.FirstOrDefault(t => t is GlobalEventAllianceMissionItemContext)) != null, "the alliance mission in the events");
-            _start.OnMainThread(mission.Click);
-            _start.WaitFor(() => Form<AllianceMissionContext>()?.TabIndex.Value == (int)AllianceMissionContext.Tab.MissionInfo, "the mission's form");
+            _start.WaitFor(() => city.AllianceCityTechnologiesTabContext.Technologies.List.Any(t => t.Level.Value == 2), "the city's technologies");
             _start.CloseAll();
         }
 

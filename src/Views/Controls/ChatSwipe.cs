@@ -2,7 +2,6 @@ using Assets.Model;
 using Assets.ViewModel;
 using Assets.ViewModel.Forms.Chat;
 using UnityEngine;
-using Assets.ViewModel.Base.Controls.MainScene;
 
 namespace Assets.Views.Controls
 {

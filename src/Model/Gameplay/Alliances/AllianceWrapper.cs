@@ -220,8 +220,11 @@ namespace Assets.Model.Gameplay.Alliances
             List<long> towerIds = Towers.OccupiedTowerIds.Where(towerId => !AppModel.LocationNotes.Contains(towerId)).ToList();
             if (City.Id != null && !AppModel.LocationNotes.Contains(City.Id.Value))
                 towerIds.Add(City.Id.Value);
+            // The city loads once its note is known (its request goes to the note's segment).
             if (userIds.Count > 0 || allianceIds.Count > 0 || towerIds.Count > 0)
-                new GetNotesCmd(userIds, allianceIds, towerIds, true, true, true).Execute();
+                new GetNotesCmd(userIds, allianceIds, towerIds, true, true, true).IfOk(cmd => City.RefreshCity()).Execute();
+            else
+                City.RefreshCity();
         }
     }
 }

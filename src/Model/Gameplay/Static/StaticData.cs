@@ -710,6 +710,11 @@ namespace Assets.Model.Gameplay.Static
                     {
                         _current.BlackMarketData.Cache();
                     }
+
+                    if (_current.AllianceCityData != null)
+                    {
+                        _current.AllianceCityData.Cache();
+                    }
                 }
             }
         }

@@ -7,7 +7,6 @@ using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Controls.MainScene.Map;
 using Assets.ViewModel.Forms.Chat;
 using Assets.ViewModel.Popups;
-using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.ViewModel.Base;
 

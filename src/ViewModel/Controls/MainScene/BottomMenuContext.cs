@@ -21,7 +21,6 @@ using Assets.Dependencies.Logging;
 
 using EmbassyTab = Assets.ViewModel.Forms.Embassy.EmbassyContext.Tab;
 using Assets.ViewModel.Base;
-using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.ViewModel.Base.Forms.Ratings;
 
 namespace Assets.ViewModel.Controls.MainScene

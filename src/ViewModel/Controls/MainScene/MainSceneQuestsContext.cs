@@ -79,6 +79,7 @@ namespace Assets.ViewModel.Controls.MainScene
 		{
 			Subscriber.Enable(user.Quests.DailyQuestsChanged);
 			Subscriber.Enable(user.Quests.StatesChanged);
+			Subscriber.Enable(user.Alliance.Missions.OnChanged);
 
 			// Normalization updates drive the countdowns in RefreshOnNormalized; the other events
 			// drive the full Refresh.
@@ -208,13 +209,15 @@ namespace Assets.ViewModel.Controls.MainScene
 			ShowTreasureBox.Set(GlobalEventsHelper.CheckIfTreasureBoxCanBeShown(user));
 
 			var tournaments = Assets.ViewModel.Base.Common.Misc.TournamentHelper.GetTournamentsToShow(user).ToList();
+			// The selector lists the alliance's missions too
+			var events = tournaments.Count + user.Alliance.Missions.GetAllianceMissions().Count();
 			ShowTournament.Set(tournaments.Count > 0);
 			if (tournaments.Count > 0)
 				TournamentButton.Set(user, new TournamentSectorButtonContext.Params
 				{
 					State = tournaments[0],
-					ButtonState = tournaments.Count > 1 ? TournamentSectorButtonContext.TournamentButtonState.SelectorOnSector : TournamentSectorButtonContext.TournamentButtonState.SimpleButton,
-					TournamentsAmount = tournaments.Count,
+					ButtonState = events > 1 ? TournamentSectorButtonContext.TournamentButtonState.SelectorOnSector : TournamentSectorButtonContext.TournamentButtonState.SimpleButton,
+					TournamentsAmount = events,
 					AnyCompletedExistance = tournaments.Any(t => t.StateId == QuestStateId.Completed)
 				});
 		}

@@ -50,6 +50,8 @@ using Assets.ViewModel.Base.Forms.Embassy.Members;
         public readonly BoolProperty ShowDiplomacy = new BoolProperty();
         public readonly BoolProperty ShowNoviceInfo = new BoolProperty();
 
+        public readonly AllianceCityShortInfoContext AllianceCityInfo = new AllianceCityShortInfoContext();
+
         public void Set(UserReadContext user, long allianceId, bool canSeeStatistics, bool canSeeDiplomacy)
         {
             // An alliance counts as the user's own only if the user is in an alliance and its id
@@ -93,6 +95,8 @@ using Assets.ViewModel.Base.Forms.Embassy.Members;
                                                visitCmd.Dto.RatingValue,
                                                _currentAllainceId);
                         SetAllianceAchievements(userReadContext, visitCmd.Dto.GameData.AchievementData);
+                        var note = AppModel.AllianceNotes[_currentAllainceId];
+                        AllianceCityInfo.Set(note?.AllianceCityId, _currentAllainceId);
                     }
 
                     MembersQuantity.Set(Localizer.Instance.Localize("controls-allianceInfoControl-members",
@@ -113,6 +117,7 @@ using Assets.ViewModel.Base.Forms.Embassy.Members;
                                    allianceData.RatingLevelPosition,
                                    allianceData.RatingValue,
                                    _currentAllainceId);
+            AllianceCityInfo.Set(user.Alliance.City.Id, _currentAllainceId);
             MembersQuantity.Set(Localizer.Instance.Localize("controls-allianceInfoControl-members",
                                                             allianceData.Membership.Members.Count));
             EmittersCount.Set(Localizer.Instance.Localize("forms-embassy-allianceInfo-emitters",
