@@ -165,6 +165,17 @@ namespace GameServerStub
                 return EventRating(input.PrototypeId * 100 + 20 + input.League,
                     input.League == tournament.UserLeague && input.GroupId == tournament.UserGroup, TournamentPoints(tournament));
             });
+            // The alliances' places: the stand-in's alliances with the points the data file gives them
+            // under the league's rating type (its prototype id times 100, plus 10 and the league).
+            GameCommand<TournamentsRatingsCmd.Input, RatingOutput>("Rating.GetAlliancesTournamentRating", input =>
+            {
+                TournamentCompletion(input.PrototypeId);
+                var type = (RatingType)(input.PrototypeId * 100 + 10 + input.League);
+                var rating = EventRating((int)type, false, 0);
+                rating.Tops[type].Items = Ranked(type).Take(input.Count).ToList();
+                rating.AllianceNotes = _alliances.Where(a => rating.Tops[type].Items.Any(i => i.EntityId == a.Id)).Select(a => a.Note).ToList();
+                return rating;
+            });
             GameCommand<int, GetTournamentRatingBonusesCmd.Output>("Rating.GetTournamentRatingBonuses", prototypeId =>
             {
                 var quest = (_signedInQuests ?? new List<Quest>()).FirstOrDefault(q => q.PrototypeId == prototypeId && q.StatisticsWeights != null);
@@ -275,8 +286,8 @@ namespace GameServerStub
         }
 
         /// <summary>
-        /// Resources, experience (with the levels and their crystals it reaches, as the client's
-        /// ExperienceWrapper counts them), skill points and black-market items.
+        /// Resources, experience (with the levels and their crystals and skill points it reaches, as
+        /// the client's ExperienceWrapper counts them), skill points and black-market items.
         /// </summary>
         private void GiveQuestPrize(UserGameData user, Resources resources, long experience, int skillPoints, Dictionary<int, int> items)
         {
@@ -294,6 +305,9 @@ namespace GameServerStub
             while (user.Account.Level < levels.PointsForLevel.Length && levels.PointsForLevel[user.Account.Level] <= user.Account.Experience)
             {
                 user.Account.Level++;
+                var skills = _data.Static.SkillData;
+                if (user.SkillData != null && skills != null && skills.SkillPointsPerLevel != null)
+                    user.SkillData.SkillPoints += skills.SkillPointsPerLevel.First(p => p.Key >= user.Account.Level).Value;
                 if (levels.CrystalsForLevel != null && levels.CrystalsForLevel.Count > 0)
                     user.Account.Resources.GoldMoney += Assets.Model.Gameplay.Users.ExperienceWrapper.GetSomeByUserLevel(user.Account.Level, levels.CrystalsForLevel);
             }

@@ -251,6 +251,8 @@ namespace GameServerStub
             }
 
             _user.GameData.Revision = _revision;
+            if (!isNewUser)
+                _user.GameData.CommonData.LastSignInTimePrev = _user.GameData.CommonData.LastSignInTime;
             _user.GameData.CommonData.LastSignInTime = now;
             _sessionId = Guid.NewGuid().ToString("N");
 

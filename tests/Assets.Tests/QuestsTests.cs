@@ -63,7 +63,7 @@ namespace Assets.Tests
         /// <summary>
         /// J22: the completed quest's reward is taken from the list: the state is gone and the
         /// resources and experience land on both sides; the experience reaches level 2, whose
-        /// popup shows its gift. A second tap before the list is rebuilt closes nothing twice.
+        /// popup shows its gift and whose skill point both sides add. A second tap before the list is rebuilt closes nothing twice.
         /// </summary>
         [Fact]
         public void CompletedQuestRewardLandsOnBothSidesAndTheLevelUpShowsItsGift()
@@ -71,6 +71,7 @@ namespace Assets.Tests
             var money = _start.ReadUser(u => u.Resources.Raw.Money);
             var level = _start.ReadUser(u => u.Experience.Level);
             var servedMoney = _start.Served.Account.Resources.Money;
+            var skillPoints = _start.ReadUser(u => u.Skills.Points);
             _start.OnMainThread(() => TopMenuQuests.OnQuestsButtonClick());
             var list = _start.Form<QuestsContext>(FormType.QuestsForm);
             _start.OnMainThread(() =>
@@ -92,6 +93,8 @@ namespace Assets.Tests
             Assert.Equal(servedMoney + 500, _start.Served.Account.Resources.Money, 3);
             Assert.Equal(level + 1, _start.ReadUser(u => u.Experience.Level));
             Assert.Equal(level + 1, _start.Served.Account.Level);
+            Assert.Equal(skillPoints + 1, _start.ReadUser(u => u.Skills.Points));
+            Assert.Equal(_start.ReadUser(u => u.Skills.Points), _start.Served.SkillData.SkillPoints);
             _start.CloseAll();
         }
 
@@ -166,7 +169,8 @@ namespace Assets.Tests
 
         /// <summary>
         /// J22 tournaments: the top menu's tournament button shows the running tournament and
-        /// opens it; its personal rating holds the player with the points gathered.
+        /// opens it; its personal rating holds the player with the points gathered, its alliance
+        /// rating the alliances' places.
         /// </summary>
         [Fact]
         public void TournamentOpensFromItsButtonWithItsRating()
@@ -183,6 +187,17 @@ namespace Assets.Tests
             var ratings = (TournamentPersonalRatingsContext)tournament.Tabs[(int)TournamentContext.Tab.PersonalRating];
             _start.WaitFor(() => ratings.RatingList.Count == 1, "the tournament's rating");
             _start.OnMainThread(() => Assert.Equal("30", ratings.RatingList.Single().Points.Value));
+
+            _start.OnMainThread(() => tournament.Tabs.SelectTab((int)TournamentContext.Tab.AllianceRating));
+            var alliances = (TournamentAllianceRatingsContext)tournament.Tabs[(int)TournamentContext.Tab.AllianceRating];
+            _start.WaitFor(() => alliances.RatingList.Count == 1, "the tournament's alliance rating");
+            _start.OnMainThread(() =>
+            {
+                var first = alliances.RatingList.Single();
+                Assert.True(first.ShowCup.Value && first.PlaceIndex.Value == 0);
+                Assert.Equal("240", first.Points.Value);
+                Assert.StartsWith("Iron Wolves", first.AllianceNote.Name.Value);
+            });
             _start.CloseAll();
         }
 
@@ -278,7 +293,8 @@ namespace Assets.Tests
         /// step does nothing), the upgrade there moves it to the boost step, and the boost ends the
         /// construction, which completes the quest on both sides. The quests step opens the list,
         /// the reward step's tap with the claim takes the reward on both sides, and the
-        /// recommended-quest and quest-info steps lead to the second quest's building step.
+        /// recommended-quest and quest-info steps lead to the second quest's building step, where a
+        /// restart resumes it (the user signed in before) and its skip leaves the scene usable.
         /// </summary>
         [Fact]
         public void IntroTutorialShowsItsStepsAndAdvancesAsTheUserDoesWhatTheyAsk()
@@ -332,6 +348,19 @@ namespace Assets.Tests
             _start.WaitFor(() => Wizard.ActiveWizard.Step == WizardStep.SectorBuilding && AppViewModel.Forms.CurrentForm == null, "the second quest's building step");
             _start.WaitFor(() => _start.Served.QuestData.OpenedStates.All(s => s.PrototypeId != 200101), "the reward on the server");
             Assert.Equal(servedMoney + 1000, _start.Served.Account.Resources.Money, 3);
+
+            // A restart here resumes the intro at the second quest's building step, with its skip.
+            var scene = _start.OnMainThread(() => AppViewModel.MainScene.Context);
+            _start.OnMainThread(() => AppViewModel.RestartAndContinue(LoginParams.Default()));
+            _start.WaitFor(() => AppViewModel.MainScene.TryGetContext() != scene, "the restart");
+            _start.WaitForMainScene();
+            Assert.NotNull(_start.ReadUser(u => u.Experience.PrevSignInTime));
+            _start.WaitFor(() => Wizard.ActiveWizardType == WizardType.Intro && Wizard.ActiveWizard.Step == WizardStep.SectorBuilding
+                && (popup = Opened<WizardPopup>().Context).ShowSkipButton.Value, "the resumed step");
+            _start.OnMainThread(popup.SkipVizard);
+            _start.WaitFor(() => AppViewModel.Popups.OpenedPopupType == null, "the tutorial skipped");
+            _start.OnMainThread(() => TopMenuQuests.OnQuestsButtonClick());
+            _start.Form<QuestsContext>(FormType.QuestsForm);
             _start.CloseAll();
         }
     }

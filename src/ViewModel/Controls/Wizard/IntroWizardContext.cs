@@ -173,7 +173,7 @@ namespace Assets.ViewModel.Controls.Wizard
                 if (building.Length != 0) { Step = quest == 200101 ? WizardStep.BuildingInfoBoost : WizardStep.SectorActionPanelBoost; }
                 else
                 {
-                    Step = quest == 200101 ? WizardStep.SectorBuilding : WizardStep.SectorTrainingBuilding;
+                    Step = WizardStep.SectorBuilding;
                     SetTargetBuildingId(user);
                 }
             }

@@ -5,7 +5,7 @@ namespace Assets.ViewModel.Controls.Wizard
         // Обычные
         FirstIntro = 1,
         /// <summary>
-        /// Follows FirstIntro implicitly, so SecondIntro is 2 up to FinalStep at 10 and SectorTrainingBuilding at 11.
+        /// Follows FirstIntro implicitly, so SecondIntro is 2 up to FinalStep at 10.
         /// </summary>
         SecondIntro,
         SectorBuilding,
@@ -16,7 +16,6 @@ namespace Assets.ViewModel.Controls.Wizard
         SectorActionPanelBoost,
         Outro,
         FinalStep,
-        SectorTrainingBuilding,
 
         // Отдельные формы
         UnitShopAssistantOnly = 101,
