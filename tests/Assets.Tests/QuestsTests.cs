@@ -63,7 +63,8 @@ namespace Assets.Tests
         /// <summary>
         /// J22: the completed quest's reward is taken from the list: the state is gone and the
         /// resources and experience land on both sides; the experience reaches level 2, whose
-        /// popup shows its gift and whose skill point both sides add. A second tap before the list is rebuilt closes nothing twice.
+        /// popup shows its gift and whose skill point both sides add. A second tap before the list
+        /// is rebuilt closes nothing twice.
         /// </summary>
         [Fact]
         public void CompletedQuestRewardLandsOnBothSidesAndTheLevelUpShowsItsGift()
