@@ -120,9 +120,12 @@ namespace GameServerStub
             AuthCommand<GetActionLinkCmd.Input, string>("GetActionLink", input =>
             {
                 var credentials = input.Credentials;
-                var account = input.Action == GetActionLinkCmd.LinkAction.ForgotPassword && credentials != null && !string.IsNullOrEmpty(credentials.Email)
-                    ? FindByEmail(credentials.Email)
-                    : CheckAccount(credentials);
+                bool forgot = input.Action == GetActionLinkCmd.LinkAction.ForgotPassword;
+                // With no e-mail to restore (the client sends none), the link opens the page
+                // where the user types it.
+                if (forgot && (credentials == null || string.IsNullOrEmpty(credentials.Email)))
+                    return Link(input.Action.ToString(), null, input.Locale);
+                var account = forgot ? FindByEmail(credentials.Email) : CheckAccount(credentials);
                 if (account == null || (account.Email == null && input.Action != GetActionLinkCmd.LinkAction.InviteUser))
                     throw new ServerFault(ErrorCode.UserDoesNotHaveGlobalUd, "No e-mail is registered");
                 return Link(input.Action.ToString(), account, input.Locale);
@@ -277,11 +280,12 @@ namespace GameServerStub
         }
 
         /// <summary>
-        /// The page a mailed link would open, for this action on this account.
+        /// The page a mailed link would open, for this action on this account (none: no account
+        /// is named).
         /// </summary>
         private string Link(string action, Account account, string locale)
         {
-            return string.Format("http://{0}/account?a={1}&i={2}&l={3}&t={4}", _address, action, account.SocialId,
+            return string.Format("http://{0}/account?a={1}&i={2}&l={3}&t={4}", _address, action, account == null ? null : (object)account.SocialId,
                 Uri.EscapeDataString(locale ?? string.Empty), Guid.NewGuid().ToString("N"));
         }
     }

@@ -55,6 +55,15 @@ namespace GameServerStub
                 result.UnityProducts = _data.Products ?? new List<IapProduct>();
                 if (_data.Packs != null)
                     result.Quests.AddRange(_data.Packs);
+                // The data holds the promotions' times from a base of its own: a new user's are
+                // given now and keep their length.
+                var triggers = result.User.GameData.TriggerData;
+                if (result.IsNewUser && triggers != null)
+                    foreach (var promotion in triggers.TriggerPromotions)
+                    {
+                        promotion.ValidTill = result.ServerTime + (promotion.ValidTill - promotion.GivenTime);
+                        promotion.GivenTime = result.ServerTime;
+                    }
             });
 
             // Black market

@@ -55,7 +55,7 @@ namespace GameServerStub
         private Account _account;
 
         private string _sessionId;
-        private string _locale = "en";
+        private string _locale = "en-US";
 
         public GameMethods(string address, ServerData data)
         {
@@ -218,7 +218,7 @@ namespace GameServerStub
                         return Json2.SerializeStr(FillResponse(refresh, inSync, false));
                     }
                     case "SetUserLocale":
-                        _locale = Json2.DeserializeStr<string>(json);
+                        _locale = _user.GameData.UserGameSettings.LocaleName = Json2.DeserializeStr<string>(json);
                         return Json2.SerializeStr(null);
                 }
 

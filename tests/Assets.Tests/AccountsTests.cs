@@ -1,8 +1,10 @@
 #if WEB_IN_BUILD
 using System;
 using System.Collections;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Assets.Dependencies.Notifications;
 using Assets.Model;
@@ -16,6 +18,7 @@ using Assets.ViewModel;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Login;
 using Assets.ViewModel.Base.Forms.Settings;
+using Assets.ViewModel.Common;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Forms.Settings;
 using Assets.Model.Network.GameServer.Dto;
@@ -53,7 +56,7 @@ namespace Assets.Tests
         /// </summary>
         public void Dispose()
         {
-            if (_start.OnMainThread(() => AppModel.Settings.AuthServer.Credentials.SocialId) == _account.SocialId)
+            if (_start.OnMainThread(() => AppModel.Settings.AuthServer.Credentials?.SocialId) == _account.SocialId)
                 return;
             _start.OnMainThread(() =>
             {
@@ -135,6 +138,29 @@ namespace Assets.Tests
         }
 
         /// <summary>
+        /// J03: straight after log-out the settings hold no account: restoring the password from
+        /// the intro's sign-in popup opens the auth server's link, where the user types the e-mail.
+        /// </summary>
+        [Fact]
+        public void PasswordIsRestoredStraightAfterLogout()
+        {
+            var settings = OpenSettings(SettingsContext.Tab.Profile);
+            _start.OnMainThread(() => settings.Profile.OnLogout());
+            Answer(0);
+            _start.WaitFor(() => AppViewModel.CurrentScene == SceneId.IntroLoading && Opened<IntroSceneView>() != null, "the intro");
+            _start.OnMainThread(() => Opened<IntroSceneView>().Context.OnOpenLoginPopup());
+            _start.WaitFor(() => Opened<AuthorizationPopup>() != null, "the login popup");
+            string link = OpenedUrl(() =>
+            {
+                var popup = Opened<AuthorizationPopup>().Context;
+                popup.Email.Set("forgot@example.com");
+                popup.OnForgotPassword();
+            });
+            Assert.Contains("/account?a=ForgotPassword&", link);
+            Assert.Null(_start.OnMainThread(Opened<AlertPopup>));
+        }
+
+        /// <summary>
         /// J04: the profile's e-mail links and confirmation go to the auth server for a registered
         /// account; a second registration of the same account is refused.
         /// </summary>
@@ -177,6 +203,44 @@ namespace Assets.Tests
                 Assert.False(settings.Profile.GooglePlayIsAuthenticated.Value);
                 Assert.False(settings.Profile.FacebookIsAuthenticated.Value);
             });
+            _start.CloseAll();
+        }
+
+        /// <summary>
+        /// J31 and J02: the options mark the user's language (English for a new user), and picking
+        /// it again asks nothing; another language asks for the restart, after which it is marked.
+        /// </summary>
+        [Fact]
+        public void OptionsMarkTheLanguageInUseAndAChangeLastsOverTheRestart()
+        {
+            PickLanguage(AllianceLanguage.English, AllianceLanguage.English);
+            PickLanguage(AllianceLanguage.English, AllianceLanguage.German);
+            Assert.Equal("de-DE", _start.Served.UserGameSettings.LocaleName);
+            PickLanguage(AllianceLanguage.German, AllianceLanguage.English);
+        }
+
+        /// <summary>
+        /// Opens the options, where the language in use is marked, and picks a language: another one
+        /// asks for the restart, which is accepted; after the restart the new language is marked.
+        /// </summary>
+        private void PickLanguage(AllianceLanguage inUse, AllianceLanguage language)
+        {
+            var settings = OpenSettings(SettingsContext.Tab.Options);
+            Func<AllianceLanguage> marked = () => settings.Options.Languages.Single(l => l.ItemSelected.Value).LanguageValue;
+            Assert.Equal(inUse, _start.OnMainThread(marked));
+            _start.OnMainThread(() => settings.Options.Languages.Single(l => l.LanguageValue == language).OnClick());
+            if (language == inUse)
+            {
+                Thread.Sleep(300);
+                Assert.Null(_start.OnMainThread(Opened<AlertPopup>));
+                _start.CloseAll();
+                return;
+            }
+            Answer(0);
+            _start.WaitFor(() => AppModel.Settings.GameServer.Credentials.Locale == language.GetLocale(), "the language sent");
+            WaitSignedIn();
+            settings = OpenSettings(SettingsContext.Tab.Options);
+            Assert.Equal(language, _start.OnMainThread(marked));
             _start.CloseAll();
         }
 
@@ -291,6 +355,30 @@ namespace Assets.Tests
             Assert.Equal(email, _start.OnMainThread(() => AppModel.Settings.AuthServer.Credentials.Email));
             _start.CloseAll();
             return email;
+        }
+
+        /// <summary>
+        /// The address the program opens in the browser while the action runs (the engine's
+        /// stand-in writes it to the console).
+        /// </summary>
+        private string OpenedUrl(Action action)
+        {
+            var console = Console.Out;
+            var log = new StringWriter();
+            var writer = TextWriter.Synchronized(log);
+            Func<string> text = () => { lock (writer) return log.ToString(); };
+            Console.SetOut(writer);
+            try
+            {
+                _start.OnMainThread(action);
+                _start.WaitFor(() => text().Contains("OpenURL: "), "the link opened");
+            }
+            finally
+            {
+                Console.SetOut(console);
+                console.Write(text());
+            }
+            return Regex.Match(text(), @"OpenURL: (\S+)").Groups[1].Value;
         }
 
         private SettingsContext OpenSettings(SettingsContext.Tab tab)

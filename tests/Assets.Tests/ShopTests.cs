@@ -329,12 +329,17 @@ namespace Assets.Tests
 
             _start.OnMainThread(() => market.TabIndex.Set((int)BlackMarketContext.Tab.OwnItems));
             _start.WaitFor(() => market.OwnItems.VipPointsCollection.Count == 1, "the points among the user's items");
+            // The black market's tutorial is skipped: none holds a level-up popup back.
+            _start.SkipTutorial();
             _start.OnMainThread(() => market.OwnItems.VipPointsCollection.First().OnUseItem());
             _start.WaitFor(() => served.VipData.ActiveState != null, "the VIP state on the server");
             Assert.Equal(1, served.VipData.VipLevel);
             _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.VipLevelUpPopup, "the new VIP level's popup");
             _start.OnMainThread(() =>
             {
+                // One popup, with the level's bonuses
+                Assert.Single(UnityEngine.Object.FindObjectsOfType<VipLevelUpPopup>(), p => p.IsOpened);
+                Assert.NotEmpty(Opened<VipLevelUpPopup>().Context.Bonuses);
                 Opened<VipLevelUpPopup>().Context.ClosePopup();
                 Assert.Equal(1, User(u => u.Vip.VipLevel));
                 Assert.NotNull(User(u => u.Vip.ActiveState));
@@ -356,38 +361,15 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// An offer not yet read, opened as the offers button opens it, is marked read on the server
-        /// and on the client, so that it no longer opens by itself.
+        /// J28: the promotion the data gives the user opens its offer by itself from the start (the
+        /// auto-open's first query), and showing it marked it read on the server and the client.
         /// </summary>
         [Fact]
-        public void OfferShownIsMarkedRead()
+        public void OfferOpensByItselfFromTheStartAndIsMarkedRead()
         {
-            var served = _start.Served;
-            var before = served.TriggerData;
-            UserTriggerData clientBefore = null;
-            var offer = new UserTriggerPromotion { PromotionId = 7, TriggerPackId = 100, State = TriggerPromotionStateId.Init, ValidTill = DateTime.UtcNow.AddHours(1) };
-            served.TriggerData = new UserTriggerData { TriggerPromotions = new List<UserTriggerPromotion> { offer } };
-            _start.OnMainThread(() =>
-            {
-                using (var user = AppModel.EditUser())
-                {
-                    clientBefore = user.RawGameData.TriggerData;
-                    user.RawGameData.TriggerData = Json2.DeserializeStr<UserTriggerData>(Json2.SerializeStr(served.TriggerData));
-                }
-                using (var user = AppModel.ReadUser())
-                    AppViewModel.Popups.Open(PopupType.OfferPopup, user.Triggers.GetActivePromotion());
-            });
-            _start.WaitFor(() => offer.State == TriggerPromotionStateId.IsRead, "the offer read on the server");
-            _start.OnMainThread(() =>
-            {
-                using (var user = AppModel.EditUser())
-                {
-                    Assert.Equal(TriggerPromotionStateId.IsRead, user.RawGameData.TriggerData.TriggerPromotions[0].State);
-                    user.RawGameData.TriggerData = clientBefore;
-                }
-                AppViewModel.Popups.CloseAllPopups();
-            });
-            served.TriggerData = before;
+            var promotion = _start.Served.TriggerData.TriggerPromotions.Single();
+            _start.WaitFor(() => promotion.State == TriggerPromotionStateId.IsRead, "the offer read on the server");
+            _start.WaitFor(() => User(u => u.Triggers.GetActivePromotion()).State == TriggerPromotionStateId.IsRead, "the offer read on the client");
         }
     }
 }

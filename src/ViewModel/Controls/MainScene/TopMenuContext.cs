@@ -59,7 +59,8 @@ namespace Assets.ViewModel.Controls.MainScene
         {
             if (!VipWrapper.VipFeatureEnabled(user)) return;
 
-            // A popup opens either when the level changed or once after a sign-in level-up. The
+            // The popup (opened by MainSceneVipContext with the level's info) is due either when
+            // the level changed or once after a sign-in level-up. The
             // flag stops the sign-in case from opening it again on every refresh.
             if (VipLevel.Set(user.Vip.VipLevel) || user.Vip.LevelUpOnSignIn && !_openedVipLevelPopupAfterSignIn)
             {
@@ -73,7 +74,6 @@ namespace Assets.ViewModel.Controls.MainScene
                     // The flag is set only when the popup actually opens, so a blocked attempt is
                     // retried on the next refresh.
                     _openedVipLevelPopupAfterSignIn = user.Vip.LevelUpOnSignIn;
-                    AppViewModel.Popups.OpenSync(PopupType.VipLevelUpPopup);
                 }
 
                 if (!VipLevelShow.Value)
