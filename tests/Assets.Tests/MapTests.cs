@@ -1,8 +1,10 @@
 #if WEB_IN_BUILD
 using System;
 using System.Linq;
+using System.Reflection;
 using Assets.Model;
 using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Base.Gameplay.Map.Commands;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
@@ -23,6 +25,7 @@ using Assets.Views.Base.Forms;
 using Assets.Views.Forms;
 using Assets.Views.Popups.GlobalMap;
 using Assets.Views.Base.Popups;
+using Assets.Views.Base.Controls.MainScene.Map.Towers;
 using Assets.Views.Controls.MainScene.Navigation;
 using Xunit;
 using static Assets.Tests.StartFixture;
@@ -66,8 +69,9 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// A free portal on the map → jump here → teleport with the owned directed-teleport item:
-        /// the item is spent and the user's sector stands where the portal was.
+        /// A tap on a free portal on the map → its popup → jump here → teleport with the owned
+        /// directed-teleport item: the item is spent and the user's sector stands where the portal
+        /// was.
         /// </summary>
         [Fact]
         public void TeleportWithAnOwnedItemMovesTheUserOntoTheFreePortal()
@@ -79,11 +83,9 @@ namespace Assets.Tests
             {
                 _start.WaitFor(() => (portal = map.Sectors.Contexts.Select(s => AppModel.UserNotes[s.NoteId]).FirstOrDefault(n => n.MapStateId == MapStateId.InactiveFree)) != null, "a free portal");
                 items = _start.ReadUser(u => u.BlackMarket.GetItemsCount((int)BlackMarketItemId.TeleportationItemKm));
-                _start.OnMainThread(() =>
-                {
-                    AppViewModel.Popups.OpenSync(PopupType.GlobalMapTeleportPopup, new GlobalMapTeleportPopupContext.State { Note = portal });
-                    Opened<GlobalMapTeleportPopup>().Context.Click();
-                });
+                _start.OnMainThread(() => map.Sectors.Contexts.First(s => s.NoteId == portal.Id).OpenMenu());
+                _start.WaitFor(() => Opened<GlobalMapTeleportPopup>() != null, "the portal's popup");
+                _start.OnMainThread(() => Opened<GlobalMapTeleportPopup>().Context.Click());
                 _start.WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.TeleportActionPopup, "the teleport");
                 _start.OnMainThread(() => Opened<TeleportActionPopup>().Context.Click());
 
@@ -209,6 +211,60 @@ namespace Assets.Tests
         private void OpenCommandCentre()
         {
             _start.OnMainThread(() => Opened<BottomMenuView>().Context.OnShowCommandCenterClick());
+        }
+
+        /// <summary>
+        /// Map → the mode switch (towers) → two keypad moves while the first geometry slot is held,
+        /// as the main thread's Update holds it while it uploads: each reply's grid goes to the
+        /// second slot, which is built for the first and recoloured for the second, and the map
+        /// runs on (an exception on the worker thread would end the process).
+        /// </summary>
+        [Fact]
+        public void TowersModeBuildsTheSlotAReplyTakesWhileTheOtherIsHeld()
+        {
+            var map = OpenMap();
+            const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+            var slot0 = typeof(GlobalMapTowerLocationsAreaController).GetField("_hexMapGeometry0", Private);
+            var slot1 = typeof(GlobalMapTowerLocationsAreaController).GetField("_hexMapGeometry1", Private);
+            var area = _start.OnMainThread(() => Opened<GlobalMapTowerLocationsAreaController>());
+            object held = null;
+            GetTowersMapCmd last = null;
+            int replies = 0;
+            Action<GetTowersMapCmd> replied = cmd => { last = cmd; replies++; };
+            try
+            {
+                _start.OnMainThread(map.OnSwitchModeClick);
+                _start.WaitFor(() => (held = slot0.GetValue(area)) != null && ((Geometry)held).Width > 0, "the towers grid");
+                _start.OnMainThread(() =>
+                {
+                    slot0.SetValue(area, null);
+                    map.TowersLocationUpdated += replied;
+                    var keypad = map.MapPosInputContext;
+                    keypad.OnShowHide();
+                    keypad.OnClick5(); keypad.OnClick0(); keypad.OnClick0();
+                    keypad.OnEnterY();
+                    keypad.OnClick5(); keypad.OnClick0(); keypad.OnClick0();
+                    keypad.OnApply();
+                    keypad.OnShowHide();
+                    keypad.OnClick9(); keypad.OnClick0(); keypad.OnClick0();
+                    keypad.OnApply();
+                });
+                // The second reply's grid is placed once its worker is done.
+                _start.WaitFor(() => replies == 2 && (int)typeof(GlobalMapTowerLocationsAreaController).GetField("_hexMapPosX", Private).GetValue(area) == last.Rect.X1 / area.CellWidthKm, "the second reply's grid");
+                Assert.Equal(((Geometry)held).Width, _start.OnMainThread(() => ((Geometry)slot1.GetValue(area))?.Width));
+            }
+            finally
+            {
+                _start.OnMainThread(() =>
+                {
+                    map.TowersLocationUpdated -= replied;
+                    if (held != null)
+                        slot0.SetValue(area, held);
+                    map.OnGoHomeClick();
+                    map.OnSwitchModeClick();
+                });
+                _start.CloseAll();
+            }
         }
 
         /// <summary>

@@ -9,6 +9,8 @@ using Assets.ViewModel.Popups;
 using UnityEngine;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Popups;
+using Assets.Model.Base.Gameplay.Map;
 
 namespace Assets.ViewModel.Controls.MainScene.Map
 {
@@ -167,7 +169,11 @@ namespace Assets.ViewModel.Controls.MainScene.Map
 			if(IsMe || User.UserId == 0) //if player, or NPC, then no menu
 				return;
 
-			AppViewModel.Popups.Open(PopupType.GlobalMapSectorMenuPopup, Note);
+			// A note that is no active sector is a portal, with its own popup.
+			if (Note.MapStateId != MapStateId.Active)
+				AppViewModel.Popups.Open(PopupType.GlobalMapTeleportPopup, new GlobalMapTeleportPopupContext.State { Note = Note });
+			else
+				AppViewModel.Popups.Open(PopupType.GlobalMapSectorMenuPopup, Note);
 		}
 
 		protected void SetNoteButton(FavoriteUserTypeId typeId)

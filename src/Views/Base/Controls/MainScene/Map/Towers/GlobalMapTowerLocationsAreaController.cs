@@ -32,8 +32,6 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 		private readonly Dictionary<int, Color> _colorLookUptable = new Dictionary<int, Color>();
 		private readonly Randomizer _randomizer = new Randomizer();
 
-		private volatile int _lastWith;
-		private volatile int _lastHeight;
 		private volatile bool _resultReady;
 		private volatile bool _hexMapRegenerate;
 		private volatile int _hexMapPosX;
@@ -277,9 +275,9 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 			var hexMapGeometry = SetGeometryRef(ref _hexMapGeometry0, ref _hexMapGeometry1, ref isFirst);
 			if (hexMapGeometry != null)
 			{
-				// If the grid is no larger than the built mesh, only colours are rewritten;
+				// If this slot was built for a grid of this size, only colours are rewritten;
 				// otherwise the whole mesh is rebuilt.
-				if (mapWidth <= _lastWith && mapHeight <= _lastHeight)
+				if (mapWidth == hexMapGeometry.Width && mapHeight == hexMapGeometry.Height)
 				{
 					HexMap.UpdateGeometryColors(hexMapGeometry, _ownerList, mapWidth, mapHeight);
 					_hexMapRegenerate = false;
@@ -287,9 +285,6 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 				else
 				{
 					HexMap.CalculateGeometry(hexMapGeometry, _ownerList, mapWidth, mapHeight);
-
-					_lastWith = mapWidth;
-					_lastHeight = mapHeight;
 					_hexMapRegenerate = true;
 				}
 

@@ -13,6 +13,8 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 		public readonly BetterList<Vector2> Uvs = new BetterList<Vector2>();
 		public readonly BetterList<Color> Colors = new BetterList<Color>();
 		public readonly BetterList<int> Indices = new BetterList<int>();
+		// The grid size the buffers were last built for (0 until built).
+		public int Width, Height;
 
 		public void Clear()
 		{
@@ -104,8 +106,6 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 
 		private float _hexWidth, _hexHeight;
 		private IdToColorDelegate _idToColorFunc;
-		private int _width;
-		private int _height;
 
 		private void Awake()
 		{
@@ -140,10 +140,10 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 		public void UpdateGeometryColors(Geometry geomToFill, BetterList<long> data, int width, int height)
 		{
 			var colorsPerHex = _hexCols.Count;
-			for (var i = 0; i < _width; i++)
-				for (var j = 0; j < _height; j++)
+			for (var i = 0; i < geomToFill.Width; i++)
+				for (var j = 0; j < geomToFill.Height; j++)
 				{
-					var offset = (i * _height + j) * colorsPerHex;
+					var offset = (i * geomToFill.Height + j) * colorsPerHex;
 					var hexColor = i < width && j < height ? IdToColor(data[i * height + j]) : EmptyHexColor;
 					for (var k = 0; k < colorsPerHex; k++)
 						geomToFill.Colors.buffer[offset + k] = hexColor;
@@ -200,8 +200,8 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 					indicesOffset += _hexIndices.Count;
 				}
 			}
-			_width = width;
-			_height = height;
+			geomToFill.Width = width;
+			geomToFill.Height = height;
 		}
 
 		public void FlushGeometry(Geometry geometry)
