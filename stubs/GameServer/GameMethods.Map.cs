@@ -26,7 +26,7 @@ namespace GameServerStub
     /// The map answers from the places the data file holds and the user's own sector. A march is
     /// kept with its departure and the arrival that distance and its slowest troops give; nothing
     /// is fought, so a march that reaches its target waits there until it is recalled, and a
-    /// march home ends on the next march command after its arrival.
+    /// march home ends at the first request after its arrival (the city part's FinishDue).
     /// </summary>
     public sealed partial class GameMethods
     {
@@ -139,7 +139,6 @@ namespace GameServerStub
         /// </summary>
         private Unit SendUnit(UserGameData user, UnitSendCmd.Input input)
         {
-            ArriveHome(user);
             if (input.OwnerUserId != _user.Id)
                 throw new ServerFault(ErrorCode.Unit_UserIsNotUnitOwner, "The user does not own the unit");
 
@@ -210,7 +209,6 @@ namespace GameServerStub
         /// </summary>
         private Void CancelUnit(UserGameData user, UnitCancelCmd.Input input)
         {
-            ArriveHome(user);
             var unit = OwnUnit(user, input.UnitId);
             if (unit.StateMovingForward == null)
                 throw new ServerFault(ErrorCode.Cancel_CouldCancelMovingForwardUnitOnly, "Could cancel moving forward unit only");
@@ -267,7 +265,6 @@ namespace GameServerStub
 
         private Unit HomewardUnit(UserGameData user, long unitId)
         {
-            ArriveHome(user);
             var unit = OwnUnit(user, unitId);
             if (unit.StateMovingBack == null)
                 throw new ServerFault(ErrorCode.Unit_WrongUnitState, "Unit is not moving back");
@@ -276,7 +273,7 @@ namespace GameServerStub
 
         /// <summary>
         /// Marches whose way home is over give their troops and resources back, as the client's
-        /// own normalization does.
+        /// own normalization does; before each request and sign-in.
         /// </summary>
         private static void ArriveHome(UserGameData user)
         {

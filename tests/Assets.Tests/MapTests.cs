@@ -5,7 +5,9 @@ using System.Reflection;
 using Assets.Model;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Map.Commands;
+using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.AutoRefresh;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Units;
@@ -102,7 +104,8 @@ namespace Assets.Tests
         /// <summary>
         /// Map → another user's sector → its menu → reinforce → send with nothing selected is
         /// refused; three troops → send: the march is kept by the server and shows in the command
-        /// centre's moving units, where it is recalled (cancel → yes) and turns home.
+        /// centre's moving units, where it is recalled (cancel → yes), turns home (its row reads as
+        /// a return) and gives its troops back on the client and on the server.
         /// </summary>
         [Fact]
         public void TroopsSentToAPlaceShowInTheCommandCentreAndAreRecalled()
@@ -117,6 +120,7 @@ namespace Assets.Tests
                 TroopsSendingContext sending = null;
                 _start.WaitFor(() => (sending = Opened<TroopsSendingForm>()?.Context) != null && sending.KindIdFilters.Filters.Count > 0, "the troops' sending");
                 Func<Unit> march = () => User(user => user.Units.Get().FirstOrDefault(u => u.TargetUserId == Northgate));
+                long troops = _start.ReadUser(u => u.Troops.Get().CountByType.Values.Sum()), served = _start.Served.TroopsData.Troops.CountByType.Values.Sum();
 
                 // Nothing selected: the program refuses with a message and sends nothing.
                 _start.OnMainThread(() => sending.OnClickSendTroops());
@@ -143,8 +147,15 @@ namespace Assets.Tests
                 _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "the recall question");
                 _start.OnMainThread(() => Opened<AlertPopup>().Context.FirstButtonClickCallback());
                 _start.WaitFor(() => march().StateMovingBack != null, "the march turning home");
-                // Home again, its troops are the user's again for the tests that count them.
+                var returning = string.Format(Localizer.Instance.Localize("forms-commandCenter-movingUnitsRecallFromUser"), "Northgate");
+                _start.WaitFor(() => centre.MovingUnits.MovingUnitsList.Any(i => i.DirectionInfoText.Value == returning), "the return's row");
+                // Home again, its troops are the user's again on both sides (the server's copy at
+                // the next request, here the user's periodic refresh).
                 _start.WaitFor(() => march() == null, "the march home");
+                Assert.Equal(troops, _start.ReadUser(u => u.Troops.Get().CountByType.Values.Sum()));
+                _start.OnMainThread(() => new AutoRefreshCmd().Execute());
+                _start.WaitFor(() => !_start.Served.WorldData.Units.Any(u => u.TargetUserId == Northgate), "the march home on the server");
+                Assert.Equal(served, _start.Served.TroopsData.Troops.CountByType.Values.Sum());
             }
             finally
             {

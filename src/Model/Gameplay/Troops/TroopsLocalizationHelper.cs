@@ -302,6 +302,7 @@ namespace Assets.Model.Gameplay.Troops
                 case UnitOrderId.Bunker:
                     strLocalPath = "forms-commandCenter-movingUnitsToBunker";
                     break;
+                case UnitOrderId.ReturnFriendly:
                 case UnitOrderId.Return:
                     // A return targeting the current user means their own troops are leaving the
                     // bunker if they own them, and a raid on them otherwise.
