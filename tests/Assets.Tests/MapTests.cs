@@ -29,6 +29,13 @@ using Assets.Views.Popups.GlobalMap;
 using Assets.Views.Base.Popups;
 using Assets.Views.Base.Controls.MainScene.Map.Towers;
 using Assets.Views.Controls.MainScene.Navigation;
+using Assets.Model.Gameplay.Login;
+using Assets.ViewModel.Base.Common.Login;
+using Assets.Serialization.Json2;
+using Assets.ViewModel.Base.Forms.Ratings;
+using Assets.ViewModel.Forms.Embassy;
+using Assets.ViewModel.Forms.Ratings;
+using Assets.ViewModel.Common.Contextes.Core;
 using Xunit;
 using static Assets.Tests.StartFixture;
 
@@ -274,6 +281,74 @@ namespace Assets.Tests
                     map.OnGoHomeClick();
                     map.OnSwitchModeClick();
                 });
+                _start.CloseAll();
+            }
+        }
+
+        /// <summary>
+        /// A new game's user joins the data's alliance, which takes it at once (embassy → alliances
+        /// → the tab of those open to join → the alliance's request); map → a member's sector → its
+        /// menu offers resources → the form refuses an empty caravan; 100 credits → send: they leave
+        /// the user on the client and on the server. The account the tests found is signed in again.
+        /// </summary>
+        [Fact]
+        public void ResourcesAreSentToAMemberOfTheUsersAlliance()
+        {
+            var account = _start.OnMainThread(() => Json2.DeserializeStr<AuthServerUserCredentials>(Json2.SerializeStr(AppModel.Settings.AuthServer.Credentials)));
+            try
+            {
+                _start.OnMainThread(() => AppViewModel.RestartAndContinue(LoginParams.NewGame(AppModel.Auth.GetCurrentClusterId().Value)));
+                _start.WaitForMainScene();
+                _start.CloseAll();
+                EmbassyContext embassy = null;
+                RatingItemContext open = null;
+                _start.OnMainThread(() => Opened<BottomMenuView>().Context.OnShowAllianceClick());
+                _start.WaitFor(() => (embassy = Form<EmbassyContext>()) != null, "the embassy");
+                _start.OnMainThread(() =>
+                {
+                    embassy.TabIndex.Set((int)EmbassyContext.Tab.Alliances);
+                    embassy.Alliances.AlliancesSubTabs.TabIndex.Set((int)AlliancesSubTabsContext.Tab.EnterToAlliance);
+                });
+                _start.WaitFor(() => (open = embassy.Alliances.AlliancesSubTabs.EnterImmediatelyTab.Alliances.FirstOrDefault(r => r.AllianceNote.AllianceId == 1)) != null, "the open alliances");
+                _start.OnMainThread(open.AllianceNote.OnSendRequest);
+                _start.WaitFor(() => User(u => u.Alliance.HasAlliance && u.Alliance.Id == 1), "the user in the alliance");
+                _start.CloseAll();
+
+                var map = OpenMap();
+                GlobalMapSectorMenuContext menu = null;
+                _start.WaitFor(() => map.Sectors.Contexts.Any(s => s.NoteId == Northgate), "the member's sector");
+                _start.OnMainThread(() => map.Sectors.Contexts.First(s => s.NoteId == Northgate).OpenMenu());
+                _start.WaitFor(() => (menu = Opened<GlobalMapSectorMenuPopup>()?.Context) != null && menu.Sendresources.Value, "the offer of resources");
+                _start.OnMainThread(menu.SendResources);
+                // The form's context is internal: its bindings reach it by name.
+                object form = null;
+                _start.WaitFor(() => AppViewModel.Forms.CurrentForm?.Type == FormType.SendResourcesForm
+                    && (form = AppViewModel.Forms.CurrentForm.GetType().GetProperties().First(p => p.Name == "Context" && p.PropertyType.Name == "SendResourcesContext").GetValue(AppViewModel.Forms.CurrentForm)) != null, "the form");
+                var amount = (IntProperty)form.GetType().GetField("InputSelectorValue").GetValue(form);
+                Action send = () => form.GetType().GetMethod("OnSendResources").Invoke(form, null);
+                double client = _start.ReadUser(u => u.Resources.Raw.Money), served = _start.Served.Account.Resources.Money;
+
+                _start.OnMainThread(() => { amount.Set(0); send(); });
+                _start.WaitFor(() => Opened<AlertPopup>()?.Context.Message.Value == Localizer.Instance.Localize("forms-sendResourcesForm-emptyCaravan"), "the empty caravan's refusal");
+                Assert.Equal(served, _start.Served.Account.Resources.Money);
+                _start.OnMainThread(() =>
+                {
+                    AppViewModel.Alerts.CloseAllPopups();
+                    amount.Set(100);
+                    send();
+                });
+                _start.WaitFor(() => _start.Served.Account.Resources.Money == served - 100, "the resources sent on the server");
+                Assert.Equal(client - 100, _start.ReadUser(u => u.Resources.Raw.Money), 0);
+            }
+            finally
+            {
+                _start.CloseAll();
+                _start.OnMainThread(() =>
+                {
+                    AppModel.Settings.AuthServer.Credentials = account;
+                    AppViewModel.RestartAndContinue(LoginParams.Default());
+                });
+                _start.WaitForMainScene();
                 _start.CloseAll();
             }
         }
