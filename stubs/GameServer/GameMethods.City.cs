@@ -25,7 +25,7 @@ namespace GameServerStub
     /// <summary>
     /// Before each request and sign-in the copy finishes what is due at its time, as the client's
     /// normalization does: a building's or technology's next level, a repair, a skill's level, a
-    /// troop order's units, a conversion's output, a march's way home (GameMethods.Map.cs). The copy's normalization time stays where it
+    /// troop order's units, a conversion's output. The copy's normalization time stays where it
     /// was: a client that loads the user normalizes from there, and with no experience for
     /// constructions in the data (ld), a restart or full refresh shows what the running client
     /// shows.
