@@ -32,7 +32,6 @@ using Assets.Views.Controls.MainScene.Navigation;
 using Assets.Model.Gameplay.Login;
 using Assets.ViewModel.Base.Common.Login;
 using Assets.Serialization.Json2;
-using Assets.ViewModel.Base.Forms.Ratings;
 using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Forms.Ratings;
 using Assets.ViewModel.Common.Contextes.Core;
@@ -42,8 +41,8 @@ using static Assets.Tests.StartFixture;
 namespace Assets.Tests
 {
     /// <summary>
-    /// The world map, teleport, marches and the command centre, mines, radar and side missions,
-    /// from the player's main scene against the stand-in server.
+    /// The world map and its towers mode, teleport, marches, caravans and the command centre, mines,
+    /// radar and side missions, from the player's main scene against the stand-in server.
     /// </summary>
     [Collection("Start")]
     public class MapTests
