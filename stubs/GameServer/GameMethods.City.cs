@@ -139,6 +139,7 @@ namespace GameServerStub
                 user.Account.Resources.Add(conversion.CurrentJob.OutResources);
                 conversion.CurrentJob = null;
             }
+            ArriveHome(user);
         }
 
         /// <summary>

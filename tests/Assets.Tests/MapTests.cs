@@ -1,9 +1,13 @@
 #if WEB_IN_BUILD
 using System;
 using System.Linq;
+using System.Reflection;
 using Assets.Model;
 using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Base.Gameplay.Map.Commands;
+using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.AutoRefresh;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Units;
@@ -23,15 +27,22 @@ using Assets.Views.Base.Forms;
 using Assets.Views.Forms;
 using Assets.Views.Popups.GlobalMap;
 using Assets.Views.Base.Popups;
+using Assets.Views.Base.Controls.MainScene.Map.Towers;
 using Assets.Views.Controls.MainScene.Navigation;
+using Assets.Model.Gameplay.Login;
+using Assets.ViewModel.Base.Common.Login;
+using Assets.Serialization.Json2;
+using Assets.ViewModel.Forms.Embassy;
+using Assets.ViewModel.Forms.Ratings;
+using Assets.ViewModel.Common.Contextes.Core;
 using Xunit;
 using static Assets.Tests.StartFixture;
 
 namespace Assets.Tests
 {
     /// <summary>
-    /// The world map, teleport, marches and the command centre, mines, radar and side missions,
-    /// from the player's main scene against the stand-in server.
+    /// The world map and its towers mode, teleport, marches, caravans and the command centre, mines,
+    /// radar and side missions, from the player's main scene against the stand-in server.
     /// </summary>
     [Collection("Start")]
     public class MapTests
@@ -66,8 +77,9 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// A free portal on the map → jump here → teleport with the owned directed-teleport item:
-        /// the item is spent and the user's sector stands where the portal was.
+        /// A tap on a free portal on the map → its popup → jump here → teleport with the owned
+        /// directed-teleport item: the item is spent and the user's sector stands where the portal
+        /// was.
         /// </summary>
         [Fact]
         public void TeleportWithAnOwnedItemMovesTheUserOntoTheFreePortal()
@@ -79,11 +91,9 @@ namespace Assets.Tests
             {
                 _start.WaitFor(() => (portal = map.Sectors.Contexts.Select(s => AppModel.UserNotes[s.NoteId]).FirstOrDefault(n => n.MapStateId == MapStateId.InactiveFree)) != null, "a free portal");
                 items = _start.ReadUser(u => u.BlackMarket.GetItemsCount((int)BlackMarketItemId.TeleportationItemKm));
-                _start.OnMainThread(() =>
-                {
-                    AppViewModel.Popups.OpenSync(PopupType.GlobalMapTeleportPopup, new GlobalMapTeleportPopupContext.State { Note = portal });
-                    Opened<GlobalMapTeleportPopup>().Context.Click();
-                });
+                _start.OnMainThread(() => map.Sectors.Contexts.First(s => s.NoteId == portal.Id).OpenMenu());
+                _start.WaitFor(() => Opened<GlobalMapTeleportPopup>() != null, "the portal's popup");
+                _start.OnMainThread(() => Opened<GlobalMapTeleportPopup>().Context.Click());
                 _start.WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.TeleportActionPopup, "the teleport");
                 _start.OnMainThread(() => Opened<TeleportActionPopup>().Context.Click());
 
@@ -100,7 +110,8 @@ namespace Assets.Tests
         /// <summary>
         /// Map → another user's sector → its menu → reinforce → send with nothing selected is
         /// refused; three troops → send: the march is kept by the server and shows in the command
-        /// centre's moving units, where it is recalled (cancel → yes) and turns home.
+        /// centre's moving units, where it is recalled (cancel → yes), turns home (its row reads as
+        /// a return) and gives its troops back on the client and on the server.
         /// </summary>
         [Fact]
         public void TroopsSentToAPlaceShowInTheCommandCentreAndAreRecalled()
@@ -115,6 +126,7 @@ namespace Assets.Tests
                 TroopsSendingContext sending = null;
                 _start.WaitFor(() => (sending = Opened<TroopsSendingForm>()?.Context) != null && sending.KindIdFilters.Filters.Count > 0, "the troops' sending");
                 Func<Unit> march = () => User(user => user.Units.Get().FirstOrDefault(u => u.TargetUserId == Northgate));
+                long troops = _start.ReadUser(u => u.Troops.Get().CountByType.Values.Sum()), served = _start.Served.TroopsData.Troops.CountByType.Values.Sum();
 
                 // Nothing selected: the program refuses with a message and sends nothing.
                 _start.OnMainThread(() => sending.OnClickSendTroops());
@@ -141,8 +153,15 @@ namespace Assets.Tests
                 _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "the recall question");
                 _start.OnMainThread(() => Opened<AlertPopup>().Context.FirstButtonClickCallback());
                 _start.WaitFor(() => march().StateMovingBack != null, "the march turning home");
-                // Home again, its troops are the user's again for the tests that count them.
+                var returning = string.Format(Localizer.Instance.Localize("forms-commandCenter-movingUnitsRecallFromUser"), "Northgate");
+                _start.WaitFor(() => centre.MovingUnits.MovingUnitsList.Any(i => i.DirectionInfoText.Value == returning), "the return's row");
+                // Home again, its troops are the user's again on both sides (the server's copy at
+                // the next request, here the user's periodic refresh).
                 _start.WaitFor(() => march() == null, "the march home");
+                Assert.Equal(troops, _start.ReadUser(u => u.Troops.Get().CountByType.Values.Sum()));
+                _start.OnMainThread(() => new AutoRefreshCmd().Execute());
+                _start.WaitFor(() => !_start.Served.WorldData.Units.Any(u => u.TargetUserId == Northgate), "the march home on the server");
+                Assert.Equal(served, _start.Served.TroopsData.Troops.CountByType.Values.Sum());
             }
             finally
             {
@@ -209,6 +228,128 @@ namespace Assets.Tests
         private void OpenCommandCentre()
         {
             _start.OnMainThread(() => Opened<BottomMenuView>().Context.OnShowCommandCenterClick());
+        }
+
+        /// <summary>
+        /// Map → the mode switch (towers) → two keypad moves while the first geometry slot is held,
+        /// as the main thread's Update holds it while it uploads: each reply's grid goes to the
+        /// second slot, which is built for the first and recoloured for the second, and the map
+        /// runs on (an exception on the worker thread would end the process).
+        /// </summary>
+        [Fact]
+        public void TowersModeBuildsTheSlotAReplyTakesWhileTheOtherIsHeld()
+        {
+            var map = OpenMap();
+            const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+            var slot0 = typeof(GlobalMapTowerLocationsAreaController).GetField("_hexMapGeometry0", Private);
+            var slot1 = typeof(GlobalMapTowerLocationsAreaController).GetField("_hexMapGeometry1", Private);
+            var area = _start.OnMainThread(() => Opened<GlobalMapTowerLocationsAreaController>());
+            object held = null;
+            GetTowersMapCmd last = null;
+            int replies = 0;
+            Action<GetTowersMapCmd> replied = cmd => { last = cmd; replies++; };
+            try
+            {
+                _start.OnMainThread(map.OnSwitchModeClick);
+                _start.WaitFor(() => (held = slot0.GetValue(area)) != null && ((Geometry)held).Width > 0, "the towers grid");
+                _start.OnMainThread(() =>
+                {
+                    slot0.SetValue(area, null);
+                    map.TowersLocationUpdated += replied;
+                    var keypad = map.MapPosInputContext;
+                    keypad.OnShowHide();
+                    keypad.OnClick5(); keypad.OnClick0(); keypad.OnClick0();
+                    keypad.OnEnterY();
+                    keypad.OnClick5(); keypad.OnClick0(); keypad.OnClick0();
+                    keypad.OnApply();
+                    keypad.OnShowHide();
+                    keypad.OnClick9(); keypad.OnClick0(); keypad.OnClick0();
+                    keypad.OnApply();
+                });
+                // The second reply's grid is placed once its worker is done.
+                _start.WaitFor(() => replies == 2 && (int)typeof(GlobalMapTowerLocationsAreaController).GetField("_hexMapPosX", Private).GetValue(area) == last.Rect.X1 / area.CellWidthKm, "the second reply's grid");
+                Assert.Equal(((Geometry)held).Width, _start.OnMainThread(() => ((Geometry)slot1.GetValue(area))?.Width));
+            }
+            finally
+            {
+                _start.OnMainThread(() =>
+                {
+                    map.TowersLocationUpdated -= replied;
+                    if (held != null)
+                        slot0.SetValue(area, held);
+                    map.OnGoHomeClick();
+                    map.OnSwitchModeClick();
+                });
+                _start.CloseAll();
+            }
+        }
+
+        /// <summary>
+        /// A new game's user joins the data's alliance, which takes it at once (embassy → alliances
+        /// → the tab of those open to join → the alliance's request); map → a member's sector → its
+        /// menu offers resources → the form refuses an empty caravan; 100 credits → send: they leave
+        /// the user on the client and on the server. The account the tests found is signed in again.
+        /// </summary>
+        [Fact]
+        public void ResourcesAreSentToAMemberOfTheUsersAlliance()
+        {
+            var account = _start.OnMainThread(() => Json2.DeserializeStr<AuthServerUserCredentials>(Json2.SerializeStr(AppModel.Settings.AuthServer.Credentials)));
+            try
+            {
+                _start.OnMainThread(() => AppViewModel.RestartAndContinue(LoginParams.NewGame(AppModel.Auth.GetCurrentClusterId().Value)));
+                _start.WaitForMainScene();
+                _start.CloseAll();
+                EmbassyContext embassy = null;
+                RatingItemContext open = null;
+                _start.OnMainThread(() => Opened<BottomMenuView>().Context.OnShowAllianceClick());
+                _start.WaitFor(() => (embassy = Form<EmbassyContext>()) != null, "the embassy");
+                _start.OnMainThread(() =>
+                {
+                    embassy.TabIndex.Set((int)EmbassyContext.Tab.Alliances);
+                    embassy.Alliances.AlliancesSubTabs.TabIndex.Set((int)AlliancesSubTabsContext.Tab.EnterToAlliance);
+                });
+                _start.WaitFor(() => (open = embassy.Alliances.AlliancesSubTabs.EnterImmediatelyTab.Alliances.FirstOrDefault(r => r.AllianceNote.AllianceId == 1)) != null, "the open alliances");
+                _start.OnMainThread(open.AllianceNote.OnSendRequest);
+                _start.WaitFor(() => User(u => u.Alliance.HasAlliance && u.Alliance.Id == 1), "the user in the alliance");
+                _start.CloseAll();
+
+                var map = OpenMap();
+                GlobalMapSectorMenuContext menu = null;
+                _start.WaitFor(() => map.Sectors.Contexts.Any(s => s.NoteId == Northgate), "the member's sector");
+                _start.OnMainThread(() => map.Sectors.Contexts.First(s => s.NoteId == Northgate).OpenMenu());
+                _start.WaitFor(() => (menu = Opened<GlobalMapSectorMenuPopup>()?.Context) != null && menu.Sendresources.Value, "the offer of resources");
+                _start.OnMainThread(menu.SendResources);
+                // The form's context is internal: its bindings reach it by name.
+                object form = null;
+                _start.WaitFor(() => AppViewModel.Forms.CurrentForm?.Type == FormType.SendResourcesForm
+                    && (form = AppViewModel.Forms.CurrentForm.GetType().GetProperties().First(p => p.Name == "Context" && p.PropertyType.Name == "SendResourcesContext").GetValue(AppViewModel.Forms.CurrentForm)) != null, "the form");
+                var amount = (IntProperty)form.GetType().GetField("InputSelectorValue").GetValue(form);
+                Action send = () => form.GetType().GetMethod("OnSendResources").Invoke(form, null);
+                double client = _start.ReadUser(u => u.Resources.Raw.Money), served = _start.Served.Account.Resources.Money;
+
+                _start.OnMainThread(() => { amount.Set(0); send(); });
+                _start.WaitFor(() => Opened<AlertPopup>()?.Context.Message.Value == Localizer.Instance.Localize("forms-sendResourcesForm-emptyCaravan"), "the empty caravan's refusal");
+                Assert.Equal(served, _start.Served.Account.Resources.Money);
+                _start.OnMainThread(() =>
+                {
+                    AppViewModel.Alerts.CloseAllPopups();
+                    amount.Set(100);
+                    send();
+                });
+                _start.WaitFor(() => _start.Served.Account.Resources.Money == served - 100, "the resources sent on the server");
+                Assert.Equal(client - 100, _start.ReadUser(u => u.Resources.Raw.Money), 0);
+            }
+            finally
+            {
+                _start.CloseAll();
+                _start.OnMainThread(() =>
+                {
+                    AppModel.Settings.AuthServer.Credentials = account;
+                    AppViewModel.RestartAndContinue(LoginParams.Default());
+                });
+                _start.WaitForMainScene();
+                _start.CloseAll();
+            }
         }
 
         /// <summary>
