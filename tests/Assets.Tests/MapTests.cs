@@ -29,9 +29,6 @@ using Assets.Views.Popups.GlobalMap;
 using Assets.Views.Base.Popups;
 using Assets.Views.Base.Controls.MainScene.Map.Towers;
 using Assets.Views.Controls.MainScene.Navigation;
-using Assets.Model.Gameplay.Login;
-using Assets.ViewModel.Base.Common.Login;
-using Assets.Serialization.Json2;
 using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Forms.Ratings;
 using Assets.ViewModel.Common.Contextes.Core;
@@ -293,12 +290,8 @@ namespace Assets.Tests
         [Fact]
         public void ResourcesAreSentToAMemberOfTheUsersAlliance()
         {
-            var account = _start.OnMainThread(() => Json2.DeserializeStr<AuthServerUserCredentials>(Json2.SerializeStr(AppModel.Settings.AuthServer.Credentials)));
-            try
+            _start.AsNewUser(() =>
             {
-                _start.OnMainThread(() => AppViewModel.RestartAndContinue(LoginParams.NewGame(AppModel.Auth.GetCurrentClusterId().Value)));
-                _start.WaitForMainScene();
-                _start.CloseAll();
                 EmbassyContext embassy = null;
                 RatingItemContext open = null;
                 _start.OnMainThread(() => Opened<BottomMenuView>().Context.OnShowAllianceClick());
@@ -338,18 +331,7 @@ namespace Assets.Tests
                 });
                 _start.WaitFor(() => _start.Served.Account.Resources.Money == served - 100, "the resources sent on the server");
                 Assert.Equal(client - 100, _start.ReadUser(u => u.Resources.Raw.Money), 0);
-            }
-            finally
-            {
-                _start.CloseAll();
-                _start.OnMainThread(() =>
-                {
-                    AppModel.Settings.AuthServer.Credentials = account;
-                    AppViewModel.RestartAndContinue(LoginParams.Default());
-                });
-                _start.WaitForMainScene();
-                _start.CloseAll();
-            }
+            });
         }
 
         /// <summary>

@@ -33,9 +33,6 @@ using Assets.ViewModel.Forms.Ratings;
 using Assets.ViewModel.Stormfall.Forms.Embassy;
 using Assets.ViewModel.Popups;
 using Assets.Views.Base.Popups;
-using Assets.Model.Gameplay.Login;
-using Assets.Serialization.Json2;
-using Assets.ViewModel.Base.Common.Login;
 using Assets.ViewModel.Base.Forms.Embassy;
 using Assets.Views.Base.Popups.GlobalMap;
 using Assets.Views.Controls.MainScene.Navigation;
@@ -313,14 +310,7 @@ namespace Assets.Tests
         [Fact]
         public void JoinedAllianceCityAndMission()
         {
-            var account = _start.OnMainThread(() => Json2.DeserializeStr<AuthServerUserCredentials>(Json2.SerializeStr(AppModel.Settings.AuthServer.Credentials)));
-            long userId = _start.OnMainThread(() => AppModel.UserId);
-            var scene = _start.OnMainThread(() => AppViewModel.MainScene.Context);
-            _start.OnMainThread(() => AppViewModel.RestartAndContinue(LoginParams.NewGame(AppModel.Auth.GetCurrentClusterId().Value)));
-            _start.WaitFor(() => AppViewModel.MainScene.TryGetContext() != scene, "the new game");
-            _start.WaitForMainScene();
-            _start.CloseAll();
-            try
+            _start.AsNewUser(() =>
             {
                 EmbassyContext embassy = null;
                 RatingItemContext wolves = null;
@@ -358,20 +348,7 @@ namespace Assets.Tests
                 _start.OnMainThread(mission.Click);
                 _start.WaitFor(() => Form<AllianceMissionContext>()?.TabIndex.Value == (int)AllianceMissionContext.Tab.MissionInfo, "the mission's form");
                 _start.CloseAll();
-            }
-            finally
-            {
-                scene = _start.OnMainThread(() => AppViewModel.MainScene.Context);
-                _start.OnMainThread(() =>
-                {
-                    AppModel.Settings.AuthServer.Credentials = account;
-                    AppViewModel.RestartAndContinue(LoginParams.Default());
-                });
-                _start.WaitFor(() => AppViewModel.MainScene.TryGetContext() != scene, "the account found");
-                _start.WaitForMainScene();
-                _start.CloseAll();
-                Assert.Equal(userId, _start.OnMainThread(() => AppModel.UserId));
-            }
+            });
         }
 
         /// <summary>

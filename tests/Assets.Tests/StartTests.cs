@@ -9,9 +9,12 @@ using Assets.Model;
 using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Login;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Common.Login;
+using Assets.Serialization.Json2;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Navigation;
@@ -166,6 +169,40 @@ namespace Assets.Tests
             WaitFor(() => AppViewModel.Forms.CurrentForm != null && AppViewModel.Forms.CurrentForm.Type == type
                 && (context = ((BaseView<TContext>)AppViewModel.Forms.CurrentForm).Context) != null, type.ToString());
             return context;
+        }
+
+        /// <summary>
+        /// Runs the steps as a new game's user, then signs the account the tests found in again, as
+        /// a restart with its saved credentials does (the other tests share its user).
+        /// </summary>
+        public void AsNewUser(Action steps)
+        {
+            var account = OnMainThread(() => Json2.DeserializeStr<AuthServerUserCredentials>(Json2.SerializeStr(AppModel.Settings.AuthServer.Credentials)));
+            long userId = OnMainThread(() => AppModel.UserId);
+            Restart(() => LoginParams.NewGame(AppModel.Auth.GetCurrentClusterId().Value));
+            try
+            {
+                steps();
+            }
+            finally
+            {
+                CloseAll();
+                Restart(() =>
+                {
+                    AppModel.Settings.AuthServer.Credentials = account;
+                    return LoginParams.Default();
+                });
+                Assert.Equal(userId, OnMainThread(() => AppModel.UserId));
+            }
+        }
+
+        private void Restart(Func<LoginParams> login)
+        {
+            var scene = OnMainThread(() => AppViewModel.MainScene.Context);
+            OnMainThread(() => AppViewModel.RestartAndContinue(login()));
+            WaitFor(() => AppViewModel.MainScene.TryGetContext() != scene, "the restart");
+            WaitForMainScene();
+            CloseAll();
         }
 
         /// <summary>
