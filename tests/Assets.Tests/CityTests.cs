@@ -350,6 +350,8 @@ namespace Assets.Tests
             var paid = hospital.Hospital.HospitalItems.First(i => !i.IsFree.Value);
             _start.OnMainThread(() => free.InputSelectorValue.Set(free.MaxUnitQuantity.Value));
             _start.OnMainThread(() => paid.InputSelectorValue.Set(2));
+            // The hospital's tutorial saves itself as it opens: the user taps once that is answered.
+            _start.WaitForEdits();
             _start.OnMainThread(hospital.Hospital.OnRessurectLosses);
             _start.OnMainThread(Popup<PurchaseConfirmationContext>().OnClick);
             _start.WaitFor(() => User(Infantry) == troops + freeLosses + 2, "the losses healed");

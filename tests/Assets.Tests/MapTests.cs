@@ -29,8 +29,6 @@ using Assets.Views.Popups.GlobalMap;
 using Assets.Views.Base.Popups;
 using Assets.Views.Base.Controls.MainScene.Map.Towers;
 using Assets.Views.Controls.MainScene.Navigation;
-using Assets.ViewModel.Forms.Embassy;
-using Assets.ViewModel.Forms.Ratings;
 using Assets.ViewModel.Common.Contextes.Core;
 using Xunit;
 using static Assets.Tests.StartFixture;
@@ -292,19 +290,7 @@ namespace Assets.Tests
         {
             _start.AsNewUser(() =>
             {
-                EmbassyContext embassy = null;
-                RatingItemContext open = null;
-                _start.OnMainThread(() => Opened<BottomMenuView>().Context.OnShowAllianceClick());
-                _start.WaitFor(() => (embassy = Form<EmbassyContext>()) != null, "the embassy");
-                _start.OnMainThread(() =>
-                {
-                    embassy.TabIndex.Set((int)EmbassyContext.Tab.Alliances);
-                    embassy.Alliances.AlliancesSubTabs.TabIndex.Set((int)AlliancesSubTabsContext.Tab.EnterToAlliance);
-                });
-                _start.WaitFor(() => (open = embassy.Alliances.AlliancesSubTabs.EnterImmediatelyTab.Alliances.FirstOrDefault(r => r.AllianceNote.AllianceId == 1)) != null, "the open alliances");
-                _start.OnMainThread(open.AllianceNote.OnSendRequest);
-                _start.WaitFor(() => User(u => u.Alliance.HasAlliance && u.Alliance.Id == 1), "the user in the alliance");
-                _start.CloseAll();
+                _start.JoinOpenAlliance(1);
 
                 var map = OpenMap();
                 GlobalMapSectorMenuContext menu = null;

@@ -312,16 +312,8 @@ namespace Assets.Tests
         {
             _start.AsNewUser(() =>
             {
-                EmbassyContext embassy = null;
-                RatingItemContext wolves = null;
-                _start.OnMainThread(() => Menu().OnShowAllianceClick());
-                _start.WaitFor(() => (embassy = Form<EmbassyContext>()) != null
-                    && (wolves = embassy.Alliances.AlliancesSubTabs.EnterImmediatelyTab.Alliances.FirstOrDefault(r => r.AllianceNote.AllianceId == Wolves)) != null, "the alliances to join");
-                _start.OnMainThread(wolves.OnClick);
-                _start.WaitFor(() => Form<AllianceDescriptionContex>() != null, "the alliance");
-                _start.OnMainThread(() => Form<AllianceDescriptionContex>().OnSendRequest());
+                _start.JoinOpenAlliance(Wolves);
                 _start.WaitFor(() => User(u => u.Alliance.City.HasAllianceCity), "the alliance's city");
-                _start.CloseAll();
 
                 // The embassy's city item
                 AllianceCityShortInfoContext item = null;

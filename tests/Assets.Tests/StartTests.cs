@@ -6,6 +6,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Assets.Model;
+using Assets.Model.Base.Gameplay.Triggers.Data;
 using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Common.SceneObjects;
@@ -18,6 +19,10 @@ using Assets.Serialization.Json2;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel.Forms.AllianceDescription;
+using Assets.ViewModel.Forms.Embassy;
+using Assets.ViewModel.Forms.Ratings;
+using Assets.Views.Controls.MainScene.Navigation;
 using Assets.Views.Common;
 using GameServerStub;
 using Xunit;
@@ -47,8 +52,11 @@ namespace Assets.Tests
             _player = new Thread(() => Player.Program.Run(port, 0, 300)) { IsBackground = true };
             _player.Start();
             // The tests begin where the start leaves the user: in the main scene, signed in, with the
-            // tutorial manager started (the tutorial it begins closes what is open then).
+            // tutorial manager started (the tutorial it begins closes what is open then), and the
+            // offer that the start opens by itself shown (a popup queued behind the tutorial's would
+            // be dropped by a test's CloseAll).
             WaitForMainScene();
+            WaitFor(() => User(u => u.Triggers.GetActivePromotion()?.State) != TriggerPromotionStateId.Init, "the start's offer");
         }
 
         /// <summary>
@@ -113,8 +121,8 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// Leaves the main scene as the tests find it: no tutorial running, no form or popup open
-        /// and the sector shown.
+        /// Leaves the main scene as the tests find it: no tutorial running, no form or popup open,
+        /// the sector shown and no edit waiting for the server.
         /// </summary>
         public void CloseAll()
         {
@@ -128,6 +136,16 @@ namespace Assets.Tests
                 AppViewModel.Popups.CloseAllPopups();
                 AppViewModel.MainScene.OpenSector();
             });
+            WaitForEdits();
+        }
+
+        /// <summary>
+        /// Waits until no edit of the user waits for the server's answer: while one does, the
+        /// program blocks the user's taps (an edit tapped then is refused).
+        /// </summary>
+        public void WaitForEdits()
+        {
+            WaitFor(() => AppModel.BackgroundGameCmdAllowed, "the user's edits answered");
         }
 
         /// <summary>
@@ -194,6 +212,23 @@ namespace Assets.Tests
                 });
                 Assert.Equal(userId, OnMainThread(() => AppModel.UserId));
             }
+        }
+
+        /// <summary>
+        /// Bottom menu → embassy → an alliance of those open to join → its request: a user with no
+        /// alliance is taken in at once.
+        /// </summary>
+        public void JoinOpenAlliance(long allianceId)
+        {
+            RatingItemContext open = null;
+            OnMainThread(() => Opened<BottomMenuView>().Context.OnShowAllianceClick());
+            WaitFor(() => (open = Form<EmbassyContext>()?.Alliances.AlliancesSubTabs.EnterImmediatelyTab.Alliances
+                .FirstOrDefault(r => r.AllianceNote.AllianceId == allianceId)) != null, "the alliances to join");
+            OnMainThread(open.OnClick);
+            WaitFor(() => Form<AllianceDescriptionContex>() != null, "the alliance");
+            OnMainThread(() => Form<AllianceDescriptionContex>().OnSendRequest());
+            WaitFor(() => User(u => u.Alliance.HasAlliance && u.Alliance.Id == allianceId), "the user in the alliance");
+            CloseAll();
         }
 
         private void Restart(Func<LoginParams> login)
