@@ -2,6 +2,9 @@
 using System;
 using System.Linq;
 using Assets.Model;
+using Assets.Model.Common.Errors;
+using Assets.Model.Gameplay.Achievements;
+using Assets.Model.Gameplay.Alliances.Commands;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.AutoRefresh;
 using Assets.Model.Gameplay.Ratings;
@@ -24,6 +27,8 @@ using Assets.ViewModel.Forms.AllianceDescription;
 using Assets.ViewModel.Forms.AllianceSettings;
 using Assets.ViewModel.Forms.Chat;
 using Assets.ViewModel.Forms.Embassy;
+using Assets.ViewModel.Forms.Embassy.EmbassyItems;
+using Assets.ViewModel.Popups.GlobalMap;
 using Assets.ViewModel.Base.Forms.UserInfo;
 using Assets.ViewModel.Forms.UserInfo;
 using Assets.ViewModel.Forms.MailBlackList;
@@ -39,6 +44,9 @@ using Assets.Views.Controls.MainScene.Navigation;
 using Xunit;
 using static Assets.Tests.StartFixture;
 using ChatTab = Assets.ViewModel.Forms.Chat.ChatTab;
+using GlobalMapSectorMenuPopup = Assets.Views.Popups.GlobalMap.GlobalMapSectorMenuPopup;
+using MissingGoldMoneyPopup = Assets.Views.Popups.MissingGoldMoneyPopup;
+using PurchaseConfirmationPopup = Assets.Views.Popups.PurchaseConfirmationPopup;
 
 namespace Assets.Tests
 {
@@ -50,9 +58,12 @@ namespace Assets.Tests
     public class SocialTests
     {
         // The stand-in's other users (ServerData.json)
+        private const long Northgate = 2;
         private const long Ironhold = 3;
         private const long Redfield = 4;
         private const long Wolves = 1;
+        private const long Academy = 2;
+        private const AllianceAchievementTypeId DrillMasters = AllianceAchievementTypeId.TroopsTrained;
 
         private readonly StartFixture _start;
 
@@ -213,12 +224,8 @@ namespace Assets.Tests
             _start.WaitFor(() => Form<AllianceMembersContext>()?.Members.List.Any(m => m.UserId == AppModel.UserId) == true, "the members");
 
             // A setting: the alliance's description
-            AllianceSettingsContext settings = null;
             string description = "Tested " + DateTime.UtcNow.Ticks;
-            _start.OnMainThread(() => Menu().OnShowAllianceClick());
-            _start.WaitFor(() => Form<EmbassyContext>()?.ShowSettings.Value == true, "the leader's embassy");
-            _start.OnMainThread(() => Form<EmbassyContext>().OpenSettings());
-            _start.WaitFor(() => (settings = Form<AllianceSettingsContext>()) != null, "the settings");
+            var settings = OpenSettings();
             _start.OnMainThread(() =>
             {
                 settings.DescriptionText.Set(description);
@@ -344,6 +351,146 @@ namespace Assets.Tests
         }
 
         /// <summary>
+        /// A new game's user creates an alliance and, in its settings, buys room for more members:
+        /// the price leaves the user on both sides and the stand-in's alliance takes the limit;
+        /// bought again before the program knows it, the stand-in refuses and the price comes
+        /// back. The settings' save brings the limit to the program; the next room costs more gold
+        /// than is left, and the program's mini-bank answers instead of a send.
+        /// </summary>
+        [Fact]
+        public void LeaderExtendsTheMembersLimit()
+        {
+            _start.AsNewUser(() =>
+            {
+                var served = _start.Server.Methods.AllianceGameData(EnsureAlliance("Extended " + DateTime.UtcNow.Ticks % 100000));
+                double gold = _start.Served.Account.Resources.GoldMoney;
+                var settings = OpenSettings();
+                Action buy = () =>
+                {
+                    _start.OnMainThread(settings.IncreaseMembersCapacity);
+                    _start.WaitFor(() => Opened<PurchaseConfirmationPopup>() != null, "the price");
+                    _start.OnMainThread(() => Opened<PurchaseConfirmationPopup>().Context.OnClick());
+                };
+                Func<double> ownGold = () => _start.ReadUser(u => u.Resources.Raw.GoldMoney);
+                _start.WaitFor(() => settings.MembersMaxCurrent.Value == "20", "the limit in the settings");
+                buy();
+                _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "the bought room's message");
+                _start.OnMainThread(() => AppViewModel.Alerts.CloseAllPopups());
+                Assert.Equal(30, served.MembershipData.MembersLimit);
+                Assert.Equal(gold - 200, _start.Served.Account.Resources.GoldMoney);
+                Assert.Equal(gold - 200, ownGold());
+
+                buy();
+                _start.WaitFor(() => AppViewModel.ErrorAlerts.OpenedPopupType == PopupType.AlertPopup, "the refused second room");
+                _start.WaitForEdits();
+                Assert.Equal(gold - 200, _start.Served.Account.Resources.GoldMoney);
+                Assert.Equal(gold - 200, ownGold());
+
+                _start.OnMainThread(() =>
+                {
+                    AppViewModel.ErrorAlerts.CloseAllPopups();
+                    settings.SaveSettings();
+                });
+                _start.WaitFor(() => User(u => u.Alliance.Membership.MembersLimit) == 30, "the limit in the program");
+                settings = OpenSettings();
+                _start.WaitFor(() => settings.MembersMaxCurrent.Value == "30", "the new limit in the settings");
+                buy();
+                _start.WaitFor(() => Opened<MissingGoldMoneyPopup>() != null, "the mini-bank");
+                Assert.Equal(30, served.MembershipData.MembersLimit);
+                Assert.Equal(gold - 200, _start.Served.Account.Resources.GoldMoney);
+            });
+        }
+
+        /// <summary>
+        /// The leader (the user's own alliance) taps another user's sector on the map and invites
+        /// the user: the invitation is on both sides. The menu opened again offers no invitation,
+        /// and the stand-in refuses a second one.
+        /// </summary>
+        [Fact]
+        public void LeaderInvitesAnotherUserOnce()
+        {
+            var served = _start.Server.Methods.AllianceGameData(EnsureAlliance());
+            Func<GlobalMapSectorMenuContext> openMenu = () =>
+            {
+                var map = _start.OnMainThread(() =>
+                {
+                    Menu().OnGoToMapClick();
+                    return AppViewModel.MainScene.Context.GlobalMap;
+                });
+                _start.WaitFor(() => map.Sectors.Contexts.Any(s => s.NoteId == Northgate), "the other user's sector");
+                _start.OnMainThread(() => map.Sectors.Contexts.First(s => s.NoteId == Northgate).OpenMenu());
+                GlobalMapSectorMenuContext menu = null;
+                _start.WaitFor(() => (menu = Opened<GlobalMapSectorMenuPopup>()?.Context) != null && menu.User.UserId == Northgate && menu.IviteToAlliance.Value, "the sector's menu");
+                return menu;
+            };
+            var first = openMenu();
+            Assert.True(first.EnableInvitationButton.Value);
+            _start.OnMainThread(first.OnInviteUserClick);
+            _start.WaitFor(() => User(u => u.Alliance.Membership.Invitations.Any(i => i.UserId == Northgate)), "the invitation in the program");
+            Assert.Contains(served.MembershipData.InvitationsSent, i => i.UserId == Northgate && i.InviterUserId == _start.OnMainThread(() => AppModel.UserId));
+
+            Assert.False(openMenu().EnableInvitationButton.Value);
+            Assert.Equal(ErrorCode.Alliance_UserAlreadyInvited, _start.Refused(error => () => new AllianceInviteUserCmd(Northgate).IfError(error).Execute()));
+            Assert.Single(served.MembershipData.InvitationsSent, i => i.UserId == Northgate);
+            _start.CloseAll();
+        }
+
+        /// <summary>
+        /// A new game's user finds the data's academy among the alliances to join and enters it:
+        /// the stand-in takes the user in as a trainee and lowers the room, and the user's next
+        /// reply brings the membership to the program.
+        /// </summary>
+        [Fact]
+        public void UserJoinsTheAcademyAsTrainee()
+        {
+            _start.AsNewUser(() =>
+            {
+                RatingItemContext academy = null;
+                _start.OnMainThread(() => Menu().OnShowAllianceClick());
+                _start.WaitFor(() => (academy = Form<EmbassyContext>()?.Alliances.AlliancesSubTabs.EnterImmediatelyTab.Alliances
+                    .FirstOrDefault(r => r.AllianceNote.AllianceId == Academy)) != null, "the academy among the alliances to join");
+                Assert.True(academy.AllianceNote.ShowJoinAllianceButton.Value);
+                var served = _start.Server.Methods.AllianceGameData(Academy);
+                int room = served.AcademyData.CurrentCapacity;
+                _start.OnMainThread(academy.AllianceNote.OnEnterImmediately);
+                _start.WaitFor(() => _start.Served.AllianceData.AllianceId == Academy, "the trainee at the stand-in");
+                Assert.Equal(AllianceMemberRankId.Trainee, _start.Served.AllianceData.RankId);
+                Assert.Equal(room - 1, served.AcademyData.CurrentCapacity);
+
+                // The user's next reply, as the user's thread sends it on its period
+                _start.OnMainThread(() => new AutoRefreshCmd().Execute());
+                _start.WaitFor(() => User(u => u.Alliance.UserAllianceId == Academy && u.Alliance.UserRankId == AllianceMemberRankId.Trainee), "the trainee in the program");
+            });
+        }
+
+        /// <summary>
+        /// A new game's user joins the stand-in's alliance; the embassy's tile of the achievement
+        /// the alliance has reached marks the user's bonus, its popup's reward button takes it:
+        /// the skill points are given on both sides and the button goes off.
+        /// </summary>
+        [Fact]
+        public void MemberTakesAnAchievementBonus()
+        {
+            _start.AsNewUser(() =>
+            {
+                _start.JoinOpenAlliance(Wolves);
+                AchieveItemContext tile = null;
+                _start.OnMainThread(() => Menu().OnShowAllianceClick());
+                _start.WaitFor(() => (tile = Form<EmbassyContext>()?.AllianceInfoTab.Achievements.FirstOrDefault(a => a.TypeId.Value == (int)DrillMasters)) != null
+                    && tile.HasUserBonus.Value, "the achievement's tile");
+                int points = _start.Served.SkillData.SkillPoints;
+                AllianceAchievementPopupContext popup = null;
+                _start.OnMainThread(tile.OnCliCk);
+                _start.WaitFor(() => (popup = Opened<AllianceAchievementPopup>()?.Context) != null && popup.ShowRewardButton.Value, "the reward button");
+                _start.OnMainThread(popup.GetReward);
+                _start.WaitFor(() => !popup.ShowRewardButton.Value && User(u => u.Skills.Points) == points + 2, "the bonus in the program");
+                Assert.Equal(points + 2, _start.Served.SkillData.SkillPoints);
+                Assert.Equal(1, _start.Served.StatsData.AllianceAchievements.Single(a => a.TypeId == DrillMasters).BonusAppliedLevel);
+                Assert.False(tile.HasUserBonus.Value);
+            });
+        }
+
+        /// <summary>
         /// The city form open on the data's city, whose technology shows its level.
         /// </summary>
         private void AssertCityForm()
@@ -356,10 +503,10 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// The user's alliance: when the user is in none, one is created from the embassy's tab,
-        /// as the user would, and the alliance's data is loaded. Returns the alliance's id.
+        /// The user's alliance: when the user is in none, one is created (named so) from the
+        /// embassy's tab, as the user would, and the alliance's data is loaded. Returns its id.
         /// </summary>
-        private long EnsureAlliance()
+        private long EnsureAlliance(string name = "Social Test")
         {
             if (!_start.ReadUser(u => u.Alliance.UserInAlliance))
             {
@@ -369,7 +516,7 @@ namespace Assets.Tests
                 _start.OnMainThread(() =>
                 {
                     embassy.TabIndex.Set((int)EmbassyContext.Tab.CreateAlliance);
-                    embassy.CreateAlliance.AllianceName.Set("Social Test");
+                    embassy.CreateAlliance.AllianceName.Set(name);
                     embassy.CreateAlliance.AllianceAbb.Set("ST");
                     embassy.CreateAlliance.OnCreateAllianceClick();
                 });
@@ -378,6 +525,19 @@ namespace Assets.Tests
             _start.WaitFor(() => User(u => u.Alliance.HasAlliance && (id = u.Alliance.Id) > 0), "the user's alliance");
             _start.CloseAll();
             return id;
+        }
+
+        /// <summary>
+        /// Bottom menu → the leader's embassy → its settings.
+        /// </summary>
+        private AllianceSettingsContext OpenSettings()
+        {
+            AllianceSettingsContext settings = null;
+            _start.OnMainThread(() => Menu().OnShowAllianceClick());
+            _start.WaitFor(() => Form<EmbassyContext>()?.ShowSettings.Value == true, "the leader's embassy");
+            _start.OnMainThread(() => Form<EmbassyContext>().OpenSettings());
+            _start.WaitFor(() => (settings = Form<AllianceSettingsContext>()) != null, "the settings");
+            return settings;
         }
 
         /// <summary>
