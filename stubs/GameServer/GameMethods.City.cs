@@ -106,6 +106,9 @@ namespace GameServerStub
             if (user.SkillData != null && user.SkillData.Skills != null)
                 foreach (var skill in user.SkillData.Skills)
                     FinishIfDue(skill.ConstructionInfo, now);
+            if (user.DragonData != null && user.DragonData.Abilities != null)
+                foreach (var ability in user.DragonData.Abilities)
+                    FinishIfDue(ability.ConstructionInfo, now);
 
             var orders = user.TroopsData.TroopsFactory.Orders;
             foreach (var order in orders.Where(o => o.ConstructionInfo.ConstructionFinishTime <= now).ToList())

@@ -176,6 +176,23 @@ namespace GameServerStub
                 rating.AllianceNotes = _alliances.Where(a => rating.Tops[type].Items.Any(i => i.EntityId == a.Id)).Select(a => a.Note).ToList();
                 return rating;
             });
+            // The members of the alliance asked for under the type the client reads (the prototype id
+            // times 100, plus 40): the user with the points it gathered for its alliance, the others
+            // with the points the data file gives them under that type.
+            GameCommand<TournamentsRatingsCmd.Input, RatingOutput>("Rating.GetAlliancesUsersTournamentRating", input =>
+            {
+                var tournament = TournamentCompletion(input.PrototypeId);
+                var type = (RatingType)(input.PrototypeId * 100 + 40);
+                var rating = EventRating((int)type, false, 0);
+                var members = FindAlliance(input.AllianceId).Data.MembershipData.Members;
+                rating.Tops[type].Items = members.Select(m => new RatingItem
+                {
+                    EntityId = m.UserId,
+                    Points = m.UserId == _user.Id ? (long)tournament.AllianceUserPoints : Points(type, m.UserId)
+                }).OrderByDescending(i => i.Points).Take(input.Count).ToList();
+                rating.UserNotes = AllUserNotes().Where(n => members.Any(m => m.UserId == n.Id)).ToList();
+                return rating;
+            });
             GameCommand<int, GetTournamentRatingBonusesCmd.Output>("Rating.GetTournamentRatingBonuses", prototypeId =>
             {
                 var quest = (_signedInQuests ?? new List<Quest>()).FirstOrDefault(q => q.PrototypeId == prototypeId && q.StatisticsWeights != null);

@@ -83,6 +83,7 @@ namespace GameServerStub
             RegisterSocial();
             RegisterQuests();
             RegisterShop();
+            RegisterDragonAbilities();
         }
 
         partial void RegisterAccounts();
@@ -91,6 +92,7 @@ namespace GameServerStub
         partial void RegisterSocial();
         partial void RegisterQuests();
         partial void RegisterShop();
+        partial void RegisterDragonAbilities();
 
         public static bool IsAuthMethod(string method)
         {

@@ -37,6 +37,8 @@ namespace GameServerStub
             data.StaticHash = SignatureUtils.GetMd5Hash(Json2.SerializeStr(data.Static));
             if (data.Static.BlackMarketData != null)
                 data.Static.BlackMarketData.Cache();
+            if (data.Static.DragonAbilitiesData != null)
+                data.Static.DragonAbilitiesData.Cache();
             return data;
         }
 

@@ -13,6 +13,7 @@ using Assets.ViewModel;
 using Assets.ViewModel.Base.Common.Login;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.DailyQuests;
+using Assets.ViewModel.Base.Forms.GlobalEvents;
 using Assets.ViewModel.Base.Forms.Quests;
 using Assets.ViewModel.Base.Forms.Tournaments;
 using Assets.ViewModel.Controls.MainScene;
@@ -200,6 +201,41 @@ namespace Assets.Tests
                 Assert.StartsWith("Iron Wolves", first.AllianceNote.Name.Value);
             });
             _start.CloseAll();
+        }
+
+        /// <summary>
+        /// A member of Iron Wolves: the tournament's alliance points bonuses turn its members' tab
+        /// on, which lists the alliance's members on the stand-in with their points, best first.
+        /// </summary>
+        [Fact]
+        public void TournamentMembersTabListsTheAlliancesMembersWithTheirPoints()
+        {
+            _start.AsNewUser(() =>
+            {
+                _start.JoinOpenAlliance(1);
+                // The alliance's mission stands beside the tournament: the button opens the selector.
+                _start.WaitFor(() => TopMenuQuests.TournamentButton.TournamentsAmount.Value == 2, "the tournament button's events");
+                _start.OnMainThread(() => TopMenuQuests.TournamentButton.OpenTournament());
+                GlobalEventSelectorItemContext cup = null;
+                _start.WaitFor(() => (cup = Form<TournamentSelectorContext>()?.Tournaments.OfType<GlobalEventTournamentItemContext>().FirstOrDefault()) != null, "the tournament in the selector");
+                _start.OnMainThread(cup.Click);
+                var tournament = _start.Form<TournamentContext>(FormType.TournamentForm);
+                _start.WaitFor(() => tournament.AllianceMembersRankingActivity.Value, "the members' tab");
+                _start.OnMainThread(() => tournament.Tabs.SelectTab((int)TournamentContext.Tab.AllianceMembersRating));
+                var members = (TournamentAllianceMembersRatingContext)tournament.Tabs[(int)TournamentContext.Tab.AllianceMembersRating];
+                // Earlier tests' new users who joined stay members, with no points.
+                var served = _start.Server.Methods.AllianceGameData(1).MembershipData.Members;
+                Assert.Contains(_start.OnMainThread(() => AppModel.UserId), served.Select(m => m.UserId));
+                _start.WaitFor(() => members.Members.Count() == served.Count, "the members' points");
+                _start.OnMainThread(() =>
+                {
+                    var sector = User(u => u.Sector.Name);
+                    Assert.Equal(new[] { "Northgate 150", "Ironhold 60", sector + " 30" }, members.Members.Take(3).Select(m => m.Name.Value + " " + m.Points.Value));
+                    Assert.Equal(new[] { false, false, true }, members.Members.Take(3).Select(m => m.IsYou.Value));
+                    Assert.All(members.Members.Skip(3), m => Assert.Equal("0", m.Points.Value));
+                });
+                _start.CloseAll();
+            });
         }
 
         /// <summary>

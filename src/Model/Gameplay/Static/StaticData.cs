@@ -715,6 +715,11 @@ namespace Assets.Model.Gameplay.Static
                     {
                         _current.AllianceCityData.Cache();
                     }
+
+                    if (_current.DragonAbilitiesData != null)
+                    {
+                        _current.DragonAbilitiesData.Cache();
+                    }
                 }
             }
         }

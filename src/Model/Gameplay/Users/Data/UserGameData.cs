@@ -34,6 +34,7 @@ using UserMapData = Assets.Model.Base.Gameplay.Map.UserMapData;
 using Assets.Model.Base.Gameplay.Bluelight.Data;
 using Assets.Model.Base.Gameplay.Character.Data;
 using Assets.Model.Base.Gameplay.SessionChest.Data;
+using Assets.Model.Base.Gameplay.Dragon;
 using Assets.Model.Base.Gameplay.Dragon.Data;
 using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Triggers.Data;
@@ -214,6 +215,7 @@ namespace Assets.Model.Gameplay.Users.Data
                 SkillNormalizable.Instance, 
                 ResourcesConversionNormalizable.Instance,
                 UserVipNormalizable.Instance,
+                AbilityNormalizable.Instance,
             });
         }
 

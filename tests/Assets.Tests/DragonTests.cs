@@ -1,0 +1,135 @@
+#if WEB_IN_BUILD
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Model.Common.Errors;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Dragon;
+using Assets.ViewModel.Stormfall.Forms.Dragon;
+using Assets.Views.Base.Popups;
+using Assets.Views.Stormfall.Forms;
+using Xunit;
+using AppViewModel = Assets.ViewModel.AppViewModel;
+using static Assets.Tests.StartFixture;
+
+namespace Assets.Tests
+{
+    /// <summary>
+    /// The dragon's abilities as a user taps them in the running start, against the stand-in's copy
+    /// of the user.
+    /// </summary>
+    [Collection("Start")]
+    public class DragonTests
+    {
+        private readonly StartFixture _start;
+
+        public DragonTests(StartFixture start)
+        {
+            _start = start;
+            _start.WaitForMainScene();
+        }
+
+        /// <summary>
+        /// The lair tapped once the forms the program closes after a research or a selection are
+        /// gone (the ability and selection forms replace the dragon's form, so going back ends on
+        /// the sector).
+        /// </summary>
+        private DragonInfoContext Lair()
+        {
+            DragonInfoContext form = null;
+            _start.WaitFor(() => AppViewModel.Forms.FormsCount == 0, "the forms closed");
+            _start.WaitForEdits();
+            _start.OpenBuilding(1000);
+            _start.WaitFor(() => (form = Opened<DragonInfoForm>()?.Context) != null, "the dragon");
+            return form;
+        }
+
+        private static DragonInfoTabContext InfoTab(DragonInfoContext form)
+        {
+            form.Tabs.SelectTab((int)DragonInfoContext.Tab.Info);
+            return (DragonInfoTabContext)form.Tabs[(int)DragonInfoContext.Tab.Info];
+        }
+
+        /// <summary>
+        /// A new user's lair: the tree lists the data's two abilities; the second is researched for
+        /// its jade and reaches level 1; both are selected and activated: the jade is paid, the
+        /// levels, today's count and the finish are kept, and the instant bonuses (money, troops)
+        /// land on both sides. A second activation while the first runs is refused by the program.
+        /// </summary>
+        [Fact]
+        public void AbilityIsResearchedAndTheAbilitiesAreActivatedOnce()
+        {
+            _start.AsNewUser(() =>
+            {
+                var form = Lair();
+                DragonAbilitiesTreeContext tree = null;
+                _start.OnMainThread(() =>
+                {
+                    form.Tabs.SelectTab((int)DragonInfoContext.Tab.AbilitiesTree);
+                    tree = (DragonAbilitiesTreeContext)form.Tabs[(int)DragonInfoContext.Tab.AbilitiesTree];
+                });
+                Func<List<DragonAbilitiesTreeItemContext>> cells = () => tree.AbilitiesTreeRows.SelectMany(row => row).Where(c => c.Type != null).ToList();
+                _start.WaitFor(() => cells().Count == 2, "the abilities tree");
+                _start.OnMainThread(() =>
+                {
+                    Assert.Equal(new[] { "Fire breath", "Call of the flock" }, cells().Select(c => c.Name.Value));
+                    cells()[1].OnOpenCallback();
+                });
+                var info = _start.Form<DragonAbilityInfoContext>(FormType.DragonAbilityInfoForm);
+                _start.OnMainThread(info.OnBuyClick);
+                var served = _start.Served;
+                _start.WaitFor(() => User(u => u.Dragon.GetAbility(2)?.ConstructionInfo.Level) == 1, "the research done");
+                Assert.Equal(7, served.DragonData.Resources.Jade);
+
+                form = Lair();
+                _start.OnMainThread(() => InfoTab(form).OnSelectAbilities());
+                var select = _start.Form<DragonAbilitiesSelectContext>(FormType.DragonAbilitiesSelectForm);
+                _start.OnMainThread(() =>
+                {
+                    foreach (var ability in select.SimpleAbilities.List)
+                        ability.OnSelectCallback();
+                    select.OnSaveChanges();
+                });
+                _start.WaitFor(() => served.DragonData.SelectedAbilitiesLevelById.Count == 2, "the abilities selected");
+                form = Lair();
+
+                var money = served.Account.Resources.Money;
+                var clientMoney = _start.ReadUser(u => u.Resources.Raw.Money);
+                Func<Dictionary<int, long>, long> infantry = troops => troops.TryGetValue(1, out var count) ? count : 0;
+                var troopsBefore = infantry(served.TroopsData.Troops.CountByType);
+                _start.OnMainThread(() => InfoTab(form).OnActivateDragon());
+                _start.WaitFor(() => served.DragonData.ActivationFinishTime != null, "the activation on the server");
+                _start.WaitForEdits();
+                var levels = new Dictionary<int, int> { { 1, 1 }, { 2, 1 } };
+                _start.OnMainThread(() =>
+                {
+                    Assert.Equal(5, User(u => u.Dragon.Resources.Jade));
+                    Assert.Equal(levels, User(u => u.Dragon.SelectedAbilitiesLevelById));
+                    Assert.Equal(1, User(u => u.Dragon.TodayActivationCount));
+                    Assert.True(User(u => u.Dragon.IsActive()));
+                    Assert.InRange((User(u => u.Dragon.ActivationFinishTime.Value) - served.DragonData.ActivationFinishTime.Value).TotalSeconds, -5, 5);
+                    Assert.InRange(User(u => u.Resources.Raw.Money) - clientMoney, 5, 6);
+                    Assert.Equal(troopsBefore + 5, User(u => infantry(u.Troops.Get().CountByType)));
+                });
+                Assert.Equal(5, served.DragonData.Resources.Jade);
+                Assert.Equal(levels, served.DragonData.SelectedAbilitiesLevelById);
+                Assert.Equal(1, served.DragonData.TodayActivationCount);
+                Assert.InRange((served.DragonData.ActivationFinishTime.Value - DateTime.UtcNow).TotalHours, 23.9, 24);
+                Assert.Equal(money + 5, served.Account.Resources.Money);
+                Assert.Equal(troopsBefore + 5, infantry(served.TroopsData.Troops.CountByType));
+
+                // The same day, a second activation is refused by the program's own check.
+                _start.OnMainThread(() => InfoTab(form).OnActivateDragon());
+                _start.WaitFor(() => AppViewModel.ErrorAlerts.OpenedPopupType == PopupType.AlertPopup, "the refusal");
+                _start.OnMainThread(() =>
+                {
+                    Assert.Contains("LogicCode:" + (int)ErrorCode.DragonActication_AlreadyActivated, Opened<AlertPopup>().Context.ErrorData.Value);
+                    AppViewModel.ErrorAlerts.CloseAllPopups();
+                    Assert.Equal(5, User(u => u.Dragon.Resources.Jade));
+                });
+                Assert.Equal(1, served.DragonData.TodayActivationCount);
+            });
+        }
+    }
+}
+#endif
