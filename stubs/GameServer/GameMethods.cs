@@ -84,6 +84,7 @@ namespace GameServerStub
             RegisterQuests();
             RegisterShop();
             RegisterAlliance();
+            RegisterDragonAbilities();
         }
 
         partial void RegisterAccounts();
@@ -93,6 +94,7 @@ namespace GameServerStub
         partial void RegisterQuests();
         partial void RegisterShop();
         partial void RegisterAlliance();
+        partial void RegisterDragonAbilities();
 
         public static bool IsAuthMethod(string method)
         {
