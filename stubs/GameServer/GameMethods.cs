@@ -83,6 +83,8 @@ namespace GameServerStub
             RegisterSocial();
             RegisterQuests();
             RegisterShop();
+            RegisterBlackMarket();
+            RegisterSector();
         }
 
         partial void RegisterAccounts();
@@ -91,6 +93,8 @@ namespace GameServerStub
         partial void RegisterSocial();
         partial void RegisterQuests();
         partial void RegisterShop();
+        partial void RegisterBlackMarket();
+        partial void RegisterSector();
 
         public static bool IsAuthMethod(string method)
         {

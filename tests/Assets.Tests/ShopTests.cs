@@ -21,6 +21,10 @@ using Assets.ViewModel.Forms.TreasureBox;
 using Assets.Model.Gameplay.Quests;
 using Assets.Model.Common.Errors;
 using Assets.ViewModel.Forms.BlackMarket;
+using Assets.ViewModel.Base.Forms.TechInfo;
+using Assets.ViewModel.Forms.BuildingInfo;
+using Assets.ViewModel.Forms.BuildingShop;
+using Assets.ViewModel.Forms.ScientificCenter;
 using Assets.Views.Controls.MainScene.Navigation;
 using Assets.ViewModel.Forms.Virality;
 using Assets.ViewModel.Forms.VipStatus;
@@ -356,6 +360,177 @@ namespace Assets.Tests
             });
             _start.WaitFor(() => Opened<StormfallMyItemsForm>() != null, "my items");
             _start.OnMainThread(() => AppViewModel.Forms.CloseSync());
+        }
+
+        private double ClientCrystals()
+        {
+            return User(u => u.Resources.Raw.BlackCrystals);
+        }
+
+        /// <summary>
+        /// The black market's proto-crystals tab lists the caravan boosts and the favourites offers;
+        /// a boost and an offer are bought for black crystals (capacity and count raised, and listed
+        /// as bought on the server); the dearest boost is more than the crystals left, and the
+        /// program refuses it.
+        /// </summary>
+        [Fact]
+        public void ProtoCrystalsBuyACaravanBoostAndFavouritesAndRefuseTooDearABoost()
+        {
+            var market = OpenBlackMarket();
+            _start.OnMainThread(() => market.TabIndex.Set((int)BlackMarketContext.Tab.ProtoCrystals));
+            var items = market.ProtoCrystals.Items;
+            _start.WaitFor(() => items.Count == 5 && items.Last().CrystalsCount.Value == "30", "the proto-crystals offers");
+            _start.OnMainThread(() => Assert.Equal(new[] { "20", "40", "80", "10", "30" }, items.Select(i => i.CrystalsCount.Value)));
+            // The offers by their price (a full refresh of the user drops the bought ones)
+            Action<string> buy = price => _start.OnMainThread(() => items.First(i => i.CrystalsCount.Value == price).OnClickCallback());
+            var served = _start.Served;
+            double crystals = _start.OnMainThread(ClientCrystals);
+            Assert.Equal(crystals, served.Account.Resources.BlackCrystals);
+
+            buy("20");
+            _start.WaitFor(() => served.ConstructionData.CaravanCapacityPercentBoost == 10, "the caravan boost on the server");
+            _start.WaitForEdits();
+            buy("10");
+            _start.WaitFor(() => served.KnownUsersData.ExtraFavoriteUsersCount == 5, "the favourites on the server");
+            Assert.Equal(crystals - 30, served.Account.Resources.BlackCrystals);
+            Assert.Single(served.CaravansCapacityBoosts);
+            Assert.Single(served.ExtraFavoritePlayersBoosts);
+            _start.WaitForEdits();
+            _start.OnMainThread(() =>
+            {
+                Assert.Equal(crystals - 30, ClientCrystals());
+                Assert.Equal(10, User(u => u.ConstructionData.CaravanCapacityPercentBoost));
+                Assert.Equal(5, User(u => u.KnownUsers.ExtraFavoriteUsersCount));
+            });
+            buy("80");
+            _start.WaitFor(() => AppViewModel.ErrorAlerts.OpenedPopupType == PopupType.AlertPopup, "the refusal of the dearest boost");
+            _start.OnMainThread(() =>
+            {
+                var alert = Opened<AlertPopup>().Context;
+                Assert.Equal(Localizer.Instance.Localize("model-logic-errorManager-shopNotEnoughResources"), alert.Message.Value);
+                alert.FirstButtonClickCallback();
+                Assert.Equal(crystals - 30, ClientCrystals());
+            });
+            Assert.Equal(10, served.ConstructionData.CaravanCapacityPercentBoost);
+            _start.CloseAll();
+        }
+
+        /// <summary>
+        /// The research centre → a technology at level 0 → its drawing's first part → the
+        /// confirmation: the part is in the drawing archive and its gold is spent on both sides.
+        /// </summary>
+        [Fact]
+        public void DrawingPartIsBoughtForGold()
+        {
+            _start.AsNewUser(() =>
+            {
+                _start.OpenBuilding(127);
+                var centre = _start.Form<ScientificCenterContext>(FormType.ScientificCenterForm);
+                _start.WaitFor(() => centre.TechTree.TechTreeRows.Count > 0, "the technology tree");
+                _start.OnMainThread(centre.TechTree.TechTreeRows[0].First.OnOpenCallback);
+                var tech = _start.Form<TechInfoContext>(FormType.TechInfoForm);
+                _start.WaitFor(() => tech.Drawings.Count == 3, "the technology's drawing");
+                double gold = _start.OnMainThread(ClientGold);
+                _start.OnMainThread(tech.Drawings[0].OnClick);
+                _start.WaitFor(() => Opened<ResourceSpecifiedPurchaseConfirmationPopup>() != null, "the drawing's confirmation");
+                _start.OnMainThread(() => Opened<ResourceSpecifiedPurchaseConfirmationPopup>().Context.OnClick());
+                var served = _start.Served;
+                _start.WaitFor(() => served.DrawingArchive.Drawings.Any(d => d.TypeId == 1158), "the part on the server");
+                Assert.Equal(new[] { 1, 0, 0 }, served.DrawingArchive.Drawings.Single(d => d.TypeId == 1158).DrawingInfo.DrawingParts);
+                Assert.Equal(gold - 1, served.Account.Resources.GoldMoney);
+                Assert.Equal(1, served.BlackMarketData.DrawingsPurchasesCount);
+                _start.WaitFor(() => tech.Drawings[0].IsCollected.Value, "the part collected");
+                _start.OnMainThread(() =>
+                {
+                    Assert.Equal(new[] { 1, 0, 0 }, User(u => u.Drawings.GetDrawing(1158).DrawingInfo.DrawingParts));
+                    Assert.Equal(gold - 1, ClientGold());
+                    Assert.Equal(1, User(u => u.BlackMarket.DrawingsPurchasesCount));
+                });
+            });
+        }
+
+        /// <summary>
+        /// The black market's skin is bought and worn at once; its button then takes it off.
+        /// </summary>
+        [Fact]
+        public void SkinIsBoughtWornAndTakenOff()
+        {
+            var market = OpenBlackMarket();
+            BlackMarketSectorSkinsItemContext skin = null;
+            _start.WaitFor(() => (skin = market.Items.Skins.Collection.SingleOrDefault()) != null && skin.GoldMoneyCount.Value == "50", "the skin");
+            double gold = _start.OnMainThread(ClientGold);
+            _start.OnMainThread(skin.OnClickCallback);
+            ConfirmPurchase();
+            var served = _start.Served;
+            _start.WaitFor(() => served.CitySkinsData != null && served.CitySkinsData.CurrentSkinTypeId == 2000, "the skin worn on the server");
+            Assert.Equal(new[] { 2000 }, served.CitySkinsData.PurchasedSkinTypeIds);
+            Assert.Equal(gold - 50, served.Account.Resources.GoldMoney);
+            _start.WaitForEdits();
+            _start.OnMainThread(() =>
+            {
+                Assert.Equal(2000, User(u => u.Sector.SkinData.CurrentSkinTypeId));
+                Assert.Equal(gold - 50, ClientGold());
+                skin.OnClickCallback();
+            });
+            _start.WaitFor(() => served.CitySkinsData.CurrentSkinTypeId == -1, "the skin taken off on the server");
+            Assert.Equal(-1, _start.ReadUser(u => u.Sector.SkinData.CurrentSkinTypeId));
+            _start.CloseAll();
+        }
+
+        /// <summary>
+        /// The guard robot's info → Improve → the building shop's stronger robot → its upgrade: the
+        /// robot is the new type at level 0 under construction, for the difference of the prices.
+        /// </summary>
+        [Fact]
+        public void RobotIsUpgradedToAStrongerOne()
+        {
+            _start.AsNewUser(() =>
+            {
+                _start.OpenBuilding(160);
+                var info = _start.Form<BuildingInfoContext>(FormType.BuildingInfoForm);
+                var controls = info.BuildingInfo.DefenseBuildingControlls;
+                _start.WaitFor(() => controls.ImproveButtonVisibility.Value, "the Improve button");
+                double money = _start.ReadUser(u => u.Resources.Raw.Money);
+                _start.OnMainThread(controls.OnImprove);
+                var shop = _start.Form<BuildingShopContext>(FormType.BuildingShopForm);
+                _start.WaitFor(() => shop.DefensiveBuildings.Count == 1, "the stronger robot");
+                _start.OnMainThread(shop.DefensiveBuildings.Single(i => i.Type.Id == 161).OnOpenCallback);
+                var upgrade = _start.Form<BuildingInfoContext>(FormType.BuildingInfoForm).BuildingInfo.UpgradeObject;
+                _start.WaitFor(() => upgrade.ActionButtonVisibility.Value, "the upgrade button");
+                _start.OnMainThread(upgrade.OnActionClick);
+                var robot = _start.Served.Sector.SectorScene.SceneObjects.Single(o => o.Id == 19);
+                _start.WaitFor(() => robot.TypeId == 161, "the robot upgraded on the server");
+                Assert.Equal(0, robot.ConstructionInfo.Level);
+                Assert.NotNull(robot.ConstructionInfo.ConstructionFinishTime);
+                Assert.Equal(money - 500, _start.Served.Account.Resources.Money, 0);
+                _start.WaitForEdits();
+                _start.OnMainThread(() =>
+                {
+                    var upgraded = User(u => u.Sector.GetBuilding(19));
+                    Assert.Equal(161, upgraded.TypeId);
+                    Assert.True(upgraded.Level == 0 && upgraded.ConstructionInfo.IsInProgress);
+                });
+            });
+        }
+
+        /// <summary>
+        /// Once the start's offer is closed, the start's auto-open shows the blue-light popup with
+        /// the user's bonus, which it takes off the user on both sides; after it, a popup opens with
+        /// its view.
+        /// </summary>
+        [Fact]
+        public void BlueLightShowsTheBonusAndThePopupsAfterItOpenWithTheirViews()
+        {
+            var shown = _start.StartBlueLight;
+            Assert.Equal("Blue light chest", shown.Name.Value);
+            Assert.Single(shown.Content);
+            Assert.Empty(_start.Served.BluelightData.BluelightByEventIds.Values.Single().ObtainedBonusIds);
+            Assert.Empty(_start.ReadUser(u => u.Bluelight.States.Single().ObtainedBonusIds));
+
+            var market = OpenBlackMarket();
+            _start.OnMainThread(() => market.Items.MoneyKitCollection.First(k => k.Id == 2080).OnBuyButtonClick());
+            _start.WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.PurchaseConfirmationPopup && Opened<PurchaseConfirmationPopup>() != null, "the purchase confirmation");
+            _start.CloseAll();
         }
 
         /// <summary>

@@ -15,6 +15,7 @@ using Assets.Model.Gameplay.Users.Data;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Login;
+using Assets.ViewModel.Base.Popups;
 using Assets.Serialization.Json2;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes.Core;
@@ -23,6 +24,7 @@ using Assets.ViewModel.Forms.AllianceDescription;
 using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Forms.Ratings;
 using Assets.Views.Controls.MainScene.Navigation;
+using Assets.Views.Base.Popups;
 using Assets.Views.Common;
 using GameServerStub;
 using Xunit;
@@ -57,6 +59,7 @@ namespace Assets.Tests
             // be dropped by a test's CloseAll).
             WaitForMainScene();
             WaitFor(() => User(u => u.Triggers.GetActivePromotion()?.State) != TriggerPromotionStateId.Init, "the start's offer");
+            CloseTheStartsPopups();
         }
 
         /// <summary>
@@ -289,6 +292,26 @@ namespace Assets.Tests
             UnityEngine.Application.Quit();
             _player.Join(TimeSpan.FromSeconds(10));
             Server.Dispose();
+        }
+
+        /// <summary>
+        /// The blue-light popup that the start's auto-open showed after the offer.
+        /// </summary>
+        public BlueLightPopupContext StartBlueLight { get; private set; }
+
+        /// <summary>
+        /// The user closes the start's offer, as its close button does; the start's auto-open then
+        /// shows the blue-light popup, which is modal (the popups opened meanwhile wait behind it)
+        /// and is closed as its cancel button does.
+        /// </summary>
+        private void CloseTheStartsPopups()
+        {
+            OnMainThread(() => Opened<OfferPopup>().Context.ClosePopup());
+            Func<BlueLightPopupContext> blueLight = () => UnityEngine.Object.FindObjectsOfType<BaseView>()
+                .Where(v => (v as Assets.ViewModel.Base.Common.Navigation.IPopupState)?.IsOpened == true).Select(v => v.Context).OfType<BlueLightPopupContext>().FirstOrDefault();
+            WaitFor(() => (StartBlueLight = blueLight()) != null, "the start's blue light");
+            OnMainThread(StartBlueLight.OnClose);
+            WaitFor(() => blueLight() == null, "the blue light closed");
         }
     }
 
