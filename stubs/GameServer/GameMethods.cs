@@ -85,6 +85,8 @@ namespace GameServerStub
             RegisterShop();
             RegisterAlliance();
             RegisterDragonAbilities();
+            RegisterBlackMarket();
+            RegisterSector();
         }
 
         partial void RegisterAccounts();
@@ -95,6 +97,8 @@ namespace GameServerStub
         partial void RegisterShop();
         partial void RegisterAlliance();
         partial void RegisterDragonAbilities();
+        partial void RegisterBlackMarket();
+        partial void RegisterSector();
 
         public static bool IsAuthMethod(string method)
         {
