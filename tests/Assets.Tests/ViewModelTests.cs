@@ -80,6 +80,7 @@ namespace Assets.Tests
                 Assert.False(ModalPopup.Last.IsOpened);
                 Assert.True(PlainPopup.Last.IsOpened);
                 Assert.Equal("language", PlainPopup.Last.State);
+                Assert.Equal(PopupType.SelectAvatarPopup, popups.OpenedPopupType);
                 popups.CloseAllPopups();
             });
         }

@@ -127,6 +127,7 @@ namespace Assets.ViewModel.Common.Navigation
 				}
 			}
 
+			OpenedPopupType = null;
 			// Closing a modal replays the queue in order; if one replayed popup is modal, the rest
 			// queue again.
 			if (_modalMode && modalClosed)
@@ -137,7 +138,6 @@ namespace Assets.ViewModel.Common.Navigation
 			// open recreates it from the prefab.
 			if (DisableCache)
 				DestroyClosedPopups ();
-			OpenedPopupType = null;
 			if (popupExist && PopupChanged != null)
 				PopupChanged(pState.Popup);
 		}
