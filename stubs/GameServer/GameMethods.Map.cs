@@ -11,6 +11,7 @@ using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Locations;
 using Assets.Model.Gameplay.Locations.Mines;
 using Assets.Model.Gameplay.Locations.Notes;
+using Assets.Model.Gameplay.Locations.Towers;
 using Assets.Model.Gameplay.Locations.World;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Troops;
@@ -52,7 +53,8 @@ namespace GameServerStub
 
             GameCommand<GetOwnLocationsFromSegmentCmd.Input, GetOwnLocationsFromSegmentCmd.Output>("GetOwnLocations", input => new GetOwnLocationsFromSegmentCmd.Output
             {
-                Locations = Places.LocationNotes.Where(note => input.LocationIds.Contains(note.Id) && note.OccupantUserId == _user.Id).Select(ToLocation).ToList(),
+                Locations = Places.LocationNotes.Where(note => input.LocationIds.Contains(note.Id) && (note.OccupantUserId == _user.Id
+                    || note.IsTower && note.OccupantAllianceId == _user.GameData.AllianceData.AllianceId)).Select(ToLocation).ToList(),
                 UserNotes = new List<UserNote> { new UserNote(_user, 0) }
             });
             GameCommand<CollectMineResourcesCmd.Input, int>("CollectMineResources", CollectMine);
@@ -293,7 +295,7 @@ namespace GameServerStub
         #region Mines and radar
 
         /// <summary>
-        /// A held mine as its holder sees it: the note's data and the user's units in it.
+        /// A held mine or tower as its holder sees it: the note's data and the user's units in it.
         /// </summary>
         private Location ToLocation(LocationNote note)
         {
@@ -320,6 +322,10 @@ namespace GameServerStub
                         CollectedResourceLimit = note.MineInfo.CollectedResourceLimit,
                         CollectionTimeDelayHours = note.MineInfo.CollectionTimeDelayHours,
                         LastCollectionTime = _mineCollections.TryGetValue(note.Id, out collected) ? collected : (DateTime?)null
+                    },
+                    TowerData = note.TowerInfo == null ? null : new LocationTowerData
+                    {
+                        Level = note.TowerInfo.Level, ConsumptionStartTime = note.TowerInfo.ConsumptionStartTime, Resources = new Resources()
                     },
                     WorldData = new LocationWorldData
                     {

@@ -334,9 +334,10 @@ namespace GameServerStub
         /// <summary>
         /// A command on the user's alliance: AllianceRequestDto&lt;TIn&gt; in, AllianceResponseDto
         /// &lt;TOut&gt; out. The client that knew the alliance's revision keeps its own copy of the
-        /// change (both move the revision on); any other gets the whole alliance.
+        /// change (both move the revision on); any other, or any for a change the client makes no
+        /// copy of (full), gets the whole alliance.
         /// </summary>
-        private void AllianceCommand<TIn, TOut>(string method, Func<StandInAlliance, TIn, TOut> edit)
+        private void AllianceCommand<TIn, TOut>(string method, Func<StandInAlliance, TIn, TOut> edit, bool full = false)
         {
             _commands.Add(method, json =>
             {
@@ -350,7 +351,7 @@ namespace GameServerStub
                 alliance.Note.Revision = alliance.Data.Revision;
                 response.RefreshTimeoutMs = RefreshTimeoutMs;
                 response.RefreshUserNoteTimeoutMs = RefreshUserNoteTimeoutMs;
-                if (!inSync)
+                if (!inSync || full)
                 {
                     response.Name = alliance.Note.Name;
                     response.AllianceGameData = alliance.Data;

@@ -83,6 +83,7 @@ namespace GameServerStub
             RegisterSocial();
             RegisterQuests();
             RegisterShop();
+            RegisterAllianceCity();
         }
 
         partial void RegisterAccounts();
@@ -91,6 +92,7 @@ namespace GameServerStub
         partial void RegisterSocial();
         partial void RegisterQuests();
         partial void RegisterShop();
+        partial void RegisterAllianceCity();
 
         public static bool IsAuthMethod(string method)
         {

@@ -266,8 +266,8 @@ namespace Assets.Tests
 
         /// <summary>
         /// J19: the user's alliance shows no emitters yet; another alliance, opened from the
-        /// alliances' rating, is visited, shows none either and refuses a join request from a user
-        /// who is in an alliance.
+        /// alliances' rating, is visited, refuses a join request from a user who is in an alliance
+        /// and shows its two towers, whose notes its visit loaded.
         /// </summary>
         [Fact]
         public void AllianceEmittersAndJoinRefusal()
@@ -297,7 +297,8 @@ namespace Assets.Tests
                 AppViewModel.ErrorAlerts.CloseAllPopups();
                 description.AllianceInfoControl.OnEmittersOpen();
             });
-            _start.WaitFor(() => Form<StormfallAllianceEmittersContext>()?.EnemyNotHasEmitters.Value == true, "the other alliance's emitters");
+            _start.WaitFor(() => Form<StormfallAllianceEmittersContext>()?.ShowList.Value == true
+                && Form<StormfallAllianceEmittersContext>().Emitters.Count == 2, "the other alliance's emitters");
             _start.CloseAll();
         }
 

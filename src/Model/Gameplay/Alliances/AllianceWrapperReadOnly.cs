@@ -129,6 +129,7 @@ namespace Assets.Model.Gameplay.Alliances
         /// </summary>
         public bool IsActive { get { return UserInAlliance && HasAlliance && !DeletionInProgress; } }
         public DateTime? DeletionTime { get { return Alliance.GameData.DeletionTime; } }
+        public DateTime? CreationTime { get { return Alliance.GameData.CreationTime; } }
         public IEnumerable<UserAllianceRequest> UserAllainceRequests { get { return UserAllianceData.Requests.AsReadOnly();} }
         public IEnumerable<UserAllianceInvitation> UserAllainceInvitations { get { return UserAllianceData.Invitations.AsReadOnly();} }
 

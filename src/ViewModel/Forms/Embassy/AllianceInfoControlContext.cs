@@ -225,6 +225,40 @@ using Assets.ViewModel.Base.Forms.Embassy.Members;
         }
 
         /// <summary>
+        /// Checks run in order and stop at the first failure: an alliance must exist with no city
+        /// and a known creation time (silently ignored otherwise), then be old enough, then have
+        /// enough members.
+        /// </summary>
+        public void OnBuildAllianceCityClick()
+        {
+            using (UserReadContext user = AppModel.ReadUserOrUseCurrent())
+            {
+                if (!user.Alliance.HasAlliance || user.Alliance.City.HasAllianceCity || !user.Alliance.CreationTime.HasValue)
+                {
+                    return;
+                }
+
+                // Fractional days are compared, so an alliance 2.9 days old fails a minimum of 3.
+                if ((AppModel.ServerTime.UtcNow - user.Alliance.CreationTime.Value).TotalDays <
+                    StaticData.Current.AllianceCityData.MinimalAllianceAgeDays)
+                {
+                    AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-embassy-allianceCity-buildAlert",
+                            StaticData.Current.AllianceCityData.MinimalAllianceAgeDays));
+                    return;
+                }
+
+                if (user.Alliance.Membership.Members.Count < StaticData.Current.AllianceCityData.MemberRequiredCount)
+                {
+                    AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-embassy-allianceCity-memberDeficiency",
+                            StaticData.Current.AllianceCityData.MemberRequiredCount));
+                    return;
+                }
+            }
+            // Runs after the read context is disposed, only when every check passed.
+            AppViewModel.MainScene.OpenMap(Controls.MainScene.Map.GlobalMapContext.AllianceCityStates.Build);
+        }
+
+        /// <summary>
         /// Sorts by descending level; Math.Sign keeps only the direction, and equal levels compare
         /// as zero, so their order is not fixed.
         /// </summary>

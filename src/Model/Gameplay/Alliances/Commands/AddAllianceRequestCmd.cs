@@ -34,6 +34,8 @@ namespace Assets.Model.Gameplay.Alliances.Commands
                     // Rank is set locally to Recruit so the state is consistent before the refresh
                     // returns the real data.
                     user.Alliance.UserRankId = AllianceMemberRankId.Recruit;
+                    // So is the join date the membership-age rules read (the reply's member holds it).
+                    user.Alliance.UserJoinDate = result.AllianceMember.JoinDate;
                     // Starts a load of the new alliance, subject to the 30-second throttle and the
                     // single-request guard.
                     user.Alliance.RefreshAlliance();

@@ -46,6 +46,9 @@ namespace Assets.Model.Network.GameServer.Managers
 
                 // Notes are reloaded after the full refresh so they match the new data.
                 context.Alliance.LoadNotes();
+                // The city held is asked for again with its revision (no notice of the city's
+                // changes reaches this version): it comes back only when its revision moved.
+                context.Alliance.City.LoadCity();
 
                 UpdateMembersTroopsStats(context, dto);
                 UpdateTowersTroopsStats(context, dto);

@@ -110,6 +110,7 @@ namespace Assets.ViewModel.Controls.MainScene.Map
             // matters for the current mode.
             CurrentRect.OnChange += RefreshMap;
             CurrentTowersRect.OnChange += RefreshMap;
+            AllianceCityState.OnChange += RefreshMap;
             CurrentPosition.OnChange += OnChangeCurrentPosition;
             CurrentTowersPosition.OnChange += OnChangeCurrentPosition;
         }
@@ -301,6 +302,9 @@ namespace Assets.ViewModel.Controls.MainScene.Map
             Locations.Set(c.Dto.LocationNotes == null ? null : c.Dto.LocationNotes.Where(ln => (ln.MapPos != null && ln.IsMine)));
             TowerLocations.Set(c.Dto.LocationNotes == null ? null : c.Dto.LocationNotes.Where(ln => ln.MapPos != null && ln.IsTower));
             AllianceCities.Set(c.Dto.LocationNotes == null ? null : c.Dto.LocationNotes.Where(ln => ln.MapPos != null && ln.IsCity));
+            // While the map places the alliance's city, its places are the free city places shown.
+            AllianceCityPlaces.Set(AllianceCityState.Value == null ? null
+                : AppModel.Map.GetAllianceCityMap(CurrentRect.GetRect()).Select(pos => new GlobalMapAllianceCityPlaceContext.State(pos)));
         }
 
         private void OKTowersHandler(WrapperCmd<MapOutput> c)

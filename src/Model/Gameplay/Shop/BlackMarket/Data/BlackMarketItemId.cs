@@ -274,7 +274,7 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket.Data
 		GemExtractorLvl5To12 = 460,
 
 		SectorTeleport = 910,
-		CityTeleporting = 911,
+		CityTeleporting = 13000, // the item the city teleport popup checks by its number
 		AllianceCityTeleport = 912,
 		Immediate_RegularTeleport = 913,
 		Immediate_RandomTeleport = 914,

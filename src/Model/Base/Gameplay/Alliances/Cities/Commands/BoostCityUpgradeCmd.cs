@@ -67,6 +67,8 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
             {
                 user.Resources.Add(_price.Substract(output));
             }
+            // The finished upgrade is the city's: it comes with the city asked for again.
+            user.Alliance.City.LoadCity();
         }
 
         /// <summary>

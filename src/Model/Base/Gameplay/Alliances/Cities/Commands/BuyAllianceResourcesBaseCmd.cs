@@ -69,6 +69,8 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
         {
             if (output.NotEquals(Price))
                 user.Resources.Add(Price.Substract(output));
+            // The resources bought are the alliance's: its refresh brings them (and its city).
+            user.Alliance.RefreshAlliance();
         }
 
         /// <summary>

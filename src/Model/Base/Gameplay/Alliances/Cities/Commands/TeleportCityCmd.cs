@@ -78,6 +78,14 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
             _removedItem = user.BlackMarket.RemoveActiveItem(BlackMarketItemId.CityTeleporting);
         }
 
+        /// <summary>
+        /// The city's new place comes with the city asked for again.
+        /// </summary>
+        protected override void Edit(UserEditContext user, Input input, Output output)
+        {
+            user.Alliance.City.LoadCity();
+        }
+
         protected override void Undo(UserEditContext user, Input input)
         {
             user.BlackMarket.AddItem(_removedItem);

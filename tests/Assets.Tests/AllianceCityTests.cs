@@ -1,0 +1,256 @@
+#if WEB_IN_BUILD
+using System;
+using System.Linq;
+using Assets.Model;
+using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Common.Localization;
+using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.ViewModel;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Controls.MainScene.Map;
+using Assets.ViewModel.Base.Forms.AllianceCity;
+using Assets.ViewModel.Base.Forms.Emitters;
+using Assets.ViewModel.Controls.MainScene;
+using Assets.ViewModel.Forms.Embassy;
+using Assets.ViewModel.Stormfall.Forms.Embassy;
+using Assets.Views.Base.Popups;
+using Assets.Views.Controls.MainScene.Navigation;
+using Assets.Views.Popups;
+using Xunit;
+using static Assets.Tests.StartFixture;
+
+namespace Assets.Tests
+{
+    /// <summary>
+    /// The alliance's city and towers as a user taps through them, each as a new game's user:
+    /// the leader of a new alliance builds, upgrades, boosts, renames and moves its city; a recruit
+    /// of the stand-in's alliance meets the city's permission checks; a member opens its towers.
+    /// </summary>
+    [Collection("Start")]
+    public class AllianceCityTests
+    {
+        // The stand-in's alliance and its first tower (ServerData.json)
+        private const long Wolves = 1;
+        private const long NorthRelay = 8001;
+
+        private readonly StartFixture _start;
+
+        public AllianceCityTests(StartFixture start)
+        {
+            _start = start;
+        }
+
+        /// <summary>
+        /// The leader of a new alliance: the embassy's create button → a place on the map → its
+        /// popup → yes builds the city there; its upgrade, short of the level's cash, buys the cash
+        /// for gold and starts; the boost finishes it; the rename charges its price; the move with
+        /// the city teleport item puts the city on another place (city, cash, gold, item and note
+        /// on both sides).
+        /// </summary>
+        [Fact]
+        public void LeaderBuildsUpgradesBoostsRenamesAndMovesTheCity()
+        {
+            _start.AsNewUser(() =>
+            {
+                EmbassyContext embassy = null;
+                _start.OnMainThread(() => Menu().OnShowAllianceClick());
+                _start.WaitFor(() => (embassy = Form<EmbassyContext>()) != null, "the embassy");
+                _start.OnMainThread(() =>
+                {
+                    embassy.TabIndex.Set((int)EmbassyContext.Tab.CreateAlliance);
+                    embassy.CreateAlliance.AllianceName.Set("City Builders");
+                    embassy.CreateAlliance.AllianceAbb.Set("CB");
+                    embassy.CreateAlliance.OnCreateAllianceClick();
+                });
+                long allianceId = 0;
+                _start.WaitFor(() => User(u => u.Alliance.HasAlliance && (allianceId = u.Alliance.Id) > 0), "the new alliance");
+                var served = _start.Server.Methods.HeldAlliance(allianceId);
+
+                // Build: the embassy's button opens the map's city places
+                _start.CloseAll();
+                _start.OnMainThread(() => Menu().OnShowAllianceClick());
+                _start.WaitFor(() => Form<EmbassyContext>()?.AllianceInfoTab.AllianceCityInfo.ShowAllianceCityButton.Value == true, "the build button");
+                _start.OnMainThread(() => Form<EmbassyContext>().AllianceInfoTab.OnBuildAllianceCityClick());
+                MapPos built = Place(pos => true);
+                _start.WaitFor(() => Opened<GlobalMapAllianceCityPlacePopup>() != null, "the place's popup");
+                _start.OnMainThread(() => Opened<GlobalMapAllianceCityPlacePopup>().Context.OnClick());
+                _start.WaitFor(() => Opened<Assets.Views.Base.Popups.AlertPopup>() != null, "the build question");
+                _start.OnMainThread(() => Opened<Assets.Views.Base.Popups.AlertPopup>().Context.FirstButtonClickCallback());
+                _start.WaitFor(() => User(u => u.Alliance.City.HasAllianceCity && built.Equals(u.Alliance.City.MapPos)), "the city");
+                Assert.Equal(built, served.City.GameData.MapPos);
+                Assert.Equal(served.City.Id, served.Data.AllianceCityData.AllianceCityId);
+                Assert.Equal(built, _start.OnMainThread(() => AppModel.LocationNotes[served.City.Id].MapPos));
+                _start.CloseAll();
+
+                // Upgrade: the new city has no cash, so the upgrade buys it and starts
+                var city = OpenCity();
+                _start.OnMainThread(city.OnUpgrade);
+                _start.WaitFor(() => Opened<PurchaseAllianceCashPopup>()?.Context.CanUpgrade.Value == true, "the cash to buy");
+                _start.OnMainThread(() => Opened<PurchaseAllianceCashPopup>().Context.OnPurchase());
+                _start.WaitFor(() => Opened<PurchaseConfirmationPopup>() != null, "the purchase confirmation");
+                _start.OnMainThread(() => Opened<PurchaseConfirmationPopup>().Context.OnClick());
+                _start.WaitFor(() => User(u => u.Alliance.City.IsAllianceCityUpgrading), "the upgrade");
+                Assert.True(served.Data.AllianceCityData.AllianceCityUpgrading);
+                Assert.Equal(0, served.Data.AllianceCityData.Resources.Cash);
+                Assert.Equal(0, _start.ReadUser(u => u.Alliance.City.Resources.Cash));
+                AssertGold();
+
+                // Boost: the upgrade ends now for gold
+                _start.OnMainThread(city.OnBoostClick);
+                _start.WaitFor(() => Opened<PurchaseConfirmationPopup>() != null, "the boost's confirmation");
+                _start.OnMainThread(() => Opened<PurchaseConfirmationPopup>().Context.OnClick());
+                _start.WaitFor(() => User(u => u.Alliance.City.Level == 2 && !u.Alliance.City.IsAllianceCityUpgrading), "the boosted level");
+                Assert.Equal(2, served.City.GameData.AllianceCityData.Level);
+                Assert.Equal(2, served.CityNote.CityInfo.Level);
+                AssertGold();
+
+                // Rename
+                _start.OnMainThread(city.OnChangeName);
+                _start.WaitFor(() => Opened<ChangeAllianceCityNamePopup>() != null, "the rename popup");
+                _start.OnMainThread(() =>
+                {
+                    Opened<ChangeAllianceCityNamePopup>().Context.NewName.Set("Builders Keep");
+                    Opened<ChangeAllianceCityNamePopup>().Context.OnRename();
+                });
+                _start.WaitFor(() => User(u => u.Alliance.City.Name) == "Builders Keep" && served.CityNote.Name == "Builders Keep", "the new name");
+                Assert.Equal("Builders Keep", served.City.GameData.Name);
+                AssertGold();
+
+                // Move: the city tab's move → another place → its popup → the teleport popup
+                int items = _start.ReadUser(u => u.BlackMarket.GetItemsCount((int)BlackMarketItemId.CityTeleporting));
+                _start.OnMainThread(city.OnMoveCity);
+                MapPos moved = Place(pos => pos.GetDistance(built) > 10);
+                _start.WaitFor(() => Opened<GlobalMapAllianceCityPlacePopup>() != null, "the place's popup");
+                _start.OnMainThread(() => Opened<GlobalMapAllianceCityPlacePopup>().Context.OnClick());
+                _start.WaitFor(() => Opened<AllianceCityTeleportPopup>() != null, "the teleport popup");
+                _start.OnMainThread(() => Opened<AllianceCityTeleportPopup>().Context.OnMove());
+                _start.WaitFor(() => User(u => moved.Equals(u.Alliance.City.MapPos)), "the moved city");
+                Assert.Equal(moved, served.City.GameData.MapPos);
+                Assert.Equal(moved, served.CityNote.MapPos);
+                Assert.Equal(items - 1, _start.ReadUser(u => u.BlackMarket.GetItemsCount((int)BlackMarketItemId.CityTeleporting)));
+                Assert.Equal(items - 1, _start.Served.BlackMarketData.BlackMarketItems.Count(i => i.Id == BlackMarketItemId.CityTeleporting));
+                Assert.Null(_start.OnMainThread(() => AppViewModel.MainScene.Context.GlobalMap.AllianceCityState.Value));
+            });
+        }
+
+        /// <summary>
+        /// A recruit of the stand-in's alliance in its city: the upgrade offers only the cash (no
+        /// upgrade), and the rename is refused by the program's permission check before anything
+        /// is sent.
+        /// </summary>
+        [Fact]
+        public void RecruitIsRefusedByTheCitysPermissionCheck()
+        {
+            _start.AsNewUser(() =>
+            {
+                _start.JoinOpenAlliance(Wolves);
+                _start.WaitFor(() => User(u => u.Alliance.City.HasAllianceCity), "the alliance's city");
+                var city = OpenCity();
+                _start.OnMainThread(city.OnUpgrade);
+                _start.WaitFor(() => Opened<PurchaseAllianceCashPopup>() != null, "the cash purchase");
+                Assert.False(_start.OnMainThread(() => Opened<PurchaseAllianceCashPopup>().Context.CanUpgrade.Value));
+
+                double gold = _start.Served.Account.Resources.GoldMoney;
+                _start.OnMainThread(() =>
+                {
+                    AppViewModel.Popups.CloseAllPopups();
+                    city.OnChangeName();
+                });
+                _start.WaitFor(() => Opened<ChangeAllianceCityNamePopup>() != null, "the rename popup");
+                _start.OnMainThread(() =>
+                {
+                    Opened<ChangeAllianceCityNamePopup>().Context.NewName.Set("Wolfden");
+                    Opened<ChangeAllianceCityNamePopup>().Context.OnRename();
+                });
+                _start.WaitFor(() => AppViewModel.ErrorAlerts.OpenedPopupType == PopupType.AlertPopup, "the refusal");
+                Assert.Equal("Wolfhold", _start.ReadUser(u => u.Alliance.City.Name));
+                Assert.Equal("Wolfhold", _start.Server.Methods.HeldAlliance(Wolves).City.GameData.Name);
+                Assert.Equal(gold, _start.Served.Account.Resources.GoldMoney);
+                Assert.False(_start.Server.Methods.HeldAlliance(Wolves).Data.AllianceCityData.AllianceCityUpgrading);
+            });
+        }
+
+        /// <summary>
+        /// A member of the stand-in's alliance: the embassy's emitters list shows its towers with
+        /// their tower data; a tower opens its info form with both tabs, and a new member's
+        /// contribution to it is refused by the program's own membership-age rule.
+        /// </summary>
+        [Fact]
+        public void MemberOpensATowerFromTheEmittersList()
+        {
+            _start.AsNewUser(() =>
+            {
+                _start.JoinOpenAlliance(Wolves);
+                EmbassyContext embassy = null;
+                EmittersListItemContext tower = null;
+                _start.OnMainThread(() => Menu().OnShowAllianceClick());
+                _start.WaitFor(() => (embassy = Form<EmbassyContext>()) != null && embassy.TabIndex.Value == (int)EmbassyContext.Tab.AllianceInfo, "the alliance's info");
+                _start.OnMainThread(embassy.AllianceInfoTab.OnEmittersOpen);
+                _start.WaitFor(() => Form<StormfallAllianceEmittersContext>()?.ShowList.Value == true
+                    && (tower = Form<StormfallAllianceEmittersContext>().Emitters.FirstOrDefault(e => e.Title.Value.StartsWith("North relay"))) != null, "the towers");
+                Assert.Equal(2, _start.OnMainThread(() => Form<StormfallAllianceEmittersContext>().Emitters.Count));
+                Assert.Equal(200, tower.AntigenTotal.Value);
+
+                _start.OnMainThread(tower.OnClick);
+                EmitterInfoContext info = null;
+                _start.WaitFor(() => (info = Form<EmitterInfoContext>()) != null && info.TitleText.Value == "North relay", "the tower's form");
+                Assert.False(string.IsNullOrEmpty(info.EmitterInfoTabContext.Level.Value));
+                Assert.False(info.EmitterInfoTabContext.IsMaxLevel.Value);
+                _start.OnMainThread(() => info.Tabs.Index = (int)EmitterInfoContext.Tab.Units);
+                _start.WaitFor(() => info.Tabs.Index == (int)EmitterInfoContext.Tab.Units, "the tower's units");
+
+                var resources = _start.ReadUser(u => u.Resources.Raw.Money);
+                _start.OnMainThread(info.EmitterInfoTabContext.OnSendResources);
+                _start.WaitFor(() => Opened<PurchaseConfirmationPopup>() != null, "the contribution's confirmation");
+                _start.OnMainThread(() => Opened<PurchaseConfirmationPopup>().Context.OnClick());
+                _start.WaitFor(() => AppViewModel.ErrorAlerts.OpenedPopupType == PopupType.AlertPopup, "the refusal");
+                Assert.Equal(resources, _start.ReadUser(u => u.Resources.Raw.Money));
+                Assert.Equal(resources, _start.Served.Account.Resources.Money);
+                // The program's own rule's message (the key is the program's)
+                Assert.Equal(_start.OnMainThread(() => Localizer.Instance.Localize("Location_NotEnougimeInAllianceToContributeResources")),
+                    _start.OnMainThread(() => Opened<Assets.Views.Base.Popups.AlertPopup>().Context.Message.Value));
+                Assert.Contains(NorthRelay, _start.ReadUser(u => u.Locations.CachedLocations.Select(l => l.Id).ToList()));
+            });
+        }
+
+        /// <summary>
+        /// The embassy's city item → the city form's info tab.
+        /// </summary>
+        private AllianceCityInfoTabContext OpenCity()
+        {
+            AllianceCityInfoContext city = null;
+            _start.OnMainThread(() => Menu().OnShowAllianceClick());
+            _start.WaitFor(() => Form<EmbassyContext>()?.AllianceInfoTab.AllianceCityInfo.ShowAllianceCity.Value == true, "the embassy's city");
+            _start.OnMainThread(() => Form<EmbassyContext>().AllianceInfoTab.AllianceCityInfo.OnClick());
+            _start.WaitFor(() => (city = Form<AllianceCityInfoContext>()) != null && city.AllianceCityInfoTabContext.Name.Value != null, "the city form");
+            return city.AllianceCityInfoTabContext;
+        }
+
+        /// <summary>
+        /// Taps a city place the map shows that the condition takes, and returns its position.
+        /// </summary>
+        private MapPos Place(Func<MapPos, bool> take)
+        {
+            GlobalMapAllianceCityPlaceContext place = null;
+            var map = _start.OnMainThread(() => AppViewModel.MainScene.Context.GlobalMap);
+            _start.WaitFor(() => (place = map.AllianceCityPlaces.Contexts.FirstOrDefault(p => take(p.Position.GetPos()))) != null, "the city places");
+            _start.OnMainThread(place.OpenMenu);
+            return place.Position.GetPos();
+        }
+
+        /// <summary>
+        /// The user's gold is the same on both sides.
+        /// </summary>
+        private void AssertGold()
+        {
+            _start.WaitForEdits();
+            Assert.Equal(_start.Served.Account.Resources.GoldMoney, _start.ReadUser(u => u.Resources.Raw.GoldMoney));
+        }
+
+        private static BottomMenuContext Menu()
+        {
+            return Opened<BottomMenuView>().Context;
+        }
+    }
+}
+#endif
