@@ -42,8 +42,8 @@ namespace Assets.Tests
 
         /// <summary>
         /// The leader of a new alliance: the embassy's create button → a place on the map → its
-        /// popup → yes builds the city there; its upgrade, short of the level's cash, buys the cash
-        /// for gold and starts; the boost finishes it; the rename charges its price; the move with
+        /// popup → yes builds the city there; the level's cash it lacks is bought for gold and its
+        /// upgrade takes it; the boost finishes it; the rename charges its price; the move with
         /// the city teleport item puts the city on another place (city, cash, gold, item and note
         /// on both sides).
         /// </summary>
@@ -82,13 +82,18 @@ namespace Assets.Tests
                 Assert.Equal(built, _start.OnMainThread(() => AppModel.LocationNotes[served.City.Id].MapPos));
                 _start.CloseAll();
 
-                // Upgrade: the new city has no cash, so the upgrade buys it and starts
+                // Upgrade: the new city has no cash; the next level's is bought for gold, then the
+                // upgrade takes it
                 var city = OpenCity();
-                _start.OnMainThread(city.OnUpgrade);
-                _start.WaitFor(() => Opened<PurchaseAllianceCashPopup>()?.Context.CanUpgrade.Value == true, "the cash to buy");
+                _start.OnMainThread(city.OnGetMoreCash);
+                _start.WaitFor(() => Opened<PurchaseAllianceCashPopup>() != null, "the cash to buy");
                 _start.OnMainThread(() => Opened<PurchaseAllianceCashPopup>().Context.OnPurchase());
                 _start.WaitFor(() => Opened<PurchaseConfirmationPopup>() != null, "the purchase confirmation");
                 _start.OnMainThread(() => Opened<PurchaseConfirmationPopup>().Context.OnClick());
+                _start.WaitFor(() => User(u => u.Alliance.City.Resources.Cash) == 1000, "the cash bought");
+                Assert.Equal(1000, served.Data.AllianceCityData.Resources.Cash);
+                AssertGold();
+                _start.OnMainThread(city.OnUpgrade);
                 _start.WaitFor(() => User(u => u.Alliance.City.IsAllianceCityUpgrading), "the upgrade");
                 Assert.True(served.Data.AllianceCityData.AllianceCityUpgrading);
                 Assert.Equal(0, served.Data.AllianceCityData.Resources.Cash);
