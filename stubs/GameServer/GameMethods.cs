@@ -87,6 +87,7 @@ namespace GameServerStub
             RegisterDragonAbilities();
             RegisterBlackMarket();
             RegisterSector();
+            RegisterAllianceCity();
         }
 
         partial void RegisterAccounts();
@@ -99,6 +100,7 @@ namespace GameServerStub
         partial void RegisterDragonAbilities();
         partial void RegisterBlackMarket();
         partial void RegisterSector();
+        partial void RegisterAllianceCity();
 
         public static bool IsAuthMethod(string method)
         {
