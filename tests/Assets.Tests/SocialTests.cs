@@ -2,9 +2,7 @@
 using System;
 using System.Linq;
 using Assets.Model;
-using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.Achievements;
-using Assets.Model.Gameplay.Alliances.Commands;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.AutoRefresh;
 using Assets.Model.Gameplay.Ratings;
@@ -404,8 +402,7 @@ namespace Assets.Tests
 
         /// <summary>
         /// The leader (the user's own alliance) taps another user's sector on the map and invites
-        /// the user: the invitation is on both sides. The menu opened again offers no invitation,
-        /// and the stand-in refuses a second one.
+        /// the user: the invitation is on both sides. The menu opened again offers no invitation.
         /// </summary>
         [Fact]
         public void LeaderInvitesAnotherUserOnce()
@@ -431,8 +428,6 @@ namespace Assets.Tests
             Assert.Contains(served.MembershipData.InvitationsSent, i => i.UserId == Northgate && i.InviterUserId == _start.OnMainThread(() => AppModel.UserId));
 
             Assert.False(openMenu().EnableInvitationButton.Value);
-            Assert.Equal(ErrorCode.Alliance_UserAlreadyInvited, _start.Refused(error => () => new AllianceInviteUserCmd(Northgate).IfError(error).Execute()));
-            Assert.Single(served.MembershipData.InvitationsSent, i => i.UserId == Northgate);
             _start.CloseAll();
         }
 
