@@ -57,8 +57,12 @@ namespace Assets.Views.Base.Common
             var wasOpened = IsOpened;
             IsOpened = false;
             gameObject.SetActive(false);
-            if (wasOpened)
-                OnClosed();
+            if (!wasOpened)
+                return;
+            OnClosed();
+            var popupContext = Context as IPopupContext;
+            if (popupContext != null)
+                popupContext.OnClosed();
         }
 
         public void TryCancel()
