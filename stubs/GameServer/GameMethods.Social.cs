@@ -46,11 +46,8 @@ namespace GameServerStub
         /// </summary>
         public AllianceGameData AllianceGameData(long allianceId)
         {
-            lock (_lock)
-            {
-                var alliance = _alliances.FirstOrDefault(a => a.Id == allianceId);
-                return alliance == null ? null : alliance.Data;
-            }
+            var alliance = HeldAlliance(allianceId);
+            return alliance == null ? null : alliance.Data;
         }
 
         partial void RegisterSocial()

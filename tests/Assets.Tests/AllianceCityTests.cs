@@ -10,11 +10,9 @@ using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Forms.AllianceCity;
 using Assets.ViewModel.Base.Forms.Emitters;
-using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Stormfall.Forms.Embassy;
 using Assets.Views.Base.Popups;
-using Assets.Views.Controls.MainScene.Navigation;
 using Assets.Views.Popups;
 using Xunit;
 using static Assets.Tests.StartFixture;
@@ -52,22 +50,10 @@ namespace Assets.Tests
         {
             _start.AsNewUser(() =>
             {
-                EmbassyContext embassy = null;
-                _start.OnMainThread(() => Menu().OnShowAllianceClick());
-                _start.WaitFor(() => (embassy = Form<EmbassyContext>()) != null, "the embassy");
-                _start.OnMainThread(() =>
-                {
-                    embassy.TabIndex.Set((int)EmbassyContext.Tab.CreateAlliance);
-                    embassy.CreateAlliance.AllianceName.Set("City Builders");
-                    embassy.CreateAlliance.AllianceAbb.Set("CB");
-                    embassy.CreateAlliance.OnCreateAllianceClick();
-                });
-                long allianceId = 0;
-                _start.WaitFor(() => User(u => u.Alliance.HasAlliance && (allianceId = u.Alliance.Id) > 0), "the new alliance");
+                long allianceId = _start.EnsureAlliance("City Builders");
                 var served = _start.Server.Methods.HeldAlliance(allianceId);
 
                 // Build: the embassy's button opens the map's city places
-                _start.CloseAll();
                 _start.OnMainThread(() => Menu().OnShowAllianceClick());
                 _start.WaitFor(() => Form<EmbassyContext>()?.AllianceInfoTab.AllianceCityInfo.ShowAllianceCityButton.Value == true, "the build button");
                 _start.OnMainThread(() => Form<EmbassyContext>().AllianceInfoTab.OnBuildAllianceCityClick());
@@ -250,11 +236,6 @@ namespace Assets.Tests
         {
             _start.WaitForEdits();
             Assert.Equal(_start.Served.Account.Resources.GoldMoney, _start.ReadUser(u => u.Resources.Raw.GoldMoney));
-        }
-
-        private static BottomMenuContext Menu()
-        {
-            return Opened<BottomMenuView>().Context;
         }
     }
 }

@@ -212,7 +212,7 @@ namespace Assets.Tests
         [Fact]
         public void AllianceMembersSettingsRankAndBroadcast()
         {
-            long allianceId = EnsureAlliance();
+            long allianceId = _start.EnsureAlliance();
             var served = _start.Server.Methods.AllianceGameData(allianceId);
 
             EmbassyContext embassy = null;
@@ -277,7 +277,7 @@ namespace Assets.Tests
         [Fact]
         public void AllianceEmittersAndJoinRefusal()
         {
-            EnsureAlliance();
+            _start.EnsureAlliance();
             EmbassyContext embassy = null;
             _start.OnMainThread(() => Menu().OnShowAllianceClick());
             _start.WaitFor(() => (embassy = Form<EmbassyContext>()) != null && embassy.TabIndex.Value == (int)EmbassyContext.Tab.AllianceInfo, "the alliance's info");
@@ -361,7 +361,7 @@ namespace Assets.Tests
         {
             _start.AsNewUser(() =>
             {
-                var served = _start.Server.Methods.AllianceGameData(EnsureAlliance("Extended " + DateTime.UtcNow.Ticks % 100000));
+                var served = _start.Server.Methods.AllianceGameData(_start.EnsureAlliance("Extended " + DateTime.UtcNow.Ticks % 100000));
                 double gold = _start.Served.Account.Resources.GoldMoney;
                 var settings = OpenSettings();
                 Action buy = () =>
@@ -407,7 +407,7 @@ namespace Assets.Tests
         [Fact]
         public void LeaderInvitesAnotherUserOnce()
         {
-            var served = _start.Server.Methods.AllianceGameData(EnsureAlliance());
+            var served = _start.Server.Methods.AllianceGameData(_start.EnsureAlliance());
             Func<GlobalMapSectorMenuContext> openMenu = () =>
             {
                 var map = _start.OnMainThread(() =>
@@ -499,31 +499,6 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// The user's alliance: when the user is in none, one is created (named so) from the
-        /// embassy's tab, as the user would, and the alliance's data is loaded. Returns its id.
-        /// </summary>
-        private long EnsureAlliance(string name = "Social Test")
-        {
-            if (!_start.ReadUser(u => u.Alliance.UserInAlliance))
-            {
-                EmbassyContext embassy = null;
-                _start.OnMainThread(() => Menu().OnShowAllianceClick());
-                _start.WaitFor(() => (embassy = Form<EmbassyContext>()) != null, "the embassy");
-                _start.OnMainThread(() =>
-                {
-                    embassy.TabIndex.Set((int)EmbassyContext.Tab.CreateAlliance);
-                    embassy.CreateAlliance.AllianceName.Set(name);
-                    embassy.CreateAlliance.AllianceAbb.Set("ST");
-                    embassy.CreateAlliance.OnCreateAllianceClick();
-                });
-            }
-            long id = 0;
-            _start.WaitFor(() => User(u => u.Alliance.HasAlliance && (id = u.Alliance.Id) > 0), "the user's alliance");
-            _start.CloseAll();
-            return id;
-        }
-
-        /// <summary>
         /// Bottom menu → the leader's embassy → its settings.
         /// </summary>
         private AllianceSettingsContext OpenSettings()
@@ -537,21 +512,13 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// The main scene's bottom menu, as its buttons call it.
-        /// </summary>
-        private static BottomMenuContext Menu()
-        {
-            return Opened<Assets.Views.Controls.MainScene.Navigation.BottomMenuView>().Context;
-        }
-
-        /// <summary>
         /// J21: in the chat a message of spaces is not sent; a message in the global and one in the
         /// alliance tab reach the stand-in's rooms and come back with the rooms' next load.
         /// </summary>
         [Fact]
         public void GlobalAndAllianceChat()
         {
-            EnsureAlliance();
+            _start.EnsureAlliance();
             ChatContext chat = null;
             _start.OnMainThread(() => Menu().OnShowChatClick());
             _start.WaitFor(() => (chat = Form<ChatContext>()) != null && chat.IsAllianceChatExist.Value, "the chat");

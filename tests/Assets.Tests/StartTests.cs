@@ -20,6 +20,7 @@ using Assets.Serialization.Json2;
 using Assets.Model.Network.GameServer;
 using Assets.ViewModel.Common.Contextes.Core;
 using Assets.ViewModel.Common.Navigation;
+using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Forms.AllianceDescription;
 using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Forms.Ratings;
@@ -224,7 +225,7 @@ namespace Assets.Tests
         public void JoinOpenAlliance(long allianceId)
         {
             RatingItemContext open = null;
-            OnMainThread(() => Opened<BottomMenuView>().Context.OnShowAllianceClick());
+            OnMainThread(() => Menu().OnShowAllianceClick());
             WaitFor(() => (open = Form<EmbassyContext>()?.Alliances.AlliancesSubTabs.EnterImmediatelyTab.Alliances
                 .FirstOrDefault(r => r.AllianceNote.AllianceId == allianceId)) != null, "the alliances to join");
             OnMainThread(open.OnClick);
@@ -232,6 +233,39 @@ namespace Assets.Tests
             OnMainThread(() => Form<AllianceDescriptionContex>().OnSendRequest());
             WaitFor(() => User(u => u.Alliance.HasAlliance && u.Alliance.Id == allianceId), "the user in the alliance");
             CloseAll();
+        }
+
+        /// <summary>
+        /// The user's alliance: when the user is in none, one is created (named so) from the
+        /// embassy's tab, as the user would, and the alliance's data is loaded. Returns its id.
+        /// </summary>
+        public long EnsureAlliance(string name = "Social Test")
+        {
+            if (!ReadUser(u => u.Alliance.UserInAlliance))
+            {
+                EmbassyContext embassy = null;
+                OnMainThread(() => Menu().OnShowAllianceClick());
+                WaitFor(() => (embassy = Form<EmbassyContext>()) != null, "the embassy");
+                OnMainThread(() =>
+                {
+                    embassy.TabIndex.Set((int)EmbassyContext.Tab.CreateAlliance);
+                    embassy.CreateAlliance.AllianceName.Set(name);
+                    embassy.CreateAlliance.AllianceAbb.Set("ST");
+                    embassy.CreateAlliance.OnCreateAllianceClick();
+                });
+            }
+            long id = 0;
+            WaitFor(() => User(u => u.Alliance.HasAlliance && (id = u.Alliance.Id) > 0), "the user's alliance");
+            CloseAll();
+            return id;
+        }
+
+        /// <summary>
+        /// The main scene's bottom menu, as its buttons call it.
+        /// </summary>
+        public static BottomMenuContext Menu()
+        {
+            return Opened<BottomMenuView>().Context;
         }
 
         private void Restart(Func<LoginParams> login)

@@ -60,8 +60,8 @@ namespace Assets.ViewModel.Controls.MainScene
             if (!VipWrapper.VipFeatureEnabled(user)) return;
 
             // The popup (opened by MainSceneVipContext with the level's info) is due either when
-            // the level changed or once after a sign-in level-up. The
-            // flag stops the sign-in case from opening it again on every refresh.
+            // the level changed or once after a sign-in level-up. The flag stops the sign-in case
+            // from opening it again on every refresh.
             if (VipLevel.Set(user.Vip.VipLevel) || user.Vip.LevelUpOnSignIn && !_openedVipLevelPopupAfterSignIn)
             {
                 var wizardInitialized = AppViewModel.MainScene.Context.Wizard.Initialized;
