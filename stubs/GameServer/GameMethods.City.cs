@@ -110,30 +110,16 @@ namespace GameServerStub
                 foreach (var ability in user.DragonData.Abilities)
                     FinishIfDue(ability.ConstructionInfo, now);
 
-            var orders = user.TroopsData.TroopsFactory.Orders;
-            foreach (var order in orders.Where(o => o.ConstructionInfo.ConstructionFinishTime <= now).ToList())
+            foreach (var order in user.TroopsData.TroopsFactory.Orders.Where(o => o.ConstructionInfo.ConstructionFinishTime <= now).ToList())
             {
-                var unitSeconds = ObjectType(order.TypeId).SaleableInfo.GetLevelInfo(1).ConstructionSeconds;
+                var unitSeconds = UnitSeconds(order);
                 var finish = order.ConstructionInfo.ConstructionFinishTime.Value;
-                var troops = user.TroopsData.Troops.CountByType;
-                for (; order.PendingCount > 0 && finish <= now; finish = finish.AddSeconds(unitSeconds))
-                {
-                    order.PendingCount--;
-                    troops[order.TypeId] = (troops.TryGetValue(order.TypeId, out var count) ? count : 0) + 1;
-                }
+                long built = 0;
+                for (; built < order.PendingCount && finish <= now; finish = finish.AddSeconds(unitSeconds))
+                    built++;
                 order.ConstructionInfo.ConstructionStartTime = finish.AddSeconds(-unitSeconds);
                 order.ConstructionInfo.ConstructionFinishTime = finish;
-                if (order.PendingCount > 0)
-                    continue;
-                orders.Remove(order);
-                var group = ObjectType(order.TypeId).TroopsInfo.GroupId;
-                var next = orders.FirstOrDefault(o => ObjectType(o.TypeId).TroopsInfo.GroupId == group);
-                if (next != null)
-                {
-                    next.ConstructionInfo.ConstructionStartTime = order.ConstructionInfo.ConstructionStartTime;
-                    next.ConstructionInfo.ConstructionFinishTime = order.ConstructionInfo.ConstructionStartTime.Value
-                        .AddSeconds(ObjectType(next.TypeId).SaleableInfo.GetLevelInfo(1).ConstructionSeconds);
-                }
+                Trained(user, order, built, order.ConstructionInfo.ConstructionStartTime.Value);
             }
 
             var conversion = user.ResourcesConversionData;
@@ -143,6 +129,36 @@ namespace GameServerStub
                 conversion.CurrentJob = null;
             }
             ArriveHome(user);
+        }
+
+        /// <summary>
+        /// Units of an order trained join the troops; a finished order leaves the queue, and its
+        /// group's next order starts at the time given.
+        /// </summary>
+        private void Trained(UserGameData user, TroopsOrder order, long count, DateTime next)
+        {
+            var troops = user.TroopsData.Troops.CountByType;
+            troops[order.TypeId] = (troops.TryGetValue(order.TypeId, out var had) ? had : 0) + count;
+            order.PendingCount -= count;
+            if (order.PendingCount > 0)
+                return;
+            user.TroopsData.TroopsFactory.Orders.Remove(order);
+            var following = GroupOrders(user, ObjectType(order.TypeId).TroopsInfo.GroupId).FirstOrDefault();
+            if (following != null)
+            {
+                following.ConstructionInfo.ConstructionStartTime = next;
+                following.ConstructionInfo.ConstructionFinishTime = next.AddSeconds(UnitSeconds(following));
+            }
+        }
+
+        private List<TroopsOrder> GroupOrders(UserGameData user, TroopsGroupId group)
+        {
+            return user.TroopsData.TroopsFactory.Orders.Where(o => ObjectType(o.TypeId).TroopsInfo.GroupId == group).ToList();
+        }
+
+        private double UnitSeconds(TroopsOrder order)
+        {
+            return ObjectType(order.TypeId).SaleableInfo.GetLevelInfo(1).ConstructionSeconds;
         }
 
         /// <summary>
@@ -313,54 +329,117 @@ namespace GameServerStub
         }
 
         /// <summary>
-        /// A building's or technology's construction: an owned item moves it earlier by its seconds,
-        /// the price the client offers (when the user can pay it) finishes it now.
+        /// A building's, technology's, skill's or dragon ability's construction, a troops order or
+        /// a troops group's whole queue: an owned item moves it earlier by its seconds, the price
+        /// the client offers (when the user can pay it) finishes it now.
         /// </summary>
         private BuyBoostCmd.Output BuyBoost(UserGameData user, BuyBoostCmd.Input input)
         {
             if (input.ObjectId == null)
                 throw new ServerFault(ErrorCode.Boost_ObjectIdNotSet, "No object to boost");
 
-            SceneObject so;
+            long id = input.ObjectId.Value;
+            List<TroopsOrder> orders = null;
+            ConstructionObjInfo info;
             switch (input.TypeId)
             {
                 case BoostTypeId.InstantBuilding:
-                    so = Building(user, input.ObjectId.Value);
+                    info = Building(user, id).ConstructionInfo;
                     break;
                 case BoostTypeId.InstantTechnology:
-                    so = user.TechnologyCenter.ReasearchedTechnologies.Find(t => t.TypeId == input.ObjectId.Value);
+                    info = user.TechnologyCenter.ReasearchedTechnologies.Find(t => t.TypeId == id)?.ConstructionInfo;
+                    break;
+                case BoostTypeId.InstantSkill:
+                    info = user.SkillData.Skills.Find(s => s.TypeId == id)?.ConstructionInfo;
+                    break;
+                case BoostTypeId.InstantDragonAbility:
+                    info = Dragon(user).Abilities.Find(a => a.TypeId == id)?.ConstructionInfo;
+                    break;
+                case BoostTypeId.InstantTroopsOrder:
+                case BoostTypeId.InstantTroopsQueue:
+                    orders = input.TypeId == BoostTypeId.InstantTroopsQueue
+                        ? GroupOrders(user, (TroopsGroupId)id)
+                        : user.TroopsData.TroopsFactory.Orders.Where(o => o.Id == id).ToList();
+                    info = orders.Count == 0 ? null : orders[0].ConstructionInfo;
                     break;
                 default:
                     throw new ServerFault(ErrorCode.Boost_BoostNotFound, "No boost " + input.TypeId + " here");
             }
-            if (so == null || so.ConstructionInfo.ConstructionFinishTime == null)
+            if (info == null || info.ConstructionFinishTime == null)
                 throw new ServerFault(ErrorCode.Boost_ObjectNotFoundOrNotConstructing, "Not constructing");
 
             var now = Now();
-            var info = so.ConstructionInfo;
+            var price = new Resources();
+            // The item's seconds; none (a price) finishes now
+            double? seconds = null;
             if (input.BlackMarketItemId != null)
             {
                 var item = _data.Static.BlackMarketData.GetType(input.BlackMarketItemId.Value);
                 if (item == null || item.BoostData == null)
                     throw new ServerFault(ErrorCode.Boost_BoostNotFound, "No boost item " + input.BlackMarketItemId);
                 SpendItem(user, (BlackMarketItemId)item.Id, false);
-                var finish = info.ConstructionFinishTime.Value.AddSeconds(-item.BoostData.TimeSeconds);
-                if (finish > now)
-                {
-                    info.ConstructionStartTime = info.ConstructionStartTime.Value.AddSeconds(-item.BoostData.TimeSeconds);
-                    info.ConstructionFinishTime = finish;
-                }
-                else
-                {
-                    info.ConstructionFinishTime = now;
-                }
-                return new BuyBoostCmd.Output { Price = new Resources() };
+                seconds = item.BoostData.TimeSeconds;
+            }
+            else
+            {
+                price = input.Price ?? price;
+                Pay(user, price);
             }
 
-            var price = input.Price ?? new Resources();
-            Pay(user, price);
-            info.ConstructionFinishTime = now;
+            if (orders != null)
+            {
+                // The queue's orders in turn, while the item's seconds outlast each
+                foreach (var order in orders)
+                {
+                    seconds = BoostOrder(user, order, seconds, now);
+                    if (seconds == 0)
+                        break;
+                }
+            }
+            else if (seconds != null && info.ConstructionFinishTime.Value.AddSeconds(-seconds.Value) > now)
+            {
+                info.ConstructionStartTime = info.ConstructionStartTime.Value.AddSeconds(-seconds.Value);
+                info.ConstructionFinishTime = info.ConstructionFinishTime.Value.AddSeconds(-seconds.Value);
+            }
+            else
+            {
+                info.ConstructionFinishTime = now;
+            }
             return new BuyBoostCmd.Output { Price = price };
+        }
+
+        /// <summary>
+        /// A troops order's boost, as the program's normalization spends it: a price trains all its
+        /// units now; an item's seconds finish the current unit and each whole unit after it that
+        /// they outlast, and the rest moves the next unit earlier. Gives the seconds left once the
+        /// order is done (none for a price), 0 while it still trains.
+        /// </summary>
+        private double? BoostOrder(UserGameData user, TroopsOrder order, double? seconds, DateTime now)
+        {
+            var info = order.ConstructionInfo;
+            long built = order.PendingCount;
+            if (seconds != null)
+            {
+                var unit = UnitSeconds(order);
+                var left = seconds.Value - (info.ConstructionFinishTime.Value - now).TotalSeconds;
+                if (left < 0)
+                {
+                    info.ConstructionStartTime = info.ConstructionStartTime.Value.AddSeconds(-seconds.Value);
+                    info.ConstructionFinishTime = info.ConstructionFinishTime.Value.AddSeconds(-seconds.Value);
+                    return 0;
+                }
+                for (built = 1; left > unit && built < order.PendingCount; built++)
+                    left -= unit;
+                seconds = left;
+                if (built < order.PendingCount)
+                {
+                    info.ConstructionStartTime = now.AddSeconds(-left);
+                    info.ConstructionFinishTime = now.AddSeconds(unit - left);
+                    seconds = 0;
+                }
+            }
+            Trained(user, order, built, now);
+            return seconds;
         }
 
         /// <summary>

@@ -28,6 +28,7 @@ using Assets.ViewModel.Forms.UnitInfo;
 using Assets.ViewModel.Forms.UnitShop;
 using Assets.Model.Gameplay.Troops;
 using Assets.ViewModel.Base.Forms.Boost;
+using Assets.ViewModel.Base.Forms.UnitShop;
 using Assets.ViewModel.Popups;
 using Assets.Views.Common;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
@@ -299,6 +300,105 @@ namespace Assets.Tests
         }
 
         /// <summary>
+        /// Bottom menu → unit shop → infantry: the count is trained from the unit's form (the city
+        /// earns no credits an hour: the upkeep warning asks, the user goes on); the shop opens
+        /// again on its queue tab, whose infantry queue is given once it shows the order.
+        /// </summary>
+        private UnitShopQueueItemContext TrainInfantry(int count)
+        {
+            _start.OnMainThread(() => Menu().OnShowUnitShopClick());
+            var shop = _start.Form<UnitShopContext>(FormType.UnitShopForm);
+            _start.WaitFor(() => shop.Infantry.Collection.Any(i => i.Type.Value.Id == 1), "the infantry in the shop");
+            _start.OnMainThread(() => shop.Infantry.Collection.First(i => i.Type.Value.Id == 1).OnOpenCallback());
+            var unit = _start.Form<UnitInfoContext>(FormType.UnitInfoForm);
+            _start.OnMainThread(() => unit.DefaultContext.InputSelectorValue.Set(count));
+            _start.OnMainThread(unit.DefaultContext.StartTrainingUnits);
+            _start.OnMainThread(Popup<ConsumptionPerHourExceedPopupContext>().OnOkClick);
+            shop = _start.Form<UnitShopContext>(FormType.UnitShopForm);
+            _start.WaitForEdits();
+            _start.WaitFor(() => shop.Queue.InfantryQueue.IsActive.Value, "the order in the queue");
+            return shop.Queue.InfantryQueue;
+        }
+
+        /// <summary>
+        /// The boost form's first owned item used, or its price paid (the purchase confirmation
+        /// asks first).
+        /// </summary>
+        private void Boost(bool item)
+        {
+            var boost = _start.Form<BoostContext>(FormType.BoostForm);
+            _start.WaitFor(() => boost.Boosts.Count > 0, "the owned boost items");
+            _start.OnMainThread(item ? boost.Boosts.First().OnUseItem : boost.OnBoost);
+            if (!item)
+                _start.OnMainThread(Popup<PurchaseConfirmationContext>().OnClick);
+            _start.WaitForEdits();
+        }
+
+        /// <summary>
+        /// A new user's troops (the order named by the server's id on both sides): an order and a
+        /// queue of two are each finished once with the owned five-minute item and once for gold
+        /// from the queue tab's boost form; the obelisk's skill being learned takes the last item,
+        /// and the next, with no item left, is bought for gold at once. Units, levels and gold
+        /// agree on both sides.
+        /// </summary>
+        [Fact]
+        public void TroopsOrderQueueAndSkillBoostedWithAnItemAndWithGold()
+        {
+            _start.AsNewUser(() =>
+            {
+                var served = _start.Served;
+                var troops = _start.ReadUser(Infantry);
+                var gold = _start.ReadUser(u => u.Resources.Raw.GoldMoney);
+                foreach (var queue in new[] { false, true })
+                    foreach (var item in new[] { true, false })
+                    {
+                        var infantry = TrainInfantry(3);
+                        Assert.Equal(served.TroopsData.TroopsFactory.Orders.Single().Id, _start.ReadUser(u => u.Troops.Factory.Orders.Single().Id));
+                        if (queue)
+                            TrainInfantry(3);
+                        var firstUnit = served.TroopsData.TroopsFactory.Orders[0].ConstructionInfo.ConstructionFinishTime.Value;
+                        _start.OnMainThread(queue ? (Action)infantry.OnBoostAllClick : infantry.OnBoostClick);
+                        Boost(item);
+                        troops += queue ? 6 : 3;
+                        _start.WaitFor(() => User(Infantry) == troops && !User(u => u.Troops.Factory.Orders.Any()), "the units trained");
+                        // An item's time counts from its use, not from the current unit's end.
+                        Assert.True(DateTime.UtcNow < firstUnit, "trained before the first unit's time");
+                        Assert.Empty(served.TroopsData.TroopsFactory.Orders);
+                        Assert.Equal(troops, served.TroopsData.Troops.CountByType[1]);
+                        _start.CloseAll();
+                    }
+
+                var skills = served.SkillData;
+                foreach (var second in new[] { true, false })
+                {
+                    // The boost closes the forms: the obelisk is opened again.
+                    OpenFromSector(144);
+                    var obelisk = _start.Form<ObeliskContext>(FormType.ObeliskForm);
+                    _start.WaitFor(() => obelisk.SkillTreeRows.Count > 0, "the skill tree");
+                    var skill = second ? obelisk.SkillTreeRows[0].Second : obelisk.SkillTreeRows[0].First;
+                    var level = skills.Skills.Find(k => k.TypeId == skill.Type.Id)?.ConstructionInfo.Level ?? 0;
+                    _start.OnMainThread(skill.OnOpenCallback);
+                    // The skill popup's context is internal: its button's binding calls OnClick by name.
+                    var skillInfo = Popup<IContext>(c => c.GetType().Name == "SkillInfoPopupContext");
+                    _start.OnMainThread(() => skillInfo.GetType().GetMethod("OnClick").Invoke(skillInfo, null));
+                    _start.WaitFor(() => skill.IsInProgress.Value, "the skill being learned");
+                    _start.OnMainThread(skill.OnBoostClick);
+                    if (second)
+                        Boost(true);
+                    else
+                        _start.OnMainThread(Popup<PurchaseConfirmationContext>().OnClick);
+                    _start.WaitFor(() => User(u => u.Skills[skill.Type.Id]?.ConstructionInfo.Level) == level + 1, "the skill learned");
+                    Refresh();
+                    _start.WaitFor(() => skills.Skills.Find(k => k.TypeId == skill.Type.Id).ConstructionInfo.Level == level + 1, "the skill learned on the server");
+                }
+                Assert.Equal(0, _start.ReadUser(u => u.BlackMarket.GetItemsCount(302)));
+                // The least price, a gold each
+                Assert.Equal(gold - 3, _start.ReadUser(u => u.Resources.Raw.GoldMoney), 3);
+                Assert.Equal(gold - 3, served.Account.Resources.GoldMoney, 3);
+            });
+        }
+
+        /// <summary>
         /// Two infantry trained from the unit shop show in the own troops' info; the sector's bunker
         /// clicker opens the bunker on its troops; the hospital opens on its building, sends nothing
         /// while no loss is selected, and brings back the free losses and, for gold, some of the
@@ -308,15 +408,7 @@ namespace Assets.Tests
         public void TroopsTrainedShownAndHealedInTheHospital()
         {
             var troops = _start.ReadUser(Infantry);
-            _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.UnitShopForm, new UnitShopContext.State()));
-            var shop = _start.Form<UnitShopContext>(FormType.UnitShopForm);
-            _start.WaitFor(() => shop.Infantry.Collection.Any(i => i.Type.Value.Id == 1), "the infantry in the shop");
-            _start.OnMainThread(() => shop.Infantry.Collection.First(i => i.Type.Value.Id == 1).OnOpenCallback());
-            var unit = _start.Form<UnitInfoContext>(FormType.UnitInfoForm);
-            _start.OnMainThread(() => unit.DefaultContext.InputSelectorValue.Set(2));
-            _start.OnMainThread(unit.DefaultContext.StartTrainingUnits);
-            // The city earns no credits an hour: the upkeep warning asks, the user goes on.
-            _start.OnMainThread(Popup<ConsumptionPerHourExceedPopupContext>().OnOkClick);
+            TrainInfantry(2);
             _start.WaitFor(() => User(Infantry) == troops + 2, "two infantry trained");
             Assert.Single(_start.Served.TroopsData.TroopsFactory.Orders, o => o.TypeId == 1 && o.TotalCount == 2);
 

@@ -3,10 +3,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Common.Errors;
+using Assets.Model.Gameplay.AutoRefresh;
 using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Base.Forms.Dragon;
 using Assets.ViewModel.Stormfall.Forms.Dragon;
 using Assets.Views.Base.Popups;
+using Assets.Views.Popups;
 using Assets.Views.Stormfall.Forms;
 using Xunit;
 using AppViewModel = Assets.ViewModel.AppViewModel;
@@ -51,6 +54,59 @@ namespace Assets.Tests
         }
 
         /// <summary>
+        /// The lair's abilities tree once it lists the data's two abilities: the one at the index
+        /// tapped, its info form given.
+        /// </summary>
+        private DragonAbilityInfoContext OpenAbility(int index, Action<List<DragonAbilitiesTreeItemContext>> check = null)
+        {
+            var form = Lair();
+            DragonAbilitiesTreeContext tree = null;
+            _start.OnMainThread(() =>
+            {
+                form.Tabs.SelectTab((int)DragonInfoContext.Tab.AbilitiesTree);
+                tree = (DragonAbilitiesTreeContext)form.Tabs[(int)DragonInfoContext.Tab.AbilitiesTree];
+            });
+            Func<List<DragonAbilitiesTreeItemContext>> cells = () => tree.AbilitiesTreeRows.SelectMany(row => row).Where(c => c.Type != null).ToList();
+            _start.WaitFor(() => cells().Count == 2, "the abilities tree");
+            _start.OnMainThread(() =>
+            {
+                check?.Invoke(cells());
+                cells()[index].OnOpenCallback();
+            });
+            return _start.Form<DragonAbilityInfoContext>(FormType.DragonAbilityInfoForm);
+        }
+
+        /// <summary>
+        /// A new user's lair: the first ability's next level, researched for jade, runs past the
+        /// free minutes; its boost (the boost form, as the user holds boost items) is paid in gold
+        /// and the level is reached on both sides, with the same gold left.
+        /// </summary>
+        [Fact]
+        public void AbilityResearchIsBoostedWithGold()
+        {
+            _start.AsNewUser(() =>
+            {
+                var info = OpenAbility(0);
+                var served = _start.Served;
+                var gold = served.Account.Resources.GoldMoney;
+                _start.OnMainThread(info.OnBuyClick);
+                _start.WaitFor(() => served.DragonData.Abilities.Single(a => a.TypeId == 1).ConstructionInfo.ConstructionFinishTime != null, "the research on the server");
+                _start.WaitFor(() => info.BoostCost.Value > 0, "the boost's price");
+                var price = info.BoostCost.Value;
+                _start.OnMainThread(info.OnBoostClick);
+                var boost = _start.Form<BoostContext>(FormType.BoostForm);
+                _start.OnMainThread(boost.OnBoost);
+                _start.WaitFor(() => Opened<PurchaseConfirmationPopup>() != null, "the purchase confirmation");
+                _start.OnMainThread(() => Opened<PurchaseConfirmationPopup>().Context.OnClick());
+                _start.WaitFor(() => User(u => u.Dragon.GetAbility(1).ConstructionInfo.Level) == 2, "the research done");
+                _start.OnMainThread(() => new AutoRefreshCmd().Execute());
+                _start.WaitFor(() => served.DragonData.Abilities.Single(a => a.TypeId == 1).ConstructionInfo.Level == 2, "the research done on the server");
+                Assert.Equal(gold - price, served.Account.Resources.GoldMoney, 3);
+                Assert.Equal(gold - price, _start.ReadUser(u => u.Resources.Raw.GoldMoney), 3);
+            });
+        }
+
+        /// <summary>
         /// A new user's lair: the tree lists the data's two abilities; the second is researched for
         /// its jade and reaches level 1; both are selected and activated: the jade is paid, the
         /// levels, today's count and the finish are kept, and the instant bonuses (money, troops)
@@ -61,27 +117,13 @@ namespace Assets.Tests
         {
             _start.AsNewUser(() =>
             {
-                var form = Lair();
-                DragonAbilitiesTreeContext tree = null;
-                _start.OnMainThread(() =>
-                {
-                    form.Tabs.SelectTab((int)DragonInfoContext.Tab.AbilitiesTree);
-                    tree = (DragonAbilitiesTreeContext)form.Tabs[(int)DragonInfoContext.Tab.AbilitiesTree];
-                });
-                Func<List<DragonAbilitiesTreeItemContext>> cells = () => tree.AbilitiesTreeRows.SelectMany(row => row).Where(c => c.Type != null).ToList();
-                _start.WaitFor(() => cells().Count == 2, "the abilities tree");
-                _start.OnMainThread(() =>
-                {
-                    Assert.Equal(new[] { "Fire breath", "Call of the flock" }, cells().Select(c => c.Name.Value));
-                    cells()[1].OnOpenCallback();
-                });
-                var info = _start.Form<DragonAbilityInfoContext>(FormType.DragonAbilityInfoForm);
+                var info = OpenAbility(1, cells => Assert.Equal(new[] { "Fire breath", "Call of the flock" }, cells.Select(c => c.Name.Value)));
                 _start.OnMainThread(info.OnBuyClick);
                 var served = _start.Served;
                 _start.WaitFor(() => User(u => u.Dragon.GetAbility(2)?.ConstructionInfo.Level) == 1, "the research done");
                 Assert.Equal(7, served.DragonData.Resources.Jade);
 
-                form = Lair();
+                var form = Lair();
                 _start.OnMainThread(() => InfoTab(form).OnSelectAbilities());
                 var select = _start.Form<DragonAbilitiesSelectContext>(FormType.DragonAbilitiesSelectForm);
                 _start.OnMainThread(() =>

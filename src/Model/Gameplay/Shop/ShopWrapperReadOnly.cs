@@ -162,7 +162,7 @@ namespace Assets.Model.Gameplay.Shop
 
         /// <summary>
         /// Dispatches on boost type. The object id means different things per type: a building id,
-        /// a technology index, an order id, a troops group id, a quest id or a skill index. It
+        /// a technology index, an order id, a troops group id, a quest id, a skill or an ability index. It
         /// returns null for an absent id or an unknown type.
         /// </summary>
         public Resources GetInstantObjectPrice(BoostTypeId boostTypeId, long? objectId)
@@ -186,6 +186,8 @@ namespace Assets.Model.Gameplay.Shop
                     return GetInstantDailyQuestPrice(User.Quests.GetStateById((int) objectId.Value));
                 case BoostTypeId.InstantSkill:
                     return GetInstantSkillBoostPrice(User.Skills[(int) objectId.Value]);              
+                case BoostTypeId.InstantDragonAbility:
+                    return GetInstantDragonAbilityBoostPrice(User.Dragon.GetAbility((int)objectId.Value));
                 default:
                     return null;
             }

@@ -15,14 +15,15 @@ namespace Assets.Model.Gameplay.Troops
         public List<TroopsOrder> Orders = new List<TroopsOrder>();
 
         /// <summary>
-        /// The order whose current unit finishes first, not after the given time.
+        /// The order whose current unit finishes first, or whose boost was bought first, not after
+        /// the given time.
         /// </summary>
         public INEvent GetNextEvent(UserEditContext user, DateTime time)
         {
             TroopsOrder next = null;
             foreach (var order in Orders)
             {
-                var finishTime = order.ConstructionInfo == null ? null : order.ConstructionInfo.ConstructionFinishTime;
+                var finishTime = order.ConstructionInfo == null ? null : order.BoostNormalizationTime ?? order.ConstructionInfo.ConstructionFinishTime;
                 if (!finishTime.HasValue || finishTime.Value > time) continue;
                 next = order;
                 time = finishTime.Value;

@@ -18,6 +18,8 @@ namespace Assets.Model.Gameplay.Shop.Commands
 
         private bool _firstOrderAdded;
 
+        private TroopsOrder _order;
+
 
         public BuyTroopsCmd(SceneObject sceneObject)
         {
@@ -49,13 +51,15 @@ namespace Assets.Model.Gameplay.Shop.Commands
 
             // Reports whether this order opened a new first order, which alone gets the server's
             // finish time and a notification.
-            user.Troops.Factory.AddOrder(user, newObject.Type, newObject.TroopsInfo.Count, user.Normalization.Time, out _firstOrderAdded);
+            _order = user.Troops.Factory.AddOrder(user, newObject.Type, newObject.TroopsInfo.Count, user.Normalization.Time, out _firstOrderAdded);
         }
 
         protected override void Edit(UserEditContext user, Input input, Output output)
         {
             var newObject = input.SceneObject;
             var firstOrder = user.Troops.Factory.GetFirstOrder(newObject.Type.TroopsInfo.GroupId);
+            // The server names the new order
+            _order.Id = output.Id;
 
             if (_price.NotEquals(output.Price))
                 user.Resources.Add(_price.Substract(output.Price));
