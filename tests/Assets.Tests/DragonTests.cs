@@ -8,6 +8,7 @@ using Assets.ViewModel.Base.Forms.Dragon;
 using Assets.ViewModel.Stormfall.Forms.Dragon;
 using Assets.Views.Base.Popups;
 using Assets.Views.Stormfall.Forms;
+using Assets.Views.Stormfall.Controls;
 using Xunit;
 using AppViewModel = Assets.ViewModel.AppViewModel;
 using static Assets.Tests.StartFixture;
@@ -51,6 +52,30 @@ namespace Assets.Tests
         }
 
         /// <summary>
+        /// The lair's abilities tree lists the data's two abilities; the one at the index is opened
+        /// and researched (its next level) from its info.
+        /// </summary>
+        private void ResearchFromTheTree(int index)
+        {
+            var form = Lair();
+            DragonAbilitiesTreeContext tree = null;
+            _start.OnMainThread(() =>
+            {
+                form.Tabs.SelectTab((int)DragonInfoContext.Tab.AbilitiesTree);
+                tree = (DragonAbilitiesTreeContext)form.Tabs[(int)DragonInfoContext.Tab.AbilitiesTree];
+            });
+            Func<List<DragonAbilitiesTreeItemContext>> cells = () => tree.AbilitiesTreeRows.SelectMany(row => row).Where(c => c.Type != null).ToList();
+            _start.WaitFor(() => cells().Count == 2, "the abilities tree");
+            _start.OnMainThread(() =>
+            {
+                Assert.Equal(new[] { "Fire breath", "Call of the flock" }, cells().Select(c => c.Name.Value));
+                cells()[index].OnOpenCallback();
+            });
+            var info = _start.Form<DragonAbilityInfoContext>(FormType.DragonAbilityInfoForm);
+            _start.OnMainThread(info.OnBuyClick);
+        }
+
+        /// <summary>
         /// A new user's lair: the tree lists the data's two abilities; the second is researched for
         /// its jade and reaches level 1; both are selected and activated: the jade is paid, the
         /// levels, today's count and the finish are kept, and the instant bonuses (money, troops)
@@ -61,27 +86,12 @@ namespace Assets.Tests
         {
             _start.AsNewUser(() =>
             {
-                var form = Lair();
-                DragonAbilitiesTreeContext tree = null;
-                _start.OnMainThread(() =>
-                {
-                    form.Tabs.SelectTab((int)DragonInfoContext.Tab.AbilitiesTree);
-                    tree = (DragonAbilitiesTreeContext)form.Tabs[(int)DragonInfoContext.Tab.AbilitiesTree];
-                });
-                Func<List<DragonAbilitiesTreeItemContext>> cells = () => tree.AbilitiesTreeRows.SelectMany(row => row).Where(c => c.Type != null).ToList();
-                _start.WaitFor(() => cells().Count == 2, "the abilities tree");
-                _start.OnMainThread(() =>
-                {
-                    Assert.Equal(new[] { "Fire breath", "Call of the flock" }, cells().Select(c => c.Name.Value));
-                    cells()[1].OnOpenCallback();
-                });
-                var info = _start.Form<DragonAbilityInfoContext>(FormType.DragonAbilityInfoForm);
-                _start.OnMainThread(info.OnBuyClick);
+                ResearchFromTheTree(1);
                 var served = _start.Served;
                 _start.WaitFor(() => User(u => u.Dragon.GetAbility(2)?.ConstructionInfo.Level) == 1, "the research done");
                 Assert.Equal(7, served.DragonData.Resources.Jade);
 
-                form = Lair();
+                var form = Lair();
                 _start.OnMainThread(() => InfoTab(form).OnSelectAbilities());
                 var select = _start.Form<DragonAbilitiesSelectContext>(FormType.DragonAbilitiesSelectForm);
                 _start.OnMainThread(() =>
@@ -128,6 +138,27 @@ namespace Assets.Tests
                     Assert.Equal(5, User(u => u.Dragon.Resources.Jade));
                 });
                 Assert.Equal(1, served.DragonData.TodayActivationCount);
+            });
+        }
+
+        /// <summary>
+        /// A new user's first ability, researched to its second level (two minutes), shows on the
+        /// action panel with its time, as the panel's research line does; the panel's item opens the
+        /// ability's info.
+        /// </summary>
+        [Fact]
+        public void AbilityResearchShowsOnTheActionPanelAndOpensItsInfo()
+        {
+            _start.AsNewUser(() =>
+            {
+                ResearchFromTheTree(0);
+                _start.CloseAll();
+                var panel = _start.OnMainThread(() => Opened<StormfallActionPanel>().Context);
+                var ability = panel.DragonAbilities;
+                _start.WaitFor(() => ability.InProgress.Value && ability.TimeLeft.Value != "" && panel.ResearchInProgress.Value && panel.ResearchTimeLeft.Value != "", "the research on the panel");
+                Assert.Equal("Fire breath", ability.Name.Value);
+                _start.OnMainThread(ability.OpenAbilityInfo);
+                Assert.Equal(1, _start.Form<DragonAbilityInfoContext>(FormType.DragonAbilityInfoForm).AbilityId.Value);
             });
         }
     }

@@ -18,7 +18,8 @@ namespace Assets.Views.Controls
     /// a map mode change or a camera press close it.
     /// </summary>
     [AddComponentMenu("Braredex/UI/Controls/Action Panel Script")]
-    public class ActionPanel : BaseView<ActionPanelContext>, IGentlyDisabler
+    public class ActionPanel<TContext> : BaseView<TContext>, IGentlyDisabler
+        where TContext : ActionPanelContext, new()
     {
         public ActionPanelOpenButton OpenButton;
 

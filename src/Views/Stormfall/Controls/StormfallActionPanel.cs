@@ -5,7 +5,7 @@ namespace Assets.Views.Stormfall.Controls
     /// <summary>
     /// Action panel view bound to the Stormfall context.
     /// </summary>
-    public class StormfallActionPanel : Assets.Views.Controls.ActionPanel
+    public class StormfallActionPanel : Assets.Views.Controls.ActionPanel<StormfallActionPanelContext>
     {
     }
 }
