@@ -110,11 +110,6 @@ namespace Assets.Tests
             _start.OnMainThread(() => new AutoRefreshCmd().Execute());
         }
 
-        private static StormfallSectorContext Sector
-        {
-            get { return (StormfallSectorContext)AppViewModel.MainScene.Context.Sector; }
-        }
-
         /// <summary>
         /// The uranium mine's clicker shows what its own store holds; a tap moves it into the
         /// user's uranium and hides the clicker for its cooldown (no second collect is offered);

@@ -15,6 +15,8 @@ using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.DailyQuests;
 using Assets.ViewModel.Base.Forms.GlobalEvents;
 using Assets.ViewModel.Base.Forms.Quests;
+using Assets.ViewModel.Base.Forms.Questinfo;
+using Assets.ViewModel.Forms.Questinfo;
 using Assets.ViewModel.Base.Forms.Tournaments;
 using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Controls.Wizard;
@@ -97,6 +99,27 @@ namespace Assets.Tests
             Assert.Equal(level + 1, _start.Served.Account.Level);
             Assert.Equal(skillPoints + 1, _start.ReadUser(u => u.Skills.Points));
             Assert.Equal(_start.ReadUser(u => u.Skills.Points), _start.Served.SkillData.SkillPoints);
+            _start.CloseAll();
+        }
+
+        /// <summary>
+        /// A building quest's details, opened from the quests list, offer its go-to, which closes the
+        /// forms and moves the sector to the quest's building (the command centre), shown selected.
+        /// </summary>
+        [Fact]
+        public void BuildingQuestsGoToLeadsToItsBuilding()
+        {
+            _start.OnMainThread(() => TopMenuQuests.OnQuestsButtonClick());
+            var list = _start.Form<QuestsContext>(FormType.QuestsForm);
+            _start.OnMainThread(() => list.QuestsCollection.First(i => i.QuestPrototypeId.Value == 200301).OnOpenQuestInfo());
+            var info = _start.Form<StormfallQuestInfoContext>(FormType.QuestInfoForm);
+            _start.WaitFor(() => info.QuestTransfer.Value != null, "the quest's go-to");
+            _start.OnMainThread(() =>
+            {
+                Assert.Equal(QuestsUtils.GetGoToText(QuestsUtils.QuestTargetType.Building), info.QuestTransfer.Value.GoToButtonText.Value);
+                info.QuestTransfer.Value.ClickTransfer();
+            });
+            _start.WaitFor(() => AppViewModel.Forms.CurrentForm == null && Sector.CommandCenter.Context.Value.ShowSelection.Value, "the command centre selected");
             _start.CloseAll();
         }
 

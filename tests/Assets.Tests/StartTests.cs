@@ -24,6 +24,7 @@ using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Forms.AllianceDescription;
 using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Forms.Ratings;
+using Assets.ViewModel.Stormfall.Controls.MainScene.Sector;
 using Assets.Views.Controls.MainScene.Navigation;
 using Assets.Views.Base.Popups;
 using Assets.Views.Common;
@@ -266,6 +267,14 @@ namespace Assets.Tests
         public static BottomMenuContext Menu()
         {
             return Opened<BottomMenuView>().Context;
+        }
+
+        /// <summary>
+        /// On the main thread only: the main scene's sector, the game's.
+        /// </summary>
+        public static StormfallSectorContext Sector
+        {
+            get { return (StormfallSectorContext)AppViewModel.MainScene.Context.Sector; }
         }
 
         private void Restart(Func<LoginParams> login)
