@@ -31,7 +31,7 @@ using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Popups;
 using Assets.Views.Common;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
-using Assets.ViewModel.Stormfall.Controls.MainScene.Sector;
+using Assets.Views.Stormfall.Controls;
 using Xunit;
 using static Assets.Tests.StartFixture;
 
@@ -304,14 +304,7 @@ namespace Assets.Tests
         {
             var troops = _start.ReadUser(Infantry);
             _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.UnitShopForm, new UnitShopContext.State()));
-            var shop = _start.Form<UnitShopContext>(FormType.UnitShopForm);
-            _start.WaitFor(() => shop.Infantry.Collection.Any(i => i.Type.Value.Id == 1), "the infantry in the shop");
-            _start.OnMainThread(() => shop.Infantry.Collection.First(i => i.Type.Value.Id == 1).OnOpenCallback());
-            var unit = _start.Form<UnitInfoContext>(FormType.UnitInfoForm);
-            _start.OnMainThread(() => unit.DefaultContext.InputSelectorValue.Set(2));
-            _start.OnMainThread(unit.DefaultContext.StartTrainingUnits);
-            // The city earns no credits an hour: the upkeep warning asks, the user goes on.
-            _start.OnMainThread(Popup<ConsumptionPerHourExceedPopupContext>().OnOkClick);
+            OrderTwoInfantry(_start.Form<UnitShopContext>(FormType.UnitShopForm));
             _start.WaitFor(() => User(Infantry) == troops + 2, "two infantry trained");
             Assert.Single(_start.Served.TroopsData.TroopsFactory.Orders, o => o.TypeId == 1 && o.TotalCount == 2);
 
@@ -352,6 +345,39 @@ namespace Assets.Tests
             _start.WaitFor(() => User(Infantry) == troops + freeLosses + 2, "the losses healed");
             _start.WaitFor(() => served.Troops.CountByType[1] == servedTroops + freeLosses + 2, "the losses healed on the server");
             Assert.Equal(gold - 2 * 2, _start.ReadUser(u => u.Resources.Raw.GoldMoney), 3);
+            _start.CloseAll();
+        }
+
+        /// <summary>
+        /// The unit shop's infantry unit, two of them trained from its info; the city earns no
+        /// credits an hour: the upkeep warning asks, the user goes on.
+        /// </summary>
+        private void OrderTwoInfantry(UnitShopContext shop)
+        {
+            _start.WaitFor(() => shop.Infantry.Collection.Any(i => i.Type.Value.Id == 1), "the infantry in the shop");
+            _start.OnMainThread(() => shop.Infantry.Collection.First(i => i.Type.Value.Id == 1).OnOpenCallback());
+            var unit = _start.Form<UnitInfoContext>(FormType.UnitInfoForm);
+            _start.OnMainThread(() => unit.DefaultContext.InputSelectorValue.Set(2));
+            _start.OnMainThread(unit.DefaultContext.StartTrainingUnits);
+            _start.OnMainThread(Popup<ConsumptionPerHourExceedPopupContext>().OnOkClick);
+        }
+
+        /// <summary>
+        /// The action panel's infantry item opens the unit shop, where two infantry are ordered; while
+        /// the order runs, the item's time left and progress move between two readings.
+        /// </summary>
+        [Fact]
+        public void TroopsOrderTimeAndProgressMoveOnTheActionPanel()
+        {
+            var troops = _start.ReadUser(Infantry);
+            var item = _start.OnMainThread(() => Opened<StormfallActionPanel>().Context.Training.Infantry);
+            _start.OnMainThread(item.OnActionButtonClick);
+            OrderTwoInfantry(_start.Form<UnitShopContext>(FormType.UnitShopForm));
+            string time = null;
+            float progress = 0;
+            _start.WaitFor(() => (time = item.TimeLeft.Value) != "" && (progress = item.Progress.Value) > 0, "the order on the panel");
+            _start.WaitFor(() => item.TimeLeft.Value != time && item.Progress.Value > progress, "the order's time moving");
+            _start.WaitFor(() => User(Infantry) == troops + 2, "two infantry trained");
             _start.CloseAll();
         }
 
