@@ -32,7 +32,7 @@ using Assets.ViewModel.Base.Forms.UnitShop;
 using Assets.ViewModel.Popups;
 using Assets.Views.Common;
 using Assets.ViewModel.Controls.MainScene.Sector.Buildings;
-using Assets.ViewModel.Stormfall.Controls.MainScene.Sector;
+using Assets.Views.Stormfall.Controls;
 using Xunit;
 using static Assets.Tests.StartFixture;
 
@@ -109,11 +109,6 @@ namespace Assets.Tests
         private void Refresh()
         {
             _start.OnMainThread(() => new AutoRefreshCmd().Execute());
-        }
-
-        private static StormfallSectorContext Sector
-        {
-            get { return (StormfallSectorContext)AppViewModel.MainScene.Context.Sector; }
         }
 
         /// <summary>
@@ -300,13 +295,13 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// Bottom menu → unit shop → infantry: the count is trained from the unit's form (the city
+        /// Bottom menu (or the given opener) → unit shop → infantry: the count is trained from the unit's form (the city
         /// earns no credits an hour: the upkeep warning asks, the user goes on); the shop opens
         /// again on its queue tab, whose infantry queue is given once it shows the order.
         /// </summary>
-        private UnitShopQueueItemContext TrainInfantry(int count)
+        private UnitShopQueueItemContext TrainInfantry(int count, Action open = null)
         {
-            _start.OnMainThread(() => Menu().OnShowUnitShopClick());
+            _start.OnMainThread(open ?? (() => Menu().OnShowUnitShopClick()));
             var shop = _start.Form<UnitShopContext>(FormType.UnitShopForm);
             _start.WaitFor(() => shop.Infantry.Collection.Any(i => i.Type.Value.Id == 1), "the infantry in the shop");
             _start.OnMainThread(() => shop.Infantry.Collection.First(i => i.Type.Value.Id == 1).OnOpenCallback());
@@ -449,6 +444,28 @@ namespace Assets.Tests
             _start.WaitFor(() => User(Infantry) == troops + freeLosses + 2, "the losses healed");
             _start.WaitFor(() => served.Troops.CountByType[1] == servedTroops + freeLosses + 2, "the losses healed on the server");
             Assert.Equal(gold - 2 * 2, _start.ReadUser(u => u.Resources.Raw.GoldMoney), 3);
+            _start.CloseAll();
+        }
+
+        /// <summary>
+        /// The unit shop's infantry unit, two of them trained from its info; the city earns no
+        /// credits an hour: the upkeep warning asks, the user goes on.
+        /// </summary>
+        /// <summary>
+        /// The action panel's infantry item opens the unit shop, where two infantry are ordered; while
+        /// the order runs, the item's time left and progress move between two readings.
+        /// </summary>
+        [Fact]
+        public void TroopsOrderTimeAndProgressMoveOnTheActionPanel()
+        {
+            var troops = _start.ReadUser(Infantry);
+            var item = _start.OnMainThread(() => Opened<StormfallActionPanel>().Context.Training.Infantry);
+            TrainInfantry(2, item.OnActionButtonClick);
+            string time = null;
+            float progress = 0;
+            _start.WaitFor(() => (time = item.TimeLeft.Value) != "" && (progress = item.Progress.Value) > 0, "the order on the panel");
+            _start.WaitFor(() => item.TimeLeft.Value != time && item.Progress.Value > progress, "the order's time moving");
+            _start.WaitFor(() => User(Infantry) == troops + 2, "two infantry trained");
             _start.CloseAll();
         }
 

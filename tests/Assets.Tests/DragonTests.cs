@@ -2,15 +2,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.AutoRefresh;
 using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Controls.ActionPanel;
 using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Base.Forms.Dragon;
 using Assets.ViewModel.Stormfall.Forms.Dragon;
 using Assets.Views.Base.Popups;
 using Assets.Views.Popups;
 using Assets.Views.Stormfall.Forms;
+using Assets.Views.Stormfall.Controls;
 using Xunit;
 using AppViewModel = Assets.ViewModel.AppViewModel;
 using static Assets.Tests.StartFixture;
@@ -170,6 +173,33 @@ namespace Assets.Tests
                     Assert.Equal(5, User(u => u.Dragon.Resources.Jade));
                 });
                 Assert.Equal(1, served.DragonData.TodayActivationCount);
+            });
+        }
+
+        /// <summary>
+        /// A new user's first ability, researched to its next level, shows on the action panel with
+        /// its time, as the panel's research line does; the panel's item opens the ability's info and,
+        /// as the user holds boost items, the boost form.
+        /// </summary>
+        [Fact]
+        public void AbilityResearchShowsOnTheActionPanelAndOpensItsInfoAndBoost()
+        {
+            _start.AsNewUser(() =>
+            {
+                var info = OpenAbility(0);
+                _start.OnMainThread(info.OnBuyClick);
+                _start.CloseAll();
+                var panel = _start.OnMainThread(() => Opened<StormfallActionPanel>().Context);
+                var ability = panel.DragonAbilities;
+                _start.WaitFor(() => ability.InProgress.Value && ability.TimeLeft.Value != "" && panel.ResearchInProgress.Value && panel.ResearchTimeLeft.Value != "", "the research on the panel");
+                Assert.Equal("Fire breath", ability.Name.Value);
+                _start.OnMainThread(ability.OpenAbilityInfo);
+                Assert.Equal(1, _start.Form<DragonAbilityInfoContext>(FormType.DragonAbilityInfoForm).AbilityId.Value);
+                _start.CloseAll();
+                // The view's button calls the context's protected handler, as NGUI's event binding does.
+                _start.WaitFor(() => ability.TimeLeft.Value != "", "the item shown");
+                _start.OnMainThread(() => typeof(ActionPanelDragonAbilitiesContext).GetMethod("OnBoostButtonClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ability, null));
+                _start.Form<BoostContext>(FormType.BoostForm);
             });
         }
     }
