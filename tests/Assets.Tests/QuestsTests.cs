@@ -19,6 +19,7 @@ using Assets.ViewModel.Base.Forms.Tournaments;
 using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Controls.Wizard;
 using Assets.ViewModel.Forms.BuildingInfo;
+using Assets.ViewModel.Forms.Embassy;
 using Assets.ViewModel.Forms.GlobalMission;
 using Assets.ViewModel.Forms.News;
 using Assets.ViewModel.Forms.PVPQuest;
@@ -172,7 +173,8 @@ namespace Assets.Tests
         /// <summary>
         /// J22 tournaments: the top menu's tournament button shows the running tournament and
         /// opens it; its personal rating holds the player with the points gathered, its alliance
-        /// rating the alliances' places.
+        /// rating the alliances' places; its description's embassy button opens the embassy's
+        /// alliances.
         /// </summary>
         [Fact]
         public void TournamentOpensFromItsButtonWithItsRating()
@@ -200,6 +202,12 @@ namespace Assets.Tests
                 Assert.Equal("240", first.Points.Value);
                 Assert.StartsWith("Iron Wolves", first.AllianceNote.Name.Value);
             });
+
+            // The description's embassy button opens the embassy on its alliances.
+            _start.OnMainThread(() => tournament.Tabs.SelectTab((int)TournamentContext.Tab.Description));
+            _start.OnMainThread(((TournamentInfoContext)tournament.Tabs[(int)TournamentContext.Tab.Description]).InProgressInfo.Progress.OnOpenEmbassyForm);
+            var embassy = _start.Form<EmbassyContext>(FormType.EmbassyForm);
+            _start.WaitFor(() => embassy.TabIndex.Value == (int)EmbassyContext.Tab.Alliances, "the embassy's alliances");
             _start.CloseAll();
         }
 

@@ -128,7 +128,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 
         public void OnOpenEmbassyForm()
         {
-            AppViewModel.Forms.Open(FormType.AllianceInfoForm, new EmbassyContext.State
+            AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State
             {
                 TabToOpen = EmbassyContext.Tab.Alliances
             });
