@@ -367,8 +367,9 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// The research centre's tree opens the technology, whose research finishes at its time (a
-        /// second tap while it runs sends nothing); the obelisk improves a skill with a free point
+        /// The research centre's tree opens a technology the user does not hold yet, whose research
+        /// finishes at its time (a second tap while it runs sends nothing) and is then held once on
+        /// the client and on the server; the obelisk improves a skill with a free point
         /// and takes a point back from another for gold; the bioreactor starts a timed conversion.
         /// </summary>
         [Fact]
@@ -376,7 +377,6 @@ namespace Assets.Tests
         {
             Func<UserGameData, SceneObject> served = data =>
                 data.TechnologyCenter.ReasearchedTechnologies.Single(t => t.TypeId == 1058);
-            var level = _start.ReadUser(u => u.Technologies[1058].Level);
             OpenFromSector(127);
             var centre = _start.Form<ScientificCenterContext>(FormType.ScientificCenterForm);
             _start.WaitFor(() => centre.TechTree.TechTreeRows.Count > 0, "the technology tree");
@@ -385,9 +385,10 @@ namespace Assets.Tests
             _start.OnMainThread(tech.OnBuyClick);
             _start.WaitFor(() => served(_start.Served).ConstructionInfo.ConstructionFinishTime != null, "the research on the server");
             _start.OnMainThread(tech.OnBuyClick);
-            _start.WaitFor(() => User(u => u.Technologies[1058].Level) == level + 1, "the research finished");
+            _start.WaitFor(() => User(u => u.Technologies[1058]?.Level) == 1, "the research finished");
+            Assert.Single(_start.ReadUser(u => u.Technologies.Get().Where(t => t.TypeId == 1058).ToList()));
             Refresh();
-            _start.WaitFor(() => served(_start.Served).ConstructionInfo.Level == level + 1, "the research finished on the server");
+            _start.WaitFor(() => served(_start.Served).ConstructionInfo.Level == 1, "the research finished on the server");
             Assert.Null(served(_start.Served).ConstructionInfo.ConstructionFinishTime);
             _start.CloseAll();
 

@@ -111,7 +111,7 @@ using MiniBankHelper = Assets.ViewModel.Base.Common.Misc.MiniBankHelper;
 
             using (var ctx = AppModel.ReadUserOrUseCurrent())
             {
-                SceneObject technology = ctx.Technologies[Type.Value.Id];
+                SceneObject technology = ctx.Technologies[Type.Value.Id] ?? ctx.Buying.GetBuyingObject(Type.Value);
                 var missingObjects = technology.Buyable.MissingObjects;
 
                 // A null MissingObjects list counts as all prerequisites met; missing

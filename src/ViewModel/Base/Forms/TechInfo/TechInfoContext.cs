@@ -82,7 +82,10 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 			{
 				using (var user = AppModel.ReadUserOrUseCurrent())
 				{
-					var upgradableSo = user.Technologies[sceneObjectTypeId];
+					// A technology the user does not hold yet is bought through its buying object, as
+					// the tree's cell shows it.
+					var upgradableSo = user.Technologies[sceneObjectTypeId]
+						?? user.Buying.GetBuyingObject(StaticData.GetObjectType(sceneObjectTypeId));
 					SceneObjectRef = new UserRef<SceneObject>(user, upgradableSo);
 				}
 			}
