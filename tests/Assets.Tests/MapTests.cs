@@ -18,6 +18,7 @@ using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Base.Forms.TroopsSending;
 using Assets.ViewModel.Controls.MainScene;
 using Assets.ViewModel.Controls.MainScene.Map;
+using Assets.ViewModel.Forms.BlackMarket;
 using Assets.ViewModel.Forms.CommandCenter;
 using Assets.ViewModel.Forms.Radar;
 using Assets.ViewModel.Forms.SideMissions;
@@ -322,7 +323,7 @@ namespace Assets.Tests
 
         /// <summary>
         /// A random teleport without its item: nothing is sent, the item's info popup offers it
-        /// instead, and the user stays where it was.
+        /// instead, and the user stays where it was; the offer's buy opens the black market's items.
         /// </summary>
         [Fact]
         public void TeleportWithoutTheItemOffersItAndLeavesTheUserInPlace()
@@ -337,6 +338,8 @@ namespace Assets.Tests
             {
                 _start.WaitFor(() => AppViewModel.Popups.OpenedPopupType == PopupType.TeleportationUnavailablePopup, "the item's offer");
                 Assert.Equal(before, _start.ReadUser(u => u.MapPos));
+                _start.OnMainThread(Opened<TeleportationUnavailablePopup>().Context.Click);
+                _start.WaitFor(() => Form<BlackMarketContext>()?.Items.TabIndex.Value == (int)BlackMarketItemsContext.Tab.Items, "the black market's items");
             }
             finally
             {

@@ -7,6 +7,7 @@ using Assets.Model.Base.Gameplay.Triggers.Data;
 using Assets.Model.Common.Localization;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.AggressivePackItems;
+using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Base.Forms.ChooseHeroForm;
 using Assets.ViewModel.Base.Forms.Dragon;
 using Assets.ViewModel.Base.Forms.Gems;
@@ -254,6 +255,43 @@ namespace Assets.Tests
             _start.OnMainThread(() => Opened<BottomMenuView>().Context.OnShowBlackMarketClick());
             _start.WaitFor(() => (market = Opened<BlackMarketForm>()?.Context) != null && market.Items.MoneyKitCollection.Count > 0, "the black market");
             return market;
+        }
+
+        /// <summary>
+        /// The later version's openers hand the black market a category: a running upgrade's boost
+        /// form → buy boosts opens it on the construction sub-tab's boosts (the upgrade is then
+        /// cancelled); a technology dearer than the warehouse holds → its mini-bank's button opens
+        /// it on the resource sub-tab's credit kits.
+        /// </summary>
+        [Fact]
+        public void BoostFormAndMiniBankOpenTheBlackMarketOnTheirItems()
+        {
+            Func<BlackMarketItemsContext.Tab, bool> openedOn = tab => Form<BlackMarketContext>() is BlackMarketContext market
+                && market.TabIndex.Value == (int)BlackMarketContext.Tab.Items && market.Items.TabIndex.Value == (int)tab;
+            _start.SkipTutorial();
+            _start.OpenBuilding(104);
+            var shaft = _start.Form<BuildingInfoContext>(FormType.BuildingInfoForm).BuildingInfo.UpgradeObject;
+            _start.WaitFor(() => shaft.ActionButtonVisibility.Value, "the upgrade button");
+            _start.OnMainThread(shaft.OnActionClick);
+            _start.WaitFor(() => User(u => u.Sector.GetBuildingByType(104).ConstructionInfo.IsInProgress), "the upgrade");
+            _start.OnMainThread(shaft.OnBoostClick);
+            _start.OnMainThread(_start.Form<BoostContext>(FormType.BoostForm).OnBuyBoosts);
+            _start.WaitFor(() => openedOn(BlackMarketItemsContext.Tab.Contruction) && Form<BlackMarketContext>().Items.ConstructionItemsCollection.Count > 0, "the black market's boosts");
+            _start.CloseAll();
+            _start.OpenBuilding(104);
+            _start.OnMainThread(_start.Form<BuildingInfoContext>(FormType.BuildingInfoForm).BuildingInfo.UpgradeObject.OnCancelClick);
+            _start.WaitFor(() => _start.Served.Sector.SectorScene.SceneObjects.Single(o => o.TypeId == 104).ConstructionInfo.ConstructionFinishTime == null, "the upgrade cancelled");
+            _start.CloseAll();
+
+            _start.OpenBuilding(127);
+            var centre = _start.Form<ScientificCenterContext>(FormType.ScientificCenterForm);
+            _start.WaitFor(() => centre.TechTree.TechTreeRows.Count > 0, "the technology tree");
+            _start.OnMainThread(centre.TechTree.TechTreeRows[0].Second.OnOpenCallback);
+            _start.OnMainThread(_start.Form<TechInfoContext>(FormType.TechInfoForm).OnBuyClick);
+            _start.WaitFor(() => Opened<MissingResourcesAdvancedPopup>() != null, "the mini-bank");
+            _start.OnMainThread(Opened<MissingResourcesAdvancedPopup>().Context.OnOkClick);
+            _start.WaitFor(() => openedOn(BlackMarketItemsContext.Tab.Resource) && Form<BlackMarketContext>().Items.MoneyKitCollection.Count > 0, "the black market's kits");
+            _start.CloseAll();
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace Assets.ViewModel.Forms.BlackMarket
     /// Tabbed shop. On enable it picks the tab that best covers the resources in
     /// CurrentState.MissingResources.
     /// </summary>
-    public class BlackMarketContext : FormContext<BlackMarketContext.State>
+    public class BlackMarketContext : FormContext<BlackMarketContext.State>, IFormContextWithState
     {
         private IContext _currentTab;
         public readonly IntProperty TabIndex = new IntProperty(-1);
@@ -40,6 +40,28 @@ namespace Assets.ViewModel.Forms.BlackMarket
             set;
         }
         #endregion
+
+        /// <summary>
+        /// The later version's openers hand in a category (BlackMarketBaseContext.State): the
+        /// items' sub-tab that lists it opens (boosts under construction, the resources group's
+        /// kits under resources, other items under items).
+        /// </summary>
+        object IFormContextWithState.RawState
+        {
+            get { return CurrentState; }
+            set
+            {
+                var later = value as BlackMarketBaseContext.State;
+                CurrentState = later == null ? (State)value : new State();
+                if (later != null)
+                    CurrentState.ItemsState.TabToOpen = later.CategoryToOpen == Categories.Boosts
+                        ? BlackMarketItemsContext.Tab.Contruction
+                        : later.CategoryToOpen >= Categories.ResourceItems && later.CategoryToOpen <= Categories.ConstructionItems
+                            ? BlackMarketItemsContext.Tab.Resource
+                            : BlackMarketItemsContext.Tab.Items;
+                OnStateChanged();
+            }
+        }
 
         protected override void Initialize(UserReadContext user)
         {
