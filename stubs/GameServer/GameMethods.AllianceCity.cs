@@ -23,7 +23,7 @@ namespace GameServerStub
     /// The city is its location (level, upgrade times, name, place), its note on the map and the
     /// alliance's city data (its id, cash, upgrade flag). Each change moves the location's revision,
     /// so that GetAllianceCity sends it again, and a change of the alliance's data moves the
-    /// alliance's. An upgrade ends when it is boosted: nothing finishes it by its time.
+    /// alliance's. An upgrade ends when it is boosted, or at the first request after its time.
     /// </summary>
     public sealed partial class GameMethods
     {
@@ -64,11 +64,7 @@ namespace GameServerStub
                     throw new ServerFault(ErrorCode.Boost_ObjectNotFoundOrNotConstructing, "The city is not upgrading");
                 var price = Resources.FromGoldMoney(InstantPrice((city.UpgradeFinishTime.Value - DateTime.UtcNow).TotalHours));
                 Pay(user, price);
-                city.HighestLevel = Math.Max(city.HighestLevel, ++city.Level);
-                city.UpgradeStartTime = city.UpgradeFinishTime = null;
-                alliance.CityNote.CityInfo.Level = city.Level;
-                alliance.Data.AllianceCityData.AllianceCityUpgrading = false;
-                AllianceChanged(alliance);
+                FinishUpgrade(alliance);
                 return price;
             });
             UserCommand<BuyCashCmd.Input, Resources>("BuyCash", (user, input) =>
@@ -204,6 +200,30 @@ namespace GameServerStub
             city.UpgradeStartTime = DateTime.UtcNow;
             city.UpgradeFinishTime = city.UpgradeStartTime.Value.AddHours(info.UpgradeTimeHrs);
             CityChanged(alliance);
+        }
+
+        /// <summary>
+        /// The upgrades whose time has come end, as the user's own constructions do before each
+        /// request (GameMethods.City.cs).
+        /// </summary>
+        private void FinishDueUpgrades()
+        {
+            var now = DateTime.UtcNow;
+            foreach (var alliance in _alliances.Where(a => a.City != null && a.City.GameData.AllianceCityData.UpgradeFinishTime <= now))
+                FinishUpgrade(alliance);
+        }
+
+        /// <summary>
+        /// The city takes its next level (the note too) and the alliance's upgrade flag goes.
+        /// </summary>
+        private void FinishUpgrade(StandInAlliance alliance)
+        {
+            var city = alliance.City.GameData.AllianceCityData;
+            city.HighestLevel = Math.Max(city.HighestLevel, ++city.Level);
+            city.UpgradeStartTime = city.UpgradeFinishTime = null;
+            alliance.CityNote.CityInfo.Level = city.Level;
+            alliance.Data.AllianceCityData.AllianceCityUpgrading = false;
+            AllianceChanged(alliance);
         }
 
         /// <summary>

@@ -211,6 +211,7 @@ namespace GameServerStub
 
                 if (_user == null)
                     throw new ServerFault(ErrorCode.UserNotFound, "Not signed in");
+                FinishDueUpgrades();
 
                 switch (method)
                 {

@@ -40,10 +40,12 @@ namespace Assets.Tests
 
         /// <summary>
         /// The leader of a new alliance: the embassy's create button → a place on the map → its
-        /// popup → yes builds the city there; the level's cash it lacks is bought for gold and its
-        /// upgrade takes it; the boost finishes it; the rename charges its price; the move with
-        /// the city teleport item puts the city on another place (city, cash, gold, item and note
-        /// on both sides).
+        /// popup → its question's yes builds the city there, which its answer tells; the level's
+        /// cash it lacks is bought for gold and its upgrade takes it; the boost finishes it; the
+        /// rename charges its price; the next level's cash is bought with its upgrade at once
+        /// (within the alliance refresh's 30 seconds), which ends at its time; the move with the
+        /// city teleport item puts the city on another place (city, cash, gold, item and note on
+        /// both sides).
         /// </summary>
         [Fact]
         public void LeaderBuildsUpgradesBoostsRenamesAndMovesTheCity()
@@ -61,8 +63,11 @@ namespace Assets.Tests
                 _start.WaitFor(() => Opened<GlobalMapAllianceCityPlacePopup>() != null, "the place's popup");
                 _start.OnMainThread(() => Opened<GlobalMapAllianceCityPlacePopup>().Context.OnClick());
                 _start.WaitFor(() => Opened<Assets.Views.Base.Popups.AlertPopup>() != null, "the build question");
+                Assert.EndsWith("?", _start.OnMainThread(() => Opened<Assets.Views.Base.Popups.AlertPopup>().Context.Message.Value));
                 _start.OnMainThread(() => Opened<Assets.Views.Base.Popups.AlertPopup>().Context.FirstButtonClickCallback());
                 _start.WaitFor(() => User(u => u.Alliance.City.HasAllianceCity && built.Equals(u.Alliance.City.MapPos)), "the city");
+                _start.WaitFor(() => AppViewModel.ErrorAlerts.OpenedPopupType == PopupType.AlertPopup, "the build's answer");
+                Assert.DoesNotContain("?", _start.OnMainThread(() => Opened<Assets.Views.Base.Popups.AlertPopup>().Context.Message.Value));
                 Assert.Equal(built, served.City.GameData.MapPos);
                 Assert.Equal(served.City.Id, served.Data.AllianceCityData.AllianceCityId);
                 Assert.Equal(built, _start.OnMainThread(() => AppModel.LocationNotes[served.City.Id].MapPos));
@@ -107,6 +112,19 @@ namespace Assets.Tests
                 Assert.Equal("Builders Keep", served.City.GameData.Name);
                 AssertGold();
 
+                // The next upgrade: its cash bought with it at once; it ends at its time, which the
+                // move's request finds
+                _start.OnMainThread(city.OnUpgrade);
+                _start.WaitFor(() => Opened<PurchaseAllianceCashPopup>()?.Context.CanUpgrade.Value == true, "the cash with the upgrade");
+                _start.OnMainThread(() => Opened<PurchaseAllianceCashPopup>().Context.OnPurchase());
+                _start.WaitFor(() => Opened<PurchaseConfirmationPopup>() != null, "the purchase confirmation");
+                _start.OnMainThread(() => Opened<PurchaseConfirmationPopup>().Context.OnClick());
+                _start.WaitFor(() => User(u => u.Alliance.City.IsAllianceCityUpgrading), "the next upgrade");
+                Assert.True(served.Data.AllianceCityData.AllianceCityUpgrading);
+                AssertGold();
+                DateTime finish = _start.ReadUser(u => u.Alliance.City.UpgradeFinishTime.Value);
+                _start.WaitFor(() => DateTime.UtcNow > finish, "the upgrade's time");
+
                 // Move: the city tab's move → another place → its popup → the teleport popup
                 int items = _start.ReadUser(u => u.BlackMarket.GetItemsCount((int)BlackMarketItemId.CityTeleporting));
                 _start.OnMainThread(city.OnMoveCity);
@@ -118,6 +136,9 @@ namespace Assets.Tests
                 _start.WaitFor(() => User(u => moved.Equals(u.Alliance.City.MapPos)), "the moved city");
                 Assert.Equal(moved, served.City.GameData.MapPos);
                 Assert.Equal(moved, served.CityNote.MapPos);
+                _start.WaitFor(() => User(u => u.Alliance.City.Level == 3 && !u.Alliance.City.IsAllianceCityUpgrading), "the upgrade ended");
+                Assert.Equal(3, served.City.GameData.AllianceCityData.Level);
+                Assert.False(served.Data.AllianceCityData.AllianceCityUpgrading);
                 Assert.Equal(items - 1, _start.ReadUser(u => u.BlackMarket.GetItemsCount((int)BlackMarketItemId.CityTeleporting)));
                 Assert.Equal(items - 1, _start.Served.BlackMarketData.BlackMarketItems.Count(i => i.Id == BlackMarketItemId.CityTeleporting));
                 Assert.Null(_start.OnMainThread(() => AppViewModel.MainScene.Context.GlobalMap.AllianceCityState.Value));

@@ -79,9 +79,11 @@ namespace Assets.Model.Gameplay.Alliances
         /// <summary>
         /// Only one request runs at a time, and _cmd is cleared when that request finishes.
         /// Otherwise this reconciles the loaded alliance with the user's AllianceId: it loads on
-        /// joining, clears on leaving, reloads on switching, or refreshes.
+        /// joining, clears on leaving, reloads on switching, or refreshes. A refresh asked after a
+        /// change the user has just made to the alliance (changed) is not held back by the
+        /// 30-second spacing, so its reply brings that change.
         /// </summary>
-        public void RefreshAlliance()
+        public void RefreshAlliance(bool changed = false)
         {
             if (_cmd != null)
                 return;
@@ -106,7 +108,7 @@ namespace Assets.Model.Gameplay.Alliances
                     InitAlliance();
                 }
                 else
-                    UpdateAlliance();
+                    UpdateAlliance(changed);
             }
             City.RefreshCity();
         }
@@ -128,9 +130,9 @@ namespace Assets.Model.Gameplay.Alliances
             return false;
         }
 
-        private void UpdateAlliance()
+        private void UpdateAlliance(bool changed)
         {
-            if (CheckTimeout()) return;
+            if (!changed && CheckTimeout()) return;
 
             // The completion callback is attached before _cmd is set and the command run, so the
             // guard in RefreshAlliance is always released.

@@ -32,10 +32,12 @@ namespace Assets.Model.Gameplay.Alliances.Data
 		public UserAllianceData() {}
 
 		/// <summary>
-		/// Lists are assigned by reference, so the source's lists are shared afterward.
+		/// Lists are assigned by reference, so the source's lists are shared afterward. A refresh
+		/// that changes the membership has the alliance reconciled, as sign-in does.
 		/// </summary>
 		public void Update(UserEditContext user, UserAllianceData other)
 		{
+			bool joinedOrLeft = AllianceId != other.AllianceId;
 			AllianceId = other.AllianceId;
 			RankId = other.RankId;
 			CanUseAntigen = other.CanUseAntigen;
@@ -54,6 +56,9 @@ namespace Assets.Model.Gameplay.Alliances.Data
 			Invitations = other.Invitations;
 			BoughtExtensions = other.BoughtExtensions;
 			Missions = other.Missions;
+
+			if (joinedOrLeft && RankId != AllianceMemberRankId.Invited)
+				user.Alliance.RefreshAlliance();
 		}
 
 		/// <summary>

@@ -67,7 +67,15 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
             {
                 user.Resources.Add(_price.Substract(output));
             }
-            // The finished upgrade is the city's: it comes with the city asked for again.
+            EditOnFullUserRefresh(user, input, output);
+        }
+
+        /// <summary>
+        /// The finished upgrade is the city's: it comes with the city asked for again, on either
+        /// reply.
+        /// </summary>
+        protected override void EditOnFullUserRefresh(UserEditContext user, Void input, Resources output)
+        {
             user.Alliance.City.LoadCity();
         }
 

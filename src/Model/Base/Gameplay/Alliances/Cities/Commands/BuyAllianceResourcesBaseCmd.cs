@@ -69,8 +69,16 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
         {
             if (output.NotEquals(Price))
                 user.Resources.Add(Price.Substract(output));
-            // The resources bought are the alliance's: its refresh brings them (and its city).
-            user.Alliance.RefreshAlliance();
+            EditOnFullUserRefresh(user, input, output);
+        }
+
+        /// <summary>
+        /// The resources bought are the alliance's: its refresh brings them (and its city), on
+        /// either reply.
+        /// </summary>
+        protected override void EditOnFullUserRefresh(UserEditContext user, TIn input, Resources output)
+        {
+            user.Alliance.RefreshAlliance(true);
         }
 
         /// <summary>

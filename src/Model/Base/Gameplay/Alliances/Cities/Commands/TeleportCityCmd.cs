@@ -79,9 +79,14 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities.Commands
         }
 
         /// <summary>
-        /// The city's new place comes with the city asked for again.
+        /// The city's new place comes with the city asked for again, on either reply.
         /// </summary>
         protected override void Edit(UserEditContext user, Input input, Output output)
+        {
+            EditOnFullUserRefresh(user, input, output);
+        }
+
+        protected override void EditOnFullUserRefresh(UserEditContext user, Input input, Output output)
         {
             user.Alliance.City.LoadCity();
         }
