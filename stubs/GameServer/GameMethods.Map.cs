@@ -11,7 +11,6 @@ using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Locations;
 using Assets.Model.Gameplay.Locations.Mines;
 using Assets.Model.Gameplay.Locations.Notes;
-using Assets.Model.Gameplay.Locations.Towers;
 using Assets.Model.Gameplay.Locations.World;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Gameplay.Troops;
@@ -323,10 +322,7 @@ namespace GameServerStub
                         CollectionTimeDelayHours = note.MineInfo.CollectionTimeDelayHours,
                         LastCollectionTime = _mineCollections.TryGetValue(note.Id, out collected) ? collected : (DateTime?)null
                     },
-                    TowerData = note.TowerInfo == null ? null : new LocationTowerData
-                    {
-                        Level = note.TowerInfo.Level, ConsumptionStartTime = note.TowerInfo.ConsumptionStartTime, Resources = new Resources()
-                    },
+                    TowerData = note.TowerInfo == null ? null : TowerOf(note),
                     WorldData = new LocationWorldData
                     {
                         Units = _user.GameData.WorldData.Units.Where(unit => unit.TargetUserId == -note.Id).ToList()

@@ -88,6 +88,7 @@ namespace GameServerStub
             RegisterBlackMarket();
             RegisterSector();
             RegisterAllianceCity();
+            RegisterTowers();
         }
 
         partial void RegisterAccounts();
@@ -101,6 +102,7 @@ namespace GameServerStub
         partial void RegisterBlackMarket();
         partial void RegisterSector();
         partial void RegisterAllianceCity();
+        partial void RegisterTowers();
 
         public static bool IsAuthMethod(string method)
         {

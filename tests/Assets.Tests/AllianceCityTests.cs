@@ -185,7 +185,9 @@ namespace Assets.Tests
         /// <summary>
         /// A member of the stand-in's alliance: the embassy's emitters list shows its towers with
         /// their tower data; a tower opens its info form with both tabs, and a new member's
-        /// contribution to it is refused by the program's own membership-age rule.
+        /// contribution to it is refused by the program's own membership-age rule; a member of 7
+        /// days (aged on both copies) sends it: the user's resources and the tower's reserves
+        /// move by it on both sides.
         /// </summary>
         [Fact]
         public void MemberOpensATowerFromTheEmittersList()
@@ -222,6 +224,27 @@ namespace Assets.Tests
                 Assert.Equal(_start.OnMainThread(() => Localizer.Instance.Localize("Location_NotEnougimeInAllianceToContributeResources")),
                     _start.OnMainThread(() => Opened<Assets.Views.Base.Popups.AlertPopup>().Context.Message.Value));
                 Assert.Contains(NorthRelay, _start.ReadUser(u => u.Locations.CachedLocations.Select(l => l.Id).ToList()));
+
+                // Past its first week
+                _start.OnMainThread(() =>
+                {
+                    AppViewModel.ErrorAlerts.CloseAllPopups();
+                    _start.Served.AllianceData.JoinDate = _start.Served.AllianceData.JoinDate.Value.AddDays(-8);
+                    using (var user = AppModel.EditUser())
+                        user.Alliance.UserJoinDate = user.Alliance.UserJoinDate.Value.AddDays(-8);
+                });
+                var reserves = _start.Server.Methods.HeldTower(NorthRelay).Resources.Clone();
+                _start.OnMainThread(info.EmitterInfoTabContext.OnSendResources);
+                _start.WaitFor(() => Opened<PurchaseConfirmationPopup>() != null, "the contribution's confirmation");
+                _start.OnMainThread(() => Opened<PurchaseConfirmationPopup>().Context.OnClick());
+                _start.WaitFor(() => _start.Served.Account.Resources.Money < resources, "the contribution");
+                _start.WaitForEdits();
+                var sent = resources - _start.Served.Account.Resources.Money;
+                Assert.True(sent > 0);
+                Assert.Equal(_start.Served.Account.Resources.Money, _start.ReadUser(u => u.Resources.Raw.Money));
+                Assert.Equal(_start.Served.Account.Resources.Uranium, _start.ReadUser(u => u.Resources.Raw.Uranium));
+                Assert.Equal(reserves.Money + sent, _start.Server.Methods.HeldTower(NorthRelay).Resources.Money);
+                Assert.Equal(_start.Server.Methods.HeldTower(NorthRelay).Resources, _start.ReadUser(u => u.Locations[NorthRelay].GameData.TowerData.Resources));
             });
         }
 

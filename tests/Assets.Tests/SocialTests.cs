@@ -434,7 +434,8 @@ namespace Assets.Tests
         /// <summary>
         /// A new game's user finds the data's academy among the alliances to join and enters it:
         /// the stand-in takes the user in as a trainee and lowers the room, and the user's next
-        /// reply brings the membership to the program.
+        /// reply brings the membership to the program, which loads the alliance: the embassy then
+        /// shows it.
         /// </summary>
         [Fact]
         public void UserJoinsTheAcademyAsTrainee()
@@ -456,6 +457,10 @@ namespace Assets.Tests
                 // The user's next reply, as the user's thread sends it on its period
                 _start.OnMainThread(() => new AutoRefreshCmd().Execute());
                 _start.WaitFor(() => User(u => u.Alliance.UserAllianceId == Academy && u.Alliance.UserRankId == AllianceMemberRankId.Trainee), "the trainee in the program");
+                _start.CloseAll();
+                _start.OnMainThread(() => Menu().OnShowAllianceClick());
+                _start.WaitFor(() => Form<EmbassyContext>()?.TabIndex.Value == (int)EmbassyContext.Tab.AllianceInfo
+                    && Form<EmbassyContext>().AllianceInfoTab.AllianceInfoHeader.AllianceName.Value == "Red Academy", "the academy in the embassy");
             });
         }
 
