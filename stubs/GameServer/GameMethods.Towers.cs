@@ -1,12 +1,9 @@
 // A stand-in for the game's server: a member's contribution to a tower of its alliance.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.Common;
-using Assets.Model.Gameplay.Locations.Notes;
 using Assets.Model.Gameplay.Locations.Towers;
-using Assets.Model.Gameplay.Locations.Towers.Commands;
 
 namespace GameServerStub
 {
@@ -16,7 +13,8 @@ namespace GameServerStub
     /// </summary>
     public sealed partial class GameMethods
     {
-        private readonly Dictionary<long, LocationTowerData> _towers = new Dictionary<long, LocationTowerData>();
+        private readonly System.Collections.Generic.Dictionary<long, LocationTowerData> _towers =
+            new System.Collections.Generic.Dictionary<long, LocationTowerData>();
 
         /// <summary>
         /// A tower as the stand-in holds it now (null for an unknown id).
@@ -36,7 +34,8 @@ namespace GameServerStub
             // to its copy of the tower: gold buys the whole level at its price (or, short of it,
             // nothing), resources go to the reserves, which pay for the level once they hold its
             // price (past the last level the rest goes back to the user).
-            UserCommand<ContributeResourcesCmd.Input, Resources>("ContributeResources", (user, input) =>
+            UserCommand<Assets.Model.Gameplay.Locations.Towers.Commands.ContributeResourcesCmd.Input, Resources>(
+                "ContributeResources", (user, input) =>
             {
                 var note = Places.LocationNotes.FirstOrDefault(n => n.Id == input.TowerId && n.IsTower);
                 if (note == null)
@@ -87,7 +86,10 @@ namespace GameServerStub
             });
         }
 
-        private LocationTowerData TowerOf(LocationNote note)
+        /// <summary>
+        /// The tower's copy held here, made from its note when first asked for.
+        /// </summary>
+        private LocationTowerData TowerOf(Assets.Model.Gameplay.Locations.Notes.LocationNote note)
         {
             LocationTowerData tower;
             if (!_towers.TryGetValue(note.Id, out tower))
