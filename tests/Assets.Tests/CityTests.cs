@@ -295,9 +295,10 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// Bottom menu (or the given opener) → unit shop → infantry: the count is trained from the unit's form (the city
-        /// earns no credits an hour: the upkeep warning asks, the user goes on); the shop opens
-        /// again on its queue tab, whose infantry queue is given once it shows the order.
+        /// Bottom menu (or the given opener) → unit shop → infantry: the count is trained from the
+        /// unit's form (the city earns no credits an hour: the upkeep warning asks, the user goes
+        /// on); the shop opens again on its queue tab, whose infantry queue is given once it shows
+        /// the order.
         /// </summary>
         private UnitShopQueueItemContext TrainInfantry(int count, Action open = null)
         {
@@ -447,10 +448,6 @@ namespace Assets.Tests
             _start.CloseAll();
         }
 
-        /// <summary>
-        /// The unit shop's infantry unit, two of them trained from its info; the city earns no
-        /// credits an hour: the upkeep warning asks, the user goes on.
-        /// </summary>
         /// <summary>
         /// The action panel's infantry item opens the unit shop, where two infantry are ordered; while
         /// the order runs, the item's time left and progress move between two readings.

@@ -58,7 +58,7 @@ namespace Assets.Model.Gameplay.Shop.Commands
         {
             var newObject = input.SceneObject;
             var firstOrder = user.Troops.Factory.GetFirstOrder(newObject.Type.TroopsInfo.GroupId);
-            // The server names the new order
+            // The server names the new order.
             _order.Id = output.Id;
 
             if (_price.NotEquals(output.Price))
