@@ -115,6 +115,12 @@ namespace Assets.ViewModel.Forms.Boost
                             .IfFinished(cmd => _currentState.OnFinish.Enqueue())
                             .Execute();
                         break;
+                    case BoostTypeId.InstantDragonAbility:
+                        new Assets.Model.Base.Gameplay.Shop.Commands.BuyAbilityBoostCmd(_currentState.AbilityRef, ItemIdToUse)
+                            .IfStarting(cmd => _currentState.OnStart.Enqueue())
+                            .IfFinished(cmd => _currentState.OnFinish.Enqueue())
+                            .Execute();
+                        break;
                     case BoostTypeId.InstantTroopsOrder:
                         long orderId;
                         // The order id is read inside a short read scope; the command gets only

@@ -141,8 +141,8 @@ namespace Assets.ViewModel.Forms.ScientificCenter
 
         private void TestAndRefresh(UserReadContext user, TechTreeElementContext context)
         {
-            // Empty cells have no type and are skipped.
-            if (context.Type != null)
+            // Empty cells, and those whose technology the user doesn't hold, are skipped.
+            if (context.Type != null && user.Technologies[context.Type.Id] != null)
                 RefreshTechnology(user, user.Technologies[context.Type.Id]);
         }
     }
