@@ -1,5 +1,6 @@
 #if WEB_IN_BUILD
 using System;
+using System.IO;
 using System.Linq;
 using Assets.Model;
 using Assets.Model.Gameplay;
@@ -473,19 +474,49 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// The research centre's tree opens a technology the user does not hold yet, whose research
-        /// finishes at its time (a second tap while it runs sends nothing) and is then held once on
-        /// the client and on the server; the obelisk improves a skill with a free point
-        /// and takes a point back from another for gold; the bioreactor starts a timed conversion.
+        /// The program's log (the engine's stand-in writes it to the console) while the steps run;
+        /// it is passed on to the console after.
+        /// </summary>
+        private static string Logged(Action steps)
+        {
+            var console = Console.Out;
+            var log = new StringWriter();
+            var writer = TextWriter.Synchronized(log);
+            Console.SetOut(writer);
+            try
+            {
+                steps();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            lock (writer)
+            {
+                console.Write(log);
+                return log.ToString();
+            }
+        }
+
+        /// <summary>
+        /// The research centre's tree opens with no refresh error while the user holds none of its
+        /// technologies, and opens one of them, whose research finishes at its time (a second tap
+        /// while it runs sends nothing) and is then held once on the client and on the server; the
+        /// obelisk improves a skill with a free point and takes a point back from another for gold;
+        /// the bioreactor starts a timed conversion.
         /// </summary>
         [Fact]
         public void TechnologyResearchedSkillImprovedPointDiscardedConversionStarted()
         {
             Func<UserGameData, SceneObject> served = data =>
                 data.TechnologyCenter.ReasearchedTechnologies.Single(t => t.TypeId == 1058);
-            OpenFromSector(127);
-            var centre = _start.Form<ScientificCenterContext>(FormType.ScientificCenterForm);
-            _start.WaitFor(() => centre.TechTree.TechTreeRows.Count > 0, "the technology tree");
+            ScientificCenterContext centre = null;
+            Assert.DoesNotContain("Refresh error", Logged(() =>
+            {
+                OpenFromSector(127);
+                centre = _start.Form<ScientificCenterContext>(FormType.ScientificCenterForm);
+                _start.WaitFor(() => centre.TechTree.TechTreeRows.Count > 0, "the technology tree");
+            }));
             _start.OnMainThread(centre.TechTree.TechTreeRows[0].First.OnOpenCallback);
             var tech = _start.Form<TechInfoContext>(FormType.TechInfoForm);
             _start.OnMainThread(tech.OnBuyClick);
