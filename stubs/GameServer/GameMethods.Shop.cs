@@ -230,7 +230,7 @@ namespace GameServerStub
                     ability = new Ability { TypeId = input.AbilityTypeId, ConstructionInfo = new ConstructionObjInfo() };
                     dragon.Abilities.Add(ability);
                 }
-                var now = DateTime.UtcNow;
+                var now = Now();
                 ability.ConstructionInfo.ConstructionStartTime = now;
                 ability.ConstructionInfo.ConstructionFinishTime = now.AddSeconds(levelInfo.ImprovementSeconds);
                 return new ImproveAbilityCmd.Output { Ability = ability };

@@ -81,11 +81,12 @@ namespace Assets.Tests
 
         /// <summary>
         /// A new user's lair: the first ability's next level, researched for jade, runs past the
-        /// free minutes; its boost (the boost form, as the user holds boost items) is paid in gold
-        /// and the level is reached on both sides, with the same gold left.
+        /// free minutes; its boost form takes an owned five-minute item, which moves the finish five
+        /// minutes earlier and spends the item on both sides, gold unchanged; the rest is paid in
+        /// gold and the level is reached on both sides, with the same gold left.
         /// </summary>
         [Fact]
-        public void AbilityResearchIsBoostedWithGold()
+        public void AbilityResearchIsBoostedWithAnItemThenGold()
         {
             _start.AsNewUser(() =>
             {
@@ -93,11 +94,26 @@ namespace Assets.Tests
                 var served = _start.Served;
                 var gold = served.Account.Resources.GoldMoney;
                 _start.OnMainThread(info.OnBuyClick);
-                _start.WaitFor(() => served.DragonData.Abilities.Single(a => a.TypeId == 1).ConstructionInfo.ConstructionFinishTime != null, "the research on the server");
-                _start.WaitFor(() => info.BoostCost.Value > 0, "the boost's price");
-                var price = info.BoostCost.Value;
+                Func<DateTime?> finish = () => served.DragonData.Abilities.Single(a => a.TypeId == 1).ConstructionInfo.ConstructionFinishTime;
+                _start.WaitFor(() => finish() != null, "the research on the server");
                 _start.OnMainThread(info.OnBoostClick);
                 var boost = _start.Form<BoostContext>(FormType.BoostForm);
+                _start.WaitFor(() => boost.Boosts.Count > 0, "the owned boost items");
+                var before = finish().Value;
+                Func<int> servedItems = () => served.BlackMarketData.BlackMarketItems.Count(i => (int)i.Id == 302);
+                var items = servedItems();
+                var clientItems = _start.ReadUser(u => u.BlackMarket.GetItemsCount(302));
+                _start.OnMainThread(boost.Boosts.First().OnUseItem);
+                _start.WaitFor(() => finish() < before, "the item's boost on the server");
+                _start.WaitForEdits();
+                Assert.Equal(before.AddMinutes(-5), finish());
+                Assert.Equal(before.AddMinutes(-5), _start.ReadUser(u => u.Dragon.GetAbility(1).ConstructionInfo.ConstructionFinishTime));
+                Assert.Equal(items - 1, servedItems());
+                Assert.Equal(clientItems - 1, _start.ReadUser(u => u.BlackMarket.GetItemsCount(302)));
+                Assert.Equal(gold, served.Account.Resources.GoldMoney, 3);
+                Assert.Equal(gold, _start.ReadUser(u => u.Resources.Raw.GoldMoney), 3);
+                // The form stays open, rebuilt by the item's start; the ten minutes left are paid.
+                var price = double.Parse(_start.OnMainThread(() => boost.BoostCost.Value));
                 _start.OnMainThread(boost.OnBoost);
                 _start.WaitFor(() => Opened<PurchaseConfirmationPopup>() != null, "the purchase confirmation");
                 _start.OnMainThread(() => Opened<PurchaseConfirmationPopup>().Context.OnClick());
