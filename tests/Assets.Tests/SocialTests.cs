@@ -391,6 +391,8 @@ namespace Assets.Tests
                     settings.SaveSettings();
                 });
                 _start.WaitFor(() => User(u => u.Alliance.Membership.MembersLimit) == 30, "the limit in the program");
+                // The save's answer goes back from the settings; opened again before it, they would be closed.
+                _start.WaitFor(() => Form<AllianceSettingsContext>() == null, "the settings saved");
                 settings = OpenSettings();
                 _start.WaitFor(() => settings.MembersMaxCurrent.Value == "30", "the new limit in the settings");
                 buy();
