@@ -1,7 +1,6 @@
 #if WEB_IN_BUILD
 using System;
 using System.Collections;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -363,22 +362,12 @@ namespace Assets.Tests
         /// </summary>
         private string OpenedUrl(Action action)
         {
-            var console = Console.Out;
-            var log = new StringWriter();
-            var writer = TextWriter.Synchronized(log);
-            Func<string> text = () => { lock (writer) return log.ToString(); };
-            Console.SetOut(writer);
-            try
+            string log = Logged(text =>
             {
                 _start.OnMainThread(action);
                 _start.WaitFor(() => text().Contains("OpenURL: "), "the link opened");
-            }
-            finally
-            {
-                Console.SetOut(console);
-                console.Write(text());
-            }
-            return Regex.Match(text(), @"OpenURL: (\S+)").Groups[1].Value;
+            });
+            return Regex.Match(log, @"OpenURL: (\S+)").Groups[1].Value;
         }
 
         private SettingsContext OpenSettings(SettingsContext.Tab tab)

@@ -1,6 +1,5 @@
 #if WEB_IN_BUILD
 using System;
-using System.IO;
 using System.Linq;
 using Assets.Model;
 using Assets.Model.Gameplay;
@@ -474,31 +473,6 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// The program's log (the engine's stand-in writes it to the console) while the steps run;
-        /// it is passed on to the console after.
-        /// </summary>
-        private static string Logged(Action steps)
-        {
-            var console = Console.Out;
-            var log = new StringWriter();
-            var writer = TextWriter.Synchronized(log);
-            Console.SetOut(writer);
-            try
-            {
-                steps();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            lock (writer)
-            {
-                console.Write(log);
-                return log.ToString();
-            }
-        }
-
-        /// <summary>
         /// The research centre's tree opens with no refresh error while the user holds none of its
         /// technologies, and opens one of them, whose research finishes at its time (a second tap
         /// while it runs sends nothing) and is then held once on the client and on the server; the
@@ -511,7 +485,7 @@ namespace Assets.Tests
             Func<UserGameData, SceneObject> served = data =>
                 data.TechnologyCenter.ReasearchedTechnologies.Single(t => t.TypeId == 1058);
             ScientificCenterContext centre = null;
-            Assert.DoesNotContain("Refresh error", Logged(() =>
+            Assert.DoesNotContain("Refresh error", Logged(text =>
             {
                 OpenFromSector(127);
                 centre = _start.Form<ScientificCenterContext>(FormType.ScientificCenterForm);

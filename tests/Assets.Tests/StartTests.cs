@@ -1,6 +1,7 @@
 #if WEB_IN_BUILD
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -308,6 +309,29 @@ namespace Assets.Tests
         {
             using (var user = AppModel.ReadUser())
                 return read(user);
+        }
+
+        /// <summary>
+        /// The program's log (the engine's stand-in writes it to the console) while the steps run,
+        /// which they can read as it grows; it is passed on to the console after.
+        /// </summary>
+        public static string Logged(Action<Func<string>> steps)
+        {
+            var console = Console.Out;
+            var log = new StringWriter();
+            var writer = TextWriter.Synchronized(log);
+            Func<string> text = () => { lock (writer) return log.ToString(); };
+            Console.SetOut(writer);
+            try
+            {
+                steps(text);
+            }
+            finally
+            {
+                Console.SetOut(console);
+                console.Write(text());
+            }
+            return text();
         }
 
         /// <summary>
