@@ -426,14 +426,14 @@ namespace Assets.Model.Base.Common.Misc
             }
 
             // Items are ranked by Points in descending order before skipping startIndex entries.
-            // The place below is counted from that skip, so the first returned item is always
-            // place 1, whatever startIndex is.
+            // The place below adds startIndex back, so each returned item keeps its true
+            // position in the full ranking.
             var items = ratingTop.Items.OrderByDescending(r => r.Points).
                     Where((value, index) => index >= startIndex).Select((value, index) => new gt<int, RatingItem>(index, value));
             foreach (var item in items)
             {
                 var context = new RatingItemContext();
-                var place = item.Index + 1;
+                var place = startIndex + item.Index + 1;
                 context.Set(item.Value, place, ratingType);
                 list.Add(context);
             }
