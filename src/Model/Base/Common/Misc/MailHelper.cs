@@ -111,12 +111,11 @@ namespace Assets.Model.Base.Common.Misc
                 case MailHelper.ScientificReportsTypes.RaidLocations:
                     return list.Where(r => r.Body != null && r.Body.RaidLocationId != null);
                 case MailHelper.ScientificReportsTypes.Teleports:
-                    // Unlike the other cases, this filter reads Body without a null check, so a
-                    // report with a null Body throws here.
-                    return list.Where(r => r.Body.TypeId == MessageTypeId.TeleportationFailed
+                    // Like the other cases, this filter skips reports with a null Body.
+                    return list.Where(r => r.Body != null && (r.Body.TypeId == MessageTypeId.TeleportationFailed
                         || r.Body.TypeId == MessageTypeId.TeleportationSucceeded
                         || r.Body.TypeId == MessageTypeId.TeleportationTargetHasMoved
-                        || r.Body.TypeId == MessageTypeId.TeleportationTargetIsInactive);
+                        || r.Body.TypeId == MessageTypeId.TeleportationTargetIsInactive));
                 default:
                     return list;
             }
