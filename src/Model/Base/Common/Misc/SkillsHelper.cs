@@ -42,13 +42,13 @@ namespace Assets.Model.Base.Common.Misc
             var maxLevel = type.LevelInfos.Length;
             var currLevel = skill != null ? skill.ConstructionInfo.Level : 0;
             
-            // This needs only one satisfied requirement, because it uses Any over the required
-            // skills. A null requirement list means the skill is always available below max level.
+            // Every requirement must be satisfied, so no required skill may fail the check.
+            // A null requirement list means the skill is always available below max level.
             return 
                 maxLevel != currLevel && 
                 (type.RequiredSkills == null ||
-                AotFixes.AotAny(type.RequiredSkills.Where(
-                    requiredSkill => CheckRequired(requiredSkill, user))));
+                !AotFixes.AotAny(type.RequiredSkills.Where(
+                    requiredSkill => !CheckRequired(requiredSkill, user))));
         }
 
         public static bool CheckRequired(RequiredSkill requiredSkill, UserReadContext user)
