@@ -107,9 +107,8 @@ namespace Assets.Model.Base.Common.Misc
             }
 
             // Items are sorted by points, highest first, and the first startIndex are skipped. The
-            // index is then counted again from 0, so the first shown row always gets position 1,
-            // not startIndex + 1.
-            var tournamentRatingList = ratingTop.Items.OrderByDescending(r => r.Points).Where((value, index) => index >= startIndex).Select((value, index) => new { Index = index, Value = value });
+            // index keeps the real rank, so the first shown row gets position startIndex + 1.
+            var tournamentRatingList = ratingTop.Items.OrderByDescending(r => r.Points).Where((value, index) => index >= startIndex).Select((value, index) => new { Index = index + startIndex, Value = value });
 
             foreach (var rating in tournamentRatingList)
             {
@@ -335,7 +334,7 @@ namespace Assets.Model.Base.Common.Misc
                     // Within the hour before a tournament begins its state is overridden to
                     // InProgress, so an upcoming tournament is already listed.
                     var checkDate = tournament.QuestBeginTime - TimeSpan.FromSeconds(TimeConstants.SecondsInHour);
-                    var state = user.Normalization.Time > checkDate ? tournament.StateId : QuestStateId.InProgress;
+                    var state = (user.Normalization.Time > checkDate && user.Normalization.Time < tournament.QuestBeginTime) ? QuestStateId.InProgress : tournament.StateId;
 
                     if (state == QuestStateId.InProgress || state == QuestStateId.Completed)
                     {
