@@ -16,12 +16,13 @@ namespace Assets.Model.Base.Common.Misc
         {
             if (checkpointsValues == null) return null;
 
-            // Works on a copy so the caller's list is not changed; adding key 0 to it throws if
-            // the caller already has a 0 checkpoint.
+            // Works on a copy so the caller's list is not changed; a 0 checkpoint the caller
+            // already has is kept.
             var list = new SortedList<long, double>(checkpointsValues);
             // Puts a zero-point marker in first position, so the first marker is always Complete
             // for non-negative scores.
-            list.Add(0, 1);
+            if (!list.ContainsKey(0))
+                list.Add(0, 1);
 
             var paramsList = new List<TournamentProgressItemContext.Params>();
 
