@@ -159,12 +159,12 @@ namespace Assets.Model.Base.Common.Misc
             {
                 foreach (var step in optionalItem.Steps)
                 {
-                    // Returns true as soon as any single step is empty, not only when all are
-                    // empty.
-                    if (step.Reward.IsEmpty()) return true;
+                    // Returns false as soon as any single step carries a reward; true only when all
+                    // are empty.
+                    if (!step.Reward.IsEmpty()) return false;
                 }
             }
-            return false;
+            return true;
         }
 
         public static bool CheckBonusScaleCoefExistance(Quest quest)
@@ -189,8 +189,8 @@ namespace Assets.Model.Base.Common.Misc
             QuestBonuses questBonus;
             GetCurrentRewardItem(tournamentRewardItem, userCollectedPoints, out questBonus, out stepIndex);
 
-            // questBonus is null when points are below the first step, so Scale is called on null.
-            return questBonus.Scale(bonusScaleCoeff);
+            // questBonus is null when points are below the first step, so null is returned then.
+            return questBonus == null ? null : questBonus.Scale(bonusScaleCoeff);
         }
 
         public static TrophyItemContext GetCurrentGeneralInfoTrophy(TournamentReward.Item tournamentRewardItem, long userCollectedPoints, QuestBonuses bonuses)
@@ -278,7 +278,7 @@ namespace Assets.Model.Base.Common.Misc
                 var scale = bonusScale.ScaleBonuses(bonusScaleCoeff);
                 var tournamentReward = GetTournamentReward(scale);
                 // && binds tighter than ||: a scale is dropped when the quest is completed with
-                // nothing earned, or when any step is empty.
+                // nothing earned, or when every step is empty.
                 if (questState.StateId == QuestStateId.Completed && !CheckRewardExistance(tournamentReward, userCollectedPoints) || RewardIsEmpty(tournamentReward)) continue;
 
                 var componentParams = new TournamentTrophyGroupItemContext.Params
