@@ -4,6 +4,7 @@ namespace Assets.Model.Base.Common.Settings
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Linq;
     using Assets.Model.Base.Gameplay.Login;
 
@@ -165,7 +166,7 @@ namespace Assets.Model.Base.Common.Settings
 
             var str = parameter.Split(new[] { ':' })[1];
             double resultValue;
-            bool parseResult = Double.TryParse(str, out resultValue);
+            bool parseResult = Double.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out resultValue);
             return parseResult ? resultValue : 1.0;
         }
 
