@@ -19,8 +19,8 @@ namespace Assets.Model.Base.Common.Settings
         public GiftSettings(SignInResultDto dto)
         {
             this._enabledOnPlatforms = FromJsonSettings<List<int>>(dto, "gift_platforms:");
-            this.MaxWrongAttempts = FromJsonSettings<int>(dto, "gift_attempts:");
-            this.BlockMinutes = FromJsonSettings<double>(dto, "gift_blockMinutes:");
+            this.MaxWrongAttempts = FromJsonSettings<int?>(dto, "gift_attempts:") ?? this.MaxWrongAttempts;
+            this.BlockMinutes = FromJsonSettings<double?>(dto, "gift_blockMinutes:") ?? this.BlockMinutes;
             this.DailyLimit = FromJsonSettings<int?>(dto, "gift_dailyLimit:");
         }
 
