@@ -42,11 +42,12 @@ namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 				{
 					FacebookManager.ProcessApiResponce<FacebookAccountInfo>(result, "LoadAccountInfo", (success, info, messge) =>
 					{
-						// When no profile is parsed, this callback returns without calling
-						// Notifier.OnError or Notifier.OnFinished, so listeners are never told the
-						// command ended.
+						// When no profile is parsed, this callback reports an error and finishes
+						// the command before returning.
 						if (info == null)
 						{
+							Notifier.OnError();
+							Notifier.OnFinished();
 							return;
 						}
 						AppModel.Social.Facebook.UpdateAccount(info);
