@@ -434,6 +434,8 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities
             // Resources reserved for the upgrade go back to the alliance pool; the log entry uses
             // the level the upgrade was aiming for, which is Level + 1.
             Alliance.AllianceCityData.AddResources(upgradeResources).LogCityCancelUpgrade(Level + 1);
+
+            OnChanged.Enqueue();
         }
 
         public void Downgraded(int level, DateTime downgradeTime, AllianceResources downgradeResources)
