@@ -79,6 +79,7 @@ namespace Assets.Model.Base.Gameplay.Character.Commands
 			if (_characterInfo.Price != null)
 				user.Resources.Add(_characterInfo.Price);
 			user.BlackMarket.AddItem(_removedItem);
+			user.Character.SetCharacterId(_previousCharacterId);
 			UpdateNote(user, _previousCharacterId);
 			user.Character.OnCharacterChanged.Enqueue();
 			return;
