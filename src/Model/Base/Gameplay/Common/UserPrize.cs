@@ -207,6 +207,17 @@ namespace Assets.Model.Base.Gameplay.Common
 					result.Mobilizers = prize.Mobilizers.Value;
 				}
 			}
+			if (prize.BonusMiniGameCoin.HasValue)
+			{
+				if (result.BonusMiniGameCoin.HasValue)
+				{
+					result.BonusMiniGameCoin += prize.BonusMiniGameCoin.Value;
+				}
+				else
+				{
+					result.BonusMiniGameCoin = prize.BonusMiniGameCoin.Value;
+				}
+			}
 			if (prize.DragonResources != null && !prize.DragonResources.IsNegative())
 			{
 				if (result.DragonResources == null)
