@@ -61,9 +61,9 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
             // Ability is being improved, then consider next level price
             var level = _improvedAblility != null ? _improvedAblility.ConstructionInfo.Level : 0;
             // LevelInfos is indexed by current level, so an ability at level 2 pays the price
-            // stored at index 2 to reach level 3. This indexing runs before the maximum-level
-            // check below.
-            if (!user.Dragon.IsEnough(abilityType.LevelInfos[level].ImprovementPrice))
+            // stored at index 2 to reach level 3. A level past the last entry is left to the
+            // maximum-level check below.
+            if (level < abilityType.LevelInfos.Count && !user.Dragon.IsEnough(abilityType.LevelInfos[level].ImprovementPrice))
             {
                 throw new ClientLogicException(ErrorCode.DragonAbility_NotEnoughAbilityPoints, "Not enough dragon points to improve Ability");
             }
