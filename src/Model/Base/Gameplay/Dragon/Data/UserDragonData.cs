@@ -112,7 +112,7 @@ namespace Assets.Model.Base.Gameplay.Dragon.Data
         public int CalcHash()
         {
             var hash = DragonPoints.GetHashCode();
-            hash = hash * 397 ^ DragonName.GetHashCode();
+            hash = hash * 397 ^ (DragonName != null ? DragonName.GetHashCode() : 0);
             hash = hash * 397 ^ RenameCount.GetHashCode();
             hash = hash * 397 ^ HitsCount.GetHashCode();
             hash = hash * 397 ^ HitsRefreshTime.GetHashCode();
