@@ -301,7 +301,7 @@ namespace Assets.Model.Base.Gameplay.Dragon
 
         public IEnumerable<Ability> GetActivableAbilities(bool checkIfHidden = true)
         {
-            return Abilities.Where(ability =>
+            return (Abilities ?? Enumerable.Empty<Ability>()).Where(ability =>
             {
                 var hasEffect = (int)ability.AbilityType.EffectTypeId > 0;
                 var isSlot = ability.AbilityType.GroupId == AbilityGroupId.Slot;
