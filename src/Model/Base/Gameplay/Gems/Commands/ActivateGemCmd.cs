@@ -31,15 +31,12 @@ namespace Assets.Model.Base.Gameplay.Gems.Commands
         private GemObjInfo _gemObjInfo;
 
         /// <summary>
-        /// A null Gems list skips the lookup, which leaves _gemToActivate null, and the level check
-        /// further down reads it anyway.
+        /// A null Gems list is treated the same as a gem that is not found.
         /// </summary>
         protected override void Validate(UserReadContext user, Input input) {
-            if (user.Gem.Gems != null) {
-                _gemToActivate = user.Gem.Gems.Get(input.GemId);
-                if (_gemToActivate == null)
-                    throw new ClientLogicException(ErrorCode.Gem_GemNotFound, "Gem is not found");
-            }
+            _gemToActivate = user.Gem.Gems != null ? user.Gem.Gems.Get(input.GemId) : null;
+            if (_gemToActivate == null)
+                throw new ClientLogicException(ErrorCode.Gem_GemNotFound, "Gem is not found");
 
             if (user.Gem.ActiveGems != null) {
                 // Never more than three active gems, and never more than ActiveGemsCount when the
