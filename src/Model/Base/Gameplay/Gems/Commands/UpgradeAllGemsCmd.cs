@@ -47,9 +47,9 @@ namespace Assets.Model.Base.Gameplay.Gems.Commands
         protected override void PreEdit(UserEditContext user) {
             // A snapshot is taken before any merging so that Undo can restore the whole list.
             _oldGems.AddRange(user.Gem.Gems);
-            // This does not check for a null lab, because Validate does not check for one here.
+            // A missing lab gives a null limit, so nothing is merged.
             SceneObject gemLabObj = user.Sector.GetBuildingByType(151);
-            var gemCraftLimit = gemLabObj.Type.BuildingInfo.GetLevelInfo(gemLabObj.Level).GemCraftLevelLimit;
+            var gemCraftLimit = gemLabObj?.Type.BuildingInfo.GetLevelInfo(gemLabObj.Level).GemCraftLevelLimit;
 
             // A null limit skips the loop completely and nothing is merged. With a limit of 4,
             // level 1 merges into 2, then 2 into 3, then 3 into 4.
