@@ -34,9 +34,15 @@ namespace Assets.Model.Base.Gameplay.Gems.Data
             hash = hash * 397 ^ UpdatableUtils.CalcHash(Gems, g => g.CalcHash());
             hash = hash * 397 ^ UpdatableUtils.CalcHash(ActiveGems, g => g.CalcHash());
             hash = hash * 397 ^ (ActiveGemsCount == null ? 0 : ActiveGemsCount.GetHashCode());
-            // The list's reference hash is used here, so two lists with equal contents can hash
-            // differently.
-            hash = hash * 397 ^ (ActivatedSlots == null ? 0 : ActivatedSlots.GetHashCode());
+            // The slot list is hashed by its contents, so two lists with equal contents hash
+            // the same.
+            hash = hash * 397 ^ (ActivatedSlots == null ? 0 : CalcSlotsHash(ActivatedSlots));
+            return hash;
+        }
+
+        private static int CalcSlotsHash(List<int> slots) {
+            int hash = 0;
+            foreach (var slot in slots) hash = hash * 397 ^ slot;
             return hash;
         }
     }
