@@ -518,9 +518,12 @@ namespace Assets.Model.Base.Gameplay.Inventory
                     continue;
 
                 // Only items in Active slots add to the bonus. Sealed items and items that do not
-                // list the troop type are skipped before the slot lookup, which throws if the item
-                // has no slot.
+                // list the troop type are skipped before the slot lookup, and items with no slot
+                // are skipped after it.
                 UserInventorySlot slot = GetSlotByInventoryItemId(item.Id);
+
+                if (slot == null)
+                    continue;
 
                 InventorySlotInfo staticSlot = StaticData.Current.InventoryData.GetSlot(slot.Id);
 
@@ -556,8 +559,11 @@ namespace Assets.Model.Base.Gameplay.Inventory
                 if (isCurrentUser)
                 {
                     // For the current user the slot comes from the user's slot map. An item
-                    // without a SlotId gives a null slot here, and reading slot.Id then throws.
+                    // without a SlotId gives a null slot here and is skipped.
                     var slot = GetSlotByInventoryItemId(item.Id, inventoryData);
+
+                    if (slot == null)
+                        continue;
 
                     var staticSlot = StaticData.Current.InventoryData.GetSlot(slot.Id);
 
@@ -577,6 +583,9 @@ namespace Assets.Model.Base.Gameplay.Inventory
                 }
 
                 SceneObjectType type = item.Type;
+
+                if (type.InventoryItemInfo.AffectedTroopsTypeIds == null)
+                    continue;
 
                 foreach (int typeId in type.InventoryItemInfo.AffectedTroopsTypeIds)
                 {
