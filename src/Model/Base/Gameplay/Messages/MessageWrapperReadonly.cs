@@ -129,7 +129,9 @@ namespace Assets.Model.Base.Gameplay.Messages
 
         public int GetGlobalMessagesUnreadCount()
         {
-            // Unlike IsRead, this does not guard against missing GlobalMessagesData.
+            // Like IsRead, missing GlobalMessagesData means every global message counts as read.
+            if (GameData.GlobalMessagesData == null)
+                return 0;
             return GlobalMessages.Count(gm => GameData.GlobalMessagesData.UnreadMessageIds.Contains(gm.Id));
         }
 
