@@ -34,9 +34,9 @@ namespace Assets.Model.Base.Gameplay.Quests.Completions
 					// running total. Otherwise the total is stored: 5 plus 3 built gives 8.
 					if (countBuiltCurrent < 0)
 					{
-						// In strict mode this sums the regular and gold counts of the type.
+						// Without strict mode this sums the regular and gold counts of the type.
 						var troops = user.Troops.Get();
-						countBuiltTotal = byTroops.StrictTypeMatch
+						countBuiltTotal = !byTroops.StrictTypeMatch
 							? troops.Get(type.ToRegular()) + troops.Get(type.ToGold())
 							: troops.Get(type);
 					}
