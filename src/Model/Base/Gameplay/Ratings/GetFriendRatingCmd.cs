@@ -72,12 +72,11 @@ namespace Assets.Model.Base.Gameplay.Ratings
             // Only these five rating types are checked and rebuilt from cache.
             var ratings = new[] {RatingType.UserAttacker, RatingType.UserDefender, RatingType.UserRobber, RatingType.UserOccupant, RatingType.UserRaids};
 
-            // A missing top is skipped, not treated as a miss, so if all tops are null this is
-            // true and the cache answer is empty. With no friends it is also true.
+            // A missing top is treated as a miss, so the server is asked until every top is
+            // cached. With no friends it is true once all tops are cached.
             bool isPresentInCache = ratings
                 .Select(rating => AppModel.Ratings[_period, rating])
-                .Where(top => top != null)
-                .All(top => _firendUserIds.Select(firendUserId => top.Items.Find(i => i.EntityId == firendUserId)).All(ratingItem => ratingItem != null));
+                .All(top => top != null && _firendUserIds.Select(firendUserId => top.Items.Find(i => i.EntityId == firendUserId)).All(ratingItem => ratingItem != null));
 
 
             if (isPresentInCache)
