@@ -140,7 +140,7 @@ namespace Assets.Model.Base.Gameplay.ResourcesConversion
             // held and 80 charged returns 20.
             if (_inResources.NotEquals(output.Price))
             {
-                user.Resources.Add(_inResources.Substract(output.Price));
+                user.Resources.Add(_inResources.Clone().Substract(output.Price));
             }
 
             if (!_instantJob)
