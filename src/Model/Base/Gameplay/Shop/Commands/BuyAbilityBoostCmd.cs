@@ -102,8 +102,8 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
 
              }
 
-            // Set on every path, including a partial market boost that leaves time remaining.
-            ability.ConstructionInfo.InstantFinish = true;
+            // True only when the ability finishes at once; a partial market boost leaves time remaining.
+            ability.ConstructionInfo.InstantFinish = ability.ConstructionInfo.ConstructionFinishTime <= user.Normalization.Time;
 
             // Runs after the times change so the acceleration and worker refresh in the base see
             // the new schedule.
