@@ -117,6 +117,8 @@ namespace Assets.Model.Base.Gameplay.Skills
             var speedBonuses = GetTroopsSpeedBonus(new[] { typeId });
             double speedBonus;
 
+            if (speedBonuses == null) return 0;
+
             speedBonuses.TryGetValue(typeId, out speedBonus);
             return speedBonus;
         }
