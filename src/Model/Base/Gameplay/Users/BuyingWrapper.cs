@@ -657,10 +657,10 @@ namespace Assets.Model.Base.Gameplay.Users
                 return BuyableStatus.MaximumLevelReached;
             AllianceCityLevelInfo info = infos[level];
             // The position is zero-based, so adding 1 gives the rank. An unranked alliance gives
-            // -1 here and is treated as too low.
+            // 0 here and is treated as too low.
             var allianceLevel = _user.Alliance.RatingLevelPosition + 1;
             if (info.RequiredAllianceRank.HasValue
-                && (info.RequiredAllianceRank.Value < allianceLevel || allianceLevel == -1))
+                && (info.RequiredAllianceRank.Value < allianceLevel || allianceLevel == 0))
             {
                 return BuyableStatus.AllianceRankIsTooLow;
             }
@@ -727,9 +727,10 @@ namespace Assets.Model.Base.Gameplay.Users
         {
             if (required == null)
                 return null;
-            // Returns an empty list, not null, when nothing is missing. An empty list still makes
-            // GetTechBuyStatus report RequiredObjectsMissing.
-            return (from r in required where !_user.Alliance.City.Technology.HasActiveTechnology(r.TypeId, r.Level) select r).ToList();
+            // Returns null, not an empty list, when nothing is missing, so GetTechBuyStatus
+            // only reports RequiredObjectsMissing when something is missing.
+            var missing = (from r in required where !_user.Alliance.City.Technology.HasActiveTechnology(r.TypeId, r.Level) select r).ToList();
+            return missing.Count == 0 ? null : missing;
         }
 
         protected AllianceResources GetTechMissingResources(AllianceCityTechnology tech)
