@@ -94,7 +94,7 @@ namespace Assets.Model.Common.Errors.Handlers
 
 		private static bool IsRequestCanceled(FaultDto faultDto)
 		{
-			var exc = faultDto.Exception as WebException;
+			var exc = faultDto != null ? faultDto.Exception as WebException : null;
 
 			if ( exc == null )
 			{
@@ -108,7 +108,7 @@ namespace Assets.Model.Common.Errors.Handlers
 		{
 			code = 0;
 
-			var exc = faultDto.Exception as WebException;
+			var exc = faultDto != null ? faultDto.Exception as WebException : null;
 
 			if ( exc == null )
 			{
