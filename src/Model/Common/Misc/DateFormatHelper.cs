@@ -32,7 +32,7 @@ namespace Assets.Model.Common.Misc
 
         public static string GetDateTimeString2(DateTime dateTime)
         {
-            return string.Format("{0}/{1} {2}:{3}", new object[] { dateTime.Day, dateTime.Month, dateTime.Hour, dateTime.Minute });
+            return string.Format("{0}/{1} {2}:{3:00}", new object[] { dateTime.Day, dateTime.Month, dateTime.Hour, dateTime.Minute });
         }
 
         /// <summary>
