@@ -322,7 +322,7 @@ namespace Assets.Model.Common.Misc
 			// adds another 0 and shifts the result; pass a copy if the list is reused.
 			values.Insert(0, 0);
 			
-			foreach (var item in values.Select((value, index) => new { Index = index, Value = value }))
+			foreach (var item in values.Take(count).Select((value, index) => new { Index = index, Value = value }))
 			{
 				// The Index != count guard stops the look-ahead at the last threshold; a value at
 				// or above it falls through and collects every band, ending at 1.
