@@ -84,13 +84,12 @@ namespace Assets.Model.Common.Misc
         }
         public static long? GetGlobalMissionUserContribution(UserReadContext user)
         {
-            if (user.GlobalEvents == null || user.GlobalEvents.GlobalMission == null || user.GlobalEvents.GlobalMission.Completions == null)
+            if (user.GlobalEvents == null || user.GlobalEvents.GlobalMission == null || user.GlobalEvents.GlobalMission.Completions == null || !user.GlobalEvents.GlobalMission.Completions.AotAny())
             {
                 return null;
             }
 
-            // This assumes at least one completion exists. An empty Completions list throws here
-            // even though the null checks above passed.
+            // The checks above guarantee at least one completion exists.
             return user.GlobalEvents.GlobalMission.Completions[0].GlobalMission.BonusUserCurrent;
         }
 
@@ -213,10 +212,9 @@ namespace Assets.Model.Common.Misc
             {
                 return ratingItems;
             }
-            // Items are ranked by points, highest first, and the first startIndex entries are
-            // skipped before numbering. Positions restart at 1 after the skip, so with startIndex
-            // 10 the eleventh-best item gets position 1.
-            foreach (var r in ratingTop.Items.OrderByDescending(r => r.Points).Where((value, index) => index >= startIndex).Select((value, index) => new { Index = index, Value = value }))
+            // Items are ranked by points, highest first, and numbered before the first startIndex
+            // entries are skipped, so with startIndex 10 the eleventh-best item gets position 11.
+            foreach (var r in ratingTop.Items.OrderByDescending(r => r.Points).Select((value, index) => new { Index = index, Value = value }).Where(x => x.Index >= startIndex))
             {
                 var item = new RatingItemContext();
                 var position = r.Index + 1;
