@@ -139,9 +139,9 @@ namespace Assets.Model.Common.Misc
         /// </summary>
         public static float GetCollectionProgressValue(QuestCompletionPvP completion)
         {
-            // Last() runs before the null check on the next line, so a null or empty Bonuses list
-            // throws here.
-            var lastStepBonus = completion.Bonuses.Last();
+            // A null or empty Bonuses list gives a null last step, so the point count falls back
+            // to 0.
+            var lastStepBonus = completion.Bonuses?.LastOrDefault();
             var pointsCount = (completion.Bonuses == null || (lastStepBonus == null)) ? 0 : lastStepBonus.Points;
             // With a step of zero points this is float division, giving Infinity (capped to 1) or
             // NaN for 0/0, not an exception.
@@ -161,9 +161,9 @@ namespace Assets.Model.Common.Misc
                 var nextIndex = i + 1;
 
                 var lastStepIndex = size - 1;
-                // When the next index is the last step, its threshold is not checked. With steps
-                // 100/200/300 and 350 points, step 1 is returned.
-                if ((completion.PointsGathered > completion.Bonuses[i].Points) && ((nextIndex == lastStepIndex) || (completion.PointsGathered < completion.Bonuses[nextIndex].Points)))
+                // The last step has no next threshold to check. With steps 100/200/300 and 350
+                // points, step 2 is returned.
+                if ((completion.PointsGathered > completion.Bonuses[i].Points) && ((i == lastStepIndex) || (completion.PointsGathered < completion.Bonuses[nextIndex].Points)))
                 {
                     return i;
                 }
@@ -193,8 +193,8 @@ namespace Assets.Model.Common.Misc
         }
 
         /// <summary>
-        /// Unlike GetCurrLvlId, the last step can match here. Points equal to a threshold match no
-        /// step, so 200 against steps 100/200 returns null.
+        /// Unlike GetCurrLvlId, the last step can match here. Points equal to a threshold match
+        /// that step, so 200 against steps 100/200 returns the second step's bonuses.
         /// </summary>
         public static QuestBonuses GetPvpQuestReward(QuestCompletionPvP completion)
         {
@@ -205,7 +205,7 @@ namespace Assets.Model.Common.Misc
                 // steps.
                 var nextPointValue = (nextIndex >= completion.Bonuses.Count() ) ? null : completion.Bonuses[nextIndex];
 
-                if ((completion.PointsGathered > item.x.Points ) && ((nextPointValue == null) || (completion.PointsGathered < nextPointValue.Points)))
+                if ((completion.PointsGathered >= item.x.Points ) && ((nextPointValue == null) || (completion.PointsGathered < nextPointValue.Points)))
                 {
                     return item.x.Bonuses;
                 }
