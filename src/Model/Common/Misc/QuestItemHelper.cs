@@ -137,7 +137,7 @@ namespace Assets.Model.Common.Misc
             {
                 return (int)QuestGroup.TimeDeadline;
             }
-            // Categories with no mapping, such as RaidStory or Gift, fall back to the Completed
+            // Categories with no mapping, such as Gift, fall back to the Completed
             // group index.
             return GetQuestGroupIndex(quest.CategoryId);
         }
@@ -151,6 +151,7 @@ namespace Assets.Model.Common.Misc
                 case QuestCategoryId.Research:
                     return (int)QuestGroup.Research;
                 case QuestCategoryId.Raid:
+                case QuestCategoryId.RaidStory:
                 case QuestCategoryId.Military:
                     return (int)QuestGroup.Military;
                 case QuestCategoryId.Achievement:
