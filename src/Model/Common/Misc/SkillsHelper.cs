@@ -12,9 +12,9 @@ namespace Assets.Model.Common.Misc
             // the user does not have counts as level 0.
             var maxLevel = type.LevelInfos.Length;
             var currLevel = (skill != null) ? skill.ConstructionInfo.Level : 0;
-            // Any one satisfied requirement is enough, since Any() is used rather than All(); a
+            // Every requirement must be satisfied, since All() is used rather than Any(); a
             // null requirement list means no requirements.
-            return maxLevel != currLevel && ((type.RequiredSkills == null) || type.RequiredSkills.Where(requiredSkill => CheckRequired(requiredSkill, user)).Any());
+            return maxLevel != currLevel && ((type.RequiredSkills == null) || type.RequiredSkills.All(requiredSkill => CheckRequired(requiredSkill, user)));
         }
 
         public static bool CheckRequired(RequiredSkill requiredSkill, UserReadContext user)
