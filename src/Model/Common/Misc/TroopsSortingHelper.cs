@@ -211,11 +211,10 @@ namespace Assets.Model.Common.Misc
             {
                 var troopId = troop.Id;
 
-                // Stops at the first troop missing from the limit, so later items are left
-                // unselected.
+                // Skips troops missing from the limit and goes on with the later items.
                 if (!troopsLimit.CountByType.ContainsKey(troopId))
                 {
-                    return;
+                    continue;
                 }
 
                 // The count is narrowed to int before selection.
