@@ -94,6 +94,10 @@ namespace Assets.Model.Common.ProfanityFilter
 					}
 				}
 
+				// Word starts count as soon as they are reached, even if a longer path is then walked.
+				if (!checkEndOfWord)
+					AddResult(ref result, ptr, index + 1);
+
 				index++;
 			}
 
