@@ -9,7 +9,7 @@ namespace Assets.Model.Common
 	/// Build revision data, attached to an assembly by a generated source file. It is read once by
 	/// Initialize.
 	/// </summary>
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
+	[AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class, AllowMultiple = false)]
 	public class SvnRev : Attribute
 	{
 		public static SvnRev Current { get; private set; }
