@@ -10,8 +10,8 @@ namespace Assets.Model.Gameplay.Alliances
     {
         public new List<long> MembersPermittedToReturnTowerTroops
         {
-            // Unlike the base getter, this throws when TowerData is null and can return null.
-            get { return GameData.TowerData.MembersPermittedToReturnTowerTroops; }
+            // Unlike the base getter, this can return null when TowerData holds no list.
+            get { return GameData.TowerData == null ? new List<long>() : GameData.TowerData.MembersPermittedToReturnTowerTroops; }
             set
             {
                 // Creates TowerData on demand so the list can be stored even before any tower data
