@@ -31,6 +31,10 @@ namespace Assets.Model.Gameplay.Alliances.Commands
                     // is created only when none exists.
                     if (knownAlliance != null)
                     {
+                        if (knownAlliance.ActiveState == null)
+                        {
+                            knownAlliance.ActiveState = new Data.KnownAllianceStateActive();
+                        }
                         knownAlliance.ActiveState.Type = request.Type;
                         knownAlliance.ActiveState.ActivatedDate = AppModel.ServerTime.UtcNow;
                     }
