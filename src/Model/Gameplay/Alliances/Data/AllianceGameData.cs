@@ -36,6 +36,7 @@ namespace Assets.Model.Gameplay.Alliances.Data {
             DeletionCannotBeCancelled = other.DeletionCannotBeCancelled;
             CreationTime = other.CreationTime;
             DeletionTime = other.DeletionTime;
+            LastTimeRenamed = other.LastTimeRenamed;
             // These parts are replaced by reference, so the incoming object shares them
             // afterwards.
             AppearanceData = other.AppearanceData;
