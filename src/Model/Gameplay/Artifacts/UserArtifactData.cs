@@ -127,7 +127,7 @@ namespace Assets.Model.Gameplay.Artifacts
         public List<SceneObject> GetActiveArtifacts()
         {
             var activeArtifacts = Artifacts.Values
-                .Where(a => a.ArtifactInfo.StorageId == ArtifactStorageId.Active)
+                .Where(a => a.ArtifactInfo != null && a.ArtifactInfo.StorageId == ArtifactStorageId.Active)
                 .Take(StaticData.Current.ArtifactData.MaxActiveArtifactsNumber)
                 .ToList();
             return activeArtifacts;
