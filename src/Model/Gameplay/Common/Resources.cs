@@ -399,9 +399,14 @@ namespace Assets.Model.Gameplay.Common
 
         private Resources Change(int sign, params Resources[] rc)
         {
-            // Each entry is passed on unchecked, so a null entry throws despite the doc comment.
+            // Null entries are skipped, as the doc comment says.
             foreach (var resources in rc)
             {
+                if (resources == null)
+                {
+                    continue;
+                }
+
                 this.Change(resources, sign);
             }
 
