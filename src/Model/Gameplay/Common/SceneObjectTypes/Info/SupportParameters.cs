@@ -67,6 +67,11 @@ namespace Assets.Model.Gameplay.Common.SceneObjectTypes.Info
         {
             double result = 0;
 
+            if (items == null)
+            {
+                return result;
+            }
+
             for (int i = 0; i < items.Count; i++)
             {
                 if (items[i].Bonus > result)
