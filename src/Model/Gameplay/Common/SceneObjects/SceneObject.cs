@@ -211,6 +211,12 @@ namespace Assets.Model.Gameplay.Common.SceneObjects
         public void Update(UserEditContext user, SceneObject other)
         {
             Id = other.Id;
+            if (TypeId != other.TypeId)
+            {
+                _type = null;
+                _buyable = null;
+            }
+
             TypeId = other.TypeId;
 
             var onBroken = IsBuilding && other.IsBuilding && BuildingInfo.Broken != other.BuildingInfo.Broken;
