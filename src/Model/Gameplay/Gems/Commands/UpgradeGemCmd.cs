@@ -53,6 +53,8 @@ namespace Assets.Model.Gameplay.Gems.Commands
                 throw new ClientLogicException(ErrorCode.Gem_UserDoesntHaveGems, "User doesn't have gems");
 
             SceneObject gem = user.Gem.Get(input.GemIds[0]); 
+            if (gem == null)
+                throw new ClientLogicException(ErrorCode.Gem_GemNotFound, "Can't find gem");
             SceneObjectType type = StaticData.GetObjectType(gem.TypeId);
 
             _oldGems = new SceneObject[input.GemIds.Length];
@@ -68,7 +70,7 @@ namespace Assets.Model.Gameplay.Gems.Commands
             for (int gemIdsIndex = 1; gemIdsIndex < input.GemIds.Length; gemIdsIndex++)
             {
                 var gemForCompare = user.Gem.Get(input.GemIds[gemIdsIndex]);
-                if (gemForCompare == null || gemForCompare.TypeId != gem.TypeId || gemForCompare.ConstructionInfo.Level != gem.ConstructionInfo.Level)
+                if (gemForCompare == null || Array.IndexOf(input.GemIds, input.GemIds[gemIdsIndex]) < gemIdsIndex || gemForCompare.TypeId != gem.TypeId || gemForCompare.ConstructionInfo.Level != gem.ConstructionInfo.Level)
                     throw new ClientLogicException(ErrorCode.Gem_IncostintentGemsTypeOrLevel, "Gems to upgrade are of different types or levels");
 
                 _oldGems[gemIdsIndex] = gemForCompare;
