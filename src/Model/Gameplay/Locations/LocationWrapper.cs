@@ -48,7 +48,7 @@ namespace Assets.Model.Gameplay.Locations
 
         /// <summary>
         /// Returns null if the id is not cached. The FindInSectorUnit overload that takes an id
-        /// then throws on the null location.
+        /// then returns no unit.
         /// </summary>
         public Location this[long locationId] {
             get { return CachedLocations.FirstOrDefault(l => l.Id == locationId); }
@@ -56,7 +56,8 @@ namespace Assets.Model.Gameplay.Locations
 
         public Gameplay.Units.Unit FindInSectorUnit(long locationId, long ownerId, long targetId)
         {
-            return FindInSectorUnit(this[locationId], ownerId, targetId);
+            var location = this[locationId];
+            return location == null ? null : FindInSectorUnit(location, ownerId, targetId);
         }
 
         public Gameplay.Units.Unit FindInSectorUnit(Location location, long ownerId, long targetId)
