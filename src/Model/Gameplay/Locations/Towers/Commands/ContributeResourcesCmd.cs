@@ -88,7 +88,10 @@ namespace Assets.Model.Gameplay.Locations.Towers.Commands
 		{
 			// Return claimed but not spent resources to user back
 			if (input.Resources.NotEquals(resources))
-				user.Resources.Add(input.Resources.Substract(resources));
+			{
+				user.Resources.Add(input.Resources.Clone().Substract(resources));
+				input.Resources = resources.Clone();
+			}
 
 			var location = user.Locations[input.TowerId];
 			if (location == null)
