@@ -17,7 +17,7 @@ namespace Assets.Model.Gameplay.LoyalityProgram.Commands
                                                     GiveLoyaltyProgramPrizeCmd.Output>
     {
         private readonly LoyalityProgramDay[] _loyalityProgramDays;
-        private UserPrize _resultPrize;
+        private UserPrize _resultPrize = new UserPrize();
 
         public GiveLoyaltyProgramPrizeCmd()
         {
