@@ -76,7 +76,9 @@ namespace Assets.Model.Gameplay.Misc {
         }
 
         public void Clear() {
-            Notes.Clear();
+            lock(Notes) {
+                Notes.Clear();
+            }
         }
     }
 }
