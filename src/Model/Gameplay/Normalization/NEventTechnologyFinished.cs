@@ -37,9 +37,9 @@ namespace Assets.Model.Gameplay.Normalization
 
             QuestCompletionByTechnology.TryComplete(user, _technology.TypeId, _technology.Level);
 
-            // Acceleration is recalculated from the previous normalization time, because the new
+            // Acceleration is recalculated from the research finish time, because the new
             // level may change build speeds.
-            user.ConstructionData.UpdateAcceleration(user, fromTime);
+            user.ConstructionData.UpdateAcceleration(user, Time);
             user.Technologies.OnChanged.Enqueue(_technology);
             user.Buying.Update(true, true);
         }
