@@ -45,6 +45,7 @@ namespace Assets.Model.Gameplay.Quests.Completions
             user.Quests.TryCompleteQuestCompletions(completion =>
                 {
                     var troopsCompletion = completion.ByTroops;
+                    var count = countBuilt;
                     // Non-strict goals compare both sides through ToGold(), so building a regular
                     // or a gold unit matches the same goal.
                     if (troopsCompletion == null || GetUnifiedId(troopsCompletion.TroopsTypeId, troopsCompletion.StrictTypeMatch) != GetUnifiedId(type,troopsCompletion.StrictTypeMatch))
@@ -58,14 +59,14 @@ namespace Assets.Model.Gameplay.Quests.Completions
                         if (troopsCompletion.StrictTypeMatch)
                         {
                             var currentTroops = user.Troops.Get();
-                            countBuilt = currentTroops.Get(type);
+                            count = currentTroops.Get(type);
                         }
                         else
                         {
                             // Non-strict ownership adds the regular and gold variants, e.g. 3
                             // regular plus 2 gold gives 5.
                             var currentTroops = user.Troops.Get();
-                            countBuilt = currentTroops.Get(type.ToRegular())+currentTroops.Get(type.ToGold());
+                            count = currentTroops.Get(type.ToRegular())+currentTroops.Get(type.ToGold());
                         }
                     }
                     else
@@ -73,11 +74,11 @@ namespace Assets.Model.Gameplay.Quests.Completions
                         // Built troops accumulate across calls, so the stored count keeps growing
                         // until the quest is done.
                         troopsCompletion.CountBuilt += countBuilt;
-                        countBuilt = troopsCompletion.CountBuilt;
+                        count = troopsCompletion.CountBuilt;
                     }
                     // Reaching or passing the required count completes the goal. With
                     // CountRequired 0 it completes at once.
-                    return countBuilt >= troopsCompletion.CountRequired;
+                    return count >= troopsCompletion.CountRequired;
                 });
         }
 
