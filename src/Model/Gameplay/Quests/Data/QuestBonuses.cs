@@ -132,6 +132,36 @@ namespace Assets.Model.Gameplay.Quests.Data
                 result.SkillPoints += bonuses.SkillPoints;
             }
 
+            if (bonuses.VipPoints > 0)
+            {
+                result.VipPoints += bonuses.VipPoints;
+            }
+
+            if (bonuses.ConstructionWorkers > 0)
+            {
+                result.ConstructionWorkers += bonuses.ConstructionWorkers;
+            }
+
+            if (bonuses.NonItemBonuses != null && bonuses.NonItemBonuses.Count > 0)
+            {
+                if (result.NonItemBonuses == null)
+                {
+                    result.NonItemBonuses = new List<NonItemBonus>();
+                }
+
+                result.NonItemBonuses.AddRange(bonuses.NonItemBonuses);
+            }
+
+            if (bonuses.SectorSkinTypes != null && bonuses.SectorSkinTypes.Count > 0)
+            {
+                if (result.SectorSkinTypes == null)
+                {
+                    result.SectorSkinTypes = new List<int>();
+                }
+
+                result.SectorSkinTypes.AddRange(bonuses.SectorSkinTypes);
+            }
+
             if (bonuses.Troops != null)
             {
                 if (result.Troops == null)
@@ -403,6 +433,10 @@ namespace Assets.Model.Gameplay.Quests.Data
                     Troops = Troops == null ? null : new Troops.Troops(Troops),
                     Experience = Experience,
                     SkillPoints = SkillPoints,
+                    VipPoints = VipPoints,
+                    ConstructionWorkers = ConstructionWorkers,
+                    NonItemBonuses = NonItemBonuses == null ? null : new List<NonItemBonus>(NonItemBonuses),
+                    SectorSkinTypes = SectorSkinTypes == null ? null : new List<int>(SectorSkinTypes),
                     ArtifactTypes = ArtifactTypes == null ? null : new List<int>(ArtifactTypes),
                     BlackMarketItems = BlackMarketItems == null ? null : BlackMarketItems.ToDictionary(k => k.Key, k => k.Value),
                     MinUserCollectedCount = MinUserCollectedCount,
