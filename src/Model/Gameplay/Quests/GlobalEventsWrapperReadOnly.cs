@@ -292,7 +292,7 @@ namespace Assets.Model.Gameplay.Quests
             }
             else
             {
-                var idx = ((xCount - minCollectedCount) / bonusCollectedCountStep) + 1;
+                var idx = Math.Floor((xCount - minCollectedCount) / bonusCollectedCountStep) + 1;
                 nextItems = minCollectedCount + bonusCollectedCountStep * idx;
             }
 
