@@ -158,7 +158,7 @@ namespace Assets.Model.Gameplay.Raids
         }
         // If a map location already carries this story step, it is already placed, so this story
         // is not offered again.
-        if (GameData.RaidData.Locations.Any(l => l.StoryInfo != null && l.StoryInfo.StoryId == storyType.StoryId && l.StoryInfo.StepId == nextStep.StepId))
+        if (GameData.RaidData.Locations != null && GameData.RaidData.Locations.Any(l => l.StoryInfo != null && l.StoryInfo.StoryId == storyType.StoryId && l.StoryInfo.StepId == nextStep.StepId))
         {
           continue;
         }
