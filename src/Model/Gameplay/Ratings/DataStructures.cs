@@ -262,17 +262,17 @@ namespace Assets.Model.Gameplay.Ratings
         @this.ItemPositions = new List<int>();
       }
 
+      var items = new List<RatingItem>(@this.Items);
       foreach (var otherItem in other.Items)
       {
-        var thisItem = @this.Items.Find(i => i.EntityId == otherItem.EntityId);
-        if (thisItem == null)
-          @this.Items.Add(otherItem);
+        var index = items.FindIndex(i => i.EntityId == otherItem.EntityId);
+        if (index < 0)
+          items.Add(otherItem);
         else
-        {
-          thisItem.ObjId = otherItem.ObjId;
-          thisItem.Points = otherItem.Points;
-        }
+          items[index] = otherItem;
       }
+
+      @this.Items = items;
     }
 
     public void Clear()
