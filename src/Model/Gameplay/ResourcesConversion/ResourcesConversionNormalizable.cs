@@ -49,7 +49,7 @@ namespace Assets.Model.Gameplay.ResourcesConversion
         return null;
 
       var job = user.ResourcesConversion.CurrentJob;
-      return job == null || job.ConversionFinishTime > time
+      return job == null || job.ConversionFinishTime == null || job.ConversionFinishTime > time
                ? null
                : new NEventResourcesConversionFinished(job, job.ConversionFinishTime.Value);
     }
