@@ -20,6 +20,8 @@ namespace Assets.Model.Gameplay.ResourcesConversion
 
     bool _instantJob;
 
+    ResourcesConversionJob _previousCurrentJob;
+
     public StartResourceConversionJobCmd(int typeId, int scaleFactor)
     {
       Init("StartConversionJob", new Input { TypeId = typeId, ScaleFactor = scaleFactor });
@@ -97,6 +99,7 @@ namespace Assets.Model.Gameplay.ResourcesConversion
 
       if (_instantJob)
       {
+        _previousCurrentJob = user.ResourcesConversion.CurrentJob;
         user.ResourcesConversion.FinishJob(_job);
       }
       else
@@ -115,7 +118,7 @@ namespace Assets.Model.Gameplay.ResourcesConversion
       // If the server charged a different price, the difference between the local charge and the
       // server price is credited back. For example, 300 local and 250 server gives back 50.
       if (_inResources.NotEquals(output.Price))
-        user.Resources.Add(_inResources.Substract(output.Price));
+        user.Resources.Add(_inResources.Clone().Substract(output.Price));
 
       if (!_instantJob)
       {
@@ -133,9 +136,10 @@ namespace Assets.Model.Gameplay.ResourcesConversion
 
       if (_instantJob)
       {
-        // UndoJob re-sets CurrentJob to the instant job, so CurrentJob is not left empty after an
-        // instant job is undone.
+        // UndoJob re-sets CurrentJob to the instant job, so CurrentJob is put back to the job that
+        // was running before the instant job was started.
         user.ResourcesConversion.UndoJob(_job);
+        user.ResourcesConversion.CurrentJob = _previousCurrentJob;
       }
       else
       {
