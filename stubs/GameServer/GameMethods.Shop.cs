@@ -366,8 +366,8 @@ namespace GameServerStub
             }
             else if (item.VipActivatorData != null)
             {
-                // As the client: an activator is taken only below the first VIP level.
-                if (vip.VipLevel != 0)
+                // As the client: an activator is refused below the first VIP level.
+                if (vip.VipLevel == 0)
                     return null;
                 if (vip.ActiveState != null)
                     vip.ActiveState.EndTime = vip.ActiveState.EndTime.AddSeconds(item.VipActivatorData.DurationSeconds);

@@ -348,8 +348,9 @@ namespace Assets.Tests
         /// <summary>
         /// The top menu's VIP opens the status; activating it leads to the black market, where VIP
         /// points are bought into the user's items; used from there (the black market's own items),
-        /// they raise the VIP level, which starts the VIP state. The my-items button then opens the
-        /// user's items. An activator can't be bought while the state runs.
+        /// they raise the VIP level, which starts the VIP state. An activator can't be bought while the
+        /// state runs; the one a second level brings is used from the user's items and prolongs the
+        /// state. The my-items button then opens the user's items.
         /// </summary>
         [Fact]
         public void VipIsActivatedWithPointsUsedFromTheUsersItems()
@@ -393,6 +394,27 @@ namespace Assets.Tests
                 var alert = Opened<AlertPopup>().Context;
                 Assert.Equal(Localizer.Instance.Localize("forms-blackMarket-buyVipActivator-message-activationInProgress"), alert.Message.Value);
                 alert.FirstButtonClickCallback();
+            });
+            // More points raise the second level while the state runs: its activator (502) lands among
+            // the user's items, and used from there it prolongs the state by its day on both sides.
+            _start.OnMainThread(() => market.Items.VipPoints.First().OnBuyButtonClick());
+            ConfirmPurchase();
+            _start.OnMainThread(() => market.TabIndex.Set((int)BlackMarketContext.Tab.OwnItems));
+            _start.WaitFor(() => market.OwnItems.VipPointsCollection.Count == 1, "the second points among the user's items");
+            _start.OnMainThread(() => market.OwnItems.VipPointsCollection.First().OnUseItem());
+            _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.VipLevelUpPopup, "the second VIP level's popup");
+            _start.OnMainThread(() => Opened<VipLevelUpPopup>().Context.ClosePopup());
+            _start.WaitFor(() => market.OwnItems.VipActivatorsCollection.Count == 1 && served.BlackMarketData.BlackMarketItems.Any(i => (int)i.Id == 502), "the level's activator among the user's items");
+            _start.WaitForEdits();
+            DateTime servedEnd = served.VipData.ActiveState.EndTime, clientEnd = _start.ReadUser(u => u.Vip.ActiveState.EndTime);
+            _start.OnMainThread(() => market.OwnItems.VipActivatorsCollection.First().OnUseItem());
+            _start.WaitFor(() => served.BlackMarketData.BlackMarketItems.All(i => (int)i.Id != 502), "the activator used on the server");
+            _start.WaitForEdits();
+            Assert.Equal(0, _start.ReadUser(u => u.BlackMarket.GetItemsCount(502)));
+            Assert.Equal(servedEnd.AddDays(1), served.VipData.ActiveState.EndTime);
+            Assert.Equal(clientEnd.AddDays(1), _start.ReadUser(u => u.Vip.ActiveState.EndTime), TimeSpan.FromSeconds(5));
+            _start.OnMainThread(() =>
+            {
                 AppViewModel.Forms.CloseSync();
                 Opened<MyItemsButtonView>().Context.OnClick();
             });

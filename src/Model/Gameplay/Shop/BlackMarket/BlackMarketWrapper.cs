@@ -263,9 +263,9 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket
             }
             else if (item.VipActivatorData != null)
             {
-                // The activator is refused while the user already has a VIP level. The state
+                // The activator is refused while the user has no VIP level. The state
                 // returns unchanged.
-                if (User.Vip.VipLevel != 0)
+                if (User.Vip.VipLevel == 0)
                 {
                     Log.Warn("Cannot activate item.");
                     return state;
