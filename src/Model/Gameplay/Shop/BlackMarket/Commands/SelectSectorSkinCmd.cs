@@ -35,6 +35,7 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket.Commands
 
         protected override void PreEdit(UserEditContext user, int skinTypeId)
         {
+            if (user.Sector.SkinData == null) return;
             // The previous skin is kept so Undo can restore it.
             _sectorSkinType = user.Sector.SkinData.CurrentSkinTypeId;
             // Any negative id is stored as -1.
@@ -44,6 +45,7 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket.Commands
 
         protected override void Undo(UserEditContext user, int input)
         {
+            if (user.Sector.SkinData == null) return;
             user.Sector.SkinData.CurrentSkinTypeId = _sectorSkinType;
             user.Sector.OnSkinChanged.Enqueue();
         }
