@@ -148,6 +148,10 @@ namespace Assets.Model.Gameplay.Shop.Commands
                     // For a building the server id is the scene object id. For a technology it is
                     // the type id, because the technologies are indexed by type and looked up
                     // again by that value in PreEdit and Undo.
+                    if (target == null)
+                    {
+                        throw new ClientLogicException(ErrorCode.Boost_ObjectNotFoundOrNotConstructing, "Object not found or not constructing");
+                    }
                     input.ObjectId = input.TypeId == BoostTypeId.InstantBuilding ? target.Id : target.TypeId;
                     // Pins the level being bought. PreEdit and Undo change the finish times only
                     // while the target is still one level below this, for example level 3 to 4,
