@@ -119,9 +119,9 @@ namespace Assets.Model.Gameplay.Shop.Commands
             if (_compensation.NotEquals(output.Compensation))
                 user.Resources.Add(output.Compensation.Substract(_compensation));
 
-            // Moves the block count by the local figure minus the server's.
+            // Moves the block count by the server's figure minus the local one.
             if (_constructionBlockCompensation != output.ConstructionBlocks)
-                user.Invitation.ConstructionBlocks += _constructionBlockCompensation - output.ConstructionBlocks;
+                user.Invitation.ConstructionBlocks += output.ConstructionBlocks - _constructionBlockCompensation;
 
             var newObject = _sceneObjectRef.Get(user);
             
