@@ -47,6 +47,8 @@ namespace Assets.Model.Gameplay.Shop.Commands
         {
             // The object and types found here are kept in fields for PreEdit, Edit and Undo.
             _robot = user.Sector.GetBuilding(input.UpgradingRobotId);
+            if (_robot == null)
+                throw new ClientLogicException(ErrorCode.Generic_ObjectNotFound, "Object is not found");
 
             if (_robot.GraphicsInfo != null && _robot.GraphicsInfo.IsHidden)
             {
