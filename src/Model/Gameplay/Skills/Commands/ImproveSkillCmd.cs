@@ -104,7 +104,7 @@ namespace Assets.Model.Gameplay.Skills.Commands
 			var skill = user.Skills[input.SkillTypeId];
 			// If the skill record was removed, the server's copy is added in its place.
 			if (skill == null)
-				user.Skills.Add(output.Skill);
+				user.Skills.Add(skill = output.Skill);
 			else
 				skill.Update(user, output.Skill);
 
