@@ -44,6 +44,8 @@ namespace Assets.Model.Gameplay.Skills
 			{
 				foreach (var skillType in StaticData.Current.SkillData.SkillTypes)
 				{
+					if (GameData.SkillData == null)
+						return false;
 					var skill = GameData.SkillData.Skills.Find(s => s.TypeId == skillType.Id && s.ConstructionInfo.Level == skillType.LevelsCount);
 					if (skill == null)
 						return false;
