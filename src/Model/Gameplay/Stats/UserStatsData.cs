@@ -186,6 +186,7 @@ namespace Assets.Model.Gameplay.Stats
             DailyQuestCompleted = other.DailyQuestCompleted;
             AllianceDailyQuestComoleted = other.AllianceDailyQuestComoleted;
             VipDailyQuestCompleted = other.VipDailyQuestCompleted;
+            SuccessfulAttackCount = other.SuccessfulAttackCount;
 
             RecountedAchievements = other.RecountedAchievements;
             ClanMembers = other.ClanMembers;
