@@ -26,9 +26,9 @@ namespace Assets.Model.Gameplay.Troops
         public void Update(UserEditContext user, UserTroopsData other)
         {
             UpdatableUtils.Update(user, ref TroopsFactory, other.TroopsFactory);
-            // Troops are swapped and announced only when they differ by Equals; this throws if the
-            // current Troops is null.
-            if (!Troops.Equals(other.Troops)) {
+            // Troops are swapped and announced only when they differ by Equals; a null current
+            // Troops counts as different from any non-null value.
+            if (!Equals(Troops, other.Troops)) {
                 Troops = other.Troops;
                 user.Troops.OnTroopsChanged.Enqueue(Troops);
             }
@@ -49,12 +49,20 @@ namespace Assets.Model.Gameplay.Troops
             hashCode = hashCode*397 ^ (TroopsFactory != null ? TroopsFactory.CalcHash() : 0);
             hashCode = hashCode*397 ^ (Troops != null ? Troops.GetHashCode() : 0);
             hashCode = hashCode*397 ^ (MissileStorage != null ? MissileStorage.GetHashCode() : 0);
-            // RecentLosses is hashed per element; the two loss lists use List.GetHashCode, which
-            // depends on the list instance, not its contents.
+            // RecentLosses and the two loss lists are hashed per element, so the hash follows
+            // their contents rather than the list instance.
             hashCode = hashCode*397 ^ (RecentLosses != null ? UpdatableUtils.CalcHash(RecentLosses, o => o.GetHashCode()) : 0);
-            hashCode = hashCode*397 ^ (TroopsLosses != null ? TroopsLosses.GetHashCode() : 0);
-            hashCode = hashCode*397 ^ (FreeTroopsLosses != null ? FreeTroopsLosses.GetHashCode() : 0);
+            hashCode = hashCode*397 ^ (TroopsLosses != null ? UpdatableUtils.CalcHash(TroopsLosses, LossesHash) : 0);
+            hashCode = hashCode*397 ^ (FreeTroopsLosses != null ? UpdatableUtils.CalcHash(FreeTroopsLosses, LossesHash) : 0);
             return hashCode;
+        }
+
+        // TroopsLosses has no hash of its own, so its fields are hashed here.
+        private static int LossesHash(TroopsLosses losses)
+        {
+            int hashCode = losses.LossesDate.GetHashCode();
+            hashCode = hashCode*397 ^ losses.ExpirationDate.GetHashCode();
+            return hashCode*397 ^ (losses.Losses != null ? losses.Losses.GetHashCode() : 0);
         }
     }
 }
