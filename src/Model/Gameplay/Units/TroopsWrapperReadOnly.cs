@@ -658,9 +658,9 @@ namespace Assets.Model.Gameplay.Units
                 // troops and saved on the completion, so later troop changes do not update it.
                 if (troopsCompletion.CountBuilt < 0)
                 {
-                    // Without strict matching only the exact type counts; with strict matching the
+                    // With strict matching only the exact type counts; without strict matching the
                     // regular and gold variants are added together.
-                    if (!troopsCompletion.StrictTypeMatch)
+                    if (troopsCompletion.StrictTypeMatch)
                     {
                         troopsCompletion.CountBuilt = TroopsData.Troops.Get(troopsCompletion.TroopsTypeId);
                     }
