@@ -158,8 +158,11 @@ namespace Assets.Model.Gameplay.Units
 
             // The unit is marked as waiting and queued so listeners see the change before the
             // server confirms.
-            _unit.WaitArrival();
-            user.Units.OnUnitStateChanged.Enqueue(_unit);
+            if (_unit != null)
+            {
+                _unit.WaitArrival();
+                user.Units.OnUnitStateChanged.Enqueue(_unit);
+            }
         }
 
         protected override void Edit(UserEditContext user, Input input, Unit unit)
@@ -177,7 +180,10 @@ namespace Assets.Model.Gameplay.Units
 
             // The server's unit is copied into the locally tracked instance, so references taken
             // in PreEdit stay valid.
-            _unit.Update(user, unit);
+            if (_unit != null)
+            {
+                _unit.Update(user, unit);
+            }
 
             if (user.Id == unit.OwnerUserId)
             {
@@ -295,8 +301,11 @@ namespace Assets.Model.Gameplay.Units
             {
                 // The target-side unit taken over in PreEdit returns to its in-sector state and is
                 // queued again so listeners see the rollback.
-                _unit.StayInSector();
-                user.Units.OnUnitStateChanged.Enqueue(_unit);
+                if (_unit != null)
+                {
+                    _unit.StayInSector();
+                    user.Units.OnUnitStateChanged.Enqueue(_unit);
+                }
             }
         }
 
