@@ -167,7 +167,10 @@ namespace GameServerStub
             if (input.TradingPayload != null)
             {
                 if (input.TradingPayload.Resources != null)
+                {
                     Pay(user, input.TradingPayload.Resources);
+                    user.WorldData.ResourceCaravansSentToday++;
+                }
                 speed = _data.Static.CaravanSpeed;
             }
 

@@ -306,6 +306,7 @@ namespace Assets.Tests
                 var amount = (IntProperty)form.GetType().GetField("InputSelectorValue").GetValue(form);
                 Action send = () => form.GetType().GetMethod("OnSendResources").Invoke(form, null);
                 double client = _start.ReadUser(u => u.Resources.Raw.Money), served = _start.Served.Account.Resources.Money;
+                int caravans = _start.ReadUser(u => u.RawGameData.WorldData.ResourceCaravansSentToday);
 
                 _start.OnMainThread(() => { amount.Set(0); send(); });
                 _start.WaitFor(() => Opened<AlertPopup>()?.Context.Message.Value == Localizer.Instance.Localize("forms-sendResourcesForm-emptyCaravan"), "the empty caravan's refusal");
@@ -318,6 +319,8 @@ namespace Assets.Tests
                 });
                 _start.WaitFor(() => _start.Served.Account.Resources.Money == served - 100, "the resources sent on the server");
                 Assert.Equal(client - 100, _start.ReadUser(u => u.Resources.Raw.Money), 0);
+                // The sent caravan counts against the daily limits.
+                Assert.Equal(caravans + 1, _start.ReadUser(u => u.RawGameData.WorldData.ResourceCaravansSentToday));
             });
         }
 

@@ -235,17 +235,14 @@ namespace Assets.Model.Gameplay.Units
         }
 
         /// <summary>
-        /// Only acts on the owner's own unit that carries a Return troop order and is pending
-        /// departure back.
+        /// In-sector troops are only reduced for the owner's own unit that carries a Return troop
+        /// order and is pending departure back.
         /// </summary>
         public void Sent(Unit unit)
         {
-            if (unit.OwnerUserId != AppModel.UserId || unit.StatePendingDepartureBack == null ||
-                unit.TroopsPayload == null || unit.TroopsPayload.Order != TroopsOrderId.Return)
-            {
-                return;
-            }
-            List<Unit> inSectorUnits = FindInSectorUnits();
+            bool returningTroops = unit.OwnerUserId == AppModel.UserId && unit.StatePendingDepartureBack != null &&
+                unit.TroopsPayload != null && unit.TroopsPayload.Order == TroopsOrderId.Return;
+            List<Unit> inSectorUnits = returningTroops ? FindInSectorUnits() : new List<Unit>();
 
             // Only the first in-sector unit with the same owner and target is touched. Its troops
             // are reduced by the returning troops, and it is removed once it is empty.
