@@ -230,7 +230,7 @@ namespace Assets.Model.Gameplay.Users.Data {
 
         /// <summary>
         /// Turns an acceleration percent into a multiplier on construction time. An acceleration of
-        /// 25 gives (100-25)/100 = 0.75. Types that are not buildings, troops or technologies get
+        /// 25 gives 100/(100+25) = 0.8. Types that are not buildings, troops or technologies get
         /// 1, and a troop type missing from the dictionary also gets 1.
         /// </summary>
         private double GetAccelerationCoeff(Assets.Model.Gameplay.Normalization.INConstructible constructible) {
@@ -250,7 +250,7 @@ namespace Assets.Model.Gameplay.Users.Data {
                 }
             }
 
-            return (100 - acceleration) / 100;
+            return 100 / (100 + acceleration);
         }
 
         /// <summary>
