@@ -126,9 +126,8 @@ namespace Assets.Model.Gameplay.Users
 
       // Gift mobilizers if need
       var mobilizersForLevel = StaticData.Current.UserLevelData.MobilizersForLevel;
-      // This range starts at the old level itself, so a mobilizer entry for that level is granted
-      // again.
-      for (var i = OldLevel.Value; i <= this.Level; i++)
+      // This range starts after the old level, so only newly reached levels grant mobilizers.
+      for (var i = OldLevel.Value + 1; i <= this.Level; i++)
       {
         if (mobilizersForLevel.ContainsKey(i))
         {
@@ -164,8 +163,8 @@ namespace Assets.Model.Gameplay.Users
 
       // Remove mobilizers if need
       var mobilizersForLevel = StaticData.Current.UserLevelData.MobilizersForLevel;
-      // Runs from the new level up to the old one, both inclusive.
-      for (var i = Level; i <= oldLevel; i++)
+      // Runs from above the new level up to the old one, inclusive.
+      for (var i = Level + 1; i <= oldLevel; i++)
       {
         if (mobilizersForLevel.ContainsKey(i))
         {
