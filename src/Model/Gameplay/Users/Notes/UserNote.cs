@@ -117,11 +117,14 @@ namespace Assets.Model.Gameplay.Users.Notes
       {
         CharacterTypeId = gameData.CharacterData.TypeId;
       }
-      // VIP level is only set while a VIP state is active; it is never cleared here, so an expired
-      // VIP keeps its old level.
+      // VIP level is only set while a VIP state is active; otherwise it is cleared.
       if (gameData.VipData != null && gameData.VipData.ActiveState != null)
       {
         ActiveVipLevel = gameData.VipData.VipLevel;
+      }
+      else
+      {
+        ActiveVipLevel = null;
       }
     }
   }
