@@ -97,16 +97,16 @@ namespace Assets.Model.Gameplay.Vip
 
             userVipData.VipPoints -= points;
 
-            // Steps down while the previous level's threshold exceeds the remaining points; stops
-            // at the lowest level that has info.
+            // Steps down while the current level's threshold exceeds the remaining points; stops
+            // at the first level that has no info.
             while (true)
             {
-                VipLevelInfo prev = StaticData.Current.VipData.GetVipLevelInfo(userVipData.VipLevel - 1);
-                if (prev == null || prev.PointsToGet <= userVipData.VipPoints)
+                VipLevelInfo current = StaticData.Current.VipData.GetVipLevelInfo(userVipData.VipLevel);
+                if (current == null || current.PointsToGet <= userVipData.VipPoints)
                 {
                     break;
                 }
-                userVipData.VipLevel = prev.Level;
+                userVipData.VipLevel = current.Level - 1;
             }
             RemoveBonusActiveState(oldLevel, VipLevel, state.VipStateActivated);
             if (state.VipStateActivated)
