@@ -175,6 +175,7 @@ namespace Assets.Serialization.Json2.Contracts
             var dic = col as Dictionary<TKey, TValue>;
             if (dic == null)
                 return false;
+            dic.Clear();
             for (int i = 0; i < reader.Count; i++)
             {
                 var pair = reader[i];
