@@ -12,12 +12,12 @@ namespace Assets.Serialization.Json2.Contracts
         }
 
         /// <summary>
-        /// Writes the enum's underlying number, not its name; the (int) unboxing throws for enums
-        /// whose underlying type is not int.
+        /// Writes the enum's underlying number, not its name, whatever the enum's underlying
+        /// integral type.
         /// </summary>
         public static void Write(TextBuffer json, object e)
         {
-            json.Append(((int)e).ToString(), 0, 0);
+            json.Append(string.Format("{0:D}", e), 0, 0);
         }
         public static void WriteEnum(TextBuffer json, int e)
         {
@@ -29,7 +29,7 @@ namespace Assets.Serialization.Json2.Contracts
         /// </summary>
         public static void WriteEnumStr(StringBuilder json, object eObj)
         {
-            var e = (int)eObj;
+            var e = string.Format("{0:D}", eObj);
             json.Append(e.ToString());
         }
     }
