@@ -125,7 +125,7 @@ namespace Assets.Serialization.Json2.Contracts
             {
                 return MakeGetterWriterImpl_Nullable(type, getter);
             }
-            if (getterType.IsClass)
+            if (getterType.IsClass || getterType.IsInterface)
             {
                 return MakeGetterWriterImpl_Class(type, getter);
             }
