@@ -96,7 +96,7 @@ namespace Assets.Serialization.Json2
 
         public static object DeserializeT(TextBuffer json, Type type, int pos = 0)
         {
-            var obj = new JsonReaderT(json).Parse();
+            var obj = new JsonReaderT(json, pos).Parse();
             var handler = TypeUtils.GetTypeHandler(type);
             var res = TypeUtils.Cast(handler, obj);
             return res;
