@@ -64,6 +64,9 @@ namespace Assets.Tests
         {
             Assert.ThrowsAny<System.Runtime.Serialization.SerializationException>(
                 () => Json2.DeserializeStr<Item>("{\"n\":\"open"));
+            // A reply cut off right after a value is the parser's error too, not an index error.
+            Assert.ThrowsAny<System.Runtime.Serialization.SerializationException>(
+                () => Json2.DeserializeStr<Item>("{\"n\":\"a\""));
         }
     }
 }
