@@ -129,7 +129,7 @@ namespace Assets.Serialization.Json2.Utils
 
         public static object Cast(TypeHandler info, object value)
         {
-            // Null is returned as-is only for classes and Nullable<T>. Any other null goes on to
+            // Null is returned as-is only for classes, interfaces and Nullable<T>. Any other null goes on to
             // Parse.
             if (value == null && info.IsNullableType)
             {
@@ -140,9 +140,9 @@ namespace Assets.Serialization.Json2.Utils
 
         private static void BuildTypeHandler(TypeHandler handler, Type type)
         {
-            // This is true for classes and Nullable<T>, and false for structs, enums and interface
-            // types.
-            handler.IsNullableType = type.IsClass || Nullable.GetUnderlyingType(type) != null;
+            // This is true for classes, interface types and Nullable<T>, and false for structs and
+            // enums.
+            handler.IsNullableType = type.IsClass || type.IsInterface || Nullable.GetUnderlyingType(type) != null;
             handler.Parse = BuildParser(type);
         }
 
