@@ -77,14 +77,18 @@ namespace Assets.Serialization.Json2.Writers
         public static Action<StringBuilder, object> GetWriter(Type type)
         {
             Object o;
-            if (TypeToWriter.TryGetValue(type, out o))
+            var skipped = Utils.ConstrainedSerializationContext.IsAnythingSkipped();
+            if (!skipped && TypeToWriter.TryGetValue(type, out o))
             {
                 return (Action<StringBuilder, object>)o;
             }
             // Two threads may build at once. TryAdd keeps whichever was stored first, and each
             // caller uses the writer it built.
             o = MakeWriter(type);
-            TypeToWriter.TryAdd(type, o);
+            if (!skipped)
+            {
+                TypeToWriter.TryAdd(type, o);
+            }
             return (Action<StringBuilder, object>)o;
         }
 
@@ -152,14 +156,18 @@ namespace Assets.Serialization.Json2.Writers
         private static Action<StringBuilder, object> GetObjWriter(Type type)
         {
             Action<StringBuilder, object> action;
-            if (TypeToObjWriter.TryGetValue(type, out action))
+            var skipped = Utils.ConstrainedSerializationContext.IsAnythingSkipped();
+            if (!skipped && TypeToObjWriter.TryGetValue(type, out action))
             {
                 return action;
             }
 
             action = MakeObjRootWriter(type);
 
-            TypeToObjWriter.TryAdd(type, action);
+            if (!skipped)
+            {
+                TypeToObjWriter.TryAdd(type, action);
+            }
             return action;
         }
 
