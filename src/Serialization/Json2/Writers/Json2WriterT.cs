@@ -232,27 +232,27 @@ namespace Assets.Serialization.Json2.Writers
                 // before the IEnumerable branch so each keeps its own writer.
                 if (type == typeof(string))
                 {
-                    writer = new Action<TextBuffer, string>(StringContract.WriteString);
+                    writer = new Action<TextBuffer, object>((json, obj) => StringContract.WriteString(json, (string)obj));
                 }
                 else if (type == typeof(char[]))
                 {
-                    writer = new Action<TextBuffer, char[]>(StringContract.WriteCharArray);
+                    writer = new Action<TextBuffer, object>((json, obj) => StringContract.WriteCharArray(json, (char[])obj));
                 }
                 else if (type == typeof(TextBuffer))
                 {
-                    writer = new Action<TextBuffer, TextBuffer>(StringContract.WriteTextBuffer);
+                    writer = new Action<TextBuffer, object>((json, obj) => StringContract.WriteTextBuffer(json, (TextBuffer)obj));
                 }
                 else if (type == typeof(char))
                 {
-                    writer = new Action<TextBuffer, char>(StringContract.WriteChar);
+                    writer = new Action<TextBuffer, object>((json, obj) => StringContract.WriteChar(json, (char)obj));
                 }
                 else if (type == typeof(Guid))
                 {
-                    writer = new Action<TextBuffer, Guid>(GuidContract.Write);
+                    writer = new Action<TextBuffer, object>((json, obj) => GuidContract.Write(json, (Guid)obj));
                 }
                 else if (type == typeof(bool))
                 {
-                    writer = new Action<TextBuffer, bool>(BoolContract.Write);
+                    writer = new Action<TextBuffer, object>((json, obj) => BoolContract.Write(json, (bool)obj));
                 }
                 else if (type == typeof(int)  || type == typeof(long)  || type == typeof(byte) 
                       || type == typeof(short)|| type == typeof(sbyte) || type == typeof(ushort) 
@@ -268,11 +268,11 @@ namespace Assets.Serialization.Json2.Writers
                 }
                 else if (type == typeof(DateTime))
                 {
-                    writer = new Action<TextBuffer, DateTime>(DateTimeContract.Write);
+                    writer = new Action<TextBuffer, object>((json, obj) => DateTimeContract.Write(json, (DateTime)obj));
                 }
                 else if (type == typeof(TimeSpan))
                 {
-                    writer = new Action<TextBuffer, TimeSpan>(DateTimeContract.WriteTimeSpan);
+                    writer = new Action<TextBuffer, object>((json, obj) => DateTimeContract.WriteTimeSpan(json, (TimeSpan)obj));
                 }
                 else if (type.IsEnum)
                 {
@@ -283,7 +283,7 @@ namespace Assets.Serialization.Json2.Writers
                 }
                 else if (type == typeof(byte[]))
                 {
-                    writer = new Action<TextBuffer, byte[]>(ArrayContract.Write);
+                    writer = new Action<TextBuffer, object>((json, obj) => ArrayContract.Write(json, (byte[])obj));
                 }
                 else if (typeof(IDictionary).IsAssignableFrom(type))
                 {
