@@ -37,17 +37,16 @@ public class TechTreeElementCount : MonoBehaviour
 
         if (TreeType == "TechTree")
         {
-            // Keeps the Y of the last element above 0, not the largest one, because MinYValue
-            // never changes; this gives the right count only when the last element lies in the
-            // bottom row.
+            // Keeps the largest Y above 0, so the count matches the bottom row whatever the
+            // order of the elements.
             foreach (var item in Model.Gameplay.Static.StaticData.Current.TechnologyTreeData)
-                if (item.Y > MinYValue)
+                if (item.Y > MinYValue && item.Y > ElementCount)
                     ElementCount = item.Y;
         }
         else if (TreeType == "SkillTree")
         {
             foreach (var item in Model.Gameplay.Static.StaticData.Current.SkillTreeData)
-                if (item.Y > MinYValue)
+                if (item.Y > MinYValue && item.Y > ElementCount)
                     ElementCount = item.Y;
         }
     }
