@@ -30,7 +30,7 @@ namespace Assets.ViewModel.Base.Common
 	public sealed class FacebookHelper
 	{
 		public readonly BoolProperty Inited = new BoolProperty(false);
-		private bool _needShowPermissionsAlert;
+		private bool _needShowPermissionsAlert = true;
 		/// <summary>
 		/// Option id of the Cancel choice in the rebind account picker; OnReboundOptionSelected
 		/// treats it as "do nothing".
@@ -94,8 +94,8 @@ namespace Assets.ViewModel.Base.Common
 				return true;
 			}
 
-			// The flag starts false, so the first call that lacks permission shows no alert and
-			// only sets it false. The alert appears only after a dialog callback has set the flag
+			// The flag starts true, so the first call that lacks permission shows the alert and
+			// sets it false. Another alert appears only after a dialog callback has set the flag
 			// back to true.
 			if (_needShowPermissionsAlert)
 			{
