@@ -841,9 +841,9 @@ namespace Assets.ViewModel.Base.Common.Misc
 
             // The input is copied so the added zero checkpoint does not change the caller's list.
             var sortedValues = new System.Collections.Generic.SortedList<long, double>(checkpointsValues);
-            // A zero-point checkpoint with coefficient 1 is always inserted as the first item;
-            // SortedList.Add throws ArgumentException if the source already has a key 0.
-            sortedValues.Add(0, 1);
+            // A zero-point checkpoint with coefficient 1 is inserted as the first item unless
+            // the source already has a key 0, in which case that checkpoint is kept.
+            if (!sortedValues.ContainsKey(0)) sortedValues.Add(0, 1);
 
             var list = new List<Assets.ViewModel.Base.Forms.Tournaments.TournamentProgressItemContext.Params>();
             var count = sortedValues.Count;
