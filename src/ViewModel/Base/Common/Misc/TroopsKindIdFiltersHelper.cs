@@ -236,7 +236,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 					// Worked example: 10 troops costing 5.00 in total, with 8.00 already used and
 					// a limit of 10. The total would be 3.00 over, so 2.00 is left for this type.
 					// At 0.50 per troop, 4 troops are accepted.
-					var oneTroopConsumption = Math.Round(candidateTroopsToSend/count, 2);
+					var oneTroopConsumption = candidateTroopsToSend/count;
 					var overLimitDifference = resultSelectionConsumption - maxLimit;
 					var candidateTroopsConsuption = Math.Abs(candidateTroopsToSend) - overLimitDifference;
 					var candidateTroopsCount = candidateTroopsConsuption/Math.Abs(oneTroopConsumption);
@@ -348,7 +348,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 var secondBattleParam = TroopsKindIdFiltersHelper.GetBattleParameter(_user, _orderId, secondSot, _troops);
                 // Higher battle parameter sorts first. Ties fall back to group id, then to type
                 // id, both descending.
-                var diff = (int) Math.Floor(secondBattleParam - firstBattleParam);
+                var diff = secondBattleParam.CompareTo(firstBattleParam);
                 if (diff != 0)
                 {
                     return diff;
