@@ -371,10 +371,15 @@ namespace Assets.ViewModel.Base.Common.Misc
 
 			foreach (var troop in troops)
 			{
-				// Uses Add, so two items with the same Id throw here, unlike the summing helpers
+				// Sums the selected value per Id across items, like the other summing helpers
 				// in this class.
 				if (troop.SendTroop.InputSelectorValue > 0)
-					result.Add(troop.Id, (long)troop.SendTroop.InputSelectorValue);
+				{
+					if (result.ContainsKey(troop.Id))
+						result[troop.Id] += (long)troop.SendTroop.InputSelectorValue;
+					else
+						result.Add(troop.Id, (long)troop.SendTroop.InputSelectorValue);
+				}
 			}
 			return result;
 		}
