@@ -122,10 +122,9 @@ namespace Assets.ViewModel.Base.Common.Misc
       foreach (TroopItemContext troopItem in troopsCollection)
       {
         int id = troopItem.Id;
-        // Stops at the first item with no limit entry, so later items are left untouched even if
-        // they do have one. Order of troopsCollection matters.
+        // Skips items with no limit entry; later items that do have one are still selected.
         if (!troopsLimit.CountByType.ContainsKey(id))
-          break;
+          continue;
         // The limit count is truncated to int by the cast.
         troopItem.SendTroop.SelectCustomTroopsAmount((int) troopsLimit.CountByType[id]);
       }
