@@ -199,9 +199,9 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
 			// float literal-free division relies on Progress being a floating type.
 			this.Progress.Set(!unit.Progress.HasValue ? 0 : unit.Progress.Value / 100);
 			this.TimeLeft.Set(!unit.LeftTime.HasValue ? string.Empty : FormatHelper.GetDateTimeString(unit.LeftTime.Value, DateFormatModes.Short));
-			// Milliseconds is only the millisecond component (0..999) of the remaining time, not
-			// the total, so a span of exactly whole seconds yields false here.
-			this.ShowButton.Set(unit.LeftTime.HasValue && unit.LeftTime.Value.Milliseconds > 0);
+			// The button is shown while any remaining time is left, measured in total
+			// milliseconds.
+			this.ShowButton.Set(unit.LeftTime.HasValue && unit.LeftTime.Value.TotalMilliseconds > 0);
 
 			// The action is decided from the unit captured by the last Refresh, not re-read
 			// through _currentUnit.
@@ -478,7 +478,8 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
 			{
 				using (var userContext = AppModel.ReadUserOrUseCurrent())
 				{
-					var price = userContext.Shop.GetInstantUnitReturnPrice(this._currentUnit.Get(userContext));
+					var boostedUnit = this._currentUnit;
+					var price = userContext.Shop.GetInstantUnitReturnPrice(boostedUnit.Get(userContext));
 
 					// The confirmation only opens when no missing-resources popup was shown for
 					// the price.
@@ -491,7 +492,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
 								return;
 							}
 
-							new UnitReturnInstantlyCmd(this._currentUnit).Execute();
+							new UnitReturnInstantlyCmd(boostedUnit).Execute();
 						}, buttonColor: ButtonColor.Red);
 					}
 				}
