@@ -453,7 +453,8 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
             {
                 using (UserReadContext user = AppModel.ReadUserOrUseCurrent())
                 {
-                    Resources boostCost = user.Shop.GetInstantUnitReturnPrice(_currentUnit.Get(user));
+                    UserRef<Unit> pricedUnit = _currentUnit;
+                    Resources boostCost = user.Shop.GetInstantUnitReturnPrice(pricedUnit.Get(user));
                     // The confirmation appears only when the cost check passes; otherwise the mini
                     // bank handles the shortfall.
                     if (MiniBankHelper.CheckAndOpen(boostCost))
@@ -462,9 +463,9 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
                         {
                             if (result == DialogResult.Yes)
                             {
-                                // The command takes the reference, not the unit, so it acts on
-                                // whatever that unit is when confirmed.
-                                new UnitReturnInstantlyCmd(_currentUnit).Execute();
+                                // The command takes the reference of the unit priced above, so it
+                                // acts on that unit as it is when confirmed.
+                                new UnitReturnInstantlyCmd(pricedUnit).Execute();
                             }
                         });
                     }
