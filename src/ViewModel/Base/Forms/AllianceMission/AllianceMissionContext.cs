@@ -65,7 +65,14 @@ namespace Assets.ViewModel.Base.Forms.AllianceMission
             {
                 // An unfinished mission always goes back to the info tab, overriding the player's
                 // earlier choice on each refresh.
-                TabIndex.Set((int)Tab.MissionInfo);
+                if (TabIndex.Value != (int) Tab.MissionInfo)
+                {
+                    TabIndex.Set((int)Tab.MissionInfo);
+                }
+                else
+                {
+                    TabIndexOnChange();
+                }
             }
         }
 
