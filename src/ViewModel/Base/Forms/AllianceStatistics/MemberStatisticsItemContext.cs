@@ -92,6 +92,11 @@ namespace Assets.ViewModel.Base.Forms.AllianceStatistics
 					if (lastWeekStats != null)
 					{
 						lastWeekPower = GetTroopPower(lastWeekStats.IntelligencePowerByGroup, state.GroupId);
+
+						if (lastWeekStats.AttackingIntelligencePowerByGroup != null)
+						{
+							lastWeekPower += GetTroopPower(lastWeekStats.AttackingIntelligencePowerByGroup, state.GroupId);
+						}
 					}
 
 					trooperCount = GetTroopCount(troopsStats.IntelligencePowerByGroup, state.GroupId);
