@@ -55,9 +55,8 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
             if (objectInfo != null)
             {
                 _drawingTypeId = objectInfo.Id;
-                // PartsCount is read before DrawingInfo is null-checked, so a drawing type without
-                // DrawingInfo throws here.
-                partsCount = objectInfo.DrawingInfo.PartsCount;
+                // A drawing type without DrawingInfo leaves partsCount at 0.
+                partsCount = objectInfo.DrawingInfo != null ? objectInfo.DrawingInfo.PartsCount : 0;
                 if (objectInfo.DrawingInfo != null)
                     ItemPrice.Set(objectInfo.DrawingInfo.PricePerPart, false);
             }
