@@ -72,6 +72,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
             // Cleared before the loop so that, if no discount matches the target tab, ProcessTimer
             // finds no event and leaves the timer alone.
             _event = null;
+            HasDiscount.Set(false);
 
             // Every enum value is checked each refresh. A value not handled by either switch is
             // skipped without touching any property.
