@@ -147,6 +147,11 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 				OriginalPrice = BaseItem.OriginalPrice;
 				actualPrice = BaseItemPrice;
 			}
+			else
+			{
+				ItemPrice.HasDiscount.Set(false);
+				return;
+			}
 
 			ItemPrice.Set(actualPrice, IsOwnItem, OriginalPrice);
 
