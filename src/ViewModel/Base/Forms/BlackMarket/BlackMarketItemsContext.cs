@@ -245,10 +245,9 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         protected override void RefreshOnNormalized(UserReadContext user)
         {
-            // When the countdown hits exactly zero, per-tick updates stop and the remaining count
-            // is shown again. A negative span is not equal to zero, so it keeps showing the
-            // countdown.
-            if (GetLeftTimeToUnlockBuying(user).Equals(TimeSpan.Zero))
+            // When the countdown reaches or passes zero, per-tick updates stop and the remaining
+            // count is shown again.
+            if (GetLeftTimeToUnlockBuying(user) <= TimeSpan.Zero)
             {
                 Subscriber.DisableOnNormalized();
                 ShowResKitBuyingLimit(user);
