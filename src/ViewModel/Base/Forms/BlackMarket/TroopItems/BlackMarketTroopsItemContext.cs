@@ -75,9 +75,9 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.TroopItems
 			SetCommonUnitInfo(user, blackMarketTroopPrice);
 
 			var tempUserResources = user.Resources.Raw.GoldMoney;
-			// The requirement status is recomputed only when gold money has moved by more than
-			// 0.01 since the last check, not on every refresh.
-			if (Math.Abs(_tempGoldMoney - tempUserResources) > 0.01)
+			// The requirement status is recomputed when gold money has moved by more than
+			// 0.01 since the last check, or while the item is still unavailable.
+			if (Math.Abs(_tempGoldMoney - tempUserResources) > 0.01 || !IsAvailable)
 			{
 				_tempGoldMoney = user.Resources.Raw.GoldMoney;
 				RefreshRequirmentsStatus(user);
