@@ -30,6 +30,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
 		private UserRef<SceneObject> _sceneObjectRef;
 
 		private int _storageValue;
+		private bool _storageFullShown;
 		private BuildingLevelInfo _buildingLevelInfo;
 
 		public readonly ResourcesContext CurrLevelStorageLimit = new ResourcesContext();
@@ -81,7 +82,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
 
 		/// <summary>
 		/// Runs on each normalization tick. Passing false skips the update once storage has reached
-		/// the limit.
+		/// the limit and that full state has been shown.
 		/// </summary>
 		protected override void RefreshOnNormalized(UserReadContext user)
 		{
@@ -98,7 +99,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
 
 			// The icon and level limits need the level info that RefreshProperties has just
 			// stored.
-			if (_buildingLevelInfo == null || _buildingLevelInfo.LocalStorageLimit == null || _buildingLevelInfo.Resources == null) { return; }
+			if (sceneObject == null || _buildingLevelInfo == null || _buildingLevelInfo.LocalStorageLimit == null || _buildingLevelInfo.Resources == null) { return; }
 
 			IsSteelResource.Set(_buildingLevelInfo.LocalStorageLimit.Titanite > 0);
 			ResourceId.Set((int)user.Resources.GetResourceTypeId(_buildingLevelInfo.LocalStorageLimit));
@@ -130,7 +131,9 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
 			if (_buildingLevelInfo == null ||
 				sceneObject.BuildingInfo.LocalStorage == null ||
 				_buildingLevelInfo.LocalStorageLimit == null ||
-				sceneObject.BuildingInfo.LocalStorage.GreaterOrEquals(_buildingLevelInfo.LocalStorageLimit) && !firstSet) { return; }
+				sceneObject.BuildingInfo.LocalStorage.GreaterOrEquals(_buildingLevelInfo.LocalStorageLimit) && !firstSet && _storageFullShown) { return; }
+
+			_storageFullShown = sceneObject.BuildingInfo.LocalStorage.GreaterOrEquals(_buildingLevelInfo.LocalStorageLimit);
 
 			ResStorageLimit.Set(_buildingLevelInfo.LocalStorageLimit);
 			CurrResAmount.Set(sceneObject.BuildingInfo.LocalStorage);
