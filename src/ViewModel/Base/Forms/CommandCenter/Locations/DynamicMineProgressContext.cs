@@ -21,15 +21,18 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations
 		public readonly IntProperty CollectedResources = new IntProperty();
 
 		private DateTime? _stopTime;
+		private DateTime? _stopTimeFreeFrom;
 
 		private DateTime? GetStopTimeValue(Location location)
 		{
-			// The stop time is cached after the first non-null result, so a later change to
-			// FreeFrom is not picked up.
-			if (_stopTime != null) return _stopTime;
+			// The stop time is cached per FreeFrom value, so it is recomputed when FreeFrom
+			// changes.
 			if (location == null) return null;
 
 			var datesValue = location.GameData.MineData.DynamicMineData.FreeFrom;
+			if (_stopTime != null && datesValue == _stopTimeFreeFrom) return _stopTime;
+			_stopTimeFreeFrom = datesValue;
+			_stopTime = null;
 			// Stop time is FreeFrom plus the configured mining delay, e.g. 10:00 with a 6 hour
 			// delay gives 16:00.
 			if (datesValue != null) _stopTime = ((DateTime) datesValue).AddHours(AppModel.Settings.Features.DynamicMines.GetMiningDelayHours());
