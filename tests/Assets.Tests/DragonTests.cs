@@ -136,6 +136,28 @@ namespace Assets.Tests
         {
             _start.AsNewUser(() =>
             {
+                // The data's VIP ability, held at level 1 outside the tree, needs the second: its info,
+                // opened from the selection, opens the second's through that requirement in the same
+                // form, whose bonus panels at level 0 are empty, not the VIP ability's; no refresh fails.
+                var lair = Lair();
+                _start.OnMainThread(() => InfoTab(lair).OnSelectAbilities());
+                var selection = _start.Form<DragonAbilitiesSelectContext>(FormType.DragonAbilitiesSelectForm);
+                _start.WaitFor(() => selection.VipAbilities.List.Count == 1, "the VIP ability");
+                _start.OnMainThread(() => selection.VipAbilities.List[0].OnOpenAbility());
+                var vip = _start.Form<DragonAbilityInfoContext>(FormType.DragonAbilityInfoForm);
+                _start.WaitFor(() => vip.AbilityId.Value == 3 && vip.NextBonus.Level.Value == 2 && vip.RequiredObjects.List.Count == 1, "the VIP ability's info");
+                Assert.DoesNotContain("Refresh error", Logged(text =>
+                {
+                    _start.OnMainThread(() => vip.RequiredObjects.List[0].OnOpenRequired());
+                    _start.WaitFor(() => vip.AbilityId.Value == 2, "the required ability's info");
+                }));
+                _start.OnMainThread(() =>
+                {
+                    Assert.Equal(new[] { 0, 0 }, new[] { vip.CurrentBonus.AbilityId.Value, vip.CurrentBonus.Level.Value });
+                    Assert.Equal(new[] { 0, 0 }, new[] { vip.NextBonus.AbilityId.Value, vip.NextBonus.Level.Value });
+                });
+                _start.CloseAll();
+
                 var info = OpenAbility(1, cells => Assert.Equal(new[] { "Fire breath", "Call of the flock" }, cells.Select(c => c.Name.Value)));
                 _start.OnMainThread(info.OnBuyClick);
                 var served = _start.Served;

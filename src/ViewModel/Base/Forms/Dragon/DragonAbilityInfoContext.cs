@@ -203,8 +203,8 @@ namespace Assets.ViewModel.Base.Forms.Dragon
 			AbilityType abilityType = GetAbilityType();
 			
 			int currentLevel = ability == null ? 0 : ability.ConstructionInfo.Level;
-			bool hasBonus = currentLevel > 0;
-			// With no levels researched both bonus panels keep their previous state; NextBonus at
+			bool hasBonus = currentLevel >= 0;
+			// With no levels researched both bonus panels get an empty state; NextBonus at
 			// max level gets an empty state with only the constructor argument.
 			if (hasBonus)
 			{
@@ -218,7 +218,7 @@ namespace Assets.ViewModel.Base.Forms.Dragon
 						: new DragonBonusSelectionListItemContext.SelectionState(0));
 
 				NextBonus.Set(user,
-					currentLevel < abilityType.LevelInfos.Count
+					currentLevel > 0 && currentLevel < abilityType.LevelInfos.Count
 						? new DragonBonusSelectionListItemContext.SelectionState(1)
 						{
 							TypeId = CurrentState.TypeId,
