@@ -188,7 +188,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
             {
                 var location = LocationRef.Get(user);
                 var anyAttackingTroops = location.GameData.WorldData.Units
-                    .Where(u => (u.StateInTargetSector != null) &&
+                    .Where(u => (u.StateInTargetSector != null) && u.TroopsPayload.Troops != null &&
                                 u.TroopsPayload.Troops.CountByType.Any(
                                     p =>
                                         StaticData.GetObjectType(p.Key).TroopsInfo.KindId == TroopsKindId.Attacking))
