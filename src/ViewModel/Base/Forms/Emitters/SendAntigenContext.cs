@@ -148,6 +148,12 @@ namespace Assets.ViewModel.Base.Forms.Emitters
             // whole units.
             var value = (int)System.Math.Round(SliderSelectorValue.Value);
             InputSelectorValue.Set(value);
+            if (_selected == null)
+            {
+                TotalAntigen.Set(0);
+                EnableSend.Set(false);
+                return;
+            }
             using (var user = AppModel.ReadUserOrUseCurrent())
             {
                 var sourceLoc = _selected.LocationRef.Get(user);
