@@ -253,7 +253,7 @@ namespace Assets.ViewModel.Base.Forms.Faq
             // Subcategories are matched by title, so two subcategories with the same title always
             // resolve to the first.
             var category = CurrentState.TicketCategory.SubCategories.FirstOrDefault(t => t.Title.Equals(SubCategoriesList.CurrValue.Value));
-            var stringItems = category.TicketParams;
+            var stringItems = category?.TicketParams;
 
             SubCategoryStringItems.Set(stringItems);
         }
