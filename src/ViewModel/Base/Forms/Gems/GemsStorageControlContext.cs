@@ -206,9 +206,10 @@ namespace Assets.ViewModel.Base.Forms.Gems
                                 StorageSate.Value != (int)State.Activation ? gemVo.Level + 1 : gemVo.Level)
                     }));
 
-            // Tests the filtered gem list, which is null when no gems are owned, so a filter that
-            // leaves gems but no chests still reaches the second message.
-            if ((gems == null || gems.Count == 0) && (chests == null || chests.Count == 0))
+            // Tests the owned gem list rather than the filtered one, so a filter that hides every
+            // owned gem still reaches the second message.
+            var ownedGems = user.Gem.Gems;
+            if ((ownedGems == null || ownedGems.Count == 0) && (chests == null || chests.Count == 0))
             {
                 GemsCollectionEmtyText.Set(Localizer.Instance.Localize("forms-gems-storageControl-emptyListText"));
                 GemsCollectionEmty.Set(true);
