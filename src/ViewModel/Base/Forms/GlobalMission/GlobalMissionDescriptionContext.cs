@@ -72,6 +72,11 @@ namespace Assets.ViewModel.Base.Forms.GlobalMission
             if (state == null || state.Completions == null || state.Completions[0].GlobalMission == null)
                 return;
 
+            if (_quest == null)
+                _quest = user.Quests[state.QuestId];
+            if (_quest == null)
+                return;
+
             var completion = state.Completions[0].GlobalMission;
             var gmState = completion.State;
 
