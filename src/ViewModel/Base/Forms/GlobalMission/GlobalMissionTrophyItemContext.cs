@@ -130,6 +130,10 @@ namespace Assets.ViewModel.Base.Forms.GlobalMission
 		private void OnSelectBonusGroup(int id)
 		{
 			BonusId = id;
+			if (OnSelectBonus != null)
+			{
+				OnSelectBonus();
+			}
 		}
 	}
 }
