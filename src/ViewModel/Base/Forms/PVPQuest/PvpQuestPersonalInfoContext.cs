@@ -46,7 +46,10 @@ namespace Assets.ViewModel.Base.Forms.PVPQuest
 			{
 				// The league is captured at subscribe time and reused for both rating lookups in
 				// this context.
-				_userLeagueId = user.GlobalEvents.PvP.Completions[0].PvP.UserLeague;
+				if (user.GlobalEvents.PvP.Completions[0].PvP != null)
+				{
+					_userLeagueId = user.GlobalEvents.PvP.Completions[0].PvP.UserLeague;
+				}
 				Subscriber.Enable(user.Quests.QuestStateChanged, user.GlobalEvents.PvP);
 			}
 		}
