@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Assets.Dependencies.Utility;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Misc;
@@ -41,7 +42,7 @@ namespace Assets.ViewModel.Base.Forms.PVPQuest
 			var questState = user.GlobalEvents.PvP;
 			// Only the first completion is read, so Initialize leaves every field at default when
 			// it is missing or has no PvP part.
-			if (questState == null || questState.Completions == null || questState.Completions[0].PvP == null)
+			if (questState == null || questState.Completions == null || !questState.Completions.Any() || questState.Completions[0].PvP == null)
 				return;
 			_questPrototypeId = questState.PrototypeId;
 			var pvpCompletion = user.GlobalEvents.PvP.Completions[0].PvP;
