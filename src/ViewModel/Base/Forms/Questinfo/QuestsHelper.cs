@@ -152,9 +152,9 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 
         public static int GetAchievementQuestTexture(QuestState questState)
         {
-            // Only the first completion is checked. A non-null but empty Completions list would
-            // throw here.
-            return questState.Completions == null || questState.Completions[0].ByStats == null
+            // Only the first completion is checked. A non-null but empty Completions list falls
+            // back to the prototype id.
+            return questState.Completions == null || questState.Completions.Count == 0 || questState.Completions[0].ByStats == null
                        ? questState.PrototypeId
                        : (int)questState.Completions[0].ByStats.StatsTypeId;
         }
@@ -182,14 +182,14 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
             }
 
             var questCompletion = questState.Completions[0];
-            if (questCompletion.ByBuilding != null)
+            if (questCompletion.ByBuilding != null && requiredType != null)
             {
                 var questLevel = questCompletion.ByBuilding.Level;
                 var questCount = questCompletion.ByBuilding.CountRequired;
                 // The four building branches place the name, count and level differently. For
                 // example, count 3 at level 2 gives {0}=3, {1}=name and {2}=2. A count or level
-                // below 1 matches none of them and falls through to the later checks. requiredType
-                // is dereferenced here without a null check, unlike the technology and troops
+                // below 1 matches none of them and falls through to the later checks. A null
+                // requiredType skips these branches, like the technology and troops
                 // branches.
                 if (questCount > 1 && questLevel == 1)
                 {
@@ -429,7 +429,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
         public static int GetQuestIconId(QuestState questState)
         {
             var completions = questState.Completions;
-            if (completions == null)
+            if (completions == null || completions.Count == 0)
             {
                 // Quests without completions use their prototype id as the icon id. The same
                 // fallback applies when no known completion kind matches.
