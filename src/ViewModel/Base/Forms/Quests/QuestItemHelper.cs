@@ -220,10 +220,10 @@ namespace Assets.ViewModel.Base.Forms.Quests
                 if (qc.ByTroops != null || (qc.ByClient != null && qc.ByClient.Code == QuestCompletionByClientCode.OpenBattleReport))
                     return QuestCategoryIconType.Units;
 
-                // The DynamicMine category alone is enough to enter this branch, and the next line
-                // reads qc.DynamicMine.
+                // The DynamicMine category alone is enough to enter this branch; without a
+                // dynamic-mine part the capture icon is shown.
                 if (quest.CategoryId == QuestCategoryId.DynamicMine || qc.DynamicMine != null)
-                    return qc.DynamicMine.ActionType != DynamicMineQuestActionType.FightOff ? QuestCategoryIconType.DynamicMineCapture : QuestCategoryIconType.DynamicMineFightOff;
+                    return qc.DynamicMine == null || qc.DynamicMine.ActionType != DynamicMineQuestActionType.FightOff ? QuestCategoryIconType.DynamicMineCapture : QuestCategoryIconType.DynamicMineFightOff;
             }
 
             if (quest.CategoryId == QuestCategoryId.RaidStory)
