@@ -258,9 +258,9 @@ namespace Assets.ViewModel.Base.Forms.Radar
 				// Own locations first
 				var aOwned = a.OccupantUserId.HasValue && a.OccupantUserId.Value == user.Id;
 				var bOwned = b.OccupantUserId.HasValue && b.OccupantUserId.Value == user.Id;
-				// Both owned or both not owned: ordered by distance alone.
+				// Both owned or both not owned: ordered by distance alone, when the player has a map position.
 				if (aOwned && bOwned || !aOwned && !bOwned)
-					return user.MapPos.GetDistance(a.MapPos).CompareTo(user.MapPos.GetDistance(b.MapPos));
+					return user.MapPos == null ? 0 : user.MapPos.GetDistance(a.MapPos).CompareTo(user.MapPos.GetDistance(b.MapPos));
 				return aOwned ? -1 : 1;
 			});
 
