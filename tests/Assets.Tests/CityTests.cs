@@ -491,6 +491,9 @@ namespace Assets.Tests
                 centre = _start.Form<ScientificCenterContext>(FormType.ScientificCenterForm);
                 _start.WaitFor(() => centre.TechTree.TechTreeRows.Count > 0, "the technology tree");
             }));
+            // Row 0 holds 1058 and 1059 only: its empty third cell opens nothing when tapped.
+            Assert.Null(Record.Exception(() => _start.OnMainThread(centre.TechTree.TechTreeRows[0].Third.OnOpenCallback)));
+            Assert.Equal(FormType.ScientificCenterForm, _start.OnMainThread(() => AppViewModel.Forms.CurrentForm.Type));
             _start.OnMainThread(centre.TechTree.TechTreeRows[0].First.OnOpenCallback);
             var tech = _start.Form<TechInfoContext>(FormType.TechInfoForm);
             _start.OnMainThread(tech.OnBuyClick);

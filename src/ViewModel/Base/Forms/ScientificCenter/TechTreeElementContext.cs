@@ -193,7 +193,7 @@ namespace Assets.ViewModel.Base.Forms.ScientificCenter
 
     public void OnOpenCallback()
     {
-      if (TechId != -1)
+      if (DataElement != null && DataElement.TypeId != -1 && StaticData.GetObjectType(DataElement.TypeId) != null)
       {
         AppViewModel.Forms.Open(FormType.TechInfo,
           new TechInfoContext.State(Type) {OpenPreviousAfterResearch = true});
