@@ -178,8 +178,8 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 			Subscriber.Enable(so.ConstructionInfo.Constructable.OnConstructionStarted);
 			// Only additions or removals of the blueprint belonging to this technology trigger a
 			// refresh; other blueprints are ignored.
-			Subscriber.Enable(user.Drawings.OnAdded, (o) => o.TypeId == StaticData.GetDrawingForTechnology(TechId).Id);
-			Subscriber.Enable(user.Drawings.OnRemoved, (o) => o.TypeId == StaticData.GetDrawingForTechnology(TechId).Id);
+			Subscriber.Enable(user.Drawings.OnAdded, (o) => { var drawing = StaticData.GetDrawingForTechnology(TechId); return drawing != null && o.TypeId == drawing.Id; });
+			Subscriber.Enable(user.Drawings.OnRemoved, (o) => { var drawing = StaticData.GetDrawingForTechnology(TechId); return drawing != null && o.TypeId == drawing.Id; });
 			Subscriber.Enable(so.ConstructionInfo.Constructable.OnLevelChanged);
 		}
 
@@ -327,8 +327,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 			IsSpecific.Set(isCaravansStorageTechnology);
 			ShowDynamicMineInfo.Set(isDynamicMineSpeedTechnology);
 
-			// currentLevelInfo may be null at level 0; only the mining speed table guards it,
-			// while the two caravan tables read it directly.
+			// currentLevelInfo may be null at level 0, so each table guards it.
 			var currentLevelInfo = so.Type.TechnologyInfo.GetLevelInfo(so.Level);
 			var nextLevelInfo = so.Type.TechnologyInfo.GetLevelInfo(so.NextLevel);
 
@@ -345,21 +344,21 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 						new TechInfoSpecificTableItemContext.State()
 						{
 							PropertyName = lz.Localize("forms-techInfo-specific-count-forUnits"),
-							Current = currentLevelInfo.UnitCountLimitBonus.AttackCount,
+							Current = currentLevelInfo == null ? 0 : currentLevelInfo.UnitCountLimitBonus.AttackCount,
 							Next = nextLevelInfo == null ? 0 : nextLevelInfo.UnitCountLimitBonus.AttackCount,
 						},
 
 						new TechInfoSpecificTableItemContext.State()
 						{
 							PropertyName = lz.Localize("forms-techInfo-specific-count-forCaravans"),
-							Current = currentLevelInfo.UnitCountLimitBonus.CaravansCount,
+							Current = currentLevelInfo == null ? 0 : currentLevelInfo.UnitCountLimitBonus.CaravansCount,
 							Next = nextLevelInfo == null ? 0 : nextLevelInfo.UnitCountLimitBonus.CaravansCount,
 						},
 
 						new TechInfoSpecificTableItemContext.State()
 						{
 							PropertyName = lz.Localize("forms-techInfo-specific-count-forRecon"),
-							Current = currentLevelInfo.UnitCountLimitBonus.ReconCount,
+							Current = currentLevelInfo == null ? 0 : currentLevelInfo.UnitCountLimitBonus.ReconCount,
 							Next = nextLevelInfo == null ? 0 : nextLevelInfo.UnitCountLimitBonus.ReconCount,
 						},
 					});
@@ -375,21 +374,21 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 						new TechInfoSpecificTableItemContext.State()
 						{
 							PropertyName = lz.Localize("forms-techInfo-specific-orderSize-forSector"),
-							Current = currentLevelInfo.ArmySizeLimitBonus.SingleLimit,
+							Current = currentLevelInfo == null ? 0 : currentLevelInfo.ArmySizeLimitBonus.SingleLimit,
 							Next = nextLevelInfo == null ? 0 : nextLevelInfo.ArmySizeLimitBonus.SingleLimit,
 						},
 
 						new TechInfoSpecificTableItemContext.State()
 						{
 							PropertyName = lz.Localize("forms-techInfo-specific-orderSize-forLocation"),
-							Current = currentLevelInfo.ArmySizeLimitBonus.SingleLimit,
+							Current = currentLevelInfo == null ? 0 : currentLevelInfo.ArmySizeLimitBonus.SingleLimit,
 							Next = nextLevelInfo == null ? 0 : nextLevelInfo.ArmySizeLimitBonus.SingleLimit,
 						},
 
 						new TechInfoSpecificTableItemContext.State()
 						{
 							PropertyName = lz.Localize("forms-techInfo-specific-orderSize-forLocationCooperative"),
-							Current = currentLevelInfo.ArmySizeLimitBonus.CooperativeMineLimit,
+							Current = currentLevelInfo == null ? 0 : currentLevelInfo.ArmySizeLimitBonus.CooperativeMineLimit,
 							Next = nextLevelInfo == null ? 0 : nextLevelInfo.ArmySizeLimitBonus.CooperativeMineLimit,
 						},
 					};
@@ -399,26 +398,26 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 						data.Add(new TechInfoSpecificTableItemContext.State()
 						{
 							PropertyName = lz.Localize("forms-techInfo-specific-dynamicMine"),
-							Current = currentLevelInfo.ArmySizeLimitBonus.SingleLimit,
+							Current = currentLevelInfo == null ? 0 : currentLevelInfo.ArmySizeLimitBonus.SingleLimit,
 							Next = nextLevelInfo == null ? 0 : nextLevelInfo.ArmySizeLimitBonus.SingleLimit,
 						});
 					}
 
 
 
-					// Emitter rows are built from the current level's list, so the next level's
-					// list is indexed by the same positions; the label number is position plus
-					// one, for example index 0 shows emitter 1.
-					data.AddRange(so.Type.TechnologyInfo.GetLevelInfo(so.Level).ArmySizeLimitBonus.EmitterLimits.Select((t, i) => new TechInfoSpecificTableItemContext.State() {
+					// Emitter rows are built from the current level's list (the next level's at
+					// level 0), so the next level's list is indexed by the same positions; the
+					// label number is position plus one, for example index 0 shows emitter 1.
+					data.AddRange((currentLevelInfo ?? nextLevelInfo).ArmySizeLimitBonus.EmitterLimits.Select((t, i) => new TechInfoSpecificTableItemContext.State() {
 						PropertyName = lz.Localize("forms-techInfo-specific-orderSize-forEmitters", i + 1),
-						Current = currentLevelInfo.ArmySizeLimitBonus.EmitterLimits[i],
+						Current = currentLevelInfo == null ? 0 : currentLevelInfo.ArmySizeLimitBonus.EmitterLimits[i],
 						Next = nextLevelInfo == null ? 0 : nextLevelInfo.ArmySizeLimitBonus.EmitterLimits[i],
 					}));
 
 					data.Add(new TechInfoSpecificTableItemContext.State()
 						{
 							PropertyName = lz.Localize("forms-techInfo-specific-orderSize-forAllianceCity"),
-							Current = currentLevelInfo.ArmySizeLimitBonus.AllianceCityLimit,
+							Current = currentLevelInfo == null ? 0 : currentLevelInfo.ArmySizeLimitBonus.AllianceCityLimit,
 							Next = nextLevelInfo == null ? 0 : nextLevelInfo.ArmySizeLimitBonus.AllianceCityLimit,
 						});
 
@@ -618,7 +617,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 								current = Math.Abs(bonus.Value) <= 0 ? 0 : bonus.Value;
 							}
 
-							if (ShowNextBonus.Value && nextLevelInfo != null)
+							if (ShowNextBonus.Value && nextLevelInfo != null && nextLevelInfo.TroopsBonus != null)
 							{
 								var bonus = nextLevelInfo.TroopsBonus.FirstOrDefault(kv => Math.Abs(kv.Value) > 0);
 								next = Math.Abs(bonus.Value) <= 0 ? 0 : bonus.Value;
