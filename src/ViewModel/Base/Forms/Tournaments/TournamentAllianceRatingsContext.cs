@@ -180,7 +180,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 
             // The jump to the player's own league happens only when that league falls inside the
             // loaded top; otherwise the dropdown stays where it is.
-            if (_findMyLeagueRequested && TournamentHelper.CheckLeagueInRatingTop(tournamentInfo, _topLeaguesCount))
+            if (_findMyLeagueRequested && TournamentHelper.CheckLeagueInRatingTop(tournamentInfo, _userLeagueCount))
                 LeagueDropDown.SetIndex(_allianceLeagueIdInList);
 
 	        LeagueName.Set(GlobalEventsHelper.GetGlobalMissionLeagueName(_allianceLeagueOriginalId));
@@ -223,12 +223,12 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
                              // The prize lookup takes a one-based league number, so dropdown index
                              // 0 asks for league 1 and index 2 asks for league 3.
                              _leagueBonuses = AppModel.Ratings.GetTournamentAlliancePrize(questPrototypeId, _currentLeagueIndex + 1);
-                             // Only the OK branch clears this flag, so a failed prize request
-                             // leaves it set and the list is not shown until the context is
-                             // enabled again.
+                             // The flag is also cleared when the request finishes without
+                             // success, so a failed prize request does not block later refreshes.
                              _loadingInProgress = false;
                              MarkAsDirty();
                          })
+                         .IfFinished(cmd => _loadingInProgress = false)
                          .Execute();
         }
 
