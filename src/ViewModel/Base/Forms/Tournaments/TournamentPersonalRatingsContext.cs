@@ -227,6 +227,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
         {
             new GetTournamentRatingBonusesCmd(questPrototypeId)
                 .IfStarting(cmd => { _loadingInProgress = true; })
+                .IfFinished(cmd => { _loadingInProgress = false; })
                 .IfOk(cmd =>
                 {
                     // Old leagues are requested by dropdown index plus one. For example, index 0
