@@ -119,6 +119,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
         {
             // The handler is attached each time the context is enabled, so every tab switch
             // reloads rewards.
+            TabIndex.OnChange -= TabIndexOnChange;
             TabIndex.OnChange += TabIndexOnChange;
         }
 
@@ -137,6 +138,8 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
             Description.Set(TournamentRewardHelper.GetDescription(tab));
 
             QuestState questState = _questStateRef.Get(user);
+            if (questState == null)
+                return;
             Quest quest = user.Quests[questState.QuestId];
 
             // Caption and description are already set for the tab before these checks, so they
