@@ -60,7 +60,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
             var tournament = user.Quests[data.State.QuestId];
             // StatisticsWeights[0] is read below for the icon, so a tournament with no weights is
             // skipped entirely instead of failing there.
-            if(tournament.StatisticsWeights == null || tournament.StatisticsWeights.Count == 0) return;
+            if(tournament == null || tournament.StatisticsWeights == null || tournament.StatisticsWeights.Count == 0) return;
             // _state and _tournamentRef are assigned only after both early returns, so a rejected
             // call keeps the previous mode and reference for Subscribe and OpenTournament.
             _state = data.ButtonState;
