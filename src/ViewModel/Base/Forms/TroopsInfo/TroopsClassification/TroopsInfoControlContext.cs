@@ -69,7 +69,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification
                 TroopsData = _data.FilterSettings,
                 OrderId = _data.OrderId,
                 LoadLocations = LoadLocations,
-                FilterCategory = TroopsFilterCategories.AllUnitsInEmitter
+                FilterCategory = _filter.CategoryFilter
             });
             // FilteredTroops is the one source for the total, the items and the parameters below,
             // so all three agree.
