@@ -140,8 +140,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification
         {
             // Only strategy requests keep troops with support parameters. Regular requests take
             // every other troop, and SupportGroup requests take only those found in the support
-            // map. Strategy requests also require that support-map membership, so a strategy
-            // appears only if its own id is in that map.
+            // map. Strategy requests take only troops with support parameters.
             foreach (var troop in troops)
             {
                 if (troop.Key.TroopsInfo.SupportParameters != null)
@@ -149,8 +148,10 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification
                     if (requiredType != TroopType.Strategy)
                         continue;
                 }
-                // If the support map is null, any request other than Regular throws here.
-                if (requiredType == TroopType.Regular || presentSupportGroupTroops.ContainsKey(troop.Key.Id))
+                else if (requiredType == TroopType.Strategy)
+                    continue;
+                // If the support map is null, a SupportGroup request throws here.
+                if (requiredType != TroopType.SupportGroup || presentSupportGroupTroops.ContainsKey(troop.Key.Id))
                 {
                     // The item's real type is worked out again per troop, so a Regular request can
                     // still yield a SupportGroup item.
