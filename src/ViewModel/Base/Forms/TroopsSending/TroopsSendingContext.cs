@@ -243,10 +243,9 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
                     break;
             }
             HelpText.Set(helpText);
-            // FormState and _formState are overwritten with the raw mine state, so later steps
-            // (kind-id arrays, auto-selection, button text) see FirstState or SecondState even for
-            // non-Occupation orders.
-            FormState.Set((int)(_formState = CurrentState.MineInfo.FormState));
+            // FormState takes the normalised state, so later steps (kind-id arrays, auto-selection,
+            // button text) see Usual for non-Occupation orders.
+            FormState.Set((int)_formState);
             // Remaining harvester slots are the experience bonus plus the configured mine limit
             // minus the units already targeting this mine. Example: bonus 1, limit 3, 5 targets
             // gives -1, shown as 0.
@@ -787,12 +786,14 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
                 Log.Error("TroopsSendingContext.SendTroops: Unable to send troops because required data missing - CurrentState.FilterSettings.TargetId!");
                 return;
             }
-            // Set before the null payload check, so an early return here leaves the flag set and
-            // later clicks only show the waiting view.
+            // Set before the null payload check; each early return below clears it again.
             _isSendingInProgress = true;
 
             if (CurrentState.SelectedSectorTroopsPayload == null)
+            {
+                _isSendingInProgress = false;
                 return;
+            }
 
             // A Return from a tower slot uses its own command and makes the target id positive.
             if (CurrentState.SelectedSectorTroopsPayload.Order == TroopsOrderId.Return
@@ -812,6 +813,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
             if (CurrentState.FilterSettings.OwnerId == null)
             {
                 Log.Error("TroopsSendingContext.SendTroops: Unable to send troops because required data missing - CurrentState.FilterSettings.OwnerId!");
+                _isSendingInProgress = false;
                 return;
             }
 
