@@ -213,7 +213,7 @@ namespace Assets.ViewModel.Base.Popups.BuyAndUseItemPopup {
           query[key] = new List<BlackMarketItemBaseContext.Parameters> { i };
         }
       }
-      return null;
+      return query.Values.SelectMany(l => l).ToList();
     }
 
     /// <summary>
