@@ -119,14 +119,14 @@ namespace Assets.ViewModel.Base.Popups
                 }) > 0;
 
                 // _boostCost can still be null here when the refresh method returned early on a
-                // null price, and this dereference would then throw.
-                BoostCostVisibility.Set(!_hasBoughtAccelerationBoosts.Value && (int)_boostCost.GoldMoney != 0);
+                // null price, so it is checked before use.
+                BoostCostVisibility.Set(!_hasBoughtAccelerationBoosts.Value && _boostCost != null && (int)_boostCost.GoldMoney != 0);
             }
             else if (CurrentState.AllianceCityTechnologyType != null)
             {
                 // Owned boost items are never checked for alliance city tech. OnBoostClick also
                 // always takes the direct purchase path for it.
-                BoostCostVisibility.Set((int)_boostCost.GoldMoney != 0);
+                BoostCostVisibility.Set(_boostCost != null && (int)_boostCost.GoldMoney != 0);
             }
 
             RefreshOnNormalized(user);
@@ -449,9 +449,9 @@ namespace Assets.ViewModel.Base.Popups
                 }
 
                 BuyBoostCmd buyBoostCmd;
-                if (!_abililityInProgressRef.IsNull)
+                if (!_abililityInProgressRef.IsNull && _soInProgressRef.IsNull)
                 {
-                    // The ability is checked before the scene object, the same order as
+                    // The ability is used only when no scene object is set, the same order as
                     // RefreshOnNormalized.
                     buyBoostCmd = new BuyAbilityBoostCmd(_abililityInProgressRef);
                 }
