@@ -75,12 +75,12 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
         }
 
         /// <summary>
-        /// Returns true when nothing is shown yet or the shown view already belongs to this tower's
+        /// Returns true when nothing is shown yet or the shown view belongs to a different tower
         /// id.
         /// </summary>
         protected override bool IsViewChanged()
         {
-            return View.Value == null || View.Value.TowerId == Note.Id;
+            return View.Value == null || View.Value.TowerId != Note.Id;
         }
 
         protected override LocationView GetView()
