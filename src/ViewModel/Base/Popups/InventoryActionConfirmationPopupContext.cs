@@ -140,6 +140,10 @@ namespace Assets.ViewModel.Base.Popups
             using (var user = AppModel.ReadUser())
             {
                 item = user.Inventory.GetInventoryItem(_artifactId);
+                if(item == null)
+                {
+                    return false;
+                }
                 dustAmount = user.Inventory.DustAmount;
                 saleableInfo = item.Type.SaleableInfo.GetLevelInfo<SaleableLevelInfo>(item.Level + 2);
             }
