@@ -54,9 +54,9 @@ namespace Assets.ViewModel.Base.Popups
 
         public void OnSearch()
         {
-            // Filters the sorted full list, so the order is kept; a null SearchString would throw
-            // here.
-            Friends.Set(_friends.Where(friend => friend.Name.Value.ToLower().Contains(SearchString.Value.ToLower())));
+            // Filters the sorted full list, so the order is kept; a null SearchString matches every
+            // friend.
+            Friends.Set(_friends.Where(friend => friend.Name.Value.ToLower().Contains((SearchString.Value ?? String.Empty).ToLower())));
         }
 
         private void OnSuccessInvite()
