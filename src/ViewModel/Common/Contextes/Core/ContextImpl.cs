@@ -78,7 +78,7 @@ namespace Assets.ViewModel.Common.Contextes.Core
                     Log.ErrorFormat("{0}.{1}: child context is null", type.Name, field.Name);
                 }
             }
-            return result;
+            return result.Where(c => c != null).ToArray();
         }
 
         private IEnumerable<FieldInfo> EnumFields()
