@@ -1237,18 +1237,21 @@ namespace Assets.ViewModel.Common.Misc
                 var total = Math.Abs(selectedConsumption + troopConsumption);
                 if (total > maxLimit)
                 {
-                    // Upkeep for one troop, rounded to two places before dividing, so the partial
-                    // count depends on that rounded figure rather than on the exact one.
-                    var conOneTroop = Math.Round(troopConsumption / totalCountOfUnit, 2);
+                    // Upkeep for one troop, not rounded, so a cheap troop does not give a zero
+                    // divisor.
+                    var conOneTroop = troopConsumption / totalCountOfUnit;
                     double over = total - maxLimit;
                     // Count that fits the remaining budget: the stack's cost minus the overshoot,
                     // divided by the cost of one troop. If the budget is already used up, the
                     // overshoot exceeds the stack cost and this value is negative.
                     double dCount = (Math.Abs(troopConsumption) - over) / Math.Abs(conOneTroop);
+                    if (double.IsNaN(dCount) || dCount < 0)
+                        dCount = 0;
                     // Flooring keeps the partial stack from going over the limit because of a
                     // fractional troop.
                     var count = (long)Math.Floor(dCount);
-                    result.AddTroops(suitableTroop.Id, count);
+                    if (count > 0)
+                        result.AddTroops(suitableTroop.Id, count);
                     // Consumption for the partial stack is recomputed from the truncated count, so
                     // the running total follows the real rounding of whole troops and not the
                     // ideal fraction.
@@ -1286,10 +1289,10 @@ namespace Assets.ViewModel.Common.Misc
 
             /// <summary>
             /// Sorts strongest first: a higher battle parameter (attack or top defence plus
-            /// strategy bonus) comes first, then a higher group id, then a higher type id. The
-            /// difference is floored to an int, so parameters closer than 1 apart fall through to
-            /// the group tie-break. Example: 12.4 and 11.9 give floor(-0.5) = -1, so the first
-            /// still sorts ahead; 11.9 against 12.4 gives floor(0.5) = 0 and falls to group id.
+            /// strategy bonus) comes first, then a higher group id, then a higher type id. Only
+            /// the sign of the difference is used, so equal parameters fall through to the group
+            /// tie-break. Example: 12.4 and 11.9 give -1, so the first sorts ahead; 11.9 against
+            /// 12.4 gives 1.
             /// </summary>
             public int Compare(int firstSotId, int secondSotId)
             {
@@ -1298,9 +1301,8 @@ namespace Assets.ViewModel.Common.Misc
                 var buildingParam1 = GetBattleParameter(_user, _orderId, firstSot, _troops);
                 var buildingParam2 = GetBattleParameter(_user, _orderId, secondSot, _troops);
 
-                // Flooring a negative fraction gives -1 but a positive fraction gives 0, so the
-                // comparison is not symmetric for values less than 1 apart.
-                var order = (int)Math.Floor(buildingParam2 - buildingParam1);
+                // The sign of the difference keeps the comparison symmetric.
+                var order = Math.Sign(buildingParam2 - buildingParam1);
                 if (order != 0)
                     return order;
 
