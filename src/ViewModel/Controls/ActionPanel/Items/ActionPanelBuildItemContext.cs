@@ -126,6 +126,7 @@ namespace Assets.ViewModel.Controls.ActionPanel.Items  {
 		protected override void Refresh(UserReadContext user) {
 			if(_workerIndex < 0 || _workerIndex >= user.Workers.Workers.Length) {
 				RefreshFake();
+				_currentState = States.Disabled;
 				return;
 			}
 			
