@@ -418,6 +418,7 @@ namespace Assets.ViewModel.Controls.ActionPanel.Items
         public void OnCancelButtonClick()
         {
             string message;
+            UserRef<Unit> unitRef = _currentUnit;
 
             // The unit is read inside a short read scope, and only the message key is kept for use
             // after the scope closes.
@@ -436,8 +437,8 @@ namespace Assets.ViewModel.Controls.ActionPanel.Items
                         return;
 
                     // The command is given the reference rather than a unit object, so it works on
-                    // whatever _currentUnit holds when the dialog is confirmed.
-                    new UnitCancelCmd(_currentUnit).Execute();
+                    // the unit that was tracked when the dialog was opened.
+                    new UnitCancelCmd(unitRef).Execute();
                 });
         }
 
@@ -451,7 +452,8 @@ namespace Assets.ViewModel.Controls.ActionPanel.Items
             {
                 using (UserReadContext user = AppModel.ReadUserOrUseCurrent())
                 {
-                    var resources = user.Shop.GetInstantUnitReturnPrice(_currentUnit.Get(user));
+                    UserRef<Unit> unitRef = _currentUnit;
+                    var resources = user.Shop.GetInstantUnitReturnPrice(unitRef.Get(user));
                     // The confirmation dialog opens only when CheckAndOpen returns true; the price
                     // shown is the one read here, not at confirmation.
                     if (MiniBankHelper.CheckAndOpen(resources))
@@ -466,7 +468,7 @@ namespace Assets.ViewModel.Controls.ActionPanel.Items
                                 if (result != DialogResult.Yes)
                                     return;
 
-                                new UnitReturnInstantlyCmd(_currentUnit).Execute();
+                                new UnitReturnInstantlyCmd(unitRef).Execute();
                             });
                     }
                 }
