@@ -38,7 +38,7 @@ namespace Assets.ViewModel.Controls.MainScene
       // Only the newest message by time is considered; older new reports in the same batch are
       // skipped.
       var message = user.Messages.Messages
-        .OrderByDescending(m => m.Body.Time)
+        .OrderByDescending(m => m.Body == null ? null : (object)m.Body.Time)
         .FirstOrDefault();
       if (message == null)
         return;
