@@ -359,8 +359,7 @@ namespace Assets.Model.Common.Misc
 			}
 
 			// Ranks by points descending, then drops the first startIndex entries; the re-index
-			// after Where restarts at 0, so positions are relative to startIndex, not absolute
-			// ranks.
+			// after Where restarts at 0, so startIndex is added back to get absolute ranks.
 			var orderedItemsList = ratingTop.Items
 				.OrderByDescending(r => r.Points)
 				.Where((value, index) => index >= startIndex)
@@ -371,7 +370,7 @@ namespace Assets.Model.Common.Misc
 				var ratingItemContext = new RatingItemContext();
 
 				// user position +1 (because we starting index from 0)
-				var position = ratingItem.Index + 1;
+				var position = startIndex + ratingItem.Index + 1;
 				ratingItemContext.Set(ratingItem.Value, position, ratingType);
 				ratingItemContextList.Add(ratingItemContext);
 			}
