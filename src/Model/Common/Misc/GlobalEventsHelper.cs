@@ -122,13 +122,12 @@ namespace Assets.Model.Common.Misc
 		{
 			if (user.GlobalEvents == null ||
 				user.GlobalEvents.GlobalMission == null ||
-				user.GlobalEvents.GlobalMission.Completions == null)
+				user.GlobalEvents.GlobalMission.Completions == null ||
+				user.GlobalEvents.GlobalMission.Completions.Count == 0)
 			{
 				return null;
 			}
 
-			// Assumes Completions has at least one element; an empty list throws here, since only
-			// null is checked.
 			return user.GlobalEvents.GlobalMission.Completions[0].GlobalMission.BonusUserCurrent;
 		}
 
