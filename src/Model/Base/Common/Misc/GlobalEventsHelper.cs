@@ -167,12 +167,11 @@ namespace Assets.Model.Base.Common.Misc
         public static long? GetGlobalMissionUserContribution(UserReadContext user)
         {
             if (user.GlobalEvents == null || user.GlobalEvents.GlobalMission == null ||
-                user.GlobalEvents.GlobalMission.Completions == null)
+                user.GlobalEvents.GlobalMission.Completions == null || user.GlobalEvents.GlobalMission.Completions.Count == 0)
             {
                 return null;
             }
-            // Only the first completion is read. An empty Completions list throws here, because
-            // only null is checked.
+            // Only the first completion is read.
             return user.GlobalEvents.GlobalMission.Completions[0].GlobalMission.BonusUserCurrent;
         }
 
