@@ -171,7 +171,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 		}
 
 		/// <summary>
-		/// True if any single step is empty, not only when all are.
+		/// True only when every step is empty.
 		/// </summary>
 		private static bool RewardIsEmpty(TournamentReward tournamentReward)
 		{
@@ -182,10 +182,10 @@ namespace Assets.ViewModel.Base.Common.Misc
 			{
 				foreach (var step in item.Steps)
 				{
-					if (step.Reward.IsEmpty()) return true;
+					if (!step.Reward.IsEmpty()) return false;
 				}
 			}
-			return false;
+			return true;
 		}
 
 		public static Trophies.Parameters GetCurrentGeneralInfoTrophy(UserReadContext user, TournamentReward.Item tournamentRewardItem, UserPrize bonuses)
