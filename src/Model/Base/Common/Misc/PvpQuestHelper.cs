@@ -146,9 +146,9 @@ namespace Assets.Model.Base.Common.Misc
                 // that step. The method falls back to 0 when no step matches.
                 if (completion.PointsGathered > completion.Bonuses[i].Points)
                 {
-                    // When the next step is the last one, the current step is returned without
-                    // checking the score against the last step.
-                    if (nextIndex == lastIndex || completion.PointsGathered < completion.Bonuses[nextIndex].Points)
+                    // The last step has no next threshold to check, so a score above it selects
+                    // the last step.
+                    if (i == lastIndex || completion.PointsGathered < completion.Bonuses[nextIndex].Points)
                     {
                         return i;
                     }
