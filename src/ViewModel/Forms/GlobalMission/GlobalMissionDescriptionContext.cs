@@ -80,6 +80,11 @@ namespace Assets.ViewModel.Forms.GlobalMission
             {
                 return;
             }
+
+            if (_quest == null)
+                _quest = user.Quests[questState.QuestId];
+            if (_quest == null)
+                return;
             
             var completion = questState.Completions[0].GlobalMission;
             var state = completion.State;
