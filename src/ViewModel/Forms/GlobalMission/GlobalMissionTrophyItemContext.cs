@@ -105,6 +105,8 @@ namespace Assets.ViewModel.Forms.GlobalMission
 		private void OnSelectBonusGroup(int id)
 		{
 			BonusId = id;
+			if (OnSelectBonus != null)
+				OnSelectBonus();
 		}
 
 		public struct CurrentBonusParams
