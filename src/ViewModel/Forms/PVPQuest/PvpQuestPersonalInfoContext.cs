@@ -65,7 +65,8 @@ namespace Assets.ViewModel.Forms.PVPQuest
 
 
             // The league is read once when subscribing; the leader prize lookup uses this value.
-            _userLeagueId = user.GlobalEvents.PvP.Completions[0].PvP.UserLeague;
+            if (user.GlobalEvents.PvP.Completions[0].PvP != null)
+                _userLeagueId = user.GlobalEvents.PvP.Completions[0].PvP.UserLeague;
             Subscriber.Enable(user.Quests.QuestStateChanged, user.GlobalEvents.PvP);
             var ratingsId = AppModel.Ratings.GetGlobalMissionRatingId(_quest.PrototypeId, _userLeagueId);
             // The leader prize list is filled only after the prize request succeeds.
