@@ -58,7 +58,7 @@ namespace Assets.ViewModel.Forms.PVPQuest
             var info = user.GlobalEvents.PvP;
             // Only the first completion is read; with no PvP data the context stays empty and
             // Subscribe also returns early.
-            if (info == null || info.Completions == null || info.Completions[0].PvP == null)
+            if (info == null || info.Completions == null || !info.Completions.Any() || info.Completions[0].PvP == null)
                 return;
 
             _questPrototypeId = info.PrototypeId;
