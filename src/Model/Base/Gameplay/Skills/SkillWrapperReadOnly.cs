@@ -40,8 +40,7 @@ namespace Assets.Model.Base.Gameplay.Skills
         public Skill ResearchingSkill => GetResearchingSkill();
 
         /// <summary>
-        /// True only when every static skill type has a record at its top level; this getter
-        /// assumes SkillData is present.
+        /// True only when every static skill type has a record at its top level.
         /// </summary>
         public bool AllSkillsResearched
         {
@@ -49,6 +48,11 @@ namespace Assets.Model.Base.Gameplay.Skills
             {
                 foreach (var skillType in StaticData.Current.SkillData.SkillTypes)
                 {
+                    if (GameData.SkillData == null)
+                    {
+                        return false;
+                    }
+
                     var researchedSkill =
                         GameData.SkillData.Skills.Find(s => s.TypeId == skillType.Id && s.ConstructionInfo.Level == skillType.LevelsCount);
                     
