@@ -161,6 +161,8 @@ namespace Assets.Model.Gameplay.Skills
             var speedBonuses = GetTroopsSpeedBonus(new[] { typeId });
             double speedBonus;
 
+            if (speedBonuses == null) return 0;
+
             speedBonuses.TryGetValue(typeId, out speedBonus);
             return speedBonus;
         }
