@@ -62,14 +62,14 @@ namespace Assets.Model.Base.Gameplay.Gems.Commands
             if (gem.Level >= gemType.GemInfo.LevelInfos.Length + 1)
                 throw new ClientLogicException(ErrorCode.Gem_GemIsAlreadyOfMaxLevel, "Gem is already of max level");
 
-            // The same id passed twice finds the same gem again and gets through this loop.
+            // An id passed twice is refused, so the gem is not compared with itself.
             for (int i = 1; i < input.GemIds.Length; i++)
             {
                 SceneObject g = user.Gem.Get(input.GemIds[i]);
                 if (g == null)
                     throw new ClientLogicException(ErrorCode.Gem_GemNotFound, "Can't find gem");
 
-                if (g.TypeId != gem.TypeId || g.ConstructionInfo.Level != gem.ConstructionInfo.Level)
+                if (System.Array.IndexOf(input.GemIds, input.GemIds[i]) < i || g.TypeId != gem.TypeId || g.ConstructionInfo.Level != gem.ConstructionInfo.Level)
                     throw new ClientLogicException(ErrorCode.Gem_IncostintentGemsTypeOrLevel, "Gems to upgrade are of different types or levels");
                 _oldGems[i] = g;
             }
