@@ -985,7 +985,7 @@ namespace Assets.Model.Gameplay.Quests
                 // user time, not server UTC.
                 if (state.FirstDepositDeadline != null && state.FirstDepositDeadline < User.Normalization.Time) continue;
                 var quest = this[state.QuestId];
-                if (quest.CategoryId == QuestCategoryId.FirstDeposit)
+                if (quest != null && quest.CategoryId == QuestCategoryId.FirstDeposit)
                     result.Add(state);
             }
             // Sorts ascending by first-deposit weight. States without a ByFirstDeposit completion
