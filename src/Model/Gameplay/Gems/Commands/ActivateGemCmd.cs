@@ -41,7 +41,7 @@ namespace Assets.Model.Gameplay.Gems.Commands
             if (user.Gem.ActiveGems.Count >= 3 || (user.Gem.ActiveGemsCount.HasValue && user.Gem.ActiveGems.Count >= user.Gem.ActiveGemsCount.Value))
                 throw new ClientLogicException(ErrorCode.Gem_NoFreeGemSlots, "There is no free slot for active gems");
 
-            _gemToActivate = user.Gem.Gems.FirstOrDefault(g => g.Id == input.GemId);
+            _gemToActivate = user.Gem.Gems?.FirstOrDefault(g => g.Id == input.GemId);
             if (_gemToActivate == null)
                 throw new ClientLogicException(ErrorCode.Gem_GemNotFound, "Gem is not found");
 
