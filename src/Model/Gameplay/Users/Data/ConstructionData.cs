@@ -555,10 +555,10 @@ namespace Assets.Model.Gameplay.Users.Data {
 
         /// <summary>
         /// A duration shortened by an acceleration in percent, in ticks, with the same
-        /// (100 - acceleration) / 100 coefficient as the objects' construction times.
+        /// 100 / (100 + acceleration) coefficient as the objects' construction times.
         /// </summary>
         public static long GetConstructionTicks3(System.TimeSpan time, double acceleration) {
-            return ((long)(time.Ticks * ((100 - acceleration) / 100)));
+            return ((long)(time.Ticks * (100 / (100 + acceleration))));
         }
 
         /// <summary>
