@@ -36,6 +36,7 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
         
         protected override void PreEdit(UserEditContext user, int skinTypeId)
         {
+            if (user.Sector.SkinData == null) return;
             // The previous skin is saved so Undo can restore it.
             _sectorSkinType = user.Sector.SkinData.CurrentSkinTypeId;
             // Any negative id is stored as -1, the unselected value.
@@ -46,6 +47,7 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
         
         protected override bool Undo(UserEditContext user, int input)
         {
+            if (user.Sector.SkinData == null) return false;
             user.Sector.SkinData.CurrentSkinTypeId = _sectorSkinType;
             user.Sector.OnSkinChanged.Enqueue();
             return false;
