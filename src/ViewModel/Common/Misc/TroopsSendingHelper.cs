@@ -846,9 +846,14 @@ namespace Assets.ViewModel.Common.Misc
             foreach (var troopItem in troops)
             {
                 if (troopItem.SendTroop.InputSelectorValue.Value > 0)
-                    troopDictionary.Add(troopItem.Id,
-                                        (long)troopItem.SendTroop.InputSelectorValue.
-                                            Value);
+                {
+                    if (troopDictionary.ContainsKey(troopItem.Id))
+                        troopDictionary[troopItem.Id] += (long)troopItem.SendTroop.InputSelectorValue.Value;
+                    else
+                        troopDictionary.Add(troopItem.Id,
+                                            (long)troopItem.SendTroop.InputSelectorValue.
+                                                Value);
+                }
             }
             return troopDictionary;
         }
