@@ -240,6 +240,8 @@ namespace Assets.ViewModel.Base.Common.Misc
 					var overLimitDifference = resultSelectionConsumption - maxLimit;
 					var candidateTroopsConsuption = Math.Abs(candidateTroopsToSend) - overLimitDifference;
 					var candidateTroopsCount = candidateTroopsConsuption/Math.Abs(oneTroopConsumption);
+					if (double.IsNaN(candidateTroopsCount) || candidateTroopsCount < 0)
+						candidateTroopsCount = 0;
 					var acceptedTroopsCount = Math.Floor(candidateTroopsCount);
 
 					result.AddTroops(t.Id, (long) acceptedTroopsCount);
