@@ -151,8 +151,8 @@ namespace Assets.Model.Base.Common.Misc
         }
 
         /// <summary>
-        /// Sets each item's send amount to its limit from troopsLimit. The loop stops at the first
-        /// type missing from the limit, so later items are left as they were.
+        /// Sets each item's send amount to its limit from troopsLimit. Types missing from the limit
+        /// are skipped, and later items are still set.
         /// </summary>
         public static void SelectKindIdTroops(Collection<TroopItemContext> troopsCollection, Troops troopsLimit)
         {
@@ -161,7 +161,7 @@ namespace Assets.Model.Base.Common.Misc
                 var type = troopContext.Id;
                 if (!troopsLimit.CountByType.ContainsKey(type))
                 {
-                    return;
+                    continue;
                 }
 
                 // The count is narrowed to int; values above int.MaxValue do not fit.
