@@ -143,14 +143,14 @@ namespace Assets.Serialization.Json2.Readers
 
 		JsonToken NextToken()
 		{
-			char c;
-			do
+			char c = '\0';
+			while (_pos < _length)
 			{
 				c = Read(_pos);
 				if (c > ' ' || (c != ' ' && c != '\t' && c != '\n' && c != '\r'))
 					break;
 				++_pos;
-			} while (_pos < _length);
+			}
 
 			if (_pos == _length)
 			{
