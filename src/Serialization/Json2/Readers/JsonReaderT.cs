@@ -129,6 +129,10 @@ namespace Assets.Serialization.Json2.Readers
         private JsonToken NextToken()
         {
             char ch;
+            if (_pos == _length)
+            {
+                throw new Json2Exception("Reached end of JSON text unexpectedly", null);
+            }
             while (true)
             {
                 ch = Read(_pos);
