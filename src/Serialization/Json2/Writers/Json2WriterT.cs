@@ -163,14 +163,18 @@ namespace Assets.Serialization.Json2.Writers
         private static Action<TextBuffer, object> GetObjWriter(Type type)
         {
             Action<TextBuffer, object> action;
-            if (TypeToObjWriter.TryGetValue(type, out action))
+            var skipped = Utils.ConstrainedSerializationContext.IsAnythingSkipped();
+            if (!skipped && TypeToObjWriter.TryGetValue(type, out action))
             {
                 return action;
             }
 
             action = MakeObjRootWriter(type);
 
-            TypeToObjWriter.TryAdd(type, action);
+            if (!skipped)
+            {
+                TypeToObjWriter.TryAdd(type, action);
+            }
             return action;
         }
 
