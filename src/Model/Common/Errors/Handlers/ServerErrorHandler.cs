@@ -69,7 +69,7 @@ namespace Assets.Model.Common.Errors.Handlers
         /// </summary>
         public bool IsHttpError(FaultDto faultDto, HttpStatusCode code)
         {
-            var webException = faultDto.Exception as WebException;
+            var webException = faultDto != null ? faultDto.Exception as WebException : null;
             if (webException == null)
                 return false;
 
