@@ -16,6 +16,9 @@ namespace Assets.Model.Common.Errors.Handlers
     {
         public override bool CanProcess(FaultDto faultDto)
         {
+            if (faultDto == null)
+                return false;
+
             switch (faultDto.ErrorCode)
             {
                 case ErrorCode.IpAddressIsBanned:
