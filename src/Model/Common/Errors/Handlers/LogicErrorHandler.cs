@@ -36,7 +36,7 @@ namespace Assets.Model.Common.Errors.Handlers
             // once as long as AddCodes adds at least one entry.
             if (_errorMessages.Count == 0) AddCodes();
 
-            if (_errorMessages.ContainsKey(faultDto.ErrorCode)) return true;
+            if (faultDto != null && _errorMessages.ContainsKey(faultDto.ErrorCode)) return true;
             return false;
         }
 
