@@ -65,12 +65,12 @@ namespace Assets.Model.Common.Errors.Handlers
 
 			// The logic code comes first and is followed directly by the message, with no
 			// separator between them.
-			if ( faultDto.Code != 0 )
+			if ( faultDto != null && faultDto.Code != 0 )
 			{
 				logicCode += string.Format( "LogicCode:{0}", faultDto.Code );
 			}
 
-			nativeException = faultDto.Exception;
+			nativeException = faultDto != null ? faultDto.Exception : null;
 
 			if ( nativeException != null )
 			{
