@@ -529,6 +529,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
 		public void OnCancelButtonClick()
 		{
 			string messageKey;
+			var cancelledUnit = this._currentUnit;
 			using (var user = AppModel.ReadUser())
 			{
 				var unit = this._currentUnit.Get(user);
@@ -545,7 +546,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
 				}
 
 				this.Action = ActionTypes.None;
-				this.CancelUnit();
+				this.CancelUnit(cancelledUnit);
 			}, buttonColor: ButtonColor.Red);
 		}
 
@@ -553,6 +554,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
 		{
 			DateTime? unitDepartureTsp = null;
 			string messageKey;
+			var cancelledUnit = this._currentUnit;
 			IEnumerable<KeyValuePair<BlackMarketItemBaseContext.Parameters, Action>> availableToOpenInstantItems;
 			using (var user = AppModel.ReadUser())
 			{
@@ -575,7 +577,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
 				messageKey = unit.TradingPayload != null ? "controls-actionPanel-tracking-cancelTradingUnit" : "controls-actionPanel-tracking-cancelAlert";
 
 				availableToOpenInstantItems = BlackMarketItemsProvider.GetCancelUnitItems(user, BlackMarketItemsProvider.State.AllItems)
-					.Select(p => new KeyValuePair<BlackMarketItemBaseContext.Parameters, Action>(p, () => this.CancelUnit(true)));
+					.Select(p => new KeyValuePair<BlackMarketItemBaseContext.Parameters, Action>(p, () => this.CancelUnit(cancelledUnit, true)));
 			}
 
 			AppViewModel.Popups.Open(PopupType.BuyAndUseItemPopup, new BuyAndUseItemContext.CastomState
@@ -591,9 +593,9 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
 		/// Clears the action first so the button hides right away; with an item, the fixed item
 		/// type id is sent with the cancel command.
 		/// </summary>
-		private void CancelUnit(bool useCancelUnitItem = false)
+		private void CancelUnit(UserRef<Unit> unit, bool useCancelUnitItem = false)
 		{
-			if (this._currentUnit.IsNull)
+			if (unit.IsNull)
 			{
 				return;
 			}
@@ -602,7 +604,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
 
 			const int cancelUnitItemTypeId = 10000;
 			int? cancelUnitItemId = useCancelUnitItem ? cancelUnitItemTypeId : (int?)null;
-			new UnitCancelCmd(this._currentUnit, cancelUnitItemId).Execute();
+			new UnitCancelCmd(unit, cancelUnitItemId).Execute();
 		}
 		#endregion
 	}
