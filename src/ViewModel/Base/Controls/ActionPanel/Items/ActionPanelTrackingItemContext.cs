@@ -176,9 +176,9 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
             // Unit progress is kept as a percentage; 45 becomes 0.45 for the bar.
             Progress.Set(unit.Progress.HasValue ? unit.Progress.Value / 100.0f : 0.0f);
             TimeLeft.Set(unit.LeftTime.HasValue ? FormatHelper.GetDateTimeString(unit.LeftTime.Value, DateFormatModes.Short, true, false, false, false) : string.Empty);
-            // Only the millisecond component is checked, so a remaining time of whole seconds,
-            // such as exactly 30 s, hides the button.
-            ShowButton.Set(unit.LeftTime.HasValue && unit.LeftTime.Value.Milliseconds > 0);
+            // The button is shown while any remaining time is left, measured in total
+            // milliseconds.
+            ShowButton.Set(unit.LeftTime.HasValue && unit.LeftTime.Value.TotalMilliseconds > 0);
 
             // Decided from the unit cached by the last full refresh, while the progress and time
             // above come from re-reading the stored reference, so both must name the same unit.
@@ -499,6 +499,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
         public void OnCancelButtonClick()
         {
             string message;
+            UserRef<Unit> cancelledUnit = _currentUnit;
             using (UserReadContext user = AppModel.ReadUser())
             {
                 Unit unit = _currentUnit.Get(user);
@@ -517,7 +518,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
                 // The button is hidden at once so a second click cannot send another cancel before
                 // the next refresh.
                 Action = ActionTypes.None;
-                CancelUnit();
+                CancelUnit(cancelledUnit);
             });
         }
 
@@ -525,6 +526,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
         {
             string message;
             DateTime? unitEndTime = null;
+            UserRef<Unit> cancelledUnit = _currentUnit;
             using (UserReadContext user = AppModel.ReadUser())
             {
                 Unit unit = _currentUnit.Get(user);
@@ -554,21 +556,19 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
                     Action = ActionTypes.None;
                     // Back cancels with the cancel-unit item, unlike the free Cancel which passes
                     // no item.
-                    CancelUnit((int)InventoryItemId.CancelUnit);
+                    CancelUnit(cancelledUnit, (int)InventoryItemId.CancelUnit);
                 }
             });
         }
 
-        private void CancelUnit(int? blackMarketItemId = null)
+        private void CancelUnit(UserRef<Unit> unit, int? blackMarketItemId = null)
         {
-            // The reference can become empty between the popup and the callback if a refresh found
-            // no units.
-            if (_currentUnit.IsNull)
+            if (unit.IsNull)
             {
                 return;
             }
 
-            new UnitCancelCmd(_currentUnit, blackMarketItemId).Execute();
+            new UnitCancelCmd(unit, blackMarketItemId).Execute();
         }
     }
 }
