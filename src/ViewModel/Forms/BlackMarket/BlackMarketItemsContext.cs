@@ -130,9 +130,9 @@ namespace Assets.ViewModel.Forms.BlackMarket
 
 		protected override void RefreshOnNormalized(Model.Gameplay.UserReadContext user)
 		{
-			// Equals tests only for exactly zero. If the server day rolls past the user's
-			// normalized time, the span goes negative and the countdown keeps running.
-			if (GetLeftTimeToUnlockBuying(user).Equals(TimeSpan.Zero))
+			// When the countdown reaches or passes zero, per-tick updates stop and the remaining
+			// count is shown again.
+			if (GetLeftTimeToUnlockBuying(user) <= TimeSpan.Zero)
 			{
 				Subscriber.DisableOnNormalized();
 				ShowResKitBuyingLimit(user);
