@@ -38,6 +38,7 @@ namespace Assets.ViewModel.Forms.BuildingInfo
 
         private UserRef<SceneObject> _sceneObjectRef;
         private int _storageValue;
+        private bool _storageFullShown;
         private BuildingLevelInfo _buildingLevelInfo;
         
         public void Set(UserRef<SceneObject> sceneObjectRef)
@@ -70,7 +71,7 @@ namespace Assets.ViewModel.Forms.BuildingInfo
             RefreshProperties(user, so, true);
 
             // Buildings without local storage or resources show no storage panel at all.
-            if (_buildingLevelInfo == null || _buildingLevelInfo.LocalStorageLimit == null || _buildingLevelInfo.Resources == null)
+            if (so == null || _buildingLevelInfo == null || _buildingLevelInfo.LocalStorageLimit == null || _buildingLevelInfo.Resources == null)
                 return;
 
             IsSteelResource.Set(_buildingLevelInfo.LocalStorageLimit.Titanite > 0);
@@ -104,11 +105,13 @@ namespace Assets.ViewModel.Forms.BuildingInfo
 
             _buildingLevelInfo = sceneObject.Type.BuildingInfo.GetLevelInfo(level);
 
-            // On periodic updates, nothing is recomputed once storage has reached the limit. The
-            // first call always fills the values.
+            // On periodic updates, nothing is recomputed once storage has reached the limit and
+            // that full state has been shown. The first call always fills the values.
             if (_buildingLevelInfo == null || sceneObject.BuildingInfo.LocalStorage == null || _buildingLevelInfo.LocalStorageLimit == null
-            || sceneObject.BuildingInfo.LocalStorage.GreaterOrEquals(_buildingLevelInfo.LocalStorageLimit) && !firstSet )
+            || sceneObject.BuildingInfo.LocalStorage.GreaterOrEquals(_buildingLevelInfo.LocalStorageLimit) && !firstSet && _storageFullShown)
                 return;
+
+            _storageFullShown = sceneObject.BuildingInfo.LocalStorage.GreaterOrEquals(_buildingLevelInfo.LocalStorageLimit);
 
             ResStorageLimit.Set(_buildingLevelInfo.LocalStorageLimit);
             CurrResAmount.Set(sceneObject.BuildingInfo.LocalStorage);
