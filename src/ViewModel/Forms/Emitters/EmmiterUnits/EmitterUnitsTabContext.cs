@@ -174,7 +174,7 @@ namespace Assets.ViewModel.Forms.Emitters.EmmiterUnits
                 // troop type.
                 var ownerUnitsStateInLocation = location.GameData.WorldData.Units.Where
                     (
-                        u => u.StateInTargetSector != null &&
+                        u => u.StateInTargetSector != null && u.TroopsPayload.Troops != null &&
                              u.TroopsPayload.Troops.CountByType.Any(p => StaticData.GetObjectType(p.Key).TroopsInfo.KindId == TroopsKindId.Attacking)
                     ).ToList();
 
