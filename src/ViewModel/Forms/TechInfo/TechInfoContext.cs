@@ -144,10 +144,10 @@ namespace Assets.ViewModel.Forms.TechInfo
 			// Only drawings for this technology trigger a refresh. TechId is read when the event
 			// fires, so it must be set by SetCommonData first.
 			Subscriber.Enable(user.Drawings.OnAdded,
-				o => o.TypeId == StaticData.GetDrawingForTechnology(TechId).Id);
+				o => StaticData.GetDrawingForTechnology(TechId) != null && o.TypeId == StaticData.GetDrawingForTechnology(TechId).Id);
 
 			Subscriber.Enable(user.Drawings.OnRemoved,
-				o => o.TypeId == StaticData.GetDrawingForTechnology(TechId).Id);
+				o => StaticData.GetDrawingForTechnology(TechId) != null && o.TypeId == StaticData.GetDrawingForTechnology(TechId).Id);
 
 			Subscriber.Enable(so.ConstructionInfo.Constructable.OnLevelChanged);
 		}
@@ -277,13 +277,13 @@ namespace Assets.ViewModel.Forms.TechInfo
 					SpecificTableItems.Set(new List<TechInfoSpecificTableItemContext>
 					{
 						new TechInfoSpecificTableItemContext().Set(
-							localizator.Localize("forms-techInfo-specific-count-forUnits"), levelInfo.UnitCountLimitBonus.AttackCount,
+							localizator.Localize("forms-techInfo-specific-count-forUnits"), levelInfo != null ? levelInfo.UnitCountLimitBonus.AttackCount : 0,
 							nextLevelInfo != null ? nextLevelInfo.UnitCountLimitBonus.AttackCount : 0),
 						new TechInfoSpecificTableItemContext().Set(
-							localizator.Localize("forms-techInfo-specific-count-forCaravans"), levelInfo.UnitCountLimitBonus.CaravansCount,
+							localizator.Localize("forms-techInfo-specific-count-forCaravans"), levelInfo != null ? levelInfo.UnitCountLimitBonus.CaravansCount : 0,
 							nextLevelInfo != null ? nextLevelInfo.UnitCountLimitBonus.CaravansCount : 0),
 						new TechInfoSpecificTableItemContext().Set(
-							localizator.Localize("forms-techInfo-specific-count-forRecon"), levelInfo.UnitCountLimitBonus.ReconCount,
+							localizator.Localize("forms-techInfo-specific-count-forRecon"), levelInfo != null ? levelInfo.UnitCountLimitBonus.ReconCount : 0,
 							nextLevelInfo != null ? nextLevelInfo.UnitCountLimitBonus.ReconCount : 0),
 					});
 					break;
@@ -295,21 +295,21 @@ namespace Assets.ViewModel.Forms.TechInfo
 						var list = new List<TechInfoSpecificTableItemContext>
 						{
 							new TechInfoSpecificTableItemContext().Set(localizator.Localize("forms-techInfo-specific-orderSize-forSector"),
-																	   levelInfo.ArmySizeLimitBonus.SingleLimit,
+																	   levelInfo != null ? levelInfo.ArmySizeLimitBonus.SingleLimit : 0,
 																	   nextLevelInfo != null ? nextLevelInfo.ArmySizeLimitBonus.SingleLimit : 0),
 							new TechInfoSpecificTableItemContext().Set(localizator.Localize("forms-techInfo-specific-orderSize-forLocation"),
-																	   levelInfo.ArmySizeLimitBonus.SingleLimit,
+																	   levelInfo != null ? levelInfo.ArmySizeLimitBonus.SingleLimit : 0,
 																	   nextLevelInfo != null ? nextLevelInfo.ArmySizeLimitBonus.SingleLimit : 0),
 							new TechInfoSpecificTableItemContext().Set(localizator.Localize("forms-techInfo-specific-orderSize-forLocationCooperative"),
-																	   levelInfo.ArmySizeLimitBonus.CooperativeMineLimit,
+																	   levelInfo != null ? levelInfo.ArmySizeLimitBonus.CooperativeMineLimit : 0,
 																	   nextLevelInfo != null ? nextLevelInfo.ArmySizeLimitBonus.CooperativeMineLimit : 0),
 						};
-						// One row per emitter at the current level. If the next level exists, it
-						// must have at least as many emitter limits or the index fails.
-						for (var i = 0; i < so.Type.TechnologyInfo.GetLevelInfo(so.Level).ArmySizeLimitBonus.EmitterLimits.Length; i++)
+						// One row per emitter at the current level (the next one at level 0). If the
+						// next level exists, it must have at least as many emitter limits or the index fails.
+						for (var i = 0; i < (levelInfo ?? nextLevelInfo).ArmySizeLimitBonus.EmitterLimits.Length; i++)
 						{
 							list.Add(new TechInfoSpecificTableItemContext().Set(localizator.Localize("forms-techInfo-specific-orderSize-forEmitters", i + 1),
-																				levelInfo.ArmySizeLimitBonus.EmitterLimits[i],
+																				levelInfo != null ? levelInfo.ArmySizeLimitBonus.EmitterLimits[i] : 0,
 																				nextLevelInfo != null ? nextLevelInfo.ArmySizeLimitBonus.EmitterLimits[i] : 0));
 						}
 
