@@ -178,6 +178,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
             if(_workerIndex < 0 || _workerIndex >= user.Workers.Workers.Length)
             {
                 RefreshFake();
+                _currentState = States.Disabled;
                 return;
             }
 
