@@ -48,7 +48,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene
       // Only the newest message by time is considered. An older unread report behind a newer
       // message is ignored.
       var report = user.Messages.Repository.Messages
-        .OrderByDescending(m => m.Body.Time)
+        .OrderByDescending(m => m.Body == null ? null : (object)m.Body.Time)
         .FirstOrDefault();
       if(report == null
         || !report.HasBattleResultData
