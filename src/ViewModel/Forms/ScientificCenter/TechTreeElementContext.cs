@@ -206,8 +206,8 @@ namespace Assets.ViewModel.Forms.ScientificCenter
 
         public void OnOpenCallback()
         {
-            // Does nothing while TechId holds -1.
-            if (TechId != -1)
+            // Does nothing for an empty cell, whose TypeId is -1 or an unknown type.
+            if (_dataElement != null && _dataElement.TypeId != -1 && StaticData.GetObjectType(_dataElement.TypeId) != null)
                 AppViewModel.Forms.Open(FormType.TechInfoForm, new Assets.ViewModel.Forms.TechInfo.TechInfoContext.State(Type) { FromTechTree = true });
         }
     }
