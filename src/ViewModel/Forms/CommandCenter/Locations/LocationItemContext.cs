@@ -110,8 +110,8 @@ namespace Assets.ViewModel.Forms.CommandCenter.Locations
             SetMapPosition(Location.GameData.MapPos);
             SetInfo(user, Location);
 
-            double distance = UnitWrapperReadOnly.GetDistance(user.MapPos, Location.GameData.MapPos);
-            Distance.Set(Localizer.Instance.Localize("forms-radar-rangeValue", Math.Ceiling(distance)));
+            double distance = user.MapPos == null ? 0 : UnitWrapperReadOnly.GetDistance(user.MapPos, Location.GameData.MapPos);
+            Distance.Set(user.MapPos == null ? string.Empty : Localizer.Instance.Localize("forms-radar-rangeValue", Math.Ceiling(distance)));
 
             LocationProgress.Set(LocationRef);
             // The HasValue check keeps two unowned values from counting as a match; ownership
@@ -138,8 +138,8 @@ namespace Assets.ViewModel.Forms.CommandCenter.Locations
             SetMapPosition(LocationNote.MapPos);
             SetInfo(LocationNote.MineInfo.TypeId, Math.Ceiling(AppModel.LocationNotes.GetMineResourcePerHour(LocationNote)));
 
-            double distance = UnitWrapperReadOnly.GetDistance(user.MapPos, LocationNote.MapPos);
-            Distance.Set(Localizer.Instance.Localize("forms-radar-rangeValue", Math.Ceiling(distance)));
+            double distance = user.MapPos == null ? 0 : UnitWrapperReadOnly.GetDistance(user.MapPos, LocationNote.MapPos);
+            Distance.Set(user.MapPos == null ? string.Empty : Localizer.Instance.Localize("forms-radar-rangeValue", Math.Ceiling(distance)));
             // Only the note is stored in the progress context, so no collection state or timers
             // are computed for note rows.
             LocationProgress.Set(LocationNote);
