@@ -152,7 +152,7 @@ namespace Assets.ViewModel.Controls.MainScene.Map
 
 			// Once past 10 minutes the fire goes out and the periodic re-checks stop until the
 			// next robbery.
-			if (timeFromLastAttackListTime.Value.TotalMinutes > 10)
+			if (timeFromLastAttackListTime == null || timeFromLastAttackListTime.Value.TotalMinutes > 10)
 			{
 				FireEnabled.Set(false);
 				Subscriber.DisableOnNormalized();
