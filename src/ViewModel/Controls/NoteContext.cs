@@ -30,7 +30,7 @@ namespace Assets.ViewModel.Controls
         public readonly AvatarExtendedContext AvatarContext = new AvatarExtendedContext();
 
         /// <summary>
-        /// Only user and location notes store a position. A raid card or a reset leaves the
+        /// User, location and raid notes store a position. A reset leaves the
         /// previous value in place, so OnLocationClick can still open an earlier position.
         /// </summary>
         private MapPos _noteMapPos;
@@ -77,6 +77,7 @@ namespace Assets.ViewModel.Controls
             {
                 NoteType.Set((int)Type.RaidLocationNote);
                 Name.Set(note.Type.Name);
+                _noteMapPos = note.MapPos;
                 MapPosX.Set(note.MapPos != null ? note.MapPos.X.ToString() : "??");
                 MapPosY.Set(note.MapPos != null ? note.MapPos.Y.ToString() : "??");
                 AvatarContext.Set(note);
