@@ -216,6 +216,7 @@ namespace Assets.ViewModel.Controls.NotificationPopup
 			DescriptionIconVisibility.Set(false);
 			ObjectIconVisibility.Set(false);
 			QuestIconVisibility.Set(false);
+			SkillIconVisibility.Set(false);
 			DailyQuestIconVisibility.Set(false);
 			BlackMarketInfoIconVisibility.Set(false);
 			VipIconVisibility.Set(false);
