@@ -257,8 +257,9 @@ namespace Assets.ViewModel.Controls
         {
             IsCurrentUser.Set(_userId == AppModel.UserId);
             FavoriteUser favUser = user.KnownUsers.GetFavoriteUser(_userId);
-            // If the user is not a favourite, IsFavoriteUser and FavUserTypeId are not reset and
-            // keep their values from the previous user.
+            // If the user is not a favourite, IsFavoriteUser is cleared; FavUserTypeId keeps its
+            // previous value and is only meaningful while IsFavoriteUser is set.
+            IsFavoriteUser.Set(false);
             if (favUser != null)
             {
                 Int32 favIconTypeId = UsersHelper.GetFavoriteUserIconTypeId(favUser.TypeId);
