@@ -235,16 +235,16 @@ namespace Assets.ViewModel.Controls.Wizard
         #region Quest#2
 
         /// <summary>
-        /// Moves tracking to quest 200102. _buildingId is set to 1 here, not looked up by type as
-        /// SetTargetBuildingId does.
+        /// Moves tracking to quest 200102. _buildingId is looked up by type through
+        /// SetTargetBuildingId when the quest state exists.
         /// </summary>
         private void SwitchQuest(UserReadContext user)
         {
             var state = user.Quests.GetStateByPrototype(200102);
             State = new UserRef<QuestState>(user, state);
 
-            if (state != null) { _questPrototype = state.PrototypeId; }
-            _buildingId = 1L;
+            if (state != null) { _questPrototype = state.PrototypeId; SetTargetBuildingId(user); }
+            else { _buildingId = 1L; }
         }
 
         #endregion
