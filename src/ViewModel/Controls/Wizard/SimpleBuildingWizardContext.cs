@@ -46,9 +46,9 @@ namespace Assets.ViewModel.Controls.Wizard
 				var so = StaticData.GetObjectType(TypeId);
 				var buying = user.Buying.GetBuyingObject(so);
 
-				// Any non-null MissingObjects list, even an empty one, stops the wizard here. The
-				// building info check further down also requires a non-zero count.
-				if (buying.Buyable.MissingObjects != null)
+				// A non-empty MissingObjects list stops the wizard here. The building info check
+				// further down also requires a non-zero count.
+				if (buying.Buyable.MissingObjects != null && buying.Buyable.MissingObjects.Count != 0)
 				{
 					DisableWizard();
 
@@ -385,6 +385,7 @@ namespace Assets.ViewModel.Controls.Wizard
 				Text = string.Empty
 			};
 
+			AppViewModel.MainScene.Context.Wizard.UImanager.SetStep(WizardStep.BuildingShop);
 		}
 
 		void SetQuestsStep()
