@@ -191,7 +191,7 @@ namespace Assets.ViewModel.Controls.Wizard
 							}
 							SetWizardStep(WizardStep.UnitShopQueueBoost);
 
-							ExpectedForm = FormType.UnitInfoForm;
+							ExpectedForm = FormType.BoostForm;
 						}
 						else
 						{
