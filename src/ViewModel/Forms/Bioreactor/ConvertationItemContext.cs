@@ -82,6 +82,8 @@ namespace Assets.ViewModel.Forms.Bioreactor
             }
 
             var time = user.ResourcesConversion.CurrentJob.ConversionFinishTime - user.ResourcesConversion.CurrentJob.ConversionStartTime;
+            if (time == null)
+                return;
             var timeLeft = user.ResourcesConversion.CurrentJob.ConversionFinishTime - AppModel.ServerTime.UtcNow;
             var timeSpan = TimeSpan.FromMilliseconds(timeLeft.Value.TotalMilliseconds);
             ConvertationTime.Set(DateFormatHelper.GetDateTimeString(timeSpan, DateFormatModes.Short, false, true));
