@@ -75,14 +75,14 @@ namespace Assets.ViewModel.Forms.BlackMarket
 
         public BlackMarketTroopsContext Set(State state)
         {
-            // The state is assigned before it is compared, so the comparison sees the same object
-            // on both sides. Only a null state marks the context dirty here.
-            _currentState = state;
-            if (_currentState == null || _currentState.TabToOpen != state.TabToOpen &&
+            // The new state is compared with the current one before it is assigned. A null state on
+            // either side marks the context dirty.
+            if (_currentState == null || state == null || _currentState.TabToOpen != state.TabToOpen ||
                 _currentState.ScrollToSceneObjectTypeId != state.ScrollToSceneObjectTypeId)
             {
                 MarkAsDirty();
             }
+            _currentState = state;
             return this;
         }
 
