@@ -152,8 +152,11 @@ namespace Assets.ViewModel.Forms.Boost
             var left = (ConstructionFinishTime.Value - current).TotalSeconds;
             var total = (ConstructionFinishTime.Value - ConstructionStartTime.Value).TotalSeconds;
             // This is the elapsed share of the interval, in percent. Example: total 200 s, 50 s
-            // left gives 100*(1-0.25) = 75. Equal start and finish make total zero.
-            return (int) (100.0*(1 - left/total));
+            // left gives 100*(1-0.25) = 75. Equal start and finish make total zero, which is
+            // shown as complete, and an overdue item is capped at 100.
+            if (total <= 0)
+                return 100;
+            return (int) (100.0*Math.Min(1.0, 1 - left/total));
         }
     }
 }
