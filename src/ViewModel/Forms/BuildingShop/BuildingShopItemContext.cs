@@ -61,6 +61,7 @@ namespace Assets.ViewModel.Forms.BuildingShop
 
 			// Only decor-slot buildings count as statues and get the achievement progress bar.
 			var isStatue = (data.Type.BuildingInfo.SlotKind.HasValue && data.Type.BuildingInfo.SlotKind.Value == SlotKindId.Decor);
+			AchievementProgressVisibility.Set(false);
 			if (isStatue)
 			{
 				SetStatueProgress();
