@@ -96,8 +96,8 @@ namespace Assets.ViewModel.Forms.CommandCenter.Locations
         }
 
         /// <summary>
-        /// Fills the row for a mine backed by a full Location; the garrison lookup at the end
-        /// expects this location id to be present in the in-location units map.
+        /// Fills the row for a mine backed by a full Location; the garrison shows zero when the
+        /// user has no units at this location.
         /// </summary>
         public virtual void Set(UserReadContext user, Location location)
         {
@@ -221,9 +221,15 @@ namespace Assets.ViewModel.Forms.CommandCenter.Locations
 
         protected void SetGarrisonInfo(UserReadContext user, long id)
         {
-            // The indexer throws if the location id is not in the map, so this is only safe for
-            // locations holding this user's units.
-            var troops = user.Units.FindInLocationUnits()[id].TroopsPayload.Troops;
+            // Locations without this user's units have no entry in the map and show an empty
+            // garrison.
+            var inLocationUnits = user.Units.FindInLocationUnits();
+            if (!inLocationUnits.ContainsKey(id))
+            {
+                Garrison.Set(Localizer.Instance.Localize("forms-radar-garrison", 0));
+                return;
+            }
+            var troops = inLocationUnits[id].TroopsPayload.Troops;
             var value = troops.Capacity();
             Garrison.Set(Localizer.Instance.Localize("forms-radar-garrison", value));
         }
