@@ -156,13 +156,16 @@ namespace Assets.ViewModel.Forms.CommandCenter.Locations
                 _state = State.Full;
             }
 
-            if (CheckDuration(user.Locations.GetLeftMineStopTime(location)))
+            else if (!CheckDuration(user.Locations.GetLeftMineStopTime(location)))
             {
                 _state = State.Empty;
             }
-            // This assignment runs last and always overwrites the Full and Empty results above, so
-            // _state ends up as one of the two in-progress values.
-            _state = CheckDuration(user.Locations.GetMineLeftNextCollectionTime(location)) ? State.InProgressUnavailable : State.InProgressAvailable;
+            // This assignment runs only when neither the Full nor the Empty result above applies, so
+            // _state then ends up as one of the two in-progress values.
+            else
+            {
+                _state = CheckDuration(user.Locations.GetMineLeftNextCollectionTime(location)) ? State.InProgressUnavailable : State.InProgressAvailable;
+            }
             Log.Info("New State = " + _state);
         }
 
