@@ -132,9 +132,10 @@ namespace Assets.ViewModel.Forms.DailyQuests
 
 			if (questsLimitReached == false)
 			{
-				var lastRefreshTime = user.Quests.DailyQuestData.LastRefreshTime;
-				var refreshUntility = lastRefreshTime.AddHours(StaticData.Current.DailyQuestData.RefreshDelayHours);
-				var delta = refreshUntility - user.Normalization.Time;
+				var dailyQuestData = user.Quests.DailyQuestData;
+				var delta = TimeSpan.Zero;
+				if (dailyQuestData != null)
+					delta = dailyQuestData.LastRefreshTime.AddHours(StaticData.Current.DailyQuestData.RefreshDelayHours) - user.Normalization.Time;
 
 				// If the refresh moment has already passed, count down to the next midnight
 				// instead. For example, at 22:30 this shows 1:30.
