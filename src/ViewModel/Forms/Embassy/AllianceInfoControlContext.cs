@@ -80,9 +80,15 @@ using Assets.ViewModel.Base.Forms.Embassy.Members;
         {
             // The visit result arrives through the callback, so until it succeeds the header,
             // counts and achievements keep whatever the previous alliance showed.
-            new AllianceVisitCmd(_currentAllainceId)
+            long requestedAllianceId = _currentAllainceId;
+            new AllianceVisitCmd(requestedAllianceId)
                 .IfOk(cmd =>
                 {
+                    if (_usersAlliance || _currentAllainceId != requestedAllianceId)
+                    {
+                        return;
+                    }
+
                     AllianceVisitCmd visitCmd = (AllianceVisitCmd) cmd;
                     // The callback runs outside the caller's read context, so it opens its own and
                     // disposes it before the localized counts are set.
