@@ -279,7 +279,7 @@ namespace Assets.ViewModel.Forms.Emitters
                 var localizedRange = localizator.Localize("forms-radar-rangeValue");                
                 MapPos.Set(LocationsHelper.GetMapPosString(_mapPos));
                 // Distance from the user's position to the tower, rounded to two decimals.
-                Range.Set(string.Format(localizedRange, Math.Round(UnitWrapperReadOnly.GetDistance(user.MapPos, _mapPos), 2)));
+                Range.Set(user.MapPos != null ? string.Format(localizedRange, Math.Round(UnitWrapperReadOnly.GetDistance(user.MapPos, _mapPos), 2)) : string.Empty);
                 _isInit = false;
             }
 
