@@ -152,9 +152,8 @@ namespace Assets.ViewModel.Forms.Emitters
             using (var user = AppModel.ReadUserOrUseCurrent())
             {
                 var dest = _selected.LocationRef.Get(user);
-                // Distance here is measured from user.MapPos, while the list item measures from
-                // the source tower's position, so the two can differ.
-                var range = UnitWrapperReadOnly.GetDistance(user.MapPos, dest.GameData.MapPos);
+                // Distance here is measured from the source tower's position, as in the list item.
+                var range = UnitWrapperReadOnly.GetDistance(CurrentState.LocationRef.Get(user).GameData.MapPos, dest.GameData.MapPos);
                 var sourceTowerLevel = CurrentState.LocationRef.Get(user).GameData.TowerData.Level;
                 var destTowerLevel = dest.GameData.TowerData.Level;
                 TotalAntigen.Set((int)(totalSend - user.Locations.GetAntigenTransferPenalty(totalSend, range, sourceTowerLevel, destTowerLevel)));
@@ -174,6 +173,7 @@ namespace Assets.ViewModel.Forms.Emitters
             _selected = emitter;
             _selected.Selected.Set(true);
             TargetName.Set(_selected.Name);
+            SliderValueChanged();
         }
         
         protected override void EnableChildren() { }
