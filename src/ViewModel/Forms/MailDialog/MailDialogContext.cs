@@ -64,13 +64,14 @@ namespace Assets.ViewModel.Forms.MailDialog
             if(TargetUser == null) return;
             var dialog = user.Messages.Dialogs.FirstOrDefault(x => x.UserId == TargetUser.UserId);
             if (dialog == null) return;
-            // Only appends the newest message when the model holds more than is shown; one refresh
-            // adds at most one row, so two messages arriving between refreshes leave one out.
+            // Appends every message the model holds beyond those already shown.
             if (dialog.Messages.Count <= DialogMessages.Count) return;
-            var message = dialog.Messages.Last();
-            // A null sender never counts as the user's own message, even when the user id is also
-            // null.
-            DialogMessages.Add(new MessageListItem(message, message.Body.UserIdFrom == user.Id && message.Body.UserIdFrom != null, message.Body.AllianceId, false));
+            foreach (var message in dialog.Messages.Skip(DialogMessages.Count).ToList())
+            {
+                // A null sender never counts as the user's own message, even when the user id is also
+                // null.
+                DialogMessages.Add(new MessageListItem(message, message.Body.UserIdFrom == user.Id && message.Body.UserIdFrom != null, message.Body.AllianceId, false));
+            }
         }
 
         private void FillDialogMessages(UserEditContext user, long userId)
