@@ -62,10 +62,9 @@ namespace Assets.ViewModel.Forms.MailForm.AdvisersReportsItems
                         {
                             // A negative UserIdFrom means the sender is a map location, not a
                             // player. Its LocationNotes key is the id negated, so -12 reads note
-                            // 12. The indexer result is used without a null check, so a missing
-                            // note throws here.
+                            // 12. A missing note is worded like a location without MineInfo.
                             var mineNote = AppModel.LocationNotes[-message.Body.UserIdFrom.Value];
-                            result = Localizer.Instance.Localize(mineNote.MineInfo != null
+                            result = Localizer.Instance.Localize(mineNote != null && mineNote.MineInfo != null
                                 ? "tools-adviserReports-MessageInfo6"
                                 : "tools-adviserReports-MessageInfo23");
                         }
@@ -363,9 +362,13 @@ namespace Assets.ViewModel.Forms.MailForm.AdvisersReportsItems
                 throw new NullReferenceException("BattleResul must be not null");
             var result = new Notes();
             // When the defending side is an alliance, its owner's note represents the defenders.
-            // AllianceNotes is indexed without a null check.
+            // A missing alliance note leaves the user note empty.
             if (br.DefenderAllianceId.HasValue)
-                result.UserNote = AppModel.UserNotes[AppModel.AllianceNotes[br.DefenderAllianceId.Value].OwnerUserId];
+            {
+                var allianceNote = AppModel.AllianceNotes[br.DefenderAllianceId.Value];
+                if (allianceNote != null)
+                    result.UserNote = AppModel.UserNotes[allianceNote.OwnerUserId];
+            }
             else
             {
                 var userId = message.Header.RefUserId ?? AppModel.UserId;
