@@ -98,8 +98,8 @@ namespace Assets.ViewModel.Forms.MailFriends
                 MarkAsDirty();
                 return;
             }
-            // Matching ignores case and splits words on single spaces. Each pair of a name word
-            // and a query word that contains the query word counts once.
+            // Matching ignores case and splits words on single spaces. A query word counts once
+            // if any name word contains it; with fewer name words, each containing pair counts once.
             var subString = fullString.ToLower().Split(' ');
             var counter = 0;
 
@@ -113,9 +113,10 @@ namespace Assets.ViewModel.Forms.MailFriends
                 // the contact is kept.
                 if (stringToFind.Length >= subString.Length)
                 {
-                    foreach (var namePart in stringToFind)
+                    foreach (var word in subString)
                     {
-                        counter += subString.Count(namePart.Contains);
+                        if (stringToFind.Any(namePart => namePart.Contains(word)))
+                            counter++;
                     }
 
                     if (counter == subString.Length)
