@@ -135,11 +135,11 @@ namespace Assets.ViewModel.Forms.Obelisk
 
 				if (skill != null)
 					SkillRef.Set(user, skill);
+				else
+					SkillRef = default(UserRef<Skill>);
 				
-				SetActualData(user, 0);
+				SetActualData(user);
 
-				// Clear discard
-				_obelisk.ClearDiscardPoints(Type.Id);
 				_obelisk.RefreshSkillPoints(user);
 			}
 
@@ -221,11 +221,11 @@ namespace Assets.ViewModel.Forms.Obelisk
 			else
 				TextColorIndex.Set(0);
 
-			IsAvailable.Set(SkillsHelper.IsAvailable(user, _type, skill) && (skill == null || skill.ConstructionInfo.Level == 0 || IsInProgress));
-
 			// IsInProgress
 			var prevIsInProgress = IsInProgress.Value;
 			IsInProgress.Set(skill != null && skill.ConstructionInfo.IsInProgress);
+
+			IsAvailable.Set(SkillsHelper.IsAvailable(user, _type, skill) && (skill == null || skill.ConstructionInfo.Level == 0 || IsInProgress));
             ShowTime.Set(IsInProgress.Value);
             AvailableToBoost.Set(IsInProgress);
             
