@@ -134,11 +134,7 @@ namespace Assets.ViewModel.Forms.PVPQuest
 
         private static void ExecuteCollectRewardCmd(UserRef<QuestState> questStateRef)
         {
-            new CloseQuestCmd(questStateRef)
-                .IfOk(cmd =>
-                {
-                    AppViewModel.Forms.OpenPreviousSync();
-                }).Execute();
+            new CloseQuestCmd(questStateRef).Execute();
         }
 
         private void StartGlobalMission()
@@ -187,11 +183,7 @@ namespace Assets.ViewModel.Forms.PVPQuest
             if (missionState == PvpQuestHelper.PvpQuestState.Won)
                 ExecuteCollectRewardCmd(_questStateRef);
             else
-                new CloseQuestCmd(_questStateRef)
-                    .IfOk(cmd =>
-                    {
-                        AppViewModel.Forms.OpenPreviousSync();
-                    }).Execute();
+                new CloseQuestCmd(_questStateRef).Execute();
 
             // Runs right after sending the close command, without waiting for it to succeed.
             AppViewModel.Forms.OpenPrevious();
