@@ -91,6 +91,7 @@ namespace Assets.ViewModel.Forms.Questinfo
                 var level = CurrentQuestState.Get(user).Completions[0].RaidLocation.RaidLocationLevel;
                 // Takes the first military report whose battle result names one of the quest-level
                 // locations as sector user.
+                if (user.Raids != null && user.Raids.Locations != null)
                 foreach (var location in user.Raids.Locations.Where(r => r.Level == level).ToList())
                 {
                     var userReport = user.Messages.GetAdviserReports(AdviserTypeId.Military).
