@@ -208,6 +208,8 @@ public static class ResourcesCapacityHelper
 		{
 			losses = Math.Abs(losses);
 		}
+		else
+			losses = 0;
 
 		//если ресурсов не достаточно, то находим хранилище ресурсов подходящего вида для выгрузки в склад
 		resourceCapacityEnough = limit - rawValue >= rewardValue;
