@@ -53,6 +53,7 @@ namespace Assets.ViewModel.Forms.Quests
             _restarted = true;
             _questStateRef = questStateRef;
             _requiredUserRef = default(UserRef<SceneObject>);
+            _troopConstructionInProgress = false;
             ProgressTimeLeft.Set(0);
             using (var user = AppModel.ReadUserOrUseCurrent())
             {
@@ -188,7 +189,7 @@ namespace Assets.ViewModel.Forms.Quests
                 _doneAmount = (int) questByTroops.CountBuilt;
 
                 // A troop quest with a single required unit is boosted through its troop order
-                // rather than a scene object; this flag is never cleared in this class.
+                // rather than a scene object; this flag is cleared only in Set.
                 if (_requiredAmount == 1)
                     _troopConstructionInProgress = true;
             }
@@ -233,9 +234,8 @@ namespace Assets.ViewModel.Forms.Quests
                     var done = (int)questByBattle.GotResources;
                     var required = questByBattle.TargetResources;
                     var bonus = done > required ? (int)questByBattle.TargetResources.Value : done;
-                    // Division on a nullable int gives a nullable int, so this is integer
-                    // division: e.g. 300/1000 gives 0 and only a reached target gives 1.
-                    var progress2 = bonus / questByBattle.TargetResources;
+                    // Floating-point division, so e.g. 300/1000 gives 0.3.
+                    var progress2 = bonus / (float)questByBattle.TargetResources.Value;
                     progress = (float)progress2;
 
                     title = $"{bonus}/{questByBattle.TargetResources}";
@@ -349,10 +349,10 @@ namespace Assets.ViewModel.Forms.Quests
             using (var user = AppModel.ReadUser())
             {
                 var sceneObject = _requiredUserRef.Get(user);
-                // With no required scene object the click does nothing, troop order or not.
-                if (sceneObject == null)
+                // With neither a required scene object nor a troop order the click does nothing.
+                if (sceneObject == null && _requiredTroopOrderRef.IsNull)
                     return;
-                boostTypeId = GetBoostTypeId(sceneObject);
+                boostTypeId = sceneObject != null ? GetBoostTypeId(sceneObject) : BoostTypeId.InstantTroopsOrder;
                 if (!_requiredTroopOrderRef.IsNull)
                     troopsOrderRefId = _requiredTroopOrderRef.Get(user).Id;
             }
