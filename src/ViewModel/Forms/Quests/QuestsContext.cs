@@ -91,9 +91,8 @@ namespace Assets.ViewModel.Forms.Quests
 
             for (int i = 0; i < questsList.Count; i++)
             {
-                // Each item stores the index of the next item, and the last one its own index,
-                // e.g. with 3 items: 1, 2, 2.
-                questsList[i].SetIndexInCollection(i + 1 == questsList.Count ? i : i + 1);
+                // Each item stores its own index, e.g. with 3 items: 0, 1, 2.
+                questsList[i].SetIndexInCollection(i);
                 // The handler is added on freshly built items, so it is attached once per item.
                 questsList[i].OnClick += SaveSelectedListItemIndex;
             }
@@ -180,9 +179,13 @@ namespace Assets.ViewModel.Forms.Quests
         private void GetReccomendedQuestParams(UserReadContext user)
         {
             var recommendedQuest = user.Quests.GetRecommendedQuest();
-            // With no recommended quest, the previous recommended id and parameters are kept.
+            // With no recommended quest, the previous recommended id and parameters are cleared.
             if (recommendedQuest == null)
+            {
+                _recommendedQuestId = 0;
+                QuestsUtils.RecommendedQuestParameters = null;
                 return;
+            }
 
             // Building parameters are kept only when the first completion is a building; otherwise
             // they are cleared.
