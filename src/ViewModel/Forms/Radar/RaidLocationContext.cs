@@ -224,14 +224,14 @@ namespace Assets.ViewModel.Forms.Radar
 		/// </summary>
 		public void OpenSideMission()
 		{
-			bool flag = !AppModel.Settings.Features.StoryRaidsEnabled || !this.IsSideMission;
+			bool flag = !AppModel.Settings.Features.StoryRaidsEnabled || !this.IsSideMission || this._storyStep == null;
 			if (!flag)
 			{
 				using (UserReadContext userReadContext = AppModel.ReadUserOrUseCurrent())
 				{
-					// Relies on _storyStep being set; it stays null if Set found no matching story
-					// type or step.
-					QuestState questState = userReadContext.Quests.GetOpenedStoryQuests().FirstOrDefault((QuestState state) => state.Completions.FirstOrDefault((QuestCompletion completion) => completion.RaidLocation.StoryId == this._storyStep.StoryId && completion.RaidLocation.StepId == this._storyStep.StepId) != null);
+					// _storyStep is set here: a side mission whose story type or step Set did not
+					// find stops at the check above.
+					QuestState questState = userReadContext.Quests.GetOpenedStoryQuests().FirstOrDefault((QuestState state) => state.Completions.FirstOrDefault((QuestCompletion completion) => completion.RaidLocation != null && completion.RaidLocation.StoryId == this._storyStep.StoryId && completion.RaidLocation.StepId == this._storyStep.StepId) != null);
 					bool flag2 = questState == null;
 					if (flag2)
 					{
