@@ -84,6 +84,10 @@ namespace Assets.ViewModel.Forms.TreasureBox
 			{
 				InitTreasureBoxDiscount(user);
 			}
+			else
+			{
+				DiscountShow.Set(false);
+			}
 		}
 
 		private void InitTreasureBoxDiscount(UserReadContext user)
