@@ -324,12 +324,12 @@ namespace Assets.ViewModel.Forms.TroopsInfo.TroopItem
 		}
 
 		/// <summary>
-		/// Only a zero _maxCount stops the decrement, so the value can go below 0.
+		/// A zero _maxCount or a selection already at 0 stops the decrement.
 		/// </summary>
 		public void DecreaseSelectedQuantity()
 		{
 			double selectedCount = SliderSelectorValue.Value;
-			if(_maxCount == 0)
+			if(_maxCount == 0 || selectedCount <= 0)
 				return;
 
 			SliderSelectorValue.Set(--selectedCount);
