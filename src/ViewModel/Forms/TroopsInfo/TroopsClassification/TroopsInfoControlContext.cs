@@ -124,8 +124,8 @@ namespace Assets.ViewModel.Forms.TroopsInfo.TroopsClassification
 
             if (OnFinishRefresh != null)
             {
-                // Listeners receive the user's experience level, not the troops total.
-                OnFinishRefresh.Invoke(user.Experience.Level);
+                // Listeners receive the troops total.
+                OnFinishRefresh.Invoke(TotalTroopsAmount);
             }
         }
 
