@@ -333,9 +333,11 @@ namespace Assets.ViewModel.Forms.TroopsInfo.TroopsClassification
         {
             // Ids missing from the given dictionary keep their current selection. The amount is
             // cast to int before it is applied.
-            foreach(TroopItemContext item in _allTroopsList.Where(troop => troops.ContainsKey(troop.Id)))
+            Dictionary<int, long> remaining = new Dictionary<int, long>(troops);
+            foreach(TroopItemContext item in _allTroopsList.Where(troop => remaining.ContainsKey(troop.Id)))
             {
-                item.SendTroop.SelectCustomTroopsAmount((int) troops[item.Id]);
+                item.SendTroop.SelectCustomTroopsAmount((int) remaining[item.Id]);
+                remaining[item.Id] = Math.Max(0, remaining[item.Id] - (long) item.SendTroop.InputSelectorValue);
             }
         }
     }
