@@ -143,7 +143,7 @@ namespace Assets.ViewModel.Forms.TroopsInfo
 
 				Filter = new TroopsFilterHelper.Filter
 				{
-					CategoryFilter = HeaderVisibility.Value ? CurrentState.FilterCategory : _filter,
+					CategoryFilter = TroopsInfoHelper.GetTroopsInfoHeaderVisibility(CurrentState.FilterCategory) ? CurrentState.FilterCategory : _filter,
 					KindIdfilter = _kindIdFilter
 				},
 
