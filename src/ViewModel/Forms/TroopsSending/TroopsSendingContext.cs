@@ -206,10 +206,10 @@ namespace Assets.ViewModel.Forms.TroopsSending
 
 			troopsList.AddRange(_troopsList);
 
-			// Existing items are updated in place so their selection survives a refresh. If any
-			// incoming item has no matching id and bunker flag, the whole list is replaced and the
-			// remaining items are not updated.
-			if (TroopsList.AotAny())
+			// Existing items are updated in place so their selection survives a refresh. If the
+			// counts differ or an incoming item has no matching id and bunker flag, the whole list
+			// is replaced and the remaining items are not updated.
+			if (TroopsList.AotAny() && TroopsList.Count() == troopsList.Count)
 			{
 				foreach (TroopItemContext troop in troopsList)
 				{
