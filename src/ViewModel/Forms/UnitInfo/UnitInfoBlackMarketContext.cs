@@ -120,9 +120,9 @@ namespace Assets.ViewModel.Forms.UnitInfo{
 
     protected override void BuyUnits()
     { 
-      var price = this.CurrentUnitCost;
+      var price = new Resources(CurrentUnitCost.GoldMoney, CurrentUnitCost.Money, CurrentUnitCost.Uranium, CurrentUnitCost.Titanite, CurrentUnitCost.Biochips, CurrentUnitCost.BlackCrystals);
       var count = this.InputSelectorValue.Value;
-      // Scale acts on CurrentUnitCost here, since price refers to the same object.
+      // Scale acts on a copy here, so CurrentUnitCost keeps the unit price.
       price.Scale(count);
       // Stops when MiniBankHelper.CheckAndOpen reports false.
       var seccess = MiniBankHelper.CheckAndOpen(price);
