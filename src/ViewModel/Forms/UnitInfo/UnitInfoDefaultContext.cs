@@ -108,8 +108,9 @@ using Assets.ViewModel.Base;
             }
 
             RequiredResources.Set(FullCost, string.Empty);
-            // This starts as true. It is recomputed from the queue when the slider value changes.
-            TrainingTimeLimitExceeded.Set(true);
+            // This is computed from the queue for the current slider value, and recomputed when it changes.
+            TrainingTimeLimitExceeded.Set(TimeSpan.FromSeconds(_unitTrainingTime * (int)Math.Round(SliderSelectorValue.Value))
+                + user.Troops.Factory.GetGroupQueueTime(user, CurrentUnitType.TroopsInfo.GroupId) < _trainingTimeLimitation);
         }
 
         private void SetTargetBuildingType(UserReadContext user)
@@ -119,9 +120,13 @@ using Assets.ViewModel.Base;
             var targetBuilding = user.Sector.Buildings.FirstOrDefault(b => b.TypeId == buildingType);
             if (targetBuilding != null)
             {
-                // If no matching building exists, _targetBuildingType keeps its previous value,
-                // which may be null, and the alert texts read its Name.
+                // If no matching building exists, _targetBuildingType is null and the alert texts
+                // show no building name.
                 _targetBuildingType = targetBuilding.Type;
+            }
+            else
+            {
+                _targetBuildingType = null;
             }
         }
 
@@ -332,13 +337,14 @@ using Assets.ViewModel.Base;
                 // "<" check. For example, 3600 s free at 600 s per unit gives 3599 / 600 = 5
                 // units, or 3000 s. Six units would reach exactly 3600 s, which the check rejects.
                 var alertTroopsCount = (int)((freeTime.TotalSeconds - 1) / _unitTrainingTime);
+                object buildingName = _targetBuildingType != null ? (object)_targetBuildingType.Name : string.Empty;
 
                 // Zero or fewer means not even one unit fits in the remaining queue time, so only
                 // the full-queue notice is shown and nothing is ordered.
                 if (alertTroopsCount <= 0)
                 {
                     AppViewModel.Dialogs.OpenMessageBox(
-                        Localizer.Instance.Localize("forms-unitInfo-fullQueueAlert", new object[] { _targetBuildingType.Name }));
+                        Localizer.Instance.Localize("forms-unitInfo-fullQueueAlert", new object[] { buildingName }));
                 }
                 else
                 {
@@ -348,7 +354,7 @@ using Assets.ViewModel.Base;
 
                     var text = Localizer.Instance.Localize(
                         "forms-unitInfo-trainingTimeLimitExceededAlert",
-                        new object[] { count, _targetBuildingType.Name, fullQueueTimeString, queueTimeString, alertTroopsCount });
+                        new object[] { count, buildingName, fullQueueTimeString, queueTimeString, alertTroopsCount });
 
                     AppViewModel.Dialogs.OpenMessageBox(text, DialogResult.Ok | DialogResult.Cancel, true, result =>
                     {
