@@ -15,8 +15,8 @@ namespace Assets.ViewModel.Forms.VipStatus
         public readonly StringProperty BonusCounter = new StringProperty();
         public readonly StringProperty Explanation = new StringProperty();
         /// <summary>
-        /// Starts as true and is only ever set to false, so a reused item that once showed icon 12
-        /// or 13 keeps its counter hidden.
+        /// Starts as true; each Set hides the counter only for icon 12
+        /// or 13 and shows it otherwise.
         /// </summary>
         public readonly BoolProperty ShowBonusCounter = new BoolProperty(true);
 
@@ -31,6 +31,7 @@ namespace Assets.ViewModel.Forms.VipStatus
         {
             IconIndex.Set(data.IconIndex);
             Explanation.Set(Localizer.Instance.Localize(data.Explanation));
+            ShowBonusCounter.Set(true);
             // The format is chosen by icon index, so a new bonus type must use an index from the
             // matching group.
             switch (IconIndex.Value)
