@@ -56,9 +56,11 @@ namespace Assets.ViewModel.Forms.Virality
 			
 			foreach (var inv in acceptedInvitations)
 			{
-				// Set can return null for a missing UserId, and that null is added to the list
-				// too.
-				InvitedFriendsTemp.Add(new InvitedFriendItemContext().Set(user, inv.UserId, inv.Date, isFirst, true));
+				// Set can return null for a missing UserId; such entries are skipped.
+				var item = new InvitedFriendItemContext().Set(user, inv.UserId, inv.Date, isFirst, true);
+				if (item == null)
+					continue;
+				InvitedFriendsTemp.Add(item);
 				isFirst = false;
 			}
 			
@@ -66,13 +68,16 @@ namespace Assets.ViewModel.Forms.Virality
 			isFirst = true;
 			foreach (var inv in reachedLevelInvations)
 			{
-				InvitedFriendsTemp.Add(new InvitedFriendItemContext().Set(user, inv.UserId, inv.Date, isFirst, false));
+				var item = new InvitedFriendItemContext().Set(user, inv.UserId, inv.Date, isFirst, false);
+				if (item == null)
+					continue;
+				InvitedFriendsTemp.Add(item);
 				isFirst = false;
 			}
 			
 			InvitedFriends.Set(InvitedFriendsTemp);
 
-			// Null entries count here, so the list is not treated as empty when they are present.
+			// Only entries that were added count here.
 			FriendsListEmpty.Set(InvitedFriendsTemp.Count == 0);
 			// Default actions show when Facebook is not authenticated or there are no invited
 			// friends.
