@@ -313,7 +313,7 @@ namespace Assets.ViewModel.Forms.Virality {
         private IEnumerable<FreeFBGiftItem> GetItems(UserReadContext user) {
             if (Model.AppModel.Social.Facebook.Friends != null) {
                 foreach (var facebookFriend in
-                    Model.AppModel.Social.Facebook.Friends.Where(f => !user.Stats.FreeGifts.SentToSocialIdsToday.Contains(f.SocialId))) {
+                    Model.AppModel.Social.Facebook.Friends.Where(f => user.Stats.FreeGifts == null || !user.Stats.FreeGifts.SentToSocialIdsToday.Contains(f.SocialId))) {
                     if (string.IsNullOrEmpty(facebookFriend.SocialId)) {
                         continue;
                     }
@@ -492,16 +492,12 @@ namespace Assets.ViewModel.Forms.Virality {
 
         private IEnumerable<FreeFBGiftItem> GetItems(UserReadContext user) {
             if (user.Stats.FreeGifts != null) {
-                var gifts = user.Stats.FreeGifts.Gifts;
+                var gifts = user.Stats.FreeGifts.Gifts.ToList();
                 // Orders gifts by money + titanite + uranium, largest first, so the most valuable
                 // ones are at the top. GoldMoney is not part of the total.
                 gifts.Sort((a, b) => {
-                    if (a.Resources.Money + a.Resources.Titanite + a.Resources.Uranium >
-                        b.Resources.Money + b.Resources.Titanite + b.Resources.Uranium) {
-                        return -1;
-                    }
-
-                    return 1;
+                    return (b.Resources.Money + b.Resources.Titanite + b.Resources.Uranium).CompareTo(
+                        a.Resources.Money + a.Resources.Titanite + a.Resources.Uranium);
                 });
 
                 foreach (var gift in gifts) {
