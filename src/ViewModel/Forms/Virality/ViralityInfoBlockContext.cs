@@ -140,12 +140,13 @@ namespace Assets.ViewModel.Forms.Virality
         {
             var trophyItemContexts = new List<TrophyItemContext>();
 
-            // GoldMoneyPrize is added onto this object, so when Resources is set, the level's own
-            // Resources value is the one being changed.
+            // GoldMoneyPrize is added onto this object only while the bonuses are built and is
+            // taken off again afterwards, so the level's own Resources value keeps its amount.
             var resources = _levelInfo.Resources ?? Resources.Zero;
             resources.GoldMoney += _levelInfo.GoldMoneyPrize;
 
             QuestRewardHelper.GetResourceBonuses(resources, ref trophyItemContexts, 0, false, true);
+            resources.GoldMoney -= _levelInfo.GoldMoneyPrize;
 
             if (_levelInfo.SkillPoints > 0){
                 trophyItemContexts.Add(new TrophyItemContext().Set(TrophyItemContext.TrophyTypes.SkillPoints, _levelInfo.SkillPoints));
