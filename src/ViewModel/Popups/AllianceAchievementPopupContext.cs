@@ -111,8 +111,6 @@ namespace Assets.ViewModel.Popups
                 sb.AppendLine(string.Format(Localizer.Instance.Localize("controls-allianceAchievementBonus-attackBonus"), bonusInfo.AttackBonus));
             if (bonusInfo.DefenseBonus > 0)
                 sb.AppendLine(string.Format(Localizer.Instance.Localize("controls-allianceAchievementBonus-defenseBonus"), bonusInfo.DefenseBonus));
-            if (bonusInfo.DefenseBonus > 0)
-                sb.AppendLine(string.Format(Localizer.Instance.Localize("controls-allianceAchievementBonus-defenseBonus"), bonusInfo.DefenseBonus));
             if (bonusInfo.InfluencePoints > 0)
                 sb.AppendLine(string.Format("{0} {1}", Localizer.Instance.Localize("controls-allianceInfoControl-influenceText"), AllianceInfoHelper.ConvertAchievementInfluencePoints(bonusInfo.InfluencePoints)));
             if(sb.Length == 0) return;
