@@ -127,6 +127,7 @@ namespace Assets.ViewModel.Popups
             var so = _soInProgressRef.Get(user);
             var baseSo = CurrentState.CurrentSceneObjectRef.Get(user);
             SetBoostButtonInfo(user, so);
+            var trackedSo = so;
 
             if (baseSo.IsTechnology)
             {
@@ -139,7 +140,7 @@ namespace Assets.ViewModel.Popups
 
             // When the tracked object finishes, a full Refresh is requested, which picks the next
             // one or closes.
-            if (so == null || so.ConstructionInfo == null || !so.ConstructionInfo.LeftTime.HasValue)
+            if (so == null || so != trackedSo || so.ConstructionInfo == null || !so.ConstructionInfo.LeftTime.HasValue)
             {
                 MarkAsDirty();
                 return;
@@ -152,6 +153,8 @@ namespace Assets.ViewModel.Popups
         private void SetBoostButtonInfo(UserReadContext user, SceneObject so)
         {
             Resources boostCost = user.Shop.GetInstantObjectBoostPrice(so);
+            if (boostCost == null || _boostCost == null)
+                return;
             // Any price not above double.Epsilon counts as free.
             _isFree = boostCost.GoldMoney <= double.Epsilon;
             FreeBoost.Set(Convert.ToInt32(_isFree));
