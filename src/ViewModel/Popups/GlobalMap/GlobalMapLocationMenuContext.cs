@@ -95,6 +95,7 @@ namespace Assets.ViewModel.Popups.GlobalMap
 							LocationProgress.Set(Note);
 						}
 						OccupantName.Set(string.Format("{0} {1}", Localizer.Instance.Localize("controls-globalMapLocationMenu-occupiedByPlayer"), userNote.SectorName));
+						OccupantAllianceName.Set(string.Empty);
 						if (userNote.AllianceId.HasValue)
 						{
 							AllianceNote allianceNote = AppModel.AllianceNotes[userNote.AllianceId.Value];
