@@ -52,6 +52,8 @@ namespace Assets.ViewModel.Popups.GlobalMap{
 			// Index 0 for attacking locations and 1 for every other kind.
 			LocationTypeIndex.Set(View.Value.IsAttacking ? 0 : 1);
 			var l = user.Raids.Locations.FirstOrDefault(location => location.Id == NoteId);
+			IsSideMission.Set(false);
+			RewardCollection.Set(new System.Collections.Generic.List<TrophyItemContext>());
 			if (l != null) {
 				IsSideMission.Set(l.StoryInfo != null);
 				if (IsSideMission) {
