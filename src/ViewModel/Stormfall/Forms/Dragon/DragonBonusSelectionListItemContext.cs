@@ -61,8 +61,8 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
 			}
 
             // Levels are 1-based, so level N reads LevelInfos[N-1]. This guard rejects a level
-            // above the count. A level of 0 would still give index -1.
-            if (ability.AbilityType.LevelInfos.Count < ability.ConstructionInfo.Level)
+            // below 1 or above the count.
+            if (ability.ConstructionInfo.Level < 1 || ability.AbilityType.LevelInfos.Count < ability.ConstructionInfo.Level)
             {
                 Log.Error("Level is out of levelInfos");
                 return;
