@@ -139,8 +139,13 @@ namespace Assets.Views
 
         public void Restart()
         {
-            // Reruns the Unity Start path, which sets _started and calls OnStart again, so every
-            // initialisation and subscription in it runs a second time.
+            // Before startup this runs the Unity Start path; once started, only the view model is
+            // restarted so initialisation and subscriptions are not repeated.
+            if (_started)
+            {
+                AppViewModel.Restart();
+                return;
+            }
             Start();
         }
 
