@@ -426,8 +426,8 @@ namespace Assets.Views.Base.Common.Animations {
 
         #region Context Values
         public void OnUiDataChange() {
-            var attackerCntrls = this._attackerArmy.Select(o => o.GetComponentInChildren<BattleUnitAnimationController>());
-            var defenderCntrls = this._defenderArmy.Select(o => o.GetComponentInChildren<BattleUnitAnimationController>());
+            var attackerCntrls = this._attackerArmy.Select(o => o.GetComponentInChildren<BattleUnitAnimationController>()).Where(c => c != null);
+            var defenderCntrls = this._defenderArmy.Select(o => o.GetComponentInChildren<BattleUnitAnimationController>()).Where(c => c != null);
             var listAttackerCntrls = attackerCntrls as IList<BattleUnitAnimationController> ?? attackerCntrls.ToList();
             var listDefenderCntrls = defenderCntrls as IList<BattleUnitAnimationController> ?? defenderCntrls.ToList();
             // If either army is empty, the troop labels are not updated at all.
