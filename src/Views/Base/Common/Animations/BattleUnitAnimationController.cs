@@ -94,6 +94,7 @@ namespace Assets.Views.Base.Common.Animations
         private long _deadCount;
 
         private Coroutine _lookAtEnemies;
+        private Coroutine _moveUnit;
 
         /// <summary>
         /// Also called from Start, so the references are filled at runtime even when set only by
@@ -157,6 +158,11 @@ namespace Assets.Views.Base.Common.Animations
                 StopCoroutine(_lookAtEnemies);
             }
 
+            if (_moveUnit != null)
+            {
+                StopCoroutine(_moveUnit);
+            }
+
             State = state;
 
             if (Animator)
@@ -166,7 +172,7 @@ namespace Assets.Views.Base.Common.Animations
 
             if (state == SubBattleController.AnimationState.Run)
             {
-                StartCoroutine(MoveUnit());
+                _moveUnit = StartCoroutine(MoveUnit());
             }
         }
 
