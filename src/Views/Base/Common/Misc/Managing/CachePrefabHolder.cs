@@ -54,7 +54,10 @@ namespace Assets.Views.Base.Common.Misc.Managing
 		
 		protected void OnDestroy()
 		{
-			_instance = null;
+			if (_instance == this)
+			{
+				_instance = null;
+			}
 		}
 
 		private void PreInstantiating()
