@@ -244,10 +244,10 @@ namespace Assets.Views.Base.Common.Misc.Managing
 			{
 				case AddModuleTypes.NearSelf:
 					newObject.transform.parent = transform.parent;
-					if (SetLoaderLayer)
+					if (SetLoaderLayer && transform.parent)
 					{
-						// NearSelf needs a parent on the loader; a loader at the scene root would
-						// fail here.
+						// NearSelf copies the parent's layer; a loader at the scene root has no
+						// parent, so no layer is copied.
 						newObject.gameObject.SetLayer(transform.parent.gameObject.layer);
 					}
 					break;
