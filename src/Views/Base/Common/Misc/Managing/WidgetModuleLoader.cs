@@ -45,7 +45,7 @@ namespace Assets.Views.Base.Common.Misc.Managing
 			}
 			if (UpdateSizeAndAspectRatio)
 			{
-				CopySizeAndAspect(moduleWidget, loaderWidget);
+				CopySizeAndAspect(loaderWidget, moduleWidget);
 			}
 		}
 
