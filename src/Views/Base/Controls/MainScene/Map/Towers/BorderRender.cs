@@ -175,9 +175,9 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 
             int[] checkX = CheckXeven;
             int[] checkY = CheckYeven;
-            // In OneLine mode only the first three edges are checked per cell, as the other three
-            // belong to neighbours that check them.
-            int checkSize = OneLine ? 3 : checkX.Length;
+            // In OneLine mode the last three edges are drawn only at the grid boundary, as inside
+            // the grid they belong to neighbours that check them.
+            int checkSize = checkX.Length;
             for (int i = 0; i < width; i++)
             {
                 for (int j = 0; j < height; j++)
@@ -195,6 +195,11 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
                     {
                         int checkCoordX = i + checkX[index];
                         int checkCoordY = j + checkY[index];
+                        if (OneLine && index >= 3 && checkCoordX < width && checkCoordX >= 0 &&
+                            checkCoordY < height && checkCoordY >= 0)
+                        {
+                            continue;
+                        }
                         // An edge is drawn at the grid boundary or where the neighbour has a
                         // different id.
                         if (checkCoordX >= width || checkCoordX < 0 || 
