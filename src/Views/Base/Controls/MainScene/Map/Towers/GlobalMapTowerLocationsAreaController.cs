@@ -280,7 +280,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 				if (mapWidth == hexMapGeometry.Width && mapHeight == hexMapGeometry.Height)
 				{
 					HexMap.UpdateGeometryColors(hexMapGeometry, _ownerList, mapWidth, mapHeight);
-					_hexMapRegenerate = false;
+					_hexMapRegenerate = _hexMapRegenerate && _resultReady;
 				}
 				else
 				{
@@ -384,7 +384,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 
 				foreach (var ds in user.Alliance.Diplomacy.DiplomaticStatuses)
 				{
-					if (ds.AllianceId != myAllianceId)
+					if (ds.AllianceId != occupantAllianceId)
 						continue;
 
 					if (ds.TypeId == Model.Gameplay.Alliances.Data.DiplomaticStatusTypeId.Ally)
@@ -400,7 +400,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 						_colorLookUptable[occupantAllianceId] = rgbColor;
 						return rgbColor;
 					}
-					// Stops at the first status for myAllianceId that is neither ally nor enemy;
+					// Stops at the first status for occupantAllianceId that is neither ally nor enemy;
 					// the code falls back to neutral.
 					break;
 				}
