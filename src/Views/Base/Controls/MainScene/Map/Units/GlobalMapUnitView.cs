@@ -203,7 +203,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Units
         private void SetAnimation(Demultiplexer dem)
         {
             var staticState = Context.CurrentStaticState.Value;
-            // Only Robbery, Occupation and Reinforcement pass. Any other order throws here.
+            // Only Robbery, Occupation, Reinforcement and Return pass. Any other order throws here.
             switch (staticState.TroopsOrderId)
             {
                 case TroopsOrderId.Robbery:
@@ -215,6 +215,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Units
                     break;
                 }
                 case TroopsOrderId.Reinforcement:
+                case TroopsOrderId.Return:
                 {
                     break;
                 }
