@@ -189,7 +189,11 @@ namespace Assets.Views.Base.Controls.MainScene.Sector.Building
 
             // An object that is already available is returned here and handled straight away
             // instead of through the callback.
-            var gameObject = AppView.Bundles.GetOrWaitGameObject(contentName, false, OnObjectLoaded, null);
+            var gameObject = AppView.Bundles.GetOrWaitGameObject(contentName, false, loaded =>
+            {
+                // Only the download that is still the pending one is applied.
+                if (_loadingTargetName == contentName) OnObjectLoaded(loaded);
+            }, null);
             if (gameObject)
             {
                 OnObjectLoaded(gameObject);
@@ -201,6 +205,13 @@ namespace Assets.Views.Base.Controls.MainScene.Sector.Building
             // A null value means no load is pending or it was already handled, which makes a
             // second call for the same load do nothing.
             if (_loadingTargetName == null) return;
+
+            // Content that is no longer the current target or is switched off is not shown.
+            if (_loadingTargetName != _targetName || _targetPath == null || DisableContent)
+            {
+                _loadingTargetName = null;
+                return;
+            }
 
             Log.InfoFormat("SectorBuildingImage: Content {0} has been loaded", _loadingTargetName);
 
