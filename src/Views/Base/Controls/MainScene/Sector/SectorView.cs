@@ -48,6 +48,8 @@ namespace Assets.Views.Base.Controls.MainScene.Sector
             // disabled is shown again.
             if (!GentlyDisabled)
                 EnableGently();
+            else
+                DisableGently();
         }
 
         public void EnableGently()
