@@ -152,7 +152,7 @@ namespace Assets.Views.Base.Controls.Wizard.Clients
             // The camera moves in its parent's local space, so the target's world position is
             // converted into that space. The z is then replaced to keep the camera's current
             // depth.
-            var pos = SectorDragCamera.transform.parent.worldToLocalMatrix * TargetObject.transform.position;
+            var pos = SectorDragCamera.transform.parent.worldToLocalMatrix.MultiplyPoint3x4(TargetObject.transform.position);
             pos.z = SectorDragCamera.transform.localPosition.z;
             SectorDragCamera.MoveCameraWithTweener(pos, () =>
                                                         {
