@@ -82,6 +82,8 @@ namespace Assets.Views.Base.Controls.Wizard
 		
 		protected void OnEnable()
 		{
+			AppViewModel.Wizard.OnInitialized -= OnWizardInitialized;
+			AppViewModel.Wizard.OnInitialized += OnWizardInitialized;
 			if (_currentWizardUi == null)
 			{
 				Subscribe();
