@@ -43,9 +43,9 @@ namespace Assets.Views.Base.Controls.Wizard
 
 				_sendWizardActiveelement = SendResourcesButton.gameObject.AddComponent<WizardActiveElement>();
 				_sendWizardActiveelement.Widget = SendResourcesButton;
-				// The send marker gets no callback here, and only the menu marker opens its popup
-				// at once.
+				// Only the menu marker opens its popup at once.
 				_sendWizardActiveelement.Step = WizardStep.AllianceMemberSend;
+				_sendWizardActiveelement.SetCallback(CommadSendBinding);
 				
 				_menuWizardActiveelement.SetWizardPopupState();
 			}
