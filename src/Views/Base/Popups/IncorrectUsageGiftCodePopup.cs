@@ -105,7 +105,7 @@ namespace Assets.Views.Base.Popups
 			// Shifts the arrow back inside the band when an edge crosses it; only one side can
 			// apply unless the arrow is wider than the band.
 			if (arrowLeftPos.x < -borderWidth/2)
-				newArrowPos.x += arrowLeftPos.x + borderWidth/2;
+				newArrowPos.x -= arrowLeftPos.x + borderWidth/2;
 			if (arrowRightPos.x > borderWidth/2)
 				newArrowPos.x -= arrowRightPos.x - borderWidth/2;  
 
@@ -120,7 +120,7 @@ namespace Assets.Views.Base.Popups
 			var containerRightPos = CalculateNewPivotPosition(newContainerPos, Container, arrowRightPivotOffset);
 
 			if (containerLeftPos.x < -borderWidth/2)
-				newContainerPos.x += containerLeftPos.x + borderWidth/2;
+				newContainerPos.x -= containerLeftPos.x + borderWidth/2;
 			if (containerRightPos.x > borderWidth/2)
 				newContainerPos.x -= containerRightPos.x - borderWidth/2;  
 
