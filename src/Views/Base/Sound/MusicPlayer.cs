@@ -157,6 +157,11 @@ namespace Assets.Views.Base.Sound
 
         protected void OnDisable()
         {
+            if (CurrentCoroutine != null)
+            {
+                StopCoroutine(CurrentCoroutine);
+                CurrentCoroutine = null;
+            }
             Stop();
         }
     }
