@@ -195,10 +195,14 @@ namespace Assets.Views.Base.Sound
                 Log.Warn("Warning! There are no group in mixer for clip: " + clip);
                 return;
             }
-            // If no group has the exact name, the filter leaves the array empty and indexing it
-            // throws.
+            // If no group has the exact name, the sub-path matches are kept and the first one is
+            // used.
             if (groups.Length > 1)
-                groups = groups.Where(group => group.name == clip).ToArray();
+            {
+                var exactGroups = groups.Where(group => group.name == clip).ToArray();
+                if (exactGroups.Length > 0)
+                    groups = exactGroups;
+            }
             if (groups.Length > 1)
                 Log.Warn("Warning! There are more than 1 group in mixer which could be applied as output group for clip: " + clip);
             source.outputAudioMixerGroup = groups[0];
