@@ -66,6 +66,8 @@ namespace Assets.Views.Base.Sound
         static public TweenMixer Begin(GameObject go, AudioMixer mixer, string paramName, float duration, float value)
         {
             var comp = Begin<TweenMixer>(go, duration, null);
+            comp.Mixer = mixer;
+            comp.ExposedParameter = paramName;
             float from;
             mixer.GetFloat(paramName, out from);
             comp.From = from;
