@@ -52,9 +52,9 @@ namespace Assets.Views.Common.Animations
                 }
                 if (_material == null)
                 {
-                    // On first assignment the flag is set to 0 without reading the shader, so
-                    // PremultipliedAlpha reports false until the material changes again.
-                    _pma = 0;
+                    // On first assignment the flag is reset so PremultipliedAlpha reads the shader
+                    // of the new material.
+                    _pma = -1;
                     _material = value;
                 }
                 else
