@@ -116,16 +116,17 @@ namespace Assets.Views.Common.Binding.Collections
 
 		protected virtual void OnItemsRangeInsert(int position, IEnumerable<IContext> insertedItems)
 		{
+			var items = new List<IContext>(insertedItems);
 			//Increment all items with greater index
 			for (int i = 0; i < _currentGameObjects.Count; ++i)
 			{
 				GameObject itemGameObject = _currentGameObjects[i];
 				int index;
 				if (int.TryParse(itemGameObject.name, out index) && index >= position)
-					itemGameObject.name = string.Format("{0}", index + 1);
+					itemGameObject.name = string.Format("{0}", index + items.Count);
 			}
 			// Inserted items take consecutive indices starting at position.
-			foreach (IContext itemContext in insertedItems)
+			foreach (IContext itemContext in items)
 				InstantiateAndInsert(itemContext, position++);
 		}
 
