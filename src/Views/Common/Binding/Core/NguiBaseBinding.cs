@@ -281,11 +281,12 @@ namespace Assets.Views.Common.Binding.Core
         [ContextMenu("Notify Controllers")]
         private void NotifyControllers()
         {
-            // Contexts are collected only once by default. Repeated calls would otherwise append
-            // duplicates to _dataContexts.
+            // Contexts are collected only once by default. Repeated calls rebuild _dataContexts
+            // from scratch.
             if(_controllersUpdated && !CheckControllersEveryUpdate)
                 return;
             _controllersUpdated = true;
+            _dataContexts.Clear();
 
             int maxDepth = 0;
             for(int i=0; i<_paths.Count; ++i)
