@@ -93,8 +93,8 @@ namespace Assets.Views.Common.Binding.UI
                 }
 
                 // Labels with no saved colour are left alone on enable. Labels that are currently
-                // pure black are never recoloured in either direction.
-                if (!isDisabled && !_lableColors.ContainsKey(lable) || lable.color == Color.black)
+                // pure black are not recoloured when disabling.
+                if (!isDisabled ? !_lableColors.ContainsKey(lable) : lable.color == Color.black)
                     return;
 
                 Color color = !isDisabled ? _lableColors[lable] : DisabledLableColor;
