@@ -26,7 +26,7 @@ namespace Assets.Views.Common.Binding.UI
             }
 
             // Runs once when binding, so the clip is set before any change. If the property was
-            // not found, _index is null and this call throws once Clips is not empty.
+            // not found, _index is null and OnChanged returns at once.
             OnChanged();
         }
 
@@ -43,7 +43,7 @@ namespace Assets.Views.Common.Binding.UI
 
         private void OnChanged()
         {
-            if (Clips == null || Clips.Count == 0)
+            if (_index == null || Clips == null || Clips.Count == 0)
             {
                 return;
             }
