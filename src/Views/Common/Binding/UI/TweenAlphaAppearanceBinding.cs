@@ -43,7 +43,7 @@ namespace Assets.Views.Common.Binding.UI
             property.OnChange += OnChange;
             
             // PlayAnimation is optional. Without it _playAnimation stays null, and StartAnimation
-            // then throws.
+            // then tweens over the full duration.
             if (PlayAnimation == null || PlayAnimation.Empty) return;
 
             var propAnimation = FindProperty(PlayAnimation);
@@ -71,7 +71,7 @@ namespace Assets.Views.Common.Binding.UI
             // Waits one frame before the tween starts.
             yield return null;
             // When PlayAnimation is false, the duration is 0 and the alpha is set at once.
-            TweenAlpha.Begin(gameObject, _playAnimation.Value ? AnimationDuration : 0, AlphaValue);
+            TweenAlpha.Begin(gameObject, _playAnimation == null || _playAnimation.Value ? AnimationDuration : 0, AlphaValue);
         }
     }
 }
