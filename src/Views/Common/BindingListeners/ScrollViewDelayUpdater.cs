@@ -31,6 +31,7 @@ namespace Assets.Views.Common.BindingListeners
 
         protected void OnDisable()
         {
+            _coroutineInited = false;
             if (Container != null && EmptyWidget != null && SubscibeOnContainerChanges)
                 Container.OnSizeChanged -= InitCoroutine;
         }
