@@ -183,7 +183,10 @@ namespace Assets.Views.Common.Bundles
 
 			foreach (BundleObjectItem item in _bundleObjectItems.Values)
 			{
-				item.UnloadObject();
+				if (item != null)
+				{
+					item.UnloadObject();
+				}
 			}
 
 			_bundleObjectItems.Clear();
@@ -722,7 +725,7 @@ namespace Assets.Views.Common.Bundles
 
 		private void MarkAsError(UnityBundleInfo bundle)
 		{
-			foreach (BundleObjectItem item in _bundleObjectItems.Values.Where(i => i.Bundle == bundle))
+			foreach (BundleObjectItem item in _bundleObjectItems.Values.Where(i => i != null && i.Bundle == bundle))
 			{
 				item.IsError = true;
 			}
