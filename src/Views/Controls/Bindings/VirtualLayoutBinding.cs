@@ -69,7 +69,7 @@ namespace Assets.Views.Controls.Bindings
 
             if (_indexToScrollDelayed != null)
             {
-                if (_controller != null)
+                if (_controller != null && _collection != null)
                 {
                     _controller.UpdateLayout(_collection.ItemsCount, _indexToScrollDelayed.Value);
                 }
