@@ -59,6 +59,7 @@ namespace Assets.Views.Controls.Layouts
 			float maxLineX = 0;
 			float sumX = 0;
 			float sumY = 0;
+			float lastRowX = 0;
 
 			foreach (var child in GetChildren())
 			{
@@ -76,6 +77,7 @@ namespace Assets.Views.Controls.Layouts
 					sumX = Mathf.Max(sumX, maxLineX);
 					sumY += maxLineY + Gap.y;
 					maxLineY = 0;
+					lastRowX = maxLineX - Gap.x;
 					maxLineX = 0;
 				}
 
@@ -98,7 +100,7 @@ namespace Assets.Views.Controls.Layouts
 					{
 						// On a wrap at the last child, the previous row closes at the index before
 						// it.
-						_repositionDict[EnumerationIndex - 1] = sumX - Gap.x;
+						_repositionDict[EnumerationIndex - 1] = lastRowX;
 					}
 					_repositionDict[EnumerationIndex] = maxLineX;
 
@@ -114,11 +116,13 @@ namespace Assets.Views.Controls.Layouts
 					if (!addLine)
 					{
 						sumY += maxLineY + Gap.y;
+						_repositionDict[EnumerationIndex] = maxLineX;
+						maxLineY = 0;
 						maxLineX = 0;
 					}
 					else
 					{
-						_repositionDict[EnumerationIndex - 1] = sumX - Gap.x;
+						_repositionDict[EnumerationIndex - 1] = lastRowX;
 					}
 
 				}
