@@ -56,8 +56,9 @@ namespace Assets.Views.Controls.Layouts
 			// width 300, 3 items: 150 vs 75.
 			var gapCorrection = IncludeBorders ? -1 : 1;
 
-			// With IncludeBorders and a single child this divides by zero.
-			var fixedGap = sizableSideLength / (count + gapCorrection);
+			// With IncludeBorders and a single child there are no gaps.
+			var gapCount = count + gapCorrection;
+			var fixedGap = gapCount > 0 ? sizableSideLength / gapCount : 0f;
 
 			if (verticalLayout)
 				DoVerticalRepositon(fixedGap);
