@@ -145,6 +145,11 @@ namespace Assets.Views.Controls.MainScene.Map.Controls
 
 		private void ApplyOffset(MapPosStruct pos)
 		{
+			if (Image == null)
+			{
+				return;
+			}
+
 			var atlasSprite = Image.GetAtlasSprite();
 			if (atlasSprite == null)
 			{
