@@ -36,6 +36,7 @@ namespace Assets.Views.Controls.MainScene.Map.Controls
 
         public void Bind(ObservableSetBase<TContext> collection)
         {
+            Unbind();
             _collection = collection;
             _collection.Changed += OnItemsChanged;
             Clear();
@@ -126,6 +127,8 @@ namespace Assets.Views.Controls.MainScene.Map.Controls
             if (ActivationRunning)
                 return;
             if (Activator.Empty && Creator.Empty)
+                return;
+            if (!gameObject.activeInHierarchy)
                 return;
             ActivationRunning.Set(true);
             StartCoroutine(ActivateAndCreateCouroutine());
