@@ -257,11 +257,11 @@ namespace Assets.Views.Controls.MainScene.Map
             // The scroll-view projection uses 10 in towers mode and 300 otherwise. It must match
             // the factor the item views use, which is 300 for sites.
             var locationMenuPosition = GlobalMapScrollViewController.MapPosToScrollViewPosition(position, IsTowersMode ? 10 : 300);
-            var btnRect = 300f * (IsTowersMode ? Controller.CurrentScale : ControllerTowers.CurrentScale); 
+            var btnRect = 300f * (IsTowersMode ? ControllerTowers.CurrentScale : Controller.CurrentScale); 
             var buttonArea = new Rect(locationMenuPosition.x - btnRect / 2f, locationMenuPosition.y - btnRect / 2f, btnRect, btnRect);
 
             // The scroll view's local position is the negated view centre.
-            var centerPos = -1f * Controller.View.transform.localPosition; 
+            var centerPos = -1f * (IsTowersMode ? ControllerTowers.View : Controller.View).transform.localPosition; 
             var buttonHidden = !buttonArea.Contains(centerPos);
             var locationOnScreen = Controller.VisibleRect.Contains(position);
             // In towers mode the main-map visibility test is replaced. The home spot counts as on
@@ -281,7 +281,7 @@ namespace Assets.Views.Controls.MainScene.Map
             if (buttonHidden && !locationOnScreen)
             {
                 MainSceneView.GoHomeButton.UpdateStaticButton(locationMenuPosition,
-                    Controller.View.transform.localPosition, CalculateDistance(position));
+                    (IsTowersMode ? ControllerTowers.View : Controller.View).transform.localPosition, CalculateDistance(position));
                 return;
             }
             MainSceneView.GoHomeButton.Hide();
