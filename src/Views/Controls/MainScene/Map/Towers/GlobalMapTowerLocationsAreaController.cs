@@ -167,9 +167,9 @@ namespace Assets.Views.Controls.MainScene.Map.Towers
 				{
 					foreach (DiplomaticStatus diplomaticStatus in userContext.Alliance.Diplomacy.DiplomaticStatuses)
 					{
-						// Only the status entry whose AllianceId equals the user's own alliance
+						// Only the status entry whose AllianceId equals the occupant's alliance
 						// decides ally or enemy; any other type falls through to neutral.
-						if (diplomaticStatus.AllianceId != _myAllianceId) continue;
+						if (diplomaticStatus.AllianceId != occupantAllianceIdLong.Value) continue;
 
 						if (diplomaticStatus.TypeId == DiplomaticStatusTypeId.Ally)
 						{
