@@ -377,8 +377,8 @@ namespace Assets.Views.Controls.MainScene.Map.Units
 			MapPosStruct retval = (pos1 + pos2)/2f;
 
 			return new Vector3(
-				retval.X - (forwardDirection ? 0 : (Single)(Line.height * Math.Sin(angle))),
-				retval.Y - (forwardDirection ? 0 : (Single)(Line.height * Math.Cos(angle))),
+				retval.X - (forwardDirection ? 0 : (Single)(Line.height * Math.Sin(angle * Math.PI / 180))),
+				retval.Y - (forwardDirection ? 0 : (Single)(Line.height * Math.Cos(angle * Math.PI / 180))),
 				0);
 		}
 
