@@ -55,6 +55,8 @@ namespace Assets.Views.Controls.MainScene.Notification
 
 
 
+            Context.OnRefresh -= StartAppearAnimation;
+            Context.OnClose -= Close;
             Context.OnRefresh += StartAppearAnimation;
             Context.OnClose += Close;            
         }        
