@@ -44,6 +44,7 @@ namespace Assets.Views.Controls.MainScene.Sector.Building
 		/// </summary>
 		public override void Set(string targetName, string targetPath)
 		{
+			_loadingTargetName = null;
 			var contentEnabled = targetPath != null && !DisableContent && TryLoadContent(targetName, targetPath);
 			if (!contentEnabled)
 			{
@@ -125,7 +126,13 @@ namespace Assets.Views.Controls.MainScene.Sector.Building
 			Log.InfoFormat("SectorBuildingImage: Starting load content = {0}", _loadingTargetName);
 			// If the object is already available it is applied at once; otherwise OnObjectLoaded
 			// is called later.
-			var obj = AppView.Bundles.GetOrWaitGameObject(contentName, false, OnObjectLoaded);			
+			var obj = AppView.Bundles.GetOrWaitGameObject(contentName, false, o =>
+			{
+				if (_loadingTargetName == contentName)
+				{
+					OnObjectLoaded(o);
+				}
+			});			
 			if (obj)
 			{
 				OnObjectLoaded(obj);
