@@ -76,7 +76,7 @@ public class SectorBackgroundParallax : MonoBehaviour
     {
         // Linear map from camera zoom to layer scale: zoom 1 gives 1 and MaxZoom gives MaxScale.
         // With MaxScale 2 and MaxZoom 3, zoom 2 gives 1.5. MaxZoom of 1 divides by zero.
-        _currentScale = (MaxScale - 1) / (_targetZoom.MaxZoom - 1) * _targetZoom.Zoom + 1;
+        _currentScale = (MaxScale - 1) / (_targetZoom.MaxZoom - 1) * (_targetZoom.Zoom - 1) + 1;
         _gameObjectTransform.localScale = new Vector3(_currentScale, _currentScale, _currentScale);
     }
 }
