@@ -65,6 +65,10 @@ namespace Assets.Views.Controls.MainScene.Sector
             {
                 EnableGently();
             }
+            else
+            {
+                DisableGently();
+            }
         }
 
         /// <summary>
