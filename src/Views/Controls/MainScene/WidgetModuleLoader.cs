@@ -47,7 +47,7 @@ namespace Assets.Views.Controls.MainScene
 
             if (UpdateSizeAndAspectRatio)
             {
-                CopySizeAndAspect(widgetInst, widget);
+                CopySizeAndAspect(widget, widgetInst);
             }
         }
 
