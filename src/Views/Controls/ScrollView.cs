@@ -224,6 +224,11 @@ namespace Assets.Views.Controls
 					startPos = transform.localPosition;
 					RaiseOnRelativeMove(transform.localPosition);
 				}
+				if (_runningTween != null && !_runningTween.enabled)
+				{
+					_moving = false;
+					break;
+				}
 				yield return null;
 			}
 
