@@ -68,6 +68,19 @@ namespace Assets.Views.Controls
 			TargetOnChange();
 		}
 
+		protected virtual void OnDestroy()
+		{
+			if (Parent != null)
+			{
+				Parent.onChange -= ParentChanged;
+			}
+
+			if (Target != null)
+			{
+				Target.onChange -= TargetOnChange;
+			}
+		}
+
 		/// <summary>
 		/// Находит объект (widget), который нужно ресайзить. По умолчанию, сам объект.
 		/// </summary>
@@ -92,7 +105,7 @@ namespace Assets.Views.Controls
 		/// </summary>
 		protected virtual void ParentChanged()
 		{
-			if (enabled == false)
+			if (enabled == false || Parent == null)
 			{
 				return;
 			}
