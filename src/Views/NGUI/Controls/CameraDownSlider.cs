@@ -55,6 +55,7 @@ namespace Assets.Views.NGUI.Controls
 			// one.
 			if (ContextListBinding)
 			{
+				ContextListBinding.ListUpdated -= OnItemsChange;
 				ContextListBinding.ListUpdated += OnItemsChange;
 			}
 		}
