@@ -234,8 +234,6 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
         return;
 
       Context.CurrentRect.Set(Controller.CurrentRect);
-      // Normal-mode rect changes also overwrite the towers rect.
-      Context.CurrentTowersRect.Set(Controller.CurrentRect);
     }
 
     private void ControllerTowersOnPositionChanged()
