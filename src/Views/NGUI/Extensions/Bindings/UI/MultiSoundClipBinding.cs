@@ -39,7 +39,7 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
 
         private void OnChanged()
         {
-            if (null == Clips || Clips.Count == 0)
+            if (null == _index || null == Clips || Clips.Count == 0)
                 return;
 
             // Indexes past the list end, or null entries, fall back to DefaultSound.
