@@ -48,7 +48,7 @@ namespace Assets.Views.NGUI.Extensions.Swipe
 
             if (_isTouched)
             {
-                if (Input.GetTouch(0).phase == TouchPhase.Ended)
+                if (Input.touchCount == 0 || Input.GetTouch(0).phase == TouchPhase.Ended || Input.GetTouch(0).phase == TouchPhase.Canceled)
                 {
                     OnPress(false);
                 }
