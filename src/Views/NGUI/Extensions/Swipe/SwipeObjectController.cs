@@ -103,17 +103,16 @@ namespace Assets.Views.NGUI.Extensions.Swipe
                 return;
             }
 
-            // Horizontal drag spins the target about the world up axis; the x angle is taken from
-            // DefaultRotationPos.y on every drag.
-            Target.Rotate( DefaultRotationPos.y, - delta.x * RotationRate, 0f, Space.World );
+            // Horizontal drag spins the target about the world up axis only.
+            Target.Rotate( 0f, - delta.x * RotationRate, 0f, Space.World );
         }
 
         private void SetDefaultRotation()
         {
             if ( Target != null )
             {
-                // The vector's components go straight into the quaternion with w set to 0.
-                Target.rotation = new Quaternion( DefaultRotationPos.x, DefaultRotationPos.y, DefaultRotationPos.z, 0 );
+                // The vector's components are Euler angles in degrees.
+                Target.rotation = Quaternion.Euler( DefaultRotationPos );
             }
         }
     }
