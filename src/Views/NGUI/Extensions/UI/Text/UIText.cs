@@ -40,6 +40,7 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
         private static bool _fontChanged;
         private static bool _reqSymCall;
         private static int _symbolsCount;
+        private static readonly HashSet<Font> _requestedFonts = new HashSet<Font>();
 
         private static readonly List<float>    _wordSizes;
         private static readonly List<Line>     _lines;
@@ -97,6 +98,7 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
         /// </summary>
         private int _fittedFontSize; // Quality font size. (You can scale font only. it will be distorted)
         private int _lastPrintedIndex;
+        private int _ellipsisVert = int.MaxValue;
         private float _fontScale;
         /// <summary>
         /// The extra ShrinkContent factor, between 0 and 1. It is 1 in other modes.
@@ -218,7 +220,8 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
         {
             int keySymbol;
             // The request string is rebuilt only when new symbols have been added since the last
-            // build. Otherwise the font is only queried again when force is set.
+            // build. Otherwise a font that already got the current string is only queried again
+            // when force is set.
             if( _requestedSymbols == null || _requestedSymbols.Length != _symbolsCount)
             {
                 _sb.Length = 0;
@@ -244,8 +247,9 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
                     }
                 }
                 _requestedSymbols = _sb.ToString();
+                _requestedFonts.Clear();
             }
-            else if(!force) return;
+            else if(!force && _requestedFonts.Contains( font )) return;
 
             bool tmpChanged = false;
             int iter = 0;
@@ -270,6 +274,7 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
                 }
             } while ( _fontChanged );
             _reqSymCall = false;
+            _requestedFonts.Add( font );
             if ( tmpChanged || force )
             {
                 // A rebuilt texture moves glyph UVs, so every registered label of every cached
@@ -286,6 +291,25 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
             _fontChanged = true;
         }
 
+        private static void SetQuadUVs( Vector2[] uvs, int index, CharacterInfo info )
+        {
+            var r = info.uv;
+            if ( info.flipped )
+            {
+                uvs[index] = new Vector2( r.xMax, r.yMin );
+                uvs[index + 1] = new Vector2( r.xMin, r.yMin );
+                uvs[index + 2] = new Vector2( r.xMin, r.yMax );
+                uvs[index + 3] = new Vector2( r.xMax, r.yMax );
+            }
+            else
+            {
+                uvs[index] = new Vector2( r.xMin, r.yMax );
+                uvs[index + 1] = new Vector2( r.xMin, r.yMin );
+                uvs[index + 2] = new Vector2( r.xMax, r.yMin );
+                uvs[index + 3] = new Vector2( r.xMax, r.yMax );
+            }
+        }
+
         private static void UpdateTextsUVs(Font targetFont)
         {
             foreach ( var label in _labelsList )
@@ -293,14 +317,14 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
                 if(label == null || label.Font != targetFont || label.geometry.uvs.buffer == null) continue;
 
                 var count = 0;
-                for ( var a = 0; a < label.text.Length; a++ )
+                for ( var a = 0; a < label._lastPrintedIndex && count < label._ellipsisVert; a++ )
                 {
                     CharacterInfo symInfo;
                     var c = label.text[a];
                     // Spaces at wrap indices get no quad in BuildMesh. They are skipped here too,
                     // or the UV writes would drift one quad ahead.
                     if( label._newLinesIndexs.Contains(a) && c == ' ') continue;
-                    if ( !targetFont.GetCharacterInfo( c, out symInfo, label._fittedFontSize, FontStyle.Normal ) ) continue;
+                    if ( !label.GetCharacterInfo( c, out symInfo ) ) continue;
 
                     // The four UV corners per quad must follow the same order as Print, because
                     // the vertex buffer is left as it is.
@@ -349,6 +373,11 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
                         }
                     }
                 }
+                CharacterInfo dotInfo;
+                if ( label._ellipsisVert < label.geometry.uvs.size && label.GetCharacterInfo( '.', out dotInfo ) )
+                {
+                    for ( var v = label._ellipsisVert; v + 4 <= label.geometry.uvs.size; v += 4 ) SetQuadUVs( label.geometry.uvs.buffer, v, dotInfo );
+                }
                 label.UpdateDrawCallUVDirectly();
             }
         }
@@ -387,7 +416,7 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
             }
         }
 
-        public Font Font { get { return mFont; } set { if ( value == mFont ) return; mFont = value; MarkAsChanged(); } }
+        public Font Font { get { return mFont; } set { if ( value == mFont ) return; mFont = GetFont( value ); if ( mFont ) { RequestSymbols( mFont ); WrapText(); } MarkAsChanged(); } }
 
         public string text
         {
@@ -542,7 +571,7 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
             IText.SizeLimit();
             IText.Parse();
             Reserve();
-            RequestSymbols( Font );
+            if ( Font ) RequestSymbols( Font );
         }
 
         protected override void OnStart()
@@ -703,6 +732,7 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
 
         private Vector2 AttachEllipsis( Vector2 pos, int charIndex )
         {
+            _ellipsisVert = int.MaxValue;
             if( !IsEllipsis || text.Length == charIndex) return pos;
 
             var rectSize = GetRectSize();
@@ -723,6 +753,7 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
                 var i = verts.size - counter - 1;
                 pos.x = i >= 0 ? verts[i].x : 0f;
             }
+            _ellipsisVert = verts.size - counter;
             // A gap of a quarter dot advance between the text and the dots.
             pos.x += characterInfo.advance * ShrinkedFontScale / 4;
             for ( var i = 3; i > 0; i-- )
@@ -937,7 +968,7 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
                     if(printedChars < 1) break;
                     // The free space after the line's last vertex is split evenly over the gaps.
                     var divider = (mWidth - verts[endVert - 1].x) / printedChars;
-                    var centerOfs = mWidth >> 1;
+                    var baseOfs = offset.x;
                     var index = 0;
                     for ( ; startVert < endVert; startChar++ )
                     {
@@ -945,7 +976,7 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
                         var meshCount = IText.MeshesPerChar( startChar, false );
                         // Chars with no meshes take no slot in the spread.
                         if( meshCount < 1) continue;
-                        offset.x = -centerOfs + divider * index++;
+                        offset.x = baseOfs + divider * index++;
                         for ( var i = 0; i < meshCount; i++ )
                         {
                             verts[startVert++] += offset;
@@ -1237,7 +1268,7 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
 
         private Vector2 AddLine(Vector2 pos, int endChar, ref int startChar, ref int startVert, ref int linesCount)
         {
-            printSize =  new Vector2( pos.x, ++linesCount * ShrinkedFontSize + IText.Spacing.y );
+            printSize =  new Vector2( pos.x, ++linesCount * ( ShrinkedFontSize + IText.Spacing.y ) );
             // A line covers the vertices from startVert up to the current size and the chars from
             // startChar up to endChar. AlignLine uses both ranges.
             _lines.Add( new Line( pos.x, startVert, geometry.verts.size, startChar, endChar ) );
@@ -1368,15 +1399,15 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
             RequestSymbols( Font );
             var totalW = 0f;
             var startingPos = txt.Length - 1;
-            for ( int i = 0, l = txt.Length; i < l; i++ )
+            for ( int i = txt.Length - 1; i >= 0; i-- )
             {
                 CharacterInfo characterInfo;
                 if(!GetCharacterInfo( txt[i], out characterInfo )) continue;
                 var y = characterInfo.advance * ShrinkedFontScale;
                 if ( System.Math.Abs( 0f - y ) > 1e-06 ) 
                     totalW += y + IText.Spacing.x;
-                startingPos = i = i - 1;
                 if( totalW > width ) break;
+                startingPos = i;
             }
             return startingPos >= 0 ? startingPos : 0;
         }
