@@ -33,6 +33,7 @@ namespace Assets.Views.Stormfall.Controls.Wizard.Helpers
 
         protected override void OnDisabled()
         {
+            _coroutine = null;
             if (Panel == null)
             {
                 return;
