@@ -60,6 +60,12 @@ namespace Assets.Views.Stormfall.MainScene.Sector.Building
         public override void SetState(SectorBuildingInfoContext.BuildingState state)
         {
             base.SetState(state);
+            // A pending load for another target, or for content that will not be shown, is dropped.
+            if (_loadingTargetName != _targetName || _targetPath == null || DisableContent)
+            {
+                _loadingTargetName = null;
+            }
+
             // Without a target name, only the base state is applied.
             if (string.IsNullOrEmpty(_targetName))
             {
@@ -205,7 +211,13 @@ namespace Assets.Views.Stormfall.MainScene.Sector.Building
             var obj = AppView.Bundles.GetOrWaitGameObject(
                 contentName,
                 false,
-                OnObjectLoaded,
+                o =>
+                {
+                    if (_loadingTargetName == contentName)
+                    {
+                        OnObjectLoaded(o);
+                    }
+                },
                 null);
             // A non-null result is applied at once; the callback passed above covers a load that
             // finishes later.
