@@ -66,6 +66,10 @@ namespace Assets.Views.Stormfall.MainScene.Sector
             {
                 EnableGently();
             }
+            else
+            {
+                DisableGently();
+            }
         }
 
         public void EnableGently()
@@ -104,7 +108,7 @@ namespace Assets.Views.Stormfall.MainScene.Sector
 	    public void InitMovingToTarget(SectorSlotPos slotPos, int slotId)
 	    {
 	        // Looked up before the move begins; null when no building stands in that slot.
-	        var targetBuilding = Sector.GetView(v => v.BaseContext.Context.Value.Slot.Value.SlotId == slotId);
+	        var targetBuilding = Sector.GetView(v => v != null && v.BaseContext.Context.Value.Slot.Value.SlotId == slotId);
 	        Context.HideAllSelectors();
             // Slot coordinates start at a corner while the camera works from the centre. Example:
             // a 2000x1000 sector with the slot at (1500,300) gives (500,-200).
