@@ -136,7 +136,7 @@ namespace Assets.ViewModel.Stormfall.Controls.MainScene.Sector
 		
 		protected override SectorBuildingContext GetTargetBuildingBySlot(int slotId)
 		{
-			return Buildings.Union(_presetBuildingsTypeIds.Values).SingleOrDefault(b => b.Context.Value.Slot.Value.SlotId == slotId);
+			return Buildings.Union(_presetBuildingsTypeIds.Values).SingleOrDefault(b => b.Context.Value.Slot.Value != null && b.Context.Value.Slot.Value.SlotId == slotId);
 		}
 
 		protected override IEnumerable<SectorBuildingContext> GetBuildings()
