@@ -109,9 +109,13 @@ namespace Assets.ViewModel.Forms.BlackMarket
 				{
 					VipPoints.Set(GetVipPoints(user));
 				}
+				else
+				{
+					VipPoints.Set(Enumerable.Empty<BlackMarketItemContext>());
+				}
 				VipActivatorsEnabled.Set(_myVipLevel > 0);
-				// VipPoints keeps its last contents when the branch above is skipped, so this
-				// depends on an earlier refresh having filled it.
+				// VipPoints is emptied when the branch above is skipped, so this is false at the
+				// top level.
 				VipPointsEnabled.Set((StaticData.Current.VipData != null) && (VipPoints.Count > 0));
 			}
 
