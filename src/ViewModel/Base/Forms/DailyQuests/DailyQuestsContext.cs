@@ -182,7 +182,7 @@ namespace Assets.ViewModel.Base.Forms.DailyQuests
             }
 
             if (_nextRefreshTime == null)
-                _nextRefreshTime = user.Quests.GetNextDailyQuestsTime();
+                _nextRefreshTime = user.Quests.DailyQuestData != null ? user.Quests.GetNextDailyQuestsTime() : user.Normalization.Time.Date.AddDays(1);
 
             // The cast assumes the refresh time is not null; a negative span, meaning the refresh
             // moment has passed, shows as an empty string.
