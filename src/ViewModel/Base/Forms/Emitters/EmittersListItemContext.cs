@@ -130,7 +130,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 				// Distance from the user's position, rounded to 2 decimals, e.g. 12.3456 shows as
 				// 12.35. It is worked out only during init, so it is not updated if the user
 				// moves.
-				this.Range.Set(string.Format(format2, Math.Round(MapHelper.GetDistance(user.MapPos, this._mapPos), 2)));
+				this.Range.Set(user.MapPos != null ? string.Format(format2, Math.Round(MapHelper.GetDistance(user.MapPos, this._mapPos), 2)) : string.Empty);
 				this._isInit = false;
 			}
 			if (this.ShowHiddenInfo)
