@@ -251,7 +251,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 				        if (message.Body.UserIdFrom < 0)
 				        {
 					        var userLocation = AppModel.LocationNotes[-message.Body.UserIdFrom.Value];
-					        str = Localizer.Instance.Localize(userLocation.MineInfo == null ? "tools-adviserReports-MessageInfo23" : "tools-adviserReports-MessageInfo6");
+					        str = Localizer.Instance.Localize(userLocation == null || userLocation.MineInfo == null ? "tools-adviserReports-MessageInfo23" : "tools-adviserReports-MessageInfo6");
 				        }
 				        else
 				        {
