@@ -107,6 +107,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 			// The user read is disposed before any form opens.
 			using (var user = AppModel.ReadUser())
 			{
+				if (user.Raids != null && user.Raids.Locations != null)
 				foreach (var location in user.Raids.Locations.Where(r => r.Level == _demandedWonLocationLevel))
 				{
 					var battleResultMessage = user.Messages.Repository.GetReports(AdviserTypeId.Military)
