@@ -246,10 +246,7 @@ namespace Assets.ViewModel.Base.Popups
             {
                 var soInProgress = _soInProgressRef.Get(user);
                 var sceneObject = CurrentState.CurrentSceneObjectRef.Get(user);
-
-                // This reprices using the object captured earlier, before the object in progress
-                // is looked up again below.
-                SetBoostButtonInfo(user, soInProgress);
+                var trackedSo = soInProgress;
 
                 if (sceneObject.IsTechnology)
                 {
@@ -269,6 +266,14 @@ namespace Assets.ViewModel.Base.Popups
                     return;
                 }
 
+                // Another object of the group now runs: a full Refresh tracks it.
+                if (soInProgress != trackedSo)
+                {
+                    MarkAsDirty();
+                    return;
+                }
+
+                SetBoostButtonInfo(user, soInProgress);
                 constructionInfo = soInProgress.ConstructionInfo;
             }
             else if (!_abililityInProgressRef.IsNull)
