@@ -205,6 +205,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
 					}
 
 					OccupantName.Set(string.Format("{0} {1}", Localizer.Instance.Localize("controls-globalMapLocationMenu-occupiedByPlayer"), userNote.SectorName));
+					OccupantAllianceName.Set(string.Empty);
 
 					if (userNote.AllianceId.HasValue)
 					{
