@@ -249,6 +249,35 @@ namespace Assets.Tests
             _start.OnMainThread(() => AppViewModel.Forms.CloseSync());
         }
 
+        /// <summary>
+        /// Each opening of the logistics center shows a level's gold prize as the static data gives it.
+        /// </summary>
+        [Fact]
+        public void ViralityRewardShowsTheSameGoldAtEachOpening()
+        {
+            object shown = null;
+            Func<string> open = () =>
+            {
+                ViralityContext form = null;
+                string gold = null;
+                _start.OpenBuilding(850);
+                _start.WaitFor(() => (form = Opened<ViralityForm>()?.Context) != null, "the logistics center");
+                _start.OnMainThread(() => form.TabIndex.Set((int)Tab.ViralityInfo));
+                _start.WaitFor(() =>
+                {
+                    var item = form.ViralityInfoTab.SecondInfoBlock.Reward.FirstOrDefault(r => r.ResourceType.Value == (int)Assets.Model.Gameplay.Common.ResourceTypeId.GoldMoney);
+                    if (item == null || ReferenceEquals(item, shown))
+                        return false;
+                    shown = item;
+                    gold = item.Value.Value;
+                    return true;
+                }, "the level's gold prize");
+                _start.OnMainThread(() => AppViewModel.Forms.CloseSync());
+                return gold;
+            };
+            Assert.Equal(open(), open());
+        }
+
         private BlackMarketContext OpenBlackMarket()
         {
             BlackMarketContext market = null;
