@@ -31,7 +31,7 @@ namespace Assets.ViewModel.Forms.Virality
 		public readonly StringProperty WhenInvited = new StringProperty();
 		
 		/// <summary>
-		/// Returns null when userId is missing, so callers may add null entries.
+		/// Returns null when userId is missing; the caller skips such entries.
 		/// </summary>
 		public InvitedFriendItemContext Set(UserReadContext user, long? userId, DateTime? invitedDate, bool first, bool acceptedInvite)
 		{
