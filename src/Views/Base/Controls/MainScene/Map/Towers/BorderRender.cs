@@ -243,11 +243,9 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
         public void Flush(Geometry geometry)
         {
             _mesh.Clear();
-            // Whole buffers are assigned, so each buffer's spare capacity must match or the mesh
-            // will not line up.
-            _mesh.vertices = geometry.Verts.buffer;
-            _mesh.uv = geometry.Uvs.buffer;
-            _mesh.colors = geometry.Colors.buffer;
+            _mesh.vertices = geometry.Verts.ToArray();
+            _mesh.uv = geometry.Uvs.ToArray();
+            _mesh.colors = geometry.Colors.ToArray();
             _mesh.triangles = geometry.Indices.ToArray();
 
             _mesh.RecalculateBounds();
