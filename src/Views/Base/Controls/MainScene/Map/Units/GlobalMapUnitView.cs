@@ -399,8 +399,8 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Units
             // The figure stands halfway along the line.
             MapPosStruct resultPosition = (pos1 + pos2)/2f;
 
-            return new Vector3(resultPosition.X - (forwardDirection? 0: (float)(Line.height * Math.Sin(angle))),
-                resultPosition.Y - (forwardDirection? 0: (float)(Line.height * Math.Cos(angle))), 0);
+            return new Vector3(resultPosition.X - (forwardDirection? 0: (float)(Line.height * Math.Sin(angle * Math.PI / 180))),
+                resultPosition.Y - (forwardDirection? 0: (float)(Line.height * Math.Cos(angle * Math.PI / 180))), 0);
         }
 
         public void ShowInfo(bool left)
