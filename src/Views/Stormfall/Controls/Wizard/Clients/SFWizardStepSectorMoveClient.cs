@@ -63,7 +63,7 @@ namespace Assets.Views.Stormfall.Controls.Wizard.Clients
         {
             // Re-resolves the target by slot id; if no building view matches, the previous
             // TargetObject is kept.
-            SectorBuildingView sectorBuildingView = SectorView.Sector.GetView(v => v.BaseContext.Context.Value.Slot.Value.SlotId == SlotId);
+            SectorBuildingView sectorBuildingView = SectorView.Sector.GetView(v => v != null && v.BaseContext.Context.Value.Slot.Value.SlotId == SlotId);
             if (sectorBuildingView != null)
             {
                 TargetObject = sectorBuildingView.gameObject;
