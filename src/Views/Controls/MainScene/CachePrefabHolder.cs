@@ -48,7 +48,10 @@ namespace Assets.Views.Controls.MainScene
 
         private void OnDestroy()
         {
-            _instance = null;
+            if (_instance == this)
+            {
+                _instance = null;
+            }
         }
 
         private void PreInstantiating()
