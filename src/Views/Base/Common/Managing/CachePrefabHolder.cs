@@ -70,9 +70,10 @@ namespace Assets.Views.Base.Common.Managing
 
         protected void OnDestroy()
         {
-            // This clears the registration unconditionally, even if another holder registered
-            // later.
-            FormManager.PrefabManager = null;
+            if (FormManager.PrefabManager == this)
+            {
+                FormManager.PrefabManager = null;
+            }
         }
 
         private PrefabItem FindItem(string path)
