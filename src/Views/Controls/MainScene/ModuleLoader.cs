@@ -198,7 +198,7 @@ namespace Assets.Views.Controls.MainScene
                 case AddModuleTypes.NearSelf:
                     {
                         t.parent = transform.parent;
-                        if (SetLoaderLayer)
+                        if (SetLoaderLayer && transform.parent)
                         {
                             module.gameObject.SetLayer(transform.parent.gameObject.layer);
                         }
