@@ -20,30 +20,30 @@ namespace Assets.Serialization.Json2.Contracts
         /// </summary>
         public static long CreateLong(string s)
         {
-            long num = 0L;
-            bool flag = false;
-            foreach (char index in s)
+            long value = 0L;
+            bool negative = false;
+            foreach (char ch in s)
             {
-                switch (index)
+                switch (ch)
                 {
                     case '+':
-                        flag = false;
+                        negative = false;
                         continue;
                     case '-':
-                        flag = true;
+                        negative = true;
                         continue;
                     case '.':
-                        return flag ? -num : num;
+                        return negative ? -value : value;
                     default:
                         // Any other character, including spaces or exponent letters, is folded in
                         // as if it were a digit, and overflow wraps silently.
-                        num *= 10L;
-                        num += (int)index - 48;
+                        value *= 10L;
+                        value += (int)ch - 48;
                         continue;
                 }
             }
             // An empty string yields 0.
-            return flag ? -num : num;
+            return negative ? -value : value;
         }
 
         public static void WriteLong(TextBuffer json, object obj)
