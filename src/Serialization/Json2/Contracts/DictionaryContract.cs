@@ -33,21 +33,21 @@ namespace Assets.Serialization.Json2.Contracts
         {
             w.Json.Append('{');
 
-            bool flag = true;
+            bool isFirst = true;
             foreach (DictionaryEntry dictionaryEntry in dic)
             {
                 var objKey = dictionaryEntry.Key;
-                var e = dictionaryEntry.Value;
+                var value = dictionaryEntry.Value;
 
                 // Null and DBNull values are dropped entirely unless SerializeNulls is set, so the
                 // key disappears from the output too.
-                if ((e == null || e is DBNull) && !w.SerializeNulls)
+                if ((value == null || value is DBNull) && !w.SerializeNulls)
                     continue;
 
                 // The flag tracks whether anything has been written yet; skipped null entries must
                 // not leave a leading or doubled comma.
-                if (flag)
-                    flag = false;
+                if (isFirst)
+                    isFirst = false;
                 else
                     w.Json.Append(',');
 
@@ -55,7 +55,7 @@ namespace Assets.Serialization.Json2.Contracts
 
                 w.Json.Append(':');
 
-                w.Write(e);
+                w.Write(value);
             }
 
             w.Json.Append('}');
