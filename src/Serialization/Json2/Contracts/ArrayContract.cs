@@ -332,12 +332,12 @@ namespace Assets.Serialization.Json2.Contracts
         static Action<StringBuilder, object> MakeEnumerableWriterStrImpl(Type itemType)
         {
             Action<StringBuilder, object> writeItem = Json2WriterStrT.GetWriter(itemType);
-            Action<StringBuilder, object> func = (json, ienummObj) =>
+            Action<StringBuilder, object> func = (json, enumerableObj) =>
             {
-                IEnumerable ienumm = ienummObj as IEnumerable;
+                IEnumerable enumerable = enumerableObj as IEnumerable;
 
                 json.Append('[');
-                IEnumerator enumerator = ienumm.GetEnumerator();
+                IEnumerator enumerator = enumerable.GetEnumerator();
                 if(enumerator.MoveNext())
                 {
                     for(;;)
