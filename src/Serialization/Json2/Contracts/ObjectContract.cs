@@ -29,7 +29,7 @@ namespace Assets.Serialization.Json2.Contracts
             w.Json.Append('{');
 
             var type = obj.GetType();
-            var comma = true;
+            var isFirst = true;
 
             var getters = TypeUtils.GetGetters(type);
             foreach (var getter in getters)
@@ -39,9 +39,9 @@ namespace Assets.Serialization.Json2.Contracts
                 if ((value == null || value is DBNull) && !w.SerializeNulls)
                     continue;
 
-                if (comma)
+                if (isFirst)
                 {
-                    comma = false;
+                    isFirst = false;
                 }
                 else
                 {
@@ -273,11 +273,11 @@ namespace Assets.Serialization.Json2.Contracts
             }
         }
 
-        private static Func<StringBuilder, object, bool, bool> MakeGetterWriterStrImpl_Class(Type objType, Type filedType, Getter getter)
+        private static Func<StringBuilder, object, bool, bool> MakeGetterWriterStrImpl_Class(Type objType, Type fieldType, Getter getter)
         {
             using(ConstrainedSerializationContext.Acquire(getter.SerializationConstraints))
             {
-                var rawWriter = Json2WriterStrT.GetRawWriter(filedType);
+                var rawWriter = Json2WriterStrT.GetRawWriter(fieldType);
                 var get = getter.Get;
                 var prefix = "\"" + getter.Name + "\":";
                 var prefixWithComma = ",\"" + getter.Name + "\":";
