@@ -230,10 +230,10 @@ namespace Assets.Serialization.Json2.Readers
 
         private string ParseNumber()
         {
-            int begin = _pos - 1, num;
+            int begin = _pos - 1, numLength;
             SkipNumber();
-            num = _pos - begin;
-            StrAppend(begin, num);
+            numLength = _pos - begin;
+            StrAppend(begin, numLength);
             return StrResult();
         }
 
@@ -317,8 +317,8 @@ namespace Assets.Serialization.Json2.Readers
                             StrAppend('\v');
                             break;
                         case 'u':
-                            int num = _length - _pos;
-                            if (num < 4)
+                            int remainingLength = _length - _pos;
+                            if (remainingLength < 4)
                             {
                                 break;
                             }
