@@ -384,19 +384,19 @@ namespace Assets.Serialization.Json2.Readers
 			return ParseSingleChar(c1, 0x1000) + ParseSingleChar(c2, 0x100) + ParseSingleChar(c3, 0x10) + ParseSingleChar(c4, 0x1);
 		}
 
-		static uint ParseSingleChar(char c, uint multipliyer)
+		static uint ParseSingleChar(char c, uint multiplier)
 		{
 			if (c >= '0' && c <= '9')
 			{
-				return (uint)(((c - '0')) * multipliyer);
+				return (uint)(((c - '0')) * multiplier);
 			}
 			if (c >= 'A' && c <= 'F')
 			{
-				return (uint)((((c - 'A') + 10)) * multipliyer);
+				return (uint)((((c - 'A') + 10)) * multiplier);
 			}
 			if (c >= 'a' && c <= 'f')
 			{
-				return (uint)((((c - 'a') + 10)) * multipliyer);
+				return (uint)((((c - 'a') + 10)) * multiplier);
 			}
 			return 0;
 		}
