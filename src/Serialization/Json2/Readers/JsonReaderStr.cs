@@ -29,9 +29,9 @@ namespace Assets.Serialization.Json2.Readers
 			return _json[pos];
 		}
 
-		void StrAppend(int pos, int num)
+		void StrAppend(int pos, int count)
 		{
-			_sb.Append(_json, pos, num);
+			_sb.Append(_json, pos, count);
 		}
 
 		#region Parse tokens

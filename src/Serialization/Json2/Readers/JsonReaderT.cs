@@ -25,9 +25,9 @@ namespace Assets.Serialization.Json2.Readers
             return _json[pos];
         }
 
-        private void StrAppend(int pos, int num)
+        private void StrAppend(int pos, int count)
         {
-            _json.AppendTo(_sb, pos, num);
+            _json.AppendTo(_sb, pos, count);
         }
 
         public object Parse()
