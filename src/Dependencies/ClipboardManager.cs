@@ -17,11 +17,11 @@ namespace Assets.Dependencies
         public static void CopyToClipboard(string text, string alertMessage)
         {
             // The using blocks release the Java references right after the call.
-            using (var ajc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+            using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
             {
-                using (var ajo = ajc.GetStatic<AndroidJavaObject>("currentActivity"))
+                using (var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
                 {
-                    ajo.Call("CopyReferalLink", new object[]{text, alertMessage});
+                    activity.Call("CopyReferalLink", new object[]{text, alertMessage});
                 }
             }
 
