@@ -16,11 +16,11 @@ namespace Assets.Dependencies.Virality
         public static void OpenNativeSMSClient(String message)
         {
 			// The using blocks release the JNI references as soon as the call returns.
-			using (AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+			using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 			{
-				using (AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity"))
+				using (AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
 				{
-					jo.Call("OpenSMSClient", message);
+					activity.Call("OpenSMSClient", message);
 				}
 			}
 
@@ -31,12 +31,12 @@ namespace Assets.Dependencies.Virality
 
         public static void OpenNativeMailClient(String subject, String message, String info)
         {
-            using (AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+            using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
             {
-                using (AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity"))
+                using (AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
                 {
                     // Only subject and message are passed to Java.
-                    jo.Call("OpenMailClient", subject, message);
+                    activity.Call("OpenMailClient", subject, message);
                 }
             }
 
