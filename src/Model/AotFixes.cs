@@ -125,14 +125,14 @@ namespace Assets.Model
         {
             if (collection == null)
                 throw new ArgumentNullException("collection");
-            var i = 0;
+            var count = 0;
             var enumerator = collection.GetEnumerator();
 
             while (enumerator.MoveNext())
             {
-                i++;
+                count++;
             }
-            return i;
+            return count;
         }
 
         /// <summary>
