@@ -73,7 +73,7 @@ namespace Base.Common.Buffers
 
         static char[] CreateChunk()
         {
-            return new char[2048];
+            return new char[TextBuffer.ChunkSize];
         }
     }
 
