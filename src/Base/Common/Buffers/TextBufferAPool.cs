@@ -13,7 +13,7 @@ namespace Base.Common.Buffers
         /// Returns null when the pool is empty, so callers must create their own buffer; the
         /// capacity argument is not used here.
         /// </summary>
-        public static TextBufferA TryTake (int capacity = 2048)
+        public static TextBufferA TryTake (int capacity = TextBufferA.BlockSize)
         {
             lock(_lock)
             {
