@@ -18,13 +18,13 @@ namespace Assets.Serialization.Json2.Contracts
         #region Create
 
         /// <summary>
-        /// The number is in milliseconds, not ticks, despite the variable name. For example, 1000
+        /// The number is in milliseconds, not ticks. For example, 1000
         /// gives 1970-01-01 00:00:01.
         /// </summary>
         public static DateTime CreateDateTime(string value)
         {
-            long ticks = NumberContract.CreateLong(value);
-            return Date1970 + TimeSpan.FromMilliseconds(ticks);
+            long milliseconds = NumberContract.CreateLong(value);
+            return Date1970 + TimeSpan.FromMilliseconds(milliseconds);
         }
 
         public static TimeSpan CreateTimeSpan(string value)
@@ -40,15 +40,15 @@ namespace Assets.Serialization.Json2.Contracts
         {
             // The cast drops fractional milliseconds, so a round trip loses sub-millisecond
             // precision.
-            long ticks = (long)(dateTime - Date1970).TotalMilliseconds;
-            json.Append(ticks.ToString(), 0, 0);
+            long milliseconds = (long)(dateTime - Date1970).TotalMilliseconds;
+            json.Append(milliseconds.ToString(), 0, 0);
         }
 
         public static void WriteStr (StringBuilder json, object dateTimeObj)
         {
             DateTime dateTime = (DateTime)dateTimeObj;
-            long ticks = (long)(dateTime - Date1970).TotalMilliseconds;
-            json.Append(ticks.ToString());
+            long milliseconds = (long)(dateTime - Date1970).TotalMilliseconds;
+            json.Append(milliseconds.ToString());
         }
 
         /// <summary>
