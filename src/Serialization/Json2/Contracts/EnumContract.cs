@@ -6,9 +6,9 @@ namespace Assets.Serialization.Json2.Contracts
 {
     public static class EnumContract
     {
-        public static object CreateEnum(Type pt, String v)
+        public static object CreateEnum(Type type, String value)
         {
-            return Enum.Parse(pt, v);
+            return Enum.Parse(type, value);
         }
 
         /// <summary>
