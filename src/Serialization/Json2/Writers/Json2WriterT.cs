@@ -62,41 +62,41 @@ namespace Assets.Serialization.Json2.Writers
 
         public static Action<TextBuffer, object> GetWriter(Type type)
         {
-            Object o;
+            Object writer;
 
             Utils.SerializationConstraints constraintKey = null;
             // With nothing skipped the writer depends only on the type. Otherwise it depends on
             // the constraint key for that type.
             if (!Utils.ConstrainedSerializationContext.IsAnythingSkipped())
             {
-                if (TypeToWriter.TryGetValue(type, out o))
+                if (TypeToWriter.TryGetValue(type, out writer))
                 {
-                    return (Action<TextBuffer, object>)o;
+                    return (Action<TextBuffer, object>)writer;
                 }
             }
             else
             {
                 constraintKey = Utils.ConstrainedSerializationContext.GetCurrentConstraints(type);
-                if (ConstrainedKeyToWriter.TryGetValue(constraintKey, out o))
+                if (ConstrainedKeyToWriter.TryGetValue(constraintKey, out writer))
                 {
-                    return (Action<TextBuffer, object>)o;
+                    return (Action<TextBuffer, object>)writer;
                 }
             }
 
             // Built without a lock. Concurrent callers may each build one, and TryAdd keeps
             // whichever was stored first.
-            o = MakeWriter(type);
+            writer = MakeWriter(type);
 
             if (constraintKey == null)
             {
-                TypeToWriter.TryAdd(type, o);
+                TypeToWriter.TryAdd(type, writer);
             }
             else
             {
-                ConstrainedKeyToWriter.TryAdd(constraintKey, o);
+                ConstrainedKeyToWriter.TryAdd(constraintKey, writer);
             }
 
-            return (Action<TextBuffer, object>)o;
+            return (Action<TextBuffer, object>)writer;
         }
 
         private static Action<TextBuffer, object> MakeWriter(Type type)
@@ -186,37 +186,37 @@ namespace Assets.Serialization.Json2.Writers
 
         public static Action<TextBuffer, object> GetRawWriter(Type type)
         {
-            Object o;
+            Object writer;
             Utils.SerializationConstraints constraintKey = null;
             if (!Utils.ConstrainedSerializationContext.IsAnythingSkipped())
             {
-                if (TypeToRawWriter.TryGetValue(type, out o))
+                if (TypeToRawWriter.TryGetValue(type, out writer))
                 {
-                    return (Action<TextBuffer, object>) o;
+                    return (Action<TextBuffer, object>) writer;
                 }
             }
             else
             {
                 constraintKey = Utils.ConstrainedSerializationContext.GetCurrentConstraints(type);
-                if (TypeToConstrainedWriter.TryGetValue(constraintKey, out o))
+                if (TypeToConstrainedWriter.TryGetValue(constraintKey, out writer))
                 {
-                    return (Action<TextBuffer, object>)o;
+                    return (Action<TextBuffer, object>)writer;
                 }
             }
 
             // No lock or placeholder here. Every cache miss builds a new writer, and TryAdd keeps
             // whichever was stored first.
-            o = MakeRawWriter(type);
+            writer = MakeRawWriter(type);
 
             if (constraintKey != null)
             {
-                TypeToConstrainedWriter.TryAdd(constraintKey, o);
+                TypeToConstrainedWriter.TryAdd(constraintKey, writer);
             }
             else
             {
-                TypeToRawWriter.TryAdd(type, o);
+                TypeToRawWriter.TryAdd(type, writer);
             }
-            return (Action<TextBuffer, object>)o;
+            return (Action<TextBuffer, object>)writer;
         }
 
         private static Action<TextBuffer, object> MakeRawWriter(Type type)
