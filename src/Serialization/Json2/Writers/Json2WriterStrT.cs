@@ -76,20 +76,20 @@ namespace Assets.Serialization.Json2.Writers
 
         public static Action<StringBuilder, object> GetWriter(Type type)
         {
-            Object o;
+            Object writer;
             var skipped = Utils.ConstrainedSerializationContext.IsAnythingSkipped();
-            if (!skipped && TypeToWriter.TryGetValue(type, out o))
+            if (!skipped && TypeToWriter.TryGetValue(type, out writer))
             {
-                return (Action<StringBuilder, object>)o;
+                return (Action<StringBuilder, object>)writer;
             }
             // Two threads may build at once. TryAdd keeps whichever was stored first, and each
             // caller uses the writer it built.
-            o = MakeWriter(type);
+            writer = MakeWriter(type);
             if (!skipped)
             {
-                TypeToWriter.TryAdd(type, o);
+                TypeToWriter.TryAdd(type, writer);
             }
-            return (Action<StringBuilder, object>)o;
+            return (Action<StringBuilder, object>)writer;
         }
 
         private static Action<StringBuilder, object> MakeWriter(Type type)
@@ -179,23 +179,23 @@ namespace Assets.Serialization.Json2.Writers
 
         public static Action<StringBuilder, object> GetRawWriter(Type type)
         {
-            Object o;
+            Object writer;
             // When any member is skipped in the current context, output depends on the
             // constraints, so the writer is cached per constraint key instead of per type.
             Utils.SerializationConstraints constraintKey = null;
             if (!Utils.ConstrainedSerializationContext.IsAnythingSkipped())
             {
-                if (TypeToRawWriter.TryGetValue(type, out o))
+                if (TypeToRawWriter.TryGetValue(type, out writer))
                 {
-                    return (Action<StringBuilder, object>)o;
+                    return (Action<StringBuilder, object>)writer;
                 }
             }
             else
             {
                 constraintKey = Utils.ConstrainedSerializationContext.GetCurrentConstraints(type);
-                if (TypeToConstrainedWriter.TryGetValue(constraintKey, out o))
+                if (TypeToConstrainedWriter.TryGetValue(constraintKey, out writer))
                 {
-                    return (Action<StringBuilder, object>)o;
+                    return (Action<StringBuilder, object>)writer;
                 }
             }
 
@@ -205,16 +205,16 @@ namespace Assets.Serialization.Json2.Writers
             {
                 if (constraintKey == null)
                 {
-                    if (TypeToRawWriter.TryGetValue(type, out o))
+                    if (TypeToRawWriter.TryGetValue(type, out writer))
                     {
-                        return (Action<StringBuilder, object>)o;
+                        return (Action<StringBuilder, object>)writer;
                     }
                 }
                 else
                 {
-                    if (TypeToConstrainedWriter.TryGetValue(constraintKey, out o))
+                    if (TypeToConstrainedWriter.TryGetValue(constraintKey, out writer))
                     {
-                        return (Action<StringBuilder, object>)o;
+                        return (Action<StringBuilder, object>)writer;
                     }
                 }
 
@@ -225,49 +225,49 @@ namespace Assets.Serialization.Json2.Writers
                         // A hit here can only come from this thread re-entering (Monitor locks are
                         // reentrant) for a type that refers to itself. It receives the
                         // placeholder.
-                        if (TypeToRawWriterImpl.TryGetValue(type, out o))
+                        if (TypeToRawWriterImpl.TryGetValue(type, out writer))
                         {
-                            return (Action<StringBuilder, object>)o;
+                            return (Action<StringBuilder, object>)writer;
                         }
                     }
                     else
                     {
-                        if (TypeToConstrainedWriterImpl.TryGetValue(constraintKey, out o))
+                        if (TypeToConstrainedWriterImpl.TryGetValue(constraintKey, out writer))
                         {
-                            return (Action<StringBuilder, object>)o;
+                            return (Action<StringBuilder, object>)writer;
                         }
                     }
 
-                    Action<StringBuilder, object> w = null;
+                    Action<StringBuilder, object> realWriter = null;
                     // The placeholder looks up the real writer on its first call, after
                     // construction has published it. This lets a type holding a member of its own
                     // type be built without endless recursion.
-                    var temp = new Action<StringBuilder, object>((sb, v) => (w ?? (w = GetRawWriter(type)))(sb, v));
+                    var placeholder = new Action<StringBuilder, object>((sb, v) => (realWriter ?? (realWriter = GetRawWriter(type)))(sb, v));
                     if (constraintKey == null)
                     {
-                        TypeToRawWriterImpl.Add(type, temp);
+                        TypeToRawWriterImpl.Add(type, placeholder);
                     }
                     else
                     {
-                        TypeToConstrainedWriterImpl.Add(constraintKey, temp);
+                        TypeToConstrainedWriterImpl.Add(constraintKey, placeholder);
                     }
 
-                    o = MakeRawWriter(type);
+                    writer = MakeRawWriter(type);
 
                     if (constraintKey == null)
                     {
                         // Replaces the placeholder, then publishes to the lock-free cache, so
                         // readers outside the lock never see the placeholder.
-                        TypeToRawWriterImpl[type] = o;
-                        TypeToRawWriter.TryAdd(type, o);
+                        TypeToRawWriterImpl[type] = writer;
+                        TypeToRawWriter.TryAdd(type, writer);
                     }
                     else
                     {
-                        TypeToConstrainedWriterImpl[constraintKey] = o;
-                        TypeToConstrainedWriter.SetValue(constraintKey, o);
+                        TypeToConstrainedWriterImpl[constraintKey] = writer;
+                        TypeToConstrainedWriter.SetValue(constraintKey, writer);
                     }
 
-                    return (Action<StringBuilder, object>)o;
+                    return (Action<StringBuilder, object>)writer;
                 }
                 catch
                 {
