@@ -53,7 +53,7 @@ namespace Assets.Serialization.Json2.Utils
             return _current != null && _current._constraints.Any(key => key.IsActive(_current._level));
         }
 
-        public static SerializationConstraints GetCurrentConstraints(Type t)
+        public static SerializationConstraints GetCurrentConstraints(Type type)
         {
             AssertInitialized();
 
@@ -70,7 +70,7 @@ namespace Assets.Serialization.Json2.Utils
             var ignoredKeysArray = ignoreKeys.Distinct().ToArray();
             var ignoredTagsArray = ignoreTags.Distinct().ToArray();
 
-            return new SerializationConstraints(t, ignoredKeysArray, ignoredTagsArray);
+            return new SerializationConstraints(type, ignoredKeysArray, ignoredTagsArray);
         }
 
         public static bool IsKeySkipped(string key)
