@@ -199,26 +199,26 @@ namespace Assets.Model.Base.Common.Analytics
             var json = NotificationsNativeHelper.GetAllNotificationsJson();
             if (string.IsNullOrEmpty(json)) return null;
 
-            IEnumerable<NotificationData> jsonObjs = GetNotifications(json);
-            if (jsonObjs == null) return null;
+            IEnumerable<NotificationData> notifications = GetNotifications(json);
+            if (notifications == null) return null;
 
             var result = new List<PushNotificationClientAction>();
-            foreach (NotificationData obj in jsonObjs)
+            foreach (NotificationData notification in notifications)
             {
-                if (obj == null)
+                if (notification == null)
                 {
                     Log.Warn("Error at parsing notification data");
                     continue;
                 }
                 result.Add(new PushNotificationClientAction
                 {
-                    ActionId = (PushNotificationClientActionId) obj.Action,
-                    LocalNotification = obj.isLocal,
-                    PushNotificationTypeId = obj.TypeId,
-                    ReceivingDate = obj.ReceivingDate,
-                    GroupId = obj.GroupId,
-                    DeeplinkTarget = obj.DeeplinkTargetForm,
-                    DeeplinkSource = obj.DeeplinkSource
+                    ActionId = (PushNotificationClientActionId) notification.Action,
+                    LocalNotification = notification.isLocal,
+                    PushNotificationTypeId = notification.TypeId,
+                    ReceivingDate = notification.ReceivingDate,
+                    GroupId = notification.GroupId,
+                    DeeplinkTarget = notification.DeeplinkTargetForm,
+                    DeeplinkSource = notification.DeeplinkSource
                 });
             }
 
@@ -251,7 +251,7 @@ namespace Assets.Model.Base.Common.Analytics
 
         private static IEnumerable<NotificationData> GetNotifications(string json)
         {
-            return JsonMain.FromJsonStr<List<string>>(json, false)?.Select(str => JsonMain.FromJsonStr<NotificationData>(str, false));
+            return JsonMain.FromJsonStr<List<string>>(json, false)?.Select(notificationJson => JsonMain.FromJsonStr<NotificationData>(notificationJson, false));
         }
     }
 }
