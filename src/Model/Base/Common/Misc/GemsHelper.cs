@@ -197,7 +197,7 @@ namespace Assets.Model.Base.Common.Misc
         /// </summary>
         public static List<SceneObject> GetGemIdsForCrafting(int typeId, int level)
         {
-            var num = 0;
+            var countGems = 0;
             var result = new List<SceneObject>();
 
             using (var readUser = AppModel.ReadUser())
@@ -206,7 +206,7 @@ namespace Assets.Model.Base.Common.Misc
                 {
                     // The cap is checked before each match, so at most two gems are returned. If
                     // fewer than two match, only the ones found come back.
-                    if (num >= 2)
+                    if (countGems >= 2)
                     {
                         return result;
                     }
@@ -214,7 +214,7 @@ namespace Assets.Model.Base.Common.Misc
                     if (gem.TypeId == typeId && gem.Level == level)
                     {
                         result.Add(gem);
-                        num++;
+                        countGems++;
                     }
                 }
             }
