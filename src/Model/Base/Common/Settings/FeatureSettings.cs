@@ -164,9 +164,9 @@ namespace Assets.Model.Base.Common.Settings
                 return 1.0;
             }
 
-            var str = parameter.Split(new[] { ':' })[1];
+            var valueText = parameter.Split(new[] { ':' })[1];
             double resultValue;
-            bool parseResult = Double.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out resultValue);
+            bool parseResult = Double.TryParse(valueText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out resultValue);
             return parseResult ? resultValue : 1.0;
         }
 
@@ -178,9 +178,9 @@ namespace Assets.Model.Base.Common.Settings
                 return 5;
             }
 
-            var str = parameter.Split(new[] { ':' })[1];
+            var valueText = parameter.Split(new[] { ':' })[1];
             int resultValue;
-            bool parseResult = Int32.TryParse(str, out resultValue);
+            bool parseResult = Int32.TryParse(valueText, out resultValue);
             return parseResult ? resultValue : 5;
         }
 
@@ -215,13 +215,13 @@ namespace Assets.Model.Base.Common.Settings
 
         private static int? GetAutoPlayBattleReportLevel(SignInResultDto dto)
         {
-            List<string> list = dto.SignInParameters;
-            if (list == null || list.Count == 0)
+            List<string> commands = dto.SignInParameters;
+            if (commands == null || commands.Count == 0)
             {
                 return null;
             }
 
-            string parameter = list.FirstOrDefault(p => p != null && p.Contains("autoplay_battle_report_level"));
+            string parameter = commands.FirstOrDefault(p => p != null && p.Contains("autoplay_battle_report_level"));
             if (parameter == null)
             {
                 return null;
@@ -250,9 +250,9 @@ namespace Assets.Model.Base.Common.Settings
                 return 5;
             }
 
-            var str = parameter.Split(new[] { ':' })[1];
+            var valueText = parameter.Split(new[] { ':' })[1];
             int resultValue;
-            bool parseResult = Int32.TryParse(str, out resultValue);
+            bool parseResult = Int32.TryParse(valueText, out resultValue);
             return parseResult ? resultValue : 5;
         }
 
@@ -264,9 +264,9 @@ namespace Assets.Model.Base.Common.Settings
                 return 0;
             }
 
-            var str = parameter.Split(new[] { ':' })[1];
+            var valueText = parameter.Split(new[] { ':' })[1];
             int resultValue;
-            bool parseResult = Int32.TryParse(str, out resultValue);
+            bool parseResult = Int32.TryParse(valueText, out resultValue);
             return parseResult ? resultValue : 0;
         }
     }
