@@ -50,8 +50,8 @@ namespace Assets.Model.Base.Common.Settings
             }
 
             int index = parameter.IndexOf(':');
-            var str = parameter.Substring(index + 1);
-            return Json.JsonC.FromJsonStr<T>(str);
+            var json = parameter.Substring(index + 1);
+            return Json.JsonC.FromJsonStr<T>(json);
         }
 
         private bool Contains(List<int> platforms, PlatformId platform)
