@@ -27,9 +27,9 @@ namespace Assets.Model.Base.Common.Settings
                 return;
             }
 
-            var str = parameter.Split(new[] { ':' });
+            var args = parameter.Split(new[] { ':' });
             double value;
-            if (str.Length > 1 && Double.TryParse(str[1], out value))
+            if (args.Length > 1 && Double.TryParse(args[1], out value))
             {
                 this.StorageTime = TimeSpan.FromSeconds(value);
             }
@@ -43,9 +43,9 @@ namespace Assets.Model.Base.Common.Settings
                 return;
             }
 
-            var str = parameter.Split(new[] { ':' });
+            var args = parameter.Split(new[] { ':' });
             int value;
-            if (str.Length > 1 && Int32.TryParse(str[1], out value))
+            if (args.Length > 1 && Int32.TryParse(args[1], out value))
             {
                 this.PurchaseStorageSlotCount = value;
             }
@@ -59,9 +59,9 @@ namespace Assets.Model.Base.Common.Settings
                 return;
             }
 
-            var str = parameter.Split(new[] { ':' });
+            var args = parameter.Split(new[] { ':' });
             int value;
-            if (str.Length > 1 && Int32.TryParse(str[1], out value))
+            if (args.Length > 1 && Int32.TryParse(args[1], out value))
             {
                 this.FirstPowderSec = value;
             }
