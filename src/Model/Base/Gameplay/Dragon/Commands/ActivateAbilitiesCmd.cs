@@ -75,14 +75,14 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
         {
             this._prevActivationCount = user.Dragon.TodayActivationCount;
             this._prevFinishTime = user.Dragon.ActivationFinishTime;
-            TimeSpan timeSpan = TimeSpan.FromHours((double)AppModel.Settings.Features.Dragon.AbilityExpirationTimeInHours);
+            TimeSpan expirationTime = TimeSpan.FromHours(AppModel.Settings.Features.Dragon.AbilityExpirationTimeInHours);
             DateTime? activationFinishTime = user.Dragon.ActivationFinishTime;
             if (activationFinishTime.HasValue)
             {
                 // The start is derived from the finish time: a finish of 10:00 today with 24 hours
                 // expiration means it started 10:00 yesterday, before midnight, so the daily
                 // counter resets.
-                DateTime activationStartTime = activationFinishTime.Value - timeSpan;
+                DateTime activationStartTime = activationFinishTime.Value - expirationTime;
                 if (activationStartTime < user.Normalization.Time.Date)
                 {
                     user.Dragon.TodayActivationCount = 0;
@@ -94,22 +94,22 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
             {
                 throw new ClientLogicException(ErrorCode.DragonActication_ActivationPerDayLimitReached, string.Format("User can not activate ability more than {0} times per day", AppModel.Settings.Features.Dragon.MaxActivationPerDay));
             }
-            DateTime value2 = user.Normalization.Time + timeSpan;
-            user.Dragon.ActivationFinishTime = new DateTime?(value2);
+            DateTime finishTime = user.Normalization.Time + expirationTime;
+            user.Dragon.ActivationFinishTime = new DateTime?(finishTime);
             user.Dragon.TodayActivationCount++;
             user.Dragon.SubstractResources(this._price);
             this._addedTroops = new Troops();
             this._addedResources = new Resources();
-            foreach (Ability ability2 in user.Dragon.Abilities)
+            foreach (Ability ability in user.Dragon.Abilities)
             {
-                if (user.Dragon.SelectedAbilitiesLevelById.ContainsKey(ability2.TypeId))
+                if (user.Dragon.SelectedAbilitiesLevelById.ContainsKey(ability.TypeId))
                 {
                     // Records the level each selected ability was activated at.
-                    user.Dragon.SelectedAbilitiesLevelById[ability2.TypeId] = ability2.ConstructionInfo.Level;
-                    AbilityType abilityType = ability2.AbilityType;
+                    user.Dragon.SelectedAbilitiesLevelById[ability.TypeId] = ability.ConstructionInfo.Level;
+                    AbilityType abilityType = ability.AbilityType;
                     // Levels are 1-based while LevelInfos is 0-based, so a level 0 ability here
                     // would fail.
-                    AbilityTypeLevelInfo abilityTypeLevelInfo = abilityType.LevelInfos[ability2.ConstructionInfo.Level - 1];
+                    AbilityTypeLevelInfo abilityTypeLevelInfo = abilityType.LevelInfos[ability.ConstructionInfo.Level - 1];
                     AbilityBonus abilityBonusLevelInfo = abilityTypeLevelInfo.Bonus;
                     ActivateAbilitiesCmd.Bonuses instantBonuses = ActivateAbilitiesCmd.GetInstantBonuses(abilityType.EffectTypeId, abilityBonusLevelInfo);
                     if (instantBonuses.Resources != null)
@@ -124,9 +124,9 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
             }
             AddInstantBonueses(user, this._addedResources, this._addedTroops);
             // Rescheduling happens only when the expiry time actually changed.
-            if (this._prevFinishTime == null || (this._prevFinishTime != null && this._prevFinishTime.GetValueOrDefault() != value2))
+            if (this._prevFinishTime == null || (this._prevFinishTime != null && this._prevFinishTime.GetValueOrDefault() != finishTime))
             {
-                AppModel.LocalNotifications.ScheduleDragonExpired(value2);
+                AppModel.LocalNotifications.ScheduleDragonExpired(finishTime);
             }
             user.Dragon.OnChanged.Enqueue();
         }
@@ -143,9 +143,9 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
             {
                 while (enumerator.MoveNext())
                 {
-                    EffectItem current = enumerator.Current;
-                    user.Effect.AddOrMergeEffect(current);
-                    ScheduleEffectExpirationNotification(current);
+                    EffectItem effect = enumerator.Current;
+                    user.Effect.AddOrMergeEffect(effect);
+                    ScheduleEffectExpirationNotification(effect);
                 }
             }
             AppModel.UserNotes.Update(user.Id, user.Effect.EffectItems);
@@ -263,8 +263,8 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
             {
                 while (enumerator.MoveNext())
                 {
-                    KeyValuePair<int, long> current = enumerator.Current;
-                    troops.AddTroops(current.Key, current.Value);
+                    KeyValuePair<int, long> troopCount = enumerator.Current;
+                    troops.AddTroops(troopCount.Key, troopCount.Value);
                 }
             }
             return troops;
