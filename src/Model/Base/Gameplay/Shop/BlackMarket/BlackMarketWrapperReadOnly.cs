@@ -190,7 +190,7 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket
             {
                 return 0;
             }
-            int num = 0;
+            int activeCount = 0;
             foreach (KeyValuePair<int, BmiBox> item in BoughtItems)
             {
                 int key = item.Key;
@@ -201,9 +201,9 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket
                 }
                 // Only items still active at GameData.NormalizationTime are added, so expired
                 // boxes add zero even when the selector matches.
-                num += value.GetAciveCount(GameData.NormalizationTime);
+                activeCount += value.GetAciveCount(GameData.NormalizationTime);
             }
-            return num;
+            return activeCount;
         }
 
         public int GetAllItemsCount()
@@ -212,13 +212,13 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket
             {
                 return 0;
             }
-            int num = 0;
+            int activeCount = 0;
             foreach (KeyValuePair<int, BmiBox> boughtItem in BoughtItems)
             {
                 BmiBox value = boughtItem.Value;
-                num += value.GetAciveCount(GameData.NormalizationTime);
+                activeCount += value.GetAciveCount(GameData.NormalizationTime);
             }
-            return num;
+            return activeCount;
         }
 
         public BmiBox GetBmiBox(int typeId)
