@@ -503,13 +503,13 @@ namespace Assets.Model.Base.Gameplay.Units
             List<SupportItem> supportItems = GetStrategySupportItems(strategyType);
             foreach (var item in supportItems)
             {
-                foreach (var keyValuePair in existingSupportGroup)
+                foreach (var supportTroop in existingSupportGroup)
                 {
-                    if ((int)item.TroopsTypeId == keyValuePair.Key)
+                    if ((int)item.TroopsTypeId == supportTroop.Key)
                     {
                         // Each matching type adds its per-unit bonus times the count placed in the
                         // group.
-                        currentBonus += item.Bonus * keyValuePair.Value;
+                        currentBonus += item.Bonus * supportTroop.Value;
                     }
                 }
             }
