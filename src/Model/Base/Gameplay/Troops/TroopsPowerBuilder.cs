@@ -208,7 +208,7 @@ namespace Assets.Model.Base.Gameplay.Troops
         private static TroopsStatsByGroupDictionary NewPowerStatsByGroups()
         {
             return new TroopsStatsByGroupDictionary
-                       { { (TroopsGroupId)0, new TroopsStats() }, { (TroopsGroupId)4, new TroopsStats() }, { (TroopsGroupId)2, new TroopsStats() }, { (TroopsGroupId)6, new TroopsStats() } };
+                       { { TroopsGroupId.Infantry, new TroopsStats() }, { TroopsGroupId.Armoured, new TroopsStats() }, { TroopsGroupId.Artillery, new TroopsStats() }, { TroopsGroupId.Aerospace, new TroopsStats() } };
         }
 
         #endregion
