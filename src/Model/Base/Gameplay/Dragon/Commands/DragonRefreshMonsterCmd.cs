@@ -51,16 +51,16 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
                 DateTime? hitsRefreshTime = user.Dragon.HitsRefreshTime;
                 if (!hitsRefreshTime.HasValue)
                 {
-                    TimeSpan refreshTimeX = TimeSpan.FromHours((double)AppModel.Settings.Features.Dragon.HitsRefreshTimeInHours);
+                    TimeSpan refreshDuration = TimeSpan.FromHours(AppModel.Settings.Features.Dragon.HitsRefreshTimeInHours);
                     double powerEffect = user.Effect.GetPowerEffect(EffectTypeId.DragonHitRefreshTime);
-                    long ticks = ConstructionData.GetConstructionTicks3(refreshTimeX, powerEffect);
+                    long ticks = ConstructionData.GetConstructionTicks3(refreshDuration, powerEffect);
                     user.Dragon.HitsRefreshTime = new DateTime?(AppModel.ServerTime.UtcNow.AddTicks(ticks));
                 }
             }
-            DateTime? hitsRefreshTime2 = user.Dragon.HitsRefreshTime;
+            DateTime? scheduledRefreshTime = user.Dragon.HitsRefreshTime;
             // When the refill time has already passed at normalization time, hits are restored at
             // once.
-            if (user.Dragon.HitsCount <= 0 && hitsRefreshTime2.HasValue && hitsRefreshTime2.Value <= user.Normalization.Time)
+            if (user.Dragon.HitsCount <= 0 && scheduledRefreshTime.HasValue && scheduledRefreshTime.Value <= user.Normalization.Time)
             {
                 user.Dragon.HitsCount = AppModel.Settings.Features.Dragon.MaxHits;
                 user.Dragon.HitsRefreshTime = default(DateTime?);
@@ -118,7 +118,7 @@ namespace Assets.Model.Base.Gameplay.Dragon.Commands
         {
             double powerEffect = user.Effect.GetPowerEffect(EffectTypeId.DragonPoints);
             // The effect is a percentage: a base of 1000 with an effect of 20 gives 1200.
-            return (double)AppModel.Settings.Features.Dragon.MonsterMaxHealth * (1.0 + powerEffect / 100.0);
+            return AppModel.Settings.Features.Dragon.MonsterMaxHealth * (1.0 + powerEffect / 100.0);
         }
 
         public class Output
