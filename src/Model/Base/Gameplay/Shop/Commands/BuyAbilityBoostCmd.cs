@@ -86,7 +86,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
             {
                 // Example: finish at 12:10, boost of 600 seconds gives 12:00; if now is 12:00 or
                 // later the ability finishes at once.
-                var newFinishTime = _prevFinishTime.AddSeconds(-(double)Item.BoostData.TimeSeconds);
+                var newFinishTime = _prevFinishTime.AddSeconds(-Item.BoostData.TimeSeconds);
                 if (newFinishTime <= user.Normalization.Time)
                 {
                     ability.ConstructionInfo.ConstructionFinishTime = user.Normalization.Time;
@@ -96,7 +96,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
                 {
                     ability.ConstructionInfo.ConstructionFinishTime = newFinishTime;
                     // Start moves back by the same amount so the total duration stays unchanged.
-                    ability.ConstructionInfo.ConstructionStartTime = _prevStartTime.AddSeconds(-(double)Item.BoostData.TimeSeconds);
+                    ability.ConstructionInfo.ConstructionStartTime = _prevStartTime.AddSeconds(-Item.BoostData.TimeSeconds);
                     ScheduleLocalNotification(ability);
                 }
 
