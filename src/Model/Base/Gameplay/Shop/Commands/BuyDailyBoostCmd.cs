@@ -70,7 +70,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
 
             if (input.BlackMarketItemId != null)
             {
-                var timeToCompensate = -(double)Item.BoostData.TimeSeconds;
+                var timeToCompensate = -Item.BoostData.TimeSeconds;
                 var newFinishTime = state.TimeDeadline.Value.AddSeconds(timeToCompensate);
                 var newStartTime = state.TimeStarted.Value.AddSeconds(timeToCompensate);
                 // Example: deadline 18:00 with a 3600 second item becomes 17:00; only a deadline
