@@ -88,7 +88,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
             
                 // Example: finish at 10:30 with a 1800 second item gives 10:00; at or before now
                 // the item finishes at once.
-                var newTime = oldTime.AddSeconds(-(double)blackMarketType.BoostData.TimeSeconds);
+                var newTime = oldTime.AddSeconds(-blackMarketType.BoostData.TimeSeconds);
                 if (newTime <= user.Normalization.Time)
                 {
                     item.ConstructionInfo.ConstructionFinishTime = user.Normalization.Time;
@@ -98,7 +98,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
                 {
                     item.ConstructionInfo.ConstructionFinishTime = newTime;
                     // Start moves back by the same amount, keeping the duration unchanged.
-                    item.ConstructionInfo.ConstructionStartTime = item.ConstructionInfo.ConstructionStartTime.Value.AddSeconds(-(double)blackMarketType.BoostData.TimeSeconds); ;
+                    item.ConstructionInfo.ConstructionStartTime = item.ConstructionInfo.ConstructionStartTime.Value.AddSeconds(-blackMarketType.BoostData.TimeSeconds); ;
                     ScheduleLocalNotification(item);
                 }
             }
