@@ -71,7 +71,7 @@ namespace Assets.Model.Base.Gameplay.Users
         {
             _constructionData = user.GameData.ConstructionData.MustBeUpdatable();
             _technologyCenter = user.GameData.TechnologyCenter.MustBeUpdatable();
-            _accountData = (UserAccount) user.GameData.Account.MustBeUpdatable();
+            _accountData = user.GameData.Account.MustBeUpdatable();
             _invitationData = user.GameData.InvitationData.MustBeUpdatable();
             _user = wrapper;
             UpdateOnFullUserRefresh();
