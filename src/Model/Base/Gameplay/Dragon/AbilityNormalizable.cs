@@ -46,15 +46,15 @@ namespace Assets.Model.Base.Gameplay.Dragon
         private Ability GetNextFinishedAbility(UserEditContext user, ref DateTime time)
         {
             Ability ability = null;
-            foreach (Ability ability1 in user.Dragon.Abilities)
+            foreach (Ability candidate in user.Dragon.Abilities)
             {
-                DateTime? finishTime = ability1.ConstructionInfo.ConstructionFinishTime;
+                DateTime? finishTime = candidate.ConstructionInfo.ConstructionFinishTime;
                 // Abilities with no finish time are never picked. Because time shrinks on each
                 // match, a later ability must finish no later than the current pick to replace it;
                 // with equal times the last one in the list wins.
                 if ((finishTime.HasValue ? new bool?(finishTime.Value <= time) : new bool?()).GetValueOrDefault())
                 {
-                    ability = ability1;
+                    ability = candidate;
                     time = finishTime.Value;
                 }
             }
