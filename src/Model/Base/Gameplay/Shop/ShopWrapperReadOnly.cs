@@ -86,10 +86,10 @@ namespace Assets.Model.Base.Gameplay.Shop {
                 if (withOffers) {
                     // While the construction data offers the discount, these types cost a flat 5
                     // gold. Type 122 gets it only while the sector has none of that building yet.
-                    if (sot.Id == 506 && ConstructionData.BuildRobotWithDiscount) {
+                    if (sot.Id == BuildingTypeId.RobotCenter && ConstructionData.BuildRobotWithDiscount) {
                         return Resources.FromGoldMoney(5);
                     }
-                    if (sot.Id == 122 &&
+                    if (sot.Id == BuildingTypeId.SiderisLab &&
                         !User.Sector.HasAnyBuilding(sot.Id)) {
                         return Resources.FromGoldMoney(5);
                     }
@@ -104,7 +104,7 @@ namespace Assets.Model.Base.Gameplay.Shop {
             Resources res = info.Price.Clone();
             // Types 108 and 109 get the configured coefficient once there is a second copy, or the
             // single one is at max level.
-            if (sot.Id == 108 || sot.Id == 109) {
+            if (sot.Id == BuildingTypeId.Warehouse || sot.Id == BuildingTypeId.Bank) {
                 List<SceneObject> bankOrWarehouseList = User.Sector.GetBuildingsByType(sot.Id).ToList();
                 // The price for a further building is scaled only when an existing one can no
                 // longer be upgraded or there are already two.
