@@ -613,7 +613,7 @@ namespace Assets.Model.Base.Gameplay.Units
         {
             var buildings = User.Sector.Buildings;
             // Looks up the first building of type 152. Without one, there is no free resurrection.
-            var building = buildings.FirstOrDefault(b => b.TypeId == 152);
+            var building = buildings.FirstOrDefault(b => b.TypeId == BuildingTypeId.BuildingIdHospital);
             if (building == null)
             {
                 return 0;
@@ -630,7 +630,7 @@ namespace Assets.Model.Base.Gameplay.Units
         public double GetFreeRessurectionPercentDefense()
         {
             var buildings = User.Sector.Buildings;
-            var building = buildings.FirstOrDefault(b => b.TypeId == 152);
+            var building = buildings.FirstOrDefault(b => b.TypeId == BuildingTypeId.BuildingIdHospital);
             if (building == null)
             {
                 return 0;
@@ -646,7 +646,7 @@ namespace Assets.Model.Base.Gameplay.Units
         public double GetFreeRessurectionPercent(bool forAttack = true)
         {
             var buildings = User.Sector.Buildings;
-            var building = buildings.FirstOrDefault(b => b.TypeId == 152);
+            var building = buildings.FirstOrDefault(b => b.TypeId == BuildingTypeId.BuildingIdHospital);
             if (building == null)
             {
                 return 0;
