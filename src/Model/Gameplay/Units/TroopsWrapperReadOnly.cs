@@ -241,13 +241,13 @@ namespace Assets.Model.Gameplay.Units
                 return false;
             }
             double neededMoney = 0.0;
-            foreach (var keyValuePair in buyObjects)
+            foreach (var selectedObject in buyObjects)
             {
-                int num = keyValuePair.Key;
-                long num2 = keyValuePair.Value;
-                SceneObjectType objectType = Assets.Model.Gameplay.Static.StaticData.GetObjectType(num);
-                double num3 = -1.0 * objectType.TroopsInfo.GetLevelInfo(1).Resources.Money;
-                neededMoney += num3 * num2;
+                int typeId = selectedObject.Key;
+                long count = selectedObject.Value;
+                SceneObjectType objectType = Assets.Model.Gameplay.Static.StaticData.GetObjectType(typeId);
+                double consumption = -1.0 * objectType.TroopsInfo.GetLevelInfo(1).Resources.Money;
+                neededMoney += consumption * count;
             }
             // The comparison is strict, so a remaining income of exactly 10 fails.
             return money - neededMoney > 10.0;
@@ -262,13 +262,13 @@ namespace Assets.Model.Gameplay.Units
             var user = UserReadContext.Current;
             double money = user.Resources.ResourcesPerHour.Money;
             double neededMoney = 0.0;
-            foreach (var keyValuePair in buyObjects)
+            foreach (var selectedObject in buyObjects)
             {
-                int num = keyValuePair.Key;
-                int num2 = keyValuePair.Value;
-                SceneObjectType objectType = Assets.Model.Gameplay.Static.StaticData.GetObjectType(num);
-                double num3 = -1.0 * objectType.TroopsInfo.GetLevelInfo(1).Resources.Money;
-                neededMoney += num3 * num2;
+                int typeId = selectedObject.Key;
+                int count = selectedObject.Value;
+                SceneObjectType objectType = Assets.Model.Gameplay.Static.StaticData.GetObjectType(typeId);
+                double consumption = -1.0 * objectType.TroopsInfo.GetLevelInfo(1).Resources.Money;
+                neededMoney += consumption * count;
             }
 
             double total = 0.0;
@@ -477,19 +477,19 @@ namespace Assets.Model.Gameplay.Units
         public double GetResourceCapacity(Troops.Troops troops)
         {
             double totalResourcesCapacity = 0;
-            foreach (var keyValuePair in troops.CountByType)
+            foreach (var typeCount in troops.CountByType)
             {
-                SceneObjectType objectType = Assets.Model.Gameplay.Static.StaticData.GetObjectType(keyValuePair.Key);
-                long num2 = keyValuePair.Value;
+                SceneObjectType objectType = Assets.Model.Gameplay.Static.StaticData.GetObjectType(typeCount.Key);
+                long count = typeCount.Value;
                 // Types with no troop info or no levels add no capacity and only log a warning, so
                 // an unknown type never throws here.
                 if (!(objectType.TroopsInfo == null) && objectType.TroopsInfo.LevelInfos != null &&
                     objectType.TroopsInfo.LevelInfos.Length != 0)
                 {
-                    totalResourcesCapacity += objectType.TroopsInfo.GetLevelInfo(1).ResourcesCapacity*num2;
+                    totalResourcesCapacity += objectType.TroopsInfo.GetLevelInfo(1).ResourcesCapacity*count;
                     continue;
                 }
-                Log.WarnFormat("Troop type (id = {0}) has wrong parameters!", keyValuePair.Key);
+                Log.WarnFormat("Troop type (id = {0}) has wrong parameters!", typeCount.Key);
             }
 
             // The VIP capacity bonus is a percentage of the summed base capacity: base 1000 with
@@ -887,13 +887,13 @@ namespace Assets.Model.Gameplay.Units
             List<SupportItem> supportItems = GetStrategySupportItems(strategyType);
             foreach (var item in supportItems)
             {
-                foreach (var keyValuePair in existingSupportGroup)
+                foreach (var typeCount in existingSupportGroup)
                 {
-                    if ((int)item.TroopsTypeId == keyValuePair.Key)
+                    if ((int)item.TroopsTypeId == typeCount.Key)
                     {
                         // Each matching type adds its per-unit bonus times the count placed in the
                         // group.
-                        currentBonus += item.Bonus * keyValuePair.Value;
+                        currentBonus += item.Bonus * typeCount.Value;
                     }
                 }
             }
