@@ -130,10 +130,10 @@ namespace Assets.Model.Common.Errors.Handlers
 				return false;
 			}
 
-			var obj = exc.InnerException;
+			var innerException = exc.InnerException;
 			var errorCodeProp = type.GetProperty( "ErrorCode" );
 			var getMethod = errorCodeProp.GetGetMethod();
-			code = (int)getMethod.Invoke( obj, new object[0] );
+			code = (int)getMethod.Invoke( innerException, new object[0] );
 
 			return true;
 		}
