@@ -173,23 +173,23 @@ namespace Assets.Model.Common.Misc
 
         public static string GetTitleText(PvpQuestState state, QuestStateId stateId, long collectedPoints)
         {
-            string str;
+            string titleText;
             switch (state)
             {
                 case PvpQuestState.InProgress:
-                    str = (stateId == QuestStateId.New) ? Localizer.Instance.Localize("forms-GlobalMission-TimerText-NewPvpQuest") : Localizer.Instance.Localize("forms-GlobalMission-TimerText-EndedAfter");
+                    titleText = (stateId == QuestStateId.New) ? Localizer.Instance.Localize("forms-GlobalMission-TimerText-NewPvpQuest") : Localizer.Instance.Localize("forms-GlobalMission-TimerText-EndedAfter");
                     break;
                 case PvpQuestState.Won:
-                    str = Localizer.Instance.Localize("forms-GlobalMission-missionCompletedTitle");
+                    titleText = Localizer.Instance.Localize("forms-GlobalMission-missionCompletedTitle");
                     break;
                 case PvpQuestState.Lost:
-                    str = Localizer.Instance.Localize("forms-GlobalMission-missionFailedTitle");
+                    titleText = Localizer.Instance.Localize("forms-GlobalMission-missionFailedTitle");
                     break;
                 default:
-                    str = string.Empty;
+                    titleText = string.Empty;
                     break;
             }
-            return str;
+            return titleText;
         }
 
         /// <summary>
