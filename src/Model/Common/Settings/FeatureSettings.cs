@@ -236,9 +236,9 @@ namespace Assets.Model.Common.Settings
                 return 5;
             }
 
-            var str = parameter.Split(new[] { ':' })[1];
+            var valueText = parameter.Split(new[] { ':' })[1];
             int resultValue;
-            bool parseResult = Int32.TryParse(str, out resultValue);
+            bool parseResult = Int32.TryParse(valueText, out resultValue);
             return parseResult ? resultValue : 5;
         }
 
