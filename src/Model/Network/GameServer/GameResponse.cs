@@ -39,11 +39,11 @@ namespace Assets.Model.Network.GameServer
                 // Logs at most 64 characters of the body, e.g. a 200-character reply becomes 64
                 // chars + "...".
                 var json = Json != null ? (Json.Length < 64 ? Json : Json.Substring(0, 64) + "...") : null;
-                string str = string.Format("Failed to parse Response JSON to {0}: {1}", typeof (T).FullName, json);
-                Log.Warn(str, e);
-                string str2 = string.Format("Failed to parse Response JSON to {0}", typeof (T).FullName);
+                string logMessage = string.Format("Failed to parse Response JSON to {0}: {1}", typeof (T).FullName, json);
+                Log.Warn(logMessage, e);
+                string message = string.Format("Failed to parse Response JSON to {0}", typeof (T).FullName);
                 // Rethrown without the body text so the fault message stays short.
-                throw new Exception(str2, e);
+                throw new Exception(message, e);
             }
         }
     }
