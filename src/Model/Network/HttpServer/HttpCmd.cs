@@ -221,7 +221,7 @@ namespace Assets.Model.Network.HttpServer
             }
         }
 
-        private void BeginGetRequestStream(object obj)
+        private void BeginGetRequestStream(object workItemState)
         {
             try
             {
@@ -259,7 +259,7 @@ namespace Assets.Model.Network.HttpServer
 
                 // One-shot timer: after Timeout ms (30000 by default) it logs and calls Abort,
                 // which ends the pending call with an exception routed to HandleException.
-                _timer = new Timer(obj1 =>
+                _timer = new Timer(timerState =>
                 {
                     var r = Request;
                     var sw = _stopwatch;
@@ -433,14 +433,14 @@ namespace Assets.Model.Network.HttpServer
                 return;
             }
 
-            var str = string.Format("{0}: ERROR, {1} - {2}\n{3}ms",
+            var message = string.Format("{0}: ERROR, {1} - {2}\n{3}ms",
                     Request.Tag,
                     Request.HttpMethod,
                     e.Message,
                     _stopwatch.ElapsedMilliseconds);
 
-            if (IsWarnException(e)) Log.Warn(str, e);
-            else Log.Error(str, e);
+            if (IsWarnException(e)) Log.Warn(message, e);
+            else Log.Error(message, e);
         }
 
         /// <summary>
