@@ -14,10 +14,10 @@ namespace Assets.Model.Common.Misc
                 return num.ToString(CultureInfo.InvariantCulture);
 
             // 12345 becomes "12.345K"; no rounding is applied.
-            double o = num/Thousands;
+            double thousands = num/Thousands;
             // Formatted with the current culture, unlike the invariant branch above, so the
             // decimal separator can differ.
-            return string.Format("{0}K", o);
+            return string.Format("{0}K", thousands);
         }
 
         public static string FormatNumber(int num)
