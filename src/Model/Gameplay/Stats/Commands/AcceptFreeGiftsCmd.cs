@@ -146,8 +146,8 @@ namespace Assets.Model.Gameplay.Stats.Commands
             foreach (var id in fullRequestIds)
             {
                 if (id.IndexOf("_", System.StringComparison.Ordinal) <= -1) continue;
-                var id2 = id.Split('_')[0];
-                requestIds.Add(id2);
+                var requestId = id.Split('_')[0];
+                requestIds.Add(requestId);
             }
             return requestIds;
         }
