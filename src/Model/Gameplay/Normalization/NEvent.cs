@@ -137,7 +137,7 @@ namespace Assets.Model.Gameplay.Normalization
         private static List<SceneObjectType> GetTroopsTypes(UserReadContext user)
         {
             // Cначала разбираем самых дешевых
-            var list = user.Troops.Get().CountByType.Keys.Where(sotId => sotId != 33).Select(StaticData.GetObjectType).
+            var list = user.Troops.Get().CountByType.Keys.Where(sotId => sotId != (int)TroopsTypeId.CyborgUnit1).Select(StaticData.GetObjectType).
                 OrderBy(sot => sot.TroopsInfo.DiePriority).ToList();
             return list;
         }
