@@ -18,8 +18,8 @@ namespace Assets.Model.Gameplay.Shop.Commands
         {
             // The object is created once, when the command is built, so PreEdit and Undo place and
             // remove the same instance.
-            SceneObject obj = SceneObjectFactory.MakeBuyingBuilding(type, slotId);
-            Init("Buy", new Input { SceneObject = obj });
+            SceneObject sceneObject = SceneObjectFactory.MakeBuyingBuilding(type, slotId);
+            Init("Buy", new Input { SceneObject = sceneObject });
         }
 
         protected override void PreEdit(UserEditContext user, Input input)
