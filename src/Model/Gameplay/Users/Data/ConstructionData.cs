@@ -587,7 +587,7 @@ namespace Assets.Model.Gameplay.Users.Data {
             // For these two type ids, the static coefficient multiplies the time once more than
             // one such building is counted. The coefficient is truncated to long first, so a value
             // like 1.5 acts as 1.
-            if (((c.Type.Id == 109) || (c.Type.Id == 108))) {
+            if (((c.Type.Id == Assets.Model.Gameplay.Common.SceneObjectTypes.BuildingTypeId.BuildingIdBank) || (c.Type.Id == Assets.Model.Gameplay.Common.SceneObjectTypes.BuildingTypeId.BuildingIdWarehouse))) {
                 if (buildingsCount > 1) {
                     seconds *= ((long)Assets.Model.Gameplay.Static.StaticData.Current.BankAndWarehousePriceAndTimeCoef);
                 }
