@@ -11,9 +11,9 @@ namespace Assets.Model.Common.Misc
         private static readonly int[] ResourceClickersBuildingsLevels = new[] {2, 3, 5, 7, 10};
         private static readonly int[] ResourceBuildingsLevels = new[] {1, 3, 5, 7, 10};
 
-        private static readonly int[] ResourceBuildings = new[] {108, 109};
-        private static readonly int[] ResourceClickerBuildings = new[] {102, 106, 104};
-        private static readonly int[] DefenseBuildings = new[] {122, 123, 202};
+        private static readonly int[] ResourceBuildings = new[] {BuildingTypeId.BuildingIdWarehouse, BuildingTypeId.BuildingIdBank};
+        private static readonly int[] ResourceClickerBuildings = new[] {BuildingTypeId.BuildingIdUraniumMine, BuildingTypeId.BuildingIdHousingEstate, BuildingTypeId.BuildingIdTitaniumShaft};
+        private static readonly int[] DefenseBuildings = new[] {BuildingTypeId.BuildingIdGunTurrets, BuildingTypeId.BuildingIdMissileTurrets, BuildingTypeId.BuildingIdWallLevel1Gate};
 
         public static string GetFormatedBuildingString(SceneObjectType type)
         {
