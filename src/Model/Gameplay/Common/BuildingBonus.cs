@@ -38,7 +38,7 @@ namespace Assets.Model.Gameplay.Common
             var miningAcceleration = lInfo.MiningAcceleration;
             // Type 107 always takes this branch, even when its percent is zero, so it shows "- 0%"
             // rather than falling through to a later check.
-            if (Math.Abs(lInfo.ConsumptionBonusPercent) > double.Epsilon || type.Id == 107)
+            if (Math.Abs(lInfo.ConsumptionBonusPercent) > double.Epsilon || type.Id == BuildingTypeId.BuildingIdFinancialCorporation)
             {
                 return new BuildingBonus
                     {
@@ -49,7 +49,7 @@ namespace Assets.Model.Gameplay.Common
             }
 
             // ReSharper disable once PossibleInvalidOperationException
-            if (lInfo.BuildingAcceleration.HasValue || type.Id == 100)
+            if (lInfo.BuildingAcceleration.HasValue || type.Id == BuildingTypeId.BuildingIdSenate)
             {
                 // Type 100 lands here even without a value, and the null then formats as an empty
                 // number, giving "-%" or "+%".
@@ -154,7 +154,7 @@ namespace Assets.Model.Gameplay.Common
             }
 
             // ReSharper disable once PossibleInvalidOperationException
-            if (lInfo.MineRadarRadius.HasValue || type.Id == 138)
+            if (lInfo.MineRadarRadius.HasValue || type.Id == BuildingTypeId.BuildingIdIndustrialRadar)
             {
                 // Type 138 is forced into this branch even when the radius is null.
                 return new BuildingBonus
@@ -168,7 +168,7 @@ namespace Assets.Model.Gameplay.Common
 
             // Below the top level each level adds 20%, so level 3 shows "+40%". The top level
             // shows "+1 mine" instead.
-            if (type.Id == 137) // mine
+            if (type.Id == BuildingTypeId.BuildingIdIndustrialSyndicate) // mine
             {
                 if (type.BuildingInfo.LevelInfos.Length != level)
                 {
@@ -188,7 +188,7 @@ namespace Assets.Model.Gameplay.Common
             }
 
             // bunker
-            if (type.Id == 150)
+            if (type.Id == BuildingTypeId.BuildingIdBunker)
             {
                 // Protected resources are shown as they stand; a null value is passed on to the
                 // caller unchecked.
