@@ -7,6 +7,7 @@ namespace Assets.Model.Common.Misc
     using Assets.Model.Gameplay;
     using Assets.Model.Gameplay.Common;
     using Assets.Model.Gameplay.Common.SceneObjects;
+    using Assets.Model.Gameplay.Common.SceneObjectTypes;
     using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
     using Assets.Model.Gameplay.Locations;
     using Assets.ViewModel.Common.Contextes.Core;
@@ -140,7 +141,7 @@ namespace Assets.Model.Common.Misc
                 RelatedObjItemContext itemContext = new RelatedObjItemContext();
                 // For type 110 every item but the last gets the flag as true; for any other type
                 // it is always false.
-                itemContext.Set(item, (i != (requiredObjects.Count - 1)) && (sot == 110L));
+                itemContext.Set(item, (i != (requiredObjects.Count - 1)) && (sot == BuildingTypeId.BuildingIdCommandCenter));
                 return itemContext;
             }).ToList<RelatedObjItemContext>();
         }
@@ -184,16 +185,16 @@ namespace Assets.Model.Common.Misc
         {
             // Types 150 and 850 have their own text even when they are not resource clickers;
             // every other non-clicker gets an empty string.
-            if ((sceneObject.TypeId != 150L) && (!IsResourceClicker(sceneObject) && (sceneObject.TypeId != 850L)))
+            if ((sceneObject.TypeId != BuildingTypeId.BuildingIdBunker) && (!IsResourceClicker(sceneObject) && (sceneObject.TypeId != BuildingTypeId.BuildingIdLogisticsCenter)))
             {
                 return string.Empty;
             }
             switch (sceneObject.TypeId)
             {
-                case 150:
+                case BuildingTypeId.BuildingIdBunker:
                     return Localizer.Instance.Localize("forms-buildingInfo-bunkerRecommendation");
 
-                case 850:
+                case BuildingTypeId.BuildingIdLogisticsCenter:
                     return Localizer.Instance.Localize("forms-buildingInfo-logisticCenterExtraText");
 
                 default:
