@@ -148,7 +148,7 @@ namespace Assets.Model.Gameplay.SectorScene
 
         public int GetRadarLevel()
         {
-            var radar = GetBuildingsByType(138).FirstOrDefault();
+            var radar = GetBuildingsByType(BuildingTypeId.BuildingIdIndustrialRadar).FirstOrDefault();
             return radar == null ? 0 : radar.Level;
         }
 
