@@ -464,7 +464,7 @@ namespace Assets.Model.Gameplay.Quests
                 {
                     // A quest that asks for building type 138 at level 3 or higher is never
                     // recommended.
-                    if (completionAsBuildingQuest.ByBuilding.SotId == 138 && completionAsBuildingQuest.ByBuilding.Level >= 3)
+                    if (completionAsBuildingQuest.ByBuilding.SotId == BuildingTypeId.BuildingIdIndustrialRadar && completionAsBuildingQuest.ByBuilding.Level >= 3)
                     {
                         continue;
                     }
