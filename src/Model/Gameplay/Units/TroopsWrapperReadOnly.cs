@@ -548,7 +548,7 @@ namespace Assets.Model.Gameplay.Units
         {
             // Type id 152 marks the building that gives the free-resurrection percentage; without
             // that building, or without data for its level, the result is 0.
-            var hospital = User.Sector.Buildings.FirstOrDefault(b => b.TypeId == 152);
+            var hospital = User.Sector.Buildings.FirstOrDefault(b => b.TypeId == BuildingTypeId.BuildingIdHospital);
             if (hospital == null)
             {
                 return 0;
