@@ -93,9 +93,9 @@ namespace Assets.Model.Gameplay.Stats
             // Somewhere several turret buildings counted as been upgraded
             // while they were just built one by one in separate times.
             if (level == 2)
-                if (sceneObject.TypeId == 106 ||
-                    sceneObject.TypeId == 102 ||
-                    sceneObject.TypeId == 104)
+                if (sceneObject.TypeId == BuildingTypeId.BuildingIdHousingEstate ||
+                    sceneObject.TypeId == BuildingTypeId.BuildingIdUraniumMine ||
+                    sceneObject.TypeId == BuildingTypeId.BuildingIdTitaniumShaft)
                     isUpgrade = false;
 
 
