@@ -332,16 +332,16 @@ namespace Assets.Model.Gameplay.Normalization
         /// </summary>
         protected static void ApplyThreshold(ResourceWrapper resources, SectorResources sectorResources, Resources minedResources)
         {
-            var r2 = resources.Threshold(sectorResources.Limit);
-            if (r2.Capacity() > resources.Raw.Capacity())
+            var beforeThreshold = resources.Threshold(sectorResources.Limit);
+            if (beforeThreshold.Capacity() > resources.Raw.Capacity())
             {
-                r2.Substract(resources.Raw);
-                if (r2.Money > 0)
-                    minedResources.Money -= r2.Money;
-                if (r2.Uranium > 0)
-                    minedResources.Uranium -= r2.Uranium;
-                if (r2.Titanite > 0)
-                    minedResources.Titanite -= r2.Titanite;
+                beforeThreshold.Substract(resources.Raw);
+                if (beforeThreshold.Money > 0)
+                    minedResources.Money -= beforeThreshold.Money;
+                if (beforeThreshold.Uranium > 0)
+                    minedResources.Uranium -= beforeThreshold.Uranium;
+                if (beforeThreshold.Titanite > 0)
+                    minedResources.Titanite -= beforeThreshold.Titanite;
             }
 
             if (AppModel.Settings.Features.LocalStorage.Enabled)
