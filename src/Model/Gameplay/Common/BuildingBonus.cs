@@ -269,12 +269,12 @@ namespace Assets.Model.Gameplay.Common
                 // Only the first entry is used. A value of 36 is read as hours, so it becomes a
                 // 1.5-day span before short formatting.
                 var firstHours = lInfo.TroopsQueueHoursLimit.First();
-                TimeSpan t = TimeSpan.FromHours(firstHours.Value);
-                var t2 = DateFormatHelper.GetDateTimeString(t, DateFormatModes.Short, false, true);
+                TimeSpan queueLimit = TimeSpan.FromHours(firstHours.Value);
+                var queueLimitText = DateFormatHelper.GetDateTimeString(queueLimit, DateFormatModes.Short, false, true);
                 return new BuildingBonus
                     {
                         Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-troopsQueue"), 
-                        Value = t2
+                        Value = queueLimitText
                     };
             }
 
