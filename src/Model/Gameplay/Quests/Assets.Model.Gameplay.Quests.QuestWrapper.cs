@@ -56,11 +56,11 @@ namespace Assets.Model.Gameplay.Quests
                 {
                     StatesWithDeadline.Add(state);
                 }
-                if (state.PrototypeId == 215000)
+                if (state.PrototypeId == FluentQuestId.CreateBraredexId)
                 {
                     BraredexIdState = state;
                 }
-                if (state.PrototypeId == 215001)
+                if (state.PrototypeId == FluentQuestId.CreateFacebookId)
                 {
                     FacebookIdState = state;
                 }
