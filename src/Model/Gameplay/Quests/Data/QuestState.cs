@@ -119,7 +119,7 @@ namespace Assets.Model.Gameplay.Quests.Data
                     {
                         switch (quest.PrototypeId)
                         {
-                            case 200184:
+                            case FluentQuestId.FinishAllTutorial:
                                 // The work is posted to the main thread, because Update may run
                                 // elsewhere.
                                 AppModel.MainThread.DispatchOrEnqueue("Advertising report", () => AppModel.Advertising.TryReportCompleteTutorial());
