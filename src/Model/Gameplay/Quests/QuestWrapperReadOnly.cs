@@ -29,8 +29,8 @@ namespace Assets.Model.Gameplay.Quests
         /// </summary>
         private static readonly int[] NotRecommendedPrototypes = new[]
         {
-            215001,
-            200184,
+            FluentQuestId.CreateFacebookId,
+            FluentQuestId.FinishAllTutorial,
             ViralityAchievementPrototypeId
         };
 
