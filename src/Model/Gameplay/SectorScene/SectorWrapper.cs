@@ -77,7 +77,7 @@ namespace Assets.Model.Gameplay.SectorScene
 			{
 				// With quest prototype 200178 present, a click that collects nothing is still
 				// queued with an empty delta instead of being dropped.
-				if (User.Quests.GetByPrototype(200178) != null)
+				if (User.Quests.GetByPrototype(FluentQuestId.ResourceClickers) != null)
 				{
 					resourcesDelta = new Resources();
 				}
