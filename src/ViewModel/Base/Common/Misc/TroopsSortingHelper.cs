@@ -32,56 +32,56 @@ namespace Assets.ViewModel.Base.Common.Misc
       robotsList = new Dictionary<SceneObjectType, TroopsCount>();
       if (troops == null)
         return;
-      foreach (KeyValuePair<SceneObjectType, TroopsCount> keyValuePair in troops)
+      foreach (KeyValuePair<SceneObjectType, TroopsCount> troopEntry in troops)
       {
         // Each category takes both its base group id and its "2" variant; Robots has only one id.
-        switch (keyValuePair.Key.TroopsInfo.GroupId)
+        switch (troopEntry.Key.TroopsInfo.GroupId)
         {
           case TroopsGroupId.Infantry:
           case TroopsGroupId.Infantry2:
             // Keys come from a dictionary, so they are unique here and the summing branch only
             // runs if SceneObjectType equality merges distinct keys.
-            if (!infantryList.ContainsKey(keyValuePair.Key))
+            if (!infantryList.ContainsKey(troopEntry.Key))
             {
-              infantryList.Add(keyValuePair.Key, keyValuePair.Value);
+              infantryList.Add(troopEntry.Key, troopEntry.Value);
               continue;
             }
-            infantryList[keyValuePair.Key] = infantryList[keyValuePair.Key] + keyValuePair.Value;
+            infantryList[troopEntry.Key] = infantryList[troopEntry.Key] + troopEntry.Value;
             continue;
           case TroopsGroupId.Armoured:
           case TroopsGroupId.Armoured2:
-            if (!armouredList.ContainsKey(keyValuePair.Key))
+            if (!armouredList.ContainsKey(troopEntry.Key))
             {
-              armouredList.Add(keyValuePair.Key, keyValuePair.Value);
+              armouredList.Add(troopEntry.Key, troopEntry.Value);
               continue;
             }
-            armouredList[keyValuePair.Key] = armouredList[keyValuePair.Key] + keyValuePair.Value;
+            armouredList[troopEntry.Key] = armouredList[troopEntry.Key] + troopEntry.Value;
             continue;
           case TroopsGroupId.Artillery:
           case TroopsGroupId.Artillery2:
-            if (!artilleryList.ContainsKey(keyValuePair.Key))
+            if (!artilleryList.ContainsKey(troopEntry.Key))
             {
-              artilleryList.Add(keyValuePair.Key, keyValuePair.Value);
+              artilleryList.Add(troopEntry.Key, troopEntry.Value);
               continue;
             }
-            artilleryList[keyValuePair.Key] = artilleryList[keyValuePair.Key] + keyValuePair.Value;
+            artilleryList[troopEntry.Key] = artilleryList[troopEntry.Key] + troopEntry.Value;
             continue;
           case TroopsGroupId.Aerospace:
           case TroopsGroupId.Aerospace2:
-            if (!aerospaceList.ContainsKey(keyValuePair.Key))
+            if (!aerospaceList.ContainsKey(troopEntry.Key))
             {
-              aerospaceList.Add(keyValuePair.Key, keyValuePair.Value);
+              aerospaceList.Add(troopEntry.Key, troopEntry.Value);
               continue;
             }
-            aerospaceList[keyValuePair.Key] = aerospaceList[keyValuePair.Key] + keyValuePair.Value;
+            aerospaceList[troopEntry.Key] = aerospaceList[troopEntry.Key] + troopEntry.Value;
             continue;
           case TroopsGroupId.Robots:
-            if (!robotsList.ContainsKey(keyValuePair.Key))
+            if (!robotsList.ContainsKey(troopEntry.Key))
             {
-              robotsList.Add(keyValuePair.Key, keyValuePair.Value);
+              robotsList.Add(troopEntry.Key, troopEntry.Value);
               continue;
             }
-            robotsList[keyValuePair.Key] = robotsList[keyValuePair.Key] + keyValuePair.Value;
+            robotsList[troopEntry.Key] = robotsList[troopEntry.Key] + troopEntry.Value;
             continue;
           default:
             continue;
@@ -172,8 +172,8 @@ namespace Assets.ViewModel.Base.Common.Misc
       attacking = new Dictionary<SceneObjectType, TroopsCount>();
       defensive = new Dictionary<SceneObjectType, TroopsCount>();
       recon = new Dictionary<SceneObjectType, TroopsCount>();
-      foreach (KeyValuePair<SceneObjectType, TroopsCount> keyValuePair in troops)
-        TroopsSortingHelper.DefineTroopKind(keyValuePair.Key, keyValuePair.Value, filterKindId, attacking, defensive, recon);
+      foreach (KeyValuePair<SceneObjectType, TroopsCount> troopEntry in troops)
+        TroopsSortingHelper.DefineTroopKind(troopEntry.Key, troopEntry.Value, filterKindId, attacking, defensive, recon);
     }
 
     private static void DefineTroopKind(
