@@ -142,8 +142,7 @@ namespace Assets.ViewModel.Base.Common.Misc
       TroopsKindIdContext defensiveTroops,
       TroopsKindIdContext reconTroops)
     {
-      TroopsKindId troopsKindId = kindId;
-      switch (troopsKindId)
+      switch (kindId)
       {
         case TroopsKindId.Attacking:
           return attackingTroops.KindIdTroops;
