@@ -63,13 +63,13 @@ namespace Assets.ViewModel.Base.Common.Misc {
     /// </summary>
     public static int GetVipPointsType(int points)
     {
-      int num = 0;
+      int pointsType = 0;
       for (int index = 0; index < TrophyHelper.VipPoints.Length; ++index)
       {
         if (points == TrophyHelper.VipPoints[index])
-          num = index;
+          pointsType = index;
       }
-      return num;
+      return pointsType;
     }
 
     /// <summary>
