@@ -84,14 +84,14 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 			Location location = this._locationRef.Get(user);
 			this._id = location.Id;
 			LocationTowerData towerData = location.GameData.TowerData;
-			StaticTowerData towerData2 = StaticData.Current.TowerData;
+			StaticTowerData staticTowerData = StaticData.Current.TowerData;
 			// Tower levels start at 1, so the level is turned into a zero-based index for images,
 			// prices and antigen limits.
 			this.ImageIndex.Set(towerData.Level - 1);
 			this.Level.SetLocalizedValue("forms-techInfo-level", new object[]
 			{
 				towerData.Level,
-				towerData2.MaximumTowerLevel
+				staticTowerData.MaximumTowerLevel
 			});
 			this.Description.SetLocalizedValue("forms-emitterInfo-description");
 			this.InfluenceRadius.SetLocalizedValue("forms-radar-rangeValue", new object[]
@@ -101,7 +101,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 			this.DefenceBonus.Set(string.Format("{0}%", LocationsHelper.GetTowerDefenceBonus(towerData.Level)));
 			// UpgradePrice holds one entry per level step, so with N prices the tower is at max
 			// level when its level equals N + 1.
-			this.IsMaxLevel.Set(towerData.Level - 1 == towerData2.UpgradePrice.Length);
+			this.IsMaxLevel.Set(towerData.Level - 1 == staticTowerData.UpgradePrice.Length);
 			if (!this.IsMaxLevel)
 			{
 				this.FullUpdatePriceDescription.SetLocalizedValue("forms-emitterInfo-fullUpgradeCost", new object[]
@@ -111,7 +111,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 				// One upgrade step is 1% of the full price for the next level, e.g. a full price
 				// of 5000 money gives a step of 50. Gold is zeroed so a step is paid in ordinary
 				// resources only.
-				this._upgradeCost = Resources.Scale(towerData2.UpgradePrice[towerData.Level - 1].Clone(), 0.01);
+				this._upgradeCost = Resources.Scale(staticTowerData.UpgradePrice[towerData.Level - 1].Clone(), 0.01);
 				this._upgradeCost.GoldMoney = 0.0;
 				this.UpgradeCost.Set(this._upgradeCost, string.Empty, null);
 				this.FullUpgradeCost.Set(Resources.FromGoldMoney(ContributeResourcesCmd.GetGoldUpgradePrice(towerData)), string.Empty, null);
@@ -119,18 +119,18 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 			// Progress counts how many 1% steps of money the tower holds, e.g. 1500 stored / 50
 			// per step = 30. At max level the upgrade cost is not recomputed and progress is fixed
 			// at 100.
-			int num = this.IsMaxLevel ? 100 : ((int)Math.Round(towerData.Resources.Money / this._upgradeCost.Money));
+			int upgradeSteps = this.IsMaxLevel ? 100 : ((int)Math.Round(towerData.Resources.Money / this._upgradeCost.Money));
 			this.SentResourcesString.SetLocalizedValue("forms-emitterInfo-sentResources", new object[]
 			{
-				string.Format("({0}/{1})", this.IsMaxLevel ? 100 : num, 100)
+				string.Format("({0}/{1})", this.IsMaxLevel ? 100 : upgradeSteps, 100)
 			});
-			this.UpgradesOccupancy.Set(this.IsMaxLevel ? 1f : ((float)num / 100f));
-			this.AntigenCount.Set(string.Format("{0}[-]/{1}", towerData.Antigen, towerData2.AntigenLimitByLevel[towerData.Level - 1]));
+			this.UpgradesOccupancy.Set(this.IsMaxLevel ? 1f : ((float)upgradeSteps / 100f));
+			this.AntigenCount.Set(string.Format("{0}[-]/{1}", towerData.Antigen, staticTowerData.AntigenLimitByLevel[towerData.Level - 1]));
 			// Antigen fill ratio; OnSendAntigen reads it and treats 0 as "no antigen".
-			this.AntigenOccupancy.Set((float)towerData.Antigen / (float)towerData2.AntigenLimitByLevel[towerData.Level - 1]);
+			this.AntigenOccupancy.Set((float)towerData.Antigen / (float)staticTowerData.AntigenLimitByLevel[towerData.Level - 1]);
 			// Only alliance leaders and deputies see the send-antigen button.
-			bool value = user.Alliance.UserRankId == AllianceMemberRankId.Leader || user.Alliance.UserRankId == AllianceMemberRankId.Deputy;
-			this.ShowSendAntigenButton.Set(value);
+			bool canSendAntigen = user.Alliance.UserRankId == AllianceMemberRankId.Leader || user.Alliance.UserRankId == AllianceMemberRankId.Deputy;
+			this.ShowSendAntigenButton.Set(canSendAntigen);
 		}
 
 		public void OnSendResources()
