@@ -86,22 +86,22 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 		}
 		protected override void Refresh(UserReadContext user)
 		{
-			ILocalizator instance = Localizer.Instance;
-			string format = instance.Localize("forms-techInfo-level");
+			ILocalizator localizer = Localizer.Instance;
+			string levelFormat = localizer.Localize("forms-techInfo-level");
 			this.ShowHiddenInfo.Set(!this._locationRef.IsNull);
 			// The attack/scout menu shows only for towers known through a note, and only when the
 			// user has a map position to send troops from.
-			bool flag = !this.ShowHiddenInfo && user.MapPos != null;
-			if (this._note != null && flag)
+			bool showMenu = !this.ShowHiddenInfo && user.MapPos != null;
+			if (this._note != null && showMenu)
 			{
 				// Towers listed in BraredexTowerIds never get the attack/scout menu.
 				long[] braredexTowerIds = StaticData.Current.BraredexTowerIds;
 				if (braredexTowerIds != null && braredexTowerIds.Contains(this._note.Id))
 				{
-					flag = false;
+					showMenu = false;
 				}
 			}
-			this.ShowMenu.Set(flag);
+			this.ShowMenu.Set(showMenu);
 			if (this._isInit)
 			{
 				if (this._note != null)
@@ -114,56 +114,56 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 				}
 				if (!this.ShowHiddenInfo)
 				{
-					this.Title.Set(string.Format("{0} ({1})", this._note.Name, string.Format(format, this._note.TowerInfo.Level, StaticData.Current.TowerData.MaximumTowerLevel)));
+					this.Title.Set(string.Format("{0} ({1})", this._note.Name, string.Format(levelFormat, this._note.TowerInfo.Level, StaticData.Current.TowerData.MaximumTowerLevel)));
 					this.ImageIndex.Set(this._note.TowerInfo.Level - 1);
 					this._mapPos = this._note.MapPos;
 				}
 				else
 				{
 					Location location = this._locationRef.Get(user);
-					this.Title.Set(string.Format("{0} ({1})", location.GameData.Name, string.Format(format, location.GameData.TowerData.Level, StaticData.Current.TowerData.MaximumTowerLevel)));
+					this.Title.Set(string.Format("{0} ({1})", location.GameData.Name, string.Format(levelFormat, location.GameData.TowerData.Level, StaticData.Current.TowerData.MaximumTowerLevel)));
 					this.ImageIndex.Set(location.GameData.TowerData.Level - 1);
 					this._mapPos = location.GameData.MapPos;
 				}
-				string format2 = instance.Localize("forms-radar-rangeValue");
+				string rangeFormat = localizer.Localize("forms-radar-rangeValue");
 				this.MapPos.Set(LocationsHelper.GetMapPosString(this._mapPos));
 				// Distance from the user's position, rounded to 2 decimals, e.g. 12.3456 shows as
 				// 12.35. It is worked out only during init, so it is not updated if the user
 				// moves.
-				this.Range.Set(user.MapPos != null ? string.Format(format2, Math.Round(MapHelper.GetDistance(user.MapPos, this._mapPos), 2)) : string.Empty);
+				this.Range.Set(user.MapPos != null ? string.Format(rangeFormat, Math.Round(MapHelper.GetDistance(user.MapPos, this._mapPos), 2)) : string.Empty);
 				this._isInit = false;
 			}
 			if (this.ShowHiddenInfo)
 			{
 				Location location = this._locationRef.Get(user);
 				LocationTowerData towerData = location.GameData.TowerData;
-				StaticTowerData towerData2 = StaticData.Current.TowerData;
+				StaticTowerData staticTowerData = StaticData.Current.TowerData;
 				// Same max-level test and 1%-step progress as EmitterInfoTabContext; at max level
 				// no cost exists and progress is 100.
-				bool flag2 = towerData.Level - 1 == towerData2.UpgradePrice.Length;
-				Assets.Model.Gameplay.Common.Resources resources = flag2 ? null : Assets.Model.Gameplay.Common.Resources.Scale(towerData2.UpgradePrice[towerData.Level - 1].Clone(), 0.01);
-				int value = flag2 ? 100 : ((int)Math.Round(towerData.Resources.Money / resources.Money));
+				bool isMaxLevel = towerData.Level - 1 == staticTowerData.UpgradePrice.Length;
+				Assets.Model.Gameplay.Common.Resources resources = isMaxLevel ? null : Assets.Model.Gameplay.Common.Resources.Scale(staticTowerData.UpgradePrice[towerData.Level - 1].Clone(), 0.01);
+				int upgradeSteps = isMaxLevel ? 100 : ((int)Math.Round(towerData.Resources.Money / resources.Money));
 				this.AntigenCount.Set((int)towerData.Antigen);
-				this.AntigenTotal.Set((int)towerData2.AntigenLimitByLevel[towerData.Level - 1]);
-				this.UpgradesCount.Set(value);
+				this.AntigenTotal.Set((int)staticTowerData.AntigenLimitByLevel[towerData.Level - 1]);
+				this.UpgradesCount.Set(upgradeSteps);
 				this.UpgradesTotal.Set(100);
 				// Garrison size is the total of every troop type over all units at the location.
 				// Null parts at any level are skipped.
-				long num = 0L;
+				long unitsCount = 0L;
 				if (location.GameData != null && location.GameData.WorldData != null && location.GameData.WorldData.Units != null)
 				{
 					foreach (Unit unit in location.GameData.WorldData.Units)
 					{
 						if (unit.TroopsPayload != null && unit.TroopsPayload.Troops != null && unit.TroopsPayload.Troops.CountByType != null)
 						{
-							foreach (KeyValuePair<int, long> keyValuePair in unit.TroopsPayload.Troops.CountByType)
+							foreach (KeyValuePair<int, long> troopEntry in unit.TroopsPayload.Troops.CountByType)
 							{
-								num += keyValuePair.Value;
+								unitsCount += troopEntry.Value;
 							}
 						}
 					}
 				}
-				this.UnitsCount.Set(num);
+				this.UnitsCount.Set(unitsCount);
 			}
 		}
 		private void Send(TroopsOrderId orderId)
