@@ -117,126 +117,126 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 				throw new NullReferenceException("Message is null");
 			}
 
-			string str = string.Empty;
+			string reportText = string.Empty;
 
 			switch (message.Body.TypeId)
 			{
 				case MessageTypeId.RaidLocationAdded:
-					str = GetNewRaidLocationMessage(message);
+					reportText = GetNewRaidLocationMessage(message);
 					break;
 
 				case MessageTypeId.TechnologyResearched:
-					str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo13", GetTechName(message));
+					reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo13", GetTechName(message));
 					break;
 
 				case MessageTypeId.DrawingPartResearched:
-					str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo17", GetTechName(message), GetTechPartName(message));
+					reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo17", GetTechName(message), GetTechPartName(message));
 					break;
 
 				case MessageTypeId.DynamicMineResourcesArrived:
-					str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo-dynamicMine");
+					reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo-dynamicMine");
 					break;
 
 				case MessageTypeId.DynamicMineTargetMineCantBeAttacked:
-					str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo-dynamicMineExpired");
+					reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo-dynamicMineExpired");
 					break;
 
 				case MessageTypeId.ReinforcmentArrived:
 					// When RefUserId is set, the report is about an ally's transfer, and the
 					// wording depends on whether the ally sent or received it. If RefUserId
-					// matches neither party, str stays empty.
+					// matches neither party, reportText stays empty.
 					if (message.Header.RefUserId != null)
 					{
 						if (message.Body.UserIdFrom == message.Header.RefUserId)
 						{
-							str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo3", GetAllyName(message), GetSectorPrefix(message), GetUserName(message));
+							reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo3", GetAllyName(message), GetSectorPrefix(message), GetUserName(message));
 						}
 						else if (message.Body.UserIdTo == message.Header.RefUserId)
 						{
-							str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo4", GetUserName(message), GetAllyName(message));
+							reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo4", GetUserName(message), GetAllyName(message));
 						}
 					}
 					else if (message.Body.UserIdFrom == AppModel.UserId)
 					{
-						str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo1", GetSectorPrefix(message), GetUserName(message));
+						reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo1", GetSectorPrefix(message), GetUserName(message));
 					}
 					else if (message.Body.UserIdTo == AppModel.UserId)
 					{
-						str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo2", GetUserName(message));
+						reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo2", GetUserName(message));
 					}
 
 					break;
 
                 case MessageTypeId.TroopsSentBack:
-			        str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo5", GetUserName(message));
+			        reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo5", GetUserName(message));
 			        break;
 
                 case MessageTypeId.BattleResult:
-					str = GetBattleMessage(message);
+					reportText = GetBattleMessage(message);
 			        break;
 
 				case MessageTypeId.AllianceInvited:
-			        str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo18", GetUserName(message), GetAllianceName(message));
+			        reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo18", GetUserName(message), GetAllianceName(message));
 			        break;
 
 				case MessageTypeId.AllianceRequestAccepted:
-			        str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo19", GetUserName(message), GetAllianceName(message));
+			        reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo19", GetUserName(message), GetAllianceName(message));
 			        break;
 
 				case MessageTypeId.AllianceMemberAdded:
 			        // Unlike its neighbours, this key is formatted with string.Format after
 			        // localizing, so the translated text must use {0} placeholders.
-			        str = string.Format(Localizer.Instance.Localize("tools-adviserReports-MessageInfo25"), GetUserName(message));
+			        reportText = string.Format(Localizer.Instance.Localize("tools-adviserReports-MessageInfo25"), GetUserName(message));
 			        break;
 
 				case MessageTypeId.AllianceRequestDeclined:
-			        str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo20", GetUserName(message), GetAllianceName(message));
+			        reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo20", GetUserName(message), GetAllianceName(message));
 			        break;
 
 				case MessageTypeId.AllianceAchievementCompleted:
-			        str = Localizer.Instance.Localize("tools-adviserReports-AllianceAchievementCompleted", GetAllianceAchievementName(message),
+			        reportText = Localizer.Instance.Localize("tools-adviserReports-AllianceAchievementCompleted", GetAllianceAchievementName(message),
 				        GetAllianceAchievementLevel(message));
 			        break;
 
 				case MessageTypeId.AllianceRemoved:
-			        str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo21", GetUserName(message), GetAllianceName(message));
+			        reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo21", GetUserName(message), GetAllianceName(message));
 			        break;
 
 				case MessageTypeId.AllianceMemberDeleted:
-			        str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo26", GetUserName(message));
+			        reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo26", GetUserName(message));
 			        break;
 
 				case MessageTypeId.AllianceRankChanged:
-			        str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo22", GetUserName(message), GetAllianceName(message), GetAllianceRank(message));
+			        reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo22", GetUserName(message), GetAllianceName(message), GetAllianceRank(message));
 			        break;
 
 				case MessageTypeId.AllianceMemberRankChanged:
-			        str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo27", GetUserName(message), GetAllianceRank(message));
+			        reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo27", GetUserName(message), GetAllianceRank(message));
 			        break;
 
 				case MessageTypeId.TeleportationFailed:
-			        str = Localizer.Instance.Localize("tools-adviserReports-teleportationFailed", LocationsHelper.GetMapPosString(message.Body.ToMapPos));
+			        reportText = Localizer.Instance.Localize("tools-adviserReports-teleportationFailed", LocationsHelper.GetMapPosString(message.Body.ToMapPos));
 			        break;
 
 				case MessageTypeId.TeleportationSucceeded:
-			        str = Localizer.Instance.Localize("tools-adviserReports-teleportationSucceeded",
+			        reportText = Localizer.Instance.Localize("tools-adviserReports-teleportationSucceeded",
 				        LocationsHelper.GetMapPosString(message.Body.ToMapPos), LocationsHelper.GetMapPosString(message.Body.FromMapPos));
 			        break;
 
 				case MessageTypeId.AllianceCityUnitsMoveBack:
-			        str = Localizer.Instance.Localize("tools-adviserReports-messageInfo-allianceCityUnitsMoveBack");
+			        reportText = Localizer.Instance.Localize("tools-adviserReports-messageInfo-allianceCityUnitsMoveBack");
 			        break;
 
 				case MessageTypeId.AllianceCityDeleted:
-			        str = Localizer.Instance.Localize("tools-adviserReports-messageInfo-allianceCityDeleted");
+			        reportText = Localizer.Instance.Localize("tools-adviserReports-messageInfo-allianceCityDeleted");
 			        break;
 
 				case MessageTypeId.TeleportationTargetHasMoved:
-			        str = Localizer.Instance.Localize("tools-adviserReports-teleportationTargetHasMoved", LocationsHelper.GetMapPosString(message.Body.ToMapPos));
+			        reportText = Localizer.Instance.Localize("tools-adviserReports-teleportationTargetHasMoved", LocationsHelper.GetMapPosString(message.Body.ToMapPos));
 			        break;
 
 				case MessageTypeId.TeleportationTargetIsInactive:
-			        str = Localizer.Instance.Localize("tools-adviserReports-teleportationTargetIsInactive");
+			        reportText = Localizer.Instance.Localize("tools-adviserReports-teleportationTargetIsInactive");
 			        break;
 
 				case MessageTypeId.ResourcesArrived:
@@ -251,16 +251,16 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 				        if (message.Body.UserIdFrom < 0)
 				        {
 					        var userLocation = AppModel.LocationNotes[-message.Body.UserIdFrom.Value];
-					        str = Localizer.Instance.Localize(userLocation == null || userLocation.MineInfo == null ? "tools-adviserReports-MessageInfo23" : "tools-adviserReports-MessageInfo6");
+					        reportText = Localizer.Instance.Localize(userLocation == null || userLocation.MineInfo == null ? "tools-adviserReports-MessageInfo23" : "tools-adviserReports-MessageInfo6");
 				        }
 				        else
 				        {
-					        str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo7", GetUserName(message));
+					        reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo7", GetUserName(message));
 				        }
 			        }
 			        else
 			        {
-				        str = Localizer.Instance.Localize("tools-adviserReports-MessageInfo8", GetUserName(message));
+				        reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo8", GetUserName(message));
 			        }
 			        break;
 			}
@@ -268,12 +268,12 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 			// Localized templates with an empty argument (for example, an empty sector prefix)
 			// leave double spaces, and this loop collapses them. IndexOf > 0 skips a double space
 			// that sits at index 0, so a leading one is kept.
-			while ((str.IndexOf("  ") > 0))
+			while ((reportText.IndexOf("  ") > 0))
 			{
-				str = str.Replace("  ", " ");
+				reportText = reportText.Replace("  ", " ");
 			}
 
-			return str;
+			return reportText;
 		}
 
 		/// <summary>
