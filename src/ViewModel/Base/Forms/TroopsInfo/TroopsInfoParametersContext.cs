@@ -60,12 +60,12 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo
 
         public void Set(UserReadContext user, Dictionary<int, long> troops, TroopsFilterCategories troopsPlaceType, TroopsOwnerType ownerType)
         {
-            var dictionary = TroopsFilterHelper.ConvertTroopsList(troops, null, false);
+            var convertedTroops = TroopsFilterHelper.ConvertTroopsList(troops, null, false);
             double attack;
             double defense;
             double intelligence;
 
-            TroopsParametersHelper.GetBattleParameters(user, dictionary, ownerType, troopsPlaceType, out attack, out defense, out intelligence);
+            TroopsParametersHelper.GetBattleParameters(user, convertedTroops, ownerType, troopsPlaceType, out attack, out defense, out intelligence);
             // Values are rounded half away from zero, so 12.5 shows as 13 and -12.5 as -13.
             Attack.Set((long)Math.Round(attack, MidpointRounding.AwayFromZero));
             Defense.Set((long)Math.Round(defense, MidpointRounding.AwayFromZero));
