@@ -108,11 +108,11 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 			System.TimeSpan? orderTotalTimeLeft = user.Troops.Factory.GetOrderTotalTimeLeft(_firstOrder);
 			// A missing time left, or one of a second or less, counts as empty progress, so no
 			// time strings are formatted for it.
-			bool flag = !orderTotalTimeLeft.HasValue || orderTotalTimeLeft.Value.TotalSeconds <= 1.0;
-			ProgressIsEmpty.Set(flag);
+			bool progressIsEmpty = !orderTotalTimeLeft.HasValue || orderTotalTimeLeft.Value.TotalSeconds <= 1.0;
+			ProgressIsEmpty.Set(progressIsEmpty);
 			// NextUnitTimeLeft is cleared to empty unless the check below fills it.
-			string empty = string.Empty;
-			if (!flag)
+			string nextUnitTimeLeft = string.Empty;
+			if (!progressIsEmpty)
 			{
 				FirstUnitsTrainingTime.Set(FormatHelper.GetDateTimeString(orderTotalTimeLeft.Value, DateFormatModes.Full, true));
 				System.TimeSpan? leftTime = _firstOrder.ConstructionInfo.LeftTime;
@@ -121,11 +121,11 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 				// shows nothing at 4/5.
 				if (leftTime.HasValue && _firstOrder.TotalCount - _firstOrder.PendingCount != _firstOrder.TotalCount - 1L)
 				{
-					empty = Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-unitShop-queueTab-nextTroopTimeLeft", FormatHelper.GetDateTimeString(leftTime.Value, DateFormatModes.Short, true));
+					nextUnitTimeLeft = Assets.Model.Common.Localization.Localizer.Instance.Localize("forms-unitShop-queueTab-nextTroopTimeLeft", FormatHelper.GetDateTimeString(leftTime.Value, DateFormatModes.Short, true));
 				}
 				TotalTrainingTime.Set(FormatHelper.GetDateTimeString(System.TimeSpan.FromTicks(_orders.Sum(o => (user.Troops.Factory.GetOrderTotalTimeLeft(o) ?? System.TimeSpan.Zero).Ticks)), DateFormatModes.ThreeValues, true));
 			}
-			NextUnitTimeLeft.Set(empty);
+			NextUnitTimeLeft.Set(nextUnitTimeLeft);
 			// Prices are recomputed on every normalized refresh, so the gold shown follows the
 			// remaining time. Their cast to int drops any fraction of GoldMoney.
 			_boostAllCost = user.Shop.GetInstantTroopsQueuePrice(user.Troops.Factory.GetOrders(TroopsGroupId));
