@@ -49,33 +49,33 @@ namespace Assets.ViewModel.Controls.ActionPanel
 				Assets.Model.Gameplay.Common.SceneObjects.SceneObject worstBuildingObject = null;
 				for (int index = 0; index < user.Workers.Workers.Length; index++)
 				{
-					Assets.Model.Gameplay.Common.SceneObjects.SceneObject obj = user.Workers.Workers[index].BuildingObject;
-					if (obj == null)
+					Assets.Model.Gameplay.Common.SceneObjects.SceneObject buildingObject = user.Workers.Workers[index].BuildingObject;
+					if (buildingObject == null)
 					{
 						continue;
 					}
 
-					if (!obj.ConstructionInfo.IsInProgress)
+					if (!buildingObject.ConstructionInfo.IsInProgress)
 					{
 						continue;
 					}
 
-					if (!obj.ConstructionInfo.Progress.HasValue)
+					if (!buildingObject.ConstructionInfo.Progress.HasValue)
 					{
 						continue;
 					}
 
-					if (!obj.ConstructionInfo.LeftTime.HasValue)
+					if (!buildingObject.ConstructionInfo.LeftTime.HasValue)
 					{
 						continue;
 					}
 
 					// Find worst values
-					if (worstBuildingObject == null || obj.ConstructionInfo.LeftTime.Value < worstTimeSpan)
+					if (worstBuildingObject == null || buildingObject.ConstructionInfo.LeftTime.Value < worstTimeSpan)
 					{
-						worstProgress = obj.ConstructionInfo.Progress.Value;
-						worstTimeSpan = obj.ConstructionInfo.LeftTime.Value;
-						worstBuildingObject = obj;
+						worstProgress = buildingObject.ConstructionInfo.Progress.Value;
+						worstTimeSpan = buildingObject.ConstructionInfo.LeftTime.Value;
+						worstBuildingObject = buildingObject;
 					}
 				}
 
