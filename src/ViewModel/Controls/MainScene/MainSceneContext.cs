@@ -155,10 +155,10 @@ namespace Assets.ViewModel.Controls.MainScene
 		/// <summary>
 		/// Only openings are logged; closing and null states are ignored.
 		/// </summary>
-		private void CheckOpenedForm(IFormState obj)
+		private void CheckOpenedForm(IFormState formState)
 		{
-			if(obj != null && obj.IsOpened)
-				FormsAnalytics.LogScreen(Model.AppModel.Analytics, obj.Type, obj.GetRootContextState());
+			if(formState != null && formState.IsOpened)
+				FormsAnalytics.LogScreen(Model.AppModel.Analytics, formState.Type, formState.GetRootContextState());
 		}
 	}
 }
