@@ -320,10 +320,10 @@ namespace Assets.ViewModel.Controls.Wizard
                 // Send variant: checks that there are troops to send; return variant: checks that
                 // there are troops in the bunker. With zero troops the tutorial cannot continue
                 // and ends.
-                Int64 num = toBunker ? sourceReader.Troops.Get().Capacity() : sourceReader.Units.GetTroopsInBunkerAmount();
+                Int64 troopsAmount = toBunker ? sourceReader.Troops.Get().Capacity() : sourceReader.Units.GetTroopsInBunkerAmount();
                 sourceReader.Dispose();
 
-                if (num != 0)
+                if (troopsAmount != 0)
                     SetWizardStep(WizardStep.TroopsSendFormSendTroops);
                 else
                     DisableWizard();
