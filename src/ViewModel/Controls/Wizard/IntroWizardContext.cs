@@ -306,8 +306,8 @@ namespace Assets.ViewModel.Controls.Wizard
                     // inside the using block is passed on.
                     using (var u = AppModel.ReadUser())
                     {
-                        var obj = u.Sector.GetBuilding(_buildingId);
-                        building = UserRef.Make(u, obj);
+                        var buildingObject = u.Sector.GetBuilding(_buildingId);
+                        building = UserRef.Make(u, buildingObject);
                     }
                     AppViewModel.Forms.Open(FormType.BuildingInfoForm,
                                             new BuildingInfoContext.State(building));
