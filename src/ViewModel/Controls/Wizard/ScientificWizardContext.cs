@@ -139,12 +139,12 @@ namespace Assets.ViewModel.Controls.Wizard
                         _formState = state.GetRootContextState() as TechInfoContext.State;
                         if (_formState != null)
                         {
-                            Model.Gameplay.Common.SceneObjects.SceneObject obj;
+                            Model.Gameplay.Common.SceneObjects.SceneObject sceneObject;
                             using (Model.Gameplay.UserReadContext user = AppModel.ReadUser())
-                                obj = _formState.SceneObjectRef.Get(user);
+                                sceneObject = _formState.SceneObjectRef.Get(user);
                             // The player opened a different technology than the quest asks for, so
                             // the guide stops rather than lead them through the wrong research.
-                            if (obj.TypeId != GetQuestState(State).Completions[0].ByTechnology.SotId)
+                            if (sceneObject.TypeId != GetQuestState(State).Completions[0].ByTechnology.SotId)
                                 DisableWizard();
                             else
                                 SetWizardStep(WizardStep.OpenedTechInfo);
