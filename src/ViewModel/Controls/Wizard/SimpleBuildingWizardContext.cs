@@ -107,11 +107,11 @@ namespace Assets.ViewModel.Controls.Wizard
 
 								if (buildingInfoState != null)
 								{
-									var obj = buildingInfoState.ObjectRef.Get(user);
+									var buildingObject = buildingInfoState.ObjectRef.Get(user);
 
 									// The opened building must be the quest's type and must have
 									// no missing prerequisites, otherwise the player has strayed.
-									if (obj.TypeId != buildingTypeId || (obj.Buyable.MissingObjects != null && obj.Buyable.MissingObjects.Count != 0))
+									if (buildingObject.TypeId != buildingTypeId || (buildingObject.Buyable.MissingObjects != null && buildingObject.Buyable.MissingObjects.Count != 0))
 									{
 										DisableWizard();
 
