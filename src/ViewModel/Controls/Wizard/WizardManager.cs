@@ -136,15 +136,15 @@ namespace Assets.ViewModel.Controls.Wizard
       {
         // The intro tutorial runs for a first sign-in, or when either starting quest is open and
         // no fluent quest other than 101 or 102 is completed.
-        bool flag1 = ((IEnumerable<QuestState>) user.Quests.OpenedStates).Any<QuestState>((Func<QuestState, bool>) (q =>
+        bool startingQuestOpened = ((IEnumerable<QuestState>) user.Quests.OpenedStates).Any<QuestState>((Func<QuestState, bool>) (q =>
         {
           if (q.PrototypeId != 200101)
             return q.PrototypeId == 200102;
           return true;
         }));
-        bool flag2 = ((IEnumerable<int>) user.Quests.CompletedFluentQuests).Any<int>((Func<int, bool>) (q => q != 101 && q != 102));
+        bool otherFluentQuestCompleted = ((IEnumerable<int>) user.Quests.CompletedFluentQuests).Any<int>((Func<int, bool>) (q => q != 101 && q != 102));
         DateTime? prevSignInTime = user.Experience.PrevSignInTime;
-        if (!prevSignInTime.HasValue || flag1 && !flag2)
+        if (!prevSignInTime.HasValue || startingQuestOpened && !otherFluentQuestCompleted)
         {
           this.SetWizard(user, WizardType.Intro);
           // The read context is released early so that opening the popup synchronously does not
@@ -349,18 +349,18 @@ namespace Assets.ViewModel.Controls.Wizard
           // quest prototypes that GetWizardTypeByQuest maps to a type.
           if (!state.IsOpened || this.ActiveWizardType == WizardType.None)
             break;
-          if (!(state.GetRootContextState() is QuestInfoContext.State state1))
+          if (!(state.GetRootContextState() is QuestInfoContext.State questInfoState))
             break;
           WizardType wizardTypeByQuest;
           using (UserReadContext user = AppModel.ReadUser())
           {
-            wizardTypeByQuest = this.GetWizardTypeByQuest(state1.QuestState.Get(user).PrototypeId);
+            wizardTypeByQuest = this.GetWizardTypeByQuest(questInfoState.QuestState.Get(user).PrototypeId);
             if (wizardTypeByQuest != WizardType.None)
               this.SetWizard(user, wizardTypeByQuest);
           }
           if (wizardTypeByQuest == WizardType.None)
             break;
-          this.ActiveWizard.SetQuestState(state1.QuestState);
+          this.ActiveWizard.SetQuestState(questInfoState.QuestState);
           break;
         case FormType.BlackMarketForm:
           if (!state.IsOpened || this.ActiveWizardType == WizardType.BlackMarket)
@@ -405,9 +405,9 @@ namespace Assets.ViewModel.Controls.Wizard
             this.OpenedUI[FirstVisitedElements.ScientificCenter] = true;
             break;
           }
-          ScientificCenterContext.State state2 = state.GetRootContextState() as ScientificCenterContext.State;
+          ScientificCenterContext.State scientificCenterState = state.GetRootContextState() as ScientificCenterContext.State;
           // Opening the science center straight on its Info tab does not start the tech tree step.
-          bool flag1 = state2 != null && state2.TabToOpen == ScientificCenterContext.Tab.Info;
+          bool opensInfoTab = scientificCenterState != null && scientificCenterState.TabToOpen == ScientificCenterContext.Tab.Info;
           bool active;
           using (UserReadContext user = AppModel.ReadUser())
           {
@@ -415,7 +415,7 @@ namespace Assets.ViewModel.Controls.Wizard
             if (!active)
               this.SetWizard(user, WizardType.Scientific);
           }
-          if (!active && !this.OpenedUI[FirstVisitedElements.ScientificCenter] && !flag1)
+          if (!active && !this.OpenedUI[FirstVisitedElements.ScientificCenter] && !opensInfoTab)
           {
             this.ActiveWizard.SetWizardStep(WizardStep.TechTreeAssistantOnly);
             this.OpenedUI[FirstVisitedElements.ScientificCenter] = true;
@@ -429,7 +429,7 @@ namespace Assets.ViewModel.Controls.Wizard
           {
             // Only the player's own profile starts the personal settings tutorial. Other players'
             // profiles are skipped.
-            if (!(state.GetRootContextState() is UserInfoContext.State state3) || state3.UserId != user.Id)
+            if (!(state.GetRootContextState() is UserInfoContext.State userInfoState) || userInfoState.UserId != user.Id)
               break;
             if (!((IEnumerable<int>) user.Quests.CompletedFluentQuests).Contains<int>(123))
             {
@@ -493,11 +493,11 @@ namespace Assets.ViewModel.Controls.Wizard
             break;
           using (UserReadContext user = AppModel.ReadUser())
           {
-            double num1 = user.Stats.GetValue(Assets.Model.Gameplay.Quests.Completions.StatsTypeId.DailyQuestCompleted);
-            double num2 = user.Stats.GetValue(Assets.Model.Gameplay.Quests.Completions.StatsTypeId.AllianceDailyQuestCompleted);
+            double dailyQuestsCompleted = user.Stats.GetValue(Assets.Model.Gameplay.Quests.Completions.StatsTypeId.DailyQuestCompleted);
+            double allianceDailyQuestsCompleted = user.Stats.GetValue(Assets.Model.Gameplay.Quests.Completions.StatsTypeId.AllianceDailyQuestCompleted);
             // Daily quests count as untouched when both completion stats are zero or below and
             // none are in progress. The Epsilon comparison absorbs floating-point noise.
-            if (num1 <= double.Epsilon && num2 <= double.Epsilon && !user.Quests.DailyQuestsInProgres())
+            if (dailyQuestsCompleted <= double.Epsilon && allianceDailyQuestsCompleted <= double.Epsilon && !user.Quests.DailyQuestsInProgres())
             {
               this.OpenedUI[FirstVisitedElements.DailyQuests] = true;
               this.SetWizard(user, WizardType.DailyQuests);
@@ -514,18 +514,18 @@ namespace Assets.ViewModel.Controls.Wizard
             break;
           using (UserReadContext user = AppModel.ReadUser())
           {
-            bool flag2 = ((IEnumerable<QuestState>) user.Quests.GetCompletedQuests()).FirstOrDefault<QuestState>((Func<QuestState, bool>) (q => q.PrototypeId == 200184)) != null;
-            if (!((IEnumerable<int>) user.Quests.CompletedFluentQuests).Contains<int>(184) || flag2)
+            bool allTutorialQuestsCompleted = ((IEnumerable<QuestState>) user.Quests.GetCompletedQuests()).FirstOrDefault<QuestState>((Func<QuestState, bool>) (q => q.PrototypeId == 200184)) != null;
+            if (!((IEnumerable<int>) user.Quests.CompletedFluentQuests).Contains<int>(184) || allTutorialQuestsCompleted)
             {
               this.SetWizard(user, WizardType.DefaultWizard);
               user.Dispose();
-              if (flag2 && !this.OpenedUI[FirstVisitedElements.QuestsForm])
+              if (allTutorialQuestsCompleted && !this.OpenedUI[FirstVisitedElements.QuestsForm])
                 this.ActiveWizard.SetWizardStep(WizardStep.AllTutorialQuestsCompleted);
               else
                 this.ActiveWizard.SetWizardInitialStep(state.GetRootContextState());
               // The flag is set only once quest 200184 is completed, so the "all tutorial quests
               // completed" step is shown once and later visits go to the initial step.
-              this.OpenedUI[FirstVisitedElements.QuestsForm] = flag2;
+              this.OpenedUI[FirstVisitedElements.QuestsForm] = allTutorialQuestsCompleted;
               break;
             }
             break;
