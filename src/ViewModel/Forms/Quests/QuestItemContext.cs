@@ -212,12 +212,12 @@ namespace Assets.ViewModel.Forms.Quests
 			var completions = currentState.Completions;
 			// For achievements the picture id is the stats type of the first completion, or the
 			// prototype id cast to a stats type when that completion has no stats.
-			bool flag = QuestItemHelper.CheckIfIsAchievement(completions);
-			IsAchievement.Set(flag);
-			if (flag)
+			bool isAchievement = QuestItemHelper.CheckIfIsAchievement(completions);
+			IsAchievement.Set(isAchievement);
+			if (isAchievement)
 			{
-				bool flag2 = completions != null && completions[0].ByStats != null;
-				PictureId.Set((int)(flag2 ? completions[0].ByStats.StatsTypeId : ((StatsTypeId)currentState.PrototypeId)));
+				bool hasStatsCompletion = completions != null && completions[0].ByStats != null;
+				PictureId.Set((int)(hasStatsCompletion ? completions[0].ByStats.StatsTypeId : ((StatsTypeId)currentState.PrototypeId)));
 			}
 			else if (requiredSot != null)
 			{
@@ -236,12 +236,12 @@ namespace Assets.ViewModel.Forms.Quests
 			{
 				QuestTypeId.Set((int)quest.CategoryId);
 				ProgressVisibility.Set(false);
-				bool flag = user.Quests.IsFailed(questState);
+				bool isFailed = user.Quests.IsFailed(questState);
 				// A timed quest still counts as temporary once completed if it failed, so the
 				// deadline area stays visible.
-				IsTemporary.Set(questState.TimeDeadline.HasValue && (questState.StateId != QuestStateId.Completed || flag));
+				IsTemporary.Set(questState.TimeDeadline.HasValue && (questState.StateId != QuestStateId.Completed || isFailed));
 				IsCompleted.Set(questState.StateId == QuestStateId.Completed);
-				IsFailedTemporary.Set((flag && questState.TimeDeadline.HasValue) ? 1 : 0);
+				IsFailedTemporary.Set((isFailed && questState.TimeDeadline.HasValue) ? 1 : 0);
 			}
 		}
 
