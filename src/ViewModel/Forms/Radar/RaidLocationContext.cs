@@ -182,8 +182,8 @@ namespace Assets.ViewModel.Forms.Radar
 		/// </summary>
 		public void Action()
 		{
-			bool flag = !AppModel.IsActive;
-			if (!flag)
+			bool appInactive = !AppModel.IsActive;
+			if (!appInactive)
 			{
 				bool raidLocationWizardActive = AppViewModel.MainScene.Context.Wizard.Utils.RaidLocationWizardActive;
 				if (raidLocationWizardActive)
@@ -209,8 +209,8 @@ namespace Assets.ViewModel.Forms.Radar
 			// timer, leaves the screen unchanged.
 			AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("controls-raidLocationAvatarPrefab-goToMapAlert"), DialogResult.Yes | DialogResult.No, true, delegate(DialogResult result)
 			{
-				bool flag = result != DialogResult.Yes;
-				if (!flag)
+				bool declined = result != DialogResult.Yes;
+				if (!declined)
 				{
 					AppViewModel.MainScene.OpenMap(this._position, GlobalMapContext.GlobalMapStates.Normal);
 					AppViewModel.Forms.Close();
@@ -224,16 +224,16 @@ namespace Assets.ViewModel.Forms.Radar
 		/// </summary>
 		public void OpenSideMission()
 		{
-			bool flag = !AppModel.Settings.Features.StoryRaidsEnabled || !this.IsSideMission || this._storyStep == null;
-			if (!flag)
+			bool cannotOpen = !AppModel.Settings.Features.StoryRaidsEnabled || !this.IsSideMission || this._storyStep == null;
+			if (!cannotOpen)
 			{
 				using (UserReadContext userReadContext = AppModel.ReadUserOrUseCurrent())
 				{
 					// _storyStep is set here: a side mission whose story type or step Set did not
 					// find stops at the check above.
 					QuestState questState = userReadContext.Quests.GetOpenedStoryQuests().FirstOrDefault((QuestState state) => state.Completions.FirstOrDefault((QuestCompletion completion) => completion.RaidLocation != null && completion.RaidLocation.StoryId == this._storyStep.StoryId && completion.RaidLocation.StepId == this._storyStep.StepId) != null);
-					bool flag2 = questState == null;
-					if (flag2)
+					bool questMissing = questState == null;
+					if (questMissing)
 					{
 						return;
 					}
