@@ -83,29 +83,29 @@ namespace Assets.ViewModel.Forms.Radar
 			bool isStory = this.IsStory;
 			if (isStory)
 			{
-				int num;
-				int num2;
-				bool flag = false;
+				int userStoryId;
+				int userStepId;
+				bool isCompleted = false;
 				UserStoryInfo userStoryInfo = null;
-				bool flag2 = SideMissionContext.GetCurrentStory(out num, out num2) && user.Raids.StoryData.StoryInfoById.TryGetValue(num, out userStoryInfo);
-				if (flag2)
+				bool hasStoryInfo = SideMissionContext.GetCurrentStory(out userStoryId, out userStepId) && user.Raids.StoryData.StoryInfoById.TryGetValue(userStoryId, out userStoryInfo);
+				if (hasStoryInfo)
 				{
 					// Compares the completed step with the current story id, not the step id.
-					flag = (userStoryInfo.CompletedStep == num);
+					isCompleted = (userStoryInfo.CompletedStep == userStoryId);
 				}
 				// Steps before the current one are Closed; the current one is Opened unless the
 				// check above holds; later steps are Unavailable.
-				bool flag3 = this.StepId < num2;
-				if (flag3)
+				bool isPastStep = this.StepId < userStepId;
+				if (isPastStep)
 				{
 					this.State.Set(0);
 				}
 				else
 				{
-					bool flag4 = this.StepId == num2;
-					if (flag4)
+					bool isCurrentStep = this.StepId == userStepId;
+					if (isCurrentStep)
 					{
-						this.State.Set(flag ? 0 : 1);
+						this.State.Set(isCompleted ? 0 : 1);
 					}
 					else
 					{
@@ -123,8 +123,8 @@ namespace Assets.ViewModel.Forms.Radar
 					bool closed = raidLocation.Closed;
 					if (!closed)
 					{
-						bool flag5 = raidLocation.KindId == RaidLocationKindId.Attacking;
-						if (flag5)
+						bool isAttacking = raidLocation.KindId == RaidLocationKindId.Attacking;
+						if (isAttacking)
 						{
 							isAttackClosed = false;
 						}
@@ -141,15 +141,15 @@ namespace Assets.ViewModel.Forms.Radar
 			{
 				// Levels up to MaxWonLevel are Closed, the next one is Opened, higher ones
 				// Unavailable; e.g. MaxWonLevel 3 gives level 4 Opened.
-				bool flag6 = this.Level <= maxWonLevel;
-				if (flag6)
+				bool levelWon = this.Level <= maxWonLevel;
+				if (levelWon)
 				{
 					this.State.Set(0);
 				}
 				else
 				{
-					bool flag7 = this.Level == maxWonLevel + 1;
-					if (flag7)
+					bool isNextLevel = this.Level == maxWonLevel + 1;
+					if (isNextLevel)
 					{
 						this.State.Set(1);
 					}
@@ -171,24 +171,24 @@ namespace Assets.ViewModel.Forms.Radar
 				bool isStory = this.IsStory;
 				if (isStory)
 				{
-					bool flag;
-					bool flag2;
-					bool flag3;
+					bool hasQuestBonuses;
+					bool attackingLocationValid;
+					bool defensiveLocationValid;
 					using (UserReadContext userReadContext = AppModel.ReadUser())
 					{
 						QuestState questState = userReadContext.Quests.OpenedStates.FirstOrDefault((QuestState state) => state.Completions != null && AotFixes.AotAny(state.Completions.Where((QuestCompletion completion) => completion.RaidLocation != null && completion.RaidLocation.StoryId == this.StoryId && completion.RaidLocation.StepId == this.StepId)));
-						flag = (questState != null && questState.Bonuses != null);
-						RaidLocation raidLocation = this._storyAttackingLocationRef.Get(userReadContext);
-						RaidLocation raidLocation2 = this._storyDefensiveLocationRef.Get(userReadContext);
+						hasQuestBonuses = (questState != null && questState.Bonuses != null);
+						RaidLocation attackingLocation = this._storyAttackingLocationRef.Get(userReadContext);
+						RaidLocation defensiveLocation = this._storyDefensiveLocationRef.Get(userReadContext);
 						// A location counts only with strength 1..5, the same range
 						// RaidLocationContext accepts.
-						flag2 = (raidLocation != null && raidLocation.Strength <= 5 && raidLocation.Strength >= 1);
-						flag3 = (raidLocation2 != null && raidLocation2.Strength <= 5 && raidLocation2.Strength >= 1);
+						attackingLocationValid = (attackingLocation != null && attackingLocation.Strength <= 5 && attackingLocation.Strength >= 1);
+						defensiveLocationValid = (defensiveLocation != null && defensiveLocation.Strength <= 5 && defensiveLocation.Strength >= 1);
 					}
 					// A closed story node still opens its form if a matching quest has bonuses or
 					// either location is valid; otherwise the closed-location message is shown.
-					bool flag4 = !flag && !flag2 && !flag3;
-					if (flag4)
+					bool nothingToOpen = !hasQuestBonuses && !attackingLocationValid && !defensiveLocationValid;
+					if (nothingToOpen)
 					{
 						AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popup-closedLocation-description"), DialogResult.Ok, true, null, null, DialogArg.ResultCloseTimer, null);
 					}
@@ -209,8 +209,8 @@ namespace Assets.ViewModel.Forms.Radar
 			}
 			case StoryMapItemContext.MapItemState.Opened:
 			{
-				bool isStory2 = this.IsStory;
-				if (isStory2)
+				bool isStory = this.IsStory;
+				if (isStory)
 				{
 					AppViewModel.Forms.Open(FormType.SideMissionForm, new SideMissionContext.State
 					{
@@ -230,18 +230,18 @@ namespace Assets.ViewModel.Forms.Radar
 			}
 			case StoryMapItemContext.MapItemState.Unavailable:
 			{
-				bool isStory3 = this.IsStory;
-				if (isStory3)
+				bool isStory = this.IsStory;
+				if (isStory)
 				{
 					// Stays empty when the story type or step is not found in static data.
 					string localizationCode = string.Empty;
 					RaidLocationStoryType raidLocationStoryType = StaticData.Current.RaidLocationStoryTypes.Find((RaidLocationStoryType st) => st.StoryId == this.StoryId);
-					bool flag5 = raidLocationStoryType != null;
-					if (flag5)
+					bool hasStoryType = raidLocationStoryType != null;
+					if (hasStoryType)
 					{
 						RaidLocationStoryTypeStep raidLocationStoryTypeStep = raidLocationStoryType.Steps.Find((RaidLocationStoryTypeStep stp) => stp.StepId == this.StepId);
-						bool flag6 = raidLocationStoryTypeStep != null;
-						if (flag6)
+						bool hasStep = raidLocationStoryTypeStep != null;
+						if (hasStep)
 						{
 							localizationCode = raidLocationStoryTypeStep.Name;
 						}
