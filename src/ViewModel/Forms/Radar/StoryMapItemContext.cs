@@ -98,24 +98,24 @@ namespace Assets.ViewModel.Forms.Radar
 				bool isPastStep = this.StepId < userStepId;
 				if (isPastStep)
 				{
-					this.State.Set(0);
+					this.State.Set((int)MapItemState.Closed);
 				}
 				else
 				{
 					bool isCurrentStep = this.StepId == userStepId;
 					if (isCurrentStep)
 					{
-						this.State.Set(isCompleted ? 0 : 1);
+						this.State.Set(isCompleted ? (int)MapItemState.Closed : (int)MapItemState.Opened);
 					}
 					else
 					{
-						this.State.Set(2);
+						this.State.Set((int)MapItemState.Unavailable);
 					}
 				}
 				// Both flags start open only for Unavailable steps; any non-closed location of a
 				// kind reopens that kind.
-				bool isAttackClosed = this.State != 2;
-				bool isDefensiveClosed = this.State != 2;
+				bool isAttackClosed = this.State != (int)MapItemState.Unavailable;
+				bool isDefensiveClosed = this.State != (int)MapItemState.Unavailable;
 				foreach (RaidLocation raidLocation in from location in user.Raids.Locations
 				where location.StoryInfo != null && location.StoryInfo.StoryId == this.StoryId && location.StoryInfo.StepId == this.StepId
 				select location)
@@ -144,18 +144,18 @@ namespace Assets.ViewModel.Forms.Radar
 				bool levelWon = this.Level <= maxWonLevel;
 				if (levelWon)
 				{
-					this.State.Set(0);
+					this.State.Set((int)MapItemState.Closed);
 				}
 				else
 				{
 					bool isNextLevel = this.Level == maxWonLevel + 1;
 					if (isNextLevel)
 					{
-						this.State.Set(1);
+						this.State.Set((int)MapItemState.Opened);
 					}
 					else
 					{
-						this.State.Set(2);
+						this.State.Set((int)MapItemState.Unavailable);
 					}
 				}
 			}
