@@ -29,39 +29,39 @@ namespace Assets.ViewModel.Forms.Radar
 		{
 			// The collections are only built while SideMissions is empty, so with no story steps
 			// the map is rebuilt on every refresh.
-			bool flag = this.SideMissions.Count == 0;
-			if (flag)
+			bool noSideMissions = this.SideMissions.Count == 0;
+			if (noSideMissions)
 			{
-				List<StoryMapItemContext> list = new List<StoryMapItemContext>();
-				List<StoryMapItemContext> list2 = new List<StoryMapItemContext>();
+				List<StoryMapItemContext> levelUpMissions = new List<StoryMapItemContext>();
+				List<StoryMapItemContext> sideMissions = new List<StoryMapItemContext>();
 				int raidLevelupLocationMaxLevel = StaticData.Current.RaidLevelupLocationMaxLevel;
-				int position;
+				int storyId;
 				int currentStep;
-				SideMissionContext.GetCurrentStory(out position, out currentStep);
-				RaidLocationStoryType storyType = StaticData.Current.RaidLocationStoryTypes.FirstOrDefault((RaidLocationStoryType type) => type.StoryId == position);
+				SideMissionContext.GetCurrentStory(out storyId, out currentStep);
+				RaidLocationStoryType storyType = StaticData.Current.RaidLocationStoryTypes.FirstOrDefault((RaidLocationStoryType type) => type.StoryId == storyId);
 				// Ends as the highest level whose item is in state 1 (Opened), or 0 if none is.
 				this.LastUnlockedItem = 0;
 				for (int i = 1; i <= raidLevelupLocationMaxLevel; i++)
 				{
 					StoryMapItemContext storyMapItemContext = new StoryMapItemContext(i);
-					list.Add(storyMapItemContext);
-					bool flag2 = storyMapItemContext.State.Value == 1;
-					if (flag2)
+					levelUpMissions.Add(storyMapItemContext);
+					bool isOpened = storyMapItemContext.State.Value == 1;
+					if (isOpened)
 					{
 						this.LastUnlockedItem = i;
 					}
-					bool flag3 = storyType == null;
-					if (!flag3)
+					bool noStoryType = storyType == null;
+					if (!noStoryType)
 					{
 						// Side missions are grouped under the level where their step starts; steps
 						// with a StartLevel above the max level never appear.
-						list2.AddRange(from step in storyType.Steps
+						sideMissions.AddRange(from step in storyType.Steps
 						where step.StartLevel == i
 						select new StoryMapItemContext(user, i, step.StoryId, step.StepId));
 					}
 				}
-				this.LevelUpMissions.Set(list);
-				this.SideMissions.Set(list2);
+				this.LevelUpMissions.Set(levelUpMissions);
+				this.SideMissions.Set(sideMissions);
 			}
 		}
 	}
