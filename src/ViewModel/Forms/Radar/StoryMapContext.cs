@@ -45,7 +45,7 @@ namespace Assets.ViewModel.Forms.Radar
 				{
 					StoryMapItemContext storyMapItemContext = new StoryMapItemContext(i);
 					levelUpMissions.Add(storyMapItemContext);
-					bool isOpened = storyMapItemContext.State.Value == 1;
+					bool isOpened = storyMapItemContext.State.Value == (int)StoryMapItemContext.MapItemState.Opened;
 					if (isOpened)
 					{
 						this.LastUnlockedItem = i;
