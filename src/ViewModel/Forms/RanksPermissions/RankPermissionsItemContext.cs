@@ -85,8 +85,8 @@ namespace Assets.ViewModel.Forms.RanksPermissions
 		{
 			// Leader permissions never toggle, and no rank toggles unless Set marked it
 			// changeable; the other handlers use the same check.
-			bool flag = this._rankId != AllianceMemberRankId.Leader && this._rankMayBeChanged;
-			if (flag)
+			bool canToggle = this._rankId != AllianceMemberRankId.Leader && this._rankMayBeChanged;
+			if (canToggle)
 			{
 				this.CanChangeDiplomacy.Set(!this.CanChangeDiplomacy.Value);
 			}
@@ -94,8 +94,8 @@ namespace Assets.ViewModel.Forms.RanksPermissions
 
 		public void OnStatisticsClick()
 		{
-			bool flag = this._rankId != AllianceMemberRankId.Leader && this._rankMayBeChanged;
-			if (flag)
+			bool canToggle = this._rankId != AllianceMemberRankId.Leader && this._rankMayBeChanged;
+			if (canToggle)
 			{
 				this.CanSeeStatistics.Set(!this.CanSeeStatistics.Value);
 			}
@@ -103,8 +103,8 @@ namespace Assets.ViewModel.Forms.RanksPermissions
 
 		public void OnAntigenClick()
 		{
-			bool flag = this._rankId != AllianceMemberRankId.Leader && this._rankMayBeChanged;
-			if (flag)
+			bool canToggle = this._rankId != AllianceMemberRankId.Leader && this._rankMayBeChanged;
+			if (canToggle)
 			{
 				this.CanUseAntigen.Set(!this.CanUseAntigen.Value);
 			}
@@ -112,8 +112,8 @@ namespace Assets.ViewModel.Forms.RanksPermissions
 
 		public void OnAllianceBoardClick()
 		{
-			bool flag = this._rankId != AllianceMemberRankId.Leader && this._rankMayBeChanged;
-			if (flag)
+			bool canToggle = this._rankId != AllianceMemberRankId.Leader && this._rankMayBeChanged;
+			if (canToggle)
 			{
 				this.CanWriteToAllianceBoard.Set(!this.CanWriteToAllianceBoard.Value);
 			}
