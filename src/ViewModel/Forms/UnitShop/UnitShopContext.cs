@@ -81,10 +81,10 @@ namespace Assets.ViewModel.Forms.UnitShop
 			{
 				// If the index already equals the requested tab, Set would not fire OnChange, so
 				// the handler is called directly to still enable the tab.
-				int num = (int)CurrentState.TabToOpen.Value;
-				if (num != TabIndex)
+				int tabIndex = (int)CurrentState.TabToOpen.Value;
+				if (tabIndex != TabIndex)
 				{
-					TabIndex.Set(num);
+					TabIndex.Set(tabIndex);
 				}
 				else
 				{
