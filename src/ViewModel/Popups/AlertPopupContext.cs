@@ -98,16 +98,16 @@ namespace Assets.ViewModel.Popups
             SetButtonText(ThirdButtonText, 2, null);
         }
         
-        private void SetButtonText(StringProperty property, int num, string text = null)
+        private void SetButtonText(StringProperty property, int buttonNum, string text = null)
         {
-            if (_currentButtons.Length <= num)
+            if (_currentButtons.Length <= buttonNum)
             {
                 property.Set(string.Empty);
                 return;
             }
 
-            var buttonText = FetchButtonTextByResult(_currentButtons[num]);
-            if (!NeedTimer(num))
+            var buttonText = FetchButtonTextByResult(_currentButtons[buttonNum]);
+            if (!NeedTimer(buttonNum))
             {
                 // Caller-given text replaces the localized default only when the button is not
                 // counting down.
