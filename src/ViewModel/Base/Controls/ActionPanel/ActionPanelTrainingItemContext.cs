@@ -185,10 +185,10 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
 						TroopsType.Set(_currentSot.Id);
 						Name.Set(_currentSot.Name);
 
-						var gr = _currnetOrder.TotalCount;
-						var gr1 = _currnetOrder.PendingCount;
+						var totalCount = _currnetOrder.TotalCount;
+						var pendingCount = _currnetOrder.PendingCount;
 						// Badge shows done/total: a total of 10 with 4 pending gives "6/10".
-						BadgeText.Set(string.Format("{0}/{1}", gr - gr1, gr));
+						BadgeText.Set(string.Format("{0}/{1}", totalCount - pendingCount, totalCount));
 
 						// Only items that cut training time count; owning any of them makes items
 						// the boost choice over crystals.
