@@ -491,10 +491,10 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 
 							if (ShowNextBonus.Value && nextLevelInfo != null)
 							{
-								var bonus2 = nextLevelInfo.ResourceProductionBonusPerHour;
-								next = bonus2 == null 
+								var nextBonus = nextLevelInfo.ResourceProductionBonusPerHour;
+								next = nextBonus == null 
 									? (object)null 
-									: Localizer.Instance.Localize(PerHour, bonus2.GetAny());
+									: Localizer.Instance.Localize(PerHour, nextBonus.GetAny());
 							}
 						}
 						break;
@@ -509,11 +509,11 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 
 							if (ShowNextBonus.Value && nextLevelInfo != null)
 							{
-								var bonus2 = nextLevelInfo.CaravanCapacityPercent;
-								next = bonus2 == null
+								var nextBonus = nextLevelInfo.CaravanCapacityPercent;
+								next = nextBonus == null
 									? null
 									: (object) (Model.Gameplay.Static.StaticData.Current.CaravanCapacity
-										+ bonus2.Value);
+										+ nextBonus.Value);
 							}
 						}
 						break;
@@ -527,8 +527,8 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 
 							if (ShowNextBonus.Value && nextLevelInfo != null)
 							{
-								var bonus2 = nextLevelInfo.CaravanSpeed;
-								next = bonus2 == null ? null : (object)(bonus2.Value + 100);
+								var nextBonus = nextLevelInfo.CaravanSpeed;
+								next = nextBonus == null ? null : (object)(nextBonus.Value + 100);
 							}
 							format = "{0}%";
 						}
