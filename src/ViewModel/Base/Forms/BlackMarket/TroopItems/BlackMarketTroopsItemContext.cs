@@ -130,11 +130,11 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.TroopItems
 					// group value to the strongest plus the bonus. For example, groups at 10, 14,
 					// 12 and 9 with a bonus of 5 give a range of 9 to 19.
 					var bonusPower = (int)supportParameters.MaxDefence;
-					var defPower1 = (int)user.Troops.GetDefenderPowerForGroup(Type, TroopsGroupId.Infantry);
-					var defPower2 = (int)user.Troops.GetDefenderPowerForGroup(Type, TroopsGroupId.Armoured);
-					var defPower3 = (int)user.Troops.GetDefenderPowerForGroup(Type, TroopsGroupId.Artillery);
-					var defPower4 = (int)user.Troops.GetDefenderPowerForGroup(Type, TroopsGroupId.Aerospace);
-					var defPowers = new[] { defPower1, defPower2, defPower3, defPower4 };
+					var infantryDefPower = (int)user.Troops.GetDefenderPowerForGroup(Type, TroopsGroupId.Infantry);
+					var armouredDefPower = (int)user.Troops.GetDefenderPowerForGroup(Type, TroopsGroupId.Armoured);
+					var artilleryDefPower = (int)user.Troops.GetDefenderPowerForGroup(Type, TroopsGroupId.Artillery);
+					var aerospaceDefPower = (int)user.Troops.GetDefenderPowerForGroup(Type, TroopsGroupId.Aerospace);
+					var defPowers = new[] { infantryDefPower, armouredDefPower, artilleryDefPower, aerospaceDefPower };
 					MinValue.Set(defPowers.Min());
 					MaxValue.Set(defPowers.Max() + bonusPower);
 					break;
