@@ -39,11 +39,11 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem
             // Unknown total counts as zero troops, so max capacity is per-unit capacity times
             // count; e.g. capacity 50 and 4 troops give 200.
             MaxCapacity.Set(!count.TotalCount.HasValue ? 0 : SceneObjectType.TroopsInfo.SupportParameters.Capacity * count.TotalCount.Value);
-            var count2 = TroopsItemHelper.GetSupportGroupCount(realSupportGroup);
-            Capacity.Set(count2);
+            var supportGroupCount = TroopsItemHelper.GetSupportGroupCount(realSupportGroup);
+            Capacity.Set(supportGroupCount);
             // Guards the zero max capacity case, where the fill share is shown as 0 instead of
             // dividing by zero; e.g. 120 of 200 gives 0.6.
-            SupportGroupCapacityVal.Set(MaxCapacity != 0 ? (float)count2 / MaxCapacity : 0);
+            SupportGroupCapacityVal.Set(MaxCapacity != 0 ? (float)supportGroupCount / MaxCapacity : 0);
             var maxBonus = user.Troops.GetStrategyMaxBonus(SceneObjectType, (!count.TotalCount.HasValue ? 0 : count.TotalCount.Value));
             var currBonus = TroopsItemHelper.GetStrategyBonus(user, realSupportGroup, SceneObjectType, maxBonus);
             // The computed bonus is capped at the maximum, so the shown value never exceeds
