@@ -76,13 +76,13 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 			// ascending Id, which keeps the order stable between refreshes.
 			list.Sort(delegate(SceneObjectType left, SceneObjectType right)
 			{
-				bool isLocked = user.Buying.GetBuyingObject(left).Buyable.IsLocked;
-				bool isLocked2 = user.Buying.GetBuyingObject(right).Buyable.IsLocked;
-				if (isLocked && !isLocked2)
+				bool leftLocked = user.Buying.GetBuyingObject(left).Buyable.IsLocked;
+				bool rightLocked = user.Buying.GetBuyingObject(right).Buyable.IsLocked;
+				if (leftLocked && !rightLocked)
 				{
 					return 1;
 				}
-				if (!isLocked && isLocked2)
+				if (!leftLocked && rightLocked)
 				{
 					return -1;
 				}
