@@ -160,8 +160,8 @@ namespace Assets.ViewModel.Base.Popups
             connectFacebookCmd
                 .IfOk(cmd =>
                 {
-                    var connectFacebookCmd1 = (ConnectFacebookCmd)cmd;
-                    ConnectFacebookCmd.ConnectFbAccountError error = connectFacebookCmd1.Dto.Error;
+                    var facebookCmd = (ConnectFacebookCmd)cmd;
+                    ConnectFacebookCmd.ConnectFbAccountError error = facebookCmd.Dto.Error;
                     // A successful response can still carry a connect error, so success is only
                     // when Error is null.
                     if(error == null)
@@ -195,8 +195,8 @@ namespace Assets.ViewModel.Base.Popups
             connectToViberCmd
                 .IfOk(cmd =>
                 {
-                    var connectFacebookCmd1 = (ConnectToViberCmd)cmd;
-                    ConnectToViberCmd.ConnectViberAccountError error = connectFacebookCmd1.Dto.Error;
+                    var viberCmd = (ConnectToViberCmd)cmd;
+                    ConnectToViberCmd.ConnectViberAccountError error = viberCmd.Dto.Error;
                     if(error == null)
                     {
                         _needLogout = false;
