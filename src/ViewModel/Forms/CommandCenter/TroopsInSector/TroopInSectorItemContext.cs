@@ -161,15 +161,15 @@ namespace Assets.ViewModel.Forms.CommandCenter.TroopsInSector
 
             var isOurUser = data.OwnerId == user.Id && data.OwnerId != null;
 
-			UserNote user2 = AppModel.UserNotes[(long)_ownerId];
+			UserNote ownerNote = AppModel.UserNotes[(long)_ownerId];
 			// Without a loaded note for the owner the row keeps no name, owner text or forced
 			// reinforcement order.
-			if (user2 == null)
+			if (ownerNote == null)
                 return;
 
-			User.Set(user2);
+			User.Set(ownerNote);
 
-			Name.Set(user2.SectorName);
+			Name.Set(ownerNote.SectorName);
 
 			if (isOurUser)
 				OwnerText.Set(string.Format("({0})", 
