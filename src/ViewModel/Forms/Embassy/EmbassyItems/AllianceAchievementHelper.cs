@@ -46,19 +46,19 @@ namespace Assets.ViewModel.Forms.Embassy.EmbassyItems
         /// </summary>
         public static AlianceAchievementBonusInfo GetNextUserBonus(AllianceAchievementType type, int level)
         {
-            int level1 = level;
+            int currentLevel = level;
 
             do
             {
-                var res = type.GetLevelInfo(level1).BonusInfo;
+                var res = type.GetLevelInfo(currentLevel).BonusInfo;
                 if (res.BonusUserSkillPoints != 0 || res.BonusUserTroops != null)
                 {
                     return res;
                 }
 
-                level1++;
+                currentLevel++;
 
-            } while (level1 <= type.LevelInfos.Count());
+            } while (currentLevel <= type.LevelInfos.Count());
 
             return null;
         }
