@@ -75,10 +75,8 @@ namespace Assets.ViewModel.Forms.Embassy.EmbassyItems
             // An empty list gives an empty string; a null list throws here.
             if (!achievements.Any()) return string.Empty;
 
-            List<AllianceAchievement> achievements1 = achievements;
-
             double totalInfluence = 0;
-            foreach (var ach in achievements1)
+            foreach (var ach in achievements)
             {
                 var type = StaticData.Current.AllianceData.AchievementTypes.FirstOrDefault(a => a.TypeId == ach.TypeId);
                 if (type == null) continue;
