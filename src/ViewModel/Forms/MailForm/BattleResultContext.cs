@@ -170,34 +170,34 @@ using Assets.ViewModel.Base.Forms.TroopsSending;
         protected override void Refresh(UserReadContext user)
         {
             base.CheckEmptyState();
-            Message message1 = user.Messages.Messages.FirstOrDefault<Message>(delegate (Message m) {
+            Message message = user.Messages.Messages.FirstOrDefault<Message>(delegate (Message m) {
                 return m.Header.Id == this.CurrentState.MessageId;
             });
-            if (message1 == null)
+            if (message == null)
             {
                 throw new NullReferenceException("Message must be not null");
             }
             // The message is marked read only while the app is active. The report item is forced
             // to show as read either way.
-            if (!message1.Header.IsRead && AppModel.IsActive)
+            if (!message.Header.IsRead && AppModel.IsActive)
             {
                 using (UserEditContext context = AppModel.EditUser())
                 {
-                    context.Messages.MarkMessageAsRead(message1.Header.Id);
+                    context.Messages.MarkMessageAsRead(message.Header.Id);
                 }
             }
-            this.ReportItemContext.Set(new BaseReportContext.Parameters { Message = message1 });
+            this.ReportItemContext.Set(new BaseReportContext.Parameters { Message = message });
             this.ReportItemContext.IsRead.Set(true);
-            switch (message1.Body.TypeId)
+            switch (message.Body.TypeId)
             {
                 case MessageTypeId.BattleResult:
-                    this.SetBattleResult(user, message1);
-                    this.ProcessAppRate(message1);
+                    this.SetBattleResult(user, message);
+                    this.ProcessAppRate(message);
                     return;
 
                 case MessageTypeId.TroopsSentBack:
                 case MessageTypeId.ReinforcmentArrived:
-                    this.SetReinforcments(user, message1);
+                    this.SetReinforcments(user, message);
                     return;
             }
             throw new InvalidOperationException("Invalid message type id");
