@@ -235,8 +235,7 @@ namespace Assets.ViewModel.Forms.Quests
                     var required = questByBattle.TargetResources;
                     var bonus = done > required ? (int)questByBattle.TargetResources.Value : done;
                     // Floating-point division, so e.g. 300/1000 gives 0.3.
-                    var progress2 = bonus / (float)questByBattle.TargetResources.Value;
-                    progress = (float)progress2;
+                    progress = bonus / (float)questByBattle.TargetResources.Value;
 
                     title = $"{bonus}/{questByBattle.TargetResources}";
                     _requiredAmount = (int)questByBattle.TargetResources.Value;
