@@ -172,10 +172,10 @@ namespace Assets.ViewModel.Forms.Radar
 
       return storyQuestStates.Any(s =>
       {
-        QuestCompletionRaidLocation raidLocation2 =
+        QuestCompletionRaidLocation completionLocation =
           s.Completions.First(c => c.RaidLocation != null).RaidLocation;
 
-        return raidLocation2.StoryId == raidLocation.StoryInfo.StoryId && raidLocation2.StepId == raidLocation.StoryInfo.StepId;
+        return completionLocation.StoryId == raidLocation.StoryInfo.StoryId && completionLocation.StepId == raidLocation.StoryInfo.StepId;
       });
     }
 
