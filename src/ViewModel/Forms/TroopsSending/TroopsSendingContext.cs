@@ -188,7 +188,7 @@ namespace Assets.ViewModel.Forms.TroopsSending
 
 		private void SetTroopsInfo(UserReadContext user)
 		{
-			TroopsOwnerType troopsOwnerType = CurrentState.OwnerId == AppModel.UserId ? (TroopsOwnerType)0 : (TroopsOwnerType)1;
+			TroopsOwnerType troopsOwnerType = CurrentState.OwnerId == AppModel.UserId ? TroopsOwnerType.Own : TroopsOwnerType.Foreigh;
 			bool isIntelligence = CurrentState.OrderId == TroopsOrderId.Intelligence;
 			TroopsKindId? troopsKindId = null;
 			if (isIntelligence)
