@@ -101,31 +101,31 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Rulers
             {
                 StartCoroutine("DelayedHide");
             }
-            float num = 0f;
+            float offset = 0f;
             switch (Type)
             {
                 case TargetProperty.X:
-                    num = -_controller.View.transform.localPosition.x;
+                    offset = -_controller.View.transform.localPosition.x;
                     break;
                 case TargetProperty.Y:
-                    num = -_controller.View.transform.localPosition.y;
+                    offset = -_controller.View.transform.localPosition.y;
                     break;
             }
             // Offset of the container's left edge in cells' own units, taken from the view
             // position with the sign flipped and the zoom divided out.
-            float num2 = num/_scale - (Container.width / 2f);
+            float left = offset/_scale - (Container.width / 2f);
             // With a CellSize of 100 and a scale of 2, items become 50 units wide; integer
             // truncation drops any fraction.
             int cellSize =(int)(GlobalMapUtils.CellSize/_scale);
             // Remainder within the first cell, used to slide all items so ticks stay aligned with
             // cells.
-            int num3 = (int)num2%(cellSize);
+            int coordinateOffsetPx = (int)left%(cellSize);
             // Minus 2 matches the two spare items placed before the visible span (the i - 2
             // below).
-            int num4 = (int)(num2/(cellSize)) - 2;
+            int itemIndexOffset = (int)(left/(cellSize)) - 2;
             // Cells across the container plus two spares on each side.
-            int num5 = Container.width/(cellSize) + 4;
-            EnsureItemsCount(num5);
+            int itemsCount = Container.width/(cellSize) + 4;
+            EnsureItemsCount(itemsCount);
             // On the world map one item equals one cell; in other states each cell holds CellSize
             // / MapTowerCellSize tower cells, so labels step by that ratio.
             var step = globalMapState == GlobalMapContext.GlobalMapStates.WorldMap
@@ -134,13 +134,13 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Rulers
             for (int i = 0; i < _items.Count; i++)
             {
                 GlobalMapRulerItem globalMapRulerItem = _items[i];
-                float num6 = (i - 2)*globalMapRulerItem.Width - num3 - (globalMapRulerItem.Width/2f);
-                globalMapRulerItem.transform.localPosition = new Vector2(num6, globalMapRulerItem.transform.localPosition.y);
-                globalMapRulerItem.Value = (num4 + i) * step;
-                float num7 = num6 + (globalMapRulerItem.Width/2f);
+                float targetPos = (i - 2)*globalMapRulerItem.Width - coordinateOffsetPx - (globalMapRulerItem.Width/2f);
+                globalMapRulerItem.transform.localPosition = new Vector2(targetPos, globalMapRulerItem.transform.localPosition.y);
+                globalMapRulerItem.Value = (itemIndexOffset + i) * step;
+                float scaleProjection = targetPos + (globalMapRulerItem.Width/2f);
                 // Labels are shown only when the item's centre lies between LabelVisibilityOffset
                 // and the container's far edge, so none crowds the corner.
-                globalMapRulerItem.LabelVisible = num7 > LabelVisibilityOffset && num7 < Container.width;
+                globalMapRulerItem.LabelVisible = scaleProjection > LabelVisibilityOffset && scaleProjection < Container.width;
             }
         }
 
