@@ -120,9 +120,9 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Rulers
             // Remainder within the first cell, used to slide all items so ticks stay aligned with
             // cells.
             int coordinateOffsetPx = (int)left%(cellSize);
-            // Minus 2 matches the two spare items placed before the visible span (the i - 2
-            // below).
-            int itemIndexOffset = (int)(left/(cellSize)) - 2;
+            // Minus ExtraItems matches the spare items placed before the visible span (the
+            // i - ExtraItems below).
+            int itemIndexOffset = (int)(left/(cellSize)) - ExtraItems;
             // Cells across the container plus two spares on each side.
             int itemsCount = Container.width/(cellSize) + 4;
             EnsureItemsCount(itemsCount);
@@ -134,7 +134,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Rulers
             for (int i = 0; i < _items.Count; i++)
             {
                 GlobalMapRulerItem globalMapRulerItem = _items[i];
-                float targetPos = (i - 2)*globalMapRulerItem.Width - coordinateOffsetPx - (globalMapRulerItem.Width/2f);
+                float targetPos = (i - ExtraItems)*globalMapRulerItem.Width - coordinateOffsetPx - (globalMapRulerItem.Width/2f);
                 globalMapRulerItem.transform.localPosition = new Vector2(targetPos, globalMapRulerItem.transform.localPosition.y);
                 globalMapRulerItem.Value = (itemIndexOffset + i) * step;
                 float scaleProjection = targetPos + (globalMapRulerItem.Width/2f);
