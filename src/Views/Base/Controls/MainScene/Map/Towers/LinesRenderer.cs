@@ -141,10 +141,10 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
         {
             // Vectors shorter than this become zero rather than being divided by a near-zero
             // length.
-            float num = result.magnitude;
-            if (num > 0.00001f)
+            float magnitude = result.magnitude;
+            if (magnitude > 0.00001f)
             {
-                result.Set(result.x / num, result.y / num, result.z / num);
+                result.Set(result.x / magnitude, result.y / magnitude, result.z / magnitude);
             }
             else
             {
