@@ -7,7 +7,6 @@ using UnityEngine;
 using Assets.Views.Popups;
 using Assets.ViewModel;
 using Assets.ViewModel.Common.Navigation;
-using Core = Assets.ViewModel.Common.Contextes.Core;
 
 namespace Assets.Views.Base.Common.Animations
 {
@@ -64,7 +63,7 @@ namespace Assets.Views.Base.Common.Animations
         {
             if (_formCamera != null)
             {
-                var isFormsChain = (bool)(Core.ReadProperty<bool>)AppViewModel.Forms.FormsChainOpened;
+                var isFormsChain = (bool)AppViewModel.Forms.FormsChainOpened;
                 var pos = isFormsChain ? _formCamera.transform.position : Vector3.zero;
                 transform.position = pos;
             }
