@@ -34,10 +34,10 @@ namespace Assets.Views.Base.Common.Animations
         /// </summary>
         void ChangePosition()
         {
-            var flag = (bool)(Core.ReadProperty<bool>)AppViewModel.Forms.FormsChainOpened;
+            var formsChainOpened = (bool)(Core.ReadProperty<bool>)AppViewModel.Forms.FormsChainOpened;
 
             if (FormCamera != null)
-                transform.position = flag ? FormCamera.transform.position : Vector3.zero;
+                transform.position = formsChainOpened ? FormCamera.transform.position : Vector3.zero;
         }
     }
 }
