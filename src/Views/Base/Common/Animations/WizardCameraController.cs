@@ -34,7 +34,7 @@ namespace Assets.Views.Base.Common.Animations
         /// </summary>
         void ChangePosition()
         {
-            var formsChainOpened = (bool)(Core.ReadProperty<bool>)AppViewModel.Forms.FormsChainOpened;
+            var formsChainOpened = (bool)AppViewModel.Forms.FormsChainOpened;
 
             if (FormCamera != null)
                 transform.position = formsChainOpened ? FormCamera.transform.position : Vector3.zero;
