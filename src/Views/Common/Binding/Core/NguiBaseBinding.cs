@@ -307,13 +307,13 @@ namespace Assets.Views.Common.Binding.Core
             // components found upward are ignored.
             var ignoreCount = ignore == null ? -1 : ignore.IgnoreCount;
 
-            var go = gameObject.transform;
+            var node = gameObject.transform;
             // The walk starts at this object and goes upward, stopping one context past maxDepth.
             // index counts the contexts seen so far including the current one, so the n-th context
             // found is index n.
-            for (int index = 0; go != null && index <= maxDepth; go = go.parent)
+            for (int index = 0; node != null && index <= maxDepth; node = node.parent)
             {
-                var controller = go.GetComponent<NguiDataContext>();
+                var controller = node.GetComponent<NguiDataContext>();
                 if (controller != null)
                 {
                     ++index;
@@ -321,13 +321,13 @@ namespace Assets.Views.Common.Binding.Core
                 }
                 // Called for every transform, including ones without a context, with the count of
                 // contexts found so far.
-                ProcessMasterPath(go, index, ref ignoreCount);
+                ProcessMasterPath(node, index, ref ignoreCount);
             }
         }
 
-        private void ProcessMasterPath(Transform go, int currentDepth, ref int ignoreCount)
+        private void ProcessMasterPath(Transform node, int currentDepth, ref int ignoreCount)
         {
-            var mp = go.GetComponent<NguiMasterPath>();
+            var mp = node.GetComponent<NguiMasterPath>();
             if (mp != null)
             {
                 // The post-decrement means an ignoreCount of 2 skips exactly two master paths.
