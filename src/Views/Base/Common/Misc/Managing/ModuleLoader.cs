@@ -324,7 +324,7 @@ namespace Assets.Views.Base.Common.Misc.Managing
 		private void OnObjectLoaded(GameObject obj)
 		{
 			_waitingBundleObject = null;
-			ModuleTemplate = obj as GameObject;
+			ModuleTemplate = obj;
 			if (ModuleTemplate)
 			{
 				AddModule();
