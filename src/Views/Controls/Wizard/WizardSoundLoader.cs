@@ -115,11 +115,11 @@ namespace Assets.Views.Controls.Wizard
 			var lang = LanguageHelper.GetCurrentLocaleShortName();
 			// The locale-specific path applies only to local prefabs. Bundles are looked up by the
 			// bare track name.
-			var track2 = string.Format("{0}{1}/{2}", ResourcePath, lang, track);
+			var localTrackPath = string.Format("{0}{1}/{2}", ResourcePath, lang, track);
 
 			GameObject prefab = localPrefab == false
 				? AppView.Bundles.GetGameObject(track)
-				: Resources.Load<GameObject>(track2);
+				: Resources.Load<GameObject>(localTrackPath);
 
 			return prefab != null ? prefab.GetComponent<SoundAsset>() : null;
 		}
