@@ -294,13 +294,13 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 					_hexMapGeometry1 = hexMapGeometry;
 			}
 
-			var isFirst1 = false;
-			var bordersGeometry = SetGeometryRef(ref _bordersGeometry0, ref _bordersGeometry1, ref isFirst1);
+			var isBordersFirst = false;
+			var bordersGeometry = SetGeometryRef(ref _bordersGeometry0, ref _bordersGeometry1, ref isBordersFirst);
 			if (bordersGeometry != null)
 			{
 				BorderRender.CalculateGeometry(bordersGeometry, _ownerList, mapWidth, mapHeight);
 
-				if (isFirst1)
+				if (isBordersFirst)
 					_bordersGeometry0 = bordersGeometry;
 				else
 					_bordersGeometry1 = bordersGeometry;
@@ -337,13 +337,13 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 					_hexMapGeometry1 = hexMapGeometry;
 			}
 
-			var isFirst1 = false;
-			var bordersGeometry = SetGeometryRef(ref _bordersGeometry0, ref _bordersGeometry1, ref isFirst1);
+			var isBordersFirst = false;
+			var bordersGeometry = SetGeometryRef(ref _bordersGeometry0, ref _bordersGeometry1, ref isBordersFirst);
 			if (bordersGeometry != null)
 			{
 				BorderRender.Flush(bordersGeometry);
 
-				if (isFirst1)
+				if (isBordersFirst)
 					_bordersGeometry0 = bordersGeometry;
 				else
 					_bordersGeometry1 = bordersGeometry;
