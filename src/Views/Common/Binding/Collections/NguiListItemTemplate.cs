@@ -37,13 +37,13 @@ namespace Assets.Views.Common.Binding.Collections
 								drag.draggableCamera = DraggableCamera;
 					}
 
-					var itemContext2 = instance.AddComponent<NguiItemDataContext>();
+					var itemDataContext = instance.AddComponent<NguiItemDataContext>();
 					// The instance is parented here only while SetContext runs and is detached
 					// again afterwards.
 					instance.transform.parent = transform;
-					itemContext2.SetContext(itemContext);
+					itemDataContext.SetContext(itemContext);
 					instance.transform.parent = null;
-					itemContext2.SetIndex(index);
+					itemDataContext.SetIndex(index);
 				});
 			return itemView;
 		}
