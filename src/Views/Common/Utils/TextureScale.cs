@@ -142,13 +142,13 @@ namespace Assets.Views.Common.Utils
                     ThreadPool.QueueUserWorkItem(GetAction(input.Algorithm), threadData);
                 }
 
-                var threadData2 = new ThreadData(slice * i, input.Height) { Data = imageData };
+                var lastSliceData = new ThreadData(slice * i, input.Height) { Data = imageData };
 
-                waitHandles.Add(threadData2.Event);
+                waitHandles.Add(lastSliceData.Event);
 
                 // The last slice runs on the calling thread while the queued slices run in the
                 // pool, and WaitAll then blocks until all of them have set their events.
-                GetAction(input.Algorithm).Invoke(threadData2);
+                GetAction(input.Algorithm).Invoke(lastSliceData);
                 WaitHandle.WaitAll(waitHandles.ToArray());
             }
             else
