@@ -105,8 +105,8 @@ namespace Assets.Views.Common
             if (helper == null) {
                 using (var actClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 using (var act = actClass.GetStatic<AndroidJavaObject>("currentActivity"))
-                using (var helper2 = act.Call<AndroidJavaObject>("GetKeyboardHelper")) {
-                    helper2.Call("SetButtonParams", (int)button, buttonString, callbackMethodName);
+                using (var fetchedHelper = act.Call<AndroidJavaObject>("GetKeyboardHelper")) {
+                    fetchedHelper.Call("SetButtonParams", (int)button, buttonString, callbackMethodName);
                 }
             } else {
                 helper.Call("SetButtonParams", (int)button, buttonString, callbackMethodName);
@@ -119,8 +119,8 @@ namespace Assets.Views.Common
             if (helper == null) {
                 using (var actClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 using (var act = actClass.GetStatic<AndroidJavaObject>("currentActivity"))
-                using (var helper2 = act.Call<AndroidJavaObject>("GetKeyboardHelper")) {
-                    helper2.Call("SetScreenClickCallback", callbackMethodName);
+                using (var fetchedHelper = act.Call<AndroidJavaObject>("GetKeyboardHelper")) {
+                    fetchedHelper.Call("SetScreenClickCallback", callbackMethodName);
                 }
             } else {
                 helper.Call("SetScreenClickCallback", callbackMethodName);
@@ -133,10 +133,10 @@ namespace Assets.Views.Common
             if (helper == null) {
                 using (var actClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 using (var act = actClass.GetStatic<AndroidJavaObject>("currentActivity"))
-                using (var helper2 = act.Call<AndroidJavaObject>("GetKeyboardHelper")) {
+                using (var fetchedHelper = act.Call<AndroidJavaObject>("GetKeyboardHelper")) {
                     // Calls SetScreenClickCallback on the native helper, so it replaces the
                     // screen-click callback name rather than adding a separate one.
-                    helper2.Call("SetScreenClickCallback", callbackMethodName);
+                    fetchedHelper.Call("SetScreenClickCallback", callbackMethodName);
                 }
             } else {
                 helper.Call("SetScreenClickCallback", callbackMethodName);
@@ -149,8 +149,8 @@ namespace Assets.Views.Common
             if (helper == null) {
                 using (var actClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 using (var act = actClass.GetStatic<AndroidJavaObject>("currentActivity"))
-                using (var helper2 = act.Call<AndroidJavaObject>("GetKeyboardHelper")) {
-                    helper2.Call("SetReceiver", recieverGameObjectNames);
+                using (var fetchedHelper = act.Call<AndroidJavaObject>("GetKeyboardHelper")) {
+                    fetchedHelper.Call("SetReceiver", recieverGameObjectNames);
                 }
             } else {
                 helper.Call("SetReceiver", recieverGameObjectNames);
@@ -163,8 +163,8 @@ namespace Assets.Views.Common
             if (helper == null) {
                 using (var actClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 using (var act = actClass.GetStatic<AndroidJavaObject>("currentActivity"))
-                using (var helper2 = act.Call<AndroidJavaObject>("GetKeyboardHelper")) {
-                    helper2.Call("SetMaxLines", maxLines);
+                using (var fetchedHelper = act.Call<AndroidJavaObject>("GetKeyboardHelper")) {
+                    fetchedHelper.Call("SetMaxLines", maxLines);
                 }
             } else {
                 helper.Call("SetMaxLines", maxLines);
@@ -180,8 +180,8 @@ namespace Assets.Views.Common
             if (helper == null) {
                 using (var actClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 using (var act = actClass.GetStatic<AndroidJavaObject>("currentActivity"))
-                using (var helper2 = act.Call<AndroidJavaObject>("GetKeyboardHelper")) {
-                    helper2.Call("SetMaxLength", maxLenght);
+                using (var fetchedHelper = act.Call<AndroidJavaObject>("GetKeyboardHelper")) {
+                    fetchedHelper.Call("SetMaxLength", maxLenght);
                 }
             } else {
                 helper.Call("SetMaxLength", maxLenght);
