@@ -8,6 +8,7 @@ using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.Alliances.Notes;
 using Assets.Model.Gameplay.Common;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Locations;
 using Assets.Model.Gameplay.Locations.Mines;
 using Assets.Model.Gameplay.Locations.Notes;
@@ -364,8 +365,8 @@ namespace GameServerStub
         /// </summary>
         private MapOutput RadarPlaces(UserGameData user)
         {
-            var radar = user.Sector.SectorScene.SceneObjects.FirstOrDefault(o => o.TypeId == 138);
-            var type = _data.Static.SceneObjectTypes.FirstOrDefault(t => t.Id == 138);
+            var radar = user.Sector.SectorScene.SceneObjects.FirstOrDefault(o => o.TypeId == BuildingTypeId.BuildingIdIndustrialRadar);
+            var type = _data.Static.SceneObjectTypes.FirstOrDefault(t => t.Id == BuildingTypeId.BuildingIdIndustrialRadar);
             int radius = radar == null || type == null ? 0 : type.BuildingInfo.LevelInfos[radar.Level - 1].MineRadarRadius ?? 0;
             var mines = user.MapPos == null ? new List<LocationNote>()
                 : Places.LocationNotes.Where(note => note.IsMine && note.MapPos.GetDistance(user.MapPos) <= radius).ToList();
