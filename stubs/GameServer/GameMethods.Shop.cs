@@ -299,7 +299,7 @@ namespace GameServerStub
                     throw new ServerFault(ErrorCode.Generic_ObjectNotFound, "Client hasn't passed user access token.");
                 var gifts = FreeGifts(user);
                 var accepted = new List<string>();
-                foreach (var requestId in input.RequestIds.Take(StatsLimit - gifts.AcceptedToday))
+                foreach (var requestId in input.RequestIds.Take(StatsWrapperReadOnly.MaxGiftsPerDayToAccept - gifts.AcceptedToday))
                 {
                     var gift = gifts.Gifts.FirstOrDefault(g => g.SocialRequestId == requestId);
                     if (gift == null)
@@ -337,8 +337,6 @@ namespace GameServerStub
                 return null;
             }, true);
         }
-
-        private const int StatsLimit = 10;
 
         /// <summary>
         /// What the client's BlackMarketWrapper.ActivateItem does to the user, on the stand-in's copy;
