@@ -15,6 +15,7 @@ using Assets.Model.Gameplay.Achievements;
 using Assets.Model.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Common.SceneObjects.Info;
+using Assets.Model.Gameplay.Gems;
 using Assets.Model.Gameplay.Gems.Commands;
 using Assets.Model.Gameplay.Gems.Data;
 using Assets.Model.Gameplay.Login;
@@ -198,7 +199,7 @@ namespace GameServerStub
             UserCommand<BuyGemSlotCmd.Input, bool>("BuyGemSlot", (user, input) =>
             {
                 var gems = GemData(user);
-                if (!gems.ActiveGemsCount.HasValue || gems.ActiveGemsCount.Value >= 3)
+                if (!gems.ActiveGemsCount.HasValue || gems.ActiveGemsCount.Value >= GemWrapperReadOnly.ActiveGemsCountLimit)
                     throw new ServerFault(ErrorCode.Gem_AllSlotsAreAlreadyActive, "All slots are already active");
                 TakeItems(user, GemSlotActivatorId, 1, ErrorCode.Gem_UserDoesNotHaveItemForGemSlotActivation);
                 gems.ActiveGemsCount++;
