@@ -449,10 +449,10 @@ namespace GameServerStub
         private void MarkFavoriteUser(FavoriteUser favorite)
         {
             var known = _user.GameData.KnownUsersData;
-            var list = known.FavoriteUsers ?? (known.FavoriteUsers = new List<FavoriteUser>());
-            list.RemoveAll(f => f.UserId == favorite.UserId);
+            var favorites = known.FavoriteUsers ?? (known.FavoriteUsers = new List<FavoriteUser>());
+            favorites.RemoveAll(f => f.UserId == favorite.UserId);
             if (favorite.TypeId != FavoriteUserTypeId.Removed)
-                list.Add(favorite);
+                favorites.Add(favorite);
         }
 
         /// <summary>
