@@ -37,8 +37,8 @@ namespace GameServerStub
                 var abilities = dragon.Abilities.Where(a => selected.ContainsKey(a.TypeId) && a.ConstructionInfo.Level > 0)
                     .Select(a => new { Ability = a, Type = _data.Static.DragonAbilitiesData.GetAbilityType(a.TypeId) }).ToList();
                 var price = new DragonResources();
-                foreach (var a in abilities.Select(a => a.Type.LevelInfos[a.Ability.ConstructionInfo.Level - 1]).Where(l => l.ActivationPrice != null))
-                    price.Add(a.ActivationPrice);
+                foreach (var levelInfo in abilities.Select(a => a.Type.LevelInfos[a.Ability.ConstructionInfo.Level - 1]).Where(l => l.ActivationPrice != null))
+                    price.Add(levelInfo.ActivationPrice);
                 var own = dragon.Resources ?? (dragon.Resources = new DragonResources());
                 if (!own.CanSubstract(price))
                     throw new ServerFault(ErrorCode.DragonActication_NotEnoughResources, "Not enough resources to activate dragon ability");
