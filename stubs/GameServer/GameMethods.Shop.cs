@@ -380,11 +380,11 @@ namespace GameServerStub
             else if (item.ResourcesBoostData != null)
             {
                 var until = now.AddSeconds(item.ResourcesBoostData.DurationSeconds);
-                var res = item.ResourcesBoostData.Resources;
-                var typeId = res.Titanite > 0 ? BoostTypeId.ResourcesTitanite : res.Uranium > 0 ? BoostTypeId.ResourcesUranium : BoostTypeId.ResourcesMoney;
+                var resources = item.ResourcesBoostData.Resources;
+                var typeId = resources.Titanite > 0 ? BoostTypeId.ResourcesTitanite : resources.Uranium > 0 ? BoostTypeId.ResourcesUranium : BoostTypeId.ResourcesMoney;
                 var boosts = user.ConstructionData.ResourceMiningBoosts ?? (user.ConstructionData.ResourceMiningBoosts = new List<ResourceMiningBoost>());
                 boosts.RemoveAll(b => b.TypeId == typeId);
-                boosts.Add(new ResourceMiningBoost { TypeId = typeId, BoostPercentage = (int)res.GetAny(), Until = until, BlackMarketItemId = item.Id });
+                boosts.Add(new ResourceMiningBoost { TypeId = typeId, BoostPercentage = (int)resources.GetAny(), Until = until, BlackMarketItemId = item.Id });
                 return until;
             }
             else
