@@ -209,12 +209,12 @@ namespace UnityEngine
             foreach (Component c in source.go.components)
             {
                 if (c is Transform) continue;
-                Component cc = (Component)Activator.CreateInstance(c.GetType(), true);
-                cc.go = copy;
-                copy.components.Add(cc);
+                Component componentCopy = (Component)Activator.CreateInstance(c.GetType(), true);
+                componentCopy.go = copy;
+                copy.components.Add(componentCopy);
                 Behaviour b = c as Behaviour;
-                if (b != null) ((Behaviour)cc).enabledFlag = b.enabledFlag;
-                map[c] = cc;
+                if (b != null) ((Behaviour)componentCopy).enabledFlag = b.enabledFlag;
+                map[c] = componentCopy;
             }
             foreach (Transform child in source.children) CopyObjects(child, copy.transform, map);
             return copy;
