@@ -39,9 +39,9 @@ namespace UnityEngine
             bool art = typeof(Texture).IsAssignableFrom(type) || type == typeof(Sprite) || type == typeof(AudioClip)
                 || type == typeof(Font) || type == typeof(Material) || type == typeof(TextAsset);
             if (!art) return null;
-            Object o = type == typeof(Material) ? new Material(Shader.Find("")) : (Object)Activator.CreateInstance(type, true);
-            o.name = Path.GetFileName(path);
-            return o;
+            Object placeholder = type == typeof(Material) ? new Material(Shader.Find("")) : (Object)Activator.CreateInstance(type, true);
+            placeholder.name = Path.GetFileName(path);
+            return placeholder;
         }
 
         private static string DataFile(string path)
