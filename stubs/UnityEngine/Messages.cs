@@ -58,12 +58,12 @@ namespace UnityEngine
 
         private static object Call(object target, MethodInfo m, object value)
         {
-            ParameterInfo[] ps = m.GetParameters();
+            ParameterInfo[] parameters = m.GetParameters();
             object[] args = null;
-            if (ps.Length == 1)
+            if (parameters.Length == 1)
             {
-                Type pt = ps[0].ParameterType;
-                args = new[] { value == null && pt.IsValueType ? Activator.CreateInstance(pt) : value };
+                Type parameterType = parameters[0].ParameterType;
+                args = new[] { value == null && parameterType.IsValueType ? Activator.CreateInstance(parameterType) : value };
             }
             try
             {
