@@ -51,8 +51,8 @@ namespace UnityEngine
             {
                 this.position = position;
                 this.rotation = rotation;
-                Vector3 ps = newParent != null ? newParent.lossyScale : Vector3.one;
-                localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
+                Vector3 parentScale = newParent != null ? newParent.lossyScale : Vector3.one;
+                localScale = new Vector3(Div(scale.x, parentScale.x), Div(scale.y, parentScale.y), Div(scale.z, parentScale.z));
             }
             hasChanged = true;
             Scene.RefreshActivation(go);
