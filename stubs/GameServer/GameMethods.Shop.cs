@@ -36,7 +36,7 @@ namespace GameServerStub
     {
         // The activator a VIP level gained by points starts, as the client's VipWrapper names it.
         private const int VipLevelActivatorId = 502;
-        private const int GemSlotActivatorId = 800;
+        private const int GemSlotActivatorId = (int)BlackMarketItemId.SlotActivator;
         private const int CharacterChangeItemId = 902;
 
         private FeatureSettings _features;
