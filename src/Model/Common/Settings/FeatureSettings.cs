@@ -250,13 +250,13 @@ namespace Assets.Model.Common.Settings
 
         private static int? GetAutoPlayBattleReportLevel(SignInResultDto dto)
         {
-            List<string> list = dto.SignInParameters;
-            if (list == null || list.Count == 0)
+            List<string> commands = dto.SignInParameters;
+            if (commands == null || commands.Count == 0)
             {
                 return null;
             }
 
-            string parameter = list.FirstOrDefault(p => p != null && p.Contains("autoplay_battle_report_level"));
+            string parameter = commands.FirstOrDefault(p => p != null && p.Contains("autoplay_battle_report_level"));
             if (parameter == null)
             {
                 return null;
