@@ -887,13 +887,13 @@ namespace Assets.Model.Gameplay.Units
             List<SupportItem> supportItems = GetStrategySupportItems(strategyType);
             foreach (var item in supportItems)
             {
-                foreach (var typeCount in existingSupportGroup)
+                foreach (var supportTroop in existingSupportGroup)
                 {
-                    if ((int)item.TroopsTypeId == typeCount.Key)
+                    if ((int)item.TroopsTypeId == supportTroop.Key)
                     {
                         // Each matching type adds its per-unit bonus times the count placed in the
                         // group.
-                        currentBonus += item.Bonus * typeCount.Value;
+                        currentBonus += item.Bonus * supportTroop.Value;
                     }
                 }
             }
