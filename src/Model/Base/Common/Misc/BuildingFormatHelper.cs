@@ -10,9 +10,9 @@ namespace Assets.Model.Base.Common.Misc
     {
         private static readonly int[] ResourceClickersBuildingsLevels = new int[] { 2, 3, 5, 7, 10 };
         private static readonly int[] ResourceBuildingsLevels = new int[] { 1, 3, 5, 7, 10 };
-        private static readonly int[] ResourceBuildings = new int[] { 108, 109 };
-        private static readonly int[] ResourceClickerBuildings = new int[] { 102, 106, 104 };
-        private static readonly int[] DefenseBuildings = new int[] { 122, 123, 202 };
+        private static readonly int[] ResourceBuildings = new int[] { BuildingTypeId.BuildingIdWarehouse, BuildingTypeId.BuildingIdBank };
+        private static readonly int[] ResourceClickerBuildings = new int[] { BuildingTypeId.BuildingIdUraniumMine, BuildingTypeId.BuildingIdHousingEstate, BuildingTypeId.BuildingIdTitaniumShaft };
+        private static readonly int[] DefenseBuildings = new int[] { BuildingTypeId.BuildingIdGunTurrets, BuildingTypeId.BuildingIdMissileTurrets, BuildingTypeId.BuildingIdWallLevel1Gate };
 
         /// <summary>
         /// Towers and robots get the defence caption, except type 800. Other defensive kinds keep
