@@ -6,6 +6,7 @@ using Assets.Model.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Gameplay.Common.SceneObjects;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 
 using Assets.ViewModel.Base.Controls;
@@ -231,19 +232,19 @@ namespace Assets.Model.Base.Common.Misc
         /// </summary>
         public static string GetResourceBuildingDescription(SceneObject sceneObject)
         {
-            if (sceneObject.TypeId != 150 &&
+            if (sceneObject.TypeId != BuildingTypeId.BuildingIdBunker &&
                 !IsResourceClicker(sceneObject) &&
-                sceneObject.TypeId != 850)
+                sceneObject.TypeId != BuildingTypeId.BuildingIdLogisticsCenter)
                 return string.Empty;
 
             switch (sceneObject.TypeId)
             {
-                case 150:
+                case BuildingTypeId.BuildingIdBunker:
                 {
                     return Localizer.Instance.Localize("forms-buildingInfo-bunkerRecommendation");
                 }
 
-                case 850:
+                case BuildingTypeId.BuildingIdLogisticsCenter:
                 {
                     return Localizer.Instance.Localize("forms-buildingInfo-logisticCenterExtraText");
                 }
