@@ -9,6 +9,7 @@ using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
+using Assets.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Quests.Completions;
 using Assets.Model.Gameplay.Users;
@@ -569,7 +570,7 @@ namespace Assets.Model.Base.Gameplay.Quests
                     : null;
 
                 // Building completions with SotId 138 at level 3 or more are never recommended.
-                if (completion != null && completion.ByBuilding != null && completion.ByBuilding.SotId == 138 && completion.ByBuilding.Level >= 3)
+                if (completion != null && completion.ByBuilding != null && completion.ByBuilding.SotId == BuildingTypeId.BuildingIdIndustrialRadar && completion.ByBuilding.Level >= 3)
                     continue;
 
                 recommendedQuest = item;
