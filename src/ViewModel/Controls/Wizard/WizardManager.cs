@@ -136,13 +136,13 @@ namespace Assets.ViewModel.Controls.Wizard
       {
         // The intro tutorial runs for a first sign-in, or when either starting quest is open and
         // no fluent quest other than 101 or 102 is completed.
-        bool startingQuestOpened = ((IEnumerable<QuestState>) user.Quests.OpenedStates).Any<QuestState>((Func<QuestState, bool>) (q =>
+        bool startingQuestOpened = user.Quests.OpenedStates.Any<QuestState>(q =>
         {
-          if (q.PrototypeId != 200101)
-            return q.PrototypeId == 200102;
+          if (q.PrototypeId != FluentQuestId.BuildFarm)
+            return q.PrototypeId == FluentQuestId.BuildMine;
           return true;
-        }));
-        bool otherFluentQuestCompleted = ((IEnumerable<int>) user.Quests.CompletedFluentQuests).Any<int>((Func<int, bool>) (q => q != 101 && q != 102));
+        });
+        bool otherFluentQuestCompleted = user.Quests.CompletedFluentQuests.Any<int>(q => q != 101 && q != 102);
         DateTime? prevSignInTime = user.Experience.PrevSignInTime;
         if (!prevSignInTime.HasValue || startingQuestOpened && !otherFluentQuestCompleted)
         {
@@ -367,7 +367,7 @@ namespace Assets.ViewModel.Controls.Wizard
             break;
           using (UserReadContext user = AppModel.ReadUser())
           {
-            if (((IEnumerable<int>) user.Quests.CompletedFluentQuests).Contains<int>(121) || this.OpenedUI[FirstVisitedElements.BlackMarket])
+            if (user.Quests.CompletedFluentQuests.Contains<int>(121) || this.OpenedUI[FirstVisitedElements.BlackMarket])
               break;
             this.SetWizard(user, WizardType.BlackMarket);
           }
@@ -411,7 +411,7 @@ namespace Assets.ViewModel.Controls.Wizard
           bool active;
           using (UserReadContext user = AppModel.ReadUser())
           {
-            active = user.Technologies.HasActiveTechnology(1058, (ushort) 1);
+            active = user.Technologies.HasActiveTechnology(1058, 1);
             if (!active)
               this.SetWizard(user, WizardType.Scientific);
           }
@@ -431,7 +431,7 @@ namespace Assets.ViewModel.Controls.Wizard
             // profiles are skipped.
             if (!(state.GetRootContextState() is UserInfoContext.State userInfoState) || userInfoState.UserId != user.Id)
               break;
-            if (!((IEnumerable<int>) user.Quests.CompletedFluentQuests).Contains<int>(123))
+            if (!user.Quests.CompletedFluentQuests.Contains<int>(123))
             {
               this.SetWizard(user, WizardType.PersonalSettings);
               this.OpenedUI[FirstVisitedElements.UserInfo] = true;
@@ -446,7 +446,7 @@ namespace Assets.ViewModel.Controls.Wizard
             break;
           using (UserReadContext user = AppModel.ReadUser())
           {
-            if (!((IEnumerable<int>) user.Quests.CompletedFluentQuests).Contains<int>(109))
+            if (!user.Quests.CompletedFluentQuests.Contains<int>(109))
             {
               this.SetWizard(user, WizardType.Troops);
               user.Dispose();
@@ -478,7 +478,7 @@ namespace Assets.ViewModel.Controls.Wizard
             break;
           using (UserReadContext user = AppModel.ReadUser())
           {
-            if (!((IEnumerable<int>) user.Quests.CompletedFluentQuests).Contains<int>(122))
+            if (!user.Quests.CompletedFluentQuests.Contains<int>(122))
             {
               this.SetWizard(user, WizardType.JoinAlliance);
               user.Dispose();
@@ -514,8 +514,8 @@ namespace Assets.ViewModel.Controls.Wizard
             break;
           using (UserReadContext user = AppModel.ReadUser())
           {
-            bool allTutorialQuestsCompleted = ((IEnumerable<QuestState>) user.Quests.GetCompletedQuests()).FirstOrDefault<QuestState>((Func<QuestState, bool>) (q => q.PrototypeId == 200184)) != null;
-            if (!((IEnumerable<int>) user.Quests.CompletedFluentQuests).Contains<int>(184) || allTutorialQuestsCompleted)
+            bool allTutorialQuestsCompleted = user.Quests.GetCompletedQuests().FirstOrDefault<QuestState>(q => q.PrototypeId == FluentQuestId.FinishAllTutorial) != null;
+            if (!user.Quests.CompletedFluentQuests.Contains<int>(184) || allTutorialQuestsCompleted)
             {
               this.SetWizard(user, WizardType.DefaultWizard);
               user.Dispose();
@@ -584,7 +584,7 @@ namespace Assets.ViewModel.Controls.Wizard
         return;
       using (UserReadContext user = AppModel.ReadUser())
       {
-        if (((IEnumerable<int>) user.Quests.CompletedFluentQuests).Contains<int>(110))
+        if (user.Quests.CompletedFluentQuests.Contains<int>(110))
           return;
         this.SetWizard(user, WizardType.RaidLocation);
         this.ActiveWizard.SetWizardStep(WizardStep.GlobalMapAssistantOnly);
