@@ -662,7 +662,7 @@ namespace Assets.Model.Gameplay.Quests
             if (achievementCompletion == null || achievementCompletion.ByStats == null)
                 return null;
 
-            return (StatsTypeId)achievementCompletion.ByStats.StatsTypeId;
+            return achievementCompletion.ByStats.StatsTypeId;
         }
 
         private bool CheckAchievementType(QuestState state, StatsTypeId typeId)
