@@ -166,7 +166,7 @@ namespace Assets.Model.Gameplay.Shop.Commands
                     input.ObjectId = _objectId;
                     break;
                 case BoostTypeId.InstantSkill:
-                    input.ObjectId = (int) skill.TypeId;
+                    input.ObjectId = skill.TypeId;
                     break;
             }
 
