@@ -84,8 +84,8 @@ namespace Assets.Model.Gameplay.Shop.Commands
             if (!upgradeList.Contains(_existingSot.Id) || !upgradeList.Contains(_newSot.Id))
                 throw new ClientLogicException(ErrorCode.Generic_ObjectsDataMismatch, "Invalid object data");
 
-            var indexOfExsiting = Array.IndexOf((int[])upgradeList, _existingSot.Id);
-            var indexOfResult = Array.IndexOf((int[])upgradeList, _newSot.Id);
+            var indexOfExsiting = Array.IndexOf(upgradeList, _existingSot.Id);
+            var indexOfResult = Array.IndexOf(upgradeList, _newSot.Id);
 
             // The new type must come later in the list than the current one; the same type or an
             // earlier one is rejected.
