@@ -88,7 +88,7 @@ namespace Assets.Model.Gameplay.Shop
             {
                 // Offer prices apply only to buildings and only when withOffers is set. They
                 // return before the level lookup, so they ignore level and artifact bonuses.
-                if (sot.Id == (int) BuildingTypeId.RobotCenter
+                if (sot.Id == BuildingTypeId.RobotCenter
                     && ConstructionData.BuildRobotWithDiscount)
                 {
                     return Resources.FromGoldMoney(5);
@@ -96,8 +96,8 @@ namespace Assets.Model.Gameplay.Shop
 
                 // The first SiderisLab costs 5 gold. Once the sector holds any SiderisLab, the
                 // regular price applies.
-                if (sot.Id == (int) BuildingTypeId.SiderisLab
-                    && !User.Sector.HasAnyBuilding((int) BuildingTypeId.SiderisLab))
+                if (sot.Id == BuildingTypeId.SiderisLab
+                    && !User.Sector.HasAnyBuilding(BuildingTypeId.SiderisLab))
                 {
                     return Resources.FromGoldMoney(5);
                 }
@@ -114,7 +114,7 @@ namespace Assets.Model.Gameplay.Shop
             var price = saleableInfo.Price.Clone();
             // The coefficient applies when the sector already has more than one of this type, or
             // exactly one that is at max level.
-            if (sot.Id == (int) BuildingTypeId.Bank || sot.Id == (int) BuildingTypeId.Warehouse)
+            if (sot.Id == BuildingTypeId.Bank || sot.Id == BuildingTypeId.Warehouse)
             {
                 var warehouseOrBank = User.Sector.GetBuildingsByType(sot.Id).ToList();
                 bool isFirstBuying = warehouseOrBank.Count > 1 ||
