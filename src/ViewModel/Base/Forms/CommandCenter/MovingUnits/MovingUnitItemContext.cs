@@ -83,7 +83,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits
 			_targetId = state.Unit.TargetUserId;
 			_targetTypeId = state.Unit.TargetTypeId;
 			_unitId = state.Unit.UnitId;
-			_unitOrderId = (UnitOrderId)UnitHelper.GetUnitOrderIdIndex(state.Unit);
+			_unitOrderId = UnitHelper.GetUnitOrderIdIndex(state.Unit);
 
 			// Appended, not replaced, so setting the same item again adds the handler once more
 			// and it fires repeatedly.
