@@ -126,7 +126,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 			if (completionByTechnology != null)
 			{
 				techLevel = completionByTechnology.Level;
-				QuestsUtils.QuestTechTypeId = (int) completionByTechnology.SotId;
+				QuestsUtils.QuestTechTypeId = completionByTechnology.SotId;
 			}
 			else if (completionByDrawing != null)
 			{
