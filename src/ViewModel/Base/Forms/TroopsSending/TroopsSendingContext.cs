@@ -757,7 +757,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
         private void SetCommandCenterRef(UserReadContext user)
         {
             var commandCenter =
-                user.Sector.GetBuildingsByType((int)(BuildingTypeId.CommandCenter)).FirstOrDefault();
+                user.Sector.GetBuildingsByType(BuildingTypeId.CommandCenter).FirstOrDefault();
             _commandCenterRef = new UserRef<SceneObject>(user, commandCenter);
         }
 
