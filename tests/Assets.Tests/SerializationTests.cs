@@ -68,5 +68,17 @@ namespace Assets.Tests
             Assert.ThrowsAny<System.Runtime.Serialization.SerializationException>(
                 () => Json2.DeserializeStr<Item>("{\"n\":\"a\""));
         }
+
+        public class Coded { [Json] public string Code; [Json("v")] public int V; }
+        public class Holder { [Json("h", SkipKeys = "Code")] public Coded Inner; }
+
+        [Fact]
+        public void SkippedKeyIsLeftOutUnderTheMembersOwnName()
+        {
+            string json = new Holder { Inner = new Coded { Code = "x", V = 2 } }.ToJsonStr();
+
+            Assert.Contains("\"v\":2", json);
+            Assert.DoesNotContain("Code", json);
+        }
     }
 }

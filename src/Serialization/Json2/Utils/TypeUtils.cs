@@ -404,9 +404,9 @@ namespace Assets.Serialization.Json2.Utils
                 SerializationConstraints constraints;
                 string[] tags;
                 var jsonName = FilterField(field, out constraints, out tags);
-                // A key skip applies only when the JSON name differs from the member name. Members
-                // serialized under their own name are never dropped by key.
-                if (jsonName == null || (field.Name != jsonName && ConstrainedSerializationContext.IsKeySkipped(jsonName)) ||
+                // A key skip matches the JSON name, which is the member name when the attribute
+                // gives none.
+                if (jsonName == null || ConstrainedSerializationContext.IsKeySkipped(jsonName) ||
                     (tags != null && ConstrainedSerializationContext.IsTagsSkipped(tags)))
                 {
                     continue;
@@ -441,7 +441,7 @@ namespace Assets.Serialization.Json2.Utils
                 var jsonName = FilterProperty(property, false, out constraints, out tags);
                 // The same rules as for fields apply, so a field and a property with equal JSON
                 // names collide.
-                if (jsonName == null || (property.Name != jsonName && ConstrainedSerializationContext.IsKeySkipped(jsonName)) ||
+                if (jsonName == null || ConstrainedSerializationContext.IsKeySkipped(jsonName) ||
                     (tags != null && ConstrainedSerializationContext.IsTagsSkipped(tags)))
                 {
                     continue;
