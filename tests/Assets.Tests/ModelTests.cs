@@ -1,4 +1,5 @@
 using System;
+using Assets.Model.Common.ProfanityFilter;
 using Assets.Model.Gameplay.Troops;
 using Xunit;
 
@@ -35,6 +36,16 @@ namespace Assets.Tests
             b.CountByType[7] = 0;
             Assert.Equal(a, b);
             Assert.NotEqual(a, new Troops(1, 3));
+        }
+
+        /// <summary>
+        /// The Russian word for team passes as a name; the whole word it contains is still caught.
+        /// </summary>
+        [Fact]
+        public void TeamPassesTheProfanityCheck()
+        {
+            Assert.True(ProfanityManager.CheckAllianceName("Наша команда"));
+            Assert.False(ProfanityManager.Check("манда"));
         }
     }
 }
