@@ -47,10 +47,16 @@ namespace Assets.Model.Network.HttpServer
             ServicePointManager.ServerCertificateValidationCallback += (o, certificate, chain, errors) =>
             {
                 // A certificate that passes normal validation is accepted as is. The list only
-                // matters when there are policy errors.
+                // matters when the chain is the sole error, so a listed certificate still has to
+                // name the host it is presented for.
                 if (errors == SslPolicyErrors.None)
                 {
                     return true;
+                }
+
+                if (errors != SslPolicyErrors.RemoteCertificateChainErrors)
+                {
+                    return false;
                 }
 
                 for (int i = 0; i < Certificates.Length; i++)
