@@ -5,6 +5,10 @@ using Assets.Model;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Common.Localization;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Troops;
+using Assets.Model.Gameplay.Units;
+using Assets.Model.Gameplay.Units.Payloads;
+using Assets.Model.Gameplay.Units.States;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
@@ -246,6 +250,30 @@ namespace Assets.Tests
                 Assert.Equal(reserves.Money + sent, _start.Server.Methods.HeldTower(NorthRelay).Resources.Money);
                 Assert.Equal(_start.Server.Methods.HeldTower(NorthRelay).Resources, _start.ReadUser(u => u.Locations[NorthRelay].GameData.TowerData.Resources));
             });
+        }
+
+        /// <summary>
+        /// A recruit of the stand-in's alliance loads its city, where one member keeps two units:
+        /// the city's troop stats hold that member.
+        /// </summary>
+        [Fact]
+        public void CityWithTwoUnitsOfOneMemberGivesItsTroopStats()
+        {
+            var units = _start.Server.Methods.HeldAlliance(Wolves).City.GameData.WorldData.Units;
+            for (var id = 901; id <= 902; id++)
+                units.Add(new Unit { UnitId = id, OwnerUserId = 3, TargetUserId = -7001, StateInTargetSector = new UnitStateInSector(), TroopsPayload = new TroopsPayload { Troops = new Troops(1, 10) } });
+            try
+            {
+                _start.AsNewUser(() =>
+                {
+                    _start.JoinOpenAlliance(Wolves);
+                    _start.WaitFor(() => User(u => u.Alliance.City.UserTroopsStats.ContainsKey(3)), "the member's troop stats");
+                });
+            }
+            finally
+            {
+                units.RemoveAll(u => u.UnitId > 900);
+            }
         }
 
         /// <summary>

@@ -581,8 +581,8 @@ namespace Assets.Model.Base.Gameplay.Alliances.Cities
             // stay.
             this.CityUserTroopsStats = new Dictionary<long, AllianceUserTroopsStats>();
 
-            // ToDictionary throws if one owner has two such units.
-            var troopsByUserId = followedUnits.ToDictionary(u => u.OwnerUserId, u => u.TroopsPayload.Troops);
+            // The troops of one owner's units are summed.
+            var troopsByUserId = followedUnits.GroupBy(u => u.OwnerUserId).ToDictionary(g => g.Key, g => g.Select(u => u.TroopsPayload.Troops).Aggregate(Assets.Model.Gameplay.Troops.Troops.AddTroops));
             foreach (var pair in troopsByUserId)
             {
                 this.CityUserTroopsStats[pair.Key] = TroopsPowerBuilder.CalcTroopsPowerByGroup(pair.Value);
