@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Assets.Model;
 using Assets.Model.Common.Errors;
 using Assets.Model.Gameplay.AutoRefresh;
 using Assets.ViewModel.Base;
@@ -239,6 +240,25 @@ namespace Assets.Tests
                 _start.OnMainThread(() => typeof(ActionPanelDragonAbilitiesContext).GetMethod("OnBoostButtonClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ability, null));
                 _start.Form<BoostContext>(FormType.BoostForm);
             });
+        }
+
+        /// <summary>
+        /// A user without dragon data: the first write makes it, and a hit spends its own first
+        /// fight hit, not the settings' template.
+        /// </summary>
+        [Fact]
+        public void LazilyMadeDragonDataHitsItsOwnFirstFightHits()
+        {
+            _start.AsNewUser(() => _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.EditUser())
+                {
+                    user.RawGameData.DragonData = null;
+                    user.Dragon.Name = "Drake";
+                    Assert.NotNull(user.Dragon.TryMakeHit());
+                }
+                Assert.DoesNotContain(AppModel.Settings.Features.Dragon.FirstFightHitListTemplate, h => h.Used);
+            }));
         }
     }
 }

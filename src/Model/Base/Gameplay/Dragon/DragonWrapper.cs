@@ -276,8 +276,8 @@ namespace Assets.Model.Base.Gameplay.Dragon
 		#endregion
 
 		/// <summary>
-		/// Dragon data is created lazily on the first write, with starting hits, first fight hits
-		/// and monster health taken from settings.
+		/// Dragon data is created lazily on the first write, with starting hits, a copy of the first
+		/// fight hits and monster health taken from settings.
 		/// </summary>
 		void TryInitialize ()
 		{
@@ -289,7 +289,7 @@ namespace Assets.Model.Base.Gameplay.Dragon
 				Abilities = new List<Ability> (),
 				MaxActiveAbilitites = 1,
 				HitsCount = AppModel.Settings.Features.Dragon.MaxHits,
-				MonsterHitsList = AppModel.Settings.Features.Dragon.FirstFightHitListTemplate,
+				MonsterHitsList = AppModel.Settings.Features.Dragon.FirstFightHitListTemplate?.Select (h => new Hit { Damage = h.Damage, Points = h.Points }).ToList (),
 				MonsterMaxHealth = AppModel.Settings.Features.Dragon.MonsterMaxHealth 
 			};
 		}
