@@ -2,6 +2,9 @@
 using System;
 using System.Linq;
 using Assets.Model;
+using Assets.Model.Base.Gameplay.Messages;
+using Assets.Model.Base.Gameplay.Troops;
+using Assets.Model.Gameplay.Messages.Data;
 using Assets.Model.Gameplay.Achievements;
 using Assets.Model.Gameplay.Alliances.Data;
 using Assets.Model.Gameplay.AutoRefresh;
@@ -601,6 +604,25 @@ namespace Assets.Tests
         private static int ItemCount(BlackMarketItemId id)
         {
             return User(u => u.BlackMarket.GetItemsCount((int)id));
+        }
+
+        /// <summary>
+        /// The mailbox groups: the user's own battle report that references another user is a
+        /// report, another user's battle is collaboration.
+        /// </summary>
+        [Fact]
+        public void OwnBattleReportReferencingAnotherUserIsAReport()
+        {
+            _start.OnMainThread(() =>
+            {
+                Func<long, int> group = attacker => new ElvesUnityMessageTraits().GetGroupId(new Message
+                {
+                    Header = new MessageHeader { RefUserId = Northgate },
+                    Body = new MessageBody { TypeId = MessageTypeId.BattleResult, BattleResult = new BattleResult { AttackerUserId = attacker, DefenderUserId = Redfield } }
+                });
+                Assert.Equal(1, group(AppModel.UserId));
+                Assert.Equal(3, group(Northgate));
+            });
         }
     }
 }

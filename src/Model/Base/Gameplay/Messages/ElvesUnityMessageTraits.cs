@@ -27,29 +27,27 @@ namespace Assets.Model.Base.Gameplay.Messages
             MessageTypeId messageTypeId = message.Body.TypeId;
             long? userIdFrom = message.Body.UserIdFrom;
             long? userIdTo = message.Body.UserIdTo;
-            // Any message tied to another user through the header goes to Collaboration before its
-            // type is looked at, so the type checks below only see messages without a RefUserId.
-            if (refUserId != null)
+            // Any message tied to another user through the header, except a battle result, goes to
+            // Collaboration before its type is looked at.
+            if (refUserId != null && messageTypeId != MessageTypeId.BattleResult)
                 return 3;
             if (messageTypeId == MessageTypeId.ReinforcmentArrived || messageTypeId == MessageTypeId.TroopsSentBack)
                 return 1;
             if (messageTypeId == MessageTypeId.BattleResult)
             {
                 BattleResult battleResult = message.Body.BattleResult;
-                // The RefUserId null test is always true here, because a non-null RefUserId
-                // already returned 3 above, so every battle result lands in Reports.
+                // The user's own battles land in Reports, also when the header references another
+                // user.
                 if (battleResult.AttackerUserId == AppModel.UserId ||
                     battleResult.DefenderUserId == AppModel.UserId ||
                     message.Header.RefUserId == null)
                     return 1;
-                // Never reached with the current check above; if it were, battles between two
-                // other players would count as Collaboration.
+                // Battles between two other players count as Collaboration.
                 if (userIdFrom != AppModel.UserId &&
                     userIdTo != AppModel.UserId)
                     return 3;
             }
-            // Battle results and the types above have already returned, so only resource
-            // deliveries reach this group.
+            // Battle results never match here, so only resource deliveries reach this group.
             if (messageTypeId == MessageTypeId.ResourcesArrived || messageTypeId == MessageTypeId.DynamicMineResourcesArrived)
                 return 2;
             if (messageTypeId == MessageTypeId.DrawingPartArrived
