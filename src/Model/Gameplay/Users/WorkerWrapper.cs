@@ -40,7 +40,7 @@ namespace Assets.Model.Gameplay.Users
                 Workers[i].Until = i >= regular && i < available ? additional[i - regular] : (DateTime?)null;
             // Every disabled slot shows the same price, the cost of the next worker after the
             // current count.
-            var nextWorkerPrice = StaticData.Current.ConstructionData.GetWorkerNextPrice(regular);
+            var nextWorkerPrice = StaticData.Current.ConstructionData == null ? null : StaticData.Current.ConstructionData.GetWorkerNextPrice(regular);
 
             for (var i = available; i < count; i++)
             {
