@@ -1,6 +1,9 @@
 using System;
 using Assets.Model.Common.ProfanityFilter;
+using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Invitation;
 using Assets.Model.Gameplay.Troops;
+using Assets.Serialization.Json2;
 using Xunit;
 
 namespace Assets.Tests
@@ -46,6 +49,21 @@ namespace Assets.Tests
         {
             Assert.True(ProfanityManager.CheckAllianceName("Наша команда"));
             Assert.False(ProfanityManager.Check("манда"));
+        }
+
+        /// <summary>
+        /// The same data read twice from the wire gives the same content hash.
+        /// </summary>
+        [Fact]
+        public void SameDataReadTwiceHashesTheSame()
+        {
+            const string invitations = "{\"s\":[{\"i\":\"fb1\",\"n\":\"Ann\"}],\"a\":[],\"r\":[],\"i\":1}";
+            Assert.Equal(Hash<UserInvitationData>(invitations), Hash<UserInvitationData>(invitations));
+        }
+
+        private static int Hash<T>(string json) where T : IUpdatable<T>
+        {
+            return Json2.DeserializeStr<T>(json).CalcHash();
         }
     }
 }

@@ -22,5 +22,15 @@ namespace Assets.Model.Gameplay.Invitation
 
         [Json("p")]
         public string AvatarUrl;
+
+        public int CalcHash()
+        {
+            var hash = UserId.GetHashCode();
+            hash = hash * 397 ^ (UserSocialId != null ? UserSocialId.GetHashCode() : 0);
+            hash = hash * 397 ^ (Name != null ? Name.GetHashCode() : 0);
+            hash = hash * 397 ^ Date.GetHashCode();
+            hash = hash * 397 ^ (AvatarUrl != null ? AvatarUrl.GetHashCode() : 0);
+            return hash;
+        }
     }
 }

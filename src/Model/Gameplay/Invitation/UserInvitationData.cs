@@ -50,9 +50,9 @@ namespace Assets.Model.Gameplay.Invitation
             var hash = InvitedUserCount;
             hash = hash * 397 ^ InvitedByLink.GetHashCode();
             hash = hash * 397 ^ EligibleForInvitationBonus.GetHashCode();
-            hash = hash * 397 ^ SentInvitations.CalcHash(c => c.GetHashCode());
-            hash = hash * 397 ^ AcceptedInvitations.CalcHash(c => c.GetHashCode());
-            hash = hash * 397 ^ ReachedLevelInvitations.CalcHash(c => c.GetHashCode());
+            hash = hash * 397 ^ SentInvitations.CalcHash(c => c.CalcHash());
+            hash = hash * 397 ^ AcceptedInvitations.CalcHash(c => c.CalcHash());
+            hash = hash * 397 ^ ReachedLevelInvitations.CalcHash(c => c.CalcHash());
             hash = hash * 397 ^ ConstructionBlockCount.GetHashCode();
             return hash;
         }
