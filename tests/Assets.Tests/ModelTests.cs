@@ -2,6 +2,7 @@ using System;
 using Assets.Model.Common.ProfanityFilter;
 using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.Invitation;
+using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Gameplay.Troops;
 using Assets.Serialization.Json2;
 using Xunit;
@@ -59,6 +60,8 @@ namespace Assets.Tests
         {
             const string invitations = "{\"s\":[{\"i\":\"fb1\",\"n\":\"Ann\"}],\"a\":[],\"r\":[],\"i\":1}";
             Assert.Equal(Hash<UserInvitationData>(invitations), Hash<UserInvitationData>(invitations));
+            const string raids = "{\"l\":[{\"i\":1,\"t\":13,\"l\":1,\"r\":{\"i\":1,\"s\":1}}],\"s\":{\"s\":{\"1\":{\"s\":2}}}}";
+            Assert.Equal(Hash<UserRaidData>(raids), Hash<UserRaidData>(raids));
         }
 
         private static int Hash<T>(string json) where T : IUpdatable<T>

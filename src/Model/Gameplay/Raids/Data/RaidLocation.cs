@@ -99,7 +99,7 @@ namespace Assets.Model.Gameplay.Raids.Data
 			hash = hash * 397 ^ Closed.GetHashCode();
 			hash = hash * 397 ^ TimeAdded.GetHashCode();
 			hash = hash * 397 ^ (MapPos != null ? MapPos.GetHashCode() : 0);
-            hash = hash * 397 ^ (StoryInfo != null ? StoryInfo.GetHashCode() : 0);
+            hash = hash * 397 ^ (StoryInfo != null ? StoryInfo.StoryId * 397 ^ StoryInfo.StepId : 0);
 
 			return hash;
 		}

@@ -22,7 +22,7 @@ namespace Assets.Model.Gameplay.Raids.Data
         public int CalcHash()
         {
             // Throws if StoryInfoById is null.
-            return UpdatableUtils.CalcHash(StoryInfoById.Keys) * 397 ^ UpdatableUtils.CalcHash(StoryInfoById.Values);
+            return UpdatableUtils.CalcHash(StoryInfoById.Keys) * 397 ^ UpdatableUtils.CalcHash(StoryInfoById.Values, s => s == null ? 0 : s.CompletedStep);
         }
     }
 }
