@@ -184,12 +184,15 @@ namespace Assets.Tests
             _start.OnMainThread(() =>
             {
                 Assert.Equal(sent, mail.Count);
+                // Mail filed at the stand-in since the last refresh has moved its ids on.
+                _start.Served.MessageData.NextMesssageId += 5;
                 chat.TextMessageToSend.Set("Count me in");
                 chat.SendMessegeToTargetUser();
             });
             _start.WaitFor(() => chat.DialogMessages.Count == shown + 1, "the message in the dialog");
             Assert.Equal("Count me in", mail.Last().Body.Text);
             Assert.Equal(Ironhold, mail.Last().Body.UserIdTo);
+            Assert.Equal(mail.Last().Header.Id, _start.ReadUser(u => u.Messages.Messages.Last().Header.Id));
 
             _start.OnMainThread(chat.AddTargetUserToBlackList);
             _start.WaitFor(() => Opened<AlertPopup>() != null, "the blacklist question");

@@ -14,12 +14,13 @@ namespace Assets.Model.Gameplay.Messages.Commands
 
         protected override void OnOkPartial(long messageId)
         {
-            // The server's messageId is not written into the message. The request object is added
-            // as is, with the second argument set to true.
+            // The request object is added with the second argument set to true, then takes the id
+            // the server gave it.
             using (var user = AppModel.EditUser())
             {
                 var message = Request.Value;
                 user.Messages.AddMessage(message, true);
+                message.Header.Id = messageId;
             }
         }
     }
