@@ -77,12 +77,13 @@ namespace Assets.Model.Gameplay.Stats.Commands
                     {
                         // The amount over the daily incoming limit is removed and clamped at zero.
                         // If nothing is left, the whole command fails instead of accepting an
-                        // empty gift.
+                        // empty gift, and the gift keeps its reward.
                         var returnGold = user.Units.GetResoucesAmountToReturn(freeGift.Resources);
-                        freeGift.Resources.Substract(returnGold);
-                        freeGift.Resources.ThresholdMin(Resources.Zero);
-                        if (System.Math.Abs(freeGift.Resources.GetAny()) <= double.Epsilon)
+                        var resources = Resources.Substract(freeGift.Resources, returnGold);
+                        resources.ThresholdMin(Resources.Zero);
+                        if (System.Math.Abs(resources.GetAny()) <= double.Epsilon)
                             throw new ClientLogicException("Max limit of accepted gifts reached!");
+                        freeGift.Resources = resources;
                     } 
                     
                     user.Units.IncIncomingResourcesCounter(freeGift.Resources);
