@@ -77,12 +77,16 @@ namespace Assets.Model.Gameplay.Stats.Commands
                     {
                         // The amount over the daily incoming limit is removed and clamped at zero.
                         // If nothing is left, the whole command fails instead of accepting an
-                        // empty gift, and the gift keeps its reward.
+                        // empty gift, the gift keeps its reward and the gifts taken before it in
+                        // this batch are given back.
                         var returnGold = user.Units.GetResoucesAmountToReturn(freeGift.Resources);
                         var resources = Resources.Substract(freeGift.Resources, returnGold);
                         resources.ThresholdMin(Resources.Zero);
                         if (System.Math.Abs(resources.GetAny()) <= double.Epsilon)
+                        {
+                            Undo(user, input);
                             throw new ClientLogicException("Max limit of accepted gifts reached!");
+                        }
                         freeGift.Resources = resources;
                     } 
                     
