@@ -154,6 +154,9 @@ namespace Assets.ViewModel.Base.Forms.Dragon
             if (_isHitsOrDragonRefreshSent)
                 return;
 
+            // Set before Execute, so a command that finishes synchronously still clears it.
+            _isHitsOrDragonRefreshSent = true;
+
             var cmd = new DragonRefreshMonsterCmd();
             cmd.IfFinished(() =>
             {
@@ -161,10 +164,6 @@ namespace Assets.ViewModel.Base.Forms.Dragon
                 MarkAsDirtyAndResubscribe();
             })
                 .Execute();
-
-            // Set after Execute; if the command finishes synchronously, the callback's reset is
-            // overwritten and the flag stays true.
-            _isHitsOrDragonRefreshSent = true;
         }
 
         public void OnHit()

@@ -126,6 +126,9 @@ namespace Assets.ViewModel.Base.Forms.Dragon
             if (_isHitsOrDragonRefreshSent)
                 return;
 
+            // Set before Execute, so a command that finishes synchronously still clears it.
+            _isHitsOrDragonRefreshSent = true;
+
             var cmd = new DragonRefreshMonsterCmd();
             cmd.IfFinished(c =>
             {
@@ -133,10 +136,6 @@ namespace Assets.ViewModel.Base.Forms.Dragon
                 MarkAsDirtyAndResubscribe();
             })
                 .Execute();
-
-            // Set after Execute; if the command finishes synchronously, the flag stays true and
-            // later refreshes are skipped.
-            _isHitsOrDragonRefreshSent = true;
         }
 
         private void UpdateTabIndicators(UserReadContext user)

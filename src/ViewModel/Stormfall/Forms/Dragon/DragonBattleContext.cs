@@ -243,6 +243,9 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
                 return;
             }
 
+            // Set before Execute, so a command that finishes synchronously still clears it.
+            _isHitsOrDragonRefreshSent = true;
+
             var command = new DragonRefreshMonsterCmd();
             command.IfFinished(_ =>
             {
@@ -250,10 +253,6 @@ namespace Assets.ViewModel.Stormfall.Forms.Dragon
                 MarkAsDirtyAndResubscribe();
             });
             command.Execute();
-
-            // Set after Execute. If the command finishes synchronously, the callback's reset is
-            // overwritten and further refreshes stay blocked.
-            _isHitsOrDragonRefreshSent = true;
         }
 
         private void ExecuteHitsBuying()

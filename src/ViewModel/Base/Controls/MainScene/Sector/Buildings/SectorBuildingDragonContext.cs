@@ -114,14 +114,13 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
 			{
 				return;
 			}
+			// Set before Execute, so a command that finishes synchronously still clears it.
+			_isHitsOrDragonRefreshSent = true;
 			new DragonRefreshMonsterCmd().IfFinished(_ =>
 			{
 				_isHitsOrDragonRefreshSent = false;
 				MarkAsDirtyAndResubscribe();
 			}).Execute();
-			// The flag is set after Execute, so a command finishing synchronously would leave it
-			// true.
-			_isHitsOrDragonRefreshSent = true;
 		}
 	}
 }
