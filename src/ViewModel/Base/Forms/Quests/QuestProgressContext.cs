@@ -110,10 +110,8 @@ namespace Assets.ViewModel.Base.Forms.Quests
         {
             requiredAmount = byBuilding.CountRequired;
             // A negative CountBuilt is taken to mean no server count, and buildings of that type
-            // and level are counted in the sector instead. Otherwise the stored count gets one
-            // added, and the increment also writes back into byBuilding.CountBuilt. Example: a
-            // stored count of 2 shows 3 done.
-            doneAmount = (byBuilding.CountBuilt < 0 && so != null) ? user.Sector.GetBuildings(so.TypeId, byBuilding.Level).Count() : ++byBuilding.CountBuilt;
+            // and level are counted in the sector instead. Otherwise the stored count is shown.
+            doneAmount = (byBuilding.CountBuilt < 0 && so != null) ? user.Sector.GetBuildings(so.TypeId, byBuilding.Level).Count() : byBuilding.CountBuilt;
         }
 
         private static void GetTroopsProgressInfo(QuestCompletionByTroops completionByTroops, out int requiredAmount, out int doneAmount)
