@@ -7,6 +7,7 @@ using Assets.Model.Gameplay.AutoRefresh;
 using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Gameplay.Normalization;
+using Assets.Model.Gameplay.Shop.Commands;
 using Assets.Model.Gameplay.Static;
 using Assets.Model.Gameplay.Users.Data;
 using Assets.Serialization.Json2;
@@ -463,6 +464,24 @@ namespace Assets.Tests
             _start.WaitFor(() => (time = item.TimeLeft.Value) != "" && (progress = item.Progress.Value) > 0, "the order on the panel");
             _start.WaitFor(() => item.TimeLeft.Value != time && item.Progress.Value > progress, "the order's time moving");
             _start.WaitFor(() => User(Infantry) == troops + 2, "two infantry trained");
+            _start.CloseAll();
+        }
+
+        /// <summary>
+        /// The unit shop's queue tab, shown with every queue empty, leaves its empty state once an
+        /// infantry order is placed while it stays open.
+        /// </summary>
+        [Fact]
+        public void QueueTabLeavesItsEmptyStateWhenAnOrderIsPlaced()
+        {
+            var troops = _start.ReadUser(Infantry);
+            _start.WaitFor(() => !User(u => u.Troops.Factory.Orders.Any()), "no order queued");
+            _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.UnitShopForm, new UnitShopContext.State { TabToOpen = UnitShopContext.Tab.Queue }));
+            var shop = _start.Form<UnitShopContext>(FormType.UnitShopForm);
+            _start.WaitFor(() => shop.Queue.IsEmptyQueue.Value, "the empty queue tab");
+            _start.OnMainThread(() => new BuyTroopsCmd(SceneObjectFactory.MakeBuyingTroops(StaticData.GetObjectType(1), 1)).Execute());
+            _start.WaitFor(() => !shop.Queue.IsEmptyQueue.Value, "the order on the queue tab");
+            _start.WaitFor(() => User(Infantry) == troops + 1, "the unit trained");
             _start.CloseAll();
         }
 

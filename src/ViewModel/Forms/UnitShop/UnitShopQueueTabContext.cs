@@ -35,11 +35,12 @@ namespace Assets.ViewModel.Forms.UnitShop
 		}
 
 		/// <summary>
-		/// Only troop changes trigger a recheck of the empty flag; order changes alone do not.
+		/// Troop and order changes trigger a recheck of the empty flag.
 		/// </summary>
 		protected override void Subscribe(UserReadContext user)
 		{
 			Subscriber.Enable<Assets.Model.Gameplay.Troops.Troops>(user.Troops.OnTroopsChanged);
+			Subscriber.Enable<Assets.Model.Gameplay.Troops.TroopsOrder>(user.Troops.Factory.OnTroopsOrderChanged);
 		}
 
 		protected override void Refresh(UserReadContext user)

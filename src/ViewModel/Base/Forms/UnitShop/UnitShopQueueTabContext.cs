@@ -52,6 +52,7 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 		protected override void Subscribe(Assets.Model.Base.Gameplay.UserReadContext user)
 		{
 			Subscriber.Enable(user.Troops.OnTroopsChanged);
+			Subscriber.Enable(user.Troops.Factory.OnTroopsOrderChanged);
 		}
 
 		protected override void Refresh(Assets.Model.Base.Gameplay.UserReadContext user)
