@@ -102,11 +102,11 @@ namespace Assets.ViewModel.Base.Forms.UserInfo {
                         break;
                     case TroopsGroupId.Armoured:
                     case TroopsGroupId.Armoured2:
-                        builder.Append(Localizer.Instance.Localize("forms-common-troopsOrderIdArtillery"));
+                        builder.Append(Localizer.Instance.Localize("forms-common-troopsOrderIdArmoured"));
                         break;
                     case TroopsGroupId.Artillery:
                     case TroopsGroupId.Artillery2:
-                        builder.Append(Localizer.Instance.Localize("forms-common-troopsOrderIdArmoured"));
+                        builder.Append(Localizer.Instance.Localize("forms-common-troopsOrderIdArtillery"));
                         break;
                     case TroopsGroupId.Aerospace:
                     case TroopsGroupId.Aerospace2:
