@@ -64,6 +64,19 @@ namespace Assets.Tests
         }
 
         [Fact]
+        public void FormOpenedOverAnOpenChainKeepsTheChainOpened()
+        {
+            _start.OnMainThread(() =>
+            {
+                var forms = AppViewModel.Forms;
+                forms.OpenSync(FormType.AnotherUserInfoForm);
+                forms.OpenSync(FormType.AuthorizationForm);
+                Assert.True(forms.FormsChainOpened.Value);
+                forms.CloseSync();
+            });
+        }
+
+        [Fact]
         public void PopupWaitsBehindModalPopupUntilItCloses()
         {
             _start.OnMainThread(() =>

@@ -164,6 +164,8 @@ namespace Assets.ViewModel.Common.Navigation
 			
 			if (OnFormStateChanged != null)
 				OnFormStateChanged(form.Form);
+
+			FormsChainOpenedProperty.Set(true);
 		}
 
 		public void RemovePreviousSync()
