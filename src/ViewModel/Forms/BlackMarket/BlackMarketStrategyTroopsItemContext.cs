@@ -68,9 +68,9 @@ namespace Assets.ViewModel.Forms.BlackMarket
 			SetCommonUnitInfo(user);
 
 			double currentGoldMoney = user.Resources.Raw.GoldMoney;
-			// The level requirement is re-evaluated only when gold changes by more than 0.01, and
-			// only on a refresh caused by experience changes or a dirty mark.
-			if (Math.Abs(_tempGoldMoney - currentGoldMoney) > 0.01)
+			// The level requirement is re-evaluated when gold changes by more than 0.01, or while
+			// the offer is still unavailable.
+			if (Math.Abs(_tempGoldMoney - currentGoldMoney) > 0.01 || !IsAvailable)
 			{
 				_tempGoldMoney = user.Resources.Raw.GoldMoney;
 				RefreshRequirmentsStatus(user);
