@@ -62,9 +62,9 @@ namespace Assets.ViewModel.Forms.BlackMarket
 
          var resources = user.Resources;
          var initialGoldMoney = resources.Raw.GoldMoney;
-         // The requirement status is only re-evaluated when gold changes by more than 0.01.
-         // Refreshes driven by experience alone, with gold unchanged, skip it.
-         if (Math.Abs(_tempGoldMoney - initialGoldMoney) > 0.01)
+         // The requirement status is re-evaluated when gold changes by more than 0.01, or while
+         // the item is still locked.
+         if (Math.Abs(_tempGoldMoney - initialGoldMoney) > 0.01 || !IsAvailable)
          {
             _tempGoldMoney = user.Resources.Raw.GoldMoney;
             RefreshRequirmentsStatus(user);
