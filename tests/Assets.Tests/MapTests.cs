@@ -14,6 +14,7 @@ using Assets.Model.Gameplay.Units;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Common.Login;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Base.Forms.TroopsSending;
 using Assets.ViewModel.Controls.MainScene;
@@ -211,6 +212,32 @@ namespace Assets.Tests
                 double before = _start.Served.Account.Resources.Titanite;
                 _start.OnMainThread(() => centre.Locations.LocationsList.First(item => item.Location != null).CollectMineResources());
                 _start.WaitFor(() => _start.Served.Account.Resources.Titanite > before, "the collect on the server");
+            }
+            finally
+            {
+                _start.CloseAll();
+            }
+        }
+
+        /// <summary>
+        /// After a restart the program holds no note of the places its marches target: the
+        /// command centre's row for the squad at the held mine loads the places and shows it.
+        /// </summary>
+        [Fact]
+        public void CommandCentreRowsLoadTheirTargetPlaceAfterARestart()
+        {
+            CommandCenterContext centre = null;
+            Action<CommandCenterContext.Tab> open = tab =>
+            {
+                _start.Restart(LoginParams.Default);
+                OpenCommandCentre();
+                _start.WaitFor(() => (centre = Opened<CommandCenterForm>()?.Context) != null, "the command centre");
+                _start.OnMainThread(() => centre.TabIndex.Set((int)tab));
+            };
+            try
+            {
+                open(CommandCenterContext.Tab.UnitsAtFront);
+                _start.WaitFor(() => centre.UnitsAtFront.UnitsAtFrontList.Any(row => row.Name.Value == "Titanite mine"), "the squad's mine");
             }
             finally
             {

@@ -278,7 +278,7 @@ namespace Assets.Tests
             get { return (StormfallSectorContext)AppViewModel.MainScene.Context.Sector; }
         }
 
-        private void Restart(Func<LoginParams> login)
+        public void Restart(Func<LoginParams> login)
         {
             var scene = OnMainThread(() => AppViewModel.MainScene.Context);
             OnMainThread(() => AppViewModel.RestartAndContinue(login()));

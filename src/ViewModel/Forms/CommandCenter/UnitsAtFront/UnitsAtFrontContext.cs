@@ -84,10 +84,10 @@ namespace Assets.ViewModel.Forms.CommandCenter.UnitsAtFront
       foreach (var unit in unitsAtFrontList)
       {
         var state = new UnitAtFrontContext();
-        state.Set(unit.OwnerUserId, unit.TargetUserId, unit.UnitId, unit.TroopsPayload.Order);
         // Every row shares LoadLocations, so several rows with missing notes can each start a
         // separate load.
         state.AddOLoadLocationsHandler(LoadLocations);
+        state.Set(unit.OwnerUserId, unit.TargetUserId, unit.UnitId, unit.TroopsPayload.Order);
         respondList.Add(state);
       }
       return respondList;
