@@ -10,7 +10,9 @@ using Assets.Model.Gameplay;
 using Assets.Model.Gameplay.AutoRefresh;
 using Assets.Model.Gameplay.Quests.Data;
 using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Gameplay.Troops;
 using Assets.Model.Gameplay.Units;
+using Assets.Model.Gameplay.Units.Payloads;
 using Assets.Model.Gameplay.Users.Notes;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
@@ -221,11 +223,13 @@ namespace Assets.Tests
 
         /// <summary>
         /// After a restart the program holds no note of the places its marches target: the
-        /// command centre's row for the squad at the held mine loads the places and shows it.
+        /// command centre's rows for the squad at the held mine and for a march to the other mine
+        /// load the places and show them.
         /// </summary>
         [Fact]
         public void CommandCentreRowsLoadTheirTargetPlaceAfterARestart()
         {
+            Func<Unit> march = () => User(user => user.Units.Get().FirstOrDefault(u => u.TargetUserId == -5001));
             CommandCenterContext centre = null;
             Action<CommandCenterContext.Tab> open = tab =>
             {
@@ -236,8 +240,16 @@ namespace Assets.Tests
             };
             try
             {
+                _start.OnMainThread(() => new UnitSendCmd(AppModel.UserId, -5001, null, new TroopsPayload { Order = TroopsOrderId.Occupation, Troops = new Troops(1, 1) }).Execute());
+                _start.WaitFor(() => march() != null, "the march");
                 open(CommandCenterContext.Tab.UnitsAtFront);
                 _start.WaitFor(() => centre.UnitsAtFront.UnitsAtFrontList.Any(row => row.Name.Value == "Titanite mine"), "the squad's mine");
+                open(CommandCenterContext.Tab.MovingUnits);
+                _start.WaitFor(() => centre.MovingUnits.MovingUnitsList.Any(row => row.DirectionInfoText.Value == "Raid on the deposit Uranium mine"), "the march's mine");
+                _start.OnMainThread(() => centre.MovingUnits.MovingUnitsList.First(row => row.MoveProgress.CancelVisibility.Value).MoveProgress.OnCancelClick());
+                _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "the recall question");
+                _start.OnMainThread(() => Opened<AlertPopup>().Context.FirstButtonClickCallback());
+                _start.WaitFor(() => march() == null, "the march home");
             }
             finally
             {

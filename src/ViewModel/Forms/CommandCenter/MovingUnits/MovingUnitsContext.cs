@@ -69,10 +69,10 @@ namespace Assets.ViewModel.Forms.CommandCenter.MovingUnits
 			foreach (var unit in units)
 			{
 				var item = new MovingUnitItemContext();
-				item.Set(user, new MovingUnitItemContext.State { Unit = unit });
 				// Rows whose location notes are missing call back here so the list can fetch
 				// locations once and redraw.
 				item.AddOLoadLocationsHandler(LoadLocations);
+				item.Set(user, new MovingUnitItemContext.State { Unit = unit });
 				items.Add(item);	
 			}
 
