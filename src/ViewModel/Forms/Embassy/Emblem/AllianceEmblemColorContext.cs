@@ -6,7 +6,7 @@ using UnityEngine;
 namespace Assets.ViewModel.Forms.Embassy.Emblem
 {
     /// <summary>
-    /// One selectable colour swatch; a click reports Index, which only the Set method updates.
+    /// One selectable colour swatch; a click reports Index.
     /// </summary>
     public class AllianceEmblemColorContext: SimpleContext
     {
@@ -28,12 +28,12 @@ namespace Assets.ViewModel.Forms.Embassy.Emblem
         }
 
         /// <summary>
-        /// This setter changes only the shown colour, not Index, so clicks keep reporting the old
-        /// id.
+        /// Sets the shown colour and Index together, so clicks report the new id.
         /// </summary>
         public int ColorId { set
         {
             Color.Set(AllianceEmblemData.GetColorById(value));
+            Index = value;
         }}
 
         public void OnClickSelect()

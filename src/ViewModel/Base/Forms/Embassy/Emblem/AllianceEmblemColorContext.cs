@@ -30,13 +30,14 @@ namespace Assets.ViewModel.Base.Forms.Embassy.Emblem
 		}
 
 		/// <summary>
-		/// Changes only the shown color, not Index, so a click still reports the id set by Set.
+		/// Sets the shown color and Index together, so a click reports the new id.
 		/// </summary>
 		public int ColorId
 		{	
 			set
 			{  
 				Color.Set(AllianceEmblemData.GetColorById(value));
+				Index = value;
 			}
 		}
 
