@@ -72,8 +72,7 @@ namespace Assets.ViewModel.Forms.CommandCenter.UnitsAtFront
     {
       string name;
       MapPos mapPos;
-      // Set calls SetInfo, so a handler added later through AddOLoadLocationsHandler is not yet
-      // attached when the lookup runs.
+      // Set calls SetInfo, so the handler is added through AddOLoadLocationsHandler before Set.
       if (targetId < 0)
       {
         var targetNote = AppModel.LocationNotes[Math.Abs(targetId)];
