@@ -79,6 +79,7 @@ namespace Assets.Tests
     using Assets.Model.Common.Errors;
     using Assets.Model.Gameplay.SectorScene;
     using Assets.Model.Gameplay.Shop.BlackMarket.Data;
+    using Assets.Model.Gameplay.Static;
     using Assets.Model.Network.GameServer.Dto;
     using Assets.ViewModel;
 
@@ -141,6 +142,28 @@ namespace Assets.Tests
             Assert.Equal(ErrorCode.Sector_NoItemToRenameSector, failed.Task.Result.ErrorCode);
             Assert.Equal(avatar, after);
             Assert.Equal(items, itemsAfter);
+        }
+
+        /// <summary>
+        /// Construction points that would pass the friend hut's total are not added, and undoing
+        /// that activation, as a refused command does, takes none away.
+        /// </summary>
+        [Fact]
+        public void ConstructionPointsNotAddedAreNotTakenBack()
+        {
+            int held = 0, after = 0;
+            _start.OnMainThread(() =>
+            {
+                using (var user = AppModel.EditUser())
+                {
+                    held = user.Invitation.ConstructionBlocks;
+                    var points = new ConstructionPointsData { ConstructionPoints = StaticData.Current.MaxConstructionBlocks - held + 1 };
+                    user.BlackMarket.UndoActivate(user.BlackMarket.ActivateItem(new BlackMarketItem { ConstructionPointsData = points }));
+                    after = user.Invitation.ConstructionBlocks;
+                    user.Invitation.ConstructionBlocks = held;
+                }
+            });
+            Assert.Equal(held, after);
         }
     }
 }

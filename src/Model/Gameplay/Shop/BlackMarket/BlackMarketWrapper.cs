@@ -295,6 +295,7 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket
                 if (points + User.Invitation.ConstructionBlocks <= StaticData.Current.MaxConstructionBlocks)
                 {
                     User.Invitation.ConstructionBlocks += points;
+                    state.ConstructionPointsAdded = true;
                 }
             }
 
@@ -334,7 +335,7 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket
             else if (item.ConstructionPointsData != null)
             {
                 var points = item.ConstructionPointsData.ConstructionPoints;
-                if (User.Invitation.ConstructionBlocks <= StaticData.Current.MaxConstructionBlocks)
+                if (state.ConstructionPointsAdded)
                 {
                     User.Invitation.ConstructionBlocks -= points;
                 }

@@ -27,5 +27,10 @@ namespace Assets.Model.Gameplay.Shop.BlackMarket
         public int PrevRobberyCount { get; set; }
 
         public DateTime PrevLastDateVipRobCounterAdded { get; set; }
+
+        /// <summary>
+        /// Whether the construction points of the item were added, kept for undo.
+        /// </summary>
+        public bool ConstructionPointsAdded { get; set; }
     }
 }
