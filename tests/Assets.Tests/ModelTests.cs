@@ -53,6 +53,17 @@ namespace Assets.Tests
         }
 
         /// <summary>
+        /// The Russian word for fear passes in chat; the word starting with the fragment it holds
+        /// is still caught.
+        /// </summary>
+        [Fact]
+        public void FearPassesTheProfanityCheck()
+        {
+            Assert.True(ProfanityManager.Check("Нет страха"));
+            Assert.False(ProfanityManager.Check("трахать"));
+        }
+
+        /// <summary>
         /// The same data read twice from the wire gives the same content hash.
         /// </summary>
         [Fact]
