@@ -1,6 +1,7 @@
 using System;
 using Assets.Model.Common.ProfanityFilter;
 using Assets.Model.Gameplay;
+using Assets.Model.Gameplay.Common.SceneObjects;
 using Assets.Model.Gameplay.Invitation;
 using Assets.Model.Gameplay.Raids.Data;
 using Assets.Model.Gameplay.Troops;
@@ -73,6 +74,8 @@ namespace Assets.Tests
             Assert.Equal(Hash<UserInvitationData>(invitations), Hash<UserInvitationData>(invitations));
             const string raids = "{\"l\":[{\"i\":1,\"t\":13,\"l\":1,\"r\":{\"i\":1,\"s\":1}}],\"s\":{\"s\":{\"1\":{\"s\":2}}}}";
             Assert.Equal(Hash<UserRaidData>(raids), Hash<UserRaidData>(raids));
+            const string sceneObject = "{\"i\":1,\"t\":1,\"gi\":{\"x\":3,\"y\":4,\"s\":2},\"tci\":{},\"ge\":{\"s\":1}}";
+            Assert.Equal(Hash<SceneObject>(sceneObject), Hash<SceneObject>(sceneObject));
         }
 
         private static int Hash<T>(string json) where T : IUpdatable<T>

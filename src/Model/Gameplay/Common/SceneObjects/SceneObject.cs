@@ -273,9 +273,9 @@ namespace Assets.Model.Gameplay.Common.SceneObjects
             var hash = Id.GetHashCode();
 
             hash = (hash * 397) ^ TypeId;           
-            hash = (hash * 397) ^ (GraphicsInfo != null ? GraphicsInfo.GetHashCode() : 0);
-            hash = (hash * 397) ^ (TechnologyInfo != null ? TechnologyInfo.GetHashCode() : 0);
-            hash = (hash * 397) ^ (GemInfo != null ? GemInfo.GetHashCode() : 0);
+            hash = (hash * 397) ^ (GraphicsInfo != null ? GraphicsInfo.CalcHash() : 0);
+            hash = (hash * 397) ^ (TechnologyInfo != null ? 1 : 0);
+            hash = (hash * 397) ^ (GemInfo != null ? GemInfo.SlotId : 0);
 
             hash = (hash * 397) ^ (ConstructionInfo != null ? ConstructionInfo.CalcHash() : 0);
             hash = (hash * 397) ^ (BuildingInfo != null ? BuildingInfo.CalcHash() : 0);

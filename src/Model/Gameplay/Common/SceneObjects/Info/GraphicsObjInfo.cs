@@ -18,5 +18,15 @@ namespace Assets.Model.Gameplay.Common.SceneObjects.Info
 
         [Json("s")]
         public int SlotId;
+
+        public int CalcHash()
+        {
+            var hash = X;
+            hash = hash * 397 ^ Y;
+            hash = hash * 397 ^ IsMirrored.GetHashCode();
+            hash = hash * 397 ^ IsHidden.GetHashCode();
+            hash = hash * 397 ^ SlotId;
+            return hash;
+        }
     }
 }
