@@ -506,9 +506,7 @@ namespace Assets.Model.Gameplay.Units
             // Speed holds the time to reach a sector, so a bonus lowers it. Example: 100 with a
             // 10% bonus gives 90.
             var timeToSector = sot.TroopsInfo.LevelInfos[0].Speed;
-            // needRaidBonus true selects GetSpeedBonus and false selects GetRaidSpeedBonus, the
-            // reverse of what the flag name suggests.
-            var bonus = needRaidBonus ? User.Vip.GetSpeedBonus() : User.Vip.GetRaidSpeedBonus();
+            var bonus = needRaidBonus ? User.Vip.GetRaidSpeedBonus() : User.Vip.GetSpeedBonus();
             return timeToSector - timeToSector * bonus / 100;
         }
 
