@@ -76,6 +76,38 @@ namespace Assets.Tests
             });
         }
 
+        /// <summary>
+        /// With the cache on, a memory warning destroys the closed forms; opening one again makes
+        /// a new one.
+        /// </summary>
+        [Fact]
+        public void FormOpenedAfterAMemoryWarningIsALiveOne()
+        {
+            try
+            {
+                _start.OnMainThread(() =>
+                {
+                    FormManager.DisableCache = false;
+                    AppViewModel.Forms.OpenSync(FormType.AuthorizationForm);
+                    AppViewModel.Forms.CloseSync();
+                    AppViewModel.HandleMemoryWarning();
+                });
+                _start.OnMainThread(() =>
+                {
+                    AppViewModel.Forms.OpenSync(FormType.AuthorizationForm);
+                    Assert.True((RootForm)AppViewModel.Forms.CurrentForm);
+                });
+            }
+            finally
+            {
+                _start.OnMainThread(() =>
+                {
+                    FormManager.DisableCache = true;
+                    AppViewModel.Forms.CloseSync();
+                });
+            }
+        }
+
         [Fact]
         public void PopupWaitsBehindModalPopupUntilItCloses()
         {

@@ -360,13 +360,14 @@ namespace Assets.ViewModel.Common.Navigation
 				ResetFormsChain();
 			if (DisableCache || !destroy) return;
 
-			// Only forms that are closed, not in the chain and still instantiated are destroyed;
-			// the cache entries remain.
+			// Only forms that are closed, not in the chain and still instantiated are destroyed
+			// and dropped from the cache, so the next open makes them again.
 			foreach (var formStateKvp in _forms.Where(kvp => !kvp.Value.Form.IsOpened 
 				&& _openedForms.All(state => state.Form.Type != kvp.Key) 
-				&& kvp.Value.Instance != null))
+				&& kvp.Value.Instance != null).ToList())
 			{
 				DestroyForm(formStateKvp.Value);
+				_forms.Remove(formStateKvp.Key);
 			}
 		}
 	}
