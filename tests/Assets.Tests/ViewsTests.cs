@@ -1,5 +1,6 @@
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.Views.Common;
 using Assets.Views.Common.Binding.Commands;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Common.Binding.UI.Text;
@@ -74,6 +75,22 @@ namespace Assets.Tests
 
                 Assert.Equal(1, context.Hits);
             });
+        }
+
+        /// <summary>
+        /// The first tap on an Android text field makes the native dialog's manager, which sets the
+        /// dialog up without an error.
+        /// </summary>
+        [Fact]
+        public void FirstAndroidInputOpenSetsTheDialogUpWithoutError()
+        {
+            var log = StartFixture.Logged(text => _start.OnMainThread(() =>
+            {
+                var input = new GameObject("input").AddComponent<AndroidKeyboardInput>();
+                input.OnClick();
+            }));
+
+            Assert.DoesNotContain("[AndroidInputManager]", log);
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Assets.Views.Common
         /// Runs when AddComponent creates the component; failures are logged, leaving the dialog
         /// without button and limit settings.
         /// </summary>
-        private AndroidInputManager()
+        private void Awake()
         {
             InitDefault();
         }
