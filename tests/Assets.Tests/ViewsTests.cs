@@ -1,10 +1,14 @@
+using System.Collections.Generic;
+using System.Linq;
 using Assets.ViewModel.Common.Contextes;
 using Assets.ViewModel.Common.Contextes.Core;
+using Assets.Views.Base.Common.Misc.Managing;
 using Assets.Views.Common;
 using Assets.Views.Common.Binding.Commands;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Common.Binding.UI.Text;
 using Assets.Views.Common.Utils;
+using Assets.Views.NGUI.Extensions.Bindings.UI;
 using UnityEngine;
 using Xunit;
 
@@ -26,6 +30,7 @@ namespace Assets.Tests
         public class ItemContext : SimpleContext
         {
             public readonly StringProperty Title = new StringProperty();
+            public readonly IntProperty Tab = new IntProperty();
             public int Hits;
 
             public void Hit()
@@ -91,6 +96,35 @@ namespace Assets.Tests
             }));
 
             Assert.DoesNotContain("[AndroidInputManager]", log);
+        }
+
+        /// <summary>
+        /// A loader switched between two templates, back to the first (its instance reused) and
+        /// to the second again shows only the second.
+        /// </summary>
+        [Fact]
+        public void LoaderSwitchedBackToAReusedTemplateAndOnShowsTheLastChosen()
+        {
+            _start.OnMainThread(() =>
+            {
+                var context = new ItemContext();
+                var template = new GameObject("template");
+                template.SetActive(false);
+                var loader = template.AddComponent<ModuleLoader>();
+                loader.LoadType = ModuleLoader.LoadTypes.OnDemand;
+                var binding = template.AddComponent<MultiLoaderBinding>();
+                binding.Path = new BindingPath("Tab");
+                binding.Values = new List<GameObject> { new GameObject("a"), new GameObject("b") };
+                binding.Target = loader;
+                var item = new GameObject("list").AddChildWithInit(template,
+                    i => i.AddComponent<NguiVariableDataContext>().SetContext(context), true);
+
+                foreach (var tab in new[] { 1, 0, 1 })
+                    context.Tab.Set(tab);
+
+                var shown = item.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name);
+                Assert.Equal(new[] { "b(Clone)" }, shown);
+            });
         }
     }
 }

@@ -38,22 +38,23 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
             {
                 return;
             }
-            // The current instance is hidden and stored under the previous template's slot before
-            // switching.
+            // The current instance is stored under the previous template's slot, unless it was
+            // reused from there, and hidden before switching.
             if (_last)
             {
-                Target.Instance.gameObject.SetActive(false);
                 var i = GetValueIndex(_last);
-                if (i != -1)
+                if (i != -1 && !_instances[i])
                 {
                     _instances[i] = Target.Instance;
                 }
+                (i != -1 ? _instances[i] : Target.Instance).SetActive(false);
             }
             var index = GetValueIndex(value);
-            // A cached instance is reused, so _last and the loader template remain unchanged.
+            // A cached instance is reused, so the loader template and its Instance remain unchanged.
             if (index != -1 && _instances[index])
             {
                 _instances[index].SetActive(true);
+                _last = value;
                 return;
             }
 
