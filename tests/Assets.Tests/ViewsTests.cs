@@ -8,6 +8,7 @@ using Assets.Views.Common.Binding.Commands;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Common.Binding.UI.Text;
 using Assets.Views.Common.Utils;
+using Assets.Views.Controls.Layouts;
 using Assets.Views.NGUI.Extensions.Bindings.UI;
 using UnityEngine;
 using Xunit;
@@ -124,6 +125,32 @@ namespace Assets.Tests
 
                 var shown = item.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name);
                 Assert.Equal(new[] { "b(Clone)" }, shown);
+            });
+        }
+
+        /// <summary>
+        /// A child the layout skips resizing while the layout is disabled leaves it alone.
+        /// </summary>
+        [Fact]
+        public void DisabledLayoutIgnoresASkippedChildsResize()
+        {
+            _start.OnMainThread(() =>
+            {
+                var go = new GameObject("layout");
+                go.AddComponent<UIWidget>();
+                var layout = go.AddComponent<LineLayout>();
+                var skipped = new GameObject("skipped");
+                skipped.transform.parent = go.transform;
+                var widget = skipped.AddComponent<UIWidget>();
+                skipped.AddComponent<SkipLayout>();
+                layout.Execute();
+                var repositions = 0;
+                layout.OnRepostion += () => repositions++;
+
+                layout.enabled = false;
+                widget.width = 200;
+
+                Assert.Equal(0, repositions);
             });
         }
     }

@@ -174,14 +174,12 @@ namespace Assets.Views.Controls.Layouts
 					continue;
 				}
 
-				// Subscribed before the SkipLayout check: skipped children still trigger a
-				// reposition when they resize.
-				widget.OnSizeChanged += OnChildChanged;
 				var dontUseLayouting = t.GetComponent<SkipLayout>();
 				if (dontUseLayouting)
 				{
 					continue;
 				}
+				widget.OnSizeChanged += OnChildChanged;
 				target.Layout = t.GetComponent<BaseLayout2>();
 				_children.Add(target);
 			}
