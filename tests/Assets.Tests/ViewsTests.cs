@@ -8,6 +8,7 @@ using Assets.Views.Common.Binding.Commands;
 using Assets.Views.Common.Binding.Core;
 using Assets.Views.Common.Binding.UI.Text;
 using Assets.Views.Common.Utils;
+using Assets.Views.Controls;
 using Assets.Views.Controls.Layouts;
 using Assets.Views.NGUI.Extensions.Bindings.UI;
 using UnityEngine;
@@ -97,6 +98,22 @@ namespace Assets.Tests
             }));
 
             Assert.DoesNotContain("[AndroidInputManager]", log);
+        }
+
+        [Fact]
+        public void HoverTintsAButtonWhoseWidgetIsALabel()
+        {
+            _start.OnMainThread(() =>
+            {
+                var go = new GameObject("button");
+                var label = go.AddComponent<UILabel>();
+                var button = go.AddComponent<ButtonHsvSimple>();
+                button.duration = 0f;
+
+                go.SendMessage("OnHover", true);
+
+                Assert.Equal(button.hover, label.Hsv);
+            });
         }
 
         /// <summary>

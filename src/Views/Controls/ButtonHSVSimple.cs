@@ -130,9 +130,8 @@ namespace Assets.Views.Controls
 
         public virtual void SetState(State newState, bool instant)
         {
-            // Nothing happens unless the widget is a UISprite, since mSprite is assigned only in
-            // OnInit when the widget is one.
-            if (mSprite == null)
+            // Nothing happens until OnInit has found the widget (any UIWidget, not only a sprite).
+            if (mWidget == null)
             {
                 return;
             }
