@@ -4,6 +4,7 @@ using Assets.Model.Base.Common.SocialInteraction.Viber;
 using Assets.ViewModel;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Popups;
+using Assets.ViewModel.Forms.GlobalMission;
 using Assets.Views.Base.Popups;
 using Xunit;
 
@@ -11,7 +12,7 @@ namespace Assets.Tests
 {
     /// <summary>
     /// A screen opened under a second name of its type loads the prefab of the first name and
-    /// shows the program's view, in the player's frames.
+    /// shows the program's view, in the player's frames; an event form opens on the tab asked for.
     /// </summary>
     [Collection("Start")]
     public class ScreensTests
@@ -38,6 +39,27 @@ namespace Assets.Tests
                 Assert.True(UnityEngine.Object.FindObjectOfType<ViberInvitationAlertPopup>().IsOpened);
                 alerts.CloseAllPopups();
             });
+        }
+
+        /// <summary>
+        /// The global mission opened on its ratings tab shows that tab from its first refresh.
+        /// </summary>
+        [Fact]
+        public void GlobalMissionOpensOnTheTabItsStateAsksFor()
+        {
+            _start.WaitForMainScene();
+            _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.GlobalMissionForm,
+                new GlobalMissionContext.State { TabToOpen = GlobalMissionContext.Tab.Ratings }));
+            try
+            {
+                var mission = _start.Form<GlobalMissionContext>(FormType.GlobalMissionForm);
+                _start.WaitFor(() => mission.GlobalMissionState.Value != 0, "the mission's first refresh");
+                _start.OnMainThread(() => Assert.Equal((int)GlobalMissionContext.Tab.Ratings, mission.TabIndex.Value));
+            }
+            finally
+            {
+                _start.CloseAll();
+            }
         }
     }
 }

@@ -79,16 +79,15 @@ namespace Assets.ViewModel.Forms.GlobalMission
                 return;
             }
             
-            // The first refresh creates and enables the initial tab before TabIndex is synced from
-            // the state.
+            SetTabIndex();
+
+            // On the first refresh TabIndex may already equal the stored tab and raise no change,
+            // so the tab is opened directly.
             if (_currentTab == null)
             {
                 TabIndexOnChange();
             }
 
-            // Forces Set when no tab is active yet, so the tab context is created even if the
-            // index already matches.
-            SetTabIndex();
             SetButtonsText();
             // A negative rating position means the player has not taken part.
             UserParticipateInCollecting.Set(AppModel.Ratings.GlobalMissionRatingPosition >= 0);
