@@ -50,7 +50,7 @@ namespace Assets.ViewModel.Forms.PVPQuest
 
         protected override void Initialize(UserReadContext user)
         {
-            // Stays true, since no code in this class sets it back to false.
+            // True until the first refresh fills the tab.
             IsLoading.Set(true);
         }
 
@@ -80,7 +80,7 @@ namespace Assets.ViewModel.Forms.PVPQuest
 
         protected override void Refresh(UserReadContext user)
         {
-            IsLoading.Set(true);
+            IsLoading.Set(false);
 
             var questState = user.GlobalEvents.PvP;
             if (questState == null || questState.Completions == null || questState.Completions[0].PvP == null)
