@@ -74,14 +74,14 @@ namespace Assets.ViewModel.Forms.GlobalMission
 			if (!_leagueRatingType.HasValue)
 				return;
 
-			// Prize data loads once per subscription; Refresh is skipped until it arrives and then
-			// forced by MarkAsDirty.
+			// Prize data loads once per subscription; Refresh is skipped until the request ends
+			// and then forced by MarkAsDirty.
 			new GetRatingsPrizesCmd(_leagueRatingIds)
 					.IfStarting(cmd =>
 					{
 						_loadingInProgress = true;
 					})
-					.IfOk(cmd =>
+					.IfFinished(cmd =>
 					{
 						_loadingInProgress = false;
 						MarkAsDirty();

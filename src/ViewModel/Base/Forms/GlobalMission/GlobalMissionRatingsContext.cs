@@ -97,12 +97,12 @@ namespace Assets.ViewModel.Base.Forms.GlobalMission
 				return;
 			}
 
-			// Loads the prizes for all leagues; until it succeeds Refresh does nothing, and on
-			// success it marks the view dirty again.
+			// Loads the prizes for all leagues; until the request ends Refresh does nothing, and
+			// then it marks the view dirty again.
 			new GetRatingsPrizesCmd(_leagueRatingIds).IfStarting((cmd) =>
 				{
 					_loadingInProgress = true;
-				}).IfOk((cmd) =>
+				}).IfFinished((cmd) =>
 				{
 					_loadingInProgress = false;
 					MarkAsDirty();
