@@ -96,6 +96,8 @@ namespace Assets.ViewModel.Forms.CommandCenter.MovingUnits
 					IsLoading.Set(false);
 					MarkAsDirty();
 				})
+				// A failed fetch only ends the loading; a refresh would have the rows ask again.
+				.IfError((cmd) => IsLoading.Set(false))
 				.Execute();
 		}
 	}

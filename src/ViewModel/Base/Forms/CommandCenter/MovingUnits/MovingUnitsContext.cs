@@ -55,10 +55,11 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits
 				.IfStarting(cmd => IsLoading.Set(true))
 				.IfOk(cmd =>
 				{
-					// Loading is reset only on success; a failed fetch leaves the indicator set.
 					IsLoading.Set(false);
 					MarkAsDirty();
 				})
+				// A failed fetch only ends the loading; a refresh would have the rows ask again.
+				.IfError(cmd => IsLoading.Set(false))
 				.Execute();
 		}
 	}
