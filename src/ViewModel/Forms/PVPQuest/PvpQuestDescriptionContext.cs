@@ -129,7 +129,9 @@ namespace Assets.ViewModel.Forms.PVPQuest
                         if (reward != null)
                             RewardsList.Set(QuestRewardHelper.CreateTrophyItemContextList(reward));
                     }
-                }).Execute();
+                })
+                .IfError(cmd => IsLoading.Set(false))
+                .Execute();
         }
 
         private static void ExecuteCollectRewardCmd(UserRef<QuestState> questStateRef)

@@ -138,6 +138,9 @@ namespace Assets.ViewModel.Base.Forms.PVPQuest
 						}
 					}
 				}
+			}).IfError(delegate
+			{
+				IsLoading.Set(false);
 			})
 				.Execute();
 		}
