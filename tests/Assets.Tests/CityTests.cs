@@ -23,6 +23,7 @@ using Assets.ViewModel.Forms.Bioreactor;
 using Assets.ViewModel.Forms.Bunker;
 using Assets.ViewModel.Forms.Obelisk;
 using Assets.ViewModel.Forms.ScientificCenter;
+using Assets.ViewModel.Forms.Radar;
 using Assets.ViewModel.Forms.HospitalForm;
 using Assets.ViewModel.Forms.TroopsInfo;
 using Assets.ViewModel.Forms.UnitInfo;
@@ -555,6 +556,34 @@ namespace Assets.Tests
             _start.WaitFor(() => _start.Served.ResourcesConversionData.CurrentJob != null, "the conversion on the server");
             Assert.NotNull(_start.ReadUser(u => u.ResourcesConversion.CurrentJob));
             _start.CloseAll();
+        }
+
+        /// <summary>
+        /// The radar asked to open on its side-missions tab shows its story map with no refresh
+        /// error; from the raid places, that tab takes their place again.
+        /// </summary>
+        [Fact]
+        public void RadarOpensOnItsSideMissionsTabAndSwitchesToIt()
+        {
+            RadarContext radar = null;
+            try
+            {
+                Assert.DoesNotContain("Refresh error", Logged(text =>
+                {
+                    _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.RadarForm, new RadarContext.State(RadarContext.Tab.SideMissions)));
+                    radar = _start.Form<RadarContext>(FormType.RadarForm);
+                    _start.WaitFor(() => radar.StoryMap.Enabled, "the story map");
+                }));
+                _start.OnMainThread(() => radar.TabIndex.Set((int)RadarContext.Tab.RaidLocations));
+                Assert.True(radar.RaidLocations.Enabled);
+                _start.OnMainThread(() => radar.TabIndex.Set((int)RadarContext.Tab.SideMissions));
+                Assert.False(radar.RaidLocations.Enabled);
+                Assert.True(radar.StoryMap.Enabled);
+            }
+            finally
+            {
+                _start.CloseAll();
+            }
         }
     }
 }

@@ -84,6 +84,8 @@ namespace Assets.ViewModel.Forms.Radar
 
     public readonly RadarLocationsContext Locations = new RadarLocationsContext();
 
+    public readonly StoryMapContext StoryMap = new StoryMapContext();
+
     public readonly BoolProperty SideMissionTabShow = new BoolProperty();
 
     public readonly BoolProperty ShowBackground = new BoolProperty();
@@ -167,9 +169,8 @@ namespace Assets.ViewModel.Forms.Radar
         case Tab.Locations:
           _currentTab = Locations;
           break;
-        // No context is chosen for SideMissions, so the tab that was shown before is enabled
-        // again; on the very first change _currentTab is still null and Enable throws.
         case Tab.SideMissions:
+          _currentTab = StoryMap;
           break;
         default:
           throw new InvalidOperationException("Tab doesn't exists");
