@@ -90,8 +90,7 @@ namespace Assets.ViewModel.Forms.Radar
 				bool hasStoryInfo = SideMissionContext.GetCurrentStory(out userStoryId, out userStepId) && user.Raids.StoryData.StoryInfoById.TryGetValue(userStoryId, out userStoryInfo);
 				if (hasStoryInfo)
 				{
-					// Compares the completed step with the current story id, not the step id.
-					isCompleted = (userStoryInfo.CompletedStep == userStoryId);
+					isCompleted = (userStoryInfo.CompletedStep == userStepId);
 				}
 				// Steps before the current one are Closed; the current one is Opened unless the
 				// check above holds; later steps are Unavailable.
