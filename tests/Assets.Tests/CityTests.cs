@@ -585,6 +585,28 @@ namespace Assets.Tests
                 _start.CloseAll();
             }
         }
+
+        /// <summary>
+        /// The radar asked to open on its mines, as a quest asks, lists the mines in its range
+        /// with no refresh error.
+        /// </summary>
+        [Fact]
+        public void RadarOpensOnItsMinesTab()
+        {
+            try
+            {
+                Assert.DoesNotContain("Refresh error", Logged(text =>
+                {
+                    _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.RadarForm, new RadarContext.State(RadarContext.Tab.Locations)));
+                    var radar = _start.Form<RadarContext>(FormType.RadarForm);
+                    _start.WaitFor(() => radar.Locations.Collection.Count > 0, "the radar's mines");
+                }));
+            }
+            finally
+            {
+                _start.CloseAll();
+            }
+        }
     }
 }
 #endif

@@ -78,7 +78,7 @@ namespace Assets.ViewModel.Forms.Radar
     protected override void OnEnabled()
     {
       _dataRecieved = false;      
-      using (var user = AppModel.ReadUser())
+      using (var user = AppModel.ReadUserOrUseCurrent())
       {
         // A null map position counts as already loaded and skips the request, so the dropdowns are
         // not reset in that case.

@@ -178,7 +178,7 @@ namespace Assets.ViewModel.Base.Forms.Radar
 			// The radar's places are asked for when the tab opens (Refresh waits while loading);
 			// a user without a map position has none to ask for.
 			bool hasMapPos;
-			using (var user = AppModel.ReadUser())
+			using (var user = AppModel.ReadUserOrUseCurrent())
 				hasMapPos = user.MapPos != null;
 			if (hasMapPos)
 				new GetLocationsCmd()
