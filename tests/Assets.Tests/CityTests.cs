@@ -607,6 +607,28 @@ namespace Assets.Tests
                 _start.CloseAll();
             }
         }
+
+        /// <summary>
+        /// The radar asked to open on its temporary mines, as a quest or a tournament asks, lists
+        /// them with no refresh error.
+        /// </summary>
+        [Fact]
+        public void RadarOpensOnItsTemporaryMinesTab()
+        {
+            try
+            {
+                Assert.DoesNotContain("Refresh error", Logged(text =>
+                {
+                    _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.RadarForm, new RadarContext.State(RadarContext.Tab.DynamicMines)));
+                    var radar = _start.Form<RadarContext>(FormType.RadarForm);
+                    _start.WaitFor(() => radar.DynamicMines.Enabled && !radar.DynamicMines.IsLoading.Value, "the temporary mines");
+                }));
+            }
+            finally
+            {
+                _start.CloseAll();
+            }
+        }
     }
 }
 #endif

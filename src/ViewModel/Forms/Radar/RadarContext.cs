@@ -23,9 +23,9 @@ using AppViewModel = Assets.ViewModel.AppViewModel;
 namespace Assets.ViewModel.Forms.Radar
 {
   /// <summary>
-  /// Form for the radar building with tabs for building info, raid locations, side missions and
-  /// mine locations; the building reference comes from State or from the first mine-class building
-  /// in the sector.
+  /// Form for the radar building with tabs for building info, raid locations, side missions, mine
+  /// locations and temporary mines; the building reference comes from State or from the first
+  /// mine-class building in the sector.
   /// </summary>
   public class RadarContext : FormContext<RadarContext.State>
   {
@@ -85,6 +85,8 @@ namespace Assets.ViewModel.Forms.Radar
     public readonly RadarLocationsContext Locations = new RadarLocationsContext();
 
     public readonly StoryMapContext StoryMap = new StoryMapContext();
+
+    public readonly RadarDynamicMinesContext DynamicMines = new RadarDynamicMinesContext();
 
     public readonly BoolProperty SideMissionTabShow = new BoolProperty();
 
@@ -171,6 +173,9 @@ namespace Assets.ViewModel.Forms.Radar
           break;
         case Tab.SideMissions:
           _currentTab = StoryMap;
+          break;
+        case Tab.DynamicMines:
+          _currentTab = DynamicMines;
           break;
         default:
           throw new InvalidOperationException("Tab doesn't exists");
