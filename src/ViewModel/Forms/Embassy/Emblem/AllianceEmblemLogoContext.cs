@@ -27,11 +27,12 @@ namespace Assets.ViewModel.Forms.Embassy.Emblem
         }
 
         /// <summary>
-        /// This setter changes only the picture, not Id, so clicks keep reporting the old id.
+        /// Sets the picture and Id together, so clicks report the new id.
         /// </summary>
         public int LogoId { set
         {
             LogoImageName.Set(AllianceEmblemData.GenerateLogoImageName(value));
+            Id = value;
         }}
 
         public void OnClickSelect()

@@ -27,13 +27,14 @@ namespace Assets.ViewModel.Base.Forms.Embassy.Emblem
 			return this;
 		}
 		/// <summary>
-		/// Changes only the image, not Id, so a click still reports the id set by Set.
+		/// Sets the image and Id together, so a click reports the new id.
 		/// </summary>
 		public int LogoId
 		{
 			set
 			{ 
 				LogoImageName.Set(AllianceEmblemData.GenerateLogoImageName(value));
+				Id = value;
 			}
 		}
 
