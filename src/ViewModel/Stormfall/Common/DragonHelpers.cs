@@ -276,7 +276,7 @@ namespace Assets.ViewModel.Stormfall.Common
                      if (lostResource.Res.Uranium <= 0d)
                         continue;
 
-                     lostResource.BuildingName = (string)StaticData.GetObjectType(BuildingTypeId.BuildingIdTitaniumShaft).Name;
+                     lostResource.BuildingName = (string)StaticData.GetObjectType(BuildingTypeId.BuildingIdUraniumMine).Name;
                      format = !formatString ? "{0} {1}" : Localizer.Instance.Localize("controls-resourceItem-goldColorCode_2");
                      resource = Localizer.Instance.Localize("forms-blackMarket-resourceKit-gold");
                      break;
