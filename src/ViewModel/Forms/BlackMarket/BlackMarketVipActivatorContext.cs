@@ -40,15 +40,15 @@ namespace Assets.ViewModel.Forms.BlackMarket
             var itemId = Item.Id;
             using (var user = AppModel.ReadUserOrUseCurrent())
             {
-                // The loop always stops after the first id in Items, so only that id is checked;
-                // it replaces Item.Id only when the user owns at least one.
+                // The first id in Items that the user owns replaces Item.Id; with none owned,
+                // Item.Id is used.
                 foreach (var id in Items)
                 {
                     if (user.BlackMarket.GetItemsCount(id) > 0)
                     {
                         itemId = id;
+                        break;
                     }
-                    break;
                 }
             }
 
