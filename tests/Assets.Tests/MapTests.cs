@@ -250,6 +250,9 @@ namespace Assets.Tests
                 _start.WaitFor(() => AppViewModel.Alerts.OpenedPopupType == PopupType.AlertPopup, "the recall question");
                 _start.OnMainThread(() => Opened<AlertPopup>().Context.FirstButtonClickCallback());
                 _start.WaitFor(() => march() == null, "the march home");
+                // And on the server at the next request, so that it lands in no later test.
+                _start.OnMainThread(() => new AutoRefreshCmd().Execute());
+                _start.WaitFor(() => !_start.Served.WorldData.Units.Any(u => u.TargetUserId == -5001), "the march home on the server");
             }
             finally
             {
