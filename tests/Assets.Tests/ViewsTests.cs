@@ -100,6 +100,9 @@ namespace Assets.Tests
             Assert.DoesNotContain("[AndroidInputManager]", log);
         }
 
+        /// <summary>
+        /// A button on a label takes its hover colour when hovered.
+        /// </summary>
         [Fact]
         public void HoverTintsAButtonWhoseWidgetIsALabel()
         {
