@@ -1,5 +1,6 @@
 #if WEB_IN_BUILD
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Assets.Model;
 using Assets.Model.Gameplay;
@@ -587,46 +588,33 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// The radar asked to open on its mines, as a quest asks, lists the mines in its range
-        /// with no refresh error.
+        /// The radar asked to open on its mines, as a quest asks, lists the mines in its range,
+        /// and asked to open on its temporary mines, as a quest or a tournament asks, lists them,
+        /// each with no refresh error.
         /// </summary>
         [Fact]
-        public void RadarOpensOnItsMinesTab()
+        public void RadarOpensOnItsMinesAndTemporaryMinesTabs()
         {
-            try
+            var waits = new Dictionary<RadarContext.Tab, Func<RadarContext, bool>>
             {
-                Assert.DoesNotContain("Refresh error", Logged(text =>
+                { RadarContext.Tab.Locations, radar => radar.Locations.Collection.Count > 0 },
+                { RadarContext.Tab.DynamicMines, radar => radar.DynamicMines.Enabled && !radar.DynamicMines.IsLoading.Value },
+            };
+            foreach (var wait in waits)
+            {
+                try
                 {
-                    _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.RadarForm, new RadarContext.State(RadarContext.Tab.Locations)));
-                    var radar = _start.Form<RadarContext>(FormType.RadarForm);
-                    _start.WaitFor(() => radar.Locations.Collection.Count > 0, "the radar's mines");
-                }));
-            }
-            finally
-            {
-                _start.CloseAll();
-            }
-        }
-
-        /// <summary>
-        /// The radar asked to open on its temporary mines, as a quest or a tournament asks, lists
-        /// them with no refresh error.
-        /// </summary>
-        [Fact]
-        public void RadarOpensOnItsTemporaryMinesTab()
-        {
-            try
-            {
-                Assert.DoesNotContain("Refresh error", Logged(text =>
+                    Assert.DoesNotContain("Refresh error", Logged(text =>
+                    {
+                        _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.RadarForm, new RadarContext.State(wait.Key)));
+                        var radar = _start.Form<RadarContext>(FormType.RadarForm);
+                        _start.WaitFor(() => wait.Value(radar), "the radar's " + wait.Key);
+                    }));
+                }
+                finally
                 {
-                    _start.OnMainThread(() => AppViewModel.Forms.Open(FormType.RadarForm, new RadarContext.State(RadarContext.Tab.DynamicMines)));
-                    var radar = _start.Form<RadarContext>(FormType.RadarForm);
-                    _start.WaitFor(() => radar.DynamicMines.Enabled && !radar.DynamicMines.IsLoading.Value, "the temporary mines");
-                }));
-            }
-            finally
-            {
-                _start.CloseAll();
+                    _start.CloseAll();
+                }
             }
         }
     }
