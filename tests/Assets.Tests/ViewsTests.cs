@@ -173,5 +173,31 @@ namespace Assets.Tests
                 Assert.Equal(0, repositions);
             });
         }
+
+        /// <summary>
+        /// A scroll view hidden and shown again while its delayed reset waits still resets.
+        /// </summary>
+        [Fact]
+        public void ScrollViewHiddenDuringADelayedResetResetsLater()
+        {
+            ScrollView view = null;
+            var moves = 0;
+            _start.OnMainThread(() =>
+            {
+                var go = new GameObject("scroll");
+                go.SetActive(false);
+                go.AddComponent<UIPanel>();
+                view = go.AddComponent<ScrollView>();
+                view.NeedResetOnLoad = false;
+                go.SetActive(true);
+                view.OnRelativeMove += offset => moves++;
+                view.ResetOnNextFrame();
+                go.SetActive(false);
+                go.SetActive(true);
+            });
+
+            _start.WaitFor(() => { view.ResetOnNextFrame(); return moves > 0; }, "the scroll view's reset");
+            _start.OnMainThread(() => Object.Destroy(view.gameObject));
+        }
     }
 }

@@ -290,6 +290,19 @@ namespace Assets.Views.Controls
 			_dirtyPositionEnumerator = null;
 			ResetPosition();
 		}
+
+		/// <summary>
+		/// Deactivation stops the delayed reset's coroutine without clearing its reference; the
+		/// reset starts again when the view is shown.
+		/// </summary>
+		private void OnEnable()
+		{
+			if (_dirtyPositionEnumerator != null)
+			{
+				_dirtyPositionEnumerator = null;
+				ResetOnNextFrame();
+			}
+		}
 		
 		/// <summary>
 		/// Only sets a flag; the actual reset happens in the next LateUpdate, after NGUI has
