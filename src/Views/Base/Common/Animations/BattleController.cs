@@ -113,8 +113,9 @@ namespace Assets.Views.Base.Common.Animations {
             if (note.UserNote != null) {
                 isHero = StaticData.Current.CharacterData.Characters.FirstOrDefault(c => c.Id == note.UserNote.CharacterTypeId);
             } else if (note.LocationNote != null) {
-                // This looks up a character by the occupant user id, not by a character type id.
-                isHero = StaticData.Current.CharacterData.Characters.FirstOrDefault(c => c.Id == note.LocationNote.OccupantUserId);
+                // A location shows the hero of the user occupying it; a free one shows none.
+                var occupant = note.LocationNote.OccupantUserId.HasValue ? AppModel.UserNotes[note.LocationNote.OccupantUserId.Value] : null;
+                isHero = occupant == null ? null : StaticData.Current.CharacterData.Characters.FirstOrDefault(c => c.Id == occupant.CharacterTypeId);
             } else if (note.RaidLocation != null) {
                 isRaidLocationTypeId = note.RaidLocation.TypeId;
             }
