@@ -38,9 +38,6 @@ namespace Assets.Model.Gameplay.Shop.Commands
             var newObject = input.SceneObject;
             var nextLevel = newObject.Level + 1;
 
-            if (nextLevel == 1)
-                user.Technologies.Add(newObject);
-
             // Priced for the next level, for example level 2 on a technology now at level 1.
             _price = user.Shop.GetPrice(newObject.Type, nextLevel);
             if (!user.Resources.IsEnough(_price))
@@ -51,6 +48,9 @@ namespace Assets.Model.Gameplay.Shop.Commands
             _drawing = GetDrawing(user, newObject);
             if (_drawing != null)
                 _drawing.DrawingInfo.Utilize();
+
+            if (nextLevel == 1)
+                user.Technologies.Add(newObject);
 
             // A technology that was never researched may have no construction info to hold the
             // timing.
