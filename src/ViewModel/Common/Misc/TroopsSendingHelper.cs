@@ -919,8 +919,8 @@ namespace Assets.ViewModel.Common.Misc
 
         /// <summary>
         /// Ranks troops by strength and, when no kind is requested and the order has a selection
-        /// order, re-sorts them by kind following that order. List.Sort is not stable, so the
-        /// strength order inside each kind may not be kept. With a requested kind, only troops of
+        /// order, re-sorts them by kind following that order. The kind sort is stable, so the
+        /// strength order inside each kind is kept. With a requested kind, only troops of
         /// that kind are returned, still in strength order.
         /// </summary>
         public static List<int> FilterAndOrderTroops(UserReadContext user, TroopsKindId? kindId, Dictionary<int, long> troops, TroopsOrderId orderId)
@@ -938,7 +938,7 @@ namespace Assets.ViewModel.Common.Misc
                 return FilterTroopsByKindId(sortedAttack, kindId)
                     .ToList();
 
-            sortedAttack.Sort(new CompareTroopsByKindId(kindIdOrder));
+            sortedAttack = sortedAttack.OrderBy(id => id, new CompareTroopsByKindId(kindIdOrder)).ToList();
 
             return sortedAttack;
         }

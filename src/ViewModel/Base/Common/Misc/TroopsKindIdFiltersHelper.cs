@@ -183,7 +183,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 return FilterTroopsByKindId(orderedTroops, kindId).ToList();
             }
 
-            orderedTroops.Sort(new CompareTroopsByKindId(orderedSelection));
+            orderedTroops = orderedTroops.OrderBy(id => id, new CompareTroopsByKindId(orderedSelection)).ToList();
             return orderedTroops;
         }
 
@@ -378,8 +378,8 @@ namespace Assets.ViewModel.Base.Common.Misc
             }
 
             /// <summary>
-            /// A kind with a lower index in the kind array sorts first. Order within one kind is
-            /// left to the sort.
+            /// A kind with a lower index in the kind array sorts first. The sort is stable, so order
+            /// within one kind stays the battle-parameter order.
             /// </summary>
             public int Compare(int firstSotId, int secondSotId)
             {
