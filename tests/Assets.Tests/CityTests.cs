@@ -560,6 +560,28 @@ namespace Assets.Tests
         }
 
         /// <summary>
+        /// A new user's research that the server refuses, its copy of the user having spent the
+        /// credits elsewhere, gives the client back the credits the research took.
+        /// </summary>
+        [Fact]
+        public void ResearchRefusedByTheServerGivesItsPriceBack()
+        {
+            _start.AsNewUser(() =>
+            {
+                OpenFromSector(127);
+                var centre = _start.Form<ScientificCenterContext>(FormType.ScientificCenterForm);
+                _start.WaitFor(() => centre.TechTree.TechTreeRows.Count > 0, "the technology tree");
+                _start.OnMainThread(centre.TechTree.TechTreeRows[0].First.OnOpenCallback);
+                var tech = _start.Form<TechInfoContext>(FormType.TechInfoForm);
+                var money = _start.ReadUser(u => u.Resources.Raw.Money);
+                _start.Served.Account.Resources.Money = 0;
+                _start.OnMainThread(tech.OnBuyClick);
+                _start.WaitFor(() => AppViewModel.ErrorAlerts.OpenedPopupType == PopupType.AlertPopup, "the server's refusal");
+                Assert.True(_start.ReadUser(u => u.Resources.Raw.Money) >= money);
+            });
+        }
+
+        /// <summary>
         /// The radar asked to open on its side-missions tab shows its story map with no refresh
         /// error; from the raid places, that tab takes their place again.
         /// </summary>

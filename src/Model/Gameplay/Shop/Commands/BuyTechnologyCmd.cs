@@ -83,12 +83,12 @@ namespace Assets.Model.Gameplay.Shop.Commands
         }
 
         /// <summary>
-        /// Resources are not given back here; this method reverses the list, timing and drawing
-        /// changes only.
+        /// Gives back the price and reverses the list, timing and drawing changes.
         /// </summary>
         protected override void Undo(UserEditContext user, Input input)
         {
             var newObject = input.SceneObject;
+            user.Resources.Add(_price);
             var nextLevel = newObject.Level + 1;
             if (nextLevel == 1)
                 user.Technologies.Remove(newObject);
