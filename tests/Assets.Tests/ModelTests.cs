@@ -65,6 +65,17 @@ namespace Assets.Tests
         }
 
         /// <summary>
+        /// Ordinary words that hold a profane fragment inside them pass in chat; the profane word
+        /// starting with it is still caught.
+        /// </summary>
+        [Fact]
+        public void OrdinaryWordsPassTheProfanityCheck()
+        {
+            Assert.True(ProfanityManager.Check("Нет корабля и рубля"));
+            Assert.False(ProfanityManager.Check("бля"));
+        }
+
+        /// <summary>
         /// The same data read twice from the wire gives the same content hash.
         /// </summary>
         [Fact]
