@@ -73,6 +73,8 @@ namespace Assets.Tests
         {
             Assert.True(ProfanityManager.Check("Нет корабля и рубля"));
             Assert.False(ProfanityManager.Check("бля"));
+            Assert.True(ProfanityManager.Check("Entering, watering and catering"));
+            Assert.False(ProfanityManager.Check("teringlijer"));
         }
 
         /// <summary>

@@ -105,6 +105,7 @@ namespace Assets.Model.Common.ProfanityFilter
             "fuck",
             "dick",
             "suck",
+            "tering",
             "god"
         };
 
@@ -466,7 +467,6 @@ namespace Assets.Model.Common.ProfanityFilter
             "stront",
             "stronthoop",
             "teiefus",
-            "tering",
             "tiefes",
             "tiefesleier",
             "tiefeslijer",
