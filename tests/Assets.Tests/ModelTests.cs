@@ -75,6 +75,8 @@ namespace Assets.Tests
             Assert.False(ProfanityManager.Check("бля"));
             Assert.True(ProfanityManager.Check("Entering, watering and catering"));
             Assert.False(ProfanityManager.Check("teringlijer"));
+            Assert.True(ProfanityManager.Check("Greet them in the street"));
+            Assert.False(ProfanityManager.Check("reetkever"));
         }
 
         /// <summary>

@@ -106,6 +106,7 @@ namespace Assets.Model.Common.ProfanityFilter
             "dick",
             "suck",
             "tering",
+            "reet",
             "god"
         };
 
@@ -451,7 +452,6 @@ namespace Assets.Model.Common.ProfanityFilter
             "porno",
             "pornohoer",
             "prostituee",
-            "reet",
             "rimmen",
             "rotkop",
             "schaamhaar",
