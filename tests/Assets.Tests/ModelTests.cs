@@ -54,23 +54,14 @@ namespace Assets.Tests
         }
 
         /// <summary>
-        /// The Russian word for fear passes in chat; the word starting with the fragment it holds
-        /// is still caught.
-        /// </summary>
-        [Fact]
-        public void FearPassesTheProfanityCheck()
-        {
-            Assert.True(ProfanityManager.Check("Нет страха"));
-            Assert.False(ProfanityManager.Check("трахать"));
-        }
-
-        /// <summary>
         /// Ordinary words that hold a profane fragment inside them pass in chat; the profane word
         /// starting with it is still caught.
         /// </summary>
         [Fact]
         public void OrdinaryWordsPassTheProfanityCheck()
         {
+            Assert.True(ProfanityManager.Check("Нет страха"));
+            Assert.False(ProfanityManager.Check("трахать"));
             Assert.True(ProfanityManager.Check("Нет корабля и рубля"));
             Assert.False(ProfanityManager.Check("бля"));
             Assert.True(ProfanityManager.Check("Entering, watering and catering"));
